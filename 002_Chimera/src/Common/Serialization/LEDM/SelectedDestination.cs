@@ -1,0 +1,22 @@
+namespace Chimera.Common.Serialization.LEDM {
+    using System.Xml.Serialization;
+
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.33440")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.hp.com/imaging/con/destinations/2011/07/20")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.hp.com/imaging/con/destinations/2011/07/20", IsNullable=true)]
+    public partial class SelectedDestination {
+        
+        [System.Xml.Serialization.XmlElementAttribute(DataType="anyURI")]
+        public string Application;
+        
+        public Context Context;
+        
+        [System.Xml.Serialization.XmlElementAttribute(DataType="anyURI")]
+        public string DocumentURI;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute(DataType="anyURI")]
+        public string href;
+    }
+}

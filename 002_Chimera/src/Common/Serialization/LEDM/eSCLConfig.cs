@@ -1,0 +1,16 @@
+namespace Chimera.Common.Serialization.LEDM {
+    using System.Xml.Serialization;
+
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.33440")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.hp.com/imaging/escl/2011/05/03")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://schemas.hp.com/imaging/escl/2011/05/03", IsNullable=true)]
+    public partial class eSCLConfig {
+        
+        public StateType State;
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool StateSpecified;
+    }
+}

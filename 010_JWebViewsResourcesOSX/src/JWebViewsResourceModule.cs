@@ -1,0 +1,13 @@
+using HPResourceInstance.Abstractions;
+
+namespace JWebViewsResources.OSX
+{
+	public class JWebViewsResourceModule : ResourceModule
+	{
+		public JWebViewsResourceModule() : base(ResourceModuleId.JWebViewsResourcesCompatibilityResources)
+		{
+			// Relative resource location handed to the base module, not an absolute path.
+			RelativePath = ".Localization.Resources";
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using HPResourceInstance.Abstractions;
+
+namespace ProductMaintenanceResources.OSX
+{
+    /// <summary>
+    /// Registers this module's localized strings under the ProductMaintenanceUX module id.
+    /// </summary>
+    public class ProductMaintenanceResourceModule : ResourceModule
+    {
+        public ProductMaintenanceResourceModule() : base(ResourceModuleId.ProductMaintenanceUX)
+        {
+            // Relative path where this module's translated strings are located.
+            this.RelativePath = ".Localization.Resources";
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using HPResourceInstance.Abstractions;
+
+namespace DevicePickerResources.OSX
+{
+    public class DevicePickerResourceModule : ResourceModule
+    {
+        public DevicePickerResourceModule()
+            : base(ResourceModuleId.DevicePickerResourceModule)
+        {
+            // Relative path, with leading dot, where this module's translated text resources are
+            // looked up.
+            RelativePath = ".Localization.Resources";
+        }
+    }
+}

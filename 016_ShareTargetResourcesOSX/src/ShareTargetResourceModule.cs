@@ -1,0 +1,16 @@
+namespace ShareTargetResources.OSX
+{
+    using HPResourceInstance.Abstractions;
+
+    /// <summary>
+    /// Registers this component's localized resources with the shared resource loader.
+    /// </summary>
+    public class ShareTargetResourceModule : ResourceModule
+    {
+        public ShareTargetResourceModule() : base((ResourceModuleId)27)
+        {
+            // Resources are found under this path relative to the module.
+            this.RelativePath = ".Localization.Resources";
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using HPResourceInstance.Abstractions;
+
+namespace CommonUiResources.OSX
+{
+	public class CommonUiResourceModule : ResourceModule
+	{
+		public CommonUiResourceModule() : base(ResourceModuleId.CommonUiResources)
+		{
+			// Leading dot marks a path relative to the module, not absolute.
+			RelativePath = ".Localization.Resources";
+		}
+	}
+}

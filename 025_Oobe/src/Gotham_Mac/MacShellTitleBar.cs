@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Foundation;
+using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.OwsCommunication;
+using Newtonsoft.Json.Linq;
+
+namespace Gotham_Mac
+{
+    /// <summary>
+    /// Title bar for the Mac shell: pages are switched by raising events for the window controller
+    /// to handle, and most of the title bar element methods here do nothing.
+    /// </summary>
+    public class MacShellTitleBar : IShellTitleBar
+    {
+        private PageId _currPageId;
+        private PageId _lastPageId;
+        private Action _cancelActionHandler;
+        readonly Dictionary<PageId, IViewModel> _viewModels = new Dictionary<PageId, IViewModel>();
+        /// <summary>
+        /// Static, so every instance shares one navigation history; the top of the stack is always
+        /// the page most recently navigated to.
+        /// </summary>
+        static Stack<PageId> _navStack = new Stack<PageId>();
+
+
+        /// <summary>
+        /// Each event starts with an empty handler, so Invoke never meets a null delegate even
+        /// before anyone subscribes.
+        /// </summary>
+        public event EventHandler<BoolNavigationEventArgs> DisableNavigationEvent = (c, d) =>
+        {
+        };
+        public event EventHandler<BoolNavigationEventArgs> HideNavigationEvent = (c, d) =>
+        {
+        };
+        public event EventHandler<EventArgs> NavigationBackEvent = (c, d) =>
+        {
+        };
+        public event EventHandler<NavigationEventArgs> NavigationEvent = (c, d) =>
+        {
+        };
+        public event EventHandler<NavigationEventArgs> DisplaySecondaryWindowEvent = (c, d) =>
+        {
+        };
+        public event EventHandler<NavigationEventArgs> SignInUserOnboardingEvent = delegate
+        {
+        };
+
+        public void SetAttentionNeeded(uint fElements, bool bState)
+        { }
+
+        /// <summary>
+        /// True whenever the current page is anywhere in the history, so after a single navigation
+        /// this is already true.
+        /// </summary>
+        public bool CanGoBack
+        {
+            get
+            {
+                bool result = false;
+                if (_navStack.Count > 0)
+                {
+                    // Stack.ToArray lists the top first, so index 0 is the most recent push.
+                    List<PageId> lStack = new List<PageId>(_navStack.ToArray());
+
+                    int i = lStack.IndexOf(_currPageId);
+                    result = (i >= 0);
+                }
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// IndexOf gives -1 when the current page is missing, which also passes the check below, so
+        /// a missing page still reads as able to go forward.
+        /// </summary>
+        public bool CanGoForward
+        {
+            get
+            {
+                bool result = false;
+                if (_navStack.Count > 0)
+                {
+                    List<PageId> lStack = new List<PageId>(_navStack.ToArray());
+
+                    int i = lStack.IndexOf(_currPageId);
+                    result = (i <= _navStack.Count - 2);
+                }
+                return result;
+            }
+        }
+
+        public PageId CurrentNavPageId
+        {
+            get { return _currPageId; }
+        }
+
+        public PageId LastNavPageId
+        {
+            get { return _lastPageId; }
+        }
+
+        /// <summary>
+        /// Clears the shared history for every instance; the current and last page ids stay as they
+        /// are.
+        /// </summary>
+        public void ClearBackStack()
+        {
+            _navStack.Clear();
+        }
+
+        public void DisableNavigation(bool disable)
+        {
+            DisableNavigationEvent.Invoke(this, new BoolNavigationEventArgs(disable));
+        }
+
+        public IViewModel GetViewModel(PageId pageKey)
+        {
+            if (_viewModels.ContainsKey(pageKey))
+            {
+                return _viewModels[pageKey];
+            }
+            return null;
+        }
+
+        public bool ShowInstallPage { get; set; }
+
+        /// <summary>
+        /// The first pop removes the current page and the second the page before it; NavigateTo
+        /// pushes that page back on. With only one entry, the page just popped is shown again.
+        /// </summary>
+        public void GoBack()
+        {
+            if (CanGoBack)
+            {
+                
+                PageId targetpageId = _navStack.Pop();
+                if (_navStack.Count > 0)
+                {
+                    targetpageId = _navStack.Pop();
+                }
+                _lastPageId = _currPageId;
+                NavigateTo(targetpageId);
+            }
+            // Raised on every call, even when CanGoBack was false and nothing changed.
+            NavigationBackEvent.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Raises the event directly, so the home page is not pushed and the current and last page
+        /// ids are left unchanged.
+        /// </summary>
+        public void GoHome()
+        {
+            RaiseNavigationEvent(PageId.ManagePrintersHome);
+        }
+
+        public void HideNavigation(bool hide)
+        {
+            HideNavigationEvent.Invoke(this, new BoolNavigationEventArgs(hide));
+        }
+
+        public void ShowShellTitleBar(bool show)
+        { }
+
+        public void HideSwBackButton(bool hide)
+        {
+            HideNavigationEvent.Invoke(this, new BoolNavigationEventArgs(hide));
+        }
+
+        /// <summary>
+        /// A repeat visit to the same page is pushed again, so GoBack walks back through every push
+        /// in order.
+        /// </summary>
+        public void NavigateTo(PageId pageKey)
+        {
+            _lastPageId = _currPageId;
+            _currPageId = pageKey;
+            _navStack.Push(pageKey);
+            RaiseNavigationEvent(pageKey);
+        }
+        public void NavigateTo(PageId pageKey, object parameter)
+        {
+            _lastPageId = _currPageId;
+            _currPageId = pageKey;
+            _navStack.Push(pageKey);
+            RaiseNavigationEvent(pageKey, parameter);
+        }
+
+        public void SetTitleBarElements(string title, string splitViewKeyName, bool showHpcLogin = false, bool showLogo = false,
+            EventHandler NotificationIconHandler = null, bool showPlus = false, bool showCancel = false, bool showTitleCentered = false)
+        {}
+
+        /// <summary>
+        /// Only showCancel has an effect here: navigation is disabled whenever no cancel button is
+        /// shown.
+        /// </summary>
+        public void SetTitleBarElements(string title, PageId pageId, bool showHpcLogin = false, bool showLogo = false, 
+            EventHandler NotificationIconHandler = null, bool showPlus = false, bool showCancel = false, bool showTitleCentered = false, bool showCloudQueueSettings = false)
+        {
+           DisableNavigation(!showCancel);
+        }
+        public Task UpdateHpcUserInfo()
+        {
+            return Task.FromResult(true);
+        }
+
+        public void SetCancelEventhandlerAction(Action handler)
+        {
+            _cancelActionHandler = handler;
+        }
+
+        public void HideHamburger(bool disable)
+        { }
+
+        public void ClearBackStackToHome()
+        {
+        }
+
+        public Task<bool> DisplaySecondaryWindow(PageId pageID, object parameter)
+        {
+            DisplaySecondaryWindowEvent.Invoke(this, new NavigationEventArgs(pageID, parameter));
+            return Task.FromResult(true);
+        }
+
+        public void SetDeviceVm(object deviceVm)
+        {
+
+        }
+
+        public void AddViewModel(PageId pageId, IViewModel viewModel)
+        {
+            // The indexer replaces any view model already stored for the same page instead of
+            // throwing.
+            _viewModels[pageId] = viewModel;
+        }
+
+        public string DeviceModelTitle { get; set; }
+        public string CancelButtonTitle { get; set; }
+        public string MnsSourceData { get; set; }
+
+        public OwsSetupOnboardingType CallLogIn { get; set; }
+
+        public bool CallLogOut { get; set; }
+
+        /// <returns>Always returns true</returns>
+        public bool RaiseNavigationEvent(PageId pageKey, object param = null)
+        {
+            // Handlers run synchronously on the calling thread before this returns.
+            NavigationEvent.Invoke(this, new NavigationEventArgs(pageKey, param));
+            return true;
+        }
+
+        public Task<bool> SignInUserOnboarding(OwsSetupOnboardingType onboardingType)
+        {
+            // The onboarding type travels as the event parameter and MacMainPage as the page.
+            SignInUserOnboardingEvent.Invoke(this, new NavigationEventArgs(PageId.MacMainPage, onboardingType));
+            return Task.FromResult(true);
+        }
+
+        public void SetAttentionNeededForTextFiles(uint fElements, bool bState)
+        {
+
+        }
+
+        public void SetMnsSourceData(string sourceData)
+        {
+            MnsSourceData = sourceData;
+        }
+
+        public class BoolNavigationEventArgs : EventArgs
+        {
+            public bool Value { get; private set; }
+
+            public BoolNavigationEventArgs(bool value)
+                : base()
+            {
+                this.Value = value;
+            }
+        }
+
+        public class NavigationEventArgs : EventArgs
+        {
+            public PageId Page { get; private set; }
+            public object Param { get; private set; }
+
+            public NavigationEventArgs(PageId pageKey, object param = null)
+            {
+                Page = pageKey;
+                Param = param;
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using Foundation;
+using System.CodeDom.Compiler;
+
+namespace Oobe.SmbOnboarding
+{
+    [Register ("InstallPrinterViewController")]
+    partial class InstallPrinterViewController
+    {
+        [Outlet]
+        Gotham_CustomControls.ProgressIndicator InstallProgress { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField InstallText { get; set; }
+
+        [Outlet]
+        StandardStyles.TitleText InstallTitle { get; set; }
+
+        void ReleaseDesignerOutlets ()
+        {
+            if (InstallTitle != null) {
+                InstallTitle.Dispose ();
+                InstallTitle = null;
+            }
+
+            if (InstallText != null) {
+                InstallText.Dispose ();
+                InstallText = null;
+            }
+
+            if (InstallProgress != null) {
+                InstallProgress.Dispose ();
+                InstallProgress = null;
+            }
+        }
+    }
+}

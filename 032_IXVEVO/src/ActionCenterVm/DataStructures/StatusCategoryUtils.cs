@@ -1,0 +1,316 @@
+namespace IXVEVO.ActionCenterVm.DataStructures
+{
+	using System.Collections.Generic;
+
+	using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+
+	/// <summary>
+	/// Holds only static members: a fixed lookup table and the method that reads it, so no instance
+	/// state is involved. The table is built once, when the type is first used.
+	/// </summary>
+	public class StatusCategoryUtils
+	{
+		/// <summary>
+		/// Maps one reported status event to an overall device state. This never throws for a
+		/// missing key: events without an entry, and events mapped to Unknown, both return Unknown.
+		/// For example, FAXJOB_SENT returns Ready, SCEMGR_FAXJOB_CANCEL returns Offline and
+		/// PRINTJOB_ERROR returns Unknown.
+		/// </summary>
+		public static DeviceStateEnum DeviceStateFromStatusCategory(StatusType category)
+		{
+			// This initial value is overwritten by TryGetValue on every call, hit or miss.
+			DeviceStateEnum stateEnum = DeviceStateEnum.Unknown;
+			// When the key is absent, TryGetValue sets the out value to default(DeviceStateEnum).
+			// That default is whatever member has value 0, which is Unknown only while it stays
+			// first in the enum.
+			if (!StatusCategoryXRef.TryGetValue(category, out stateEnum))
+			{
+				// Assigning Unknown here keeps the fallback Unknown even if the enum is reordered
+				// and a different member becomes the zero default.
+				stateEnum = DeviceStateEnum.Unknown;
+			}
+			// The result is always one of the values stored in the table, or Unknown.
+			return stateEnum;
+		}
+
+		/// <summary>
+		/// Entries whose value is Unknown give the same result as leaving the key out, because the
+		/// lookup falls back to Unknown. Only seven events map to Ready and two to Offline. Info,
+		/// Warning and Error never appear as values here. Keys must be unique: a duplicate in this
+		/// initializer throws ArgumentException while the static field is set up. That surfaces as
+		/// a TypeInitializationException on the first use of the class, and every later use fails
+		/// the same way.
+		/// </summary>
+		private static Dictionary<StatusType, DeviceStateEnum> StatusCategoryXRef = new Dictionary<StatusType, DeviceStateEnum>()
+		{
+			{ StatusType.MAPSTATUS_INTERNAL, DeviceStateEnum.Unknown },
+			{ StatusType.ACCOUNTING_USAGE_COUNTER_UPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.COPYJOB_CLEANUP_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.COPYJOB_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.BITMAP_READY, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_RESUMERECEIVE_STARTED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_PAUSERECEIVE_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_RESUMERECEIVE_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_OPERATIONFAILED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_CLEARED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_PAGEUPATED, DeviceStateEnum.Unknown },
+			{ StatusType.LOWPOWERMODE_STARTED, DeviceStateEnum.Unknown },
+			{ StatusType.LOWPOWERMODE_STOPPED, DeviceStateEnum.Unknown },
+			{ StatusType.SCANTOE_JOB_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANTOE_JOB_EVENT, DeviceStateEnum.Unknown },
+			{ StatusType.SCANTOE_JOB_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.SCANTOE_JOB_QUEUED, DeviceStateEnum.Unknown },
+			{ StatusType.SCANTOE_JOB_CANCELED, DeviceStateEnum.Unknown },
+			{ StatusType.SCANTOE_JOB_WAITING, DeviceStateEnum.Unknown },
+			{ StatusType.FIRSTPAGEOUT, DeviceStateEnum.Unknown },
+			{ StatusType.COLORANTOUT, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_PAPERREADY, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_AUTOPREVIEW_INIT, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_HCSCAN_SIMULATEPRESHOT, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_FCHBR_SUPPORT, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_NEWSUBSCRIPTION_STARTED, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_NEWSUBSCRIPTION_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_STARTSCAN_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_DOSCAN_NEWLOAD_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ENDSCAN_OPERATIONS_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_HALTSCAN_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_HSH_KERGLUE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_HSH_BLACKWHITE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ILS_DATAORDER, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ILS_DATABUFFER, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_FEEDER_REGIONDATAWAIT_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_FEEDER_REGIONSCANEND_STARTED, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_FEEDER_REGIONSCANEND_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_FEEDER_REGIONSTATUS_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_LONGPAPERJAMCHECK, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_NIP, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_IMPROVEPERFORMANCE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_ENHANCEDPAGECOUNT, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_ADVANCEBUFFER, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_ROLLERREGISTRATION, DeviceStateEnum.Unknown },
+			{ StatusType.SCANNER_ADF_AUTORESTART, DeviceStateEnum.Unknown },
+			{ StatusType.CONNECTIVITYSTATUS, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_INCOMINGPRINTDONE, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_QUEUED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_WAITING, DeviceStateEnum.Unknown },
+			{ StatusType.DISKOPERA_WORKORDERSPOPULATED, DeviceStateEnum.Unknown },
+			{ StatusType.DISKOPERA_WOERROR, DeviceStateEnum.Unknown },
+			{ StatusType.DISKOPERA_WOUPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.DISKOPERA_DATADELETED, DeviceStateEnum.Unknown },
+			{ StatusType.CARTRIDGESTATUS_UPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.LOWPAPERSTATUS_UPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.LOWINKSTATUS_UPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.JOBCOUNT_STATUS_UPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_OVERLAYABORT, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_MSGSTATUS, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_DISPLAYBAD, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_ERRORCLEANUP, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_ERRORINFO, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_EXCEPTION, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_FIRSTPAGEOUT, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_JOBORDERED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PARSE_ERR, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_JOBTICKET_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PAGEORDERED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PAGEPROCESSING, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PREPROCESSINGDONE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PACKEND, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PACKSTART, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PRODUCTINFO, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PROGRESS, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_PROGRESSFLOORED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_WORKORDERID, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_TIMEOUT, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_WARNING, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_WORKORDERBEGIN, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_WORKORDERFINISHED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_IPPERROR, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_JOBSTATUSCHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_CUSTOMENUMSTATUS, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_CUSTOMSTRINGSTATUS, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_ADVISESPOOLERTODELETE, DeviceStateEnum.Ready },
+			{ StatusType.PRINTJOB_LOADPDLDEVICEDEPENDENT, DeviceStateEnum.Unknown },
+			{ StatusType.PROXY_PINWRITEUPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.PROXY_LISTCHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.SCELOGIN_COPYCOMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_LASTTICKPAGE, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_CANCELED, DeviceStateEnum.Ready },
+			{ StatusType.FAXJOB_STARTED, DeviceStateEnum.Ready },
+			{ StatusType.FAXJOB_SENT, DeviceStateEnum.Ready },
+			{ StatusType.FAXJOB_START_NETWORK, DeviceStateEnum.Ready },
+			{ StatusType.PRINTJOB_HOLD, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_RELEASE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_CANCEL, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_STARTED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_DATAAVAILABLE, DeviceStateEnum.Unknown },
+			{ StatusType.RTM_PINENABLE_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.RECOVERY_AGENT, DeviceStateEnum.Unknown },
+			{ StatusType.COPYJOB_COPIESCOMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.FIRMWARE_REMOVEABLEMEDIASCANNING, DeviceStateEnum.Unknown },
+			{ StatusType.SLEEPWAKE_MODECHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.CCD_CLEANING_REQUIRED, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_TICKETEDIT_START, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_TICKETEDIT_FINISH, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_DEVICECOPYSTART, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_MENUAREA_CHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_SCANTOFOLDERSTART, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_SCANTOEMAILSTART, DeviceStateEnum.Unknown },
+			{ StatusType.SCANIN_BIND_NONE, DeviceStateEnum.Unknown },
+			{ StatusType.SCANIN_BIND_SEPARATE, DeviceStateEnum.Unknown },
+			{ StatusType.PTRINT_CREATE_HELP_FILES, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_MENULINK_ACTIVATE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_MFPACTION_UPDATE, DeviceStateEnum.Unknown },
+			{ StatusType.USAGE_LOG_XMIT, DeviceStateEnum.Unknown },
+			{ StatusType.DISCOVERY_HTTP_GETPRINTERINFO_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_JOBSUBCREATION, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_JOBSTATECHANGE, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_PAGECOUNT, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_IMAGEAREA, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_INPUTTRAY, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_OUTPUTTRAY, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_MEDIATYPE, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_ERRORDETAILS, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_STATUSDETAILS, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_CUSTOM, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_USERNAMEDETAILS, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_UPDATEDEVICE, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_DIGCERT, DeviceStateEnum.Unknown },
+			{ StatusType.CONTEXTSUB_ADJUSTIMAGERECT, DeviceStateEnum.Unknown },
+			{ StatusType.RESTDESKTOP_READY, DeviceStateEnum.Unknown },
+			{ StatusType.SSEXEMGR_STABLE, DeviceStateEnum.Unknown },
+			{ StatusType.ADF_ADFPRESENT_READ, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_DENIED_BAD_CREDENTIALS, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_DENIED_MISSING_ROLEOFTOOL, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_DENIED_NO_MATCHING_ROLE, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_LOCKED_USER_AFTER_CONSECUTIVE_FAILURES, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_UNLOCKED_USER_AFTER_EXPIRATION, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_LOCKED_OUT_CHANGE, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_UNLOCK_OUT_CHANGE, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_NOTIFY_EXPIRING, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_IDLE_TIMEOUT, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_WIFI_ACL_CHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_WIFI_ACL_CORRUPTED, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_EXT_ACL_CHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.IMPRINT_PREWRITE, DeviceStateEnum.Unknown },
+			{ StatusType.IMPRINT_POSTWRITE, DeviceStateEnum.Unknown },
+			{ StatusType.AUTH_PIN_ENABLE_WIFI_CHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_KERBEROS_TOKEN_CHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_CONFIG_CHANGED, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_HOLD_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_RELEASE_HELD_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_CANCEL_HELD_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_JOB_HELD, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_START_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_FIRST_PAGE_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_COMPLETE_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.ROB_CANCEL_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_UPDATE_JOB_STATUS, DeviceStateEnum.Ready },
+			{ StatusType.PRINTJOB_IDS_MESSAGE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_IDS_RELEASED, DeviceStateEnum.Unknown },
+			{ StatusType.IDS_PIN_WRITE_SUCCESS, DeviceStateEnum.Unknown },
+			{ StatusType.IDS_PIN_WRITE_FAILED, DeviceStateEnum.Unknown },
+			{ StatusType.IDS_DOWN, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_FORCE_DELETE, DeviceStateEnum.Unknown },
+			{ StatusType.ANALYTICS_JOB, DeviceStateEnum.Unknown },
+			{ StatusType.INITSCRIPTS_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_TICKETPASSTHRUEDIT_START, DeviceStateEnum.Unknown },
+			{ StatusType.PRINT_UPDATE_JOBSIZE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINT_UPDATE_SESSIONID, DeviceStateEnum.Unknown },
+			{ StatusType.PRINT_UPDATE_PAGE_RASTERIZED, DeviceStateEnum.Unknown },
+			{ StatusType.PRINT_PJL_UPDATE_PAGE_DATA, DeviceStateEnum.Unknown },
+			{ StatusType.LCD2_TESTPAGE_COMPLETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_SCENARIODELETE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_SCENARIODELETEALL, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_SCENARIORESULT, DeviceStateEnum.Unknown },
+			{ StatusType.JOB_REQUEST_CANCELED, DeviceStateEnum.Unknown },
+			{ StatusType.STORE_INDEX_UPDATED, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_PAGEACTIVE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_JOBTERMINATED, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_SCENARIONAMECHANGE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_PAGEACTIVEREFRESH, DeviceStateEnum.Unknown },
+			{ StatusType.PROXY_SESSION_ENDED, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SCELIFE_DISABLED, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SCELIFE_ENABLED, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SCELIFE_TIMEOUT, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_CONFIGFILE_STATUS, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SSAPPMGR_DEAD, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SCEUI_DEAD, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SCEUI_RESTARTED, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_SCEUI_RESTARTFAILED, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_DISPLAY_STATUS, DeviceStateEnum.Unknown },
+			{ StatusType.CDM_DISPLAY_MODECHANGE, DeviceStateEnum.Unknown },
+			{ StatusType.COPYPRINT_POSTING_PAGESDONE, DeviceStateEnum.Unknown },
+			{ StatusType.FEEDBACK_ARGUMENTMISMATCH, DeviceStateEnum.Unknown },
+			{ StatusType.FEEDBACK_BADPARAMETERVALUE, DeviceStateEnum.Unknown },
+			{ StatusType.PRINTJOB_ERRORREQUIRINGUSERATTN, DeviceStateEnum.Unknown },
+			{ StatusType.IMAGEPIPELINE_ISSUE, DeviceStateEnum.Unknown },
+			{ StatusType.IMAGEPIPELINE_NOTREADY, DeviceStateEnum.Unknown },
+			{ StatusType.IMAGEPIPELINE_NOTSTABLE, DeviceStateEnum.Unknown },
+			{ StatusType.IMAGEPIPELINE_PAPERJAM, DeviceStateEnum.Unknown },
+			{ StatusType.IMAGEPIPELINE_SELFTEST, DeviceStateEnum.Unknown },
+			{ StatusType.IMAGEPIPELINE_STABLE, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_STORED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_PRINTED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_NOPAPER, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_SENT, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_DELETED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_CANCELED, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_UNSUPPORTEDMEDIASIZE, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_USERINTERVENTION, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_HOLD, DeviceStateEnum.Unknown },
+			{ StatusType.MAILBOX_PAGEARRIVED, DeviceStateEnum.Unknown },
+			{ StatusType.LOWPOWER_JOBMANAGER, DeviceStateEnum.Unknown },
+			{ StatusType.LOWPOWER_THERMAL, DeviceStateEnum.Unknown },
+			{ StatusType.LOWPOWER_PROXY, DeviceStateEnum.Unknown },
+			{ StatusType.ACCOUNTING_ACCOUNTREADY, DeviceStateEnum.Unknown },
+			{ StatusType.ACCOUNTING_MODENOACCOUNTING, DeviceStateEnum.Unknown },
+			{ StatusType.ACCOUNTING_MODEBASIC, DeviceStateEnum.Unknown },
+			{ StatusType.ACCOUNTING_MODEPROXY, DeviceStateEnum.Unknown },
+			{ StatusType.JOBARBITRATION_WAITFORAUTH, DeviceStateEnum.Unknown },
+			{ StatusType.JOBARBITRATION_PINACCEPTED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_STARTED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_SUCCESS, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_CANCELED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_FAILED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_WAITING, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_QUEUED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_UPLOADSTOP, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_OFSMERROR, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_TIMEOUT, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_MEM_EXHAUSTED, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_REDIAL, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_COM_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.FAXDRIVER_MANSEND_QMGR_ERROR, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_SEND, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_RCV, DeviceStateEnum.Unknown },
+			{ StatusType.FAXJOB_VFY, DeviceStateEnum.Unknown },
+			{ StatusType.CONFIGURATION_UPDATE, DeviceStateEnum.Unknown },
+			{ StatusType.SCEMGR_MAILBOXJOB_CANCEL, DeviceStateEnum.Offline },
+			{ StatusType.SCEMGR_SCANJOB_INTERRUPT_CANCEL, DeviceStateEnum.Ready },
+			{ StatusType.SCEMGR_FAXJOB_CANCEL, DeviceStateEnum.Offline }
+		};
+
+		/// <summary>
+		/// Members take implicit values in declaration order: Unknown is 0 and Offline is 5.
+		/// Unknown being 0 makes it the default for uninitialised fields and for TryGetValue
+		/// misses. Inserting or reordering members changes both that default and any stored or
+		/// compared numeric values.
+		/// </summary>
+		public enum DeviceStateEnum
+		{
+			/// <summary>
+			/// Value 0, so this is also the state of any DeviceStateEnum that was never assigned.
+			/// </summary>
+			Unknown,
+			Ready,
+			Info,
+			Warning,
+			Error,
+			Offline
+		}
+	}
+}

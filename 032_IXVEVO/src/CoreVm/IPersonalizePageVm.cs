@@ -1,0 +1,12 @@
+using IXVEVO.ExtensionViewModels.Tiles;
+using System.Threading.Tasks;
+
+namespace IXVEVO.CoreVm
+{
+  public interface IPersonalizePageVm
+  {
+    Task LoadTiles();
+
+    Task SaveTiles();
+  }
+}

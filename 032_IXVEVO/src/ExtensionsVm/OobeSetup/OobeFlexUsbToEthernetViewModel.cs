@@ -1,0 +1,429 @@
+using System;
+using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
+using IXVEVO.JarvisSdk.Definitions;
+using IXVEVO.SetupUtils.Abstractions;
+using IXVEVO.Jarvis.DeviceSvcs;
+using System.Timers;
+using IXVEVO.Jarvis.Logger;
+using SimpleAuth;
+using IXVEVO.ExtensionViewModels;
+using System.Linq;
+using HPResourceInstance.Abstractions;
+using IXVEVO.Jarvis.Http;
+using IXVEVO.JarvisSdk;
+using Newtonsoft.Json;
+using IXVEVO.Jarvis.ServiceRouting;
+using System.Security.Policy;
+using IXVEVO.Jarvis.SysUtils;
+using System.Net.Http;
+using SimpleAuth.UwmHpId;
+using Pdsmq.Pcl;
+using IXVEVO.DataCollection;
+using IXVEVO.OwsService;
+using PrinterInfoUtils = IXVEVO.DataCollection.PrinterInfoUtils;
+using System.Net.NetworkInformation;
+
+
+#pragma warning disable SA1516 // Elements should be separated by blank line
+
+namespace IXVEVO.ExtensionsVm.OobeSetup
+{
+    /// <summary>
+    /// Content view model for OobeFlexUsbToEthernet.
+    /// </summary>
+    public class OobeFlexUsbToEthernetViewModel : OobeBaseUsbToNetworkViewModel
+    {
+        private readonly IDeviceManager _deviceManager;
+        private IResourceInstance _resourceInstance;
+        private ISetupUtils _setupUtils;
+        private readonly ILogHelper _logger;
+        private OobeExtCommandEventArgs _oobeArgs;
+        private string _header;
+        private bool _isWifiSelection;
+        private bool _isEthernetSelection;
+        private bool _isUsbSelection;
+        private bool _ethernetRb;
+        private bool _wifiRb;
+        private bool _usbRb;
+        private bool _showEthernet;
+
+        /// <summary>
+        /// Constructor for OobeFlexUsbToEthernetViewModel.
+        /// </summary>
+        /// <param name="deviceManager">Device Manager for use in OobeBaseUsbToNetworkViewModel.</param>
+        /// <param name="setupUtils">Service to check if internet reachable.</param>
+        /// <param name="logger">Loging utility.</param>
+        public OobeFlexUsbToEthernetViewModel(IDeviceManager deviceManager, ISetupUtils setupUtils, ILogHelper logger)
+            : base(ExtensionViewModels.CommonUi.PageId.OobeFlexUsbToNetwork, deviceManager, logger)
+        {
+            this._deviceManager = deviceManager;
+            this._logger = logger;
+            this._setupUtils = setupUtils;
+        }
+
+        /// <summary>
+        /// Gets or sets if the Printer supports the Flex to Ethernet connection option
+        /// </summary>
+        public bool IsEthernetSelection
+        {
+            get
+            {
+                return _isEthernetSelection;
+            }
+
+            set
+            {
+                SetProperty(ref _isEthernetSelection, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the Printer supports the Flex to Wifi connection option
+        /// </summary>
+        public bool IsWifiSelection
+        {
+            get
+            {
+                return _isWifiSelection;
+            }
+
+            set
+            {
+                SetProperty(ref _isWifiSelection, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the Printer supports the Flex to Usb connection option
+        /// </summary>
+        public bool IsUsbSelection
+        {
+            get
+            {
+                return _isUsbSelection;
+            }
+
+            set
+            {
+                SetProperty(ref _isUsbSelection, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the user has selected the Wifi connection option
+        /// </summary>
+        public bool WifiSelected
+        {
+            get
+            {
+                return _wifiRb;
+            }
+
+            set
+            {
+                SetProperty(ref _wifiRb, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the user has selected the Ethernet connection option
+        /// </summary>
+        public bool EthernetSelected
+        {
+            get
+            {
+                return _ethernetRb;
+            }
+
+            set
+            {
+                SetProperty(ref _ethernetRb, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the user has selected the Usb connection option
+        /// </summary>
+        public bool UsbSelected
+        {
+            get
+            {
+                return _usbRb;
+            }
+
+            set
+            {
+                SetProperty(ref _usbRb, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the Ethernet description should be displayed
+        /// </summary>
+        public bool ShowEthernet
+        {
+            get
+            {
+                return _showEthernet;
+            }
+
+            set
+            {
+                SetProperty(ref _showEthernet, value);
+            }
+        }
+
+        /// <summary>
+        /// Handler called when the user selects continue.No connectin or select WiFi
+        /// </summary>
+        public async void NextButtonHandler()
+        {
+            // Nothing below runs once the helper has been told to leave setup, so no selection,
+            // progress state or page change is recorded after exit.
+            if (_oobeSetupHelper.ExitOobeSetup)
+            {
+                // Need to check all the "Exit" cases before sending COutinue button analytics. 
+                return;
+            }
+
+            var okToContinue = false;
+            // USB needs no network check, so the host's networks are only probed for the Wi-Fi and
+            // Ethernet choices.
+            if (UsbSelected)
+            {
+                okToContinue = true;
+            }
+            else
+            {
+                // CheckNetworks also updates the connected SSID, Wi-Fi info and
+                // HasMultipleNetworks on the helper and base class that the Ethernet test below
+                // reads, so it must run first.
+                var success = await this.CheckNetworks();
+
+                if (WifiSelected)
+                {
+                    if (success)
+                    {
+                        okToContinue = true;
+                    }
+                }
+                else if (EthernetSelected)
+                {
+                    _logger?.LogInfo(LogLevel.Debug, () => $"EthernetSelected ssid:{_oobeSetupHelper.ConnectedSsid} wifiNetw:{_oobeSetupHelper.ConnectedWifiNetworkInfo}");
+                    if (success)
+                    {
+                        // Ethernet is accepted only when the computer is not tied to a single
+                        // Wi-Fi network: no SSID, no Wi-Fi info, or more than one network present.
+                        if (string.IsNullOrEmpty(_oobeSetupHelper.ConnectedSsid) || _oobeSetupHelper.ConnectedWifiNetworkInfo == null || HasMultipleNetworks)
+                        {
+                            okToContinue = true;
+                        }
+                    }
+
+                    // The network error is skipped while the internet error dialog is already up,
+                    // so the two dialogs never show together.
+                    if (!okToContinue && !this.ShowInternetError)
+                    {
+                        _logger?.LogInfo(LogLevel.Debug, () => $"ShowNetworkError is setting as true : success:{success}, ConnectedSsid:{_oobeSetupHelper?.ConnectedSsid}, Is ConnectedWifiNetworkInfo null:{_oobeSetupHelper.ConnectedWifiNetworkInfo == null} HasMultipleNetworks:{HasMultipleNetworks}", true);
+                        this.ShowNetworkError = true;
+                    }
+                }
+            }
+
+            if (okToContinue)
+            {
+                // The route follows the Is*Selection flags set by RadioButtonHandler, not the
+                // *Selected flags, so RadioButtonHandler must run before this method.
+                if (IsUsbSelection)
+                {
+                    // Each branch appends its progress state followed by a comma, so
+                    // CumulativeStateString stays a comma-separated trail of the steps taken.
+                    _oobeSetupHelper.ConnectionTypeSelected = ConnectionType.Usb;
+                    _oobeSetupHelper.CumulativeStateString.Append(OobeProgressStates.FlexUsb + ",");
+
+                    // The helper is stored on both the event args and HelperObject so the next
+                    // page finds the same instance by either path.
+                    _oobeArgs.OobeSetupHelper = _oobeSetupHelper;
+                    HelperObject = _oobeSetupHelper;
+
+                    // also test if usb is connected at this time, and if so, just go to Usb install and whack Ows?
+                    if (_oobeSetupHelper.CurrentDevice != null && _oobeSetupHelper.CurrentDevice.IsUsbConnected)
+                    {
+                        // The == true comparison treats missing DeveloperSettings the same as the
+                        // feature being off.
+                        if (!_oobeArgs.IsAppSmb && _oobeSetupHelper.DeveloperSettings?.IsCustomFeatureEnabled("SeahawkMode") == true)
+                        {
+                            // app is not SMB and Seahawk mode is enabled and usb installed printer is already connected, whack Ows and do TCP connect
+                            await AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
+                            {
+                                await _oobeSetupHelper.SetFlagsForSkipUsbToNetwork();
+                            });
+
+                            _oobeSetupHelper.GoToPage(_oobeSetupHelper.NextSeahawkPage(ThisPageId, ExtensionViewModels.CommonUi.PageSubId.None), _oobeArgs);
+                        }
+                        else
+                        {
+                            // app is SMB or Seahawk mode is disabled and usb installed printer is already connected, tell printer to start Ows?
+                            if (_oobeSetupHelper.CanCreateOwsSession)
+                            {
+                                if (_oobeSetupHelper.OdFlow)
+                                {
+                                    _oobeSetupHelper.GoToPage(ExtensionViewModels.CommonUi.PageId.OobeCheckOd, _oobeArgs);
+                                }
+                                else
+                                {
+                                    _oobeSetupHelper.GoToPage(ExtensionViewModels.CommonUi.PageId.OobeStartOws, _oobeArgs);
+                                }
+                            }
+                            else
+                            {
+                                _oobeSetupHelper.CurrentState = OobeProgressStates.OwsFailUsb;
+                                _oobeSetupHelper.GoHome(_oobeArgs);
+                            }
+                        }
+                    }
+                }
+
+                else if (IsEthernetSelection)
+                {
+                    // Ethernet clears IsUsbToWifi and sets IsUsbToEthernet, keeping the two flags
+                    // mutually exclusive for the later pages.
+                    _oobeSetupHelper.ConnectionTypeSelected = ConnectionType.Ethernet;
+                    _oobeSetupHelper.CumulativeStateString.Append(OobeProgressStates.FlexEth + ",");
+                    _oobeSetupHelper.PrinterConnection = PrinterConnectionType.Ethernet;
+                    _oobeSetupHelper.IsUsbToWifi = false;
+                    _oobeSetupHelper.IsUsbToEthernet = true;
+                    _oobeArgs.OobeSetupHelper = _oobeSetupHelper;
+                    HelperObject = _oobeSetupHelper;
+                    _oobeSetupHelper.GoToPage(ExtensionViewModels.CommonUi.PageId.OobeConnectionEthernet, _oobeArgs);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Method that initiates view variables when the content is displayed.
+        /// </summary>
+        public void Initialize()
+        {
+            base.Initialize();
+
+            // Args and helper are taken only on the first display, so later calls keep the
+            // instances already held.
+            if (_oobeArgs == null)
+            {
+                _oobeArgs = ExtensionEventArgs as OobeExtCommandEventArgs;
+            }
+
+            if (_oobeSetupHelper == null)
+            {
+                _oobeSetupHelper = HelperObject as IOobeSetupHelper;
+            }
+
+            // Every selection, button and dialog flag is cleared so that a return to this page
+            // starts with nothing chosen and Continue disabled.
+            WifiSelected = false;
+            EthernetSelected = false;
+            UsbSelected = false;
+            IsWifiSelection = false;
+            IsEthernetSelection = false;
+            IsUsbSelection = false;
+            EnableContinueButton = false;
+            ShowInternetError = false;
+            ShowNetworkError = false;
+        }
+
+        /// <summary>
+        /// Method that determines the Ethernet port logic
+        /// </summary>
+        public void CheckEthernet()
+        {
+            ShowEthernet = _oobeSetupHelper.PrinterHasEthernetPort;
+        }
+
+        /// <summary>
+        /// Method that handles the use changing the radio button selection
+        /// </summary>
+        public void RadioButtonHandler()
+        {
+            // Wi-Fi is checked first, then Ethernet, then USB, so if several *Selected flags are
+            // true the earliest one wins.
+            if (WifiSelected)
+            {
+                IsWifiSelection = true;
+                IsEthernetSelection = false;
+                IsUsbSelection = false;
+                EnableContinueButton = true;
+            }
+            else if (EthernetSelected)
+            {
+                IsWifiSelection = false;
+                IsEthernetSelection = true;
+                IsUsbSelection = false;
+                EnableContinueButton = true;
+            }
+            else if (UsbSelected)
+            {
+                IsWifiSelection = false;
+                IsEthernetSelection = false;
+                IsUsbSelection = true;
+                EnableContinueButton = true;
+            }
+            else
+            {
+                // With nothing selected the Is*Selection flags are left as they were, but Continue
+                // stays disabled, so NextButtonHandler is not reached through these handlers.
+                EnableContinueButton = false;
+            }
+        }
+
+        /// <summary>
+        /// Method called when the user selectes the Retry button in the Network Connection Dialog.
+        /// </summary>
+        public void RetryHandler()
+        {
+            if (ShowInternetError)
+            {
+                ShowInternetError = false;
+            }
+        }
+
+        /// <summary>
+        /// Method called when the user selectes the Ok button in the could not find wifi netowrk Connection Dialog.
+        /// </summary>
+        public void NetworkErrorOkHandler()
+        {
+            if (ShowNetworkError)
+            {
+                ShowNetworkError = false;
+            }
+        }
+
+        /// <summary>
+        /// Method called when the user selects the Ethernet Option
+        /// </summary>
+        public void EthernetSelectedHandler()
+        {
+            // This screen offers only Ethernet and USB, so choosing one continues right away with
+            // no separate Continue press.
+            EthernetSelected = true;
+            this.RadioButtonHandler();
+            if (EnableContinueButton)
+            {
+                NextButtonHandler();
+            }
+        }
+
+        /// <summary>
+        /// Method called when the user selects the Usb Option
+        /// </summary>
+        public void UsbSelectedHandler()
+        {
+            UsbSelected = true;
+            this.RadioButtonHandler();
+            if (EnableContinueButton)
+            {
+                NextButtonHandler();
+            }
+        }
+    }
+}

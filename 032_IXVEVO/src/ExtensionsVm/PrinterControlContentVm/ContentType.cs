@@ -1,0 +1,18 @@
+namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
+{
+	/// <summary>
+	/// Unknown is first, so it is the default value.
+	/// </summary>
+	public enum ContentType
+	{
+		Unknown,
+		WelcomeContent,
+		OobeAgreement,
+		OptinSettings,
+		DataTransmissionOptin,
+		PinToStart,
+		ManageSettingsWv,
+		PrinterSettingsWv,
+        DeleteAccountWv
+    }
+}

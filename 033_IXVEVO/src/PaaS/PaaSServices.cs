@@ -1,0 +1,48 @@
+namespace IXVEVO.PaaS
+{
+    using System = global::System;
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.1.2.0 (Newtonsoft.Json v9.0.0.0)")]
+    public enum Link_namesType
+    {
+        [System.Runtime.Serialization.EnumMember(Value = @"portal")]
+        Portal = 0,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"browser")]
+        Browser = 1,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"web_view")]
+        Web_view = 2,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"native_add_printer")]
+        Native_add_printer = 3,
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.1.2.0 (Newtonsoft.Json v9.0.0.0)")]
+    public enum PaaSObjectStage
+    {
+        [System.Runtime.Serialization.EnumMember(Value = @"in_fraud_check")]
+        In_fraud_check = 0,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"subscription")]
+        Subscription = 1,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"received")]
+        Received = 2,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"processing")]
+        Processing = 3,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"shipped")]
+        Shipped = 4,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"delivered")]
+        Delivered = 5,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"failed")]
+        Failed = 6,
+        
+        [System.Runtime.Serialization.EnumMember(Value = @"claimed")]
+        Claimed = 7,
+    }
+}

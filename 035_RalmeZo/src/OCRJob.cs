@@ -1,0 +1,10 @@
+using ObjCRuntime;
+using Foundation;
+
+namespace RalmeZo
+{
+    // @interface OCRJob : NSObject
+    [BaseType(typeof (NSObject))]
+    [DisableDefaultCtor]
+	interface OCRJob {}
+}

@@ -7,7 +7,7 @@ namespace OobeSetupResources.OSX
     /// </summary>
     public class OobeSetupResourceModule : ResourceModule
     {
-        public OobeSetupResourceModule() : base(ResourceModuleId.OobeSetupResource)
+        public OobeSetupResourceModule() : base(ResourceModuleId.OobeSetup)
         {
             // Resource location relative to the module, under the localization folder.
             RelativePath = ".Localization.Resources";

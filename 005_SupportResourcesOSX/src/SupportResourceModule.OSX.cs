@@ -7,7 +7,7 @@ namespace SupportResources.OSX
     /// </summary>
     public class SupportResourceModule : ResourceModule
     {
-        public SupportResourceModule() : base(ResourceModuleId.SupportResource)
+        public SupportResourceModule() : base(ResourceModuleId.Support)
         {
             // Relative path for localization resources, starting with a dot.
             this.RelativePath = ".Localization.Resources";

@@ -7,7 +7,7 @@ namespace HelpResources.OSX
     /// </summary>
     public class HelpResourceModule : ResourceModule
     {
-        public HelpResourceModule() : base(ResourceModuleId.Help)
+        public HelpResourceModule() : base(ResourceModuleId.HelpAbout)
         {
             // Path is relative, under the module's resource location.
             RelativePath = ".Localization.Resources";

@@ -4,7 +4,7 @@ namespace ShopForSuppliesResources.OSX
 	public class ShopForSuppliesResourceModule : ResourceModule
 	{
 		public ShopForSuppliesResourceModule()
-			:base(ResourceModuleId.ShopForSuppliesResourceModuleId)
+			:base(ResourceModuleId.Supplies)
 		{
 			
 			// Relative path suffix, including its leading dot, where this module's localized

@@ -4,7 +4,7 @@ namespace JWebViewsResources.OSX
 {
 	public class JWebViewsResourceModule : ResourceModule
 	{
-		public JWebViewsResourceModule() : base(ResourceModuleId.JWebViewsResourcesCompatibilityResources)
+		public JWebViewsResourceModule() : base(ResourceModuleId.JWebViews)
 		{
 			// Relative resource location handed to the base module, not an absolute path.
 			RelativePath = ".Localization.Resources";

@@ -7,7 +7,7 @@ namespace ProductMaintenanceResources.OSX
     /// </summary>
     public class ProductMaintenanceResourceModule : ResourceModule
     {
-        public ProductMaintenanceResourceModule() : base(ResourceModuleId.ProductMaintenanceUX)
+        public ProductMaintenanceResourceModule() : base(ResourceModuleId.ProductMaintenance)
         {
             // Relative path where this module's translated strings are located.
             this.RelativePath = ".Localization.Resources";

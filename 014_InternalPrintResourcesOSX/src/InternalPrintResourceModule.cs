@@ -8,7 +8,7 @@ namespace InternalPrintResources.OSX
     public class InternalPrintResourceModule : ResourceModule
     {
         public InternalPrintResourceModule() 
-            : base(ResourceModuleId.InternalPrintResource)
+            : base(ResourceModuleId.InternalPrint)
         {
             // Path is relative to the module, so it starts with a dot rather than a separator.
             this.RelativePath = ".Localization.Resources";           

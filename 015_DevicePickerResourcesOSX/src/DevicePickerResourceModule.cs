@@ -5,7 +5,7 @@ namespace DevicePickerResources.OSX
     public class DevicePickerResourceModule : ResourceModule
     {
         public DevicePickerResourceModule()
-            : base(ResourceModuleId.DevicePickerResourceModule)
+            : base(ResourceModuleId.DevicePicker)
         {
             // Relative path, with leading dot, where this module's translated text resources are
             // looked up.

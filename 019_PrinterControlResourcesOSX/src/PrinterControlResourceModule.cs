@@ -7,7 +7,7 @@ namespace PrinterControlResources.OSX
     /// </summary>
     public class PrinterControlResourceModule : ResourceModule
     {
-        public PrinterControlResourceModule() : base(ResourceModuleId.PrinterControlResourceModule)
+        public PrinterControlResourceModule() : base(ResourceModuleId.PrinterControl)
         {
             // Path is relative, so it begins with a dot.
             this.RelativePath = ".Localization.Resources";

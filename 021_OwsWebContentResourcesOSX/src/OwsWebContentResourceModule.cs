@@ -7,7 +7,7 @@ namespace OwsWebContentResources.OSX
     /// </summary>
     public class OwsWebContentResourceModule : ResourceModule
     {
-        public OwsWebContentResourceModule() : base(ResourceModuleId.OwsWebContentResources)
+        public OwsWebContentResourceModule() : base(ResourceModuleId.OwsWebContent)
         {
             // Relative location of this module's translations, passed as a dotted path.
             RelativePath = ".Localization.Resources"; 

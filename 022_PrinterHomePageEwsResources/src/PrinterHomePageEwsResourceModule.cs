@@ -5,7 +5,7 @@ namespace PrinterHomePageEwsResources
     public class PrinterHomePageEwsResourceModule : ResourceModule
     {
         public PrinterHomePageEwsResourceModule()
-            : base(ResourceModuleId.PrinterHomePageEwsResources)
+            : base(ResourceModuleId.Ews)
         {
             // Leading dot kept as written; path is appended relative to the module's base
             // location.

@@ -1,0 +1,77 @@
+// Stands in for Xamarin.Mac: the main thread's run loop. NSApplication.Main runs the queue on the
+// thread that called it until Terminate; before that (or with no loop), calls run at once under
+// one lock, so that main-thread work never runs at the same time on two threads.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace Foundation
+{
+	static class MainThread
+	{
+		static readonly BlockingCollection<Action> queue = new BlockingCollection<Action> ();
+		static readonly object gate = new object ();
+		static Thread loopThread;
+		static volatile bool stop;
+
+		public static bool IsMain => loopThread != null ? Thread.CurrentThread == loopThread : Monitor.IsEntered (gate);
+
+		public static void Invoke (Action action)
+		{
+			if (loopThread == null) {
+				lock (gate)
+					action ();
+				return;
+			}
+			if (IsMain) {
+				action ();
+				return;
+			}
+			using (var done = new ManualResetEventSlim ()) {
+				Exception error = null;
+				queue.Add (() => {
+					try { action (); } catch (Exception e) { error = e; } finally { done.Set (); }
+				});
+				done.Wait ();
+				if (error != null)
+					throw error;
+			}
+		}
+
+		public static void BeginInvoke (Action action)
+		{
+			if (loopThread == null) {
+				ThreadPool.QueueUserWorkItem (_ => { lock (gate) action (); });
+				return;
+			}
+			queue.Add (action);
+		}
+
+		/// <summary>Runs queued work on the calling thread until Stop.</summary>
+		public static void Run ()
+		{
+			loopThread = Thread.CurrentThread;
+			stop = false;
+			SynchronizationContext.SetSynchronizationContext (new MainSynchronizationContext ());
+			while (!stop) {
+				if (queue.TryTake (out var action, 100)) {
+					try {
+						action ();
+					} catch (Exception e) {
+						Console.Error.WriteLine (e);
+					}
+				}
+			}
+			loopThread = null;
+		}
+
+		public static void Stop () => BeginInvoke (() => stop = true);
+
+		sealed class MainSynchronizationContext : SynchronizationContext
+		{
+			public override void Post (SendOrPostCallback d, object state) => BeginInvoke (() => d (state));
+			public override void Send (SendOrPostCallback d, object state) => Invoke (() => d (state));
+			public override SynchronizationContext CreateCopy () => this;
+		}
+	}
+}

@@ -3,7 +3,6 @@ using Manatee.Json;
 using Pdsmq.PCL;
 using System;
 using System.Collections.Generic;
-using Manatee.Json.Path;
 using System.Threading.Tasks;
 
 namespace CDMLib
@@ -150,7 +149,7 @@ namespace CDMLib
             }
         }
 
-        public async Task TrackCustomEventAsync(JsonObject e, string gun, string category)
+        public async Task TrackCustomEventAsync(JsonObject e, string gun, string category = "default")
         {
             using (Log.TraceMethod())
             {

@@ -14,7 +14,7 @@ namespace IXVEVO.Jarvis.DocProvider
 
         string _baseUrl;
 
-        internal DocProviderServiceInstance(Service service) : this(service, DocSetManager.InternalInstance)
+        internal DocProviderServiceInstance(Service service) : this(service, DocProvider.DocSetManager.InternalInstance)
         {
         }   
 

@@ -1,0 +1,10 @@
+namespace IXVEVO.Jarvis.ServiceRouting
+{
+    public enum ServiceInstanceState
+    {
+        Created,
+        Launched,
+        Presenting,
+        Closed
+    }
+}

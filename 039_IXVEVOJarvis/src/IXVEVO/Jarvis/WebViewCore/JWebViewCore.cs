@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+
+namespace IXVEVO.Jarvis.WebViewCore
+{
+    /// <summary>
+    /// The part of a web view that does not draw: it takes the messages that the page's script
+    /// posts, calls the plugin method they name with their JSON arguments and sends the answer back
+    /// as JSON; it sends events to the page and serves the page's intercepted requests.
+    /// </summary>
+    public class JWebViewCore : IJWebView
+    {
+        public const string InterceptionScheme = "jweb-intercept";
+
+        readonly Func<string, Task> _sendToWeb;
+        readonly Dictionary<string, Plugin> _plugins = new Dictionary<string, Plugin>();
+        readonly Dictionary<string, Func<string, JWebViewDataSource>> _interceptionHandlers = new Dictionary<string, Func<string, JWebViewDataSource>>();
+
+        /// <param name="owner">The web view that the plugins see as theirs.</param>
+        /// <param name="sendToWeb">Hands a JSON message to the page's script.</param>
+        public JWebViewCore(IJWebView owner, Func<string, Task> sendToWeb)
+        {
+            Owner = owner ?? this;
+            _sendToWeb = sendToWeb;
+        }
+
+        public IJWebView Owner { get; }
+
+        public string PageSource { get; set; }
+
+        public IReadOnlyDictionary<string, Plugin> Plugins => _plugins;
+
+        public static string GetPluginName(Type pluginType)
+        {
+            return pluginType.GetCustomAttribute<NativePluginAttribute>()?.Name ?? pluginType.Name;
+        }
+
+        public void AddPlugin(Plugin plugin)
+        {
+            plugin.WebView = Owner;
+            _plugins[GetPluginName(plugin.GetType())] = plugin;
+        }
+
+        /// <summary>
+        /// Creates one of every class marked [NativePlugin] in the program's assemblies.
+        /// </summary>
+        public void AddNativePlugins()
+        {
+            foreach (var type in FindNativePluginTypes())
+            {
+                if (!_plugins.ContainsKey(GetPluginName(type)))
+                {
+                    AddPlugin((Plugin)Activator.CreateInstance(type));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A message is {"pluginId", "methodName", "callbackId", "options"}; the answer names the
+        /// same callback id. A plugin or method that is not there, or a method that throws, is
+        /// answered with an error.
+        /// </summary>
+        public async Task HandleMessage(string json)
+        {
+            var message = JObject.Parse(json);
+            var pluginId = (string)message["pluginId"];
+            var methodName = (string)message["methodName"];
+            var callbackId = (string)message["callbackId"];
+            var options = message["options"] as JObject;
+            var call = new PluginCall(pluginId, methodName, callbackId, options == null ? null : new JSObject(options), Send);
+
+            if (pluginId == null || !_plugins.TryGetValue(pluginId, out var plugin))
+            {
+                await call.Error($"Plugin {pluginId} is not implemented");
+                return;
+            }
+
+            var method = plugin.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .FirstOrDefault(m => m.Name == methodName
+                    && m.GetCustomAttribute<PluginMethodAttribute>() != null
+                    && m.GetParameters().Length == 1
+                    && m.GetParameters()[0].ParameterType == typeof(PluginCall));
+            if (method == null)
+            {
+                await call.Error($"Method {methodName} is not implemented by plugin {pluginId}");
+                return;
+            }
+
+            try
+            {
+                if (method.Invoke(plugin, new object[] { call }) is Task task)
+                {
+                    await task;
+                }
+            }
+            catch (Exception ex)
+            {
+                var error = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                await call.Error(error.Message, error);
+            }
+        }
+
+        public void DispatchEventToWeb(string eventName, JSObject data)
+        {
+            Send(new JObject
+            {
+                ["eventName"] = eventName,
+                ["data"] = data ?? new JSObject()
+            });
+        }
+
+        public string RegisterInterceptionHandler(string handlerId, Func<string, JWebViewDataSource> handler)
+        {
+            _interceptionHandlers[handlerId] = handler;
+            return $"{InterceptionScheme}://{handlerId}";
+        }
+
+        public void UnregisterInterceptionHandler(string handlerId)
+        {
+            _interceptionHandlers.Remove(handlerId);
+        }
+
+        /// <summary>
+        /// Answers a request of the page for an address under a registered base address; null when
+        /// no handler serves it.
+        /// </summary>
+        public JWebViewDataSource GetInterceptedData(string url)
+        {
+            var uri = new Uri(url);
+            if (uri.Scheme != InterceptionScheme || !_interceptionHandlers.TryGetValue(uri.Host, out var handler))
+            {
+                return null;
+            }
+            return handler(url);
+        }
+
+        Task Send(JObject message)
+        {
+            return _sendToWeb?.Invoke(message.ToString(Newtonsoft.Json.Formatting.None)) ?? Task.CompletedTask;
+        }
+
+        static IEnumerable<Type> FindNativePluginTypes()
+        {
+            return ProgramAssemblies()
+                .SelectMany(a =>
+                {
+                    try
+                    {
+                        return a.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException ex)
+                    {
+                        return ex.Types.Where(t => t != null).ToArray();
+                    }
+                })
+                .Where(t => !t.IsAbstract && typeof(Plugin).IsAssignableFrom(t)
+                    && t.GetCustomAttribute<NativePluginAttribute>() != null
+                    && t.GetConstructor(Type.EmptyTypes) != null);
+        }
+
+        /// <summary>
+        /// The loaded assemblies and all that the program references, so a plugin assembly that no
+        /// code has touched yet is found too.
+        /// </summary>
+        static IEnumerable<Assembly> ProgramAssemblies()
+        {
+            var found = AppDomain.CurrentDomain.GetAssemblies().GroupBy(a => a.FullName).ToDictionary(g => g.Key, g => g.First());
+            var pending = new Queue<Assembly>(found.Values);
+            while (pending.Count > 0)
+            {
+                foreach (var name in pending.Dequeue().GetReferencedAssemblies())
+                {
+                    if (found.ContainsKey(name.FullName))
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        var assembly = Assembly.Load(name);
+                        found[name.FullName] = assembly;
+                        pending.Enqueue(assembly);
+                    }
+                    catch (Exception)
+                    {
+                        found[name.FullName] = null;
+                    }
+                }
+            }
+            return found.Values.Where(a => a != null && !a.IsDynamic).ToList();
+        }
+    }
+}

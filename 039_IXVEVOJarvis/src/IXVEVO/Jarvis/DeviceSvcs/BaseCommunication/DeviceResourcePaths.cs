@@ -1,0 +1,27 @@
+namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
+{
+    /// <summary>
+    /// Every resource of the printer that the device services read or write, in one place.
+    /// LEDM resources are XML, CDM resources JSON; IPP requests are application/ipp.
+    /// </summary>
+    public static class DeviceResourcePaths
+    {
+        public const string LedmDiscoveryTree = "/DevMgmt/DiscoveryTree.xml";
+        public const string LedmProductConfigDyn = "/DevMgmt/ProductConfigDyn.xml";
+        public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
+        public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
+        public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+
+        public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
+        public const string CdmSystemIdentity = "/cdm/system/v1/identity";
+        public const string CdmPrinterFingerprint = "/cdm/deviceProvisioning/v1/printerFingerprint";
+        public const string CdmClaimPostcard = "/cdm/cloudServices/v1/claim/postcard";
+
+        public const string IppPrinter = "/ipp/print";
+        public const int IppPort = 631;
+
+        public const string XmlContentType = "text/xml";
+        public const string JsonContentType = "application/json";
+        public const string IppContentType = "application/ipp";
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+
+namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
+{
+    /// <summary>
+    /// One answer of the printer: status, headers and body as text (RawContent keeps the bytes).
+    /// </summary>
+    public class StringResponseResult
+    {
+        public HttpStatusCode StatusCode { get; set; }
+
+        public int Code => (int)StatusCode;
+
+        public string Request { get; set; }
+
+        public string Content { get; set; }
+
+        /// <summary>
+        /// The content with line breaks and indentation taken out.
+        /// </summary>
+        public string FilteredContent { get; set; }
+
+        public byte[] RawContent { get; set; }
+
+        public Dictionary<string, string> Headers { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public string ContentTypeHeader { get; set; }
+
+        public string AdditionalData { get; set; }
+
+        public string Error { get; set; }
+
+        /// <summary>
+        /// What failed the request (time-out, refused connection), when it failed.
+        /// </summary>
+        public Exception LastError { get; set; }
+
+        public bool IsSuccess => (int)StatusCode >= 200 && (int)StatusCode < 300;
+    }
+
+    /// <summary>
+    /// Options of one device operation.
+    /// </summary>
+    public class DeviceOperationOptions
+    {
+        public TimeSpan? TimeoutOverride { get; set; }
+
+        /// <summary>
+        /// When set, the call is recorded for the data valve.
+        /// </summary>
+        public bool Valve { get; set; }
+    }
+}

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.Ipp;
+using IXVEVO.Jarvis.Logger;
+using Newtonsoft.Json.Linq;
+
+namespace IXVEVO.Jarvis.DeviceSvcs
+{
+    public class DeviceOperation : IDeviceOperation
+    {
+        private readonly IDeviceServiceProvider _services;
+        private readonly ILogHelper _logger;
+        private readonly Dictionary<string, ProductInfoContainer> _productInfoCache = new Dictionary<string, ProductInfoContainer>();
+        private readonly HashSet<string> _authenticationDisabled = new HashSet<string>();
+
+        public DeviceOperation(IDeviceServiceProvider services, ILogHelper logger)
+        {
+            _services = services;
+            _logger = logger;
+        }
+
+        #region Product information and status
+
+        public async Task<bool> GetProductInfo(DeviceDataContract device, Action<ProductInfoContainer> setProductInfo, bool useCache = true)
+        {
+            if (device == null)
+            {
+                return false;
+            }
+            ProductInfoContainer info = null;
+            string key = device.IpAddress ?? string.Empty;
+            lock (_productInfoCache)
+            {
+                if (useCache)
+                {
+                    _productInfoCache.TryGetValue(key, out info);
+                }
+            }
+            if (info == null)
+            {
+                info = await _services.Ledm.GetProductInfo(device).ConfigureAwait(false);
+                if (info == null)
+                {
+                    return false;
+                }
+                lock (_productInfoCache)
+                {
+                    _productInfoCache[key] = info;
+                }
+            }
+            device.Uuid = string.IsNullOrEmpty(info.Uuid) ? device.Uuid : info.Uuid;
+            device.ModelName = string.IsNullOrEmpty(info.ModelName) ? device.ModelName : info.ModelName;
+            device.ModelSeriesName = string.IsNullOrEmpty(info.ModelNameFamily) ? device.ModelSeriesName : info.ModelNameFamily;
+            device.SerialNumber = string.IsNullOrEmpty(info.SerialNumber) ? device.SerialNumber : info.SerialNumber;
+            device.ProductNumber = string.IsNullOrEmpty(info.ProductNumber) ? device.ProductNumber : info.ProductNumber;
+            device.FirmwareVersion = string.IsNullOrEmpty(info.FirmwareVersion) ? device.FirmwareVersion : info.FirmwareVersion;
+            device.FirmwareDate = info.FirmwareDate == default(DateTime) ? device.FirmwareDate : info.FirmwareDate;
+            device.DeviceLanguage = string.IsNullOrEmpty(info.DeviceLanguage) ? device.DeviceLanguage : info.DeviceLanguage;
+            device.CountryAndRegionName = string.IsNullOrEmpty(info.CountryAndRegionName) ? device.CountryAndRegionName : info.CountryAndRegionName;
+            device.LedmSupportState = SupportState.Supported;
+            setProductInfo?.Invoke(info);
+            return true;
+        }
+
+        public async Task<bool> GetMakeAndModel(DeviceDataContract device, Action<string> setMakeAndModel, bool useCache = true)
+        {
+            string name = null;
+            bool ok = await GetProductInfo(device, info => name = info.ModelName, useCache).ConfigureAwait(false);
+            if (ok && !string.IsNullOrEmpty(name))
+            {
+                setMakeAndModel?.Invoke(name);
+                return true;
+            }
+            return false;
+        }
+
+        public async Task<string> GetProductStatusDynAsText(DeviceDataContract device, bool valve, Action<StringResponseResult> setResult)
+        {
+            var result = await _services.Ledm.GetResource(device, DeviceResourcePaths.LedmProductStatusDyn, new DeviceOperationOptions { Valve = valve }).ConfigureAwait(false);
+            setResult?.Invoke(result);
+            return result?.Content;
+        }
+
+        public async Task<string> GetLedmTreeAsText(DeviceDataContract device, string treeName, bool valve)
+        {
+            if (string.IsNullOrEmpty(treeName))
+            {
+                return null;
+            }
+            string path = treeName.StartsWith("/", StringComparison.Ordinal) ? treeName : "/DevMgmt/" + treeName + (treeName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? "" : ".xml");
+            var result = await _services.Ledm.GetResource(device, path, new DeviceOperationOptions { Valve = valve }).ConfigureAwait(false);
+            return result?.Content;
+        }
+
+        public async Task<bool> GetLedmStatusAndAlerts(DeviceDataContract device, Action<List<ProductStatus>> setProductStatus, Action<ProductAlertTable> setAlertTable)
+        {
+            var statusList = new List<ProductStatus>();
+            var alertTable = new ProductAlertTable();
+            if (!await _services.Ledm.GetProductStatus(device, statusList, alertTable).ConfigureAwait(false))
+            {
+                return false;
+            }
+            setProductStatus?.Invoke(statusList);
+            setAlertTable?.Invoke(alertTable);
+            return true;
+        }
+
+        public async Task<bool> GetSupplyLevelAndCartridgeInfo(DeviceDataContract device, Action<List<SupplyData>> setSupplies)
+        {
+            var supplies = await _services.Ledm.GetSupplies(device).ConfigureAwait(false);
+            if (supplies == null)
+            {
+                return false;
+            }
+            setSupplies?.Invoke(supplies);
+            return true;
+        }
+
+        public async Task<bool> GetCdmSystemIdentity(DeviceDataContract device, Action<JsonResponseResult> setResult, Action<ProductInfoContainer> setProductInfo = null)
+        {
+            var result = await _services.Cdm.Get(device, DeviceResourcePaths.CdmSystemIdentity).ConfigureAwait(false);
+            setResult?.Invoke(result);
+            if (result.Json == null)
+            {
+                return false;
+            }
+            setProductInfo?.Invoke(new ProductInfoContainer
+            {
+                ModelName = (string)result.Json["makeAndModel"]?["name"] ?? (string)result.Json["makeAndModel"],
+                SerialNumber = (string)result.Json["serialNumber"],
+                ProductNumber = (string)result.Json["productNumber"],
+                Uuid = (string)result.Json["deviceUuid"],
+                FirmwareVersion = (string)result.Json["firmwareVersion"],
+                TimeStamp = DateTime.Now,
+            });
+            return true;
+        }
+
+        public Task<bool> IsCdmServiceSupported(DeviceDataContract device, string serviceGun)
+        {
+            return _services.Cdm.IsServiceSupported(device, serviceGun);
+        }
+
+        public async Task<bool> ExecuteHttpRequestWithStringResult(DeviceDataContract device, string method, string path, string contentType,
+            string payload, bool isJsonPayload, Action<StringResponseResult> setResult, DeviceOperationOptions options = null)
+        {
+            if (string.IsNullOrEmpty(contentType) && payload != null)
+            {
+                contentType = isJsonPayload ? DeviceResourcePaths.JsonContentType : DeviceResourcePaths.XmlContentType;
+            }
+            byte[] body = string.IsNullOrEmpty(payload) ? null : Encoding.UTF8.GetBytes(payload);
+            var result = await _services.Protocol.SendAsync(device, method, path, contentType, body, options).ConfigureAwait(false);
+            setResult?.Invoke(result);
+            return result.IsSuccess;
+        }
+
+        /// <summary>
+        /// The printer's own authentication prompts are not handled while this is off for the device.
+        /// </summary>
+        public void EnableAuthenticationHandling(DeviceDataContract device, bool enable)
+        {
+            string key = device?.IpAddress ?? string.Empty;
+            lock (_authenticationDisabled)
+            {
+                if (enable)
+                {
+                    _authenticationDisabled.Remove(key);
+                }
+                else
+                {
+                    _authenticationDisabled.Add(key);
+                }
+            }
+        }
+
+        #endregion
+
+        #region IPP print
+
+        public async Task<bool> GetIppStatus(DeviceDataContract device, bool isRemote)
+        {
+            var response = await _services.Ipp.GetPrinterAttributes(device, "printer-state", "printer-state-reasons", "printer-is-accepting-jobs").ConfigureAwait(false);
+            if (response?.IsSuccess != true)
+            {
+                device.IsIppSupported = response == null ? device.IsIppSupported : SupportState.NotSupported;
+                return false;
+            }
+            device.IsIppSupported = SupportState.enabled;
+            return true;
+        }
+
+        public async Task<bool> IsPrinterAcceptingJobs(DeviceDataContract device, bool isRemote)
+        {
+            var response = await _services.Ipp.GetPrinterAttributes(device, "printer-is-accepting-jobs").ConfigureAwait(false);
+            return response?.IsSuccess == true && response.Value("printer-is-accepting-jobs") is bool accepting && accepting;
+        }
+
+        public async Task<bool> GetPrinterReadyCapabilities(DeviceDataContract device, Action<List<IMediaCollection>> setMediaColReady, bool isRemote)
+        {
+            var response = await _services.Ipp.GetPrinterAttributes(device, "media-col-ready", "media-ready").ConfigureAwait(false);
+            if (response?.IsSuccess != true)
+            {
+                return false;
+            }
+            var ready = response.Values("media-col-ready").OfType<Dictionary<string, List<object>>>().Select(col => (IMediaCollection)new MediaCollection
+            {
+                Media = Member(col, "media-size-name") as string,
+                MediaSource = Member(col, "media-source") as string,
+                MediaType = Member(col, "media-type") as string,
+                MediaTopMargin = Member(col, "media-top-margin") as int? ?? 0,
+                MediaBottomMargin = Member(col, "media-bottom-margin") as int? ?? 0,
+                MediaLeftMargin = Member(col, "media-left-margin") as int? ?? 0,
+                MediaRightMargin = Member(col, "media-right-margin") as int? ?? 0,
+            }).ToList();
+            if (ready.Count == 0)
+            {
+                ready = response.Values("media-ready").OfType<string>().Select(m => (IMediaCollection)new MediaCollection { Media = m }).ToList();
+            }
+            setMediaColReady?.Invoke(ready);
+            return true;
+        }
+
+        public Task<IIppJobInfo> CreateJobInfo(DeviceDataContract device, bool isRemote)
+        {
+            IIppJobInfo job = new IppJobInfo { PrinterUri = IppProtocol.PrinterUri(device) };
+            return Task.FromResult(job);
+        }
+
+        public Task<bool> ValidateJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
+        {
+            return _services.Ipp.ValidateJob(device, jobInfo);
+        }
+
+        public async Task<IIppJobInfo> CreateJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
+        {
+            await _services.Ipp.CreateJob(device, jobInfo).ConfigureAwait(false);
+            return jobInfo;
+        }
+
+        /// <summary>
+        /// A document on this computer is sent with the job (Send-Document); any other is handed to
+        /// the printer by its URI (Send-URI), which the printer fetches.
+        /// </summary>
+        public async Task<bool> SendJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
+        {
+            if (jobInfo == null || jobInfo.jobID < 0 || string.IsNullOrEmpty(jobInfo.DocumentUri))
+            {
+                return false;
+            }
+            string localPath = LocalPath(jobInfo.DocumentUri);
+            if (localPath != null)
+            {
+                byte[] document = await File.ReadAllBytesAsync(localPath).ConfigureAwait(false);
+                return await _services.Ipp.SendDocument(device, jobInfo, document).ConfigureAwait(false);
+            }
+            return await _services.Ipp.SendUri(device, jobInfo).ConfigureAwait(false);
+        }
+
+        public Task<bool> CloseJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
+        {
+            return _services.Ipp.CloseJob(device, jobInfo);
+        }
+
+        private static object Member(Dictionary<string, List<object>> collection, string name)
+        {
+            return collection.TryGetValue(name, out var values) ? values.FirstOrDefault() : null;
+        }
+
+        private static string LocalPath(string documentUri)
+        {
+            if (Uri.TryCreate(documentUri, UriKind.Absolute, out Uri uri) && uri.IsFile)
+            {
+                return File.Exists(uri.LocalPath) ? uri.LocalPath : null;
+            }
+            return Path.IsPathRooted(documentUri) && File.Exists(documentUri) ? documentUri : null;
+        }
+
+        #endregion
+    }
+}

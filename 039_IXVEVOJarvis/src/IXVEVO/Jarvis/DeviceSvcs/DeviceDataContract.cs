@@ -48,7 +48,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public bool IsAssociated => Discovery?.IsAssociated ?? false;
 
         [XmlIgnore]
-        public string IpAddress => Discovery?.IpAddress ?? Discovery?.Address;
+        public string IpAddress => Discovery?.IpAddress;
 
         #endregion
 
@@ -132,7 +132,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             }
             else if (other.Discovery != null && !ReferenceEquals(Discovery, other.Discovery))
             {
-                Discovery.InitializeFrom(other.Discovery, preferIpv4);
+                Discovery.InitializeFrom(other.Discovery);
             }
             if (!forceInit && !Equals(other))
             {

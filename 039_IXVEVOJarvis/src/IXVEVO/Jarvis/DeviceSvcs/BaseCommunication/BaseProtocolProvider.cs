@@ -83,11 +83,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         }
 
         /// <summary>
-        /// http://address/path. IPP goes to port 631 unless the address names its own port.
+        /// http://address/path, with the address (host or host:port) that discovery found. IPP goes
+        /// to port 631 unless the address names its own port.
         /// </summary>
         public static Uri DeviceUri(DeviceDataContract device, string path)
         {
-            string address = device?.IpAddress;
+            string address = device?.Discovery?.Address ?? device?.IpAddress;
             if (string.IsNullOrWhiteSpace(address))
             {
                 return null;

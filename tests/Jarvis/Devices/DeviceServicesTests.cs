@@ -52,25 +52,27 @@ namespace Tests.Jarvis.Devices
         }
 
         [Fact]
-        public async Task StatusAndAlerts_AreReadOverLedm()
+        public async Task DeviceStatus_IsReadOverLedm_WithTheErrorOfHighestPriority()
         {
             using (var printer = new DeviceResponder())
             {
                 printer.Answer("GET", DeviceResourcePaths.LedmProductStatusDyn, "text/xml",
-                    "<psdyn:ProductStatusDyn xmlns:psdyn=\"urn:psdyn\" xmlns:pscat=\"urn:pscat\" xmlns:ad=\"urn:ad\"><psdyn:Status><pscat:StatusCategory>inkSystemInitializing</pscat:StatusCategory></psdyn:Status>" +
-                    "<psdyn:AlertTable><ad:ModificationNumber>7</ad:ModificationNumber><psdyn:Alert><ad:ProductStatusAlertID>cartridgeLow</ad:ProductStatusAlertID><ad:StringId>65537</ad:StringId>" +
-                    "<ad:Severity>Warning</ad:Severity><ad:AlertPriority>40</ad:AlertPriority><ad:AlertDetails><ad:AlertDetailsMarkerColor>Cyan</ad:AlertDetailsMarkerColor></ad:AlertDetails></psdyn:Alert></psdyn:AlertTable></psdyn:ProductStatusDyn>");
-                List<ProductStatus> status = null;
-                ProductAlertTable alerts = null;
+                    "<psdyn:ProductStatusDyn xmlns:psdyn=\"urn:psdyn\" xmlns:pscat=\"urn:pscat\" xmlns:ad=\"urn:ad\"><psdyn:Status><pscat:StatusCategory>ready</pscat:StatusCategory></psdyn:Status>" +
+                    "<psdyn:AlertTable><ad:ModificationNumber>7</ad:ModificationNumber>" +
+                    "<psdyn:Alert><ad:ProductStatusAlertID>warningPaperOut</ad:ProductStatusAlertID><ad:Severity>Warning</ad:Severity><ad:AlertPriority>1</ad:AlertPriority></psdyn:Alert>" +
+                    "<psdyn:Alert><ad:ProductStatusAlertID>printing</ad:ProductStatusAlertID><ad:Severity>Error</ad:Severity><ad:AlertPriority>30</ad:AlertPriority></psdyn:Alert>" +
+                    "<psdyn:Alert><ad:ProductStatusAlertID>cartridgeMissing</ad:ProductStatusAlertID><ad:StringId>65537</ad:StringId><ad:Severity>Error</ad:Severity><ad:AlertPriority>10</ad:AlertPriority>" +
+                    "<ad:AlertDetails><ad:AlertDetailsMarkerColor>Cyan</ad:AlertDetailsMarkerColor></ad:AlertDetails></psdyn:Alert></psdyn:AlertTable></psdyn:ProductStatusDyn>");
+                var status = new DeviceStatus(Operation());
 
-                Assert.True(await Operation().GetLedmStatusAndAlerts(printer.Device(), s => status = s, a => alerts = a));
+                Assert.True(await status.GetDeviceStatus(printer.Device(), ProtocolType.Ledm));
 
-                Assert.Equal("inkSystemInitializing", Assert.Single(status).StatusCategory);
-                Assert.Equal("7", alerts.StrModificationNumber);
-                var alert = Assert.Single(alerts.ProductAlertsList);
-                Assert.Equal("65537", alert.StringId);
-                Assert.Equal(40, alert.Priority);
-                Assert.Equal("Cyan", alert.ProductAlertDetails.Values["AlertDetailsMarkerColor"]);
+                Assert.Equal("ready", Assert.Single(status.ProductStatusList).StatusCategory);
+                Assert.Equal(StatusType.Ready, status.CurrentStatus);
+                Assert.Equal(3, status.AlertTable.ProductAlertsList.Count);
+                Assert.True(status.IsError);
+                Assert.Equal(StatusType.CartridgeMissing, status.CurrentError);
+                Assert.Equal("Cyan", status.AlertDetails.Values["AlertDetailsMarkerColor"]);
             }
         }
 

@@ -206,6 +206,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return await SaveApplicationDevicesAsync().ConfigureAwait(false);
         }
 
+        public IDeviceStatus CreateDeviceStatus()
+        {
+            return new DeviceStatus(DeviceOperationService);
+        }
+
         private async Task<List<DeviceDataContract>> Restore(string fileName)
         {
             try

@@ -44,5 +44,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         Task<bool> GetProductCharacteristics(DeviceDataContract device, string modelName, bool forceRead = false, bool updateRecents = false, bool readFromDevice = true);
 
         Task<bool> UpdateNetworkInformation(DeviceDataContract device);
+
+        /// <summary>
+        /// A new status holder that reads through this manager's device operations.
+        /// </summary>
+        IDeviceStatus CreateDeviceStatus();
     }
 }

@@ -24,6 +24,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
 
     public class ProductAlert
     {
+        /// <summary>
+        /// The alert's name (LEDM ProductStatusAlertID), e.g. "cartridgeMissing".
+        /// </summary>
+        public string ProductStatusAlertId { get; set; }
         public string StringId { get; set; }
         public string Severity { get; set; }
         public int Priority { get; set; }

@@ -92,7 +92,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
                 {
                     var productAlert = new ProductAlert
                     {
-                        StringId = Value(alert, "StringId") ?? Value(alert, "ProductStatusAlertID"),
+                        ProductStatusAlertId = Value(alert, "ProductStatusAlertID"),
+                        StringId = Value(alert, "StringId"),
                         Severity = Value(alert, "Severity"),
                         Priority = ToInt(Value(alert, "AlertPriority")),
                         SequenceNumber = ToInt(Value(alert, "SequenceNum")),

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+
+namespace IXVEVO.Jarvis.DeviceSvcs
+{
+    /// <summary>
+    /// The last status read from a printer: its statuses, alerts, and the current status and error.
+    /// </summary>
+    public interface IDeviceStatus
+    {
+        List<ProductStatus> ProductStatusList { get; }
+
+        ProductAlertTable AlertTable { get; }
+
+        StatusType CurrentStatus { get; set; }
+
+        StatusType CurrentError { get; set; }
+
+        bool IsError { get; }
+
+        string IoRef { get; set; }
+
+        ProductAlertDetails AlertDetails { get; set; }
+
+        Task<bool> GetDeviceStatus(DeviceDataContract device, ProtocolType protocol);
+    }
+
+    public class DeviceStatus : IDeviceStatus
+    {
+        private static readonly string[] _errorSeverities = { "Error", "Critical" };
+        private readonly IDeviceOperation _deviceOperation;
+
+        public DeviceStatus(IDeviceOperation deviceOperation)
+        {
+            _deviceOperation = deviceOperation;
+        }
+
+        public List<ProductStatus> ProductStatusList { get; private set; } = new List<ProductStatus>();
+
+        public ProductAlertTable AlertTable { get; private set; }
+
+        public StatusType CurrentStatus { get; set; }
+
+        public StatusType CurrentError { get; set; }
+
+        public bool IsError => CurrentError != StatusType.Unknown;
+
+        public string IoRef { get; set; }
+
+        public ProductAlertDetails AlertDetails { get; set; }
+
+        /// <summary>
+        /// Reads ProductStatusDyn. CurrentStatus is the first status; CurrentError the alert of
+        /// error severity with the highest priority (lowest number), or Unknown when there is none.
+        /// </summary>
+        public async Task<bool> GetDeviceStatus(DeviceDataContract device, ProtocolType protocol)
+        {
+            List<ProductStatus> statusList = null;
+            ProductAlertTable alertTable = null;
+            if (!await _deviceOperation.GetLedmStatusAndAlerts(device, s => statusList = s, a => alertTable = a).ConfigureAwait(false))
+            {
+                return false;
+            }
+            ProductStatusList = statusList;
+            AlertTable = alertTable;
+            CurrentStatus = ToStatusType(statusList.FirstOrDefault()?.StatusCategory);
+            var error = alertTable.ProductAlertsList
+                .Where(a => _errorSeverities.Contains(a.Severity, StringComparer.OrdinalIgnoreCase))
+                .OrderBy(a => a.Priority)
+                .FirstOrDefault();
+            CurrentError = error == null ? StatusType.Unknown : ToStatusType(error.ProductStatusAlertId);
+            AlertDetails = error?.ProductAlertDetails;
+            return true;
+        }
+
+        public static StatusType ToStatusType(string name)
+        {
+            return !string.IsNullOrEmpty(name) && Enum.TryParse(name, true, out StatusType status)
+                && Enum.IsDefined(typeof(StatusType), status)
+                ? status
+                : StatusType.Unknown;
+        }
+    }
+}

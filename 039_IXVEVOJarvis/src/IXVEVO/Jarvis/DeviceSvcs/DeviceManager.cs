@@ -24,13 +24,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private readonly SemaphoreSlim _storageLock = new SemaphoreSlim(1, 1);
 
         public DeviceManager(ILogHelper logger, IAppStorage appStorage, IDeviceOperation deviceOperation,
-            IDeviceDiscoveryService deviceDiscoveryService, IDeviceWatcher deviceWatcher)
+            IDeviceDiscoveryService deviceDiscoveryService, IDeviceWatcher deviceWatcher, ICloudDeviceManager cloudDeviceManager)
         {
             Logger = logger;
             _appStorage = appStorage;
             DeviceOperationService = deviceOperation;
             DeviceDiscoveryService = deviceDiscoveryService;
             DeviceWatcher = deviceWatcher;
+            CloudDeviceManager = cloudDeviceManager;
         }
 
         public ILogHelper Logger { get; }
@@ -40,6 +41,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public IDeviceDiscoveryService DeviceDiscoveryService { get; }
 
         public IDeviceWatcher DeviceWatcher { get; }
+
+        public ICloudDeviceManager CloudDeviceManager { get; }
 
         public DeviceDataContract SelectedItem { get; set; }
 

@@ -19,6 +19,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         IDeviceWatcher DeviceWatcher { get; }
 
+        ICloudDeviceManager CloudDeviceManager { get; }
+
         DeviceDataContract SelectedItem { get; set; }
 
         ObservableCollection<DeviceDataContract> AppUserDevices { get; }

@@ -1,6 +1,3 @@
-using System.Net.Http;
-using IXVEVO.Jarvis.DevSettings.App;
-
 namespace Chimera.Common
 {
     /// <summary>

@@ -1,16 +1,3 @@
-using IOSurface;
-
-using IXVEVO.Jarvis.Logger;
-
-using PCLStorage;
-
-using AppKit;
-using CoreGraphics;
-using ImageCaptureCore;
-using CoreFoundation;
-using Foundation;
-using ObjCRuntime;
-
 namespace Common
 {
   /// <summary>

@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using Chimera.Discovery.DataModel;
 using IXVEVO.Jarvis.Discovery.Mdns;
 using Chimera.Common;
-using Chimera.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using Chimera.APIHelper;
 using Chimera.Discovery.Bonjour;
-using Chimera.Http;
 using PCLStorage;
 using System.Linq;
-using Chimera.CrossPlatform;
 using Chimera.Discovery.WSDiscovery;
-using Chimera.StoreAndForward;
-using Chimera.APIHelper.LEDM;
 
 namespace Chimera.Discovery
 {

@@ -7,7 +7,6 @@ using IXVEVO.Jarvis.Storage;
 using Chimera.Scan.DataModel;
 using Chimera.APIHelper;
 using Chimera.ViewModels.Analytics;
-using Chimera.Core;
 
 namespace Chimera.ImageProcessing
 {

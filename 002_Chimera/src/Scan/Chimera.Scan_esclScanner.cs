@@ -10,7 +10,6 @@ using PCLStorage;
 using IXVEVO.Jarvis.Logger;
 using Chimera.Common.Serialization.LEDM;
 using Chimera.Common;
-using Chimera.Component;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Discovery;
 

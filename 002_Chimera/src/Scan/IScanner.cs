@@ -44,7 +44,12 @@ namespace Chimera.Scan
     /// Appended last so existing numeric values stay unchanged; new statuses should also be added
     /// at the end.
     /// </summary>
-    MacAdfEmpty  // 19
+    MacAdfEmpty,  // 19
+    DeviceBusy,
+    DeviceCanceled,
+    DeviceJam,
+    DeviceOutOfPaper,
+    DeviceWarmup
   };
 
   /// <summary>

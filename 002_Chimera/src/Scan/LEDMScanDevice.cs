@@ -85,7 +85,7 @@ namespace Chimera.Scan
 
     public abstract class LEDMScanDevice : LEDMHelper, IScanner
     {
-        protected ScannerCaps _scanCaps = null;
+        protected ScannerCaps _scanCaps;
         protected ScannerParameters _settings = null;
         protected string _jobId = null;
         protected bool _cancelflag = false;

@@ -210,7 +210,7 @@ namespace Chimera.Scan
 
                                 // No image from an ADF scan while the scanner is idle means the
                                 // feeder ran out, which ends multi-page ADF loops.
-                                if (!hasImageData && this.scansettings_.Source == ScanInputSource.Adf && ret == ScanStatus.OK)
+                                if (!hasImageData && this.scansettings_.Source == InputSource.Adf && ret == ScanStatus.OK)
                                 {
                                     ret = ScanStatus.AdfEmpty;
                                 }
@@ -238,7 +238,7 @@ namespace Chimera.Scan
                         // No images on an ADF job means the feeder is empty. On the platen the
                         // status is left unchanged.
                         case Soap.SoapBase.SoapError.ClientErrorNoImagesAvailable:
-                            if (this.scansettings_.Source == ScanInputSource.Adf)
+                            if (this.scansettings_.Source == InputSource.Adf)
                             {
                                 ret = ScanStatus.AdfEmpty;
                             }
@@ -652,7 +652,7 @@ namespace Chimera.Scan
 
                 scanTicket.DocumentParameters.ImagesToTransfer = 1; // only resonableScanTime for iScan
 
-                if (settings.Source == ScanInputSource.Adf && deviceCaps.ADF != null && deviceCaps.ADF.ADFSupported)
+                if (settings.Source == InputSource.Adf && deviceCaps.ADF != null && deviceCaps.ADF.ADFSupported)
                 {
                     // Zero means no image-count limit, so the feeder is drained. The platen keeps
                     // the single image set just above.
@@ -660,7 +660,7 @@ namespace Chimera.Scan
 
                     // Any mode other than Simplex asks for duplex, but only when the ADF reports
                     // duplex support. Otherwise it quietly falls back to single-sided ADF.
-                    if (settings.AdfMode != ScanAdfMode.Simplex && deviceCaps.ADF.ADFSupportsDuplex)
+                    if (settings.AdfMode != AdfDuplexType.simplex && deviceCaps.ADF.ADFSupportsDuplex)
                     {
                         scanTicket.DocumentParameters.InputSource = Soap.ScanInputSource.ADFDuplex;
                     }

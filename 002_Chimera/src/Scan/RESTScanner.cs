@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using Chimera.Common.Enums;
 using Chimera.Common;
 using Chimera.Common.Serialization.LEDM;
 using Chimera.ImageProcessing;

@@ -122,7 +122,7 @@ namespace Chimera.Scan
                             ret = ScanStatus.OK;
                             
                             // When not scanning from the ADF there are no further pages
-							if (scansettings_.Source == ScaSource.ADF)
+							if (scansettings_.Source == InputSource.Adf)
 							{
                                 // If the ADF is no longer loaded, make a final retrieve call
 							    if (!(await IsAdfLoaded()))

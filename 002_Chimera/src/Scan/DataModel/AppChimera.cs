@@ -1,12 +1,6 @@
-using AppKit;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
-using Chimera.PopUp;
-using Chimera.Devices;
 using Chimera.Scan.DataModel;
-using Chimera.Util;
-using Chimera.PlusProject;
-using Chimera.Scan.Model;
 
 namespace Chimera.Scan.DataModel
 {

@@ -1,7 +1,6 @@
 using Chimera.ImageProcessing.DataModel;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
-using Chimera.Plugins;
 using System.Xml.Serialization;
 
 namespace Chimera.Scan.DataModel

@@ -1,0 +1,4 @@
+namespace Chimera.Discovery.DataModel
+{
+    public delegate void DeviceChangedEventHandler(object sender, DeviceChangedEventArgs e);
+}

@@ -1,0 +1,282 @@
+// Stand-in for a network printer and scanner (not a real device): one HTTP listener on 127.0.0.1
+// serves the paths the program's own clients call (eSCL, LEDM, WS-Scan SOAP, CDM, IPP), and the
+// discovery responders answer its WS-Discovery and mDNS probes on loopback.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Stubs.Printer
+{
+    /// <summary>
+    /// A running stand-in device. Start it with <see cref="Start(int[])"/>, dispose it to stop.
+    /// The state a printer keeps is public so that a test can read what the program sent.
+    /// </summary>
+    public sealed class PrinterStandIn : IDisposable
+    {
+        public const string Host = "127.0.0.1";
+        public const string MakeAndModel = "IXVEVO OfficeJet Stand-in 9000";
+        public const string ModelName = "OfficeJet Stand-in 9000";
+        public const string SerialNumber = "SN0STANDIN1";
+        public const string HostName = "standin-printer";
+
+        private readonly List<HttpListener> _listeners = new List<HttpListener>();
+        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private readonly List<Task> _loops = new List<Task>();
+        private readonly List<IDisposable> _responders = new List<IDisposable>();
+        private readonly Escl _escl;
+        private readonly LedmScan _ledmScan;
+        private readonly SoapScan _soapScan;
+        private readonly Ipp _ipp;
+        private readonly Ledm _ledm;
+        private readonly Cdm _cdm;
+        private readonly WsDiscovery _wsDiscovery;
+
+        /// <summary>The ports the HTTP services listen on; the first one is the device's main port.</summary>
+        public IReadOnlyList<int> Ports { get; }
+        public int Port => Ports[0];
+        public string BaseUri => "http://" + Host + ":" + Port;
+        /// <summary>The device's UUID, used in discovery answers, eSCL and IPP.</summary>
+        public Guid Uuid { get; } = Guid.NewGuid();
+
+        /// <summary>Sheets lying in the document feeder; each ADF page taken removes one.</summary>
+        public int AdfSheets { get; set; }
+
+        /// <summary>Every scan job any scan protocol created, in order.</summary>
+        public List<ScanJob> ScanJobs { get; } = new List<ScanJob>();
+        /// <summary>Every IPP print job, in order, with its documents as received.</summary>
+        public List<PrintJob> PrintJobs { get; } = new List<PrintJob>();
+        /// <summary>LEDM and CDM documents as they stand now, by path (seeded, then changed by PUT/PATCH).</summary>
+        public Dictionary<string, string> Resources { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Each settings body the program sent, as (method, path, body), in order.</summary>
+        public List<(string Method, string Path, string Body)> SettingsReceived { get; } = new List<(string, string, string)>();
+        /// <summary>The SSID of the Wi-Fi profile last chosen by the program, null while none.</summary>
+        public string WifiProfileSsid { get; set; }
+
+        internal readonly object Lock = new object();
+
+        private PrinterStandIn(int[] ports)
+        {
+            Ports = ports;
+            _escl = new Escl(this);
+            _ledmScan = new LedmScan(this);
+            _soapScan = new SoapScan(this);
+            _ipp = new Ipp(this);
+            _ledm = new Ledm(this);
+            _cdm = new Cdm(this);
+            _wsDiscovery = new WsDiscovery(this);
+        }
+
+        /// <summary>
+        /// Starts the stand-in on 127.0.0.1 at the given ports (every service answers on each), and
+        /// its discovery responders unless <paramref name="discovery"/> is false.
+        /// </summary>
+        public static PrinterStandIn Start(int port, bool discovery = false) => Start(new[] { port }, discovery);
+
+        public static PrinterStandIn Start(int[] ports, bool discovery)
+        {
+            var device = new PrinterStandIn(ports);
+            try
+            {
+                foreach (var port in ports)
+                {
+                    var listener = new HttpListener();
+                    listener.Prefixes.Add("http://" + Host + ":" + port + "/");
+                    listener.Prefixes.Add("http://localhost:" + port + "/");
+                    listener.Start();
+                    device._listeners.Add(listener);
+                    device._loops.Add(Task.Run(() => device.Serve(listener)));
+                }
+                if (discovery)
+                {
+                    device._responders.Add(device._wsDiscovery.StartUdp());
+                    device._responders.Add(new Mdns(device).Start());
+                }
+            }
+            catch
+            {
+                device.Dispose();
+                throw;
+            }
+            return device;
+        }
+
+        public void Dispose()
+        {
+            _cts.Cancel();
+            foreach (var r in _responders)
+            {
+                r.Dispose();
+            }
+            foreach (var l in _listeners)
+            {
+                try { l.Close(); } catch (ObjectDisposedException) { }
+            }
+        }
+
+        private async Task Serve(HttpListener listener)
+        {
+            while (!_cts.IsCancellationRequested)
+            {
+                HttpListenerContext ctx;
+                try
+                {
+                    ctx = await listener.GetContextAsync();
+                }
+                catch (Exception) when (_cts.IsCancellationRequested || !listener.IsListening)
+                {
+                    return;
+                }
+                catch (HttpListenerException)
+                {
+                    continue;
+                }
+                _ = Task.Run(() => Handle(ctx));
+            }
+        }
+
+        private void Handle(HttpListenerContext ctx)
+        {
+            try
+            {
+                var req = new Request(ctx);
+                bool handled = _ipp.Handle(req)
+                    || _escl.Handle(req)
+                    || _ledmScan.Handle(req)
+                    || _soapScan.Handle(req)
+                    || _wsDiscovery.Handle(req)
+                    || _cdm.Handle(req)
+                    || _ledm.Handle(req);
+                if (!handled)
+                {
+                    req.Send(404);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("stand-in printer: " + e);
+                try
+                {
+                    ctx.Response.StatusCode = 500;
+                    ctx.Response.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        internal ScanJob AddScanJob(ScanJob job)
+        {
+            lock (Lock)
+            {
+                job.Number = ScanJobs.Count + 1;
+                ScanJobs.Add(job);
+                return job;
+            }
+        }
+
+        /// <summary>Takes one sheet from the feeder for the job's next page; false when it is empty.</summary>
+        internal bool TakeSheet(ScanJob job)
+        {
+            lock (Lock)
+            {
+                if (job.Settings.Source != ScanSource.Adf)
+                {
+                    return job.PagesMade == 0;
+                }
+                if (job.Settings.Duplex && job.PagesMade % 2 == 1)
+                {
+                    return true;
+                }
+                if (AdfSheets <= 0)
+                {
+                    return false;
+                }
+                AdfSheets--;
+                return true;
+            }
+        }
+
+        /// <summary>True while the job has another page to give.</summary>
+        internal bool HasNextPage(ScanJob job)
+        {
+            lock (Lock)
+            {
+                if (job.State == ScanJobState.Canceled)
+                {
+                    return false;
+                }
+                if (job.Settings.Source != ScanSource.Adf)
+                {
+                    return job.PagesMade == 0;
+                }
+                return AdfSheets > 0 || (job.Settings.Duplex && job.PagesMade % 2 == 1);
+            }
+        }
+    }
+
+    /// <summary>One HTTP exchange: the request read whole, and helpers to answer it.</summary>
+    internal sealed class Request
+    {
+        private readonly HttpListenerContext _ctx;
+
+        public Request(HttpListenerContext ctx)
+        {
+            _ctx = ctx;
+            Method = ctx.Request.HttpMethod.ToUpperInvariant();
+            Path = ctx.Request.Url.AbsolutePath;
+            Query = ctx.Request.Url.Query;
+            ContentType = ctx.Request.ContentType ?? "";
+            using (var ms = new MemoryStream())
+            {
+                ctx.Request.InputStream.CopyTo(ms);
+                Body = ms.ToArray();
+            }
+        }
+
+        public string Method { get; }
+        public string Path { get; }
+        public string Query { get; }
+        public string ContentType { get; }
+        public byte[] Body { get; }
+        public string BodyText => Encoding.UTF8.GetString(Body);
+        public string HostHeader => _ctx.Request.Headers["Host"] ?? (PrinterStandIn.Host + ":" + _ctx.Request.LocalEndPoint.Port);
+
+        public bool Is(string method, string path) =>
+            Method == method && string.Equals(Path.TrimEnd('/'), path, StringComparison.OrdinalIgnoreCase);
+
+        public void Send(int status, byte[] body = null, string contentType = null, IDictionary<string, string> headers = null)
+        {
+            var resp = _ctx.Response;
+            resp.StatusCode = status;
+            if (headers != null)
+            {
+                foreach (var h in headers)
+                {
+                    resp.Headers[h.Key] = h.Value;
+                }
+            }
+            if (contentType != null)
+            {
+                resp.ContentType = contentType;
+            }
+            body = body ?? Array.Empty<byte>();
+            resp.ContentLength64 = body.Length;
+            if (body.Length > 0)
+            {
+                resp.OutputStream.Write(body, 0, body.Length);
+            }
+            resp.Close();
+        }
+
+        public void SendText(int status, string text, string contentType, IDictionary<string, string> headers = null) =>
+            Send(status, Encoding.UTF8.GetBytes(text), contentType, headers);
+
+        public void SendXml(string xml, int status = 200) => SendText(status, xml, "text/xml; charset=utf-8");
+    }
+}

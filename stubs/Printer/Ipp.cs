@@ -538,7 +538,7 @@ namespace Stubs.Printer
                 case Enum:
                     return length == 4 ? (bytes[0] << 24) | (bytes[1] << 16) | (bytes[2] << 8) | bytes[3] : 0;
                 case Boolean:
-                    return length > 0 && bytes[0] != 0;
+                    return bytes.Any(b => b != 0);
                 case RangeOfInteger:
                     return Read32(bytes, 0) + "-" + Read32(bytes, 4);
                 case Resolution:

@@ -172,6 +172,18 @@ namespace Stubs.Printer
                     }
                     AddDocument(job, format, Op("document-name"), data, Op("last-document") == "true");
                     return Response(0, requestId, printerUri, (JobGroup, JobAttributes(job, printerUri)));
+                case 0x0007: // Send-URI
+                    if (job == null)
+                    {
+                        return Response(0x0406, requestId, printerUri);
+                    }
+                    var document = Fetch(Op("document-uri"));
+                    if (job.State != PrintJobState.Pending || document == null)
+                    {
+                        return Response(job.State != PrintJobState.Pending ? 0x0404 : 0x0424, requestId, printerUri);
+                    }
+                    AddDocument(job, format, Op("document-name"), document, Op("last-document") == "true");
+                    return Response(0, requestId, printerUri, (JobGroup, JobAttributes(job, printerUri)));
                 case 0x003B: // Close-Job
                     if (job == null)
                     {
@@ -214,6 +226,33 @@ namespace Stubs.Printer
                 default:
                     return Response(0x0501, requestId, printerUri);
             }
+        }
+
+        /// <summary>Reads a document the printer is told to pull: a local file, or one served on this machine.</summary>
+        private static byte[] Fetch(string uri)
+        {
+            if (!System.Uri.TryCreate(uri ?? "", UriKind.Absolute, out var u))
+            {
+                return null;
+            }
+            try
+            {
+                if (u.IsFile)
+                {
+                    return File.ReadAllBytes(u.LocalPath);
+                }
+                if ((u.Scheme == "http" || u.Scheme == "https") && u.IsLoopback)
+                {
+                    using (var http = new System.Net.Http.HttpClient())
+                    {
+                        return http.GetByteArrayAsync(u).GetAwaiter().GetResult();
+                    }
+                }
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Net.Http.HttpRequestException)
+            {
+            }
+            return null;
         }
 
         private void AddDocument(PrintJob job, string format, string name, byte[] data, bool last)
@@ -333,7 +372,7 @@ namespace Stubs.Printer
                 new IppAttr("queued-job-count", Integer, 0),
                 new IppAttr("printer-up-time", Integer, Seconds(DateTime.UtcNow)),
                 new IppAttr("ipp-versions-supported", Keyword, "1.1", "2.0"),
-                new IppAttr("operations-supported", Enum, 0x0002, 0x0004, 0x0005, 0x0006, 0x0008, 0x0009, 0x000A, 0x000B, 0x003B, 0x003C),
+                new IppAttr("operations-supported", Enum, 0x0002, 0x0004, 0x0005, 0x0006, 0x0007, 0x0008, 0x0009, 0x000A, 0x000B, 0x003B, 0x003C),
                 new IppAttr("charset-configured", Charset, "utf-8"),
                 new IppAttr("charset-supported", Charset, "utf-8"),
                 new IppAttr("natural-language-configured", Language, "en"),
@@ -373,12 +412,12 @@ namespace Stubs.Printer
                 new IppAttr("media-col-ready", BegCollection, MediaCol(Media[0], "main", "stationery", 296), MediaCol(Media[3], "photo", "photographic-glossy", 0)),
                 new IppAttr("media-col-supported", Keyword, "media-size", "media-size-name", "media-source", "media-type", "media-top-margin", "media-bottom-margin", "media-left-margin", "media-right-margin"),
                 new IppAttr("job-creation-attributes-supported", Keyword, "copies", "media", "media-col", "sides", "print-color-mode", "print-quality", "orientation-requested", "print-scaling", "page-ranges", "printer-resolution"),
-                new IppAttr("marker-names", Name, "black ink", "cyan ink", "magenta ink", "yellow ink"),
-                new IppAttr("marker-colors", Name, "#000000", "#00FFFF", "#FF00FF", "#FFFF00"),
-                new IppAttr("marker-types", Keyword, "ink-cartridge", "ink-cartridge", "ink-cartridge", "ink-cartridge"),
-                new IppAttr("marker-levels", Integer, 80, 60, 55, 70),
-                new IppAttr("marker-low-levels", Integer, 10, 10, 10, 10),
-                new IppAttr("marker-high-levels", Integer, 100, 100, 100, 100),
+                new IppAttr("marker-names", Name, _device.Supplies.Select(s => (object)(s.Color.ToLowerInvariant() + " ink")).ToArray()),
+                new IppAttr("marker-colors", Name, _device.Supplies.Select(s => (object)s.Rgb).ToArray()),
+                new IppAttr("marker-types", Keyword, _device.Supplies.Select(s => (object)"ink-cartridge").ToArray()),
+                new IppAttr("marker-levels", Integer, _device.Supplies.Select(s => (object)s.Level).ToArray()),
+                new IppAttr("marker-low-levels", Integer, _device.Supplies.Select(s => (object)10).ToArray()),
+                new IppAttr("marker-high-levels", Integer, _device.Supplies.Select(s => (object)100).ToArray()),
             };
             var database = new IppAttr("media-col-database", BegCollection, Media.SelectMany(m => new object[] { MediaCol(m, "main", "stationery", 296), MediaCol(m, "main", "photographic-glossy", 0) }).ToArray());
             if (requested == null || requested.Contains("all"))

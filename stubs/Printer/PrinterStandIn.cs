@@ -56,6 +56,14 @@ namespace Stubs.Printer
         public List<(string Method, string Path, string Body)> SettingsReceived { get; } = new List<(string, string, string)>();
         /// <summary>The SSID of the Wi-Fi profile last chosen by the program, null while none.</summary>
         public string WifiProfileSsid { get; set; }
+        /// <summary>The supplies and their levels, as LEDM, CDM and IPP report them.</summary>
+        public List<Supply> Supplies { get; } = new List<Supply>
+        {
+            new Supply { Label = "K", Color = "Black", Rgb = "#000000", Level = 80 },
+            new Supply { Label = "C", Color = "Cyan", Rgb = "#00FFFF", Level = 60 },
+            new Supply { Label = "M", Color = "Magenta", Rgb = "#FF00FF", Level = 55 },
+            new Supply { Label = "Y", Color = "Yellow", Rgb = "#FFFF00", Level = 70 },
+        };
 
         internal readonly object Lock = new object();
 
@@ -69,6 +77,7 @@ namespace Stubs.Printer
             _ledm = new Ledm(this);
             _cdm = new Cdm(this);
             _wsDiscovery = new WsDiscovery(this);
+            Seed.Fill(this);
         }
 
         /// <summary>

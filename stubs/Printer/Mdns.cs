@@ -250,12 +250,14 @@ namespace Stubs.Printer
             return ms.ToArray();
         }
 
+        /// <summary>The service's port: IPP on 631 when the device listens there, all else on its main port.</summary>
         private byte[] SrvRecord(string instance)
         {
             var target = Name(HostTarget);
             var data = new byte[6 + target.Length];
-            data[4] = (byte)(_device.Port >> 8);
-            data[5] = (byte)_device.Port;
+            int port = instance.EndsWith("._ipp._tcp.local") && _device.Ports.Contains(631) ? 631 : _device.Port;
+            data[4] = (byte)(port >> 8);
+            data[5] = (byte)port;
             Array.Copy(target, 0, data, 6, target.Length);
             return Record(instance, Srv, true, 120, data);
         }

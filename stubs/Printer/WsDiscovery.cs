@@ -23,6 +23,7 @@ namespace Stubs.Printer
         public static readonly XNamespace Mex = "http://schemas.xmlsoap.org/ws/2004/09/mex";
         public static readonly XNamespace Sca = "http://schemas.microsoft.com/windows/2006/08/wdp/scan";
         public static readonly XNamespace Hpd = "http://www.hp.com/schemas/imaging/con/discovery/2006/09/19";
+        public static readonly XNamespace Wprt = "http://schemas.microsoft.com/windows/2006/08/wdp/print";
         public const int Port = 3702;
         public static readonly IPAddress Group = IPAddress.Parse("239.255.255.250");
 
@@ -113,6 +114,7 @@ namespace Stubs.Printer
             new XAttribute(XNamespace.Xmlns + "wsa", Wsa), new XAttribute(XNamespace.Xmlns + "wsd", Wsd),
             new XAttribute(XNamespace.Xmlns + "wsdp", Wsdp), new XAttribute(XNamespace.Xmlns + "mex", Mex),
             new XAttribute(XNamespace.Xmlns + "sca", Sca), new XAttribute(XNamespace.Xmlns + "hpd", Hpd),
+            new XAttribute(XNamespace.Xmlns + "wprt", Wprt),
         };
 
         /// <summary>The address the device gives for itself: plain 127.0.0.1 when it listens on port 80, else with its port.</summary>
@@ -121,7 +123,7 @@ namespace Stubs.Printer
         private object[] Match() => new object[]
         {
             new XElement(Wsa + "EndpointReference", new XElement(Wsa + "Address", EndpointAddress)),
-            new XElement(Wsd + "Types", "wsdp:Device sca:ScanDeviceType"),
+            new XElement(Wsd + "Types", "wsdp:Device sca:ScanDeviceType wprt:PrintDeviceType"),
             new XElement(Wsd + "XAddrs", _device.BaseUri + "/" + _device.Uuid),
             new XElement(Wsd + "MetadataVersion", 1),
             new XElement(Hpd + "VendorExtension",

@@ -54,8 +54,6 @@ namespace Stubs.Printer
         public Dictionary<string, string> Resources { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Each settings body the program sent, as (method, path, body), in order.</summary>
         public List<(string Method, string Path, string Body)> SettingsReceived { get; } = new List<(string, string, string)>();
-        /// <summary>The SSID of the Wi-Fi profile last chosen by the program, null while none.</summary>
-        public string WifiProfileSsid { get; set; }
         /// <summary>The supplies and their levels, as LEDM, CDM and IPP report them.</summary>
         public List<Supply> Supplies { get; } = new List<Supply>
         {
@@ -81,10 +79,22 @@ namespace Stubs.Printer
         }
 
         /// <summary>
-        /// Starts the stand-in on 127.0.0.1 at the given ports (every service answers on each), and
-        /// its discovery responders unless <paramref name="discovery"/> is false.
+        /// Starts the stand-in on 127.0.0.1 at the port (0: a free one, see <see cref="Port"/>), with
+        /// its discovery responders when <paramref name="discovery"/> is set.
         /// </summary>
-        public static PrinterStandIn Start(int port, bool discovery = false) => Start(new[] { port }, discovery);
+        public static PrinterStandIn Start(int port = 0, bool discovery = false)
+        {
+            if (port == 0)
+            {
+                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            return Start(new[] { port }, discovery);
+        }
+
+        /// <summary>Starts the stand-in with every service answering on each of the ports.</summary>
 
         public static PrinterStandIn Start(int[] ports, bool discovery)
         {

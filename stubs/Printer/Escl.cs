@@ -151,7 +151,7 @@ namespace Stubs.Printer
                     new XAttribute(XNamespace.Xmlns + "scan", Scan),
                     new XAttribute(XNamespace.Xmlns + "pwg", Pwg),
                     new XElement(Pwg + "Version", Version),
-                    new XElement(Pwg + "State", jobs.Any(j => j.State == ScanJobState.Processing) ? "Processing" : "Idle"),
+                    new XElement(Pwg + "State", jobs.Any(j => j.IsBusy) ? "Processing" : "Idle"),
                     new XElement(Scan + "AdfState", _device.AdfSheets > 0 ? "ScannerAdfLoaded" : "ScannerAdfEmpty"),
                     jobs.Count == 0 ? null : new XElement(Scan + "Jobs", jobs.Select(j => new XElement(Scan + "JobInfo",
                         new XElement(Pwg + "JobUri", JobsPath + "/" + j.Uuid),

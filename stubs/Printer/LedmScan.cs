@@ -155,7 +155,7 @@ namespace Stubs.Printer
         {
             lock (_device.Lock)
             {
-                bool busy = _device.ScanJobs.Any(j => j.Protocol == "LEDM" && j.State == ScanJobState.Processing);
+                bool busy = _device.ScanJobs.Any(j => j.Protocol == "LEDM" && j.IsBusy);
                 return new XElement(Scan + "ScanStatus",
                     new XAttribute(XNamespace.Xmlns + "scan", Scan),
                     new XElement(Scan + "ScannerState", busy ? "BusyWithScanJob" : "Idle"),

@@ -40,6 +40,8 @@ namespace Stubs.Printer
         public IReadOnlyList<int> Ports { get; }
         public int Port => Ports[0];
         public string BaseUri => "http://" + Host + ":" + Port;
+        /// <summary>The address to give the program's clients: "127.0.0.1:port".</summary>
+        public string Address => Host + ":" + Port;
         /// <summary>The device's UUID, used in discovery answers, eSCL and IPP.</summary>
         public Guid Uuid { get; } = Guid.NewGuid();
 

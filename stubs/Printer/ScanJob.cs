@@ -54,6 +54,9 @@ namespace Stubs.Printer
         public List<ScannedPage> Pages { get; } = new List<ScannedPage>();
         public DateTime Created { get; } = DateTime.UtcNow;
 
+        /// <summary>A job still processing keeps the scanner busy for a minute at most, as one the program left behind.</summary>
+        public bool IsBusy => State == ScanJobState.Processing && DateTime.UtcNow - Created < TimeSpan.FromMinutes(1);
+
         public int PagesMade => Pages.Count;
         public int PagesDelivered => Pages.FindAll(p => p.Delivered).Count;
     }

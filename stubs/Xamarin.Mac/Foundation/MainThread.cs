@@ -67,6 +67,26 @@ namespace Foundation
 
 		public static void Stop () => BeginInvoke (() => stop = true);
 
+		/// <summary>Puts work at the head of the queue, to run first when the loop starts.</summary>
+		public static void BeginInvokeFirst (Action action) => queue.Add (action);
+
+		/// <summary>Runs queued work on the main thread, inside the current item, until done
+		/// answers true (a modal session).</summary>
+		public static void RunNested (Func<bool> done)
+		{
+			if (loopThread == null || !IsMain)
+				throw new InvalidOperationException ("A modal session needs the running main loop.");
+			while (!done () && !stop) {
+				if (queue.TryTake (out var action, 100)) {
+					try {
+						action ();
+					} catch (Exception e) {
+						Console.Error.WriteLine (e);
+					}
+				}
+			}
+		}
+
 		sealed class MainSynchronizationContext : SynchronizationContext
 		{
 			public override void Post (SendOrPostCallback d, object state) => BeginInvoke (() => d (state));

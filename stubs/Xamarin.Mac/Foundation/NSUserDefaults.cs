@@ -286,6 +286,13 @@ namespace Foundation
 
 		public NSUrl GetUrlForResource (string name, string fileExtension) => PathForResource (name, fileExtension) is string p ? NSUrl.FromFilename (p) : null;
 
+		/// <summary>Loads name.xib from the program's files; see AppKit's nib loader.</summary>
+		public bool LoadNibNamed (string nibName, NSObject owner, out NSArray topLevelObjects)
+		{
+			topLevelObjects = AppKit.NibLoader.LoadNib (nibName, owner);
+			return topLevelObjects != null;
+		}
+
 		public string LocalizedString (string key, string value, string table) => string.IsNullOrEmpty (value) ? key : value;
 
 		public string LocalizedString (string key, string comment) => key;

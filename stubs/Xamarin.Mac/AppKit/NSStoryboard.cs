@@ -1,0 +1,397 @@
+// Stands in for Xamarin.Mac (AppKit.NSStoryboard, NSStoryboardSegue and nib loading). A storyboard
+// is read from "<name>.storyboard", a nib from "<name>.xib", shipped as content with the program
+// (found next to it or in a folder under it). They hold Interface Builder's XML in its plainest form:
+//   <document initialViewController="ID">
+//     <scenes><scene><objects>
+//       <windowController|viewController|... id="ID" customClass="RegisterName"
+//                                              storyboardIdentifier="Name">
+//         <connections>
+//           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
+//                  identifier="Name" relationship="window.shadowedContentViewController"
+//                  customClass="RegisterName"/>
+//         </connections>
+//       </...>
+//     </objects></scene></scenes>
+//   </document>
+// A controller's class is the managed class registered ([Register]) under customClass, or the AppKit
+// class that the element names. Each [Outlet] property gets a new instance of its declared type.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+	static class NibLoader
+	{
+		static readonly ConcurrentDictionary<string, Type> registered = new ConcurrentDictionary<string, Type> ();
+		static bool scanned;
+
+		static readonly Dictionary<string, Type> elementTypes = new Dictionary<string, Type> {
+			["windowController"] = typeof (NSWindowController),
+			["viewController"] = typeof (NSViewController),
+			["collectionViewItem"] = typeof (NSCollectionViewItem),
+			["tabViewController"] = typeof (NSTabViewController),
+			["splitViewController"] = typeof (NSSplitViewController),
+			["customView"] = typeof (NSView),
+			["view"] = typeof (NSView),
+			["customObject"] = typeof (NSObject),
+			["window"] = typeof (NSWindow),
+			["textField"] = typeof (NSTextField),
+			["button"] = typeof (NSButton),
+			["imageView"] = typeof (NSImageView),
+		};
+
+		/// <summary>Finds the class registered under the name, in the program and the assemblies it
+		/// references; an AppKit class name gives this stand-in's class.</summary>
+		public static Type FindRegisteredType (string name)
+		{
+			if (string.IsNullOrEmpty (name))
+				return null;
+			lock (registered) {
+				if (!scanned) {
+					scanned = true;
+					foreach (var asm in LoadAll ())
+						foreach (var t in SafeTypes (asm)) {
+							if (!typeof (NSObject).IsAssignableFrom (t) || t.IsAbstract || t.IsGenericTypeDefinition)
+								continue;
+							var reg = t.GetCustomAttribute<RegisterAttribute> (false);
+							if (reg != null)
+								registered [reg.Name ?? t.Name] = t;
+							else if (t.Assembly == typeof (NibLoader).Assembly)
+								registered.TryAdd (t.Name, t);
+						}
+				}
+			}
+			return registered.TryGetValue (name, out var type) ? type : null;
+		}
+
+		static IEnumerable<Assembly> LoadAll ()
+		{
+			var seen = new Dictionary<string, Assembly> ();
+			var todo = new Stack<Assembly> ();
+			foreach (var a in AppDomain.CurrentDomain.GetAssemblies ())
+				todo.Push (a);
+			if (Assembly.GetEntryAssembly () is Assembly entry)
+				todo.Push (entry);
+			while (todo.Count > 0) {
+				var a = todo.Pop ();
+				if (a.IsDynamic || seen.ContainsKey (a.FullName))
+					continue;
+				seen [a.FullName] = a;
+				foreach (var r in a.GetReferencedAssemblies ()) {
+					if (seen.ContainsKey (r.FullName) || r.Name.StartsWith ("System", StringComparison.Ordinal) || r.Name.StartsWith ("Microsoft", StringComparison.Ordinal) || r.Name == "netstandard" || r.Name == "mscorlib")
+						continue;
+					try {
+						todo.Push (Assembly.Load (r));
+					} catch (Exception) {
+					}
+				}
+			}
+			return seen.Values;
+		}
+
+		static IEnumerable<Type> SafeTypes (Assembly a)
+		{
+			try {
+				return a.GetTypes ();
+			} catch (ReflectionTypeLoadException e) {
+				return e.Types.Where (t => t != null);
+			}
+		}
+
+		/// <summary>Creates an object as a nib does: through the (NSCoder) constructor, else the
+		/// (IntPtr) one with a new handle, else the default constructor.</summary>
+		public static NSObject Create (Type type)
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			var c = type.GetConstructor (flags, null, new [] { typeof (NSCoder) }, null);
+			if (c != null)
+				return (NSObject) c.Invoke (new object [] { new NSCoder () });
+			c = type.GetConstructor (flags, null, new [] { typeof (IntPtr) }, null);
+			if (c != null)
+				return (NSObject) c.Invoke (new object [] { NSObject.NewHandle () });
+			c = type.GetConstructor (flags, null, Type.EmptyTypes, null);
+			return c == null ? null : (NSObject) c.Invoke (null);
+		}
+
+		static IEnumerable<PropertyInfo> Outlets (Type type)
+		{
+			for (var t = type; t != null && t != typeof (NSObject); t = t.BaseType)
+				foreach (var p in t.GetProperties (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (p.GetCustomAttribute<OutletAttribute> (true) != null && p.CanRead && p.GetIndexParameters ().Length == 0)
+						yield return p;
+		}
+
+		/// <summary>Gives each empty [Outlet] property a new instance of its declared type.</summary>
+		public static void FillOutlets (NSObject owner)
+		{
+			foreach (var p in Outlets (owner.GetType ())) {
+				if (!p.CanWrite || p.GetValue (owner) != null || p.PropertyType.IsAbstract || p.PropertyType.IsInterface || !typeof (NSObject).IsAssignableFrom (p.PropertyType))
+					continue;
+				var value = Create (p.PropertyType);
+				if (value != null)
+					p.SetValue (owner, value);
+			}
+		}
+
+		public static IEnumerable<object> OutletValues (NSObject owner) => Outlets (owner.GetType ()).Select (p => p.GetValue (owner)).Where (v => v != null);
+
+		public static string Locate (string name, string extension)
+		{
+			var direct = Path.Combine (AppContext.BaseDirectory, name + "." + extension);
+			return File.Exists (direct) ? direct : NSBundle.MainBundle.PathForResource (name, extension);
+		}
+
+		/// <summary>Creates the object that an element of a storyboard or nib describes.</summary>
+		public static NSObject Instantiate (XElement e, Type fallback)
+		{
+			var custom = (string) e.Attribute ("customClass");
+			var type = FindRegisteredType (custom);
+			if (type == null && custom != null)
+				throw new InvalidOperationException ($"Unknown class '{custom}' named in Interface Builder file.");
+			type ??= elementTypes.TryGetValue (e.Name.LocalName, out var t) ? t : fallback;
+			var obj = Create (type);
+			if (obj is NSView view && e.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "frame") is XElement rect)
+				view.Frame = ReadRect (rect);
+			return obj;
+		}
+
+		/// <summary>Loads name.xib: creates each object under &lt;objects&gt; (File's Owner, id -2, is
+		/// the owner), makes the &lt;outlet property= destination=&gt; connections, fills the other
+		/// outlets and calls AwakeFromNib. Null when there is no such file.</summary>
+		public static NSArray LoadNib (string name, NSObject owner)
+		{
+			var path = Locate (name, "xib");
+			if (path == null)
+				return null;
+			var root = XDocument.Load (path).Root;
+			var byId = new Dictionary<string, NSObject> ();
+			var top = new List<NSObject> ();
+			var elements = root.Element ("objects")?.Elements ().ToList () ?? new List<XElement> ();
+			foreach (var e in elements) {
+				var id = (string) e.Attribute ("id");
+				if (id == "-2") {
+					if (owner != null)
+						byId [id] = owner;
+					continue;
+				}
+				if (id == "-1" || id == "-3")
+					continue;
+				var obj = Instantiate (e, typeof (NSObject));
+				if (id != null)
+					byId [id] = obj;
+				top.Add (obj);
+			}
+			foreach (var e in elements) {
+				if (!byId.TryGetValue ((string) e.Attribute ("id") ?? string.Empty, out var source))
+					continue;
+				foreach (var outlet in e.Elements ("connections").Elements ("outlet"))
+					if (byId.TryGetValue ((string) outlet.Attribute ("destination") ?? string.Empty, out var target))
+						SetOutlet (source, (string) outlet.Attribute ("property"), target);
+			}
+			foreach (var o in top) {
+				FillOutlets (o);
+				o.AwakeFromNib ();
+			}
+			return NSArray.FromNSObjects (top.ToArray ());
+		}
+
+		static void SetOutlet (NSObject source, string name, NSObject target)
+		{
+			var props = source.GetType ().GetProperties (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			var p = props.FirstOrDefault (x => x.GetCustomAttributes<ExportAttribute> (true).Any (a => a.Selector == name))
+				?? props.FirstOrDefault (x => string.Equals (x.Name, name, StringComparison.OrdinalIgnoreCase));
+			if (p != null && p.CanWrite && p.PropertyType.IsInstanceOfType (target))
+				p.SetValue (source, target);
+		}
+
+		public static CGRect ReadRect (XElement rect)
+		{
+			nfloat Get (string a) => (nfloat) double.Parse ((string) rect.Attribute (a) ?? "0", CultureInfo.InvariantCulture);
+			return new CGRect (Get ("x"), Get ("y"), Get ("width"), Get ("height"));
+		}
+	}
+
+	public class NSStoryboard : NSObject
+	{
+		readonly XElement document;
+		readonly string name;
+
+		NSStoryboard (string name, XElement document)
+		{
+			this.name = name;
+			this.document = document;
+		}
+
+		public static NSStoryboard MainStoryboard => NibLoader.Locate ("Main", "storyboard") != null ? FromName ("Main", null) : null;
+
+		/// <summary>Reads name.storyboard from the program's folder (or a folder under it).</summary>
+		public static NSStoryboard FromName (string name, NSBundle storyboardBundleOrNil)
+		{
+			var path = NibLoader.Locate (name, "storyboard");
+			if (path == null)
+				throw new InvalidOperationException ($"Could not find a storyboard named '{name}' in bundle {NSBundle.MainBundle.BundlePath}");
+			return new NSStoryboard (name, XDocument.Load (path).Root);
+		}
+
+		internal static IEnumerable<object> OutletValues (NSObject owner) => NibLoader.OutletValues (owner);
+
+		IEnumerable<XElement> Controllers =>
+			document.Descendants ("scene").Select (s => s.Element ("objects")?.Elements ().FirstOrDefault (e => (string) e.Attribute ("sceneMemberID") == "viewController") ?? s.Element ("objects")?.Elements ().FirstOrDefault ()).Where (e => e != null);
+
+		XElement SceneController (string id) => Controllers.FirstOrDefault (e => (string) e.Attribute ("id") == id);
+
+		public virtual NSObject InstantiateInitialController ()
+		{
+			var id = (string) document.Attribute ("initialViewController");
+			return id == null ? null : Instantiate (SceneController (id));
+		}
+
+		public virtual NSObject InstantiateControllerWithIdentifier (string identifier)
+		{
+			var e = Controllers.FirstOrDefault (c => (string) c.Attribute ("storyboardIdentifier") == identifier);
+			if (e == null)
+				throw new InvalidOperationException ($"Storyboard ({name}) doesn't contain a controller with identifier '{identifier}'");
+			return Instantiate (e);
+		}
+
+		/// <summary>Creates the scene's controller, fills its outlets and calls AwakeFromNib; a
+		/// window controller also gets its window and the content controller of its relationship
+		/// segue.</summary>
+		NSObject Instantiate (XElement e)
+		{
+			if (e == null)
+				return null;
+			var obj = NibLoader.Instantiate (e, typeof (NSViewController));
+			var id = (string) e.Attribute ("id");
+			NibLoader.FillOutlets (obj);
+			switch (obj) {
+			case NSViewController vc:
+				vc.Storyboard = this;
+				vc.SceneId = id;
+				vc.AwakeFromNib ();
+				break;
+			case NSWindowController wc:
+				wc.Storyboard = this;
+				wc.SceneId = id;
+				var window = new NSWindow ();
+				if (e.Element ("window") is XElement w) {
+					window.Title = (string) w.Attribute ("title") ?? string.Empty;
+					if (w.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "contentRect") is XElement rect)
+						window.SetFrame (NibLoader.ReadRect (rect), false);
+				}
+				wc.Window = window;
+				wc.AwakeFromNib ();
+				var content = Segues (e).FirstOrDefault (s => (string) s.Attribute ("kind") == "relationship");
+				if (content != null)
+					window.ContentViewController = Instantiate (SceneController ((string) content.Attribute ("destination"))) as NSViewController;
+				wc.WindowDidLoad ();
+				break;
+			default:
+				obj.AwakeFromNib ();
+				break;
+			}
+			return obj;
+		}
+
+		static IEnumerable<XElement> Segues (XElement controller) => controller.Descendants ("segue");
+
+		/// <summary>Performs the segue named identifier from the source's scene: creates the
+		/// destination, calls PrepareForSegue on the source, then presents by the segue's kind.</summary>
+		internal void PerformSegue (NSObject source, string sceneId, string identifier, NSObject sender)
+		{
+			var e = Segues (SceneController (sceneId)).FirstOrDefault (s => (string) s.Attribute ("identifier") == identifier);
+			if (e == null)
+				throw new InvalidOperationException ($"{source.GetType ().Name} has no segue with identifier '{identifier}'");
+			var segue = MakeSegue (e, source);
+			switch (source) {
+			case NSViewController vc: vc.PrepareForSegue (segue, sender); break;
+			case NSWindowController wc: wc.PrepareForSegue (segue, sender); break;
+			}
+			segue.Perform ();
+		}
+
+		NSStoryboardSegue MakeSegue (XElement e, NSObject source)
+		{
+			var destination = Instantiate (SceneController ((string) e.Attribute ("destination")));
+			var identifier = (string) e.Attribute ("identifier");
+			var kind = (string) e.Attribute ("kind") ?? "show";
+			var type = NibLoader.FindRegisteredType ((string) e.Attribute ("customClass"));
+			NSStoryboardSegue segue;
+			if (type != null && typeof (NSStoryboardSegue).IsAssignableFrom (type))
+				segue = (NSStoryboardSegue) Activator.CreateInstance (type, identifier, source, destination);
+			else
+				segue = new NSStoryboardSegue (identifier, source, destination);
+			segue.Kind = kind;
+			return segue;
+		}
+
+		/// <summary>Embeds the controllers of the scene's embed segues as children of the
+		/// container, when its view loads.</summary>
+		internal void Embed (NSViewController container)
+		{
+			foreach (var e in Segues (SceneController (container.SceneId)).Where (s => (string) s.Attribute ("kind") == "embed")) {
+				var segue = MakeSegue (e, container);
+				container.PrepareForSegue (segue, container);
+				if (segue.DestinationController is NSViewController child) {
+					container.AddChildViewController (child);
+					container.View.AddSubview (child.View);
+				}
+			}
+		}
+	}
+
+	public class NSStoryboardSegue : NSObject
+	{
+		public NSStoryboardSegue () { }
+		public NSStoryboardSegue (IntPtr handle) : base (handle) { }
+
+		public NSStoryboardSegue (string identifier, NSObject sourceController, NSObject destinationController)
+		{
+			Identifier = identifier;
+			SourceController = sourceController;
+			DestinationController = destinationController;
+		}
+
+		public virtual string Identifier { get; }
+		public virtual NSObject SourceController { get; }
+		public virtual NSObject DestinationController { get; }
+		internal string Kind = "custom";
+
+		public static NSStoryboardSegue FromIdentifier (string identifier, NSObject sourceController, NSObject destinationController, Action performHandler) =>
+			new NSStoryboardSegue (identifier, sourceController, destinationController) { PerformHandler = performHandler };
+
+		public Action PerformHandler { get; set; }
+
+		/// <summary>Presents the destination as the segue's kind asks.</summary>
+		public virtual void Perform ()
+		{
+			if (PerformHandler != null) {
+				PerformHandler ();
+				return;
+			}
+			var source = SourceController as NSViewController ?? (SourceController as NSWindowController)?.ContentViewController;
+			switch (DestinationController) {
+			case NSWindowController wc:
+				wc.ShowWindow (SourceController);
+				break;
+			case NSViewController vc when source != null:
+				switch (Kind) {
+				case "sheet": source.PresentViewControllerAsSheet (vc); break;
+				case "popover": source.PresentViewController (vc, source.View.Bounds, source.View, NSRectEdge.MaxYEdge, NSPopoverBehavior.Transient); break;
+				case "custom": break;
+				default: source.PresentViewControllerAsModalWindow (vc); break;
+				}
+				break;
+			}
+		}
+	}
+}

@@ -385,5 +385,16 @@ namespace AppKit
 		#endregion
 
 		public virtual NSMenu MenuForEvent (NSEvent theEvent) => Menu;
+
+		#region Printing
+
+		public virtual bool KnowsPageRange (ref NSRange range) => false;
+		public virtual CGRect RectForPage (nint pageNumber) => Bounds;
+		public virtual void BeginPage (CGRect rect, CGPoint placement) { }
+		public virtual void EndPage () { }
+
+		#endregion
+
+		public NSView Animator => this;
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
@@ -54,6 +55,8 @@ namespace IXVEVO.Jarvis.SysUtils
         string GetCurrentRegion();
 
         string GetCurrentLanguage();
+
+        string GetMacAddress();
     }
 
     public class SystemInfo : ISystemInfo
@@ -94,6 +97,19 @@ namespace IXVEVO.Jarvis.SysUtils
         {
             var culture = CultureInfo.CurrentUICulture;
             return culture.Name.Length == 0 ? "en" : culture.TwoLetterISOLanguageName;
+        }
+
+        /// <summary>
+        /// Hardware address of the first working network interface that is not the loopback,
+        /// as AA:BB:CC:DD:EE:FF, or empty when there is none.
+        /// </summary>
+        public string GetMacAddress()
+        {
+            var address = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .Select(n => n.GetPhysicalAddress().GetAddressBytes())
+                .FirstOrDefault(b => b.Length > 0);
+            return address == null ? string.Empty : string.Join(":", address.Select(b => b.ToString("X2")));
         }
     }
 

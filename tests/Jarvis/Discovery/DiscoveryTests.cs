@@ -16,7 +16,7 @@ namespace Tests.Jarvis.Discovery
     public class DiscoveryTests
     {
         private static WsdDiscoveryServer WsdServer(IPEndPoint endPoint) =>
-            new WsdDiscoveryServer(new UdpMulticastClient(), new UdpUnicastClient()) { MulticastEndPoint = endPoint };
+            new WsdDiscoveryServer(new UdpMulticastClient(), new UdpUnicastClient(), null, null) { MulticastEndPoint = endPoint };
 
         /// <summary>
         /// Runs one search and returns its events once DiscoveryComplete has come.
@@ -39,9 +39,9 @@ namespace Tests.Jarvis.Discovery
         [Fact]
         public async Task WsdProbeAnsweredOnLoopbackGivesDiscoveredDevice()
         {
-            using (var printer = Responder.Wsd("1111-2222", "http://127.0.0.1:8631/wsd", "MFG:IXVEVO;MDL:OfficeJet 9000;"))
+            using (var printer = Responder.Wsd("1111-2222", "http://127.0.0.1:8631/1111-2222", "MFG:IXVEVO;MDL:OfficeJet 9000;"))
             {
-                var service = new DeviceDiscoveryService(new IDeviceProvider[] { new WsdDeviceProvider(WsdServer(printer.EndPoint)) }, null);
+                var service = new DeviceDiscoveryService(new IDeviceProvider[] { new WsdDeviceProvider(WsdServer(printer.EndPoint), null) }, null, null);
 
                 var events = await Search(service);
 
@@ -60,8 +60,8 @@ namespace Tests.Jarvis.Discovery
         {
             using (var printer = Responder.Mdns("Office printer", "printer.local", 8631, "ty=IXVEVO OfficeJet 9000", "UUID=3333-4444", "usb_MFG=IXVEVO"))
             {
-                var manager = new BonjourPrintersManager(new UdpMulticastClient()) { MulticastEndPoint = printer.EndPoint };
-                var service = new DeviceDiscoveryService(new IDeviceProvider[] { new BonjourDeviceProvider(manager) }, null);
+                var manager = new BonjourPrintersManager(new UdpMulticastClient(), null, null) { MulticastEndPoint = printer.EndPoint };
+                var service = new DeviceDiscoveryService(new IDeviceProvider[] { new BonjourDeviceProvider(manager, null) }, null, null);
 
                 var events = await Search(service);
 
@@ -80,7 +80,7 @@ namespace Tests.Jarvis.Discovery
         {
             using (var printer = Responder.Wsd("5555-6666", "http://127.0.0.1:8631/wsd", "MFG:IXVEVO;MDL:LaserJet 100;"))
             {
-                var service = new DeviceDiscoveryService(new IDeviceProvider[] { new ManualDeviceProvider(WsdServer(printer.EndPoint)) }, null);
+                var service = new DeviceDiscoveryService(new IDeviceProvider[] { new ManualDeviceProvider(WsdServer(printer.EndPoint), null) }, null, null);
 
                 var found = await service.SearchByAddress("127.0.0.1");
                 var none = await service.SearchByAddress("127.0.0.2");
@@ -109,7 +109,7 @@ namespace Tests.Jarvis.Discovery
         {
             private readonly DiscoveredDevice[] _devices;
 
-            public ListProvider(Guid id, params DiscoveredDevice[] devices) : base(id)
+            public ListProvider(Guid id, params DiscoveredDevice[] devices) : base(id, null)
             {
                 _devices = devices;
             }
@@ -137,7 +137,7 @@ namespace Tests.Jarvis.Discovery
             {
                 new ListProvider(DeviceProviderId.Bonjour, Device("A", "IXVEVO Envy", "fe80::1"), Device("B", "Other Printer", "192.0.2.9")),
                 new ListProvider(DeviceProviderId.Wsd, Device("a", "IXVEVO Envy", "192.0.2.1")),
-            }, null) { PreferIpV4 = true };
+            }, null, null) { PreferIpV4 = true };
             service.SetMfgFilters(new List<string> { "IXVEVO" });
 
             var events = await Search(service);
@@ -156,7 +156,7 @@ namespace Tests.Jarvis.Discovery
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            var helper = new ConnectionHelper(new TcpStreamClient());
+            var helper = new ConnectionHelper(new TcpStreamClient(), null);
 
             Assert.True(await helper.VerifyRemoteConnection($"127.0.0.1:{port}", false, 80));
             listener.Stop();

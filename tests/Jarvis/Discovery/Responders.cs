@@ -46,7 +46,7 @@ namespace Tests.Jarvis.Discovery
                 $"<wsa:RelatesTo>{messageId}</wsa:RelatesTo></soap:Header>" +
                 $"<soap:Body><wsd:ProbeMatches><wsd:ProbeMatch><wsa:EndpointReference><wsa:Address>urn:uuid:{uuid}</wsa:Address></wsa:EndpointReference>" +
                 $"<wsd:Types>wsdp:Device wprt:PrintDeviceType</wsd:Types><wsd:XAddrs>{xaddr}</wsd:XAddrs>" +
-                $"<hpd:HPDiscoveryExtension><hpd:DeviceId>{deviceId}</hpd:DeviceId><hpd:Hostname>printer</hpd:Hostname></hpd:HPDiscoveryExtension>" +
+                $"<hpd:VendorExtension><hpd:IPv4Address>{new Uri(xaddr).Authority}</hpd:IPv4Address><hpd:DeviceId>{deviceId}</hpd:DeviceId><hpd:Hostname>printer</hpd:Hostname></hpd:VendorExtension>" +
                 "</wsd:ProbeMatch></wsd:ProbeMatches></soap:Body></soap:Envelope>");
         });
 

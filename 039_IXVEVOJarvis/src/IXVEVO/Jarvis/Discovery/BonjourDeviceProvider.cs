@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Discovery.Mdns;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -21,7 +22,7 @@ namespace IXVEVO.Jarvis.Discovery
 
         private readonly IBonjourPrintersManager _manager;
 
-        public BonjourDeviceProvider(IBonjourPrintersManager manager) : base(DeviceProviderId.Bonjour)
+        public BonjourDeviceProvider(IBonjourPrintersManager manager, ILogHelper logHelper) : base(DeviceProviderId.Bonjour, logHelper)
         {
             _manager = manager;
         }

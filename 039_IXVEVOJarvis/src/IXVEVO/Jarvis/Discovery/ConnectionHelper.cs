@@ -5,7 +5,9 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Discovery.Sockets;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -15,10 +17,12 @@ namespace IXVEVO.Jarvis.Discovery
 
         private readonly ITcpStreamClient _tcpClient;
         private readonly SemaphoreSlim _tcpLock = new SemaphoreSlim(1, 1);
+        private readonly ILogHelper _logger;
 
-        public ConnectionHelper(ITcpStreamClient tcpClient)
+        public ConnectionHelper(ITcpStreamClient tcpClient, ILogHelper logHelper)
         {
             _tcpClient = tcpClient;
+            _logger = logHelper;
         }
 
         public bool IsInternetAvailable(string url = "")
@@ -68,6 +72,7 @@ namespace IXVEVO.Jarvis.Discovery
                     {
                         return true;
                     }
+                    _logger?.LogInfo(() => $"No connection to {host}:{port}");
                 }
                 finally
                 {
@@ -105,6 +110,21 @@ namespace IXVEVO.Jarvis.Discovery
         public Task<bool> VerifyDeviceConnection(DiscoveredDevice device, bool retry = false)
         {
             return device?.IsNetworkConnected == true ? VerifyNetworkConnection(device, retry) : VerifyUsbConnection(device);
+        }
+
+        public Task<bool> VerifyNetworkConnection(DeviceDataContract device, bool retry = false)
+        {
+            return VerifyNetworkConnection(device?.Discovery, retry);
+        }
+
+        public Task<bool> VerifyUsbConnection(DeviceDataContract device)
+        {
+            return VerifyUsbConnection(device?.Discovery);
+        }
+
+        public Task<bool> VerifyDeviceConnection(DeviceDataContract device, bool retry = false)
+        {
+            return VerifyDeviceConnection(device?.Discovery, retry);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -33,10 +34,12 @@ namespace IXVEVO.Jarvis.Discovery
         private readonly List<IDeviceProvider> _providers;
         private readonly List<DiscoveredDevice> _uniqueDevices = new List<DiscoveredDevice>();
         private readonly List<IDeviceProvider> _running = new List<IDeviceProvider>();
+        private readonly ILogHelper _logger;
         private List<string> _mfgFilters = new List<string>();
 
-        public DeviceDiscoveryService(IEnumerable<IDeviceProvider> providers, IConnectionHelper connectionHelper)
+        public DeviceDiscoveryService(IEnumerable<IDeviceProvider> providers, IConnectionHelper connectionHelper, ILogHelper logHelper)
         {
+            _logger = logHelper;
             _providers = providers.ToList();
             ConnectionHelper = connectionHelper;
             RestoreDefaultProviderSettings();
@@ -121,6 +124,7 @@ namespace IXVEVO.Jarvis.Discovery
                 _uniqueDevices.Clear();
                 _running.AddRange(providers);
             }
+            _logger?.LogInfo(() => $"StartSearch providers:{string.Join(",", providers.Select(p => p.GetType().Name))} filters:{string.Join(",", _mfgFilters)}");
             foreach (var provider in providers)
             {
                 provider.DeviceDiscoveryEvent += OnProviderEvent;
@@ -149,6 +153,7 @@ namespace IXVEVO.Jarvis.Discovery
             {
                 if (!PassesMfgFilters(args.Device))
                 {
+                    _logger?.LogInfo(() => $"Filtered out {args.Device}");
                     return;
                 }
                 Raise(DeviceDiscoveryServicesEventKind.DeviceFound, args.Device, provider);
@@ -193,6 +198,7 @@ namespace IXVEVO.Jarvis.Discovery
                 }
                 if (last)
                 {
+                    _logger?.LogInfo("Discovery complete");
                     Raise(DeviceDiscoveryServicesEventKind.DiscoveryComplete, null, null);
                     Raise(DeviceDiscoveryServicesEventKind.DiscoveryServiceCompleted, null, null);
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -15,10 +16,13 @@ namespace IXVEVO.Jarvis.Discovery
         private readonly object _lock = new object();
         private CancellationTokenSource _searchCts;
 
-        protected DeviceProviderBase(Guid providerGuid)
+        protected DeviceProviderBase(Guid providerGuid, ILogHelper logHelper)
         {
             ProviderGuid = providerGuid;
+            Logger = logHelper;
         }
+
+        protected ILogHelper Logger { get; }
 
         public Guid ProviderGuid { get; }
 
@@ -62,6 +66,7 @@ namespace IXVEVO.Jarvis.Discovery
             try
             {
                 await Task.Delay(DelayStart, cts.Token);
+                Logger?.LogInfo(() => $"{GetType().Name} search started for {SearchDuration}");
                 Raise(DeviceDiscoveryEventKind.SearchStarted, null);
                 cts.CancelAfter(SearchDuration);
                 await SearchAsync(cts.Token);
@@ -71,7 +76,7 @@ namespace IXVEVO.Jarvis.Discovery
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine($"{GetType().Name} search failed: {ex}");
+                Logger?.LogException($"{GetType().Name} search failed", ex);
             }
             finally
             {
@@ -81,6 +86,7 @@ namespace IXVEVO.Jarvis.Discovery
                     _searchCts = null;
                 }
                 cts.Dispose();
+                Logger?.LogInfo(() => $"{GetType().Name} search stopped");
                 Raise(DeviceDiscoveryEventKind.SearchStopped, null);
             }
         }
@@ -95,6 +101,7 @@ namespace IXVEVO.Jarvis.Discovery
         {
             device.ProviderGuid = ProviderGuid;
             device.DiscoveryProviderDescText = GetType().Name;
+            Logger?.LogInfo(() => $"{GetType().Name} found {device}");
             Raise(DeviceDiscoveryEventKind.DeviceFound, device);
         }
 

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -40,5 +41,11 @@ namespace IXVEVO.Jarvis.Discovery
         /// The network check for a network device, else the USB check.
         /// </summary>
         Task<bool> VerifyDeviceConnection(DiscoveredDevice device, bool retry = false);
+
+        Task<bool> VerifyNetworkConnection(DeviceDataContract device, bool retry = false);
+
+        Task<bool> VerifyUsbConnection(DeviceDataContract device);
+
+        Task<bool> VerifyDeviceConnection(DeviceDataContract device, bool retry = false);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -28,7 +29,7 @@ namespace IXVEVO.Jarvis.Discovery
     {
         private readonly IConnectionHelper _connectionHelper;
 
-        public MacAssociatedDeviceProvider(IConnectionHelper connectionHelper) : base(DeviceProviderId.Associated)
+        public MacAssociatedDeviceProvider(IConnectionHelper connectionHelper, ILogHelper logHelper) : base(DeviceProviderId.Associated, logHelper)
         {
             _connectionHelper = connectionHelper;
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Discovery.Wsd;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -19,7 +20,7 @@ namespace IXVEVO.Jarvis.Discovery
         private readonly SemaphoreSlim _probeLock = new SemaphoreSlim(1, 1);
         private readonly List<string> _addresses = new List<string>();
 
-        public ManualDeviceProvider(IWsdDiscoveryServer server) : base(DeviceProviderId.Manual)
+        public ManualDeviceProvider(IWsdDiscoveryServer server, ILogHelper logHelper) : base(DeviceProviderId.Manual, logHelper)
         {
             _server = server;
         }
@@ -44,6 +45,7 @@ namespace IXVEVO.Jarvis.Discovery
             {
                 _probeLock.Release();
             }
+            Logger?.LogInfo(() => $"ManualDeviceProvider probe of {address}: {(match == null ? "no answer" : match.EndpointAddress)}");
             if (match == null)
             {
                 return null;

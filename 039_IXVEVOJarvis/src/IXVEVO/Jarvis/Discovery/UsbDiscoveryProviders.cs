@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -9,7 +10,7 @@ namespace IXVEVO.Jarvis.Discovery
     /// </summary>
     public class MacUsbDiscoveryProvider : DeviceProviderBase
     {
-        public MacUsbDiscoveryProvider() : base(DeviceProviderId.Usb)
+        public MacUsbDiscoveryProvider(ILogHelper logHelper) : base(DeviceProviderId.Usb, logHelper)
         {
         }
 
@@ -25,7 +26,7 @@ namespace IXVEVO.Jarvis.Discovery
     /// </summary>
     public class MacIppUsbDiscoveryProvider : DeviceProviderBase
     {
-        public MacIppUsbDiscoveryProvider() : base(DeviceProviderId.IppUsb)
+        public MacIppUsbDiscoveryProvider(ILogHelper logHelper) : base(DeviceProviderId.IppUsb, logHelper)
         {
         }
 

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -23,7 +24,7 @@ namespace IXVEVO.Jarvis.Discovery
     /// </summary>
     public class WifiDeviceProvider : DeviceProviderBase, IWifiDeviceProvider
     {
-        public WifiDeviceProvider() : base(DeviceProviderId.WiFiAP)
+        public WifiDeviceProvider(ILogHelper logHelper) : base(DeviceProviderId.WiFiAP, logHelper)
         {
         }
 

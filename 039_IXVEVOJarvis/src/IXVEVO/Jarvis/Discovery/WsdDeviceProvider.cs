@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Discovery.Wsd;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -12,7 +13,7 @@ namespace IXVEVO.Jarvis.Discovery
     {
         private readonly IWsdDiscoveryServer _server;
 
-        public WsdDeviceProvider(IWsdDiscoveryServer server) : base(DeviceProviderId.Wsd)
+        public WsdDeviceProvider(IWsdDiscoveryServer server, ILogHelper logHelper) : base(DeviceProviderId.Wsd, logHelper)
         {
             _server = server;
         }

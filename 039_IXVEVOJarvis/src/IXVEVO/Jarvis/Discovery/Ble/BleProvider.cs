@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery.Ble
 {
@@ -100,7 +101,7 @@ namespace IXVEVO.Jarvis.Discovery.Ble
     {
         private readonly List<string> _preferredBssids = new List<string>();
 
-        public BleProvider() : base(DeviceProviderId.BluetoothLe)
+        public BleProvider(ILogHelper logHelper) : base(DeviceProviderId.BluetoothLe, logHelper)
         {
         }
 

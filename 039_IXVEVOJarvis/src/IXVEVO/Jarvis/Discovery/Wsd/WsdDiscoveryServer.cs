@@ -5,7 +5,10 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DevSettings;
+using IXVEVO.Jarvis.Discovery.Mdns;
 using IXVEVO.Jarvis.Discovery.Sockets;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery.Wsd
 {
@@ -14,20 +17,29 @@ namespace IXVEVO.Jarvis.Discovery.Wsd
         public static readonly IPEndPoint DefaultMulticastEndPoint = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 3702);
 
         /// <summary>
+        /// The developer settings' custom string that replaces the WS-Discovery group, as
+        /// "address:port" (e.g. "127.0.0.1:3702" for a device on this computer).
+        /// </summary>
+        public const string MulticastEndPointKey = "WsdEndPoint";
+
+        /// <summary>
         /// The types asked for: any device of the devices profile.
         /// </summary>
         public const string ProbeTypes = "wsdp:Device";
 
         private readonly IUdpMulticastClient _multicastClient;
         private readonly IUdpUnicastClient _unicastClient;
+        private readonly ILogHelper _logger;
 
-        public WsdDiscoveryServer(IUdpMulticastClient multicastClient, IUdpUnicastClient unicastClient)
+        public WsdDiscoveryServer(IUdpMulticastClient multicastClient, IUdpUnicastClient unicastClient, IDeveloperSettings developerSettings, ILogHelper logHelper)
         {
             _multicastClient = multicastClient;
             _unicastClient = unicastClient;
+            _logger = logHelper;
+            MulticastEndPoint = BonjourPrintersManager.EndPointSetting(developerSettings, MulticastEndPointKey, DefaultMulticastEndPoint);
         }
 
-        public IPEndPoint MulticastEndPoint { get; set; } = DefaultMulticastEndPoint;
+        public IPEndPoint MulticastEndPoint { get; set; }
 
         public event EventHandler<WsdProbeMatchEventArgs> ProbeMatchReceived;
 
@@ -36,6 +48,7 @@ namespace IXVEVO.Jarvis.Discovery.Wsd
             var messageId = "urn:uuid:" + Guid.NewGuid();
             try
             {
+                _logger?.LogInfo(() => $"WS-Discovery probe to {MulticastEndPoint}");
                 _multicastClient.Open(MulticastEndPoint);
                 await _multicastClient.SendAsync(Encoding.UTF8.GetBytes(WsdProbeMatch.CreateProbe(messageId, ProbeTypes)));
                 while (!token.IsCancellationRequested)

@@ -125,7 +125,9 @@ namespace IXVEVO.Jarvis.Discovery.Wsd
 
             var xaddr = XAddrs.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
             Uri.TryCreate(xaddr, UriKind.Absolute, out var uri);
-            var ipAddress = IPv4Address
+            // The vendor extension's IPv4Address may carry the web server's port ("host:port").
+            var vendorAddress = IPv4Address?.Split(':');
+            var ipAddress = vendorAddress?[0]
                             ?? (uri != null && uri.HostNameType != UriHostNameType.Dns ? uri.Host.Trim('[', ']') : null)
                             ?? (Source?.IsIPv4MappedToIPv6 == true ? Source.MapToIPv4() : Source)?.ToString();
             var host = ipAddress != null && ipAddress.Contains(":") ? "[" + ipAddress + "]" : ipAddress;
@@ -139,7 +141,7 @@ namespace IXVEVO.Jarvis.Discovery.Wsd
                 DisplayName = model == null ? Hostname : Hostname == null ? model : $"{model} ({Hostname})",
             };
             device.Network.IpAddress = ipAddress;
-            device.Network.Address = uri == null || uri.IsDefaultPort ? host : $"{host}:{uri.Port}";
+            device.Network.Address = vendorAddress?.Length == 2 ? IPv4Address : uri == null || uri.IsDefaultPort ? host : $"{host}:{uri.Port}";
             device.Network.DnsHostName = Hostname;
             device.Network.IsOnline = true;
             device.WsdServiceTypes = Types.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(t => $"{t}={xaddr}").ToList();

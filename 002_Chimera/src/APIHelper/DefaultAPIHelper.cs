@@ -1,5 +1,6 @@
 using System;
 using IXVEVO.Jarvis.Discovery.Mdns;
+using IXVEVO.Jarvis.Discovery.Sockets;
 using IXVEVO.Jarvis.Http;
 using Chimera.Discovery;
 
@@ -12,7 +13,9 @@ namespace Chimera.APIHelper
     {
         public IHttpProvider CreateHttpClient(string address, int port, TimeSpan timeout)
         {
-            throw new NotImplementedException("TODO: Jarvis HTTP provider");
+            var http = new HPHttpProvider { Timeout = timeout };
+            http.InitializeProtocolCapability(new Uri((port == 443 ? "https://" : "http://") + address + ":" + port));
+            return http;
         }
 
         public IUdpClient CreateUdpClient()
@@ -22,7 +25,7 @@ namespace Chimera.APIHelper
 
         public IBonjourPrintersManager CreateMdnsResolver()
         {
-            throw new NotImplementedException("TODO: Jarvis mDNS resolver");
+            return new BonjourPrintersManager(new UdpMulticastClient());
         }
 
         public IDiscoveryServerFactory DiscoveryServerFactory()

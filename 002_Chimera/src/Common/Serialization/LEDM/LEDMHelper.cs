@@ -175,7 +175,7 @@ namespace Chimera.Common.Serialization.LEDM
                             response = await http.GetAsync(path, linked.Token, span);
                             break;
                         case "DELETE":
-                            response = await http.DeleteAsync(path, linked.Token, span);
+                            response = await http.DeleteAsync(new Uri(path, UriKind.Relative), linked.Token, span);
                             break;
                         case "PUT":
                         case "POST":

@@ -34,6 +34,9 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/dictionaries/1.0/")]
     public enum EncryptionStrength {
+        low,
+        medium,
+        high,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/dictionaries/1.0/")]
@@ -120,42 +123,72 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum EncryptionType {
+        none,
+        wep,
+        tkip,
+        aes,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum AuthenticationMode {
+        open,
+        shared,
+        wpaPersonal,
+        wpa2Personal,
+        wpaEnterprise,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum Locale {
+        us,
+        row,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum TxBufferSize {
+        small,
+        large,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum ChannelWidth {
+        [XmlEnum("20MHz")]
+        Item20MHz,
+        [XmlEnum("40MHz")]
+        Item40MHz,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum WMM {
+        enabled,
+        disabled,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum GuardInterval {
+        [XmlEnum("short")]
+        shortInterval,
+        [XmlEnum("long")]
+        longInterval,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum Compatibility {
+        compatible,
+        notCompatible,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum RsnEncryption {
+        tkip,
+        aes,
+        tkipAes,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum RsnAuthorization {
+        psk,
+        eap,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
@@ -196,36 +229,60 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum WpsStatus {
+        idle,
+        inProgress,
+        success,
+        failed,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/wifi/2009/06/26")]
     public enum WpsReason {
+        none,
+        timeout,
+        overlap,
     }
 
     // Fax receive settings (fax)
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/fax/2008/06/13")]
     public enum ReceiveAnswerMode {
+        automatic,
+        manual,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/fax/2008/06/13")]
     public enum ReceiveFaxTelRingTime {
+        standard,
+        extended,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/fax/2008/06/13")]
     public enum ReceiveDistinctiveRing {
+        allRings,
+        singleRing,
+        doubleRing,
+        tripleRing,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/fax/2008/06/13")]
     public enum ReceiveMediaSize {
+        letter,
+        a4,
+        legal,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/fax/2008/06/13")]
     public enum ReceiveForward {
+        off,
+        forward,
+        printAndForward,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/fax/2008/06/13")]
     public enum InputBin {
+        auto,
+        tray1,
+        tray2,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/ledm/faxconfigdyn/2009/03/03")]
@@ -252,5 +309,9 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/ledm/2007/09/21")]
     public enum Privacy {
+        [XmlEnum("public")]
+        publicAccess,
+        [XmlEnum("private")]
+        privateAccess,
     }
 }

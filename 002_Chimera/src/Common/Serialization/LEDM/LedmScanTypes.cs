@@ -62,18 +62,23 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/cnx/scan/2008/08/19")]
     public enum InputSourceOption {
+        Preview,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/cnx/scan/2008/08/19")]
     public enum ImageTransform {
+        Rotate,
+        Mirror,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/cnx/scan/2008/08/19")]
     public enum Button {
+        Scan,
     }
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/cnx/scan/2008/08/19")]
     public enum UserReadyToScan {
+        Ready,
     }
 
     // Job documents (ledm/jobs)
@@ -96,6 +101,8 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://www.hp.com/schemas/imaging/con/ledm/jobs/2009/04/30")]
     public enum JobSources {
+        userIO,
+        network,
     }
 
     // eSCL (escl and pwg semantic model) values
@@ -112,6 +119,7 @@ namespace Chimera.Common.Serialization.LEDM {
 
     [XmlType(Namespace="http://schemas.hp.com/imaging/escl/2011/05/03")]
     public enum AutoColorDetectionMode {
+        Detect,
     }
 
     [XmlType(Namespace="http://schemas.hp.com/imaging/escl/2011/05/03")]

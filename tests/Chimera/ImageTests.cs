@@ -18,7 +18,14 @@ namespace Tests.Chimera
 
         public void Dispose()
         {
-            Directory.Delete(_folder, true);
+            // A page's thumbnail is still made in the background and may be writing here.
+            try
+            {
+                Directory.Delete(_folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         private string Jpeg(string name, int width, int height)

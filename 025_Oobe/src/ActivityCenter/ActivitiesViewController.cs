@@ -57,7 +57,7 @@ namespace ActivityCenter
 
         void Initialize()
         {
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.MAIN);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActivityCenter);
 
             Name = _resourceInstance.GetString("ActivityCenterExtDisplayNameId");
 
@@ -267,7 +267,7 @@ namespace ActivityCenter
             {
                 _appeared = true;
                 _waitingForData = true;
-                IResourceInstance headerInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Header);
+                IResourceInstance headerInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActivityCenter);
                 if (View.Window != null)
                 {
                     View.Window.Title = headerInstance.GetString("RemotePrintACDropdown");

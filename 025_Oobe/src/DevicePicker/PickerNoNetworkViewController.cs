@@ -35,7 +35,7 @@ namespace DevicePicker
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(Gotham_Common.ResourceModuleId.ResourceModulePicker);
+                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
             }
             // This screen shows only the back navigation and the title in the toolbar.
             ToolbarItems = new System.Collections.Generic.List<ToolbarItem>

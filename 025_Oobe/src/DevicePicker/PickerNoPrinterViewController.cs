@@ -34,7 +34,7 @@ namespace DevicePicker
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(Gotham_Common.ResourceModuleId.ResourceModulePicker);
+                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
             }
             ToolbarItems = new System.Collections.Generic.List<ToolbarItem>
             {

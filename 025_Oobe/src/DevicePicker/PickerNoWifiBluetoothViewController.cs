@@ -65,7 +65,7 @@ namespace DevicePicker
             if (_resourceInstance == null)
             {
                 _resourceInstance =
-                    ResourceModule.GetRegisteredInstance(ResourceModuleId.ResourceInstanceDevicePickerResname);
+                    ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
             }
 
             // Only navigation and title items are shown on this page.

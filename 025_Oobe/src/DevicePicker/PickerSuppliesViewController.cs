@@ -75,17 +75,17 @@ namespace DevicePicker
         {
             if (_supplyDetailResourceInstance == null)
             {
-                _supplyDetailResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ResourceInstanceSupplyDetailsResname);
+                _supplyDetailResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SupplyDetail);
             }
 
             if (_printerControlResourceInstance == null)
             {
-                _printerControlResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ResourceInstancePrinterControlResname);
+                _printerControlResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterControl);
             }
 
             if (_solutionFinderResourceInstance == null)
             {
-                _solutionFinderResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ResourceInstanceShopForSuppliesResname);
+                _solutionFinderResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Supplies);
             }
         }
 

@@ -210,7 +210,7 @@ namespace DevicePicker
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.EasyStart);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
             }
             Name = _resourceInstance.GetString("JustPrinters.Text");
             ToolbarItems = new List<ToolbarItem> { ToolbarItem.Home, ToolbarItem.Title };

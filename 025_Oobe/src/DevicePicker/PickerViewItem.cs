@@ -39,7 +39,7 @@ namespace DevicePicker
 			// set and skip the lookups.
 			if (_resourceInstance == null)
 			{
-				_resourceInstance = ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.PrinterPickerRes);
+				_resourceInstance = ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.DevicePicker);
 				_onlineString = _resourceInstance.GetString("OnlineId.Text");
 				_offlineString = _resourceInstance.GetString("OfflineId.Text");
                 _notInstalledString = _resourceInstance.GetString("NotInstalledID");

@@ -740,7 +740,7 @@ namespace Gotham_Common
 
         public void DisplayHpcSignInError(HPC_SIGNIN_ERROR error)
         {
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
 
             var title = resourceInstance.GetString("LoginUnavailableTitle");
             string message = string.Empty;
@@ -929,7 +929,7 @@ namespace Gotham_Common
 
         protected async Task DisplayAutoInstallSuccess(string printerName)
         {
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
             var msg = string.Format(resourceInstance.GetString("InstalledPrinterDriverMessage.Text"), printerName);
 
             AlertArguments autoInstallSuccessArgs = new AlertArguments(
@@ -955,7 +955,7 @@ namespace Gotham_Common
 
         protected async Task DisplayConnectUSBSuccess(string printerName)
         {
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
             var msg = string.Format(resourceInstance.GetString("InstalledPrinterDriverMessage.Text"), printerName);
 
             AlertArguments autoInstallSuccessArgs = new AlertArguments(
@@ -1029,7 +1029,7 @@ namespace Gotham_Common
         public async Task<bool> ForgetThisPrinter(string printerName = "")
         {
             var didForget = false;
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
 
             var titleStr = resourceInstance.GetString("ForgetThisPrinterTitle_Mac");
             var prnName = printerName;

@@ -243,7 +243,7 @@ namespace Gotham_Mac {
         {
             if(id == "Continue.Content")
             {
-                return ResourceModule.GetRegisteredInstance(ResourceModuleId.Help)?.GetString(id);
+                return ResourceModule.GetRegisteredInstance(ResourceModuleId.HelpAbout)?.GetString(id);
             }
             return ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome)?.GetString(id);
           

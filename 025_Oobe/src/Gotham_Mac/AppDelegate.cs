@@ -197,7 +197,7 @@ namespace Gotham_Mac
             if (id == "Continue.Content")
                 return HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.Welcome)?.GetString(id);
             else
-                return HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.CommonUI)?.GetString(id);
+                return HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.CommonUi)?.GetString(id);
         }
         [Export("handleGetURLEvent:withReplyEvent:")]
         private void HandleGetURLEvent(NSAppleEventDescriptor evt, NSAppleEventDescriptor replyEvent)

@@ -75,7 +75,7 @@ namespace Gotham_Mac
         void Initialize()
         {
             // The jarvis resource module supplies the dashboard title.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.jarvis);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActionCenter);
             Name = _resourceInstance.GetString("AccountNotificationsExtDescriptionId");
             ToolbarItems = new List<ToolbarItem>
             {
@@ -99,7 +99,7 @@ namespace Gotham_Mac
                 _shellTitleBar.NavigationEvent += _shellTitleBar_NavigationEvent;
                 // The title bar is created just above, so it is never null at this point.
                 _shellTitleBar?.SetTitleBarElements(null, PageId.Dashboard);
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.jarvis);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActionCenter);
                 // The device is taken once at construction and is not refreshed later.
                 _deviceVm = SelectedDevice?.Device;
             }

@@ -68,7 +68,7 @@ namespace Gotham_Mac
             // Resolved here rather than in Initialize. It is first used when the view appears.
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.WelcomeContent);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
             }
 
             View.WantsLayer = true;

@@ -56,7 +56,7 @@ namespace Gotham_Mac
 
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.WPC_EWS);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
             }
 
         }

@@ -49,7 +49,7 @@ namespace Gotham_Mac
             // Runs from every constructor, so the resource instance is only looked up once.
             if (null == _resourceInstance)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.gotham);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
             }
 
             // The title comes from the gotham resource module, while the dashboard reads from the

@@ -52,7 +52,7 @@ namespace Gotham_Mac
 		void Initialize ()
 		{
 			if (_resourceInstance == null)
-				_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance (HPResourceInstance.Abstractions.ResourceModuleId.EASYSTART);//EASYSTART = 36
+				_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance (HPResourceInstance.Abstractions.ResourceModuleId.Welcome);//EASYSTART = 36
 			// The items are listed in toolbar order, with the title placed between two flexible
 			// spaces.
 			PrivacyToolbarItems = new List<ToolbarItem> ();

@@ -882,7 +882,7 @@ namespace Gotham_Mac {
 			string specialChar = "\u0026";
 			string appname = SystemInfoStatic.GetAppName();
 
-			IResourceInstance EasyStartIResourceManager = ResourceModule.GetRegisteredInstance(ResourceModuleId.EasyStart);
+			IResourceInstance EasyStartIResourceManager = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
 			IResourceInstance IResourceManager_DevicePickerExtensionVm = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
 			IResourceInstance IResourceManager_WelcomeExtensionVm = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
 			IResourceInstance IResourceManager_ShareTargetExtensionVm = ResourceModule.GetRegisteredInstance(ResourceModuleId.ShareTarget);
@@ -1080,7 +1080,7 @@ namespace Gotham_Mac {
 
 			_logHelper?.LogInfo (LogLevel.Info, () => { return "MacOS version = " + NSProcessInfo.ProcessInfo.OperatingSystemVersion.ToString (); });
 
-			string VersionFormat = ResourceModule.GetRegisteredInstance(ResourceModuleId.EasyStart).GetString("VersionFormat");
+			string VersionFormat = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi).GetString("VersionFormat");
 
 			string appVersion = string.Format (VersionFormat, SystemInfoStatic.GetAppVersionForDisplay());
 

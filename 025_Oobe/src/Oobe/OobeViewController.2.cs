@@ -76,7 +76,7 @@ namespace Oobe
 		{
 			if (_resourceInstance == null)
 			{
-				_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OOBE);
+				_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace Oobe
 			AlertArguments dialog = new AlertArguments(AlertStyle.Error, alertTitle, alertBody1);
 			dialog.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("RetryButton.Content"), (int)AlertChoice.Retry);
 
-			IResourceInstance resourceInstance1 = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeWelcome);
+			IResourceInstance resourceInstance1 = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
 			dialog.AddButton(AlertButtonStyle.Secondary, resourceInstance1.GetString("RestartBtn.Content"), (int)AlertChoice.Restart);
 
 			if (showSkip)
@@ -307,7 +307,7 @@ namespace Oobe
 
 			AlertArguments dialog = new AlertArguments(AlertStyle.Error, alertTitle, alertBody1);
 			dialog.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("RetryButton.Content"), (int)AlertChoice.Retry);
-			IResourceInstance resourceInstance1 = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeWelcome);
+			IResourceInstance resourceInstance1 = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
 			dialog.AddButton(AlertButtonStyle.Secondary, resourceInstance1.GetString("RestartBtn.Content"), (int)AlertChoice.Restart);
 
 			if (alertBody1.Contains("Id="))

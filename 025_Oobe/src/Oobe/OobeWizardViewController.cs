@@ -1924,7 +1924,7 @@ namespace Oobe
                 {
                     // The returned instance is discarded, and the text below still comes from the
                     // OobeSetup resource instance.
-                    ResourceModule.GetRegisteredInstance(ResourceModuleId.Common);
+                    ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
                     string confirmCancelText = _resourceInstance.GetString("CancelNotConnectedDescLine1.Text");
 
                     await DisplayCancelConfirmationModal(vm, confirmCancelText, IsPrinterInstallCrated);

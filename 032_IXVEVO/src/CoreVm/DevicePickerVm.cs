@@ -674,11 +674,11 @@ namespace IXVEVO.CoreVm
             // instances reuse them.
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.controls_view_dict_device_picker_strings);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
             }
             if (_printerInfoResourceInstance == null)
             {
-                _printerInfoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.printer_info_dict);
+                _printerInfoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterInformation);
             }
             // The USB prefix is the resource string plus a trailing dot; for a resource value of
             // "USB" it becomes "USB.".

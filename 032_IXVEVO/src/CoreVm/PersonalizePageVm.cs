@@ -149,7 +149,7 @@ namespace IXVEVO.CoreVm
 
 			_logger = logger;
 
-			_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.G1svc);
+			_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.Personalize);
 
 			_appCaps = appCaps;
 			_sysInfo = systemInfo;

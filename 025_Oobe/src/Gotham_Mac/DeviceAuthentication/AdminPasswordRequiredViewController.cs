@@ -36,7 +36,7 @@ namespace Gotham_Mac.DeviceAuthentication
             base.ViewDidLoad();
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OsxMainAppRes);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
             }
             // Increase font size for labels
             TitleView.Font = NSFont.SystemFontOfSize(32, NSFontWeight.Regular);

@@ -52,7 +52,7 @@ namespace Gotham_Mac.DeviceAuthentication
             base.ViewDidLoad();
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OsxMainAppRes);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
             }
             View.WantsLayer = true;
             View.Layer.BackgroundColor = NSColor.White.CGColor;

@@ -40,7 +40,7 @@ namespace Oobe.ConnectClient
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUiResources);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
             }
         }
 

@@ -65,7 +65,7 @@ namespace Oobe.ConnectClient
                 var launcher = Resolver.Resolve<IHPLauncher>(BaseViewController.TheContainer);
                 _vm = new OobeResetBeaconViewModel(_deviceManager, launcher, _appSettings, _sysUtils, _logHelper, _devSettings);
                 _vm.FirstTimeInit(Wizard.OobeCommandArgs, Resolver.Resolve<IOwsCommunication>(BaseViewController.TheContainer));
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ConnectAnywhereResources);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             }
         }
 

@@ -128,7 +128,7 @@ namespace Oobe.ConnectClient
             // EnteredClientNetworkSsidText instead.
             cmbBox.Editable = false;
 
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ExtensionSmartApp_Oobe);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             lblTitle.StringValue = _resourceInstance.GetString("ConnectToWifiTitle.Text");
             lblChoseWifi.StringValue = _resourceInstance.GetString("WifiAdapterHead.Text");
             lblPwd.StringValue = _resourceInstance.GetString("EnterPassword.Text");

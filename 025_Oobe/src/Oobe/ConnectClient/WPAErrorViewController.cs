@@ -46,7 +46,7 @@ namespace Oobe.ConnectClient
              // it yet, since ViewDidLoad reads strings from it.
              if (_resourceInstance == null)
              {
-                 _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.ExtensionVmOobe);
+                 _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             }
         }
 

@@ -125,11 +125,11 @@ namespace Oobe.SmbOnboarding
             {
                 if (_infoResourceInstance == null)
                 {
-                    _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.AnywhereResource);
+                    _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterInformation);
                 }
                 if (OobeViewController._resourceInstance == null)
                 {
-                    OobeViewController._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceSetupResource);
+                    OobeViewController._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
                 }
                 if (_vm == null)
                 {

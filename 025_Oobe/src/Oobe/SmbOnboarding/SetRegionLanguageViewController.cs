@@ -230,9 +230,9 @@ namespace Oobe.SmbOnboarding
             // time while handlers are attached on every appearance and removed in
             // ViewWillDisappear.
             if (_settingsResourceInstance == null)
-                _settingsResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SettingsResourcesOSX);
+                _settingsResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
             if (_infoResourceInstance == null)
-                _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.InformationResourcesOSX);
+                _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterInformation);
             if (_vm == null)
                 _vm = new OobeSetRegionLanguageViewModel(BaseViewController._deviceManager, BaseViewController._logHelper);
 

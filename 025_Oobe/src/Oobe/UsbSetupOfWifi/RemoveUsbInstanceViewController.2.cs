@@ -259,7 +259,7 @@ namespace Oobe.UsbSetupOfWifi
                                           _vm.RemoveUsbInstanceFailedDialogDismissHandler();
                                       }
                                      );
-                                IResourceInstance resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonResource);
+                                IResourceInstance resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
                                 alert.AddButton(AlertButtonStyle.Secondary,
                                        resourceInstance.GetString(nameof(CommonIds.CloseButton) + ".Text"),
                                        2, true, true, null);

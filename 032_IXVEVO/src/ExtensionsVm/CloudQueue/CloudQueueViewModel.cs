@@ -77,8 +77,8 @@ namespace IXVEVO.ExtensionsVm.CloudQueue
             _connectedSevice = connectedSevice;
             _logger = logger;
             _diagnostics = diagnostics;
-            _resouceInstanceCloudQueue = ResourceModule.GetRegisteredInstance(ResourceModuleId.HPPrinterSupportMSMobileExtensionCloudQueue);
-            _resouceInstanceJwebView = ResourceModule.GetRegisteredInstance(ResourceModuleId.HPPrinterSupportMSMobileJWebView);
+            _resouceInstanceCloudQueue = ResourceModule.GetRegisteredInstance(ResourceModuleId.CloudQueue);
+            _resouceInstanceJwebView = ResourceModule.GetRegisteredInstance(ResourceModuleId.JWebViews);
         }
         private IExtensionCommand ShareTargetCmd { get; set; }
         private IShellTitleBar ShellTitleBar { get; set; }

@@ -340,7 +340,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
 				{
 					if (_resourceInstance == null)
 					{
-						_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartAppResource);
+						_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Supplies);
 					}
 
 					_paasDeviceOrderStateUiStringMap.Add(PaaSObjectStage.Processing, new List<string> { "", "", "" });

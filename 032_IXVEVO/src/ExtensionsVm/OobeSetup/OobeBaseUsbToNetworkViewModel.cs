@@ -63,7 +63,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Resources are resolved here rather than in the constructor, so they are only
             // available after FirstTimeInit.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetupVm);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
         }
         #endregion
 

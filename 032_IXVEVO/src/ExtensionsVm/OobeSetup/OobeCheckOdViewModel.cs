@@ -313,7 +313,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             HelperObject = _oobeSetupHelper;
             // The resource instance may be null; string lookups below use it with null checks
             // except for the spinner text.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Oobe);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             if (_owsLib == null)
             {
                 throw new ArgumentNullException(nameof(_owsLib));

@@ -337,7 +337,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             // see it.
             _oobeSetupHelper.CanCreateOwsSession = this._oobeArgs.CanCreateOwsSession;
 
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetupResource);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 
             _logger.LogInfo("OobeCongratsViewModel finding optional commands");
             if (oobeArgs != null)

@@ -228,7 +228,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             this.HelperObject = _oobeSetupHelper;
 
-            this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Oobe);
+            this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 
             // Copies the session permission from the incoming args onto the helper, so later pages
             // read it from the helper rather than from the args.

@@ -34,7 +34,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 			this.HelperObject = this._oobeSetupHelper;
 			// Resources are resolved here, so Initialize must run after FirstTimeInit because it
 			// reads the header string.
-			this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartAppOobeSetupVm);
+			this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 			_oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
 		}
 

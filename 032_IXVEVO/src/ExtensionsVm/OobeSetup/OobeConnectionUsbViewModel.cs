@@ -34,7 +34,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 			this.HelperObject = this._oobeSetupHelper;
 			// Initialize reads the header from this resource instance, so it must run after
 			// FirstTimeInit.
-			this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartAppOobeSetupVm);
+			this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 			_oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
 		}
 

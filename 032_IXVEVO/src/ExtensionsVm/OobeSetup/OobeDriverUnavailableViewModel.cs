@@ -56,7 +56,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Resources are looked up here, not in the constructor, so the lookup happens only
             // after the args have been checked.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetupVm);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 
             // Passes the session capability from the args on to the helper.
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;

@@ -63,7 +63,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
 
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetupVm);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 
         }
 

@@ -209,7 +209,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             HelperObject = _oobeSetupHelper;
             ExtensionEventArgs = _oobeArgs;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeExtension);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

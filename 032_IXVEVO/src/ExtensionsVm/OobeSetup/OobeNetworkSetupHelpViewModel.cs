@@ -87,7 +87,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             HelperObject = _oobeSetupHelper;
 
 
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetupServiceBroker);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
                        
         }
         public void Initialize()

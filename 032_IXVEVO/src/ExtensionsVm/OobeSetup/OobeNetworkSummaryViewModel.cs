@@ -171,7 +171,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Labels are read once at construction and used as dictionary keys for the shown data.
             // Keys with fixed English text, such as the DHCP and subnet labels, are not localized.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.NfcMirroring);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.NetworkInformation);
             _wifiOnOff_Label = _resourceInstance.GetString("Wireless/Text");
             _status_Label = _resourceInstance.GetString("Status/Text");
             _bonjourName_Label = _resourceInstance.GetString("BonjourName/Text");
@@ -204,7 +204,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
 
             // this page is using changedProductSettings resource so change _resourceInstance to that resource
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ChangedProductSettings);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.NetworkInformation);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

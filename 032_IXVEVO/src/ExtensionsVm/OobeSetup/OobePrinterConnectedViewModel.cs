@@ -147,7 +147,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             this.HelperObject = this._oobeSetupHelper;
             this.ExtensionEventArgs = this._oobeArgs;
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.Oobe);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

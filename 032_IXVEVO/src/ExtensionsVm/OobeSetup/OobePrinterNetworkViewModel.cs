@@ -386,7 +386,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SetupResources);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

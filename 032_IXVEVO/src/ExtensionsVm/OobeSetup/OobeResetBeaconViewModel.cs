@@ -163,7 +163,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
 
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartApp);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 
             if (_owsLib == null)
             {

@@ -107,7 +107,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
 
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ExtensionModuleOobe);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
         }
 
         /// <summary>

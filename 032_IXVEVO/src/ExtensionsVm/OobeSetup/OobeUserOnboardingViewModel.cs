@@ -58,7 +58,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Resolved here and again in FirstTimeInit, so OnErrorOkHandler has a resource source
             // whichever of the two ran last.
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.OobeSetupVm);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.OobeSetup);
         }
 
         #region public properties
@@ -135,7 +135,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
 
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.OobeSetupVm);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.OobeSetup);
 
             if (_owsLib == null)
                 throw new ArgumentNullException(nameof(_owsLib));

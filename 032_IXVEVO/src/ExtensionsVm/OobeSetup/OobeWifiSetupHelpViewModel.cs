@@ -88,7 +88,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 			}
 			ExtensionEventArgs = _oobeArgs;
 			HelperObject = _oobeSetupHelper;
-			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.RoamImages);
+			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
 		}
 
 

@@ -56,7 +56,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
             _resourceInstance = resourceInstance;
             if (_resourceInstance == null)
             {
-                _resourceInstance =  ResourceModule.GetRegisteredInstance(ResourceModuleId.ScanCaptureVm);
+                _resourceInstance =  ResourceModule.GetRegisteredInstance(ResourceModuleId.ScanCapture);
             }
             _logger = logger;
         }
@@ -272,7 +272,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
             // registered when the constructor ran.
             if (_resourceInstance== null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ScanCaptureVm);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ScanCapture);
             }
                     
             try

@@ -118,7 +118,7 @@ namespace IXVEVO.ExtensionsVm.SocialMedia
             // Only the first instance resolves the resources; later instances reuse the static.
             if (null == _pickerResources)
             {
-                _pickerResources = ResourceModule.GetRegisteredInstance(ResourceModuleId.FilePickerSocialMedia);
+                _pickerResources = ResourceModule.GetRegisteredInstance(ResourceModuleId.FilePicker);
             }
 
             _selectedPhotos = new List<string>();

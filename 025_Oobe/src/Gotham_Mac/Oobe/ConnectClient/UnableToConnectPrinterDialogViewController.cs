@@ -39,7 +39,7 @@ namespace Gotham_Mac.Oobe.ConnectClient
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HplaunchPlugin);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
             }
         }
 

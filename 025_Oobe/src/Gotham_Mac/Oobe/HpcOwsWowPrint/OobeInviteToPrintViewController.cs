@@ -49,7 +49,7 @@ namespace Gotham_Mac.Oobe.HpcOwsWowPrint
         {
             if (_sharedResourceInstance == null)
             {
-                _sharedResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Sharing);
+                _sharedResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ShareTarget);
             }
         }
 

@@ -93,7 +93,7 @@ namespace Gotham_Mac.WelcomeContent.Views
             //Singleton instance of the resource library
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.BasicSettings);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CustomerFeedback);
             }
 
             // Toolbar slots in display order. The two flexible spaces keep the title centred, and

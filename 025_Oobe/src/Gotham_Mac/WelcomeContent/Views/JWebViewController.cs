@@ -45,7 +45,7 @@ namespace Gotham_Mac.WelcomeContent.Views
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.GOTHAM_COMMON);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
             }
 
             ToolbarItems = new List<ToolbarItem>();
@@ -106,7 +106,7 @@ namespace Gotham_Mac.WelcomeContent.Views
         /// </summary>
         private async Task ShowNoInternet()
         {
-            IResourceInstance _moduleEinstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.WELCOME);
+            IResourceInstance _moduleEinstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
             string title = _moduleEinstance.GetString("InternetErrorTitle");
             string msg = _moduleEinstance.GetString("InternetDisconnectedWithRetryMsg");
             string retryText = _moduleEinstance.GetString("RetryBtn.Content");

@@ -49,12 +49,12 @@ namespace Gotham_Mac.WelcomeContent.Views
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.GOTHAM_COMMON);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
             }
 
             if (_resourceInstanceProduct == null)
             {
-                _resourceInstanceProduct = ResourceModule.GetRegisteredInstance(ResourceModuleId.GOTHAM_PRODUCTCONFIG);
+                _resourceInstanceProduct = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
             }
             Name = SystemInfoStatic.GetAppName();
             ToolbarItems = new System.Collections.Generic.List<ToolbarItem>()

@@ -304,7 +304,14 @@ namespace AppKit
 		{
 			Delegate?.EditingEnded (notification);
 			EditingEnded?.Invoke (this, EventArgs.Empty);
+			DidEndEditing (notification);
 		}
+
+		public virtual void DidEndEditing (NSNotification notification) { }
+
+		public virtual void DidBeginEditing (NSNotification notification) { }
+
+		public virtual void DidChange (NSNotification notification) { }
 	}
 
 	public class NSSecureTextField : NSTextField

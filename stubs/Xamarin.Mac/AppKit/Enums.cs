@@ -5,6 +5,8 @@ namespace AppKit
 {
 	public enum NSTextAlignment : ulong { Left = 0, Right = 1, Center = 2, Justified = 3, Natural = 4 }
 
+	public enum NSToolbarDisplayMode : ulong { Default, IconAndLabel, Icon, Label }
+
 	public enum NSCellStateValue : long { Mixed = -1, Off = 0, On = 1 }
 
 	[Flags]

@@ -89,7 +89,7 @@ namespace AppKit
 
 		public virtual NSDockTile DockTile { get; } = new NSDockTile ();
 
-		public virtual NSUserInterfaceLayoutDirection UserInterfaceLayoutDirection => NSUserInterfaceLayoutDirection.LeftToRight;
+		public virtual NSApplicationLayoutDirection UserInterfaceLayoutDirection => NSApplicationLayoutDirection.LeftToRight;
 
 		public virtual NSAppearance Appearance { get; set; }
 

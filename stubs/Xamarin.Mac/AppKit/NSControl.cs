@@ -13,6 +13,10 @@ namespace AppKit
 	{
 		NSCell cell;
 		NSObject value;
+		public static readonly NSString TextDidBeginEditingNotification = new NSString ("NSControlTextDidBeginEditingNotification");
+		public static readonly NSString TextDidEndEditingNotification = new NSString ("NSControlTextDidEndEditingNotification");
+		public static readonly NSString TextDidChangeNotification = new NSString ("NSControlTextDidChangeNotification");
+
 		public NSControl () { }
 		public NSControl (IntPtr handle) : base (handle) { }
 		public NSControl (NSCoder coder) : base (coder) { }

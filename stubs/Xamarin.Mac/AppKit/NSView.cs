@@ -237,6 +237,17 @@ namespace AppKit
 
 		public virtual void UpdateConstraints () => NeedsUpdateConstraints = false;
 
+		public virtual void UpdateConstraintsForSubtreeIfNeeded ()
+		{
+			foreach (var v in subviews.ToArray ())
+				v.UpdateConstraintsForSubtreeIfNeeded ();
+			UpdateConstraints ();
+		}
+
+		public virtual nfloat FrameRotation { get; set; }
+
+		public virtual nfloat BoundsRotation { get; set; }
+
 		public virtual void ResizeSubviewsWithOldSize (CGSize oldSize) { }
 
 		public virtual void ResizeWithOldSuperviewSize (CGSize oldSize) { }
@@ -385,6 +396,10 @@ namespace AppKit
 		#endregion
 
 		public virtual NSMenu MenuForEvent (NSEvent theEvent) => Menu;
+
+		public virtual void WillOpenMenu (NSMenu menu, NSEvent theEvent) { }
+
+		public virtual void DidCloseMenu (NSMenu menu, NSEvent theEvent) { }
 
 		#region Printing
 

@@ -276,6 +276,11 @@ namespace AppKit
 		NSViewController contentViewController;
 		readonly List<NSWindow> sheets = new List<NSWindow> ();
 
+		public static readonly NSString DidResizeNotification = new NSString ("NSWindowDidResizeNotification");
+		public static readonly NSString DidMoveNotification = new NSString ("NSWindowDidMoveNotification");
+		public static readonly NSString WillCloseNotification = new NSString ("NSWindowWillCloseNotification");
+		public static readonly NSString DidBecomeKeyNotification = new NSString ("NSWindowDidBecomeKeyNotification");
+
 		public NSWindow () : this (CGRect.Empty, NSWindowStyle.Titled, NSBackingStore.Buffered, false) { }
 		public NSWindow (IntPtr handle) : base (handle) { }
 		public NSWindow (NSCoder coder) : base (coder) { }
@@ -296,6 +301,8 @@ namespace AppKit
 		public virtual string Title { get; set; } = string.Empty;
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool IsOpaque { get; set; } = true;
+		public virtual bool CanBecomeKeyWindow => true;
+		public virtual bool CanBecomeMainWindow => true;
 		public virtual bool HasShadow { get; set; } = true;
 		public virtual nfloat AlphaValue { get; set; } = 1;
 		public virtual bool MovableByWindowBackground { get; set; }

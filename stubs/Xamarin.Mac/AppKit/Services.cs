@@ -135,6 +135,7 @@ namespace AppKit
 		public virtual void RelativeLineTo (CGPoint point) => path.AddLineToPoint (new CGPoint (CurrentPoint.X + point.X, CurrentPoint.Y + point.Y));
 		public virtual void ClosePath () => path.CloseSubpath ();
 		public virtual void AppendPathWithRect (CGRect rect) => path.AddRect (rect);
+		public virtual void AppendPathWithRoundedRect (CGRect rect, nfloat xRadius, nfloat yRadius) => path.AddRect (rect);
 		public virtual void AppendPathWithOvalInRect (CGRect rect) => path.AddEllipseInRect (rect);
 		public virtual void AppendPath (NSBezierPath other) => path.AddPath (other.path);
 		public virtual void AppendPathWithArc (CGPoint center, nfloat radius, nfloat startAngle, nfloat endAngle) => path.AddArc (center.X, center.Y, radius, startAngle * (nfloat) (Math.PI / 180), endAngle * (nfloat) (Math.PI / 180), false);
@@ -203,6 +204,18 @@ namespace AppKit
 		public virtual NSMutableDictionary PrintSettings { get; } = new NSMutableDictionary ();
 		public virtual CGRect ImageablePageBounds => new CGRect (LeftMargin, BottomMargin, PaperSize.Width - LeftMargin - RightMargin, PaperSize.Height - TopMargin - BottomMargin);
 		public virtual void SetUpPrintOperationDefaultValues () { }
+
+		PrintCore.PMPrintSettings printSettings;
+
+		public virtual PrintCore.PMPrintSettings GetPrintSettings () => printSettings ??= new PrintCore.PMPrintSettings ();
+
+		/// <summary>Copies the print settings' copies and duplex into the print settings dictionary.</summary>
+		public virtual void UpdateFromPMPrintSettings ()
+		{
+			var ps = GetPrintSettings ();
+			PrintSettings ["com_apple_print_PrintSettings_PMCopies"] = new NSNumber (ps.Copies);
+			PrintSettings ["com_apple_print_PrintSettings_PMDuplexing"] = new NSNumber ((uint) ps.DuplexMode);
+		}
 		public virtual NSObject Copy () => new NSPrintInfo (Dictionary) { Printer = Printer, Orientation = Orientation, PaperSize = PaperSize, TopMargin = TopMargin, BottomMargin = BottomMargin, LeftMargin = LeftMargin, RightMargin = RightMargin };
 	}
 

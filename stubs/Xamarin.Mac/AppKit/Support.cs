@@ -324,6 +324,17 @@ namespace AppKit
 		public virtual NSObject WeakDelegate { get; set; }
 
 		public virtual CGPoint LocationInView (NSView view) => CGPoint.Empty;
+		public virtual void Reset () => State = NSGestureRecognizerState.Possible;
+		public virtual void MouseDown (NSEvent mouseEvent) { }
+		public virtual void MouseUp (NSEvent mouseEvent) { }
+		public virtual void MouseDragged (NSEvent mouseEvent) { }
+		public virtual void RightMouseDown (NSEvent mouseEvent) { }
+		public virtual void RightMouseUp (NSEvent mouseEvent) { }
+		public virtual void RightMouseDragged (NSEvent mouseEvent) { }
+		public virtual void OtherMouseDown (NSEvent mouseEvent) { }
+		public virtual void OtherMouseUp (NSEvent mouseEvent) { }
+		public virtual void KeyDown (NSEvent theEvent) { }
+		public virtual void KeyUp (NSEvent theEvent) { }
 
 		/// <summary>What a recognized gesture does: the handler, then the action on the target.</summary>
 		public void Recognize ()
@@ -454,6 +465,7 @@ namespace AppKit
 		public virtual string Title { get; set; } = string.Empty;
 		public virtual NSMenuItem [] Items { get => items.ToArray (); set { items.Clear (); items.AddRange (value); } }
 		public virtual nint Count => items.Count;
+		public virtual NSMenuItem [] ItemArray () => items.ToArray ();
 		public virtual bool AutoEnablesItems { get; set; } = true;
 		public virtual NSObject Delegate { get; set; }
 		public virtual NSMenu Supermenu { get; internal set; }
@@ -541,6 +553,10 @@ namespace AppKit
 		public virtual NSToolbarItem [] VisibleItems => Visible ? items.ToArray () : Array.Empty<NSToolbarItem> ();
 		public virtual string SelectedItemIdentifier { get; set; }
 		public virtual bool ShowsBaselineSeparator { get; set; }
+		public virtual bool AllowsUserCustomization { get; set; }
+		public virtual bool AutosavesConfiguration { get; set; }
+		public virtual string CenteredItemIdentifier { get; set; }
+		public virtual NSToolbarDisplayMode DisplayMode { get; set; }
 		public virtual void InsertItem (string itemIdentifier, nint index) => items.Insert ((int) index, new NSToolbarItem (itemIdentifier));
 		public virtual void RemoveItem (nint index) => items.RemoveAt ((int) index);
 	}

@@ -53,7 +53,7 @@ namespace CoreAnimation
 		public virtual CGSize ShadowOffset { get; set; } = new CGSize (0, -3);
 		public virtual nfloat ShadowRadius { get; set; } = 3;
 		public virtual CGPath ShadowPath { get; set; }
-		public virtual NSObject Contents { get; set; }
+		public virtual CGImage Contents { get; set; }
 		public virtual nfloat ContentsScale { get; set; } = 1;
 		public virtual string ContentsGravity { get; set; }
 		public virtual CALayer Mask { get; set; }

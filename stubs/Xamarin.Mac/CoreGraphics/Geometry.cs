@@ -96,6 +96,16 @@ namespace CoreGraphics
 		public CGRect Inset (nfloat dx, nfloat dy) => new CGRect (X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy);
 		public void Offset (nfloat dx, nfloat dy) { X += dx; Y += dy; }
 
+		public void Inflate (nfloat width, nfloat height)
+		{
+			X -= width;
+			Y -= height;
+			Width += 2 * width;
+			Height += 2 * height;
+		}
+
+		public void Intersect (CGRect rect) => this = Intersect (this, rect);
+
 		public static CGRect Intersect (CGRect a, CGRect b)
 		{
 			if (!a.IntersectsWith (b))

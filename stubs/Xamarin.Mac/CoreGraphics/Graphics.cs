@@ -144,6 +144,8 @@ namespace CoreGraphics
 			}
 		}
 
+		public CGImage Clone () => new CGImage (Width, Height, BitsPerPixel / 8, (byte []) Pixels.Clone ());
+
 		public CGImage WithImageInRect (CGRect rect)
 		{
 			var r = CGRect.Intersect (rect, new CGRect (0, 0, Width, Height));
@@ -191,7 +193,7 @@ namespace CoreGraphics
 	/// ToImage gives the buffer back as an image.</summary>
 	public class CGBitmapContext : CGContext
 	{
-		readonly byte [] pixels;
+		byte [] pixels;
 		readonly IntPtr external;
 		readonly int bytesPerPixel;
 
@@ -203,6 +205,15 @@ namespace CoreGraphics
 		{
 			if (data != null)
 				pixels = data;
+		}
+
+		public CGBitmapContext (byte [] data, nint width, nint height, nint bitsPerComponent, nint bytesPerRow, CGColorSpace colorSpace, CGBitmapFlags bitmapInfo)
+			: this (IntPtr.Zero, width, height, bitsPerComponent, bytesPerRow, colorSpace, bitmapInfo)
+		{
+			if (data != null) {
+				Array.Copy (data, pixels, Math.Min (data.Length, pixels.Length));
+				pixels = data.Length == pixels.Length ? data : pixels;
+			}
 		}
 
 		public CGBitmapContext (IntPtr data, nint width, nint height, nint bitsPerComponent, nint bytesPerRow, CGColorSpace colorSpace, CGBitmapFlags bitmapInfo)
@@ -349,6 +360,12 @@ namespace CoreGraphics
 		}
 
 		public void AddEllipseInRect (CGRect rect) => AddRect (rect);
+
+		public void AddArcToPoint (nfloat x1, nfloat y1, nfloat x2, nfloat y2, nfloat radius)
+		{
+			Add (CGPathElementType.AddLineToPoint, new CGPoint (x1, y1));
+			Add (CGPathElementType.AddLineToPoint, new CGPoint (x2, y2));
+		}
 
 		public void AddPath (CGPath path) => Elements.AddRange (path.Elements);
 

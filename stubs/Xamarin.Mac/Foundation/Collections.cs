@@ -450,6 +450,20 @@ namespace Foundation
 
 		public bool Contains (nuint index) => set.Contains (index);
 
+		public nuint IndexGreaterThanOrEqual (nuint index) => set.Where (i => i >= index).DefaultIfEmpty (nuint.MaxValue).Min ();
+
+		public delegate void EnumerateIndexesCallback (nuint idx, ref bool stop);
+
+		public void EnumerateIndexes (EnumerateIndexesCallback enumerator)
+		{
+			var stop = false;
+			foreach (var i in set.ToArray ()) {
+				enumerator (i, ref stop);
+				if (stop)
+					break;
+			}
+		}
+
 		public nuint [] ToArray () => set.ToArray ();
 
 		public IEnumerator<nuint> GetEnumerator () => set.GetEnumerator ();

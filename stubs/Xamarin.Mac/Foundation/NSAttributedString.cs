@@ -230,6 +230,16 @@ namespace Foundation
 			Append (str);
 		}
 
+		/// <summary>Makes the fonts in the range bold or not, as NSFontManager converts them.</summary>
+		public void ApplyFontTraits (NSFontTraitMask traitMask, NSRange range)
+		{
+			AddAttributes (new NSDictionary (), range);
+			foreach (var r in runs.Where (r => r.Start >= range.Location && r.Start + r.Length <= range.Location + range.Length).ToList ()) {
+				var font = r.Attributes [NSStringAttributeKey.Font] as NSFont ?? NSFont.SystemFontOfSize (NSFont.SystemFontSize);
+				r.Attributes [NSStringAttributeKey.Font] = NSFontManager.SharedFontManager.ConvertFont (font, traitMask);
+			}
+		}
+
 		public void BeginEditing () { }
 
 		public void EndEditing () { }

@@ -73,6 +73,80 @@ namespace Foundation
 
 		public NSObject Self => this;
 
+		public Class Class => new Class (GetType ());
+
+		/// <summary>True when this object is of the class or a subclass of it.</summary>
+		public virtual bool IsKindOfClass (Class aClass) => aClass?.Type != null ? aClass.Type.IsInstanceOfType (this) : aClass != null && ClassHandle == aClass.Handle;
+
+		public virtual bool IsMemberOfClass (Class aClass) => aClass?.Type == GetType ();
+
+		#region Key-value observing
+
+		sealed class KeyObserver
+		{
+			public NSObject Observer;
+			public string KeyPath;
+			public NSKeyValueObservingOptions Options;
+			public IntPtr Context;
+			public Action<NSObservedChange> Handler;
+		}
+
+		System.Collections.Generic.List<KeyObserver> keyObservers;
+
+		public virtual void AddObserver (NSObject observer, NSString keyPath, NSKeyValueObservingOptions options, IntPtr context)
+		{
+			(keyObservers ??= new System.Collections.Generic.List<KeyObserver> ()).Add (new KeyObserver { Observer = observer, KeyPath = keyPath, Options = options, Context = context });
+		}
+
+		public IDisposable AddObserver (NSString key, NSKeyValueObservingOptions options, Action<NSObservedChange> observer)
+		{
+			var o = new KeyObserver { KeyPath = key, Options = options, Handler = observer };
+			(keyObservers ??= new System.Collections.Generic.List<KeyObserver> ()).Add (o);
+			return new Unsubscriber (() => keyObservers.Remove (o));
+		}
+
+		public virtual void RemoveObserver (NSObject observer, NSString keyPath) => keyObservers?.RemoveAll (o => o.Observer == observer && o.KeyPath == keyPath);
+
+		public virtual void RemoveObserver (NSObject observer, NSString keyPath, IntPtr context) => RemoveObserver (observer, keyPath);
+
+		public virtual void ObserveValue (NSString keyPath, NSObject ofObject, NSDictionary change, IntPtr context) { }
+
+		public virtual void WillChangeValue (string forKey) { }
+
+		/// <summary>Tells the key's observers that it changed.</summary>
+		public virtual void DidChangeValue (string forKey)
+		{
+			if (keyObservers == null)
+				return;
+			foreach (var o in keyObservers.ToArray ()) {
+				if (o.KeyPath != forKey)
+					continue;
+				var change = new NSDictionary (new NSString ("kind"), new NSNumber ((int) NSKeyValueChange.Setting));
+				if (o.Options.HasFlag (NSKeyValueObservingOptions.New) && ValueForKey (new NSString (forKey)) is NSObject value)
+					change = new NSDictionary (new NSString ("kind"), new NSNumber ((int) NSKeyValueChange.Setting), new NSString ("new"), value);
+				if (o.Handler != null)
+					o.Handler (new NSObservedChange (change));
+				else
+					o.Observer.ObserveValue (new NSString (forKey), this, change, o.Context);
+			}
+		}
+
+		public virtual void WillChange (NSKeyValueChange changeKind, NSIndexSet indexes, NSString forKey) { }
+		public virtual void DidChange (NSKeyValueChange changeKind, NSIndexSet indexes, NSString forKey) => DidChangeValue (forKey);
+		public virtual void WillChange (NSString forKey, NSKeyValueSetMutationKind mutationKind, NSSet objects) { }
+		public virtual void DidChange (NSString forKey, NSKeyValueSetMutationKind mutationKind, NSSet objects) => DidChangeValue (forKey);
+		public virtual void CommitEditing (NSObject delegateObject, Selector didCommitSelector, IntPtr contextInfo) { }
+		public virtual bool CommitEditing () => true;
+
+		sealed class Unsubscriber : IDisposable
+		{
+			readonly Action dispose;
+			public Unsubscriber (Action dispose) { this.dispose = dispose; }
+			public void Dispose () => dispose ();
+		}
+
+		#endregion
+
 		public virtual string Description => $"<{GetType ().Name}: 0x{handle.ToInt64 ():x}>";
 
 		public virtual string DebugDescription => Description;
@@ -176,5 +250,14 @@ namespace Foundation
 
 		public virtual void DangerousRelease () { }
 		public virtual NSObject DangerousRetain () => this;
+	}
+
+	public class NSObservedChange
+	{
+		readonly NSDictionary dict;
+		public NSObservedChange (NSDictionary change) { dict = change; }
+		public NSKeyValueChange Change => (NSKeyValueChange) ((dict ["kind"] as NSNumber)?.Int32Value ?? 1);
+		public NSObject NewValue => dict ["new"];
+		public NSObject OldValue => dict ["old"];
 	}
 }

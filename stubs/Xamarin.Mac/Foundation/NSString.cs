@@ -36,6 +36,8 @@ namespace Foundation
 
 		public NSString (IntPtr handle) : base (handle) { value = string.Empty; }
 
+		public NSString (NSData data, NSStringEncoding encoding) : this (ToEncoding (encoding).GetString (data.ToArray ())) { }
+
 		internal static Encoding ToEncoding (NSStringEncoding encoding)
 		{
 			switch (encoding) {
@@ -164,6 +166,17 @@ namespace Foundation
 		public NSData () { bytes = Array.Empty<byte> (); }
 		public NSData (IntPtr handle) : base (handle) { bytes = Array.Empty<byte> (); }
 		internal NSData (byte [] bytes) { this.bytes = bytes; }
+
+		/// <summary>Decodes base64; the bytes stay empty when the string is not valid base64.</summary>
+		public NSData (string base64String, NSDataBase64DecodingOptions options)
+		{
+			try {
+				bytes = Convert.FromBase64String (options.HasFlag (NSDataBase64DecodingOptions.IgnoreUnknownCharacters) ? System.Text.RegularExpressions.Regex.Replace (base64String, "[^A-Za-z0-9+/=]", string.Empty) : base64String);
+			} catch (FormatException) {
+				bytes = Array.Empty<byte> ();
+				Handle = IntPtr.Zero;
+			}
+		}
 
 		public static NSData FromArray (byte [] buffer) => new NSData ((byte []) buffer.Clone ());
 

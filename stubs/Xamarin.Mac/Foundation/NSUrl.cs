@@ -41,6 +41,8 @@ namespace Foundation
 
 		public static NSUrl FromFilename (string url) => url == null ? null : new NSUrl (url, Directory.Exists (url));
 
+		public static NSUrl CreateFileUrl (string path, NSUrl relativeToUrl) => CreateFileUrl (path, Directory.Exists (path ?? string.Empty), relativeToUrl);
+
 		public static NSUrl CreateFileUrl (string path, bool isDir, NSUrl relativeToUrl) => new NSUrl (relativeToUrl == null ? FileUri (path, isDir) : new Uri (relativeToUrl.uri, path).AbsoluteUri);
 
 		public static NSUrl CreateFileUrl (string [] pathComponents) => FromFilename (System.IO.Path.Combine (pathComponents));

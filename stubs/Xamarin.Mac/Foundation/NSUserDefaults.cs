@@ -395,6 +395,25 @@ namespace Foundation
 			return new [] { NSUrl.FromFilename (p) };
 		}
 
+		public NSUrl GetUrl (NSSearchPathDirectory directory, NSSearchPathDomain domain, NSUrl appropriateForUrl, bool shouldCreate, out NSError error)
+		{
+			error = null;
+			var url = GetUrls (directory, domain) [0];
+			if (shouldCreate)
+				Directory.CreateDirectory (url.Path);
+			return url;
+		}
+
+		public bool CreateFile (string path, NSData data, NSDictionary attr)
+		{
+			try {
+				File.WriteAllBytes (path, data?.ToArray () ?? Array.Empty<byte> ());
+				return true;
+			} catch (Exception) {
+				return false;
+			}
+		}
+
 		public bool FileExists (string path) => File.Exists (path) || Directory.Exists (path);
 
 		public bool CreateDirectory (string path, bool createIntermediates, NSDictionary attributes, out NSError error)

@@ -21,11 +21,32 @@ namespace ObjCRuntime
 			Handle = GetHandle (name);
 		}
 
+		public Class (Type type) : this (type.GetCustomAttribute<RegisterAttribute> (false)?.Name ?? type.Name)
+		{
+			Type = type;
+		}
+
+		public Class (IntPtr handle) : this (NameOf (handle))
+		{
+		}
+
+		static string NameOf (IntPtr handle)
+		{
+			foreach (var kv in handles)
+				if (kv.Value == handle)
+					return kv.Key;
+			return null;
+		}
+
+		internal Type Type { get; }
+
 		public string Name { get; }
 		public IntPtr Handle { get; }
 
 		public static IntPtr GetHandle (string name)
 		{
+			if (name == null)
+				return IntPtr.Zero;
 			return handles.GetOrAdd (name, _ => new IntPtr (Interlocked.Increment (ref next)));
 		}
 	}

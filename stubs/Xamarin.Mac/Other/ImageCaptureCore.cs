@@ -17,7 +17,7 @@ namespace ImageCaptureCore
 
 	public enum ICScannerTransferMode : ulong { FileBased = 0, MemoryBased = 1 }
 
-	public enum ICScannerPixelDataType : ulong { BW = 0, Gray = 1, Rgb = 2, Palette = 3, Cmy = 4, Cmyk = 5 }
+	public enum ICScannerPixelDataType : ulong { BW = 0, Gray = 1, RGB = 2, Palette = 3, Cmy = 4, Cmyk = 5 }
 
 	public enum ICScannerBitDepth : ulong { Bits1 = 1, Bits8 = 8, Bits16 = 16 }
 
@@ -82,7 +82,7 @@ namespace ImageCaptureCore
 
 	public class ICScannerDevice : ICDevice
 	{
-		public virtual ICScannerFunctionalUnitType [] AvailableFunctionalUnitTypes { get; protected set; } = Array.Empty<ICScannerFunctionalUnitType> ();
+		public virtual NSNumber [] AvailableFunctionalUnitTypes { get; protected set; } = Array.Empty<NSNumber> ();
 		public virtual ICScannerFunctionalUnit SelectedFunctionalUnit { get; protected set; }
 		public virtual ICScannerTransferMode TransferMode { get; set; }
 		public virtual NSUrl DownloadsDirectory { get; set; }
@@ -114,11 +114,13 @@ namespace ImageCaptureCore
 
 	public class ICScannerFunctionalUnitFlatbed : ICScannerFunctionalUnit
 	{
+		public virtual NSIndexSet SupportedDocumentTypes { get; protected set; } = new NSIndexSet ();
 		public virtual ICScannerDocumentType DocumentType { get; set; }
 	}
 
 	public class ICScannerFunctionalUnitDocumentFeeder : ICScannerFunctionalUnit
 	{
+		public virtual NSIndexSet SupportedDocumentTypes { get; protected set; } = new NSIndexSet ();
 		public virtual ICScannerDocumentType DocumentType { get; set; }
 		public virtual bool DuplexScanningEnabled { get; set; }
 		public virtual bool SupportsDuplexScanning { get; protected set; }

@@ -51,6 +51,8 @@ namespace ImageKit
 			ImageProperties = metaData;
 		}
 
+		public virtual void SetImageimageProperties (CGImage image, NSDictionary metaData) => SetImage (image, metaData);
+
 		public virtual void SetImage (NSUrl url) => SetImage (new NSImage (url).CGImage, null);
 
 		public virtual void ZoomImageToFit (NSObject sender) { }

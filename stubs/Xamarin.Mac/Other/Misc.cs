@@ -116,6 +116,10 @@ namespace ImageIO
 
 		public NSDictionary CopyProperties (CGImageOptions options, int imageIndex) => CopyProperties ((NSDictionary) null, imageIndex);
 
+		public CoreGraphics.CGImageProperties GetProperties (int index, CGImageOptions options = null) => new CoreGraphics.CGImageProperties (CopyProperties ((NSDictionary) null, index));
+
+		public CoreGraphics.CGImageProperties GetProperties (CGImageOptions options) => GetProperties (0, options);
+
 		public CGImage CreateImage (int index, CGImageOptions options) => new NSImage (NSData.FromArray (bytes)).CGImage;
 
 		public CGImage CreateThumbnail (int index, CGImageThumbnailOptions options) => CreateImage (index, options);
@@ -150,6 +154,17 @@ namespace ImageIO
 		}
 
 		public void Dispose () { }
+	}
+}
+
+namespace CoreGraphics
+{
+	public class CGImageProperties
+	{
+		public CGImageProperties (NSDictionary dictionary) { Dictionary = dictionary ?? new NSDictionary (); }
+		public NSDictionary Dictionary { get; }
+		public int? PixelWidth => (Dictionary [ImageIO.CGImageProperties.PixelWidth] as NSNumber)?.Int32Value;
+		public int? PixelHeight => (Dictionary [ImageIO.CGImageProperties.PixelHeight] as NSNumber)?.Int32Value;
 	}
 }
 

@@ -42,6 +42,8 @@ namespace PdfKit
 
 		public virtual string Text => string.Empty;
 
+		public virtual nint CharacterCount => Text.Length;
+
 		/// <summary>The page as a one-page PDF.</summary>
 		public virtual NSData DataRepresentation {
 			get {
@@ -79,6 +81,8 @@ namespace PdfKit
 		public virtual NSUrl DocumentUrl { get; }
 		public virtual nint PageCount => pages.Count;
 		public virtual bool IsLocked => false;
+		public virtual bool AllowsPrinting => true;
+		public virtual bool AllowsCopying => true;
 		public virtual bool IsEncrypted => false;
 		public virtual string String => string.Empty;
 		public virtual NSDictionary DocumentAttributes { get; set; } = new NSDictionary ();

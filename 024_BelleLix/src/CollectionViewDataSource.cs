@@ -4,7 +4,6 @@ using System.Linq;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using BelleLix.Views;
 
 #pragma warning disable CA1416 // Validate platform compatibility
 namespace BelleLix

@@ -2,7 +2,6 @@ using System;
 using CoreGraphics;
 using Foundation;
 using AppKit;
-using BelleLix.Views;
 using System.Drawing;
 using System.Linq;
 

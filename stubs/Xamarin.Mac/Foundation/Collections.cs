@@ -306,6 +306,8 @@ namespace Foundation
 
 		public NSSet (NSSet<TKey> other) : base (other) { }
 
+		public NSSet (NSMutableSet<TKey> other) : base (other) { }
+
 		public bool Contains (TKey obj) => base.Contains (FromObject (obj));
 
 		public new TKey AnyObject => base.AnyObject as TKey;

@@ -306,6 +306,8 @@ namespace Foundation
 
 		public NSSet (NSSet<TKey> other) : base (other) { }
 
+		public NSSet (NSMutableSet<TKey> other) : base (other) { }
+
 		public bool Contains (TKey obj) => base.Contains (FromObject (obj));
 
 		public new TKey AnyObject => base.AnyObject as TKey;
@@ -449,6 +451,20 @@ namespace Foundation
 		public nuint LastIndex => set.Count == 0 ? nuint.MaxValue : set.Max;
 
 		public bool Contains (nuint index) => set.Contains (index);
+
+		public nuint IndexGreaterThanOrEqual (nuint index) => set.Where (i => i >= index).DefaultIfEmpty (nuint.MaxValue).Min ();
+
+		public delegate void EnumerateIndexesCallback (nuint idx, ref bool stop);
+
+		public void EnumerateIndexes (EnumerateIndexesCallback enumerator)
+		{
+			var stop = false;
+			foreach (var i in set.ToArray ()) {
+				enumerator (i, ref stop);
+				if (stop)
+					break;
+			}
+		}
 
 		public nuint [] ToArray () => set.ToArray ();
 

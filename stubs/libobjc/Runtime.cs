@@ -122,6 +122,19 @@ namespace LibObjc
             catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
+        /// <summary>
+        /// A message from native code to a managed object: its method exported under the
+        /// selector, with the arguments converted to the parameters' types.
+        /// </summary>
+        public static object SendManaged(NSObject target, string selector, params object[] args)
+        {
+            var method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .FirstOrDefault(m => m.GetCustomAttributes<ExportAttribute>(true).Any(e => e.Selector == selector))
+                ?? throw new ObjCException($"-[{target.GetType().Name} {selector}]: unrecognized selector sent to instance");
+            var parameters = method.GetParameters();
+            return method.Invoke(target, parameters.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray());
+        }
+
         /// <summary>Block_copy: keeps the block's delegate; the copy is a handle to it.</summary>
         public static unsafe IntPtr BlockCopy(IntPtr block)
         {

@@ -1,0 +1,60 @@
+namespace RalmeZo
+{
+	public enum ImageFileType : long
+	{
+		FILE_FORMAT_JFIF,
+		FILE_FORMAT_PNG
+	}
+
+	public enum ImageSourceType : long
+	{
+		SRC_IMAGE_TYPE_FILE,
+		SRC_IMAGE_TYPE_SCANNER
+	}
+
+	public enum OCRFormat : long
+	{
+		OCR_FORMAT_NONE,
+		OCR_FORMAT_PDF,
+		OCR_FORMAT_DOCX,
+		OCR_FORMAT_TEXT,
+		OCR_FORMAT_JSON
+	}
+
+	public enum OCRStatus : long
+	{
+		OCR_STATUS_SUCCESS,
+		OCR_STATUS_FAILED,
+		OCR_STATUS_CANCELLED,
+		OCR_STATUS_UNSUPPORTED_FORMAT
+	}
+
+	public enum OCRAutoOrientStatus : long
+	{
+		OCR_AUTO_ORIENT_SUCCESS,
+		OCR_AUTO_ORIENT_FAILED
+	}
+
+	public enum OCRJobValidationStatus : long
+	{
+		OCR_JOB_VALID,
+		OCR_JOB_NO_FILES,
+		OCR_JOB_FILE_NOT_FOUND,
+		OCR_JOB_INVALID_CONFIG
+	}
+
+	public enum OCRAssetStatus : long
+	{
+		HP_OCR_ASSET_STATUS_PASS,
+		HP_OCR_ASSET_STATUS_FAIL,
+		HP_OCR_ASSET_STATUS_NOT_FOUND,
+		HP_OCR_ASSET_STATUS_NETWORK_ERROR,
+		HP_OCR_ASSET_STATUS_CANCELLED
+	}
+
+	public enum OCRAssetStack : long
+	{
+		OCR_ASSET_STACK_PRODUCTION,
+		OCR_ASSET_STACK_STAGING
+	}
+}

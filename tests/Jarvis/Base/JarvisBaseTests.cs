@@ -112,7 +112,7 @@ namespace Tests.Jarvis.Base
         }
 
         [Fact]
-        public void CredentialIsStoredAndReadBackFromAFileOnlyTheUserCanRead()
+        public void CredentialIsStoredReadBackAndRemovedInAFileOnlyTheUserCanRead()
         {
             DeveloperSettings.Default = _settings;
             var manager = new CredentialManager(null);
@@ -121,8 +121,11 @@ namespace Tests.Jarvis.Base
             manager.StoreCredential(new UserCredential(CredentialType.DeviceAccess, "password", "secret2"));
 
             var reread = new CredentialManager(null);
-            Assert.Equal("admin", reread.RetrieveCredential(CredentialType.DeviceAccess, "username").Value);
-            Assert.Equal("secret2", reread.RetrieveCredential(CredentialType.DeviceAccess, "password").Value);
+            Assert.Equal("admin", reread.GetCredential(CredentialType.DeviceAccess, "username").Value);
+            Assert.Equal("secret2", reread.GetCredential(CredentialType.DeviceAccess, "password").Value);
+            reread.RemoveCredential(CredentialType.DeviceAccess, "username");
+            Assert.Null(manager.GetCredential(CredentialType.DeviceAccess, "username"));
+            Assert.NotNull(manager.GetCredential(CredentialType.DeviceAccess, "password"));
             if (!OperatingSystem.IsWindows())
             {
                 string path = Path.Combine(_settings.GetLocalStorageFolder(), CredentialManager.CredentialsFileName);

@@ -11,7 +11,8 @@ namespace IXVEVO.Jarvis.Storage.Credentials
 {
     public enum CredentialType
     {
-        DeviceAccess
+        DeviceAccess,
+        UserAccount
     }
 
     [DataContract]
@@ -38,7 +39,9 @@ namespace IXVEVO.Jarvis.Storage.Credentials
     {
         void StoreCredential(UserCredential credential);
 
-        UserCredential RetrieveCredential(CredentialType type, string name);
+        UserCredential GetCredential(CredentialType type, string name);
+
+        void RemoveCredential(CredentialType type, string name);
     }
 
     /// <summary>
@@ -65,29 +68,45 @@ namespace IXVEVO.Jarvis.Storage.Credentials
         {
             lock (_lock)
             {
-                var all = Load().Where(c => c.Type != credential.Type || c.Name != credential.Name).Append(credential).ToList();
-                string path = FilePath;
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
-                {
-                    if (!OperatingSystem.IsWindows())
-                    {
-                        File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite);
-                    }
-                    new DataContractSerializer(typeof(List<UserCredential>)).WriteObject(stream, all);
-                }
+                Save(Load().Where(c => c.Type != credential.Type || c.Name != credential.Name).Append(credential).ToList());
                 _logger?.LogInfo(LogLevel.Debug, () => $"Stored {credential.Type} credential {credential.Name}");
+            }
+        }
+
+        public void RemoveCredential(CredentialType type, string name)
+        {
+            lock (_lock)
+            {
+                var all = Load();
+                if (all.RemoveAll(c => c.Type == type && c.Name == name) > 0)
+                {
+                    Save(all);
+                }
             }
         }
 
         /// <summary>
         /// The stored credential of that type and name, or null.
         /// </summary>
-        public UserCredential RetrieveCredential(CredentialType type, string name)
+        public UserCredential GetCredential(CredentialType type, string name)
         {
             lock (_lock)
             {
                 return Load().FirstOrDefault(c => c.Type == type && c.Name == name);
+            }
+        }
+
+        private static void Save(List<UserCredential> all)
+        {
+            string path = FilePath;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                if (!OperatingSystem.IsWindows())
+                {
+                    File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+                }
+                new DataContractSerializer(typeof(List<UserCredential>)).WriteObject(stream, all);
             }
         }
 

@@ -16,6 +16,8 @@ namespace IXVEVO.Jarvis.Storage
         Task<IHPFile> GetFileFromPathAsync(string path, CancellationToken cancellationToken = default);
 
         Task<IHPFolder> GetFolderFromPathAsync(string path, CancellationToken cancellationToken = default);
+
+        IHPFilePicker CreateFilePicker(string title);
     }
 
     /// <summary>
@@ -67,6 +69,8 @@ namespace IXVEVO.Jarvis.Storage
             }
             return Task.FromResult<IHPFolder>(new HPFolder(path, _logger));
         }
+
+        public IHPFilePicker CreateFilePicker(string title) => new HPFilePicker(title, _logger);
     }
 
     /// <summary>

@@ -27,6 +27,8 @@ namespace IXVEVO.Jarvis.Storage
 
         public string FullPath => System.IO.Path.GetFullPath(Path);
 
+        public string Token => FullPath;
+
         /// <summary>
         /// Types that may stand in the stored data of a type, e.g. a derived contract type.
         /// </summary>

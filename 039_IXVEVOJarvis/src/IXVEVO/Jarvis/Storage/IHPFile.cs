@@ -45,6 +45,9 @@ namespace IXVEVO.Jarvis.Storage
     {
         string Path { get; }
 
+        /// <summary>A token by which the folder is reached again: its path.</summary>
+        string Token { get; }
+
         string FullPath { get; }
 
         Task<IHPFolder> CreateFolderAsync(string name, JStorageCreationCollisionOption option);

@@ -340,28 +340,21 @@ namespace IXVEVO.Jarvis.Auth
             _userInfo = null;
             foreach (var name in new[] { AccessTokenName, RefreshTokenName, IdTokenName, ExpiresAtName, UserExtendedDataName })
             {
-                Remove(name);
+                Save(name, null);
             }
         }
 
         string Load(string name)
         {
-            return _credentialManager?.GetCredential(CredentialType.UserAccount, name)?.Value;
+            return _credentialManager?.RetrieveCredential(CredentialType.UserAccount, name)?.Value;
         }
 
+        /// <summary>
+        /// A null value replaces what was kept, which then reads as not there.
+        /// </summary>
         void Save(string name, string value)
         {
-            if (value == null)
-            {
-                Remove(name);
-                return;
-            }
             _credentialManager?.StoreCredential(new UserCredential(CredentialType.UserAccount, name, value));
-        }
-
-        void Remove(string name)
-        {
-            _credentialManager?.RemoveCredential(CredentialType.UserAccount, name);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -143,54 +144,58 @@ namespace IXVEVO.Jarvis.WebViewCore
             return _sendToWeb?.Invoke(message.ToString(Newtonsoft.Json.Formatting.None)) ?? Task.CompletedTask;
         }
 
+        static readonly Lazy<List<Type>> NativePluginTypes = new Lazy<List<Type>>(() => ProgramAssemblies()
+            .SelectMany(a =>
+            {
+                try
+                {
+                    return a.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    return ex.Types.Where(t => t != null).ToArray();
+                }
+            })
+            .Where(t => !t.IsAbstract && typeof(Plugin).IsAssignableFrom(t)
+                && t.GetCustomAttribute<NativePluginAttribute>() != null
+                && t.GetConstructor(Type.EmptyTypes) != null)
+            .ToList());
+
         static IEnumerable<Type> FindNativePluginTypes()
         {
-            return ProgramAssemblies()
-                .SelectMany(a =>
-                {
-                    try
-                    {
-                        return a.GetTypes();
-                    }
-                    catch (ReflectionTypeLoadException ex)
-                    {
-                        return ex.Types.Where(t => t != null).ToArray();
-                    }
-                })
-                .Where(t => !t.IsAbstract && typeof(Plugin).IsAssignableFrom(t)
-                    && t.GetCustomAttribute<NativePluginAttribute>() != null
-                    && t.GetConstructor(Type.EmptyTypes) != null);
+            return NativePluginTypes.Value;
         }
 
         /// <summary>
-        /// The loaded assemblies and all that the program references, so a plugin assembly that no
-        /// code has touched yet is found too.
+        /// The loaded assemblies and those that ship beside the program and use the plugin base,
+        /// so a plugin assembly that no code has touched yet is found too.
         /// </summary>
         static IEnumerable<Assembly> ProgramAssemblies()
         {
-            var found = AppDomain.CurrentDomain.GetAssemblies().GroupBy(a => a.FullName).ToDictionary(g => g.Key, g => g.First());
-            var pending = new Queue<Assembly>(found.Values);
-            while (pending.Count > 0)
+            var found = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .GroupBy(a => a.GetName().Name).ToDictionary(g => g.Key, g => g.First());
+            var coreName = typeof(Plugin).Assembly.GetName().Name;
+            foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.dll"))
             {
-                foreach (var name in pending.Dequeue().GetReferencedAssemblies())
+                try
                 {
-                    if (found.ContainsKey(name.FullName))
+                    var name = AssemblyName.GetAssemblyName(file);
+                    if (found.ContainsKey(name.Name))
                     {
                         continue;
                     }
-                    try
+                    var assembly = Assembly.Load(name);
+                    if (assembly.GetReferencedAssemblies().Any(r => r.Name == coreName))
                     {
-                        var assembly = Assembly.Load(name);
-                        found[name.FullName] = assembly;
-                        pending.Enqueue(assembly);
-                    }
-                    catch (Exception)
-                    {
-                        found[name.FullName] = null;
+                        found[name.Name] = assembly;
                     }
                 }
+                catch (Exception)
+                {
+                    // Not an assembly of this program (a native library, another runtime).
+                }
             }
-            return found.Values.Where(a => a != null && !a.IsDynamic).ToList();
+            return found.Values.Where(a => a == typeof(Plugin).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == coreName)).ToList();
         }
     }
 }

@@ -11,7 +11,8 @@ namespace IXVEVO.Jarvis.Storage.Credentials
 {
     public enum CredentialType
     {
-        DeviceAccess
+        DeviceAccess,
+        UserAccount
     }
 
     [DataContract]

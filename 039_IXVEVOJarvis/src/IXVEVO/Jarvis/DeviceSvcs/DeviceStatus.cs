@@ -30,7 +30,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
     public class DeviceStatus : IDeviceStatus
     {
-        private static readonly string[] _errorSeverities = { "Error", "Critical" };
+        private static readonly AlertSeverity[] _errorSeverities = { AlertSeverity.Critical, AlertSeverity.FatalError, AlertSeverity.Error };
         private readonly IDeviceOperation _deviceOperation;
 
         public DeviceStatus(IDeviceOperation deviceOperation)
@@ -54,7 +54,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         /// <summary>
         /// Reads ProductStatusDyn. CurrentStatus is the first status; CurrentError the alert of
-        /// error severity with the highest priority (lowest number), or Unknown when there is none.
+        /// error severity with the highest priority (lowest number), or Unknown when there is none;
+        /// an error whose alert id the program does not tell apart is the status the printer reports.
         /// </summary>
         public async Task<bool> GetDeviceStatus(DeviceDataContract device, ProtocolType protocol)
         {
@@ -68,10 +69,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             AlertTable = alertTable;
             CurrentStatus = ToStatusType(statusList.FirstOrDefault()?.StatusCategory);
             var error = alertTable.ProductAlertsList
-                .Where(a => _errorSeverities.Contains(a.Severity, StringComparer.OrdinalIgnoreCase))
-                .OrderBy(a => a.Priority)
+                .Where(a => _errorSeverities.Contains(a.Severity))
+                .OrderBy(a => int.TryParse(a.Priority, out int priority) ? priority : int.MaxValue)
                 .FirstOrDefault();
-            CurrentError = error == null ? StatusType.Unknown : ToStatusType(error.ProductStatusAlertId);
+            CurrentError = error == null ? StatusType.Unknown
+                : error.ProductStatusAlertId == ProductStatusAlertIDEnum.NoID ? CurrentStatus : ToStatusType(error.ProductStatusAlertId.ToString());
             AlertDetails = error?.ProductAlertDetails;
             return true;
         }

@@ -22,27 +22,51 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public List<ProductAlert> ProductAlertsList { get; set; } = new List<ProductAlert>();
     }
 
+    /// <summary>
+    /// One alert of the printer (LEDM ProductStatusDyn or ConsumableConfigDyn Alert). Priority and
+    /// SequenceNumber are kept as the printer wrote them.
+    /// </summary>
     public class ProductAlert
     {
-        /// <summary>
-        /// The alert's name (LEDM ProductStatusAlertID), e.g. "cartridgeMissing".
-        /// </summary>
-        public string ProductStatusAlertId { get; set; }
+        public ProductStatusAlertIDEnum ProductStatusAlertId { get; set; }
         public string StringId { get; set; }
-        public string Severity { get; set; }
-        public int Priority { get; set; }
-        public int SequenceNumber { get; set; }
+        public AlertSeverity Severity { get; set; } = AlertSeverity.Information;
+        public string Priority { get; set; }
+        public string SequenceNumber { get; set; }
         public string ResourceURI { get; set; }
         public string ResourceType { get; set; }
+
+        /// <summary>
+        /// Which details the printer gave with the alert.
+        /// </summary>
+        public List<AlertDetailTypeEnum> AlertDetailsTypesList { get; set; } = new List<AlertDetailTypeEnum>();
+
         public ProductAlertDetails ProductAlertDetails { get; set; } = new ProductAlertDetails();
     }
 
     /// <summary>
-    /// The details that an alert names, by detail name (e.g. AlertDetailsMarkerColor = "Cyan").
+    /// The details of an alert (LEDM AlertDetails), each under the name the printer gives it.
     /// </summary>
-    public class ProductAlertDetails
+    public class AlertDetails
     {
-        public Dictionary<string, string> Values { get; set; } = new Dictionary<string, string>();
+        public List<string> AlertDetailsMarkerColor { get; set; }
+        public List<string> AlertDetailsMarkerLocation { get; set; }
+        public List<UserAction> AlertDetailUserActionType { get; set; }
+        public AlertDetailsConsumableTypeEnum AlertDetailsConsumableType { get; set; }
+        public AlertDetailsDoorCoverLocationEnum AlertDetailsDoorCoverLocationType { get; set; }
+        public AlertDetailsJamLocationEnum AlertDetailsJamLocationType { get; set; }
+        public AlertDetailsJamLocationEnum AlertDetailsJamClearAccessLocationType { get; set; }
+        public AlertDetailsInputBinEnum AlertDetailsOutputBinType { get; set; }
+        public AlertDetailsInputBinEnum AlertDetailsInputBinType { get; set; }
+        public AlertDetailsMediaTypeEnum AlertDetailsMediaType { get; set; }
+        public AlertDetailsMediaSizeEnum AlertDetailsMediaSize { get; set; }
+        public string AlertDetailLocationString { get; set; }
+        public int AlertDetailsSupportMsgCode { get; set; }
+        public AlertDetailsSubscriptionErrorEnum AlertDetailsSubscriptionError { get; set; }
+    }
+
+    public class ProductAlertDetails : AlertDetails
+    {
     }
 
     /// <summary>

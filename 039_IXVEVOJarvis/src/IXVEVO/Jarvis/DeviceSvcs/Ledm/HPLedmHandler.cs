@@ -88,24 +88,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             {
                 var table = doc.Descendants().FirstOrDefault(e => e.Name.LocalName == "AlertTable");
                 alertTable.StrModificationNumber = Value(table, "ModificationNumber");
-                foreach (var alert in Elements(table, "Alert"))
-                {
-                    var productAlert = new ProductAlert
-                    {
-                        ProductStatusAlertId = Value(alert, "ProductStatusAlertID"),
-                        StringId = Value(alert, "StringId"),
-                        Severity = Value(alert, "Severity"),
-                        Priority = ToInt(Value(alert, "AlertPriority")),
-                        SequenceNumber = ToInt(Value(alert, "SequenceNum")),
-                        ResourceURI = Value(alert, "ResourceURI"),
-                        ResourceType = Value(alert, "ResourceType"),
-                    };
-                    foreach (var detail in Elements(alert, "AlertDetails").SelectMany(d => d.Elements()))
-                    {
-                        productAlert.ProductAlertDetails.Values[detail.Name.LocalName] = detail.Value;
-                    }
-                    alertTable.ProductAlertsList.Add(productAlert);
-                }
+                alertTable.ProductAlertsList.AddRange(Elements(table, "Alert").Select(ToAlert));
             }
             return true;
         }
@@ -127,6 +110,113 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
                 SupplyState = Value(c, "ConsumableState"),
                 PercentageLevelRemaining = ToInt(Value(c, "ConsumablePercentageLevelRemaining")),
             }).ToList();
+        }
+
+        /// <summary>
+        /// An LEDM Alert element as the program reads it; each detail is kept under the detail of
+        /// the same name (AlertDetailsJamLocation, AlertDetailsJamLocationType, … alike).
+        /// </summary>
+        public static ProductAlert ToAlert(XElement alert)
+        {
+            var productAlert = new ProductAlert
+            {
+                ProductStatusAlertId = ParseEnum<ProductStatusAlertIDEnum>(Value(alert, "ProductStatusAlertID")),
+                StringId = Value(alert, "StringId"),
+                Severity = ParseEnum(Value(alert, "Severity"), AlertSeverity.Information),
+                Priority = Value(alert, "AlertPriority"),
+                SequenceNumber = Value(alert, "SequenceNum"),
+                ResourceURI = Value(alert, "ResourceURI"),
+                ResourceType = Value(alert, "ResourceType"),
+            };
+            var details = productAlert.ProductAlertDetails;
+            foreach (var detail in Elements(alert, "AlertDetails").SelectMany(d => d.Elements()))
+            {
+                string name = DetailName(detail.Name.LocalName);
+                var type = ((AlertDetailTypeEnum[])Enum.GetValues(typeof(AlertDetailTypeEnum))).FirstOrDefault(t => DetailName(t.ToString()) == name);
+                string value = detail.Value.Trim();
+                switch (type)
+                {
+                    case AlertDetailTypeEnum.AlertDetailsMarkerColor:
+                        (details.AlertDetailsMarkerColor = details.AlertDetailsMarkerColor ?? new List<string>()).Add(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsMarkerLocation:
+                        (details.AlertDetailsMarkerLocation = details.AlertDetailsMarkerLocation ?? new List<string>()).Add(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailUserActionType:
+                        (details.AlertDetailUserActionType = details.AlertDetailUserActionType ?? new List<UserAction>()).Add(ParseEnum<UserAction>(value));
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsConsumableType:
+                        details.AlertDetailsConsumableType = value == "ink" ? AlertDetailsConsumableTypeEnum.Inkjet : ParseEnum<AlertDetailsConsumableTypeEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsDoorCoverLocationType:
+                        details.AlertDetailsDoorCoverLocationType = ParseEnum<AlertDetailsDoorCoverLocationEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsJamLocationType:
+                        details.AlertDetailsJamLocationType = ParseEnum<AlertDetailsJamLocationEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsJamClearAccessLocationType:
+                        details.AlertDetailsJamClearAccessLocationType = ParseEnum<AlertDetailsJamLocationEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsOutputBinType:
+                        details.AlertDetailsOutputBinType = ParseEnum<AlertDetailsInputBinEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsInputBinType:
+                        details.AlertDetailsInputBinType = ParseEnum<AlertDetailsInputBinEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsMediaType:
+                        details.AlertDetailsMediaType = ParseEnum<AlertDetailsMediaTypeEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsMediaSize:
+                        details.AlertDetailsMediaSize = ParseEnum<AlertDetailsMediaSizeEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailLocationString:
+                        details.AlertDetailLocationString = value;
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsSupportMsgCode:
+                        details.AlertDetailsSupportMsgCode = ToInt(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsSubscriptionError:
+                        details.AlertDetailsSubscriptionError = ParseEnum<AlertDetailsSubscriptionErrorEnum>(value);
+                        break;
+                    default:
+                        continue;
+                }
+                if (!productAlert.AlertDetailsTypesList.Contains(type))
+                {
+                    productAlert.AlertDetailsTypesList.Add(type);
+                }
+            }
+            return productAlert;
+        }
+
+        /// <summary>
+        /// The value of T whose name matches, case and underscores aside; otherwise fallback.
+        /// </summary>
+        public static T ParseEnum<T>(string value, T fallback = default(T)) where T : struct, Enum
+        {
+            string key = (value ?? string.Empty).Replace("_", string.Empty);
+            foreach (T candidate in Enum.GetValues(typeof(T)))
+            {
+                if (string.Equals(candidate.ToString().Replace("_", string.Empty), key, StringComparison.OrdinalIgnoreCase))
+                {
+                    return candidate;
+                }
+            }
+            return fallback;
+        }
+
+        private static string DetailName(string name)
+        {
+            name = name.StartsWith("AlertDetails", StringComparison.Ordinal) ? name.Substring(12)
+                : name.StartsWith("AlertDetail", StringComparison.Ordinal) ? name.Substring(11) : name;
+            foreach (string suffix in new[] { "Enum", "Type", "String" })
+            {
+                if (name.EndsWith(suffix, StringComparison.Ordinal) && name.Length > suffix.Length)
+                {
+                    name = name.Substring(0, name.Length - suffix.Length);
+                }
+            }
+            return name;
         }
 
         private XDocument Parse(string xml)

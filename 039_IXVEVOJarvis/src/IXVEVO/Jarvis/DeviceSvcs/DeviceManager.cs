@@ -181,7 +181,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             bool ok = !string.IsNullOrEmpty(modelName ?? device.ModelName);
             if (readFromDevice && device.IsOnline)
             {
-                ok = await DeviceOperationService.GetProductInfo(device, null, !forceRead).ConfigureAwait(false) || ok;
+                ok = await DeviceOperationService.GetProductInfo(device, null).ConfigureAwait(false) || ok;
             }
             if (ok && updateRecents)
             {

@@ -3,20 +3,24 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+using IXVEVO.Jarvis.DeviceSvcs.Cdm;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
+using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using Newtonsoft.Json.Linq;
 
 namespace IXVEVO.Jarvis.DeviceSvcs
 {
-    public class DeviceOperation : IDeviceOperation
+    public partial class DeviceOperation : IDeviceOperation
     {
         private readonly IDeviceServiceProvider _services;
         private readonly ILogHelper _logger;
-        private readonly Dictionary<string, ProductInfoContainer> _productInfoCache = new Dictionary<string, ProductInfoContainer>();
         private readonly HashSet<string> _authenticationDisabled = new HashSet<string>();
 
         public DeviceOperation(IDeviceServiceProvider services, ILogHelper logger)
@@ -27,33 +31,43 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         #region Product information and status
 
-        public async Task<bool> GetProductInfo(DeviceDataContract device, Action<ProductInfoContainer> setProductInfo, bool useCache = true)
+        /// <summary>
+        /// Reads ProductConfigDyn and fills the device's identity from it. valve records the call
+        /// for the data valve; the resource is read each time, so a new firmware shows at once.
+        /// </summary>
+        public async Task<bool> GetProductInfo(DeviceDataContract device, Action<ProductInfoContainer> setProductInfo, bool valve = false)
         {
             if (device == null)
             {
                 return false;
             }
-            ProductInfoContainer info = null;
-            string key = device.IpAddress ?? string.Empty;
-            lock (_productInfoCache)
-            {
-                if (useCache)
-                {
-                    _productInfoCache.TryGetValue(key, out info);
-                }
-            }
+            ProductInfoContainer info = await _services.Ledm.GetProductInfo(device, new DeviceOperationOptions { Valve = valve }).ConfigureAwait(false);
             if (info == null)
             {
-                info = await _services.Ledm.GetProductInfo(device).ConfigureAwait(false);
-                if (info == null)
-                {
-                    return false;
-                }
-                lock (_productInfoCache)
-                {
-                    _productInfoCache[key] = info;
-                }
+                return false;
             }
+            UpdateDevice(device, info);
+            setProductInfo?.Invoke(info);
+            return true;
+        }
+
+        public async Task<bool> UpdateDeviceFromProductInfo(DeviceDataContract device, CancellationToken token)
+        {
+            if (device == null)
+            {
+                return false;
+            }
+            ProductInfoContainer info = await _services.Ledm.GetProductInfo(device, null, token).ConfigureAwait(false);
+            if (info == null)
+            {
+                return false;
+            }
+            UpdateDevice(device, info);
+            return true;
+        }
+
+        private static void UpdateDevice(DeviceDataContract device, ProductInfoContainer info)
+        {
             device.Uuid = string.IsNullOrEmpty(info.Uuid) ? device.Uuid : info.Uuid;
             device.ModelName = string.IsNullOrEmpty(info.ModelName) ? device.ModelName : info.ModelName;
             device.ModelSeriesName = string.IsNullOrEmpty(info.ModelNameFamily) ? device.ModelSeriesName : info.ModelNameFamily;
@@ -64,14 +78,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             device.DeviceLanguage = string.IsNullOrEmpty(info.DeviceLanguage) ? device.DeviceLanguage : info.DeviceLanguage;
             device.CountryAndRegionName = string.IsNullOrEmpty(info.CountryAndRegionName) ? device.CountryAndRegionName : info.CountryAndRegionName;
             device.LedmSupportState = SupportState.Supported;
-            setProductInfo?.Invoke(info);
-            return true;
         }
 
-        public async Task<bool> GetMakeAndModel(DeviceDataContract device, Action<string> setMakeAndModel, bool useCache = true)
+        public async Task<bool> GetMakeAndModel(DeviceDataContract device, Action<string> setMakeAndModel, bool valve = false)
         {
             string name = null;
-            bool ok = await GetProductInfo(device, info => name = info.ModelName, useCache).ConfigureAwait(false);
+            bool ok = await GetProductInfo(device, info => name = info.ModelName, valve).ConfigureAwait(false);
             if (ok && !string.IsNullOrEmpty(name))
             {
                 setMakeAndModel?.Invoke(name);
@@ -122,29 +134,60 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return true;
         }
 
-        public async Task<bool> GetCdmSystemIdentity(DeviceDataContract device, Action<JsonResponseResult> setResult, Action<ProductInfoContainer> setProductInfo = null)
+        public async Task<bool> GetCdmSystemIdentity(DeviceDataContract device, Action<JsonResponseResult> setResult, Action<ProductInfoContainer> setProductInfo = null,
+            Action<string> setTreeAsText = null, DeviceOperationOptions options = null)
         {
-            var result = await _services.Cdm.Get(device, DeviceResourcePaths.CdmSystemIdentity).ConfigureAwait(false);
+            var result = await _services.Cdm.Get(device, DeviceResourcePaths.CdmSystemIdentity, options).ConfigureAwait(false);
             setResult?.Invoke(result);
             if (result.Json == null)
             {
                 return false;
             }
+            setTreeAsText?.Invoke(result.Content);
             setProductInfo?.Invoke(new ProductInfoContainer
             {
-                ModelName = (string)result.Json["makeAndModel"]?["name"] ?? (string)result.Json["makeAndModel"],
+                ModelName = (string)(result.Json["makeAndModel"] is JObject makeAndModel ? makeAndModel["name"] : result.Json["makeAndModel"]),
+                ModelNameFamily = (string)(result.Json["makeAndModel"] as JObject)?["family"],
                 SerialNumber = (string)result.Json["serialNumber"],
                 ProductNumber = (string)result.Json["productNumber"],
                 Uuid = (string)result.Json["deviceUuid"],
                 FirmwareVersion = (string)result.Json["firmwareVersion"],
+                DeviceLanguage = (string)result.Json["language"],
+                CountryAndRegionName = (string)result.Json["countryRegion"],
                 TimeStamp = DateTime.Now,
             });
             return true;
         }
 
-        public Task<bool> IsCdmServiceSupported(DeviceDataContract device, string serviceGun)
+        /// <summary>
+        /// True when the printer's CDM services discovery lists the service of type T.
+        /// </summary>
+        public Task<bool> IsCdmServiceSupported<T>(DeviceDataContract device)
         {
-            return _services.Cdm.IsServiceSupported(device, serviceGun);
+            return _services.Cdm.IsServiceSupported(device, CdmHandler.ServiceGun<T>());
+        }
+
+        public IHttpProvider GetHttpProvider(DeviceDataContract device)
+        {
+            return _services.Protocol.GetHttpProvider(device);
+        }
+
+        /// <summary>
+        /// An address that a printer cannot be reached at: none, no IP address, unspecified,
+        /// broadcast, or link-local (169.254/16, given when DHCP failed).
+        /// </summary>
+        public bool IsInvalidIpAddress(string ipAddress)
+        {
+            if (string.IsNullOrWhiteSpace(ipAddress) || !IPAddress.TryParse(ipAddress.Trim().Trim('[', ']'), out IPAddress address))
+            {
+                return true;
+            }
+            if (address.Equals(IPAddress.Any) || address.Equals(IPAddress.Broadcast) || address.Equals(IPAddress.IPv6Any) || address.IsIPv6LinkLocal)
+            {
+                return true;
+            }
+            byte[] bytes = address.GetAddressBytes();
+            return address.AddressFamily == AddressFamily.InterNetwork && bytes[0] == 169 && bytes[1] == 254;
         }
 
         public async Task<bool> ExecuteHttpRequestWithStringResult(DeviceDataContract device, string method, string path, string contentType,

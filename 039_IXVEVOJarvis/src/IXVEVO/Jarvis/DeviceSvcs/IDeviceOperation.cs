@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
+using IXVEVO.Jarvis.Http;
 
 namespace IXVEVO.Jarvis.DeviceSvcs
 {
@@ -10,7 +12,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
     /// The operations on a printer. Each answers whether it succeeded and hands what it read to
     /// its callback.
     /// </summary>
-    public interface IDeviceOperation
+    public partial interface IDeviceOperation
     {
         #region Product information and status
 
@@ -18,9 +20,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// Reads ProductConfigDyn and fills the device's identity (Uuid, names, serial and product
         /// number, firmware) from it.
         /// </summary>
-        Task<bool> GetProductInfo(DeviceDataContract device, Action<ProductInfoContainer> setProductInfo, bool useCache = true);
+        Task<bool> GetProductInfo(DeviceDataContract device, Action<ProductInfoContainer> setProductInfo, bool valve = false);
 
-        Task<bool> GetMakeAndModel(DeviceDataContract device, Action<string> setMakeAndModel, bool useCache = true);
+        /// <summary>
+        /// GetProductInfo for callers that want only the device record filled.
+        /// </summary>
+        Task<bool> UpdateDeviceFromProductInfo(DeviceDataContract device, CancellationToken token);
+
+        Task<bool> GetMakeAndModel(DeviceDataContract device, Action<string> setMakeAndModel, bool valve = false);
 
         Task<string> GetProductStatusDynAsText(DeviceDataContract device, bool valve, Action<StringResponseResult> setResult);
 
@@ -30,9 +37,17 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         Task<bool> GetSupplyLevelAndCartridgeInfo(DeviceDataContract device, Action<List<SupplyData>> setSupplies);
 
-        Task<bool> GetCdmSystemIdentity(DeviceDataContract device, Action<JsonResponseResult> setResult, Action<ProductInfoContainer> setProductInfo = null);
+        Task<bool> GetCdmSystemIdentity(DeviceDataContract device, Action<JsonResponseResult> setResult, Action<ProductInfoContainer> setProductInfo = null,
+            Action<string> setTreeAsText = null, DeviceOperationOptions options = null);
 
-        Task<bool> IsCdmServiceSupported(DeviceDataContract device, string serviceGun);
+        Task<bool> IsCdmServiceSupported<T>(DeviceDataContract device);
+
+        /// <summary>
+        /// The HTTP provider that the operations on this printer go through (its response cache too).
+        /// </summary>
+        IHttpProvider GetHttpProvider(DeviceDataContract device);
+
+        bool IsInvalidIpAddress(string ipAddress);
 
         Task<bool> ExecuteHttpRequestWithStringResult(DeviceDataContract device, string method, string path, string contentType,
             string payload, bool isJsonPayload, Action<StringResponseResult> setResult, DeviceOperationOptions options = null);

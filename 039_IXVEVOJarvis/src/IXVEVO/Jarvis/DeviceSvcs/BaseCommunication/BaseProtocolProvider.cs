@@ -1,85 +1,141 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 {
+    /// <summary>
+    /// Each printer is reached through an IHttpProvider of its own, kept by its address, so that
+    /// the cache periods callers set for a printer's resources apply to the operations on it.
+    /// </summary>
     public class BaseProtocolProvider : IBaseProtocolProvider
     {
-        private static readonly HttpClient _client = new HttpClient(new HttpClientHandler { UseProxy = false })
-        {
-            Timeout = System.Threading.Timeout.InfiniteTimeSpan
-        };
         private static readonly TimeSpan _defaultTimeout = TimeSpan.FromSeconds(15);
         private readonly ILogHelper _logger;
+        private readonly Func<IHttpProvider> _createHttpProvider;
+        private readonly Dictionary<string, IHttpProvider> _httpProviders = new Dictionary<string, IHttpProvider>(StringComparer.OrdinalIgnoreCase);
 
-        public BaseProtocolProvider(ILogHelper logger)
+        public BaseProtocolProvider(ILogHelper logger, Func<IHttpProvider> createHttpProvider)
         {
             _logger = logger;
+            _createHttpProvider = createHttpProvider;
         }
 
         public string PkgVersion { get; set; }
+
+        public IHttpProvider GetHttpProvider(DeviceDataContract device)
+        {
+            Uri baseUri = DeviceUri(device, "/");
+            if (baseUri == null)
+            {
+                return null;
+            }
+            lock (_httpProviders)
+            {
+                if (!_httpProviders.TryGetValue(baseUri.Authority, out IHttpProvider provider))
+                {
+                    provider = _createHttpProvider();
+                    provider.Logger = provider.Logger ?? _logger;
+                    provider.InitializeProtocolCapability(baseUri);
+                    _httpProviders[baseUri.Authority] = provider;
+                }
+                return provider;
+            }
+        }
 
         public async Task<StringResponseResult> SendAsync(DeviceDataContract device, string method, string path, string contentType,
             byte[] body, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken))
         {
             var result = new StringResponseResult { Request = $"{method} {path}" };
             Uri uri = DeviceUri(device, path);
-            if (uri == null)
+            IHttpProvider http = GetHttpProvider(device);
+            if (uri == null || http == null)
             {
                 result.Error = "device has no address";
                 return result;
             }
-            using (var cts = CancellationTokenSource.CreateLinkedTokenSource(token))
-            using (var request = new HttpRequestMessage(new HttpMethod(method), uri))
+            if (!string.IsNullOrEmpty(PkgVersion))
             {
-                cts.CancelAfter(options?.TimeoutOverride ?? _defaultTimeout);
-                if (!string.IsNullOrEmpty(PkgVersion))
+                http.UserAgentHeader = "HPSmart/" + PkgVersion;
+            }
+            TimeSpan timeout = options?.TimeoutOverride ?? _defaultTimeout;
+            IHttpContent content = null;
+            if (body != null)
+            {
+                content = http.CreateContent(body);
+                content.ContentTypeHeader = contentType;
+            }
+            int keptPeriod = -1;
+            try
+            {
+                if (options?.CachePeriod != null)
                 {
-                    request.Headers.TryAddWithoutValidation("User-Agent", "HPSmart/" + PkgVersion);
+                    await http.SetCachePeriodForUri(uri, options.CachePeriod.Value, method).ConfigureAwait(false);
                 }
-                if (body != null)
+                if (options?.CacheModeOverride == HttpCacheMode.NoCache || options?.CacheModeOverride == HttpCacheMode.ForceNetwork)
                 {
-                    request.Content = new ByteArrayContent(body);
-                    if (!string.IsNullOrEmpty(contentType))
+                    keptPeriod = await http.GetCachePeriodForUri(uri, method).ConfigureAwait(false);
+                    await http.SetCachePeriodForUri(uri, 0, method).ConfigureAwait(false);
+                }
+                using (var response = await Send(http, method, uri, content, token, timeout).ConfigureAwait(false))
+                {
+                    result.StatusCode = (HttpStatusCode)response.StatusCode;
+                    foreach (var header in response.Headers)
                     {
-                        request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+                        result.Headers[header.Key] = header.Value;
+                    }
+                    result.ContentTypeHeader = response.ContentTypeHeader;
+                    result.RawContent = response.Content == null ? new byte[0] : await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    if (result.ContentTypeHeader == null || !result.ContentTypeHeader.StartsWith(DeviceResourcePaths.IppContentType, StringComparison.OrdinalIgnoreCase))
+                    {
+                        result.Content = Encoding.UTF8.GetString(result.RawContent);
+                        result.FilteredContent = Regex.Replace(result.Content, @">\s+<", "><").Trim();
                     }
                 }
-                try
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException || ex is InvalidOperationException)
+            {
+                result.Error = ex.Message;
+                result.LastError = ex;
+                _logger?.LogInfo(LogLevel.Info, $"{method} {uri} failed: {ex.Message}");
+            }
+            finally
+            {
+                if (keptPeriod > 0)
                 {
-                    using (var response = await _client.SendAsync(request, cts.Token).ConfigureAwait(false))
-                    {
-                        result.StatusCode = response.StatusCode;
-                        foreach (var header in response.Headers.Concat(response.Content.Headers))
-                        {
-                            result.Headers[header.Key] = string.Join(",", header.Value);
-                        }
-                        result.ContentTypeHeader = response.Content.Headers.ContentType?.ToString();
-                        result.RawContent = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                        if (!string.Equals(response.Content.Headers.ContentType?.MediaType, DeviceResourcePaths.IppContentType, StringComparison.OrdinalIgnoreCase))
-                        {
-                            result.Content = Encoding.UTF8.GetString(result.RawContent);
-                            result.FilteredContent = Regex.Replace(result.Content, @">\s+<", "><").Trim();
-                        }
-                    }
+                    await http.SetCachePeriodForUri(uri, keptPeriod, method).ConfigureAwait(false);
                 }
-                catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
-                {
-                    result.Error = ex.Message;
-                    result.LastError = ex;
-                    _logger?.LogInfo(LogLevel.Info, $"{method} {uri} failed: {ex.Message}");
-                }
+                content?.Dispose();
             }
             _logger?.LogInfo(LogLevel.Debug, $"{method} {uri} -> {(int)result.StatusCode}");
             return result;
+        }
+
+        private static Task<IHttpResponseMessage> Send(IHttpProvider http, string method, Uri uri, IHttpContent content, CancellationToken token, TimeSpan timeout)
+        {
+            switch (method.ToUpperInvariant())
+            {
+                case "GET":
+                    return http.GetAsync(uri, token, timeout);
+                case "POST":
+                    return http.PostAsync(uri, content, token, timeout);
+                case "PUT":
+                    return http.PutAsync(uri, content, token, timeout);
+                case "PATCH":
+                    return http.PatchAsync(uri, content, token, timeout);
+                case "DELETE":
+                    return http.DeleteAsync(uri, token, timeout);
+                default:
+                    throw new InvalidOperationException("unsupported method " + method);
+            }
         }
 
         /// <summary>

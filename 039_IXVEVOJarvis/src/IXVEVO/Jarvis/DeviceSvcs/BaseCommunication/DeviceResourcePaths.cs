@@ -11,8 +11,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+        public const string LedmNetAppsDyn = "/DevMgmt/NetAppsDyn.xml";
+        public const string LedmWifiAdapter = "/IoMgmt/Adapters/Wifi0";
+        public const string LedmWifiNetworks = "/IoMgmt/Adapters/Wifi0/WifiNetworks";
+        public const string LedmWifiActiveProfile = "/IoMgmt/Adapters/Wifi0/Profiles/Active";
+        public const string LedmWifiDirectAdapter = "/IoMgmt/Adapters/Wifi1";
 
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
+        public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
         public const string CdmSystemIdentity = "/cdm/system/v1/identity";
         public const string CdmPrinterFingerprint = "/cdm/deviceProvisioning/v1/printerFingerprint";
         public const string CdmClaimPostcard = "/cdm/cloudServices/v1/claim/postcard";

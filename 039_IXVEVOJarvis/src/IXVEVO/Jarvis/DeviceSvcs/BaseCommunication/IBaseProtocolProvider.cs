@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.Http;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 {
@@ -13,6 +14,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         /// The application's version, sent as the User-Agent.
         /// </summary>
         string PkgVersion { get; set; }
+
+        /// <summary>
+        /// The HTTP provider that requests to the printer go through; null for a printer without an
+        /// address.
+        /// </summary>
+        IHttpProvider GetHttpProvider(DeviceDataContract device);
 
         /// <summary>
         /// Sends one request to the printer at device's address and answers what came back. A

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -18,6 +20,19 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Cdm
         {
             _protocol = protocol;
             _logger = logger;
+        }
+
+        private static readonly Dictionary<Type, string> _serviceGuns = new Dictionary<Type, string>
+        {
+            [typeof(IRemoteAuthHelper)] = DeviceResourcePaths.CdmSecurityServiceGun,
+        };
+
+        /// <summary>
+        /// The serviceGun of the CDM service that T stands for.
+        /// </summary>
+        public static string ServiceGun<T>()
+        {
+            return _serviceGuns.TryGetValue(typeof(T), out string gun) ? gun : typeof(T).FullName;
         }
 
         public Task<JsonResponseResult> Get(DeviceDataContract device, string path, DeviceOperationOptions options = null)

@@ -8,5 +8,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     public class JsonResponseResult : StringResponseResult
     {
         public JObject Json { get; set; }
+
+        /// <summary>
+        /// The JSON object the printer answered (CDM answers carry no envelope to take off).
+        /// </summary>
+        public JObject FilteredJson => Json;
     }
 }

@@ -29,6 +29,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public string DeviceLanguage { get; set; }
         public string CountryAndRegionName { get; set; }
         public PasswordStatusEnum IsPasswordSet { get; set; }
+        public EnableDisableEnum IsFaxSupported { get; set; }
+        public ControlPanelAccessEnum ControlPanelAccess { get; set; }
         public string ProductConfigDynAsString { get; set; }
         public string LastError { get; set; }
         public DateTime TimeStamp { get; set; }

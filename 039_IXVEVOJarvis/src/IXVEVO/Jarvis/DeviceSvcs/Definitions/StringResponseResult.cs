@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using IXVEVO.Jarvis.Http;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
 {
@@ -45,7 +46,29 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     /// </summary>
     public class DeviceOperationOptions
     {
+        public DeviceOperationOptions()
+        {
+        }
+
+        public DeviceOperationOptions(TimeSpan? timeoutOverride, int? cachePeriod, HttpCacheMode? cacheModeOverride, bool? valve = null)
+        {
+            TimeoutOverride = timeoutOverride;
+            CachePeriod = cachePeriod;
+            CacheModeOverride = cacheModeOverride;
+            Valve = valve ?? false;
+        }
+
         public TimeSpan? TimeoutOverride { get; set; }
+
+        /// <summary>
+        /// Seconds that a successful answer is kept for the resource from now on.
+        /// </summary>
+        public int? CachePeriod { get; set; }
+
+        /// <summary>
+        /// NoCache and ForceNetwork ask the printer even when a kept answer exists.
+        /// </summary>
+        public HttpCacheMode? CacheModeOverride { get; set; }
 
         /// <summary>
         /// When set, the call is recorded for the data valve.

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
@@ -26,9 +28,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             _logger = logger;
         }
 
-        public async Task<StringResponseResult> GetResource(DeviceDataContract device, string path, DeviceOperationOptions options = null)
+        public async Task<StringResponseResult> GetResource(DeviceDataContract device, string path, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken))
         {
-            var result = await _protocol.SendAsync(device, "GET", path, null, null, options).ConfigureAwait(false);
+            var result = await _protocol.SendAsync(device, "GET", path, null, null, options, token).ConfigureAwait(false);
             if (!result.IsSuccess)
             {
                 _logger?.LogError($"LEDM GET {path}: {(int)result.StatusCode} {result.Error}");
@@ -37,9 +39,46 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             return result;
         }
 
-        public async Task<ProductInfoContainer> GetProductInfo(DeviceDataContract device, DeviceOperationOptions options = null)
+        public async Task<XDocument> GetDocument(DeviceDataContract device, string path, DeviceOperationOptions options = null, Action<StringResponseResult> setResult = null)
         {
-            var result = await GetResource(device, DeviceResourcePaths.LedmProductConfigDyn, options).ConfigureAwait(false);
+            var result = await _protocol.SendAsync(device, "GET", path, null, null, options).ConfigureAwait(false);
+            setResult?.Invoke(result);
+            if (!result.IsSuccess)
+            {
+                _logger?.LogError($"LEDM GET {path}: {(int)result.StatusCode} {result.Error}");
+                return null;
+            }
+            return Parse(result.Content);
+        }
+
+        public async Task<bool> PutDocument(DeviceDataContract device, string path, XDocument document, DeviceOperationOptions options = null, string method = "PUT")
+        {
+            byte[] body = Encoding.UTF8.GetBytes(document.ToString(SaveOptions.DisableFormatting));
+            var result = await _protocol.SendAsync(device, method, path, DeviceResourcePaths.XmlContentType, body, options).ConfigureAwait(false);
+            if (!result.IsSuccess)
+            {
+                _logger?.LogError($"LEDM {method} {path}: {(int)result.StatusCode} {result.Error}");
+            }
+            return result.IsSuccess;
+        }
+
+        public async Task<bool> SetValues(DeviceDataContract device, string path, IDictionary<string, string> values, DeviceOperationOptions options = null)
+        {
+            XDocument doc = await GetDocument(device, path, options).ConfigureAwait(false);
+            if (doc == null)
+            {
+                return false;
+            }
+            foreach (var value in values)
+            {
+                SetValue(doc.Root, value.Key, value.Value);
+            }
+            return await PutDocument(device, path, doc, options).ConfigureAwait(false);
+        }
+
+        public async Task<ProductInfoContainer> GetProductInfo(DeviceDataContract device, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken))
+        {
+            var result = await GetResource(device, DeviceResourcePaths.LedmProductConfigDyn, options, token).ConfigureAwait(false);
             XDocument doc = Parse(result?.Content);
             if (doc == null)
             {
@@ -65,6 +104,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
                 info.FirmwareDate = fwDate;
             }
             info.IsPasswordSet = Enum.TryParse(Value(doc, "PasswordStatus"), true, out PasswordStatusEnum password) ? password : PasswordStatusEnum.Unknown;
+            string fax = Value(doc, "FaxSupport");
+            info.IsFaxSupported = fax == null ? EnableDisableEnum.Unknown : fax == "enabled" || fax == "true" ? EnableDisableEnum.Enable : EnableDisableEnum.Disable;
+            info.ControlPanelAccess = ParseEnum<ControlPanelAccessEnum>(Value(doc, "ControlPanelAccess"));
             return info;
         }
 
@@ -219,6 +261,20 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             return name;
         }
 
+        /// <summary>
+        /// Sets the first element of that local name under scope; one that is missing is added to
+        /// scope, in scope's namespace.
+        /// </summary>
+        public static void SetValue(XElement scope, string localName, string value)
+        {
+            var element = Elements(scope, localName).FirstOrDefault();
+            if (element == null)
+            {
+                scope.Add(element = new XElement(scope.Name.Namespace + localName));
+            }
+            element.Value = value ?? string.Empty;
+        }
+
         private XDocument Parse(string xml)
         {
             if (string.IsNullOrWhiteSpace(xml))
@@ -236,17 +292,17 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             }
         }
 
-        private static IEnumerable<XElement> Elements(XContainer parent, string localName)
+        public static IEnumerable<XElement> Elements(XContainer parent, string localName)
         {
             return parent == null ? Enumerable.Empty<XElement>() : parent.Descendants().Where(e => e.Name.LocalName == localName);
         }
 
-        private static string Value(XContainer parent, string localName)
+        public static string Value(XContainer parent, string localName)
         {
             return Elements(parent, localName).FirstOrDefault()?.Value?.Trim();
         }
 
-        private static int ToInt(string value)
+        public static int ToInt(string value)
         {
             return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : 0;
         }

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
@@ -12,9 +15,21 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
         /// <summary>
         /// GETs an LEDM resource; null when the printer does not answer 200.
         /// </summary>
-        Task<StringResponseResult> GetResource(DeviceDataContract device, string path, DeviceOperationOptions options = null);
+        Task<StringResponseResult> GetResource(DeviceDataContract device, string path, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken));
 
-        Task<ProductInfoContainer> GetProductInfo(DeviceDataContract device, DeviceOperationOptions options = null);
+        /// <summary>
+        /// The resource as XML; null when the printer does not answer 200 with XML.
+        /// </summary>
+        Task<XDocument> GetDocument(DeviceDataContract device, string path, DeviceOperationOptions options = null, Action<StringResponseResult> setResult = null);
+
+        Task<bool> PutDocument(DeviceDataContract device, string path, XDocument document, DeviceOperationOptions options = null, string method = "PUT");
+
+        /// <summary>
+        /// Reads the resource, sets each value (by element local name) and writes it back.
+        /// </summary>
+        Task<bool> SetValues(DeviceDataContract device, string path, IDictionary<string, string> values, DeviceOperationOptions options = null);
+
+        Task<ProductInfoContainer> GetProductInfo(DeviceDataContract device, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken));
 
         Task<bool> GetProductStatus(DeviceDataContract device, List<ProductStatus> statusList, ProductAlertTable alertTable);
 

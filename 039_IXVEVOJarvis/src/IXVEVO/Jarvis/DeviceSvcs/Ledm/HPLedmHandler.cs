@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
@@ -26,9 +28,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             _logger = logger;
         }
 
-        public async Task<StringResponseResult> GetResource(DeviceDataContract device, string path, DeviceOperationOptions options = null)
+        public async Task<StringResponseResult> GetResource(DeviceDataContract device, string path, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken))
         {
-            var result = await _protocol.SendAsync(device, "GET", path, null, null, options).ConfigureAwait(false);
+            var result = await _protocol.SendAsync(device, "GET", path, null, null, options, token).ConfigureAwait(false);
             if (!result.IsSuccess)
             {
                 _logger?.LogError($"LEDM GET {path}: {(int)result.StatusCode} {result.Error}");
@@ -37,9 +39,46 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             return result;
         }
 
-        public async Task<ProductInfoContainer> GetProductInfo(DeviceDataContract device, DeviceOperationOptions options = null)
+        public async Task<XDocument> GetDocument(DeviceDataContract device, string path, DeviceOperationOptions options = null, Action<StringResponseResult> setResult = null)
         {
-            var result = await GetResource(device, DeviceResourcePaths.LedmProductConfigDyn, options).ConfigureAwait(false);
+            var result = await _protocol.SendAsync(device, "GET", path, null, null, options).ConfigureAwait(false);
+            setResult?.Invoke(result);
+            if (!result.IsSuccess)
+            {
+                _logger?.LogError($"LEDM GET {path}: {(int)result.StatusCode} {result.Error}");
+                return null;
+            }
+            return Parse(result.Content);
+        }
+
+        public async Task<bool> PutDocument(DeviceDataContract device, string path, XDocument document, DeviceOperationOptions options = null, string method = "PUT")
+        {
+            byte[] body = Encoding.UTF8.GetBytes(document.ToString(SaveOptions.DisableFormatting));
+            var result = await _protocol.SendAsync(device, method, path, DeviceResourcePaths.XmlContentType, body, options).ConfigureAwait(false);
+            if (!result.IsSuccess)
+            {
+                _logger?.LogError($"LEDM {method} {path}: {(int)result.StatusCode} {result.Error}");
+            }
+            return result.IsSuccess;
+        }
+
+        public async Task<bool> SetValues(DeviceDataContract device, string path, IDictionary<string, string> values, DeviceOperationOptions options = null)
+        {
+            XDocument doc = await GetDocument(device, path, options).ConfigureAwait(false);
+            if (doc == null)
+            {
+                return false;
+            }
+            foreach (var value in values)
+            {
+                SetValue(doc.Root, value.Key, value.Value);
+            }
+            return await PutDocument(device, path, doc, options).ConfigureAwait(false);
+        }
+
+        public async Task<ProductInfoContainer> GetProductInfo(DeviceDataContract device, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken))
+        {
+            var result = await GetResource(device, DeviceResourcePaths.LedmProductConfigDyn, options, token).ConfigureAwait(false);
             XDocument doc = Parse(result?.Content);
             if (doc == null)
             {
@@ -65,6 +104,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
                 info.FirmwareDate = fwDate;
             }
             info.IsPasswordSet = Enum.TryParse(Value(doc, "PasswordStatus"), true, out PasswordStatusEnum password) ? password : PasswordStatusEnum.Unknown;
+            string fax = Value(doc, "FaxSupport");
+            info.IsFaxSupported = fax == null ? EnableDisableEnum.Unknown : fax == "enabled" || fax == "true" ? EnableDisableEnum.Enable : EnableDisableEnum.Disable;
+            info.ControlPanelAccess = ParseEnum<ControlPanelAccessEnum>(Value(doc, "ControlPanelAccess"));
             return info;
         }
 
@@ -88,24 +130,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             {
                 var table = doc.Descendants().FirstOrDefault(e => e.Name.LocalName == "AlertTable");
                 alertTable.StrModificationNumber = Value(table, "ModificationNumber");
-                foreach (var alert in Elements(table, "Alert"))
-                {
-                    var productAlert = new ProductAlert
-                    {
-                        ProductStatusAlertId = Value(alert, "ProductStatusAlertID"),
-                        StringId = Value(alert, "StringId"),
-                        Severity = Value(alert, "Severity"),
-                        Priority = ToInt(Value(alert, "AlertPriority")),
-                        SequenceNumber = ToInt(Value(alert, "SequenceNum")),
-                        ResourceURI = Value(alert, "ResourceURI"),
-                        ResourceType = Value(alert, "ResourceType"),
-                    };
-                    foreach (var detail in Elements(alert, "AlertDetails").SelectMany(d => d.Elements()))
-                    {
-                        productAlert.ProductAlertDetails.Values[detail.Name.LocalName] = detail.Value;
-                    }
-                    alertTable.ProductAlertsList.Add(productAlert);
-                }
+                alertTable.ProductAlertsList.AddRange(Elements(table, "Alert").Select(ToAlert));
             }
             return true;
         }
@@ -129,6 +154,127 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             }).ToList();
         }
 
+        /// <summary>
+        /// An LEDM Alert element as the program reads it; each detail is kept under the detail of
+        /// the same name (AlertDetailsJamLocation, AlertDetailsJamLocationType, … alike).
+        /// </summary>
+        public static ProductAlert ToAlert(XElement alert)
+        {
+            var productAlert = new ProductAlert
+            {
+                ProductStatusAlertId = ParseEnum<ProductStatusAlertIDEnum>(Value(alert, "ProductStatusAlertID")),
+                StringId = Value(alert, "StringId"),
+                Severity = ParseEnum(Value(alert, "Severity"), AlertSeverity.Information),
+                Priority = Value(alert, "AlertPriority"),
+                SequenceNumber = Value(alert, "SequenceNum"),
+                ResourceURI = Value(alert, "ResourceURI"),
+                ResourceType = Value(alert, "ResourceType"),
+            };
+            var details = productAlert.ProductAlertDetails;
+            foreach (var detail in Elements(alert, "AlertDetails").SelectMany(d => d.Elements()))
+            {
+                string name = DetailName(detail.Name.LocalName);
+                var type = ((AlertDetailTypeEnum[])Enum.GetValues(typeof(AlertDetailTypeEnum))).FirstOrDefault(t => DetailName(t.ToString()) == name);
+                string value = detail.Value.Trim();
+                switch (type)
+                {
+                    case AlertDetailTypeEnum.AlertDetailsMarkerColor:
+                        (details.AlertDetailsMarkerColor = details.AlertDetailsMarkerColor ?? new List<string>()).Add(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsMarkerLocation:
+                        (details.AlertDetailsMarkerLocation = details.AlertDetailsMarkerLocation ?? new List<string>()).Add(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailUserActionType:
+                        (details.AlertDetailUserActionType = details.AlertDetailUserActionType ?? new List<UserAction>()).Add(ParseEnum<UserAction>(value));
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsConsumableType:
+                        details.AlertDetailsConsumableType = value == "ink" ? AlertDetailsConsumableTypeEnum.Inkjet : ParseEnum<AlertDetailsConsumableTypeEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsDoorCoverLocationType:
+                        details.AlertDetailsDoorCoverLocationType = ParseEnum<AlertDetailsDoorCoverLocationEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsJamLocationType:
+                        details.AlertDetailsJamLocationType = ParseEnum<AlertDetailsJamLocationEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsJamClearAccessLocationType:
+                        details.AlertDetailsJamClearAccessLocationType = ParseEnum<AlertDetailsJamLocationEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsOutputBinType:
+                        details.AlertDetailsOutputBinType = ParseEnum<AlertDetailsInputBinEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsInputBinType:
+                        details.AlertDetailsInputBinType = ParseEnum<AlertDetailsInputBinEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsMediaType:
+                        details.AlertDetailsMediaType = ParseEnum<AlertDetailsMediaTypeEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsMediaSize:
+                        details.AlertDetailsMediaSize = ParseEnum<AlertDetailsMediaSizeEnum>(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailLocationString:
+                        details.AlertDetailLocationString = value;
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsSupportMsgCode:
+                        details.AlertDetailsSupportMsgCode = ToInt(value);
+                        break;
+                    case AlertDetailTypeEnum.AlertDetailsSubscriptionError:
+                        details.AlertDetailsSubscriptionError = ParseEnum<AlertDetailsSubscriptionErrorEnum>(value);
+                        break;
+                    default:
+                        continue;
+                }
+                if (!productAlert.AlertDetailsTypesList.Contains(type))
+                {
+                    productAlert.AlertDetailsTypesList.Add(type);
+                }
+            }
+            return productAlert;
+        }
+
+        /// <summary>
+        /// The value of T whose name matches, case and underscores aside; otherwise fallback.
+        /// </summary>
+        public static T ParseEnum<T>(string value, T fallback = default(T)) where T : struct, Enum
+        {
+            string key = (value ?? string.Empty).Replace("_", string.Empty);
+            foreach (T candidate in Enum.GetValues(typeof(T)))
+            {
+                if (string.Equals(candidate.ToString().Replace("_", string.Empty), key, StringComparison.OrdinalIgnoreCase))
+                {
+                    return candidate;
+                }
+            }
+            return fallback;
+        }
+
+        private static string DetailName(string name)
+        {
+            name = name.StartsWith("AlertDetails", StringComparison.Ordinal) ? name.Substring(12)
+                : name.StartsWith("AlertDetail", StringComparison.Ordinal) ? name.Substring(11) : name;
+            foreach (string suffix in new[] { "Enum", "Type", "String" })
+            {
+                if (name.EndsWith(suffix, StringComparison.Ordinal) && name.Length > suffix.Length)
+                {
+                    name = name.Substring(0, name.Length - suffix.Length);
+                }
+            }
+            return name;
+        }
+
+        /// <summary>
+        /// Sets the first element of that local name under scope; one that is missing is added to
+        /// scope, in scope's namespace.
+        /// </summary>
+        public static void SetValue(XElement scope, string localName, string value)
+        {
+            var element = Elements(scope, localName).FirstOrDefault();
+            if (element == null)
+            {
+                scope.Add(element = new XElement(scope.Name.Namespace + localName));
+            }
+            element.Value = value ?? string.Empty;
+        }
+
         private XDocument Parse(string xml)
         {
             if (string.IsNullOrWhiteSpace(xml))
@@ -146,17 +292,17 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             }
         }
 
-        private static IEnumerable<XElement> Elements(XContainer parent, string localName)
+        public static IEnumerable<XElement> Elements(XContainer parent, string localName)
         {
             return parent == null ? Enumerable.Empty<XElement>() : parent.Descendants().Where(e => e.Name.LocalName == localName);
         }
 
-        private static string Value(XContainer parent, string localName)
+        public static string Value(XContainer parent, string localName)
         {
             return Elements(parent, localName).FirstOrDefault()?.Value?.Trim();
         }
 
-        private static int ToInt(string value)
+        public static int ToInt(string value)
         {
             return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : 0;
         }

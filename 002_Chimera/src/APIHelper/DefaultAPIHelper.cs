@@ -1,6 +1,7 @@
 using System;
 using IXVEVO.Jarvis.Discovery.Mdns;
 using IXVEVO.Jarvis.Discovery.Sockets;
+using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Http;
 using Chimera.Discovery;
 
@@ -25,7 +26,7 @@ namespace Chimera.APIHelper
 
         public IBonjourPrintersManager CreateMdnsResolver()
         {
-            return new BonjourPrintersManager(new UdpMulticastClient());
+            return new BonjourPrintersManager(new UdpMulticastClient(), DeveloperSettings.Default, null);
         }
 
         public IDiscoveryServerFactory DiscoveryServerFactory()

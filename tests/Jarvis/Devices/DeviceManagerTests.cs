@@ -139,6 +139,11 @@ namespace Tests.Jarvis.Devices
                 File.Delete(Path.Combine(_folder, fileName));
                 return Task.FromResult(true);
             }
+
+            public Task<string> SaveZip(string zipFilePath, string[] excludedExtensions)
+            {
+                throw new NotSupportedException();
+            }
         }
     }
 }

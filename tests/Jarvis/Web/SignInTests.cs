@@ -27,7 +27,9 @@ namespace Tests.Jarvis.Web
 
             public void StoreCredential(UserCredential credential) => Stored[credential.Type + credential.Name] = credential;
 
-            public UserCredential RetrieveCredential(CredentialType type, string name) => Stored.TryGetValue(type + name, out var c) ? c : null;
+            public UserCredential GetCredential(CredentialType type, string name) => Stored.TryGetValue(type + name, out var c) ? c : null;
+
+            public void RemoveCredential(CredentialType type, string name) => Stored.Remove(type + name);
         }
 
         LogonServiceHpid CreateLogonService(ICredentialManager credentials, List<LoginChangedEventArgs> changes = null)

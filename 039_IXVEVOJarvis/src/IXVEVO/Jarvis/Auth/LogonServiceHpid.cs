@@ -346,15 +346,18 @@ namespace IXVEVO.Jarvis.Auth
 
         string Load(string name)
         {
-            return _credentialManager?.RetrieveCredential(CredentialType.UserAccount, name)?.Value;
+            return _credentialManager?.GetCredential(CredentialType.UserAccount, name)?.Value;
         }
 
         /// <summary>
-        /// A null value replaces what was kept, which then reads as not there.
+        /// A null value removes what was kept.
         /// </summary>
         void Save(string name, string value)
         {
-            _credentialManager?.StoreCredential(new UserCredential(CredentialType.UserAccount, name, value));
+            if (value == null)
+                _credentialManager?.RemoveCredential(CredentialType.UserAccount, name);
+            else
+                _credentialManager?.StoreCredential(new UserCredential(CredentialType.UserAccount, name, value));
         }
     }
 }

@@ -104,6 +104,10 @@ namespace CoreGraphics
 			Height += 2 * height;
 		}
 
+		public void Inflate (double width, double height) => Inflate ((nfloat) width, (nfloat) height);
+
+		public void Inflate (CGSize size) => Inflate (size.Width, size.Height);
+
 		public void Intersect (CGRect rect) => this = Intersect (this, rect);
 
 		public static CGRect Intersect (CGRect a, CGRect b)

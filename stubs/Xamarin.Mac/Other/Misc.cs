@@ -116,9 +116,9 @@ namespace ImageIO
 
 		public NSDictionary CopyProperties (CGImageOptions options, int imageIndex) => CopyProperties ((NSDictionary) null, imageIndex);
 
-		public CoreGraphics.CGImageProperties GetProperties (int index, CGImageOptions options = null) => new CoreGraphics.CGImageProperties (CopyProperties ((NSDictionary) null, index));
+		public CGImagePropertiesDictionary GetProperties (int index, CGImageOptions options = null) => new CGImagePropertiesDictionary (CopyProperties ((NSDictionary) null, index));
 
-		public CoreGraphics.CGImageProperties GetProperties (CGImageOptions options) => GetProperties (0, options);
+		public CGImagePropertiesDictionary GetProperties (CGImageOptions options) => GetProperties (0, options);
 
 		public CGImage CreateImage (int index, CGImageOptions options) => new NSImage (NSData.FromArray (bytes)).CGImage;
 
@@ -157,11 +157,12 @@ namespace ImageIO
 	}
 }
 
-namespace CoreGraphics
+namespace ImageIO
 {
-	public class CGImageProperties
+	/// <summary>The typed view of an image's properties that CGImageSource.GetProperties gives.</summary>
+	public class CGImagePropertiesDictionary
 	{
-		public CGImageProperties (NSDictionary dictionary) { Dictionary = dictionary ?? new NSDictionary (); }
+		public CGImagePropertiesDictionary (NSDictionary dictionary) { Dictionary = dictionary ?? new NSDictionary (); }
 		public NSDictionary Dictionary { get; }
 		public int? PixelWidth => (Dictionary [ImageIO.CGImageProperties.PixelWidth] as NSNumber)?.Int32Value;
 		public int? PixelHeight => (Dictionary [ImageIO.CGImageProperties.PixelHeight] as NSNumber)?.Int32Value;

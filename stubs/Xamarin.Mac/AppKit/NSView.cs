@@ -340,7 +340,7 @@ namespace AppKit
 			return this;
 		}
 
-		public virtual bool IsMousePoint (CGPoint aPoint, CGRect aRect) => aRect.Contains (aPoint);
+		public virtual bool IsMouseInRect (CGPoint aPoint, CGRect aRect) => aRect.Contains (aPoint);
 
 		public virtual void ScrollPoint (CGPoint aPoint) { }
 

@@ -452,6 +452,7 @@ namespace WebKit
 	public class WebFrameView : NSView
 	{
 		public virtual bool AllowsScrolling { get; set; } = true;
+		public virtual NSView DocumentView { get; } = new NSView ();
 	}
 
 	public class WebFrame : NSObject
@@ -461,9 +462,32 @@ namespace WebKit
 		public virtual WebFrameView FrameView { get; } = new WebFrameView ();
 		public virtual string Html { get; private set; }
 		public virtual NSUrl BaseUrl { get; private set; }
-		public virtual void LoadHtmlString (string htmlString, NSUrl baseUrl) { Html = htmlString; BaseUrl = baseUrl; }
+
+		/// <summary>Keeps the page and tells the view's FinishedLoad listeners, on the main thread.</summary>
+		public virtual void LoadHtmlString (string htmlString, NSUrl baseUrl)
+		{
+			Html = htmlString;
+			BaseUrl = baseUrl;
+			WebView.BeginInvokeOnMainThread (() => WebView.OnFinishedLoad (this));
+		}
+
 		public virtual void LoadHtmlString (NSString htmlString, NSUrl baseUrl) => LoadHtmlString ((string) htmlString, baseUrl);
-		public virtual void LoadRequest (NSUrlRequest request) => BaseUrl = request.Url;
+		public virtual void LoadRequest (NSUrlRequest request) => LoadHtmlString (string.Empty, request.Url);
+	}
+
+	public class WebFrameEventArgs : EventArgs
+	{
+		public WebFrameEventArgs (WebFrame forFrame) { ForFrame = forFrame; }
+		public WebFrame ForFrame { get; set; }
+	}
+
+	/// <summary>The page's script object. There is no script engine: scripts give no result.</summary>
+	public class WebScriptObject : NSObject
+	{
+		readonly System.Collections.Generic.Dictionary<string, NSObject> values = new System.Collections.Generic.Dictionary<string, NSObject> ();
+		public virtual NSObject EvaluateWebScript (string script) => null;
+		public override void SetValueForKey (NSObject value, NSString key) => values [key] = value;
+		public override NSObject ValueForKey (NSString key) => values.TryGetValue (key, out var v) ? v : null;
 	}
 
 	/// <summary>The old WebKit view: keeps what its frame was told to load.</summary>
@@ -475,8 +499,15 @@ namespace WebKit
 		public WebView (CGRect frame) : base (frame) { MainFrame = new WebFrame (this); }
 
 		public virtual WebFrame MainFrame { get; }
+		public virtual WebScriptObject WindowScriptObject { get; } = new WebScriptObject ();
 		public virtual bool DrawsBackground { get; set; } = true;
+		public virtual float TextSizeMultiplier { get; set; } = 1;
 		public virtual string MainFrameUrl { get => MainFrame.BaseUrl?.AbsoluteString; set => MainFrame.LoadRequest (new NSUrlRequest (new NSUrl (value))); }
+		public event EventHandler<WebFrameEventArgs> FinishedLoad;
+		internal void OnFinishedLoad (WebFrame frame) => FinishedLoad?.Invoke (this, new WebFrameEventArgs (frame));
+		public virtual void MakeTextStandardSize (NSObject sender) => TextSizeMultiplier = 1;
+		public virtual void MakeTextLarger (NSObject sender) => TextSizeMultiplier *= 1.2f;
+		public virtual void MakeTextSmaller (NSObject sender) => TextSizeMultiplier /= 1.2f;
 	}
 
 	#endregion

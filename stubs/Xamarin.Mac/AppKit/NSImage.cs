@@ -40,7 +40,8 @@ namespace AppKit
 		public NSImage (CGImage cgImage, CGSize size)
 		{
 			this.cgImage = cgImage;
-			Size = size;
+			data = cgImage?.Encoded;
+			Size = size.IsEmpty && cgImage != null ? new CGSize (cgImage.Width, cgImage.Height) : size;
 			reps.Add (new NSBitmapImageRep (cgImage));
 		}
 
@@ -105,7 +106,7 @@ namespace AppKit
 		public virtual void AddRepresentation (NSImageRep imageRep) => reps.Add (imageRep);
 		public virtual void RemoveRepresentation (NSImageRep imageRep) => reps.Remove (imageRep);
 
-		public virtual CGImage CGImage => cgImage ??= new CGImage ((nint) (double) Size.Width, (nint) (double) Size.Height, 4, null);
+		public virtual CGImage CGImage => cgImage ??= new CGImage ((nint) (double) Size.Width, (nint) (double) Size.Height, 4, null) { Encoded = data };
 
 		public virtual CGImage AsCGImage (ref CGRect proposedDestRect, NSGraphicsContext referenceContext, NSDictionary hints) => CGImage;
 
@@ -149,6 +150,7 @@ namespace AppKit
 		public NSBitmapImageRep (CGImage cgImage)
 		{
 			CGImage = cgImage;
+			encoded = cgImage?.Encoded;
 			PixelsWide = cgImage?.Width ?? 0;
 			PixelsHigh = cgImage?.Height ?? 0;
 			Size = new CGSize (PixelsWide, PixelsHigh);

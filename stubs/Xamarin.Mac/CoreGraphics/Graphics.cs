@@ -122,6 +122,9 @@ namespace CoreGraphics
 			AlphaInfo = bytesPerPixel == 1 ? CGImageAlphaInfo.None : CGImageAlphaInfo.PremultipliedLast;
 		}
 
+		/// <summary>The file bytes the image was read from, when it came from a file.</summary>
+		internal byte [] Encoded;
+
 		public IntPtr Handle { get; } = Foundation.NSObject.NewHandle ();
 		public nint Width { get; }
 		public nint Height { get; }
@@ -144,7 +147,7 @@ namespace CoreGraphics
 			}
 		}
 
-		public CGImage Clone () => new CGImage (Width, Height, BitsPerPixel / 8, (byte []) Pixels.Clone ());
+		public CGImage Clone () => new CGImage (Width, Height, BitsPerPixel / 8, (byte []) Pixels.Clone ()) { Encoded = Encoded };
 
 		public CGImage WithImageInRect (CGRect rect)
 		{

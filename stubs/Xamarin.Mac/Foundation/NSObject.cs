@@ -248,6 +248,13 @@ namespace Foundation
 		{
 		}
 
+		~NSObject ()
+		{
+			if (handle != IntPtr.Zero && objects.TryGetValue (handle, out var w) && !w.TryGetTarget (out _))
+				objects.TryRemove (handle, out _);
+			Dispose (false);
+		}
+
 		public virtual void DangerousRelease () { }
 		public virtual NSObject DangerousRetain () => this;
 	}

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IXVEVO.Jarvis.Definitions;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -285,6 +288,13 @@ namespace IXVEVO.Jarvis.Discovery
         public bool IsSmb { get; set; }
 
         public string ProductSku { get; set; }
+
+        /// <summary>
+        /// The access point as the Wi-Fi scan saw it; not kept with stored devices.
+        /// </summary>
+        [IgnoreDataMember]
+        [XmlIgnore]
+        public IWifiNetworkInfo Info { get; set; }
     }
 
     public class DiscoveredBluetooth

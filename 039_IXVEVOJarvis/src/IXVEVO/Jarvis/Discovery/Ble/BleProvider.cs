@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.Discovery.Ble
@@ -35,6 +36,12 @@ namespace IXVEVO.Jarvis.Discovery.Ble
         /// Asks the printer to scan for Wi-Fi networks; false when it cannot be asked.
         /// </summary>
         Task<bool> InitiateWifiScanning(CancellationToken token);
+
+        /// <summary>
+        /// Hands each network of the printer's scan to <paramref name="networkFound"/> until the
+        /// scan ends.
+        /// </summary>
+        Task WaitForWifiScan(Action<IWifiNetworkInfo> networkFound, CancellationToken token);
     }
 
     public class HpBleDevice : IHpBleDevice
@@ -59,6 +66,14 @@ namespace IXVEVO.Jarvis.Discovery.Ble
         public Task<bool> InitiateWifiScanning(CancellationToken token)
         {
             return Task.FromResult(false);
+        }
+
+        /// <summary>
+        /// No scan was started, so it ends with no network.
+        /// </summary>
+        public Task WaitForWifiScan(Action<IWifiNetworkInfo> networkFound, CancellationToken token)
+        {
+            return Task.CompletedTask;
         }
     }
 

@@ -31,7 +31,7 @@ namespace IXVEVO.Jarvis.Discovery.Wsd
         private readonly IUdpUnicastClient _unicastClient;
         private readonly ILogHelper _logger;
 
-        public WsdDiscoveryServer(IUdpMulticastClient multicastClient, IUdpUnicastClient unicastClient, IDeveloperSettings developerSettings, ILogHelper logHelper)
+        public WsdDiscoveryServer(IUdpMulticastClient multicastClient, IUdpUnicastClient unicastClient, IDeveloperSettings developerSettings = null, ILogHelper logHelper = null)
         {
             _multicastClient = multicastClient;
             _unicastClient = unicastClient;

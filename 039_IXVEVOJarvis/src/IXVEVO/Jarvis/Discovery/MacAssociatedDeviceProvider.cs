@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Logger;
+using PrintCore;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -98,12 +99,12 @@ namespace IXVEVO.Jarvis.Discovery
         }
 
         /// <summary>
-        /// The print queues of this computer (name and device URI). They come from the macOS
-        /// printing system, which this build does not have yet, so there are none.
+        /// The print queues of this computer (name and device URI), from the macOS printing system.
         /// </summary>
         private IEnumerable<(string Name, string DeviceUri)> GetInstalledQueues()
         {
-            return Enumerable.Empty<(string, string)>();
+            PMServer.CreatePrinterList(out var printers);
+            return (printers ?? new PMPrinter[0]).Select(p => (p.Name, p.DeviceUrl?.AbsoluteString));
         }
     }
 }

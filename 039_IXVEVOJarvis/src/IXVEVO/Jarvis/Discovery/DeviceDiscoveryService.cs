@@ -165,8 +165,7 @@ namespace IXVEVO.Jarvis.Discovery
                     isNew = merged == null;
                     if (isNew)
                     {
-                        merged = new DiscoveredDevice();
-                        merged.InitializeFrom(args.Device);
+                        merged = new DiscoveredDevice(args.Device);
                         _uniqueDevices.Add(merged);
                     }
                     else

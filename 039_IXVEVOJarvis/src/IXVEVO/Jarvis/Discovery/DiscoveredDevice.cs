@@ -29,6 +29,14 @@ namespace IXVEVO.Jarvis.Discovery
         }
 
         /// <summary>
+        /// A copy of what <paramref name="other"/> knows.
+        /// </summary>
+        public DiscoveredDevice(DiscoveredDevice other) : this()
+        {
+            InitializeFrom(other);
+        }
+
+        /// <summary>
         /// The device's unique id: the mDNS "UUID" TXT value, or the WS-Discovery endpoint address
         /// without its "urn:uuid:" prefix.
         /// </summary>

@@ -11,6 +11,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+        public const string LedmEPrintConfigDyn = "/ePrint/ePrintConfigDyn.xml";
         public const string LedmNetAppsDyn = "/DevMgmt/NetAppsDyn.xml";
         public const string LedmWifiAdapter = "/IoMgmt/Adapters/Wifi0";
         public const string LedmWifiNetworks = "/IoMgmt/Adapters/Wifi0/WifiNetworks";

@@ -25,6 +25,15 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         RegistrationExpired,
     }
 
+    public enum RegistrationStateReasonEnum
+    {
+        None,
+        DeviceOffline,
+        InsufficientAuthorization,
+        ServerError,
+        Other,
+    }
+
     public enum InstantInkCapability
     {
         NotCapable,

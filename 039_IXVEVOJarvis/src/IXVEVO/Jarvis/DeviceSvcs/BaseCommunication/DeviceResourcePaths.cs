@@ -11,6 +11,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+        public const string LedmFwUpdateConfig = "/FirmwareUpdate/WebFWUpdate/Config";
+        public const string LedmFwUpdateState = "/FirmwareUpdate/WebFWUpdate/State";
         public const string LedmEPrintConfigDyn = "/ePrint/ePrintConfigDyn.xml";
         public const string LedmNetAppsDyn = "/DevMgmt/NetAppsDyn.xml";
         public const string LedmWifiAdapter = "/IoMgmt/Adapters/Wifi0";
@@ -20,6 +22,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
         public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
+        public const string CdmFirmwareUpdateStatus = "/cdm/firmwareUpdate/v1/status";
+        public const string CdmFirmwareUpdateCheck = "/cdm/firmwareUpdate/v1/check";
         public const string CdmSystemIdentity = "/cdm/system/v1/identity";
         public const string CdmPrinterFingerprint = "/cdm/deviceProvisioning/v1/printerFingerprint";
         public const string CdmClaimPostcard = "/cdm/cloudServices/v1/claim/postcard";

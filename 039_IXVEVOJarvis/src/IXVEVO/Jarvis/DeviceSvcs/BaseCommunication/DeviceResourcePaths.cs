@@ -11,6 +11,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+        public const string LedmJobList = "/Jobs/JobList";
         public const string LedmFwUpdateConfig = "/FirmwareUpdate/WebFWUpdate/Config";
         public const string LedmFwUpdateState = "/FirmwareUpdate/WebFWUpdate/State";
         public const string LedmEPrintConfigDyn = "/ePrint/ePrintConfigDyn.xml";
@@ -22,6 +23,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
         public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
+        public const string CdmReports = "/cdm/report/v1/reports";
+        public const string CdmReportPrint = "/cdm/report/v1/print";
         public const string CdmFirmwareUpdateStatus = "/cdm/firmwareUpdate/v1/status";
         public const string CdmFirmwareUpdateCheck = "/cdm/firmwareUpdate/v1/check";
         public const string CdmSystemIdentity = "/cdm/system/v1/identity";

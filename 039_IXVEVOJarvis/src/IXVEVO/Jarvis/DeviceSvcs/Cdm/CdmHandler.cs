@@ -45,6 +45,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Cdm
             return Send(device, "PATCH", path, Encoding.UTF8.GetBytes(changes.ToString(Formatting.None)), options);
         }
 
+        public Task<JsonResponseResult> Post(DeviceDataContract device, string path, JObject body, DeviceOperationOptions options = null)
+        {
+            return Send(device, "POST", path, Encoding.UTF8.GetBytes(body.ToString(Formatting.None)), options);
+        }
+
         public async Task<bool> IsServiceSupported(DeviceDataContract device, string serviceGun)
         {
             var result = await Get(device, DeviceResourcePaths.CdmServicesDiscovery).ConfigureAwait(false);

@@ -13,6 +13,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Cdm
 
         Task<JsonResponseResult> Patch(DeviceDataContract device, string path, JObject changes, DeviceOperationOptions options = null);
 
+        Task<JsonResponseResult> Post(DeviceDataContract device, string path, JObject body, DeviceOperationOptions options = null);
+
         /// <summary>
         /// True when /cdm/servicesDiscovery lists a service with this serviceGun.
         /// </summary>

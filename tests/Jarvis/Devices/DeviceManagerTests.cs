@@ -33,7 +33,7 @@ namespace Tests.Jarvis.Devices
         public async Task SelectedAndRecentDevices_AreKeptAcrossANewManager()
         {
             var storage = new FileStorage();
-            var first = new DeviceManager<Printer>(null, storage, null, null, null, null);
+            var first = new DeviceManager<Printer>(null, storage, null, null, null, null, null);
             var a = Device("uuid:a", "10.0.0.1");
             var b = Device("uuid:b", "10.0.0.2");
             first.AppUserDevices.Add(a);
@@ -41,7 +41,7 @@ namespace Tests.Jarvis.Devices
             first.SelectedItem = b;
             Assert.True(await first.SaveApplicationDevicesAsync());
 
-            var second = new DeviceManager<Printer>(null, storage, null, null, null, null);
+            var second = new DeviceManager<Printer>(null, storage, null, null, null, null, null);
             Assert.True(await second.LoadApplicationDevicesAsync());
 
             Assert.Equal(new[] { "uuid:a", "uuid:b" }, second.AppUserDevices.Select(d => d.Uuid));
@@ -52,7 +52,7 @@ namespace Tests.Jarvis.Devices
             Assert.True(await second.IsRecentDevice(Device("UUID:B", "10.0.0.9")));
 
             await second.ForgetSelectedDeviceAsync();
-            var third = new DeviceManager<Printer>(null, storage, null, null, null, null);
+            var third = new DeviceManager<Printer>(null, storage, null, null, null, null, null);
             await third.LoadApplicationDevicesAsync();
             Assert.Null(third.SelectedItem);
             Assert.Equal("uuid:a", Assert.Single(third.AppUserDevices).Uuid);
@@ -62,7 +62,7 @@ namespace Tests.Jarvis.Devices
         public async Task DevicesOfAnotherTenancy_AreLoadedAsOtherUserDevices()
         {
             var storage = new FileStorage();
-            var manager = new DeviceManager<Printer>(null, storage, null, null, null, null);
+            var manager = new DeviceManager<Printer>(null, storage, null, null, null, null, null);
             var mine = Device("uuid:mine", "10.0.0.1");
             mine.TenancyId = "t1";
             var theirs = Device("uuid:theirs", "10.0.0.2");

@@ -26,7 +26,7 @@ namespace Tests.Jarvis.Devices
 
         private static DeviceOperation Operation()
         {
-            var protocol = new BaseProtocolProvider(null);
+            var protocol = new BaseProtocolProvider(null, () => new IXVEVO.Jarvis.Http.HPHttpProvider());
             return new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
         }
 

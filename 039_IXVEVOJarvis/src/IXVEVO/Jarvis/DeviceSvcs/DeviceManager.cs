@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.Services;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
@@ -23,7 +24,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private readonly IAppStorage _appStorage;
         private readonly SemaphoreSlim _storageLock = new SemaphoreSlim(1, 1);
 
-        public DeviceManager(ILogHelper logger, IAppStorage appStorage, IDeviceOperation deviceOperation,
+        public DeviceManager(ILogHelper logger, IAppStorage appStorage, IDeviceOperation deviceOperation, IDeviceServiceProvider deviceServices,
             IDeviceDiscoveryService deviceDiscoveryService, IDeviceWatcher deviceWatcher, ICloudDeviceManager cloudDeviceManager)
         {
             Logger = logger;
@@ -32,6 +33,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             DeviceDiscoveryService = deviceDiscoveryService;
             DeviceWatcher = deviceWatcher;
             CloudDeviceManager = cloudDeviceManager;
+            InternalPrintService = new InternalPrintService(deviceOperation, logger);
+            RawCallService = new RawCallService(deviceServices);
+            CharacteristicsService = new ProductCharacteristicsService();
         }
 
         public ILogHelper Logger { get; }
@@ -43,6 +47,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public IDeviceWatcher DeviceWatcher { get; }
 
         public ICloudDeviceManager CloudDeviceManager { get; }
+
+        public IInternalPrintService InternalPrintService { get; }
+
+        public IRawCallService RawCallService { get; }
+
+        public IProductCharacteristicsService CharacteristicsService { get; }
 
         public DeviceDataContract SelectedItem { get; set; }
 
@@ -207,6 +217,17 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 kept.InitializeFrom(device);
             }
             return await SaveApplicationDevicesAsync().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Has discovery read again the user's printers that are connected over USB.
+        /// </summary>
+        public async Task UpdateInstalledDevices()
+        {
+            foreach (var device in AllUserDevices.Where(d => d.IsUsbConnected && d.Discovery != null).ToList())
+            {
+                await DeviceDiscoveryService.RefreshDeviceAsync(device.Discovery).ConfigureAwait(false);
+            }
         }
 
         public IDeviceStatus CreateDeviceStatus()

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.Services;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Logger;
 
@@ -20,6 +21,15 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         IDeviceWatcher DeviceWatcher { get; }
 
         ICloudDeviceManager CloudDeviceManager { get; }
+
+        /// <summary>
+        /// Follows the printer while it prints one of its own pages.
+        /// </summary>
+        IInternalPrintService InternalPrintService { get; }
+
+        IRawCallService RawCallService { get; }
+
+        IProductCharacteristicsService CharacteristicsService { get; }
 
         DeviceDataContract SelectedItem { get; set; }
 
@@ -46,6 +56,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         Task<bool> GetProductCharacteristics(DeviceDataContract device, string modelName, bool forceRead = false, bool updateRecents = false, bool readFromDevice = true);
 
         Task<bool> UpdateNetworkInformation(DeviceDataContract device);
+
+        Task UpdateInstalledDevices();
 
         /// <summary>
         /// A new status holder that reads through this manager's device operations.

@@ -11,6 +11,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+        public const string LedmOobeStatus = "/OOBE/Status";
+        public const string LedmUsageDataCollection = "/DevMgmt/UsageDataCollectionSettings.xml";
         public const string LedmJobList = "/Jobs/JobList";
         public const string LedmFwUpdateConfig = "/FirmwareUpdate/WebFWUpdate/Config";
         public const string LedmFwUpdateState = "/FirmwareUpdate/WebFWUpdate/State";
@@ -23,6 +25,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
         public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
+        public const string CdmSetupStatus = "/cdm/oobe/v1/status";
         public const string CdmReports = "/cdm/report/v1/reports";
         public const string CdmReportPrint = "/cdm/report/v1/print";
         public const string CdmFirmwareUpdateStatus = "/cdm/firmwareUpdate/v1/status";

@@ -42,6 +42,13 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     }
 
     /// <summary>
+    /// The printer's answer to a read of its language and country settings.
+    /// </summary>
+    public class DevSetStringResponseResult : StringResponseResult
+    {
+    }
+
+    /// <summary>
     /// Options of one device operation.
     /// </summary>
     public class DeviceOperationOptions

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IXVEVO.Jarvis.Definitions;
 
 namespace IXVEVO.Jarvis.Discovery
 {
@@ -23,6 +26,14 @@ namespace IXVEVO.Jarvis.Discovery
             MdnsIppProperties = new List<string>();
             WsdServiceTypes = new List<string>();
             WsdExtServiceTypes = new List<string>();
+        }
+
+        /// <summary>
+        /// A copy of what <paramref name="other"/> knows.
+        /// </summary>
+        public DiscoveredDevice(DiscoveredDevice other) : this()
+        {
+            InitializeFrom(other);
         }
 
         /// <summary>
@@ -285,6 +296,13 @@ namespace IXVEVO.Jarvis.Discovery
         public bool IsSmb { get; set; }
 
         public string ProductSku { get; set; }
+
+        /// <summary>
+        /// The access point as the Wi-Fi scan saw it; not kept with stored devices.
+        /// </summary>
+        [IgnoreDataMember]
+        [XmlIgnore]
+        public IWifiNetworkInfo Info { get; set; }
     }
 
     public class DiscoveredBluetooth

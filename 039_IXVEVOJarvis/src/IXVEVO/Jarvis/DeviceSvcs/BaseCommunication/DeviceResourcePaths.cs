@@ -11,6 +11,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductStatusDyn = "/DevMgmt/ProductStatusDyn.xml";
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
+        public const string LedmOobeStatus = "/OOBE/Status";
+        public const string LedmUsageDataCollection = "/DevMgmt/UsageDataCollectionSettings.xml";
+        public const string LedmJobList = "/Jobs/JobList";
+        public const string LedmFwUpdateConfig = "/FirmwareUpdate/WebFWUpdate/Config";
+        public const string LedmFwUpdateState = "/FirmwareUpdate/WebFWUpdate/State";
+        public const string LedmEPrintConfigDyn = "/ePrint/ePrintConfigDyn.xml";
         public const string LedmNetAppsDyn = "/DevMgmt/NetAppsDyn.xml";
         public const string LedmWifiAdapter = "/IoMgmt/Adapters/Wifi0";
         public const string LedmWifiNetworks = "/IoMgmt/Adapters/Wifi0/WifiNetworks";
@@ -19,6 +25,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
         public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
+        public const string CdmSetupStatus = "/cdm/oobe/v1/status";
+        public const string CdmReports = "/cdm/report/v1/reports";
+        public const string CdmReportPrint = "/cdm/report/v1/print";
+        public const string CdmFirmwareUpdateStatus = "/cdm/firmwareUpdate/v1/status";
+        public const string CdmFirmwareUpdateCheck = "/cdm/firmwareUpdate/v1/check";
         public const string CdmSystemIdentity = "/cdm/system/v1/identity";
         public const string CdmPrinterFingerprint = "/cdm/deviceProvisioning/v1/printerFingerprint";
         public const string CdmClaimPostcard = "/cdm/cloudServices/v1/claim/postcard";

@@ -1,4 +1,3 @@
-using SimpleAuth;
 
 namespace IXVEVO.OwsCommunication
 {

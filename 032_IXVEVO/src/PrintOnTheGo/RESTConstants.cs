@@ -2,7 +2,6 @@ using System;
 using Foundation;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.Logger;
-using PrintCore;
 
 namespace PrintOnTheGo
 {

@@ -1,7 +1,6 @@
 using IXVEVO.Diagnostics.Abstractions;
 using HPDiagnostics;
 using HPDiagnostics.OSX;
-using HPDiagnostics.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading;

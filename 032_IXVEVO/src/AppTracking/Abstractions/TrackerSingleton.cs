@@ -1,8 +1,5 @@
-using IXVEVO.ExtensionsVm.VirtualAlerts;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.Scan;
-using IXVEVO.Scan.Model;
 using IXVEVO.UsageTracking.Abstractions;
 using Pdsmq;
 using System;

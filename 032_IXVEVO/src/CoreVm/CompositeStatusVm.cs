@@ -1,5 +1,4 @@
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionViewModels.StructuredPrintKitDataContracts;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 
 namespace IXVEVO.CoreVm

@@ -1,16 +1,3 @@
-using IXVEVO.HpcAuth;
-using IXVEVO.Jarvis.SwaggerSvcs.Portal;
-using IXVEVO.Jarvis.Storage;
-using IXVEVO.MosaicSwaggerService;
-using IXVEVO.PaaSApi;
-using IXVEVO.PaaSApi.PrintablesApi;
-using Newtonsoft.Json;
-using IXVEVO.Jarvis.SwaggerSvcs.HpCloudApi;
-using IXVEVO.Jarvis.Storage.Definitions;
-using IXVEVO.Jarvis.Logger;
-using PortalApi = IXVEVO.Jarvis.SwaggerSvcs.PortalApi;
-using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.ExtensionViewModels.CommonUi;
 
 
 namespace IXVEVO.DataCollection

@@ -1,5 +1,3 @@
-using IXVEVO.WebViewCommonDef;
-using IXVEVO.WebView;
 
 namespace IXVEVO.UsageTracking.Abstractions
 {

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using IXVEVO.ExtensionsVm.Conventions;
+using IXVEVO.HpConnected;
+using IXVEVO.Jarvis.DevSettings;
+using IXVEVO.Jarvis.Http;
+using IXVEVO.Jarvis.Storage.Credentials;
+using IXVEVO.Jarvis.SysUtils;
+using Tests.Jarvis.Devices;
+using Xunit;
+
+namespace Tests.VmCore
+{
+    /// <summary>
+    /// The cloud services are reached at the base address of the developer settings; the responder
+    /// on 127.0.0.1 stands in for them.
+    /// </summary>
+    [Collection("DeveloperSettings.Default")]
+    public class CloudServiceTests
+    {
+        private static async Task<DeviceResponder> CloudAt()
+        {
+            var cloud = new DeviceResponder();
+            var settings = new DeveloperSettings();
+            await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, $"http://127.0.0.1:{cloud.Port}");
+            CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
+            CommonConventionsPerServer.Singleton.SetHttpProvider(new HPHttpProvider());
+            return cloud;
+        }
+
+        [Fact]
+        public async Task ServiceDiscovery_ReplacesTheAddressesItLists_AndKeepsTheOthers()
+        {
+            using (var cloud = await CloudAt())
+            {
+                var root = $"http://127.0.0.1:{cloud.Port}/";
+                Assert.Equal(root + "ows/", CommonConventionsPerServer.Singleton.OWS_ROOT);
+
+                cloud.Answer("GET", "/servicediscovery", "application/json",
+                    "{\"OWS_ROOT\":\"" + root + "onboarding/v2/\",\"EASYSTARTPRO_DOWNLOAD_URL\":\"" + root + "setup.pkg\",\"count\":3}");
+
+                Assert.True(await CommonConventionsPerServer.InitFromServiceDiscovery());
+                Assert.Equal(root + "onboarding/v2/", CommonConventionsPerServer.Singleton.OWS_ROOT);
+                Assert.Equal(root + "setup.pkg", CommonConventionsPerServer.EASYSTARTPRO_DOWNLOAD_URL);
+                Assert.Equal(root + "instantink/", CommonConventionsPerServer.Singleton.INSTANT_INK_BASE_URL);
+            }
+        }
+
+        [Fact]
+        public async Task InstantInk_LeastCostPlan_IsTheCheapestPlanOfAllOffers()
+        {
+            using (var cloud = await CloudAt())
+            {
+                cloud.Answer("GET", "/instantink/api/offers", "application/json",
+                    "{\"offerInfo\":{\"offer\":[{\"ink\":{\"plan\":[{\"priceCents\":499},{\"priceCents\":299}]}},{\"toner\":{\"plan\":[{\"priceCents\":999}]}}]}}");
+                var instantInk = new HpcInstantInk(new HPHttpProvider(), new HPSystemUtilities());
+                var user = new UserCredential(CredentialType.UserAccount, "access", "token");
+
+                Assert.Equal(299, await instantInk.GetLeastCostPlanPriceInCents("GB", user));
+                // Without a signed-in user no offer is asked for.
+                Assert.Equal(0, await instantInk.GetLeastCostPlanPriceInCents("GB", null));
+            }
+        }
+    }
+}

@@ -89,6 +89,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         [DataMember] public InstantInkCapability IsInstantInkCapable { get; set; }
         [DataMember] public InstantInkOfferStatusEnum InstantInkOfferSetting { get; set; }
         [DataMember] public PlatformIdentifierEnum PlatformId { get; set; }
+
+        /// <summary>
+        /// The printer's settings as last read from it.
+        /// </summary>
+        [XmlIgnore, IgnoreDataMember] public ProductSettingsContainer ProductSettings { get; set; }
         [DataMember] public bool PlatformIdSpecified { get; set; }
         [DataMember] public bool IsScanSupported { get; set; }
         [DataMember] public bool IsWiaScanSupported { get; set; }

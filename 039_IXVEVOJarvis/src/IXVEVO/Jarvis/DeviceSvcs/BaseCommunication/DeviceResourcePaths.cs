@@ -12,6 +12,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmConsumableConfigDyn = "/DevMgmt/ConsumableConfigDyn.xml";
         public const string LedmIoConfigDyn = "/DevMgmt/IOConfigDyn.xml";
         public const string LedmOobeStatus = "/OOBE/Status";
+        public const string LedmOobeDeviceInfo = "/OOBE/DeviceInfo";
+        public const string LedmProductConfigCap = "/DevMgmt/ProductConfigCap.xml";
+        public const string LedmProductUsageDyn = "/DevMgmt/ProductUsageDyn.xml";
         public const string LedmUsageDataCollection = "/DevMgmt/UsageDataCollectionSettings.xml";
         public const string LedmJobList = "/Jobs/JobList";
         public const string LedmFwUpdateConfig = "/FirmwareUpdate/WebFWUpdate/Config";
@@ -26,6 +29,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
         public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
         public const string CdmSetupStatus = "/cdm/oobe/v1/status";
+        public const string CdmIotPairing = "/cdm/cloudServices/v1/iotPairing";
         public const string CdmReports = "/cdm/report/v1/reports";
         public const string CdmReportPrint = "/cdm/report/v1/print";
         public const string CdmFirmwareUpdateStatus = "/cdm/firmwareUpdate/v1/status";

@@ -80,5 +80,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public string SupplyColor { get; set; }
         public string SupplyState { get; set; }
         public double PercentageLevelRemaining { get; set; }
+
+        /// <summary>
+        /// The state of the supply that waits for the user's answer; null when none does.
+        /// </summary>
+        public PendingConsumableActionData PendingActionData { get; set; }
     }
 }

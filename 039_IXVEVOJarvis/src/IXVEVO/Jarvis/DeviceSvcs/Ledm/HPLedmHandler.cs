@@ -113,7 +113,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
         public async Task<bool> GetProductStatus(DeviceDataContract device, List<ProductStatus> statusList, ProductAlertTable alertTable)
         {
             var result = await GetResource(device, DeviceResourcePaths.LedmProductStatusDyn).ConfigureAwait(false);
-            XDocument doc = Parse(result?.Content);
+            return ReadProductStatus(Parse(result?.Content), statusList, alertTable);
+        }
+
+        /// <summary>
+        /// Reads the statuses and the alert table of a ProductStatusDyn document.
+        /// </summary>
+        public static bool ReadProductStatus(XDocument doc, List<ProductStatus> statusList, ProductAlertTable alertTable)
+        {
             if (doc == null)
             {
                 return false;
@@ -151,6 +158,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
                 SupplyColor = Value(c, "MarkerColor"),
                 SupplyState = Value(c, "ConsumableState"),
                 PercentageLevelRemaining = ToInt(Value(c, "ConsumablePercentageLevelRemaining")),
+                PendingActionData = Elements(c, "ConsumableStateAction").Any() ? new PendingConsumableActionData
+                {
+                    AcknowledgementType = Value(c, "AcknowledgementType"),
+                    SupplyColor = Value(c, "ConsumableLabelCode"),
+                    SupplyState = Value(c, "ConsumableState"),
+                    SupportMsg = Value(c, "SupportMsg"),
+                    DefaultAction = ParseEnum<ConsumableStateActionEnum>(Value(c, "ConsumableStateAction")),
+                } : null,
             }).ToList();
         }
 

@@ -147,7 +147,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 setWifiSupportState?.Invoke(SupportState.Supported);
                 return true;
             }
-            if (result?.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (result?.StatusCode == 404)
             {
                 setWifiSupportState?.Invoke(SupportState.NotSupported);
                 return true;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -87,7 +86,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
                 }
                 using (var response = await Send(http, method, uri, content, token, timeout).ConfigureAwait(false))
                 {
-                    result.StatusCode = (HttpStatusCode)response.StatusCode;
+                    result.StatusCode = response.StatusCode;
                     foreach (var header in response.Headers)
                     {
                         result.Headers[header.Key] = header.Value;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using IXVEVO.Jarvis.Http;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
@@ -10,9 +9,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     /// </summary>
     public class StringResponseResult
     {
-        public HttpStatusCode StatusCode { get; set; }
+        /// <summary>
+        /// The HTTP status; 0 when the printer gave no answer.
+        /// </summary>
+        public int StatusCode { get; set; }
 
-        public int Code => (int)StatusCode;
+        public int Code => StatusCode;
 
         public string Request { get; set; }
 
@@ -38,7 +40,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         /// </summary>
         public Exception LastError { get; set; }
 
-        public bool IsSuccess => (int)StatusCode >= 200 && (int)StatusCode < 300;
+        public bool IsSuccess => StatusCode >= 200 && StatusCode < 300;
     }
 
     /// <summary>

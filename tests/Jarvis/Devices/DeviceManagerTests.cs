@@ -81,7 +81,7 @@ namespace Tests.Jarvis.Devices
         [Fact]
         public void ADeviceFoundAgain_UpdatesTheKeptRecordInsteadOfAddingIt()
         {
-            var manager = new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null);
+            var manager = new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null, null);
             var recent = Device("uuid:a", "10.0.0.1");
             manager.AllUserDevices.Add(recent);
 

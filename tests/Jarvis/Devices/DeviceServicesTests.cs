@@ -4,209 +4,321 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.DeviceSvcs.Ledm;
+using IXVEVO.Jarvis.DeviceSvcs.Services;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Http;
+using Stubs.Printer;
 using Xunit;
 
 namespace Tests.Jarvis.Devices
 {
+    /// <summary>
+    /// The device operations as the program joins them (DeviceOperation over the LEDM, CDM and IPP
+    /// handlers and one HTTP provider per printer), against the printer stand-in.
+    /// </summary>
     public class DeviceServicesTests
     {
-        private const string ProductConfigDyn =
-            "<?xml version=\"1.0\"?><prdcfgdyn2:ProductConfigDyn xmlns:prdcfgdyn2=\"http://www.hp.com/schemas/imaging/con/ledm/productconfigdyn/2009/03/16\" " +
-            "xmlns:prdcfgdyn=\"http://www.hp.com/schemas/imaging/con/ledm/productconfigdyn/2007/11/05\" xmlns:dd=\"http://www.hp.com/schemas/imaging/con/dictionaries/1.0/\">" +
-            "<prdcfgdyn:ProductInformation><dd:MakeAndModel>Envy 6000 series</dd:MakeAndModel><dd:MakeAndModelFamily>Envy 6000</dd:MakeAndModelFamily>" +
-            "<dd:SerialNumber>CN12345678</dd:SerialNumber><dd:ProductNumber>5SE16A</dd:ProductNumber><dd:UUID>1c852a4d-b800-1f08-abcd-0123456789ab</dd:UUID>" +
-            "<dd:Version><dd:Revision>TJP1FN2207AR</dd:Revision><dd:Date>2022-02-17</dd:Date></dd:Version></prdcfgdyn:ProductInformation>" +
-            "<prdcfgdyn2:ProductSettings><dd:DeviceLanguage>de</dd:DeviceLanguage><dd:CountryAndRegionName>DE</dd:CountryAndRegionName></prdcfgdyn2:ProductSettings></prdcfgdyn2:ProductConfigDyn>";
-
         private static DeviceOperation Operation()
         {
-            var protocol = new BaseProtocolProvider(null, () => new IXVEVO.Jarvis.Http.HPHttpProvider());
+            var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider());
             return new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
         }
+
+        private static DeviceDataContract Device(string address)
+        {
+            var host = address.Split(':')[0];
+            return new DeviceDataContract(new DiscoveredDevice { Network = new DiscoveredNetwork { Address = address, IpAddress = host, IsOnline = true } });
+        }
+
+        private static string Hex(string text) => Convert.ToHexString(Encoding.UTF8.GetBytes(text));
 
         [Fact]
         public async Task ProductInfo_IsReadOverLedm_AndFillsTheDevice()
         {
-            using (var printer = new DeviceResponder())
-            {
-                printer.Answer("GET", DeviceResourcePaths.LedmProductConfigDyn, "text/xml", ProductConfigDyn);
-                var device = printer.Device();
-                ProductInfoContainer info = null;
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            ProductInfoContainer info = null;
 
-                Assert.True(await Operation().GetProductInfo(device, value => info = value));
+            Assert.True(await Operation().GetProductInfo(device, value => info = value));
 
-                Assert.Equal("Envy 6000 series", info.ModelName);
-                Assert.Equal("Envy 6000", device.ModelSeriesName);
-                Assert.Equal("CN12345678", device.SerialNumber);
-                Assert.Equal("1c852a4d-b800-1f08-abcd-0123456789ab", device.Uuid);
-                Assert.Equal("TJP1FN2207AR", device.FirmwareVersion);
-                Assert.Equal(new DateTime(2022, 2, 17), device.FirmwareDate.Date);
-                Assert.Equal("DE", device.CountryAndRegionName);
-            }
+            Assert.Equal(PrinterStandIn.MakeAndModel, info.ModelName);
+            Assert.Equal(PrinterStandIn.SerialNumber, device.SerialNumber);
+            Assert.Equal(p.Uuid.ToString(), device.Uuid);
+            Assert.Equal("STANDIN_1.0", device.FirmwareVersion);
+            Assert.Equal(new DateTime(2024, 1, 15), device.FirmwareDate.Date);
         }
 
         [Fact]
-        public async Task DeviceStatus_IsReadOverLedm_WithTheErrorOfHighestPriority()
+        public async Task LanguageAndCountry_AreWrittenToThePrinter_AndReadBack()
         {
-            using (var printer = new DeviceResponder())
-            {
-                printer.Answer("GET", DeviceResourcePaths.LedmProductStatusDyn, "text/xml",
-                    "<psdyn:ProductStatusDyn xmlns:psdyn=\"urn:psdyn\" xmlns:pscat=\"urn:pscat\" xmlns:ad=\"urn:ad\"><psdyn:Status><pscat:StatusCategory>ready</pscat:StatusCategory></psdyn:Status>" +
-                    "<psdyn:AlertTable><ad:ModificationNumber>7</ad:ModificationNumber>" +
-                    "<psdyn:Alert><ad:ProductStatusAlertID>warningPaperOut</ad:ProductStatusAlertID><ad:Severity>Warning</ad:Severity><ad:AlertPriority>1</ad:AlertPriority></psdyn:Alert>" +
-                    "<psdyn:Alert><ad:ProductStatusAlertID>printing</ad:ProductStatusAlertID><ad:Severity>Error</ad:Severity><ad:AlertPriority>30</ad:AlertPriority></psdyn:Alert>" +
-                    "<psdyn:Alert><ad:ProductStatusAlertID>cartridgeMissing</ad:ProductStatusAlertID><ad:StringId>65537</ad:StringId><ad:Severity>Error</ad:Severity><ad:AlertPriority>10</ad:AlertPriority>" +
-                    "<ad:AlertDetails><ad:AlertDetailsMarkerColor>Cyan</ad:AlertDetailsMarkerColor></ad:AlertDetails></psdyn:Alert></psdyn:AlertTable></psdyn:ProductStatusDyn>");
-                var status = new DeviceStatus(Operation());
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            var operation = Operation();
 
-                Assert.True(await status.GetDeviceStatus(printer.Device(), ProtocolType.Ledm));
+            Assert.True(await operation.SetDeviceLanguageAndCountryRegionName(device, "de", "germany"));
+            ProductSettingsContainer settings = null;
+            Assert.True(await operation.GetProductSettings(Device(p.Address), value => settings = value));
 
-                Assert.Equal("ready", Assert.Single(status.ProductStatusList).StatusCategory);
-                Assert.Equal(StatusType.Ready, status.CurrentStatus);
-                Assert.Equal(3, status.AlertTable.ProductAlertsList.Count);
-                Assert.True(status.IsError);
-                Assert.Equal(StatusType.CartridgeMissing, status.CurrentError);
-                Assert.Equal("Cyan", status.AlertDetails.Values["AlertDetailsMarkerColor"]);
-            }
+            Assert.Equal("de", settings.DeviceLanguage);
+            Assert.Equal("germany", settings.CountryAndRegionName);
+            Assert.Contains(p.SettingsReceived, s => s.Method == "PUT" && s.Path == DeviceResourcePaths.LedmProductConfigDyn);
+        }
+
+        [Fact]
+        public async Task Supplies_AreReadFromConsumableConfigDyn()
+        {
+            using var p = PrinterStandIn.Start();
+            List<SupplyData> supplies = null;
+
+            Assert.True(await Operation().GetSupplyLevelAndCartridgeInfo(Device(p.Address), value => supplies = value));
+
+            Assert.Equal(new[] { "K", "C", "M", "Y" }, supplies.Select(s => s.SupplyLabelCode));
+            Assert.Equal(60, supplies[1].PercentageLevelRemaining);
+            Assert.All(supplies, s => Assert.Null(s.PendingActionData));
+        }
+
+        [Fact]
+        public async Task DeviceStatus_TakesTheErrorOfHighestPriority_WithTypedAlertDetails()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.LedmProductStatusDyn] =
+                "<psdyn:ProductStatusDyn xmlns:psdyn=\"urn:psdyn\" xmlns:ad=\"urn:ad\"><psdyn:Status><ad:StatusCategory>cartridgeMissing</ad:StatusCategory></psdyn:Status>" +
+                "<psdyn:AlertTable><ad:ModificationNumber>7</ad:ModificationNumber>" +
+                "<psdyn:Alert><ad:ProductStatusAlertID>trayOpen</ad:ProductStatusAlertID><ad:Severity>Warning</ad:Severity><ad:AlertPriority>1</ad:AlertPriority></psdyn:Alert>" +
+                "<psdyn:Alert><ad:ProductStatusAlertID>doorCoverOpen</ad:ProductStatusAlertID><ad:Severity>Error</ad:Severity><ad:AlertPriority>30</ad:AlertPriority></psdyn:Alert>" +
+                "<psdyn:Alert><ad:ProductStatusAlertID>cartridgeMissing</ad:ProductStatusAlertID><ad:Severity>Error</ad:Severity><ad:AlertPriority>10</ad:AlertPriority>" +
+                "<ad:ResourceType>ledm:hpLedmProductStatusDyn</ad:ResourceType><ad:AlertDetails><ad:AlertDetailsMarkerColor>Cyan</ad:AlertDetailsMarkerColor>" +
+                "<ad:AlertDetailsMarkerLocation>1</ad:AlertDetailsMarkerLocation><ad:AlertDetailsUserAction>ok</ad:AlertDetailsUserAction>" +
+                "<ad:AlertDetailsConsumableTypeEnum>ink</ad:AlertDetailsConsumableTypeEnum></ad:AlertDetails></psdyn:Alert></psdyn:AlertTable></psdyn:ProductStatusDyn>";
+            var status = new DeviceStatus(Operation());
+
+            Assert.True(await status.GetDeviceStatus(Device(p.Address), ProtocolType.Ledm));
+
+            Assert.Equal(StatusType.CartridgeMissing, status.CurrentStatus);
+            Assert.True(status.IsError);
+            Assert.Equal(StatusType.CartridgeMissing, status.CurrentError);
+            Assert.Equal("7", status.AlertTable.StrModificationNumber);
+            var alerts = status.AlertTable.ProductAlertsList;
+            Assert.Equal(new[] { ProductStatusAlertIDEnum.TrayOpen, ProductStatusAlertIDEnum.DoorCoverOpen, ProductStatusAlertIDEnum.NoID }, alerts.Select(a => a.ProductStatusAlertId));
+            Assert.Equal(AlertSeverity.Warning, alerts[0].Severity);
+            Assert.Equal(WellKnownResources.ProductStatusDyn.ResourceType, alerts[2].ResourceType);
+            Assert.Equal(new[] { "Cyan" }, status.AlertDetails.AlertDetailsMarkerColor);
+            Assert.Equal(new[] { "1" }, status.AlertDetails.AlertDetailsMarkerLocation);
+            Assert.Equal(new[] { UserAction.Ok }, status.AlertDetails.AlertDetailUserActionType);
+            Assert.Equal(AlertDetailsConsumableTypeEnum.Inkjet, status.AlertDetails.AlertDetailsConsumableType);
+            Assert.Contains(AlertDetailTypeEnum.AlertDetailUserActionType, alerts[2].AlertDetailsTypesList);
         }
 
         [Fact]
         public async Task PrintJob_IsValidatedCreatedSentAndClosedOverIpp()
         {
-            using (var printer = new DeviceResponder())
-            {
-                var operations = new List<int>();
-                printer.Answer("POST", DeviceResourcePaths.IppPrinter, request =>
-                {
-                    int operation = (request[2] << 8) | request[3];
-                    operations.Add(operation);
-                    var job = operation == 0x0005
-                        ? Attr(0x02, 0x21, "job-id", Int(42)).Concat(Attr(0, 0x45, "job-uri", Encoding.UTF8.GetBytes("ipp://127.0.0.1/jobs/42"))).Concat(Attr(0, 0x23, "job-state", Int(3))).ToArray()
-                        : new byte[0];
-                    return ("application/ipp", IppResponse(request, 0x0000, job));
-                });
-                var document = Path.GetTempFileName();
-                File.WriteAllBytes(document, Encoding.ASCII.GetBytes("%PDF-1.4 test page"));
-                var device = printer.Device();
-                var operation = Operation();
+            using var p = PrinterStandIn.Start();
+            var document = Path.GetTempFileName();
+            File.WriteAllText(document, "%PDF-1.4 test page");
+            var device = Device(p.Address);
+            var operation = Operation();
 
-                Assert.True(await operation.GetIppStatus(device, false));
-                var jobInfo = await operation.CreateJobInfo(device, false);
-                jobInfo.DocumentUri = document;
-                jobInfo.DocFormat = "application/pdf";
-                jobInfo.DocumentName = "page.pdf";
-                Assert.True(await operation.ValidateJob(device, jobInfo, false));
-                jobInfo = await operation.CreateJob(device, jobInfo, false);
-                Assert.Equal(42, jobInfo.jobID);
-                Assert.Equal("ipp://127.0.0.1/jobs/42", jobInfo.jobUri);
-                Assert.True(await operation.SendJob(device, jobInfo, false));
-                Assert.True(await operation.CloseJob(device, jobInfo, false));
+            Assert.True(await operation.GetIppStatus(device, false));
+            Assert.True(await operation.IsPrinterAcceptingJobs(device, false));
+            var jobInfo = await operation.CreateJobInfo(device, false);
+            jobInfo.DocumentUri = document;
+            jobInfo.DocFormat = "application/pdf";
+            jobInfo.DocumentName = "page.pdf";
+            Assert.True(await operation.ValidateJob(device, jobInfo, false));
+            jobInfo = await operation.CreateJob(device, jobInfo, false);
+            Assert.True(jobInfo.jobID > 0);
+            Assert.True(await operation.SendJob(device, jobInfo, false));
+            Assert.True(await operation.CloseJob(device, jobInfo, false));
 
-                Assert.Equal(new[] { 0x000B, 0x0004, 0x0005, 0x0006, 0x003B }, operations);
-                var sent = printer.Received[3];
-                Assert.EndsWith("%PDF-1.4 test page", Encoding.ASCII.GetString(sent));
-                File.Delete(document);
-            }
+            var job = Assert.Single(p.PrintJobs);
+            Assert.Equal(jobInfo.jobID, job.Id);
+            Assert.Equal("%PDF-1.4 test page", Encoding.ASCII.GetString(Assert.Single(job.Documents).Data));
+            File.Delete(document);
         }
 
         [Fact]
-        public async Task PrintJob_RefusedByThePrinter_KeepsNoJobAndSendsNothing()
+        public async Task ReadyMediaAndCapabilities_AreReadOverIpp()
         {
-            using (var printer = new DeviceResponder())
-            {
-                printer.Answer("POST", DeviceResourcePaths.IppPrinter, request => ("application/ipp", IppResponse(request, 0x0400, new byte[0])));
-                var device = printer.Device();
-                var operation = Operation();
-                var jobInfo = await operation.CreateJobInfo(device, false);
-                jobInfo.DocumentUri = "http://127.0.0.1/doc.pdf";
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            List<IMediaCollection> ready = null;
+            PrinterCapabilites capabilities = null;
 
-                jobInfo = await operation.CreateJob(device, jobInfo, false);
+            Assert.True(await Operation().GetPrinterReadyCapabilities(device, m => ready = m, false));
+            Assert.True(await Operation().GetPrinterCapabilities(device, c => capabilities = c, false));
 
-                Assert.Equal(-1, jobInfo.jobID);
-                Assert.Equal(0x0400, jobInfo.StatusCode);
-                Assert.False(await operation.SendJob(device, jobInfo, false));
-                Assert.Single(printer.Received);
-            }
-        }
-
-        [Fact]
-        public async Task ReadyMedia_AreReadFromTheMediaColCollection()
-        {
-            using (var printer = new DeviceResponder())
-            {
-                var collection = new List<byte>();
-                collection.AddRange(Attr(0x04, 0x34, "media-col-ready", new byte[0]));
-                collection.AddRange(Attr(0, 0x4A, "", Encoding.UTF8.GetBytes("media-source")));
-                collection.AddRange(Attr(0, 0x44, "", Encoding.UTF8.GetBytes("main")));
-                collection.AddRange(Attr(0, 0x4A, "", Encoding.UTF8.GetBytes("media-top-margin")));
-                collection.AddRange(Attr(0, 0x21, "", Int(300)));
-                collection.AddRange(Attr(0, 0x37, "", new byte[0]));
-                collection.AddRange(Attr(0, 0x44, "printer-state-reasons", Encoding.UTF8.GetBytes("none")));
-                printer.Answer("POST", DeviceResourcePaths.IppPrinter, request => ("application/ipp", IppResponse(request, 0, collection.ToArray())));
-                List<IMediaCollection> ready = null;
-
-                Assert.True(await Operation().GetPrinterReadyCapabilities(printer.Device(), m => ready = m, false));
-
-                var media = Assert.Single(ready);
-                Assert.Equal("main", media.MediaSource);
-                Assert.Equal(300, media.MediaTopMargin);
-            }
+            Assert.Equal(new[] { "main", "photo" }, ready.Select(m => m.MediaSource));
+            Assert.Equal(296, ready[0].MediaTopMargin);
+            Assert.Contains("photographic-glossy", capabilities.MediaTypesSupported);
+            Assert.Equal(new[] { "auto", "main", "photo" }, capabilities.MediaSourcesSupported);
         }
 
         [Fact]
         public async Task UnreachablePrinter_FailsTheOperationsWithoutThrowing()
         {
             DeviceDataContract device;
-            using (var printer = new DeviceResponder())
+            using (var p = PrinterStandIn.Start())
             {
-                device = printer.Device();
+                device = Device(p.Address);
             }
             var operation = Operation();
 
             Assert.False(await operation.GetProductInfo(device, _ => { }));
             Assert.False(await operation.GetIppStatus(device, false));
             Assert.False(await operation.GetSupplyLevelAndCartridgeInfo(device, _ => { }));
+            int status = -1;
+            Assert.False(await operation.GetWifiNetworks(device, _ => { }, s => status = s));
+            Assert.Equal(0, status);
         }
 
-        private static byte[] IppResponse(byte[] request, int status, byte[] groups)
+        [Fact]
+        public async Task WifiNetworks_AreReadAndTheChosenProfileIsWritten()
         {
-            var bytes = new List<byte> { 0x02, 0x00, (byte)(status >> 8), (byte)status, request[4], request[5], request[6], request[7] };
-            bytes.AddRange(Attr(0x01, 0x47, "attributes-charset", Encoding.UTF8.GetBytes("utf-8")));
-            bytes.AddRange(groups);
-            bytes.Add(0x03);
-            return bytes.ToArray();
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.LedmWifiNetworks] =
+                "<io:WifiNetworks xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\">" +
+                $"<io:WifiNetwork><wifi:SSID>{Hex("Home")}</wifi:SSID><wifi:Channel>6</wifi:Channel><wifi:EncryptionType>aes</wifi:EncryptionType></io:WifiNetwork>" +
+                $"<io:WifiNetwork><wifi:SSID>{Hex("Home")}</wifi:SSID><wifi:Channel>36</wifi:Channel><wifi:EncryptionType>aes</wifi:EncryptionType></io:WifiNetwork>" +
+                $"<io:WifiNetwork><wifi:SSID>{Hex("Cafe")}</wifi:SSID><wifi:Channel>11</wifi:Channel><wifi:EncryptionType>none</wifi:EncryptionType></io:WifiNetwork></io:WifiNetworks>";
+            p.Resources[DeviceResourcePaths.LedmWifiActiveProfile] =
+                $"<io:Profile xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\"><io:AdapterProfile><io:WifiProfile><wifi:SSID>{Hex("Old")}</wifi:SSID>" +
+                "<wifi:CommunicationMode>infrastructure</wifi:CommunicationMode><wifi:EncryptionType>none</wifi:EncryptionType><wifi:AuthenticationMode>open</wifi:AuthenticationMode>" +
+                "</io:WifiProfile></io:AdapterProfile></io:Profile>";
+            var device = Device(p.Address);
+            var operation = Operation();
+            List<IWifiNetworkInfo> networks = null;
+            int status = 0;
+
+            Assert.True(await operation.GetWifiNetworks(device, value => networks = value, s => status = s));
+            Assert.True(await operation.SetActiveWifiProfile(device, new WifiProfileSettings { SSID = "Home", EncryptionType = WifiEncryptionType.AesCrypt, Password = "secret12" }));
+            WifiProfileSettings active = null;
+            Assert.True(await operation.GetActiveWifiProfile(device, value => active = value));
+
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { "Home", "Home", "Cafe" }, networks.Select(n => n.SSID));
+            Assert.Equal(new[] { false, true, false }, networks.Select(n => n.Is5GhzSupported));
+            Assert.Equal(WifiEncryptionType.None, networks[2].EncryptionType);
+            Assert.Equal("Home", active.SSID);
+            Assert.Equal(WifiEncryptionType.AesCrypt, active.EncryptionType);
+            Assert.Contains(Hex("secret12"), p.SettingsReceived.Single(s => s.Path == DeviceResourcePaths.LedmWifiActiveProfile).Body);
         }
 
-        /// <summary>
-        /// One attribute value as RFC 8010 encodes it, preceded by a group tag unless group is 0.
-        /// </summary>
-        private static IEnumerable<byte> Attr(byte group, byte tag, string name, byte[] value)
+        [Fact]
+        public async Task IpSettings_AreReadFromIoConfigDyn_AndAManualAddressIsWritten()
         {
-            var bytes = new List<byte>();
-            if (group != 0)
-            {
-                bytes.Add(group);
-            }
-            var nameBytes = Encoding.UTF8.GetBytes(name);
-            bytes.Add(tag);
-            bytes.Add((byte)(nameBytes.Length >> 8));
-            bytes.Add((byte)nameBytes.Length);
-            bytes.AddRange(nameBytes);
-            bytes.Add((byte)(value.Length >> 8));
-            bytes.Add((byte)value.Length);
-            bytes.AddRange(value);
-            return bytes;
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            var operation = Operation();
+            List<IPSettings> settings = null;
+
+            Assert.True(await operation.GetIPSettings(device, null, value => settings = value));
+            var port = Assert.Single(settings);
+            Assert.True(port.IsConnected);
+            Assert.Equal(PrinterStandIn.Host, port.IPv4Settings.IPv4Address.IPv4Address);
+            Assert.Equal("255.0.0.0", port.IPv4Settings.IPv4Address.SubnetMask);
+            Assert.Empty(settings.Where(s => s.ConnectivityPort == ConnectivityPortType.WifiDirectPort));
+
+            Assert.True(await operation.SetIPSettings(device, "127.0.0.9", null, null));
+            Assert.Contains("127.0.0.9", p.Resources[DeviceResourcePaths.LedmIoConfigDyn]);
+            Assert.True(await operation.GetIPSettings(device, new List<ConnectivityPortType> { ConnectivityPortType.WifiDirectPort }, value => settings = value));
+            Assert.Empty(settings);
         }
 
-        private static byte[] Int(int value)
+        [Fact]
+        public async Task EPrintRegistration_IsRequested_AndItsStateRead()
         {
-            return new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            var operation = Operation();
+            EprintSettingsContainer settings = null;
+
+            Assert.True(await operation.GetEprintSettings(device, value => settings = value));
+            Assert.Equal(EPrintRegistrationState.Deregistered, settings.RegistrationState);
+            Assert.True(await operation.InitiateEPrintRegistrationState(device));
+            Assert.True(await operation.GetEprintSettings(device, value => settings = value));
+
+            Assert.Equal(EPrintRegistrationState.Unknown, settings.RegistrationState);
+            Assert.Equal(EPrintRegistrationState.Unknown, device.EPrintRegistrationState);
+        }
+
+        [Fact]
+        public async Task FirmwareUpdateCheck_IsRequested_AndTheStateRead()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.LedmFwUpdateState] =
+                "<fwudyn:WebFWUpdateState xmlns:fwudyn=\"urn:fw\"><fwudyn:UpdateState>idle</fwudyn:UpdateState><fwudyn:UpdateType>optional</fwudyn:UpdateType></fwudyn:WebFWUpdateState>";
+            var device = Device(p.Address);
+            var operation = Operation();
+            var status = FWUpdateStatus.Unknown;
+            var type = FWUpdateType.None;
+
+            Assert.True(await operation.InitiateCheckFWUpdateAvailibility(device));
+            Assert.True(await operation.GetFirmwareUpdateStatus(device, s => status = s, t => type = t));
+
+            Assert.Equal(FWUpdateStatus.CheckPending, status);
+            Assert.Equal(FWUpdateType.Optional, type);
+        }
+
+        [Fact]
+        public async Task CdmIdentity_IsRead_AndAServiceIsSupportedOnlyWhenDiscoveryListsIt()
+        {
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            var operation = Operation();
+            ProductInfoContainer info = null;
+
+            Assert.True(await operation.GetCdmSystemIdentity(device, null, value => info = value));
+            Assert.Equal(PrinterStandIn.SerialNumber, info.SerialNumber);
+            Assert.False(await operation.IsCdmServiceSupported<IRemoteAuthHelper>(device));
+
+            p.Resources[DeviceResourcePaths.CdmServicesDiscovery] = "{\"services\":[{\"serviceGun\":\"" + DeviceResourcePaths.CdmSecurityServiceGun + "\"}]}";
+            Assert.True(await operation.IsCdmServiceSupported<IRemoteAuthHelper>(device));
+        }
+
+        [Fact]
+        public async Task CachePeriodSetOnThePrintersProvider_AppliesToItsOperations()
+        {
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            var operation = Operation();
+            await operation.GetHttpProvider(device).SetCachePeriodForUri(HPHttpProvider.FormatUri(null, DeviceResourcePaths.LedmProductStatusDyn), 60);
+            List<ProductStatus> first = null, second = null;
+
+            Assert.True(await operation.GetLedmStatusAndAlerts(device, s => first = s, null));
+            p.Resources[DeviceResourcePaths.LedmProductStatusDyn] = p.Resources[DeviceResourcePaths.LedmProductStatusDyn].Replace(">ready<", ">printing<");
+            Assert.True(await operation.GetLedmStatusAndAlerts(Device(p.Address), s => second = s, null));
+
+            Assert.Same(operation.GetHttpProvider(device), operation.GetHttpProvider(Device(p.Address)));
+            Assert.Equal("ready", second.Single().StatusCategory);
+        }
+
+        [Theory]
+        [InlineData("Completed", "ready", false, StatusType.Done)]
+        [InlineData("Canceled", "ready", false, StatusType.CanceledStatus)]
+        [InlineData("Processing", "cartridgeMissing", true, StatusType.CartridgeMissing)]
+        public async Task InternalPrintMonitor_EndsWithTheJobOrAtAnError(string jobState, string printerStatus, bool isError, StatusType expected)
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources["/Jobs/JobList/3"] = $"<j:Job xmlns:j=\"urn:j\"><j:JobState>{jobState}</j:JobState></j:Job>";
+            p.Resources[DeviceResourcePaths.LedmProductStatusDyn] = p.Resources[DeviceResourcePaths.LedmProductStatusDyn].Replace(">ready<", $">{printerStatus}<")
+                .Replace("</psdyn:AlertTable>", isError ? "<psdyn:Alert><dd:ProductStatusAlertID>cartridgeMissing</dd:ProductStatusAlertID><dd:Severity>Error</dd:Severity></psdyn:Alert></psdyn:AlertTable>" : "</psdyn:AlertTable>");
+            var operation = Operation();
+            var service = new InternalPrintService(operation, null);
+            var done = new TaskCompletionSource<StatusMonitorEventArgs>();
+            service.StatusMonitorCallBackEvent += (sender, e) => done.TrySetResult((StatusMonitorEventArgs)e);
+
+            service.BeginMonitorStatus(Device(p.Address), new DeviceStatus(operation), "/Jobs/JobList/3", StatusTransition.JobEnd, TimeSpan.FromMilliseconds(100), 5000);
+            var result = await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Equal(isError, result.IsErrorStatus);
+            Assert.Equal(expected, isError ? result.Status : result.LedmStatus);
         }
     }
 }

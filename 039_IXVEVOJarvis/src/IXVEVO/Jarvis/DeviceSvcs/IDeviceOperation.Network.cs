@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
@@ -53,6 +54,47 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             Action<string> setUserName, Action<string> setPassword);
 
         Task<bool> SetProxyInfo(DeviceDataContract device, bool proxyOn, string proxyServer, ushort proxyPort, string userName, string password);
+
+        #endregion
+
+        #region Wi-Fi set-up
+
+        /// <summary>
+        /// True when the printer answers at the address it has during set-up.
+        /// </summary>
+        Task<bool> ReconnectAwcPrinter(DeviceDataContract device);
+
+        /// <summary>
+        /// Hands the printer the network and its key, then waits for the address the printer gets
+        /// on it; CmhASSuccess when it got one.
+        /// </summary>
+        Task<WifiConfigResult> RunSecureAwcConfig(DeviceDataContract device, IWifiNetworkInfo network, string securityKey, Guid sessionId,
+            Action<string, string> setAuthenticationState, Action<string> setCumulativeState);
+
+        /// <summary>
+        /// Waits until the printer, still reached at its set-up address, has an address on the
+        /// network; the device's network address is then that one.
+        /// </summary>
+        Task<WifiConfigResult> AwcGetIpAddressOverWifi(DeviceDataContract device, IWifiNetworkInfo network, string securityKey, CancellationToken token);
+
+        /// <summary>
+        /// As AwcGetIpAddressOverWifi, for a printer reached over a temporary USB connection.
+        /// </summary>
+        Task<WifiConfigResult> AwcGetIpAddressOverTempUsb(DeviceDataContract device, IWifiNetworkInfo network, string securityKey, CancellationToken token);
+
+        /// <summary>
+        /// Wi-Fi set-up over Bluetooth LE; BleFailure when the computer reaches no printer over it.
+        /// </summary>
+        Task<WifiConfigResult> RunBleWiFiConfig(DeviceDataContract device, IWifiNetworkInfo network, string securityKey, Guid sessionId,
+            Action<string, WifiConfigResult> onProgress, Action<string> log);
+
+        Task<WifiConfigResult> RunBleResetWiFiConfig(DeviceDataContract device, IWifiNetworkInfo network, string securityKey, Guid sessionId,
+            Action<string, WifiConfigResult> onProgress, Action<string> log);
+
+        /// <summary>
+        /// Whether the printer has joined a network after its Wi-Fi was reset.
+        /// </summary>
+        Task<WifiConfigResult> GetWifiResetState(DeviceDataContract device);
 
         #endregion
     }

@@ -47,6 +47,56 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public string Password { get; set; }
     }
 
+    /// <summary>
+    /// How putting a printer on a Wi-Fi network ended.
+    /// </summary>
+    public enum WifiConfigResult
+    {
+        Success,
+        BleFailure,
+        Cancelled,
+        ChangePrinterAuth,
+        CmhASSuccess,
+        DisabledLegacyProps,
+        DisabledLegacyServices,
+        Error5GhzNetworkNotSupported,
+        ErrorAWCSsidNotFound,
+        ErrorInvalidPassword,
+        ErrorOperationCanceled,
+        ErrorUnknown,
+        Exception802D1xCannotConfig,
+        Exeption802D1xNotSupport,
+        FailedPinMatch,
+        FailureMoreInfo,
+        IncorrectPrinterNetworkMode,
+        InvalidAvahiService,
+        InvalidIpAddress,
+        MultipleNetworksMatching,
+        NetworkConfiguration,
+        NetworkConnection,
+        NetworkScanTimedOut,
+        NetworkingConfigurationFailed,
+        NoMatchingNetworks,
+        NoSavedNetworkInfo,
+        NotFound,
+        Ok,
+        ProfileMissingKeywords,
+        ProfileParamsNotAvailable,
+        TaskWasCanceled,
+        Timeout,
+        UnsupportedNetworkType,
+        UserCancelled,
+        WifiInvalidCredential,
+        WifiProfileFailed,
+        Wifi_Network_802_1X_Cannot_Config,
+        Wifi_Network_802_1X_Not_Supported,
+        Wifi_Network_Security_Not_Supported,
+        WorkflowNeedsReset,
+        WrongKey,
+        unsupportedAp,
+        unsupportedSecurityAp,
+    }
+
     public enum PowerState
     {
         Unknown,

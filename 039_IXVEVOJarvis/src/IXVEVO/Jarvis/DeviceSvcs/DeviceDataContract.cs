@@ -95,6 +95,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// </summary>
         [XmlIgnore, IgnoreDataMember] public ProductSettingsContainer ProductSettings { get; set; }
         [DataMember] public bool PlatformIdSpecified { get; set; }
+        [DataMember] public bool IsCdmCloudServiceSupported { get; set; }
+        [DataMember] public bool IsCdmFirmwareUpdateServiceSupported { get; set; }
         [DataMember] public bool IsScanSupported { get; set; }
         [DataMember] public bool IsWiaScanSupported { get; set; }
         [DataMember] public bool IsOcrSupported { get; set; }

@@ -34,9 +34,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return false;
             }
+            var status = HPLedmHandler.ParseEnum(HPLedmHandler.Value(doc, "UpdateState"), FWUpdateStatus.Unknown);
+            var type = HPLedmHandler.ParseEnum(HPLedmHandler.Value(doc, "UpdateType"), FWUpdateType.None);
             setTreeAsText?.Invoke(result.Content);
-            setFWUpdateStatus?.Invoke(HPLedmHandler.ParseEnum(HPLedmHandler.Value(doc, "UpdateState"), FWUpdateStatus.Unknown));
-            setFWUpdateType?.Invoke(HPLedmHandler.ParseEnum(HPLedmHandler.Value(doc, "UpdateType"), FWUpdateType.None));
+            setFWUpdateStatus?.Invoke(status);
+            setFWUpdateType?.Invoke(type);
+            var callbacks = Callbacks(device);
+            callbacks?.FWUpdateStatus?.Invoke(status);
+            callbacks?.FWUpdateType?.Invoke(type);
             return true;
         }
 

@@ -16,6 +16,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string LedmProductConfigCap = "/DevMgmt/ProductConfigCap.xml";
         public const string LedmProductUsageDyn = "/DevMgmt/ProductUsageDyn.xml";
         public const string LedmUsageDataCollection = "/DevMgmt/UsageDataCollectionSettings.xml";
+        public const string LedmCalibrationState = "/Calibration/State";
+        public const string LedmInternetDiagnostics = "/IoMgmt/InternetDiagnostics";
+        public const string LedmGen2ClaimPostcard = "/Gen2CloudService/Claim/Postcard";
         public const string LedmJobList = "/Jobs/JobList";
         public const string LedmFwUpdateConfig = "/FirmwareUpdate/WebFWUpdate/Config";
         public const string LedmFwUpdateState = "/FirmwareUpdate/WebFWUpdate/State";
@@ -29,6 +32,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
         public const string CdmServicesDiscovery = "/cdm/servicesDiscovery";
         public const string CdmSecurityServiceGun = "com.hp.cdm.service.security.version.1";
         public const string CdmSetupStatus = "/cdm/oobe/v1/status";
+        public const string CdmCloudServicesGun = "com.hp.cdm.service.cloudServices";
+        public const string CdmTelemetryGun = "com.hp.cdm.service.telemetry";
+        public const string CdmEventingGun = "com.hp.cdm.service.eventing";
+        public const string CdmAvatarRegistration = "/cdm/cloudServices/v1/avatarRegistration";
+        public const string CdmSystemConstraints = "/cdm/system/v1/configuration/constraints";
+        public const string CdmCalibrate = "/cdm/calibration/v1/calibrate";
         public const string CdmIotPairing = "/cdm/cloudServices/v1/iotPairing";
         public const string CdmReports = "/cdm/report/v1/reports";
         public const string CdmReportPrint = "/cdm/report/v1/print";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Xml.Serialization;
@@ -50,6 +51,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         [XmlIgnore]
         public string IpAddress => Discovery?.IpAddress;
 
+        [XmlIgnore]
+        public bool IsBluetoothConnected => Discovery?.IsBluetoothConnected ?? false;
+
+        [XmlIgnore]
+        public string Manufacturer => Discovery?.Manufacturer;
+
         #endregion
 
         #region Identity
@@ -91,12 +98,20 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         [DataMember] public PlatformIdentifierEnum PlatformId { get; set; }
 
         /// <summary>
+        /// The printer's state as last read from it.
+        /// </summary>
+        [XmlIgnore, IgnoreDataMember] public DevicePrinterState Status { get; set; } = new DevicePrinterState();
+
+        /// <summary>
+        /// The printer's connected network ports as last read from it.
+        /// </summary>
+        [XmlIgnore, IgnoreDataMember] public List<IPSettings> NetworkList { get; set; } = new List<IPSettings>();
+
+        /// <summary>
         /// The printer's settings as last read from it.
         /// </summary>
         [XmlIgnore, IgnoreDataMember] public ProductSettingsContainer ProductSettings { get; set; }
         [DataMember] public bool PlatformIdSpecified { get; set; }
-        [DataMember] public bool IsCdmCloudServiceSupported { get; set; }
-        [DataMember] public bool IsCdmFirmwareUpdateServiceSupported { get; set; }
         [DataMember] public bool IsScanSupported { get; set; }
         [DataMember] public bool IsWiaScanSupported { get; set; }
         [DataMember] public bool IsOcrSupported { get; set; }

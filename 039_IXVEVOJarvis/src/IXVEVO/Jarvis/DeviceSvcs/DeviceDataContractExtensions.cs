@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using IXVEVO.Jarvis.Discovery;
 
 namespace IXVEVO.Jarvis.DeviceSvcs
@@ -10,6 +11,16 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public static DeviceDataContract AsDeviceDataContract(this DiscoveredDevice device)
         {
             return device == null ? null : new DeviceDataContract(device);
+        }
+
+        public static Task<bool> VerifyNetworkConnection(this IConnectionHelper connectionHelper, DeviceDataContract device)
+        {
+            return device?.Discovery == null ? Task.FromResult(false) : connectionHelper.VerifyNetworkConnection(device.Discovery);
+        }
+
+        public static Task<bool> VerifyUsbConnection(this IConnectionHelper connectionHelper, DeviceDataContract device)
+        {
+            return device?.Discovery == null ? Task.FromResult(false) : connectionHelper.VerifyUsbConnection(device.Discovery);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Services;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Logger;
@@ -204,7 +205,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         }
 
         /// <summary>
-        /// Copies what discovery now knows of the device (address, connections) into the kept records.
+        /// Reads the connected network ports of a networked device (NetworkList) and copies what is
+        /// now known of it (address, connections, ports) into the kept records, which are saved.
         /// </summary>
         public async Task<bool> UpdateNetworkInformation(DeviceDataContract device)
         {
@@ -212,9 +214,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return false;
             }
+            if (device.IsNetworkConnected && DeviceOperationService != null)
+            {
+                List<IPSettings> ports = null;
+                if (await DeviceOperationService.GetIPSettings(device, null, value => ports = value).ConfigureAwait(false))
+                {
+                    device.NetworkList = ports.Where(p => p.IsConnected).ToList();
+                }
+            }
             foreach (var kept in AllUserDevices.Concat(DiscoveredOrBeaconingDevices).Where(d => d.Equals(device) && !ReferenceEquals(d, device)).ToList())
             {
                 kept.InitializeFrom(device);
+                kept.NetworkList = device.NetworkList;
             }
             return await SaveApplicationDevicesAsync().ConfigureAwait(false);
         }

@@ -49,17 +49,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         public async Task<bool> IsCdmCloudServiceSupported(DeviceDataContract device, bool force = false)
         {
-            if (!force && device?.IsCdmCloudServiceSupported == true)
-            {
-                return true;
-            }
             var discovery = await GetServicesDiscovery(device).ConfigureAwait(false);
-            bool supported = discovery?.Services.Any(s => s.ServiceGun?.StartsWith(DeviceResourcePaths.CdmCloudServicesGun, StringComparison.Ordinal) == true) == true;
-            if (discovery != null)
-            {
-                device.IsCdmCloudServiceSupported = supported;
-            }
-            return supported;
+            return discovery?.Services.Any(s => s.ServiceGun?.StartsWith(DeviceResourcePaths.CdmCloudServicesGun, StringComparison.Ordinal) == true) == true;
         }
 
         public Task<bool> IsCdmTelemetryFiltersSupported(DeviceDataContract device)

@@ -226,6 +226,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         #region IPP print
 
+        /// <summary>
+        /// Reads the printer's IPP state; the device's state reasons become the first reason the
+        /// printer gives (Ready for none).
+        /// </summary>
         public async Task<bool> GetIppStatus(DeviceDataContract device, bool isRemote)
         {
             var response = await _services.Ipp.GetPrinterAttributes(device, "printer-state", "printer-state-reasons", "printer-is-accepting-jobs").ConfigureAwait(false);
@@ -235,6 +239,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 return false;
             }
             device.IsIppSupported = SupportState.enabled;
+            string reason = response.Values("printer-state-reasons").OfType<string>().FirstOrDefault(r => r != "none");
+            device.Status = device.Status ?? new DevicePrinterState();
+            device.Status.StateReasons = reason == null ? StatusType.Ready
+                : DeviceStatus.ToStatusType(string.Concat(reason.Replace("-report", string.Empty).Replace("-warning", string.Empty).Replace("-error", string.Empty)
+                    .Split('-').Select(w => w.Length == 0 ? w : char.ToUpperInvariant(w[0]) + w.Substring(1))));
             return true;
         }
 

@@ -14,8 +14,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         Task<bool> GetCdmServiceDiscoveryAsJson(DeviceDataContract device, Action<ServicesDiscovery> setServicesDiscovery);
 
         /// <summary>
-        /// True when the printer offers CDM cloud services; without force a printer already known
-        /// to offer them is not asked again.
+        /// True when the printer's services discovery lists CDM cloud services.
         /// </summary>
         Task<bool> IsCdmCloudServiceSupported(DeviceDataContract device, bool force = false);
 

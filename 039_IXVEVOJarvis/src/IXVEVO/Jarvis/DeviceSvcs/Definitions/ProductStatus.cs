@@ -13,6 +13,19 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     }
 
     /// <summary>
+    /// Why the printer is in its state (IPP printer-state-reasons, or what the program set).
+    /// </summary>
+    public class DevicePrinterState
+    {
+        public StatusType StateReasons { get; set; }
+
+        public override string ToString()
+        {
+            return StateReasons.ToString();
+        }
+    }
+
+    /// <summary>
     /// The printer's current alerts (LEDM ProductStatusDyn AlertTable).
     /// </summary>
     public class ProductAlertTable

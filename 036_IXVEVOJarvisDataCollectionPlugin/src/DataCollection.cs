@@ -4,13 +4,12 @@ using IXVEVO.Jarvis.WebViewCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using IXVEVO.Jarvis.DataCollection.Plugin.DataCollectionService;
+using static IXVEVO.Jarvis.DataCollection.DataCollectionService;
 using System.Net.Http;
-using IXVEVO.Jarvis.DataCollection.Plugin.DataCollectionService.ControlledData;
 
 namespace IXVEVO.Jarvis.DataCollection.Plugin {
 	[NativePlugin(null)]
-	public class DataCollection : Plugin {
+	public class DataCollection : WebViewCore.Plugin {
     
 		[PluginMethod("promise")]
 		public async Task invalidateCache(PluginCall call) {
@@ -19,7 +18,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 		}
 
 		public async Task invalidateCache(PluginCallAdapter call) {
-			DataCollectionService.DataCollectionService.Shared.InvalidateCache();
+			DataCollectionService.Shared.InvalidateCache();
 			await call.Success();
 		}
 
@@ -39,7 +38,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 				return;
 			}
 
-			DataCollectionService.ControlledData.DataAllowedResult result = await DataCollectionService.DataCollectionService.Shared.IsDataAllowed(
+			DataCollectionService.ControlledData.DataAllowedResult result = await DataCollectionService.Shared.IsDataAllowed(
 				options.DataCategory,
 				options.FilterMetadata
 			);
@@ -87,7 +86,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 					return;
 				}
 
-				await DataCollectionService.DataCollectionService.Shared.FilterCDMTrees(
+				await DataCollectionService.Shared.FilterCDMTrees(
 					options.CdmObjects, options.FilterMetadata, async filterResults => {
 						await this.HandleFilterResults(filterResults, call);
 					});
@@ -111,7 +110,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 					return;
 				}
 
-				await DataCollectionService.DataCollectionService.Shared.FilterLEDMTrees(
+				await DataCollectionService.Shared.FilterLEDMTrees(
 					options.LedmObjects, options.FilterMetadata, async filterResults => {
 						await this.HandleFilterResults(filterResults, call);
 					});

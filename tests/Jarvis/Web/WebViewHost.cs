@@ -45,9 +45,18 @@ namespace Tests.Jarvis.Web
                 ["callbackId"] = callbackId,
                 ["options"] = options
             }.ToString());
-            lock (Sent)
+            // A plugin may answer after its method returned (an async void callback).
+            for (var waited = 0; ; waited += 20)
             {
-                return Sent.First(m => (string)m["callbackId"] == callbackId);
+                lock (Sent)
+                {
+                    var answer = Sent.FirstOrDefault(m => (string)m["callbackId"] == callbackId);
+                    if (answer != null || waited >= 5000)
+                    {
+                        return answer;
+                    }
+                }
+                await Task.Delay(20);
             }
         }
 

@@ -3,14 +3,19 @@
 // with, approves every authorization request at once and signs nothing.
 //
 // Start: dotnet run --project stubs/SignIn -- [--port N] [--user ID] [--email E] [--given G] [--family F]
+//        [--tenancies ID:TYPE:NAME,…]   (the account's organizations; default one personal one)
 // It prints "listening <base address>" when ready; point the developer setting
 // SignInServiceBaseUrl at that address.
 //
 // End points (under the base address):
 //   GET  /.well-known/openid-configuration  the end point addresses
 //   GET  /authorize   redirects to redirect_uri with a one-time code and the caller's state
-//   POST /token       authorization_code or refresh_token grant; answers the tokens as JSON
+//   POST /token       authorization_code or refresh_token grant; answers the tokens as JSON. A
+//                     token is for one tenancy (claim tenant_id), at first the account's first;
+//                     a refresh_token grant with tenant_id switches to that one (403 if the account
+//                     has no such tenancy)
 //   GET  /userinfo    the account, for a valid access token
+//   GET  /tenancies   the account's tenancies, for a valid access token
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -32,6 +37,7 @@ namespace SignIn
         static readonly ConcurrentDictionary<string, bool> AccessTokens = new ConcurrentDictionary<string, bool>();
         static readonly ConcurrentDictionary<string, bool> RefreshTokens = new ConcurrentDictionary<string, bool>();
         static Dictionary<string, string> _account;
+        static List<Dictionary<string, string>> _tenancies;
         static string _baseUrl;
 
         static int Main(string[] args)
@@ -46,6 +52,14 @@ namespace SignIn
                 ["family_name"] = options.TryGetValue("family", out var family) ? family : "User"
             };
             _baseUrl = $"http://127.0.0.1:{port}";
+            var tenancies = options.TryGetValue("tenancies", out var t) ? t : _account["sub"] + "-personal:personal:Personal";
+            _tenancies = tenancies.Split(',').Select(entry => entry.Split(':', 3)).Select(parts => new Dictionary<string, string>
+            {
+                ["tenantId"] = parts[0],
+                ["tenantType"] = parts.Length > 1 ? parts[1] : "personal",
+                ["tenantName"] = parts.Length > 2 ? parts[2] : parts[0],
+                ["fqTenantId"] = "urn:tenant:" + parts[0]
+            }).ToList();
 
             var listener = new HttpListener();
             listener.Prefixes.Add(_baseUrl + "/");
@@ -79,7 +93,8 @@ namespace SignIn
                         ["issuer"] = _baseUrl,
                         ["authorization_endpoint"] = _baseUrl + "/authorize",
                         ["token_endpoint"] = _baseUrl + "/token",
-                        ["userinfo_endpoint"] = _baseUrl + "/userinfo"
+                        ["userinfo_endpoint"] = _baseUrl + "/userinfo",
+                        ["tenancies_endpoint"] = _baseUrl + "/tenancies"
                     });
                     break;
                 case "/authorize":
@@ -90,6 +105,12 @@ namespace SignIn
                     break;
                 case "/userinfo":
                     UserInfo(context);
+                    break;
+                case "/tenancies":
+                    if (ValidAccessToken(context) != null)
+                    {
+                        Answer(context, 200, new Dictionary<string, object> { ["tenancies"] = _tenancies });
+                    }
                     break;
                 default:
                     Answer(context, 404, new Dictionary<string, object> { ["error"] = "not_found" });
@@ -129,6 +150,16 @@ namespace SignIn
             }
             var form = HttpUtility.ParseQueryString(body);
             var grantType = form["grant_type"];
+            var tenancy = _tenancies[0];
+            if (grantType == "refresh_token" && form["tenant_id"] != null)
+            {
+                tenancy = _tenancies.FirstOrDefault(t => t["tenantId"] == form["tenant_id"]);
+                if (tenancy == null)
+                {
+                    Answer(context, 403, new Dictionary<string, object> { ["error"] = "access_denied", ["error_description"] = "not a member of the tenancy" });
+                    return;
+                }
+            }
             var valid = grantType == "authorization_code"
                 ? form["code"] != null && Codes.TryRemove(form["code"], out var redirectUri) && redirectUri == form["redirect_uri"]
                 : grantType == "refresh_token" && form["refresh_token"] != null && RefreshTokens.TryRemove(form["refresh_token"], out _);
@@ -138,7 +169,7 @@ namespace SignIn
                 return;
             }
 
-            var accessToken = CreateToken(AccessTokenSeconds);
+            var accessToken = CreateToken(AccessTokenSeconds, tenancy);
             var refreshToken = Guid.NewGuid().ToString("N");
             AccessTokens[accessToken] = true;
             RefreshTokens[refreshToken] = true;
@@ -146,7 +177,7 @@ namespace SignIn
             {
                 ["access_token"] = accessToken,
                 ["refresh_token"] = refreshToken,
-                ["id_token"] = CreateToken(AccessTokenSeconds),
+                ["id_token"] = CreateToken(AccessTokenSeconds, tenancy),
                 ["token_type"] = "Bearer",
                 ["expires_in"] = AccessTokenSeconds
             });
@@ -154,22 +185,34 @@ namespace SignIn
 
         static void UserInfo(HttpListenerContext context)
         {
+            if (ValidAccessToken(context) != null)
+            {
+                Answer(context, 200, _account.ToDictionary(kv => kv.Key, kv => (object)kv.Value));
+            }
+        }
+
+        /// <summary>
+        /// The request's bearer token; null (and 401 answered) when it is not one this service gave.
+        /// </summary>
+        static string ValidAccessToken(HttpListenerContext context)
+        {
             var authorization = context.Request.Headers["Authorization"] ?? string.Empty;
             var token = authorization.StartsWith("Bearer ") ? authorization.Substring(7) : null;
             if (token == null || !AccessTokens.ContainsKey(token))
             {
                 Answer(context, 401, new Dictionary<string, object> { ["error"] = "invalid_token" });
-                return;
+                return null;
             }
-            Answer(context, 200, _account.ToDictionary(kv => kv.Key, kv => (object)kv.Value));
+            return token;
         }
 
         /// <summary>
         /// A token in JWT form that carries the account's claims; it is not signed.
         /// </summary>
-        static string CreateToken(int seconds)
+        static string CreateToken(int seconds, Dictionary<string, string> tenancy)
         {
             var claims = _account.ToDictionary(kv => kv.Key, kv => (object)kv.Value);
+            claims["tenant_id"] = tenancy["tenantId"];
             claims["iss"] = _baseUrl;
             claims["jti"] = Guid.NewGuid().ToString("N");
             claims["exp"] = DateTimeOffset.UtcNow.AddSeconds(seconds).ToUnixTimeSeconds();

@@ -10,6 +10,8 @@ namespace Tests.Jarvis.Web
     public sealed class SignInStandIn : IDisposable
     {
         public const string UserId = "user-7";
+        public const string PersonalTenant = "t-seven";
+        public const string OrgTenant = "t-acme";
 
         readonly Process _process;
 
@@ -17,7 +19,7 @@ namespace Tests.Jarvis.Web
         {
             _process = Process.Start(new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SignIn.dll"), "--user", UserId, "--email", "seven@example.com" },
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SignIn.dll"), "--user", UserId, "--email", "seven@example.com", "--tenancies", PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme" },
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             });

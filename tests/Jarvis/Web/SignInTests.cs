@@ -114,6 +114,29 @@ namespace Tests.Jarvis.Web
         }
 
         [Fact]
+        public async Task TokenIsSwitchedToAnotherTenancyOfTheUserAndNotToOneOfAnother()
+        {
+            var logonService = CreateLogonService(new MemoryCredentialManager());
+            logonService.AutoUpdateTenancyEnabled = true;
+            await logonService.ShowLoginScreen(null, false, null);
+            var first = logonService.CurrentTenancy;
+            var statusCodes = new List<int>();
+
+            var switched = await logonService.FetchToken(new List<TokenLifetimeRequirement>(), false, SignInStandIn.OrgTenant, statusCodes.Add);
+            var refused = await logonService.FetchToken(new List<TokenLifetimeRequirement>(), false, "t-other", statusCodes.Add);
+
+            Assert.Equal(new[] { SignInStandIn.PersonalTenant, SignInStandIn.OrgTenant }, logonService.Tenancies.Select(t => t.OrgId));
+            Assert.Same(logonService.Tenancies[0], first);
+            Assert.Equal("personal", first.OrgType);
+            Assert.True(switched);
+            Assert.False(refused);
+            Assert.Equal(new[] { 200, 403 }, statusCodes);
+            Assert.Same(logonService.Tenancies[1], logonService.CurrentTenancy);
+            Assert.Equal("urn:tenant:" + SignInStandIn.OrgTenant, logonService.FqTenantId);
+            Assert.True(await logonService.IsUserLoggedIn());
+        }
+
+        [Fact]
         public async Task SignInWithoutTheServiceFailsWithAnError()
         {
             var changes = new List<LoginChangedEventArgs>();

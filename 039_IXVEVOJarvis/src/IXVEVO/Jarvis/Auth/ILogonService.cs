@@ -47,6 +47,25 @@ namespace IXVEVO.Jarvis.Auth
 
         string ClientAppVersion { get; set; }
 
+        /// <summary>
+        /// The user's tenancies as last read by UpdateTenancy (null before).
+        /// </summary>
+        List<TenancyInfo> Tenancies { get; }
+
+        /// <summary>
+        /// The tenancy the current token is for: the entry of Tenancies with the token's tenant_id
+        /// (null when the list does not hold it); before the list is read, one made from the token.
+        /// </summary>
+        TenancyInfo CurrentTenancy { get; }
+
+        string FqTenantId { get; }
+
+        /// <summary>
+        /// While set, the tenancies are read again after each sign-in and whenever a token is at
+        /// hand and they have not been read.
+        /// </summary>
+        bool AutoUpdateTenancyEnabled { get; set; }
+
         event EventHandler<LoginChangedEventArgs> LoginChangedMessage;
 
         /// <summary>
@@ -65,8 +84,20 @@ namespace IXVEVO.Jarvis.Auth
         /// Makes sure that a token that meets the requirements is at hand, refreshing it if needed.
         /// </summary>
         /// <param name="allowUserInteraction">Show the sign-in pages when no token can be had otherwise.</param>
-        /// <param name="orgId">The organization the token is for.</param>
-        Task<bool> FetchToken(List<TokenLifetimeRequirement> requirements, bool allowUserInteraction, string orgId);
+        /// <param name="orgId">The organization the token is for; a token for another one is
+        /// exchanged for one for this (a refused exchange keeps the current token and answers false).</param>
+        /// <param name="setStatusCode">Gets the status of the token request (200 when the token at hand will do).</param>
+        Task<bool> FetchToken(List<TokenLifetimeRequirement> requirements, bool allowUserInteraction, string orgId, Action<int> setStatusCode = null);
+
+        /// <summary>
+        /// FetchToken for the tenancy, with a new token when forceNew is set.
+        /// </summary>
+        Task<bool> RefreshTokenWithTenancy(bool allowUserInteraction, bool forceNew, string tenantId);
+
+        /// <summary>
+        /// Reads the user's tenancies from the account service; false (and LastError) when it fails.
+        /// </summary>
+        Task<bool> UpdateTenancy();
 
         /// <summary>
         /// Scheme and token for the Authorization header, or an empty pair when no one is signed in.

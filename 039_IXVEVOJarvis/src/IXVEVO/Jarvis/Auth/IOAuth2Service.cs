@@ -48,10 +48,16 @@ namespace IXVEVO.Jarvis.Auth
         Task<OAuthTokens> ExchangeCode(string code);
 
         /// <summary>
-        /// Throws LoginException when the service refuses the refresh token.
+        /// Throws LoginException when the service refuses the refresh token, or the tenancy.
         /// </summary>
-        Task<OAuthTokens> RefreshToken(string refreshToken);
+        /// <param name="tenantId">The tenancy the new token is for; null keeps the token's.</param>
+        Task<OAuthTokens> RefreshToken(string refreshToken, string tenantId = null);
 
         Task<JObject> GetUserInfo(string accessToken);
+
+        /// <summary>
+        /// The user's tenancies; throws LoginException when the service refuses the token.
+        /// </summary>
+        Task<List<TenancyInfo>> GetTenancies(string accessToken);
     }
 }

@@ -83,6 +83,26 @@ namespace IXVEVO.Jarvis.Auth
 
         public string ClientAppVersion { get; set; }
 
+        public List<TenancyInfo> Tenancies { get; private set; }
+
+        public TenancyInfo CurrentTenancy
+        {
+            get
+            {
+                var tenantId = GetAccessTokenClaim("tenant_id");
+                if (tenantId == null)
+                {
+                    return null;
+                }
+                var tenancies = Tenancies;
+                return tenancies != null ? tenancies.FirstOrDefault(t => t.OrgId == tenantId) : new TenancyInfo { OrgId = tenantId };
+            }
+        }
+
+        public string FqTenantId => CurrentTenancy?.FqOrgId;
+
+        public bool AutoUpdateTenancyEnabled { get; set; }
+
         public async Task<bool> ShowLoginScreen(Action<string> onCredential, bool createAccount, Action<int> setStatusCode,
             string hideCreate = null, Dictionary<string, string> authQueryParameters = null, string loginHint = null)
         {
@@ -147,31 +167,39 @@ namespace IXVEVO.Jarvis.Auth
             {
                 _tokenLock.Release();
             }
+            if (AutoUpdateTenancyEnabled)
+            {
+                await UpdateTenancy();
+            }
             onCredential?.Invoke(tokens.AccessToken);
             ChangeState(LoginChangedEventArgs.LoginChangeType.SignedIn);
             ChangeState(LoginChangedEventArgs.LoginChangeType.LoggedIn);
             return true;
         }
 
-        public async Task<bool> FetchToken(List<TokenLifetimeRequirement> requirements, bool allowUserInteraction, string orgId)
+        public async Task<bool> FetchToken(List<TokenLifetimeRequirement> requirements, bool allowUserInteraction, string orgId, Action<int> setStatusCode = null)
         {
+            bool fetched = false;
             await _tokenLock.WaitAsync();
             try
             {
                 var tokens = Loaded();
-                if (tokens?.AccessToken != null && Meets(tokens, requirements))
+                var switchTenancy = !string.IsNullOrEmpty(orgId) && tokens?.AccessToken != null && orgId != GetAccessTokenClaim("tenant_id");
+                if (tokens?.AccessToken != null && !switchTenancy && Meets(tokens, requirements))
                 {
                     if (_state != LoginChangedEventArgs.LoginChangeType.LoggedIn && _state != LoginChangedEventArgs.LoginChangeType.SignedIn)
                     {
                         ChangeState(LoginChangedEventArgs.LoginChangeType.LoggedIn);
                     }
-                    return true;
+                    setStatusCode?.Invoke(200);
+                    fetched = true;
                 }
-                if (tokens?.RefreshToken != null)
+                else if (tokens?.RefreshToken != null)
                 {
                     try
                     {
-                        StoreTokens(await AuthService.RefreshToken(tokens.RefreshToken));
+                        StoreTokens(await AuthService.RefreshToken(tokens.RefreshToken, switchTenancy ? orgId : null));
+                        setStatusCode?.Invoke(200);
                         if (_userInfo == null)
                         {
                             await LoadUserInfo();
@@ -180,11 +208,19 @@ namespace IXVEVO.Jarvis.Auth
                         {
                             ChangeState(LoginChangedEventArgs.LoginChangeType.LoggedIn);
                         }
-                        return true;
+                        fetched = true;
+                    }
+                    catch (LoginException ex) when (switchTenancy)
+                    {
+                        LastError = ex;
+                        setStatusCode?.Invoke(ex.StatusCode);
+                        _logHelper?.LogException("Switching the token to tenancy " + orgId + " failed", ex);
+                        return false;
                     }
                     catch (LoginException ex)
                     {
                         LastError = ex;
+                        setStatusCode?.Invoke(ex.StatusCode);
                         _logHelper?.LogException("Refreshing the token failed", ex);
                         // A refused refresh token will not work again: the user is signed out.
                         if (ex.StatusCode >= 400 && ex.StatusCode < 500)
@@ -200,7 +236,47 @@ namespace IXVEVO.Jarvis.Auth
                 _tokenLock.Release();
             }
 
-            return allowUserInteraction && await ShowLoginScreen(null, false, null);
+            if (fetched)
+            {
+                if (AutoUpdateTenancyEnabled && Tenancies == null)
+                {
+                    await UpdateTenancy();
+                }
+                return true;
+            }
+            return allowUserInteraction && await ShowLoginScreen(null, false, setStatusCode);
+        }
+
+        public Task<bool> RefreshTokenWithTenancy(bool allowUserInteraction, bool forceNew, string tenantId)
+        {
+            var requirements = new List<TokenLifetimeRequirement>();
+            if (forceNew)
+            {
+                requirements.Add(new TokenLifetimeRequirement(TokenLifetimeRequirementType.ForceNew));
+            }
+            return FetchToken(requirements, allowUserInteraction, tenantId);
+        }
+
+        public async Task<bool> UpdateTenancy()
+        {
+            var accessToken = AccessCode;
+            if (accessToken == null)
+            {
+                LastError = new LoginException("No one is signed in", 0, null, null);
+                return false;
+            }
+            try
+            {
+                Tenancies = await AuthService.GetTenancies(accessToken);
+                LastError = null;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LastError = ex;
+                _logHelper?.LogException("Reading the tenancies failed", ex);
+                return false;
+            }
         }
 
         public KeyValuePair<string, string> GetCurrentAuthorization()
@@ -338,6 +414,7 @@ namespace IXVEVO.Jarvis.Auth
             Loaded();
             _tokens = null;
             _userInfo = null;
+            Tenancies = null;
             foreach (var name in new[] { AccessTokenName, RefreshTokenName, IdTokenName, ExpiresAtName, UserExtendedDataName })
             {
                 Save(name, null);

@@ -34,6 +34,7 @@ namespace IXVEVO.Jarvis.Auth
         string _authorizationEndpoint;
         string _tokenEndpoint;
         string _userInfoEndpoint;
+        string _tenanciesEndpoint;
 
         public OAuthHpcApi(IOAuthHpcAuthenticatorWrapper authenticator, IDeveloperSettings developerSettings, ILogHelper logHelper = null)
         {
@@ -97,6 +98,7 @@ namespace IXVEVO.Jarvis.Auth
                     _authorizationEndpoint = (string)configuration["authorization_endpoint"];
                     _userInfoEndpoint = (string)configuration["userinfo_endpoint"];
                     _tokenEndpoint = (string)configuration["token_endpoint"];
+                    _tenanciesEndpoint = (string)configuration["tenancies_endpoint"];
                 }
                 IsUsingCachedEndpoints = false;
             }
@@ -153,12 +155,13 @@ namespace IXVEVO.Jarvis.Auth
             });
         }
 
-        public Task<OAuthTokens> RefreshToken(string refreshToken)
+        public Task<OAuthTokens> RefreshToken(string refreshToken, string tenantId = null)
         {
             return RequestTokens(new Dictionary<string, string>
             {
                 ["grant_type"] = "refresh_token",
-                ["refresh_token"] = refreshToken
+                ["refresh_token"] = refreshToken,
+                ["tenant_id"] = tenantId
             });
         }
 
@@ -168,17 +171,41 @@ namespace IXVEVO.Jarvis.Auth
             {
                 return null;
             }
+            return JObject.Parse(await GetWithToken(_userInfoEndpoint, accessToken, "user info"));
+        }
+
+        /// <summary>
+        /// Reads {"tenancies": [{"tenantId", "tenantName", "tenantType", "fqTenantId"}, …]}.
+        /// </summary>
+        public async Task<List<TenancyInfo>> GetTenancies(string accessToken)
+        {
+            if (!await InitializeEndpoints() || _tenanciesEndpoint == null)
+            {
+                throw new LoginException("The account service's tenancies are not known", 0, null, null);
+            }
+            var json = JObject.Parse(await GetWithToken(_tenanciesEndpoint, accessToken, "tenancies"));
+            return (json["tenancies"] as JArray ?? new JArray()).Select(t => new TenancyInfo
+            {
+                OrgId = (string)t["tenantId"],
+                OrgName = (string)t["tenantName"],
+                OrgType = (string)t["tenantType"],
+                FqOrgId = (string)t["fqTenantId"]
+            }).ToList();
+        }
+
+        async Task<string> GetWithToken(string endpoint, string accessToken, string what)
+        {
             using (var http = new HPHttpProvider { Timeout = RequestTimeout })
             {
                 http.AuthorizationHeader = new KeyValuePair<string, string>("Bearer", accessToken);
-                using (var response = await http.GetAsync(_userInfoEndpoint))
+                using (var response = await http.GetAsync(endpoint))
                 {
                     var body = await response.Content.ReadAsStringAsync();
                     if (!response.IsSuccessStatusCode)
                     {
-                        throw new LoginException("The account service refused the user info", response.StatusCode, body, response.Headers);
+                        throw new LoginException("The account service refused the " + what, response.StatusCode, body, response.Headers);
                     }
-                    return JObject.Parse(body);
+                    return body;
                 }
             }
         }

@@ -477,7 +477,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 // an Internal tree name.
                 if (_valve && setupStatusResult != null && string.IsNullOrEmpty(setupStatusResult?.FilteredContent))
                 {
-                    await AddOwsEvent(setupStatusResult, "GET", OwsEventProtocol.Cdm, "com.hp.cdm.service.system.version.1/status");
+                    await AddOwsEvent(setupStatusResult, "GET", OwsEventProtocol.CDM, "com.hp.cdm.service.system.version.1/status");
                 }
 
                 OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("End_GetCdmSetupStatus", DateTime.Now.ToString("O") ?? ""));

@@ -127,7 +127,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                     if (_valve && systemIdentityResult != null)
                     {
                         if (string.IsNullOrEmpty(systemIdentityResult?.FilteredContent))
-                            await AddOwsEvent(systemIdentityResult, "GET", OwsEventProtocol.cdm, "com.hp.cdm.service.system.version.1/identity");
+                            await AddOwsEvent(systemIdentityResult, "GET", OwsEventProtocol.CDM, "com.hp.cdm.service.system.version.1/identity");
                     }
                 }
             }
@@ -312,7 +312,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 // add owsError
                 if (_valve && setProductInfoContainer != null && string.IsNullOrEmpty( setProductInfoContainer?.LastError?.FilteredContent))
                 {
-                    await AddOwsEvent(setProductInfoContainer?.LastError, "GET", OwsEventProtocol.ews, "productConfigDyn");
+                    await AddOwsEvent(setProductInfoContainer?.LastError, "GET", OwsEventProtocol.EWS, "productConfigDyn");
                 }
                 else
                 {
@@ -354,7 +354,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                         if (_valve && statusDynResult != null)
                         {
                             if (string.IsNullOrEmpty(statusDynResult?.FilteredContent))
-                                await AddOwsEvent(statusDynResult, "GET", OwsEventProtocol.ews, "productStatus");
+                                await AddOwsEvent(statusDynResult, "GET", OwsEventProtocol.EWS, "productStatus");
                         }
                     }
                 }

@@ -137,7 +137,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                     {
                         if (string.IsNullOrEmpty(constraintsResult?.FilteredContent))
                         {
-                            await AddOwsEvent(constraintsResult, eventProtocol: OwsEventProtocol.http, eventUriResourcePath: "com.hp.cdm.service.system.version.1/constraints");
+                            await AddOwsEvent(constraintsResult, eventProtocol: OwsEventProtocol.HTTP, eventUriResourcePath: "com.hp.cdm.service.system.version.1/constraints");
                         }
                     }
 

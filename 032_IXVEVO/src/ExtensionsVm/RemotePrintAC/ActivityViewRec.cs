@@ -8,7 +8,7 @@ using HPResourceInstance.Abstractions;
 
 namespace IXVEVO.ExtensionsVm.RemotePrintAC
 {
-	public class ActivityViewRec : BindableBase
+	public partial class ActivityViewRec : BindableBase
 	{
 		public enum IconType
 		{

@@ -704,14 +704,14 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
                     {
                         ActivityViewRec.SetStatusButtons(
                             (uint)ActivityViewRec.XmlTokenValue.eXK_ACTIVITY_CENTER_STATUS_PROCESSING,
-                            (uint)ActivityViewRec.StatusButtons.eStatusButtonNone);
+                            (uint)ActivityViewRec.StatusButton.eStatusButtonNone);
                         return true;
                     }
                     else if (ver.Major == 1)
                     {
                         ActivityViewRec.SetStatusButtons(
                             (uint)ActivityViewRec.XmlTokenValue.eXK_ACTIVITY_CENTER_STATUS_PROCESSING,
-                            (uint)ActivityViewRec.StatusButtons.eStatusButtonCancel);
+                            (uint)ActivityViewRec.StatusButton.eStatusButtonCancel);
                         return (true);
                     }
                     else
@@ -719,7 +719,7 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
 
                         ActivityViewRec.SetStatusButtons(
                             (uint)ActivityViewRec.XmlTokenValue.eXK_ACTIVITY_CENTER_STATUS_PROCESSING,
-                            (uint)ActivityViewRec.StatusButtons.eStatusButtonNone);
+                            (uint)ActivityViewRec.StatusButton.eStatusButtonNone);
                         Logger?.LogInfo(LogLevel.Debug, "should not come here");
                     }
                 }
@@ -732,7 +732,7 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
             {
                 ActivityViewRec.SetStatusButtons(
                     (uint)ActivityViewRec.XmlTokenValue.eXK_ACTIVITY_CENTER_STATUS_PROCESSING,
-                    (uint)ActivityViewRec.StatusButtons.eStatusButtonNone);
+                    (uint)ActivityViewRec.StatusButton.eStatusButtonNone);
                 Logger?.LogInfo(LogLevel.Debug, "didn't got authorized printer version so hiding cancel button");
             }
             Logger?.LogExit();

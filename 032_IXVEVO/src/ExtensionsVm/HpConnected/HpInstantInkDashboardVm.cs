@@ -11,7 +11,6 @@ using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
-using ILogger = IXVEVO.Jarvis.Logger.ILogger;
 
 namespace IXVEVO.ExtensionsVm.HpConnected
 {

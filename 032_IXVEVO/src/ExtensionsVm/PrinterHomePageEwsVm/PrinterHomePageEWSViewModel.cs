@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.Http.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Logger;

@@ -8,7 +8,6 @@ using HPResourceInstance.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using IXVEVO.SmartAppVm.Services;
 using IXVEVO.Jarvis.Discovery;
 
 namespace IXVEVO.ExtensionsVm.ShopForSuppliesVm

@@ -1,4 +1,5 @@
 using System;
+using IXVEVO.Jarvis.Http;
 
 namespace IXVEVO.ExtensionsVm.SupportVm
 	{

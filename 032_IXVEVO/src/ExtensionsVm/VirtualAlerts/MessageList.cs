@@ -4,7 +4,6 @@ using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.Logger;
 using System.Net.Http;
-using SimpleAuth;
 using IXVEVO.AppTracking;
 using IXVEVO.UsageTracking;
 

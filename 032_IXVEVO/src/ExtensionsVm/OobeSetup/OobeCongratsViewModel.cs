@@ -1,7 +1,6 @@
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.ExtensionBase;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Helpers;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;

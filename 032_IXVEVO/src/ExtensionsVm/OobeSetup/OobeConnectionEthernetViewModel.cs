@@ -14,11 +14,8 @@ using IXVEVO.Jarvis.DeviceSvcs;
 
 using IXVEVO.Jarvis.Logger;
 
-using IXVEVO.ExtensionsVm.OobeSetup.UiNative;
-using IXVEVO.HpSysUtils;
 using HPResourceInstance.Abstractions;
 using IXVEVO.DataCollection;
-using IXVEVO.ExtensionsVm.OobeSetup.UiNative.CommonControls;
 
 
 

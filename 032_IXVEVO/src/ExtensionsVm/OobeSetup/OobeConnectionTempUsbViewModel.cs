@@ -1,7 +1,6 @@
 namespace IXVEVO.ExtensionsVm.OobeSetup {
 	using System;
 	using IXVEVO.DataCollection;
-	using IXVEVO.AdobeMobileSupport;
 	using IXVEVO.ExtensionViewModels;
 	using IXVEVO.ExtensionViewModels.CommonUi;
 	using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;

@@ -7,9 +7,7 @@ using System.Threading.Tasks;
 
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Bridge;
-using IXVEVO.ExtensionsVm.OobeSetup.Helpers;
-using IXVEVO.ExtensionsVm.OobeSetup.Resources;
+using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;

@@ -6,20 +6,16 @@ using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Discovery;
-using IXVEVO.Jarvis.WebView;
 using IXVEVO.CoreVm;
 
-using IXVEVO.SmartAppChimera;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.SmartApp.Localization;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
+using IXVEVO.ExtensionViewModels.CommonUi;
 
 #if SMARTAPP_COMPTEST
-using IXVEVO.Jarvis.GenericScan;
 #endif
 #if UNIT_TESTS
-using IXVEVO.SmartAppVm.NUnitTests;
 #endif
 
 #if __MACOS__

@@ -12,7 +12,6 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 	using System.Diagnostics.CodeAnalysis;
 	using System.Linq;
 	using IXVEVO.Jarvis.Storage;
-	using IXVEVO.ExtensionsVm.OobeSetup.Presenter;
 
 	public partial class OobeConnectionsViewModel : CancelPageViewModel {
 

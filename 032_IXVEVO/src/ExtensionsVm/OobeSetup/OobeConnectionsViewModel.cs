@@ -1,24 +1,18 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Pdsmq.Sdk;
 using IXVEVO.CoreVm;
 using IXVEVO.DataCollection;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.HPResourceInstance.Abstractions;
-using IXVEVO.Jarvis.Cache;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.DeviceSvcs.Events;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Discovery.Ble;
-using IXVEVO.Jarvis.Discovery.DeviceLite;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
-using OobeConnectPrinterState = IXVEVO.ExtensionViewModels.CommonUi.OobeConnectPrinterState;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup
 {
@@ -148,36 +142,6 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
         }
 
-        async Task<WifiConfigResult> ConnectToPrinter()
-        {
-            WifiConfigResult result = WifiConfigResult.ErrorUnknown;
-            await AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
-            {
-                var connectResult = await _oobeSetupHelper.WifiAdapter.ConnectAsync(
-                        _oobeSetupHelper.PrinterInfo.Discovery.WiFi.Ssid,
-                        _oobeSetupHelper.ConnectedSsid,
-                        _oobeSetupHelper.CredentialType.As(),
-                        _oobeSetupHelper.OTP,
-                        _oobeSetupHelper.EncryptedToken,
-                        _oobeSetupHelper.KeyMgmt,
-                        _oobeSetupHelper.MappedEncryptionType,
-                        _oobeSetupHelper.Eap,
-                        _oobeSetupHelper.EapIdentity,
-                        _oobeSetupHelper.BeaconUsername,
-                        _oobeSetupHelper.BeaconPasscode,
-                        _oobeSetupHelper.PrinterInfo.OriginalBleDevice,
-                        _oobeSetupHelper.NetworkPrinterDisplayName)
-                    .ConfigureAwait(false);
-
-                if (connectResult == Jarvis.Definitions.WifiConnectResult.Ok)
-                {
-                    result = WifiConfigResult.Ok;
-                }
-            });
-            _logger?.LogExit("ConnectToPrinter unknown error", true);
-            return result;
-        }
-
         SmartAppDeviceDataContract CreateDevice(string ipAddress, bool productInfoSuccess = false)
         {
             if (ipAddress == "192.168.223.1" && _fixedIpDevice != null &&_fixedIpDevice.IpAddress == "192.168.223.1")
@@ -258,132 +222,6 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
         }
 
-        async Task<bool> GetNetworkProfilesFromPrinter()
-        {
-            _logger?.LogEnter("GetNetworkProfilesFromPrinter");
-            var succeeded = false;
-            if(_oobeSetupHelper.ExitOobeSetup == false)
-            {
-                SmartAppDeviceDataContract device = null;
-                await AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
-                {
-                    var wr = _oobeSetupHelper.PrinterInfo.IsClientConnectedDevice ? await _oobeSetupHelper.WnPicker.SetSsid(_oobeSetupHelper.PrinterInfo.Discovery, _oobeSetupHelper.SsidAndPassword, _deviceManager.DeviceOperationService.DefaultOperationNetworkEntryContext) :
-                                                                                    await _oobeSetupHelper.WifiAdapter.InitForNetwork(_oobeSetupHelper.PrinterInfo.Discovery, _oobeSetupHelper.SsidAndPassword);
-                    _logger?.LogInfo(LogLevel.Info, () => "WifiAdapter InitForNetwork returned " + wr);
-                    // Waits a fixed 12 seconds after switching the printer onto the network,
-                    // before the connected profiles are read. Shortening this wait can make the
-                    // profile check below run before the connection has settled.
-                    await Task.Delay(12000);
-                    var clientNetworkInfo = await _oobeSetupHelper.WifiAdapter.GetConnectedProfiles();
-                    if (clientNetworkInfo != null && clientNetworkInfo.Count > 0)
-                    {
-                        var ss = clientNetworkInfo[0].Ssid;
-                        // Only the first connected profile is checked. Its SSID counts as the
-                        // client network unless it starts with "myprinter-beacon" or "DIRECT-". An
-                        // SSID with a space also fails the check, unless it starts with
-                        // "IXVEVO-M". When the check passes, the method returns early with
-                        // succeeded still false.
-                        if (!ss.StartsWith("myprinter-beacon") && !ss.StartsWith("DIRECT-") && (!ss.Contains(" ") || ss.StartsWith("IXVEVO-M")))
-                        {
-                            _logger?.LogInfo(LogLevel.Info, () => "GetNetworkProfilesFromPrinter back to client ssid:" + ss);
-                            return;
-                        }
-                    }
-
-                    if (_oobeSetupHelper.PrinterInfo.PrinterBizModel == BizModel.Md2Cdm)
-                    {
-                        // The SSID is "myprinter-" followed by the lower-cased MAC. For example, a
-                        // MAC of "A0B1C2D3E4F5" gives "myprinter-a0b1c2d3e4f5". Any null along the
-                        // chain yields just "myprinter-".
-                        _oobeSetupHelper.VsaPrinterSsid = "myprinter-" + _oobeSetupHelper?.PrinterInfo?.Discovery?.Network?.Mac?.ToLower();
-
-                        var result = await _oobeSetupHelper.WifiAdapter.InitForNetwork(
-                            VsaSsid: _oobeSetupHelper.VsaPrinterSsid,
-                            VsaKey: _oobeSetupHelper.VsaNetworkPassword,
-                            JoinOptions: _oobeSetupHelper.JoinOptions,
-                            PrinterInfo: _oobeSetupHelper.PrinterInfo);
-
-                        if (result == WifiConfigResult.Ok)
-                        {
-                            _oobeSetupHelper.VsaDevice = new SmartAppDeviceDataContract();
-                            _oobeSetupHelper.VsaDevice.Discovery.InitializeFrom(_oobeSetupHelper.PrinterInfo.Discovery);
-                            // Polls the adapter for an IP address up to 15 times, one second
-                            // apart, so about 15 seconds at most. The device is still stored and
-                            // success is reported even if no address appeared in that time.
-                            for (var i = 0; i < 15; i++)
-                            {
-                                _oobeSetupHelper.VsaDevice.Discovery.Network.IpAddress = _oobeSetupHelper.WifiAdapter.NetworkInfo?.IpAddress;
-
-                                if (!string.IsNullOrEmpty(_oobeSetupHelper.VsaDevice.Discovery.Network.IpAddress))
-                                {
-                                    break;
-                                }
-
-                                await Task.Delay(TimeSpan.FromMilliseconds(1000));
-                            }
-                            device = _oobeSetupHelper.VsaDevice;
-                            _oobeSetupHelper.CurrentDevice = _oobeSetupHelper.VsaDevice;
-                            succeeded = true;
-                            return;
-                        }
-                    }
-                    await Task.Delay(1000);
-                });
-            }
-            _logger?.LogExit(() => ("GetNetworkProfilesFromPrinter ret:" + succeeded));
-            return succeeded;
-        }
-
-        async Task<WifiConfigResult> SetActiveProfileInPrinter()
-        {
-            _logger?.LogEnter("SetActiveProfileInPrinter");
-            var awcResult = WifiConfigResult.ErrorUnknown;
-            if (_oobeSetupHelper.ExitOobeSetup == false)
-            {
-                SmartAppDeviceDataContract device = null; await AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
-                {
-					// When the client is already connected to the printer's network, the Awc
-					// profile call is used, with the plain Discovery SSID and PrinterInfo.
-					// Otherwise the standard call uses the Wi-Fi SSID.
-					var isClientConnected = await _oobeSetupHelper.WifiAdapter.IsClientConnected(_oobeSetupHelper.PrinterInfo.Discovery.WiFi.Ssid);
-					if(isClientConnected)
-					{
-                        awcResult = await _oobeSetupHelper.WifiAdapter.SetActiveProfileAwc(_oobeSetupHelper.PrinterInfo.Discovery.Ssid,
-                            _oobeSetupHelper.ConnectedSsid,
-                            _oobeSetupHelper.CredentialType.As(),
-                            _oobeSetupHelper.OTP,
-                            _oobeSetupHelper.EncryptedToken,
-                            _oobeSetupHelper.KeyMgmt,
-                            _oobeSetupHelper.MappedEncryptionType,
-                            _oobeSetupHelper.Eap,
-                            _oobeSetupHelper.EapIdentity,
-                            _oobeSetupHelper.BeaconUsername,
-                            _oobeSetupHelper.BeaconPasscode,
-                            false,
-							PrinterInfo: _oobeSetupHelper.PrinterInfo
-                        );
-					}
-					else
-					{
-                        awcResult = await _oobeSetupHelper.WifiAdapter.SetActiveProfile(_oobeSetupHelper.PrinterInfo.Discovery.WiFi.Ssid,
-							_oobeSetupHelper.ConnectedSsid,
-							_oobeSetupHelper.CredentialType.As(),
-							_oobeSetupHelper.OTP,
-							_oobeSetupHelper.EncryptedToken,
-							_oobeSetupHelper.KeyMgmt,
-							_oobeSetupHelper.MappedEncryptionType,
-							_oobeSetupHelper.Eap,
-							_oobeSetupHelper.EapIdentity,
-							_oobeSetupHelper.BeaconUsername,
-							_oobeSetupHelper.BeaconPasscode,
-							false);
-					}
-				});
-            }
-            _logger?.LogExit(() => ("SetActiveProfileInPrinter ret:" + awcResult));
-            return awcResult;
-        }
-
         async Task<bool> GetConnectedSsidAgain()
         {
             _logger?.LogEnter("GetConnectedSsidAgain");
@@ -423,38 +261,6 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             _logger?.LogExit("GetConnectedSsidAgain returns true");
             return true;
-        }
-
-        async Task<WifiConfigResult> GetIpAddressFromPrinter()
-        {
-            _logger?.LogEnter("GetIpAddressFromPrinter");
-
-            WifiConfigResult result = WifiConfigResult.ErrorUnknown;
-
-            var startTime = DateTime.Now.Ticks;
-
-            SmartAppDeviceDataContract awcDevice = null;
-            SmartAppDeviceDataContract device = null;
-
-            await AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
-            {
-                awcDevice = await _oobeSetupHelper.SetupUtils.GetDeviceAwcFromMDns();
-
-                if (awcDevice?.Discovery == null)
-                {
-                    _logger?.LogInfo(LogLevel.Info, () => $"{nameof(awcDevice)} is null");
-                }
-                else
-                {
-                    _logger?.LogInfo(LogLevel.Info, () => $"{nameof(awcDevice)} ip: {awcDevice.Discovery.Network.Ip}, ipAddress: {awcDevice.Discovery.Network.IpAddress} mDnsName: {awcDevice.Discovery.Network.DnsMdns}");
-                }
-
-                device = awcDevice;
-
-            });
-
-            _logger?.LogExit(() => $"GetIpAddressFromPrinter, time taken: {TimeSpan.FromTicks(DateTime.Now.Ticks-startTime)}");
-            return result;
         }
 
         async Task CleanupAwcDeviceAndSetCurrentDevice(SmartAppDeviceDataContract device, SmartAppDeviceDataContract awcDevice)
@@ -689,71 +495,6 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             // their work if they run later.
             HelperObject.ExitOobeSetup = true;
             GoBackToHomePage();
-        }
-
-        public async Task TryAgainHandler()
-        {
-            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "ConnectionErrorModal", "HardwareSetup-v01", "/OobeConnection/", null, "TryAgain");
-            DisplayError = false;
-
-            // Each error state sends the flow back to the step that failed, and _prevState records
-            // the error so the step visuals can show it. Failing to get networks and failing to
-            // set the Awc profile both restart from getting Wi-Fi networks.
-            switch (_oobeSetupHelper.ConnectionState)
-            {
-                // No state change is made here, and the UpdateState call below runs with the
-                // current state.
-                case OobeSetupHelper.ConnectionPageStates.ErrorFindConnectMobileWifi:
-                    break;
-
-                case OobeSetupHelper.ConnectionPageStates.ErrorBleResetWifi:
-                    _prevState = _oobeSetupHelper.ConnectionState;
-                    _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.ResettingWifi;
-                    break;
-
-                // Retrying while still connecting clears the Awc failure flag and starts again
-                // from getting Wi-Fi networks.
-                case OobeSetupHelper.ConnectionPageStates.ConnectingToPrinter:
-                    _oobeSetupHelper.IsAwcFailed = false;
-                    _prevState = _oobeSetupHelper.ConnectionState;
-                    _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.GettingWifiNetworks;
-                    break;
-
-                case OobeSetupHelper.ConnectionPageStates.ErrorSettingBleWifiConfig:
-                    _prevState = _oobeSetupHelper.ConnectionState;
-                    _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.SettingBleWifiConfig;
-                    break;
-
-                case OobeSetupHelper.ConnectionPageStates.ErrorSettingAwcProfile:
-                case OobeSetupHelper.ConnectionPageStates.ErrorGettingWifiNetworks:
-                    _prevState = _oobeSetupHelper.ConnectionState;
-                    _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.GettingWifiNetworks;
-                    break;
-
-                case OobeSetupHelper.ConnectionPageStates.ErrorSettingActiveProfile:
-                    _prevState = _oobeSetupHelper.ConnectionState;
-                    // The Awc profile is retried only when an Awc update is available and the
-                    // printer is not Ethernet-only. Otherwise the standard active profile is
-                    // retried.
-                    if (_oobeSetupHelper.SetupUtils.IsAwcUpdateAvailable() && !_oobeSetupHelper.IsEthernetOnly)
-                    {
-                        _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.SettingAwcProfile;
-                    }
-                    else
-                    {
-                        _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.SettingActiveProfile;
-                    }
-                    break;
-
-                case OobeSetupHelper.ConnectionPageStates.ErrorObtainingIpAddress:
-                    _prevState = _oobeSetupHelper.ConnectionState;
-                    _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.ObtainingIpAddress;
-                    break;
-
-                default:
-                    break;
-            }
-            await _oobeSetupHelper.UpdateState();
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Jarvis.HpSysUtils;
-using JarvisApi = IXVEVO.CoreVm.Jarvis;
 using IXVEVO.CoreVm;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup

@@ -1,6 +1,5 @@
 using IXVEVO.AppTracking.Abstractions;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Resources;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using HPResourceInstance.Abstractions;

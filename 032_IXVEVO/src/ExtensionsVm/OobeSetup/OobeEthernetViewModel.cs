@@ -1,15 +1,12 @@
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.ValueStore;
-using IXVEVO.Jarvis.ValueStore.Model;
 using System;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Resources;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.AppTracking.Abstractions;
 using IXVEVO.Jarvis.Logger;
 using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.Auth;
-using Jarvis = IXVEVO.ExtensionsVm.OobeSetup.Abstractions.Jarvis;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup
 {

@@ -14,7 +14,6 @@ using IXVEVO.Jarvis.DeviceSvcs.CdmBaseTypes;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionViewModels.CommonVm.Generic;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup

@@ -1,26 +1,19 @@
 using System;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.JarvisSdk.Definitions;
 using IXVEVO.SetupUtils.Abstractions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using System.Timers;
 using IXVEVO.Jarvis.Logger;
-using SimpleAuth;
 using IXVEVO.ExtensionViewModels;
 using System.Linq;
 using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.JarvisSdk;
 using Newtonsoft.Json;
 using IXVEVO.Jarvis.ServiceRouting;
 using System.Security.Policy;
 using IXVEVO.Jarvis.SysUtils;
 using System.Net.Http;
-using SimpleAuth.UwmHpId;
-using Pdsmq.Pcl;
 using IXVEVO.DataCollection;
-using IXVEVO.OwsService;
-using PrinterInfoUtils = IXVEVO.DataCollection.PrinterInfoUtils;
 using System.Net.NetworkInformation;
 
 

@@ -1,6 +1,5 @@
 namespace IXVEVO.ExtensionsVm.OobeSetup {
 	using System;
-	using IXVEVO.SmartApp.Ux.Common.Services;
 	using IXVEVO.ExtensionsVm.OobeSetup;
 	using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 	using Jarvis.DeviceSvcs;

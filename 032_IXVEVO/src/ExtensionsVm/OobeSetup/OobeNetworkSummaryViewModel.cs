@@ -5,7 +5,6 @@ using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.SmartAppChimera;
 using HPResourceInstance.Abstractions;
 using System;
 using System.Collections.Generic;

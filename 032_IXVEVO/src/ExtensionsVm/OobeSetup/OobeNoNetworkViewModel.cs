@@ -4,7 +4,6 @@ using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.ExtensionsVm.ExtensionBase;
-using IXVEVO.ExtensionsVm.ShellTitleBar;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionsVm.ExtensionBase;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.ShellTitleBar;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;

@@ -14,14 +14,9 @@ using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;
 #if __IOS__
-using IXVEVO.ExtensionsVm.OobeSetup.iOS;
 #elif __ANDROID__
-using Android.Content;
-using IXVEVO.ExtensionsVm.OobeSetup.Droid;
 #elif __MACOS__
-using IXVEVO.ExtensionsVm.OobeSetup.Mac;
 #elif __WINDOWS__
-using IXVEVO.ExtensionsVm.OobeSetup.Win;
 #endif
 
 namespace IXVEVO.ExtensionsVm.OobeSetup

@@ -5,7 +5,6 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
     using IXVEVO.Jarvis.Logger;
     using HPResourceInstance.Abstractions;
     using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-    using static IXVEVO.Jarvis.Logger.LogTag;
     using IXVEVO.ExtensionViewModels.CommonUi;
 
     /// <summary>

@@ -8,7 +8,6 @@ using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionViewModels.Abstractions;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup
 {

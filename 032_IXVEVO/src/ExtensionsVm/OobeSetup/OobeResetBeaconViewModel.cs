@@ -11,8 +11,6 @@ using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.SwaggerServices.Abstractions;
-using IXVEVO.ExtensionViewModels.CommonUi.ViewControllerCore;
 using HPResourceInstance.Abstractions;
 using IXVEVO.CoreVm;
 using IXVEVO.OwsCommunication.Abstractions;
@@ -225,7 +223,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 int secs = 12000 / retries;
                 _logger?.LogInfo(LogLevel.VeryVerbose, () => $"await {secs} retries:{retries}");
                 await Task.Delay(secs);
-                List<SmartAppDeviceDataContract> bcnPrinters = await _oobeSetupHelper.SetupUtils.FindBeaconingPrinters(_oobeSetupHelper.ConnectedSsid, includeSmb: includeSmb, includeSeahawk: includeSmb);
+                List<SmartAppDeviceDataContract> bcnPrinters = await _oobeSetupHelper.SetupUtils.FindBeaconingPrinters(_oobeSetupHelper.ConnectedSsid, includeSmb: includeSmb, smbOnly: includeSmb);
                 if (bcnPrinters != null && bcnPrinters.Count > 0)
                 {
                     bFound = await CheckFoundBeaconingPrinters(bcnPrinters);
@@ -238,7 +236,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                         // The Bluetooth search gets the same list the Wi-Fi search returned and is
                         // expected to add to it. If the Wi-Fi search returned null, the check
                         // below still sees nothing.
-                        await _oobeSetupHelper.SetupUtils.FindBeaconingBlePrinters(bcnPrinters, includeSmb, includeSeahawk:includeSmb);
+                        await _oobeSetupHelper.SetupUtils.FindBeaconingBlePrinters(bcnPrinters, includeSmb, smbOnly:includeSmb);
                     }
                     catch (NotSupportedException _nse) { _logger?.LogException("BLE not supported", _nse); }
                     if (bcnPrinters != null && bcnPrinters.Count > 0)

@@ -1,6 +1,5 @@
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.JarvisSettings.Abstractions;
 using IXVEVO.Jarvis.Logger;
 using System;
 using System.Collections.Generic;
@@ -11,11 +10,9 @@ using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.Discovery;
 using System.Windows.Input;
-using IXVEVO.LaserJet.SmartAppChimera;
 using System.Collections.ObjectModel;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.DataCollection;
 

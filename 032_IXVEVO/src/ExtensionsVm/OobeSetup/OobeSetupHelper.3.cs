@@ -8,7 +8,6 @@ using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.Jarvis.SwaggerSvcs.Abstractions;
 using IXVEVO.OwsCommunication.Abstractions;
 using HpConnected.Portable;
 
@@ -353,11 +352,5 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             Logger?.LogExit();
         }
-
-        /// <summary>
-        /// These are end-of-flow timestamps as key and value pairs. They are drained into the
-        /// tracker context when it is sent.
-        /// </summary>
-        public List<KeyValuePair<string, string>> SaveTimeStamps { get; set; }
     }
 }

@@ -25,13 +25,15 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 			ErrorBleResetWifi = 13,
 			ErrorObtainingIpAddress = 14,
 			ErrorDisconnecting = 15,
+			BleResetStart = 16,
+			BleResetSuccess = 17,
 		};
 
 		/// <summary>
 		/// Asks the printer to hand setup to its control panel, then polls until it reports
 		/// ControlPanelWaiting. Returns false if the initial set call fails.
 		/// </summary>
-		private async Task< bool > SetupSignalingService()
+		public async Task< bool > SetupSignalingService()
 		{
 			this.Logger?.LogEnter();
 			bool succeeded = false;

@@ -6,38 +6,21 @@ using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.CoreVm;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.SetupUtils.Abstractions;
-using IXVEVO.Jarvis.WebViewCore.PerformDeviceSearch;
-using IXVEVO.ExtensionViewModels.CommonUi.Popup;
-using IXVEVO.PerformanceTimer;
-using IXVEVO.Jarvis.SwaggerSvcs;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.WebView.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Ows.CommonUi.Abstractions;
-using IXVEVO.SwaggerServices.GalapagosApi.DeviceConfig;
 using IXVEVO.DataCollection;
-using IXVEVO.Jarvis.DataCollection;
 using IXVEVO.AppTracking.Abstractions;
-using IXVEVO.WowVm.Stages;
-using IXVEVO.Background.Abstractions;
-using IXVEVO.Ows.WowUiHelpers;
-using IXVEVO.SmartAppChimera;
-using IXVEVO.ExtensionViewModels.WebView;
 using IXVEVO.Jarvis.ValueStore;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Cloud.FileService.Abstractions;
-using IXVEVO.SwaggerServices.CfsApi.Attachments;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.OwsCommunication.Abstractions;
 using IXVEVO.Ows;
-using IXVEVO.Ows.Abstractions;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.ExtensionViewModels.UserSettings;
 
 
 

@@ -6,7 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionsVm.OwsContentVm;
-using IXVEVO.ExtensionViewModels;
+using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
@@ -37,7 +37,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             IAppSettings appSettings,
             IHPSystemUtilities hpSystemUtilities,
             ILogHelper logger,
-            IDeveloperSettings developerSettings = null) : base(CommonUi.PageId.OobeUserOnboarding)
+            IDeveloperSettings developerSettings = null) : base(PageId.OobeUserOnboarding)
         {
             // The content view model field is still null at this point in construction, so this
             // branch does nothing unless a base constructor assigns it.
@@ -316,7 +316,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 if (_owsWebContentVm != null)
                     _owsWebContentVm.WaitingForData = false;
 
-                _oobeSetupHelper.ShellTitleBar.SetTitleBarElements(null, CommonUi.PageId.OobeInitialize, false, false,
+                _oobeSetupHelper.ShellTitleBar.SetTitleBarElements(null, PageId.OobeInitialize, false, false,
                     null, false, false);
                 _oobeSetupHelper.ShellTitleBar.HideNavigation(true);
                 _oobeSetupHelper.ShellTitleBar.HideSwBackButton(true);

@@ -9,16 +9,11 @@ using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.CoreVm;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.ChimeraVM.AppCommon;
-using IXVEVO.ChimeraVM.AppCommon.Generated;
 using IXVEVO.Jarvis.ServiceRouting;
 using IXVEVO.Jarvis.Auth;
-using IXVEVO.CoreVm.GenericServices;
 using static HPResourceInstance.Abstractions.ResourceModule;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.Extensions.Common;
 using HPResourceInstance.Abstractions;
-using IXVEVO.ExtensionJarvisHelpers;
 
 namespace IXVEVO.ExtensionsVm.OobeSetup
 {

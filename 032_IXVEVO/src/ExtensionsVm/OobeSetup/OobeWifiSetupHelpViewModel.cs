@@ -5,24 +5,12 @@ using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using HPResourceInstance.Abstractions;
-using Resource = IXVEVO.ExtensionsVm.OobeSetup.Abstractions.Resources;
-using IXVEVO.Jarvis.DocprovSvc;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.Jarvis.SwaggerSvcs;
-using IXVEVO.SwaggerServices.Abstractions;
-using TelteTor.Extensions;
 using IXVEVO.CoreVm;
-using CoreVm.Utilities;
-using IXVEVO.Jarvis.Analytics;
 using IXVEVO.DataCollection;
 using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.OwsCommunication;
 using System.Linq;
-using IXVEVO.OobeWifi.Abstractions.Models;
-using IXVEVO.Pepper;
-using IXVEVO.Pepper.Communication;
-using IXVEVO.SmartDevice.ViewModels;
-using WifiScanResult = IXVEVO.CoreVm.WifiScanResult;
 
 
 namespace IXVEVO.ExtensionsVm.OobeSetup

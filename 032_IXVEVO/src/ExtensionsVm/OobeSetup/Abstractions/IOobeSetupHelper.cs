@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
-using IXVEVO.Jarvis.WebView;
-using HP.Ows.Setup;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Diagnostics.Abstractions;
@@ -14,7 +12,7 @@ using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.OwsCommunication;
 using IXVEVO.Jarvis.DevSettings;
-using HP.Ows;
+using IXVEVO.Ows;
 using IXVEVO.CoreVm;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
@@ -496,7 +494,31 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         /// Stands apart from the groups above; new members added after it keep existing values
         /// stable.
         /// </summary>
-        SptReconnectCmplt        
+        SptReconnectCmplt,
+
+        // Wi-Fi configuration errors (AddCumulativeError), Sb for the Bluetooth LE set-up
+        DLProps,
+        DLService,
+        MultipleNets,
+        NetConfig,
+        NetConn,
+        NetScan,
+        NoMatchNets,
+        SaveNetConfigNotFound,
+        ProfileMissingKeywords,
+        ProfileParamsMissing,
+        WorkflowNeedsReset,
+        SbDLProps,
+        SbDLServices,
+        SbMultipleNetsMatched,
+        SbNetConfig,
+        SbNetConn,
+        SbNetScan,
+        SbNoMatchNets,
+        SbSaveNetConfigNotFound,
+        SbProfileMissingKeywords,
+        SbProfileParamsMissing,
+        SbWorkflowNeedsReset
     }
 
     /// <summary>

@@ -211,6 +211,60 @@ namespace Tests.Jarvis.Devices
         }
 
         [Fact]
+        public async Task WifiSetUpThroughTheSetUpAddress_SendsTheProfile_AndFindsThePrintersNewAddress()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.LedmWifiActiveProfile] =
+                "<io:Profile xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\"><io:AdapterProfile><io:WifiProfile><wifi:SSID></wifi:SSID></io:WifiProfile></io:AdapterProfile></io:Profile>";
+            p.Resources[DeviceResourcePaths.LedmIoConfigDyn] = p.Resources[DeviceResourcePaths.LedmIoConfigDyn].Replace(">127.0.0.1<", ">192.168.223.1<");
+            var device = Device(p.Address);
+            var network = new DeviceWifiNetworkInfo { SSID = "Home", EncryptionType = WifiEncryptionType.AesCrypt };
+            var states = new List<string>();
+            var setUp = Operation().RunSecureAwcConfig(device, network, "secret12", Guid.NewGuid(), null, states.Add);
+
+            await Task.Delay(500);
+            p.Resources[DeviceResourcePaths.LedmIoConfigDyn] = p.Resources[DeviceResourcePaths.LedmIoConfigDyn].Replace(">192.168.223.1<", ">127.0.0.1<");
+
+            Assert.Equal(WifiConfigResult.CmhASSuccess, await setUp);
+            Assert.Equal("127.0.0.1", device.IpAddress);
+            Assert.Equal(p.Address, device.Discovery.Address);
+            Assert.Contains(Hex("Home"), p.Resources[DeviceResourcePaths.LedmWifiActiveProfile]);
+            Assert.Equal(new[] { "AwcStarted", "AwcProfileSent", "AwcConnected" }, states);
+        }
+
+        [Fact]
+        public async Task CloudRegistration_IsFollowed_AndEachStateGoesToTheRegisteredCallbacks()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.CdmAvatarRegistration] = "{\"cloudServicesEnabled\":\"disabled\",\"registration\":{\"registrationState\":\"unregistered\"}}";
+            var device = Device(p.Address);
+            var operation = Operation();
+            var states = new List<string>();
+            var registered = new TaskCompletionSource<bool>();
+            operation.RegisterForDeviceOperationResult(device, (FWUpdateStatus s) => { }, (FWUpdateType t) => { }, state =>
+            {
+                lock (states)
+                {
+                    states.Add((string)state["registration"]["registrationState"]);
+                }
+                if ((string)state["registration"]["registrationState"] == "registered")
+                {
+                    registered.TrySetResult(true);
+                }
+            }, null);
+            IHttpResponseMessage response = null;
+
+            Assert.True(await operation.InitiateCloudServiceRegistration(device, (r, _) => response = r));
+            await Task.Delay(2500);
+            p.Resources[DeviceResourcePaths.CdmAvatarRegistration] = "{\"cloudServicesEnabled\":\"enabled\",\"registration\":{\"registrationState\":\"registered\"}}";
+
+            Assert.True(await registered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.True(response.IsSuccessStatusCode);
+            Assert.Equal("registering", states.First());
+            Assert.Contains(p.SettingsReceived, s => s.Method == "PATCH" && s.Path == DeviceResourcePaths.CdmAvatarRegistration);
+        }
+
+        [Fact]
         public async Task IpSettings_AreReadFromIoConfigDyn_AndAManualAddressIsWritten()
         {
             using var p = PrinterStandIn.Start();

@@ -30,6 +30,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             public Action<FWUpdateStatus> FWUpdateStatus;
             public Action<FWUpdateType> FWUpdateType;
             public Action<JObject> CloudServicesState;
+            public Action<JsonResponseResult> CloudServicesResult;
             public Action<NetworkDiagnosticsStatus> DiagnosticsStatus;
             public Action<StringResponseResult> Result;
         }
@@ -75,12 +76,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return !string.IsNullOrEmpty(GetHttpProvider(device)?.AuthorizationHeader.Key);
         }
 
-        public async Task<bool> CheckCdmCloudServiceState(DeviceDataContract device, Action<JObject> setState, DeviceOperationOptions options = null, Action<StringResponseResult> setResult = null)
+        public async Task<bool> CheckCdmCloudServiceState(DeviceDataContract device, Action<JObject> setState, DeviceOperationOptions options = null, Action<JsonResponseResult> setResult = null)
         {
             var result = await _services.Cdm.Get(device, DeviceResourcePaths.CdmAvatarRegistration, options).ConfigureAwait(false);
             setResult?.Invoke(result);
             var callbacks = Callbacks(device);
-            callbacks?.Result?.Invoke(result);
+            callbacks?.CloudServicesResult?.Invoke(result);
             if (result.Json == null)
             {
                 return false;
@@ -104,14 +105,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         }
 
         public void RegisterForDeviceOperationResult(DeviceDataContract device, Action<FWUpdateStatus> setFWUpdateStatus, Action<FWUpdateType> setFWUpdateType,
-            Action<JObject> setCloudServicesState, Action<StringResponseResult> setResult)
+            Action<JObject> setCloudServicesState, Action<JsonResponseResult> setResult)
         {
             _resultCallbacks[DeviceKey(device)] = new OperationResultCallbacks
             {
                 FWUpdateStatus = setFWUpdateStatus,
                 FWUpdateType = setFWUpdateType,
                 CloudServicesState = setCloudServicesState,
-                Result = setResult,
+                CloudServicesResult = setResult,
             };
         }
 
@@ -246,6 +247,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             StringResponseResult result = null;
             if (!await InitiateInternetDiagnostics(device, r => result = r).ConfigureAwait(false) || !wait)
             {
+                result = result ?? new StringResponseResult { Request = "PUT " + DeviceResourcePaths.LedmInternetDiagnostics, Error = "diagnosis not started" };
                 setResult?.Invoke(result);
                 return result;
             }

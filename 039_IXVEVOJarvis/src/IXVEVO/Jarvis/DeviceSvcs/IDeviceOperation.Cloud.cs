@@ -32,7 +32,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// <summary>
         /// Reads the printer's cloud registration (CloudServices JSON).
         /// </summary>
-        Task<bool> CheckCdmCloudServiceState(DeviceDataContract device, Action<JObject> setState, DeviceOperationOptions options = null, Action<StringResponseResult> setResult = null);
+        Task<bool> CheckCdmCloudServiceState(DeviceDataContract device, Action<JObject> setState, DeviceOperationOptions options = null, Action<JsonResponseResult> setResult = null);
 
         /// <summary>
         /// Asks the printer to register with the cloud, then follows the registration: each state
@@ -45,7 +45,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// from now on.
         /// </summary>
         void RegisterForDeviceOperationResult(DeviceDataContract device, Action<FWUpdateStatus> setFWUpdateStatus, Action<FWUpdateType> setFWUpdateType,
-            Action<JObject> setCloudServicesState, Action<StringResponseResult> setResult);
+            Action<JObject> setCloudServicesState, Action<JsonResponseResult> setResult);
 
         /// <summary>
         /// The callbacks that the printer's network diagnosis and firmware update results go to

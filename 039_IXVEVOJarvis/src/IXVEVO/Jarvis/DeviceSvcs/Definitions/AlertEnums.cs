@@ -190,4 +190,44 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         NoInternet,
         UpdIntervention,
     }
+
+    /// <summary>
+    /// A supply's label code (LEDM ConsumableLabelCode) by the colour it holds.
+    /// </summary>
+    public enum ConsumableLableCodesEnum
+    {
+        Black,
+        PhotoBlack,
+        Cyan,
+        Magenta,
+        Yellow,
+        CyanMagentaYellow,
+    }
+
+    /// <summary>
+    /// The outcome of checking a printer's security settings.
+    /// </summary>
+    public enum SecurityAssessmentResult
+    {
+        UnknownReason,
+        SecurityMonitored,
+        NotMonitored,
+    }
+
+    /// <summary>
+    /// How the printer asks for its button to be pressed during secure set-up.
+    /// </summary>
+    public enum SecureConfigPushButtonUiType
+    {
+        None,
+        Button,
+        Screen,
+    }
+
+    /// <summary>
+    /// A code a printer shows for a Wi-Fi set-up problem.
+    /// </summary>
+    public class VsaCodeInfo
+    {
+    }
 }

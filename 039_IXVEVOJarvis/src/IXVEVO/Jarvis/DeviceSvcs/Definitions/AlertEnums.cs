@@ -210,8 +210,6 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     public enum SecurityAssessmentResult
     {
         UnknownReason,
-        SecurityMonitored,
-        NotMonitored,
     }
 
     /// <summary>
@@ -220,8 +218,6 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     public enum SecureConfigPushButtonUiType
     {
         None,
-        Button,
-        Screen,
     }
 
     /// <summary>

@@ -58,11 +58,11 @@ namespace IXVEVO.OwsCommunication
 		/// </summary>
 		bool RemoveCommand(OwsAction command);
 
-		TaskDetails UpdateCurrentStatus(OwsAction action, TaskStatusEnum newStatus, CancellationTokenSource cts);
+		TaskDetails UpdateCurrentStatus(OwsAction action, TaskStatusEnum newStatus, CancellationTokenSource cts = null);
 
 		void UpdateNextStatus(OwsAction action, TaskContinueEnum newStatus);
 
-		void UpdateDetails(OwsAction action, Task t, TaskStatusEnum newStatus, TaskContinueEnum newState);
+		void UpdateDetails(OwsAction action, Task t, TaskStatusEnum newStatus, TaskContinueEnum newState = TaskContinueEnum.unknown);
 
 		TaskDetails GetTaskDetails(OwsAction action);
 

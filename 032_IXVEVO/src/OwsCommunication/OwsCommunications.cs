@@ -10,7 +10,6 @@ using System.Threading;
 using System.Net.NetworkInformation;
 using System.Collections;
 using System.Runtime.InteropServices;
-using SimpleAuth.Shared;
 using TelteTor;
 using System.IO;
 using IXVEVO.Jarvis.SysUtils;

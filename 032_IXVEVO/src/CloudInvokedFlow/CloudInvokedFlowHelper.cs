@@ -62,7 +62,7 @@ namespace IXVEVO.CloudInvokedFlow
         /// Gets or sets the setup utils.
         /// </summary>
         /// <value>The setup utils.</value>
-        public SetupUtils.SetupUtils SetupUtils { get; set; }
+        public IXVEVO.SetupUtils.SetupUtils SetupUtils { get; set; }
 
 
         /// <summary>

@@ -63,6 +63,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             CumulativeStateString.Clear();
 
             _hpFileSystem = hpFileSystem;
+            HpFileSystem = hpFileSystem;
             _diagnostics = diagnostics;
             _developerSettings = devSettings;
 

@@ -1712,7 +1712,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 Jarvis.SysUtils.HP_Platform os = sysInfo.GetPlatform();
                 string osVer = await sysInfo.GetOsVersion();
 
-                string appVer = sysInfo.GetAppVersion(appendBuildNumber: true);
+                string appVer = sysInfo.GetAppVersion(full: true);
                 // Spaces are removed so the name stays one token in the user agent. For example,
                 // "My App" becomes "MyApp".
                 string appName = sysInfo.GetAppName()?.Replace(" ", ""); // Remove spaces for userAgenType compatibility

@@ -241,9 +241,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 LogHelperLogValues(SaveTimeStamps);
                 AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext["Call"] = DateTime.Now.ToString("O") ?? "";
                 await AppTracking.Abstractions.TrackerSingleton.SendTimingData(
-                    AppTracking.Abstractions.TrackerSingleton.Instance.AppFlow, category: "", platform: "OobeSetup",
-                    name: "GoHome", content: AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext,
-                    model: AppTracking.Abstractions.TrackerSingleton.Instance.AppDeviceModelName, Logger: Logger);
+                    AppTracking.Abstractions.TrackerSingleton.Instance.AppFlow, screenPath: "", screenName: "OobeSetup",
+                    mode: "GoHome", localContext: AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext,
+                    globalContext: AppTracking.Abstractions.TrackerSingleton.Instance.AppDeviceModelName, logger: Logger);
                 AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext.Clear();
             }
             DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(DataCollection.SimpleUiAction.ScreenDisplayed,

@@ -136,6 +136,26 @@ namespace Tests.Jarvis.Web
             Assert.Null(error["tree"]);
         }
 
+        [Fact]
+        public async Task RegisteredPrinterGetsTheFiltersTheValveMadeAndAnUnknownOneAFailure()
+        {
+            _cloud.Answer("/datavalve/v1/printers", body => (201, "{\"registered\":" + body + "}"));
+            _cloud.Answer("/datavalve/v1/printers/printer-1/filters", body => (200, "{\"filters\":[\"identity\"]}"));
+            ResultType<object> registered = null, filters = null, unknown = null;
+
+            await DataCollectionService.Shared.RegisterPrinter(
+                new DataCollectionService.ControlledData.Printer("printer-1", "US", "P1", "1.0"), r => registered = r);
+            await DataCollectionService.Shared.GetPrinterFilters("printer-1", r => filters = r);
+            await DataCollectionService.Shared.GetPrinterFilters("printer-2", r => unknown = r);
+
+            var sent = JObject.Parse((string)registered.GetSuccessValue())["registered"];
+            Assert.Equal("printer-1", (string)sent["uuid"]);
+            Assert.Equal("US", (string)sent["countryRegion"]);
+            Assert.Equal("{\"filters\":[\"identity\"]}", filters.GetSuccessValue());
+            Assert.IsType<ResultType<object>.Failure>(unknown);
+            Assert.Equal(DataCollectionService.ValveFilterErrorType.ServiceError, ((DataCollectionService.ValveFilterError)unknown.GetErrorValue()).ErrorType);
+        }
+
         class Provider : IDataCollectionServiceConfigurationProvider
         {
             public Configuration DataCollectionServiceConfiguration { get; } =

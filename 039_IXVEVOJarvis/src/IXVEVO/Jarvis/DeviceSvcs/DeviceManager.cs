@@ -4,6 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.Services;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
@@ -23,7 +25,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private readonly IAppStorage _appStorage;
         private readonly SemaphoreSlim _storageLock = new SemaphoreSlim(1, 1);
 
-        public DeviceManager(ILogHelper logger, IAppStorage appStorage, IDeviceOperation deviceOperation,
+        public DeviceManager(ILogHelper logger, IAppStorage appStorage, IDeviceOperation deviceOperation, IDeviceServiceProvider deviceServices,
             IDeviceDiscoveryService deviceDiscoveryService, IDeviceWatcher deviceWatcher, ICloudDeviceManager cloudDeviceManager)
         {
             Logger = logger;
@@ -32,6 +34,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             DeviceDiscoveryService = deviceDiscoveryService;
             DeviceWatcher = deviceWatcher;
             CloudDeviceManager = cloudDeviceManager;
+            InternalPrintService = new InternalPrintService(deviceOperation, logger);
+            RawCallService = new RawCallService(deviceServices);
+            CharacteristicsService = new ProductCharacteristicsService();
         }
 
         public ILogHelper Logger { get; }
@@ -43,6 +48,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public IDeviceWatcher DeviceWatcher { get; }
 
         public ICloudDeviceManager CloudDeviceManager { get; }
+
+        public IInternalPrintService InternalPrintService { get; }
+
+        public IRawCallService RawCallService { get; }
+
+        public IProductCharacteristicsService CharacteristicsService { get; }
 
         public DeviceDataContract SelectedItem { get; set; }
 
@@ -194,7 +205,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         }
 
         /// <summary>
-        /// Copies what discovery now knows of the device (address, connections) into the kept records.
+        /// Reads the connected network ports of a networked device (NetworkList) and copies what is
+        /// now known of it (address, connections, ports) into the kept records, which are saved.
         /// </summary>
         public async Task<bool> UpdateNetworkInformation(DeviceDataContract device)
         {
@@ -202,11 +214,31 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return false;
             }
+            if (device.IsNetworkConnected && DeviceOperationService != null)
+            {
+                List<IPSettings> ports = null;
+                if (await DeviceOperationService.GetIPSettings(device, null, value => ports = value).ConfigureAwait(false))
+                {
+                    device.NetworkList = ports.Where(p => p.IsConnected).ToList();
+                }
+            }
             foreach (var kept in AllUserDevices.Concat(DiscoveredOrBeaconingDevices).Where(d => d.Equals(device) && !ReferenceEquals(d, device)).ToList())
             {
                 kept.InitializeFrom(device);
+                kept.NetworkList = device.NetworkList;
             }
             return await SaveApplicationDevicesAsync().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Has discovery read again the user's printers that are connected over USB.
+        /// </summary>
+        public async Task UpdateInstalledDevices()
+        {
+            foreach (var device in AllUserDevices.Where(d => d.IsUsbConnected && d.Discovery != null).ToList())
+            {
+                await DeviceDiscoveryService.RefreshDeviceAsync(device.Discovery).ConfigureAwait(false);
+            }
         }
 
         public IDeviceStatus CreateDeviceStatus()

@@ -7,21 +7,15 @@ using IXVEVO.SuppliesSubscription.Abstractions;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading.Tasks;
-using Supply = IXVEVO.BirchwoodApi.Supply;
 using AlertDetails = IXVEVO.Jarvis.DeviceSvcs.Definitions.ProductAlertDetails;
-using AlertDetailsConsumableType = IXVEVO.BirchwoodApi.ProductAlertDetailsConsumableType;
 using IXVEVO.CoreVm.Converters;
 using IXVEVO.DataCollection;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using System.Runtime.CompilerServices;
 using IXVEVO.Jarvis.Http;
 using System.Security.Cryptography;
-using IXVEVO.Jarvis.DeviceSvcs.Observer;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
-using AppUi = IXVEVO.ExtensionViewModels.Tiles;
-using IXVEVO.Jarvis.Abstractions;
 
-using System.ServiceModel.Channels;
 using Newtonsoft.Json;
 using IXVEVO.Diagnostics.Abstractions;
 

@@ -1,7 +1,6 @@
 using IXVEVO.AppTracking.Abstractions;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Scan;
 using Pdsmq;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Discovery.Ble;
-using IXVEVO.Jarvis.Discovery.Ble.Definitions;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
 using System;

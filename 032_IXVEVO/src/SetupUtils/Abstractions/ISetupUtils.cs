@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.CoreVm;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.SysUtils;

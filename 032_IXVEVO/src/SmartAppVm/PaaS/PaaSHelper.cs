@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Storage;
 
 namespace IXVEVO.SmartAppVm.PaaS

@@ -122,7 +122,7 @@ namespace ImageIO
 
 		public CGImage CreateImage (int index, CGImageOptions options) => new NSImage (NSData.FromArray (bytes)).CGImage;
 
-		public CGImage CreateThumbnail (int index, CGImageThumbnailOptions options) => CreateImage (index, options);
+		public CGImage CreateThumbnail (int thumbnailIndex, CGImageThumbnailOptions options) => CreateImage (thumbnailIndex, options);
 
 		public void Dispose () { }
 	}

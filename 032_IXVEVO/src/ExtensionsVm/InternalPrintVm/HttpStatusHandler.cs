@@ -1,5 +1,6 @@
 #pragma warning disable CS1591
 using System;
+using IXVEVO.Jarvis.Http;
 
 namespace IXVEVO.ExtensionsVm.InternalPrintVm
 {

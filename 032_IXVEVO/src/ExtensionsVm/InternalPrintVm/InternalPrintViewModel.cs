@@ -11,9 +11,9 @@ using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
 using HPResourceInstance.Abstractions;
 using System.Collections.Generic;
-using IXVEVO.Jarvis.DeviceSvcs.Helpers;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.ExtensionsVm.ProductMaintenanceVm;
 
 using AppTracking = IXVEVO.AppTracking.Abstractions;
 

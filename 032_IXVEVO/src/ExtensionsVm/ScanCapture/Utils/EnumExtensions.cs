@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using IXVEVO.ExtensionsVm.SmartTasks.Utils;
+using Chimera.Scan.DataModel;
 
 namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
 {

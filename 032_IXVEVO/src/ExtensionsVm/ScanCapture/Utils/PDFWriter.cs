@@ -11,7 +11,6 @@ using CoreGraphics;
 using Newtonsoft.Json;
 using ImageIO;
 using CoreFoundation;
-using IXVEVO.ExtensionsVm.SmartTasks.Interfaces;
 
 namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
 {

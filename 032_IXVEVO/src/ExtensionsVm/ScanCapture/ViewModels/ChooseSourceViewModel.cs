@@ -12,6 +12,7 @@ using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.SysUtils;
 using System.Threading;
 using HPResourceInstance.Abstractions;
+using DiscoveredDevice = Chimera.Discovery.DataModel.DiscoveredDevice;
 
 
 namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels

@@ -1,5 +1,3 @@
-using IXVEVO.ExtensionsVm.SmartTasks.Utils;
-
 namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
 {
     /// <summary>

@@ -1,4 +1,4 @@
-using IXVEVO.ExtensionsVm.SmartTasks.Utils;
+using Chimera.Scan.DataModel;
 
 namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionVm.Common;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using HPResourceInstance.Abstractions;

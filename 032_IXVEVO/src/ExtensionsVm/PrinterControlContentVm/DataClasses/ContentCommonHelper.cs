@@ -2381,10 +2381,10 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
           // drop the report.
           AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
           {
-            await TrackerSingleton.SetUserOptInAsync(enabled: true, force: true);
+            await TrackerSingleton.SetUserOptInAsync(isOptin: true, isReconfigure: true);
             await TrackOptinChange();
             await TrackerSingleton.FlushAsync();
-            await TrackerSingleton.SetUserOptInAsync(enabled: false, force: false);
+            await TrackerSingleton.SetUserOptInAsync(isOptin: false, isReconfigure: false);
             await TrackerSingleton.FlushAsync();
           }).ConfigureAwait(false);
         }

@@ -5,6 +5,7 @@
 //     <scenes><scene><objects>
 //       <windowController|viewController|... id="ID" customClass="RegisterName"
 //                                              storyboardIdentifier="Name">
+//         <window key="window" customClass="RegisterName"/>   (window controllers only)
 //         <connections>
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
 //                  identifier="Name" relationship="window.shadowedContentViewController"
@@ -282,11 +283,12 @@ namespace AppKit
 			case NSWindowController wc:
 				wc.Storyboard = this;
 				wc.SceneId = id;
-				var window = new NSWindow ();
+				var window = e.Element ("window") is XElement named ? NibLoader.Instantiate (named, typeof (NSWindow)) as NSWindow ?? new NSWindow () : new NSWindow ();
 				if (e.Element ("window") is XElement w) {
 					window.Title = (string) w.Attribute ("title") ?? string.Empty;
 					if (w.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "contentRect") is XElement rect)
 						window.SetFrame (NibLoader.ReadRect (rect), false);
+					window.AwakeFromNib ();
 				}
 				wc.Window = window;
 				wc.AwakeFromNib ();

@@ -5,7 +5,6 @@ using CoreGraphics;
 using Foundation;
 using Gotham_Common;
 using IXVEVO.Jarvis.SysUtils;
-using SbMac;
 
 namespace Gotham_Mac
 {

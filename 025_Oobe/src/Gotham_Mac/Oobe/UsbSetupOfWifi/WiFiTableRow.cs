@@ -1,6 +1,5 @@
 using AppKit;
 using CoreGraphics;
-using DesignStandards;
 
 namespace Gotham_Mac.Oobe.UsbSetupOfWifi
 {

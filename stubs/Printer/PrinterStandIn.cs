@@ -32,7 +32,7 @@ namespace Stubs.Printer
         private readonly LedmScan _ledmScan;
         private readonly SoapScan _soapScan;
         private readonly Ipp _ipp;
-        private readonly Ledm _ledm;
+        internal readonly Ledm Ledm;
         private readonly Cdm _cdm;
         private readonly WsDiscovery _wsDiscovery;
 
@@ -65,6 +65,12 @@ namespace Stubs.Printer
             new Supply { Label = "Y", Color = "Yellow", Rgb = "#FFFF00", Level = 70 },
         };
 
+        /// <summary>
+        /// How long the device takes for what it was asked to do (a job, a firmware update, a
+        /// registration, a diagnosis); then its state moves on.
+        /// </summary>
+        public TimeSpan StepTime { get; set; } = TimeSpan.FromSeconds(5);
+
         internal readonly object Lock = new object();
 
         private PrinterStandIn(int[] ports)
@@ -74,7 +80,7 @@ namespace Stubs.Printer
             _ledmScan = new LedmScan(this);
             _soapScan = new SoapScan(this);
             _ipp = new Ipp(this);
-            _ledm = new Ledm(this);
+            Ledm = new Ledm(this);
             _cdm = new Cdm(this);
             _wsDiscovery = new WsDiscovery(this);
             Seed.Fill(this);
@@ -171,7 +177,7 @@ namespace Stubs.Printer
                     || _soapScan.Handle(req)
                     || _wsDiscovery.Handle(req)
                     || _cdm.Handle(req)
-                    || _ledm.Handle(req);
+                    || Ledm.Handle(req);
                 if (!handled)
                 {
                     req.Send(404);
@@ -189,6 +195,18 @@ namespace Stubs.Printer
                 {
                 }
             }
+        }
+
+        /// <summary>Runs the change, under the lock, once <see cref="StepTime"/> has passed (unless the device stopped).</summary>
+        internal void Later(Action change)
+        {
+            Task.Delay(StepTime, _cts.Token).ContinueWith(_ =>
+            {
+                lock (Lock)
+                {
+                    change();
+                }
+            }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }
 
         internal ScanJob AddScanJob(ScanJob job)

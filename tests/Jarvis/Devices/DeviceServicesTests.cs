@@ -182,15 +182,6 @@ namespace Tests.Jarvis.Devices
         public async Task WifiNetworks_AreReadAndTheChosenProfileIsWritten()
         {
             using var p = PrinterStandIn.Start();
-            p.Resources[DeviceResourcePaths.LedmWifiNetworks] =
-                "<io:WifiNetworks xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\">" +
-                $"<io:WifiNetwork><wifi:SSID>{Hex("Home")}</wifi:SSID><wifi:Channel>6</wifi:Channel><wifi:EncryptionType>aes</wifi:EncryptionType></io:WifiNetwork>" +
-                $"<io:WifiNetwork><wifi:SSID>{Hex("Home")}</wifi:SSID><wifi:Channel>36</wifi:Channel><wifi:EncryptionType>aes</wifi:EncryptionType></io:WifiNetwork>" +
-                $"<io:WifiNetwork><wifi:SSID>{Hex("Cafe")}</wifi:SSID><wifi:Channel>11</wifi:Channel><wifi:EncryptionType>none</wifi:EncryptionType></io:WifiNetwork></io:WifiNetworks>";
-            p.Resources[DeviceResourcePaths.LedmWifiActiveProfile] =
-                $"<io:Profile xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\"><io:AdapterProfile><io:WifiProfile><wifi:SSID>{Hex("Old")}</wifi:SSID>" +
-                "<wifi:CommunicationMode>infrastructure</wifi:CommunicationMode><wifi:EncryptionType>none</wifi:EncryptionType><wifi:AuthenticationMode>open</wifi:AuthenticationMode>" +
-                "</io:WifiProfile></io:AdapterProfile></io:Profile>";
             var device = Device(p.Address);
             var operation = Operation();
             List<IWifiNetworkInfo> networks = null;
@@ -214,8 +205,6 @@ namespace Tests.Jarvis.Devices
         public async Task WifiSetUpThroughTheSetUpAddress_SendsTheProfile_AndFindsThePrintersNewAddress()
         {
             using var p = PrinterStandIn.Start();
-            p.Resources[DeviceResourcePaths.LedmWifiActiveProfile] =
-                "<io:Profile xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\"><io:AdapterProfile><io:WifiProfile><wifi:SSID></wifi:SSID></io:WifiProfile></io:AdapterProfile></io:Profile>";
             p.Resources[DeviceResourcePaths.LedmIoConfigDyn] = p.Resources[DeviceResourcePaths.LedmIoConfigDyn].Replace(">127.0.0.1<", ">192.168.223.1<");
             var device = Device(p.Address);
             var network = new DeviceWifiNetworkInfo { SSID = "Home", EncryptionType = WifiEncryptionType.AesCrypt };
@@ -236,7 +225,6 @@ namespace Tests.Jarvis.Devices
         public async Task CloudRegistration_IsFollowed_AndEachStateGoesToTheRegisteredCallbacks()
         {
             using var p = PrinterStandIn.Start();
-            p.Resources[DeviceResourcePaths.CdmAvatarRegistration] = "{\"cloudServicesEnabled\":\"disabled\",\"registration\":{\"registrationState\":\"unregistered\"}}";
             var device = Device(p.Address);
             var operation = Operation();
             var states = new List<string>();
@@ -255,8 +243,6 @@ namespace Tests.Jarvis.Devices
             IHttpResponseMessage response = null;
 
             Assert.True(await operation.InitiateCloudServiceRegistration(device, (r, _) => response = r));
-            await Task.Delay(2500);
-            p.Resources[DeviceResourcePaths.CdmAvatarRegistration] = "{\"cloudServicesEnabled\":\"enabled\",\"registration\":{\"registrationState\":\"registered\"}}";
 
             Assert.True(await registered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.True(response.IsSuccessStatusCode);
@@ -306,8 +292,6 @@ namespace Tests.Jarvis.Devices
         public async Task FirmwareUpdateCheck_IsRequested_AndTheStateRead()
         {
             using var p = PrinterStandIn.Start();
-            p.Resources[DeviceResourcePaths.LedmFwUpdateState] =
-                "<fwudyn:WebFWUpdateState xmlns:fwudyn=\"urn:fw\"><fwudyn:UpdateState>idle</fwudyn:UpdateState><fwudyn:UpdateType>optional</fwudyn:UpdateType></fwudyn:WebFWUpdateState>";
             var device = Device(p.Address);
             var operation = Operation();
             var status = FWUpdateStatus.Unknown;

@@ -6,7 +6,7 @@ using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SysUtils;
-using Tests.Jarvis.Devices;
+using Tests.Jarvis.Web;
 using Xunit;
 
 namespace Tests.VmCore
@@ -18,11 +18,11 @@ namespace Tests.VmCore
     [Collection("DeveloperSettings.Default")]
     public class CloudServiceTests
     {
-        private static async Task<DeviceResponder> CloudAt()
+        private static async Task<CloudResponder> CloudAt()
         {
-            var cloud = new DeviceResponder();
+            var cloud = new CloudResponder();
             var settings = new DeveloperSettings();
-            await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, $"http://127.0.0.1:{cloud.Port}");
+            await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
             CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
             CommonConventionsPerServer.Singleton.SetHttpProvider(new HPHttpProvider());
             return cloud;
@@ -33,11 +33,11 @@ namespace Tests.VmCore
         {
             using (var cloud = await CloudAt())
             {
-                var root = $"http://127.0.0.1:{cloud.Port}/";
+                var root = cloud.BaseUrl + "/";
                 Assert.Equal(root + "ows/", CommonConventionsPerServer.Singleton.OWS_ROOT);
 
-                cloud.Answer("GET", "/servicediscovery", "application/json",
-                    "{\"OWS_ROOT\":\"" + root + "onboarding/v2/\",\"EASYSTARTPRO_DOWNLOAD_URL\":\"" + root + "setup.pkg\",\"count\":3}");
+                cloud.Answer("/servicediscovery", _ => (200,
+                    "{\"OWS_ROOT\":\"" + root + "onboarding/v2/\",\"EASYSTARTPRO_DOWNLOAD_URL\":\"" + root + "setup.pkg\",\"count\":3}"));
 
                 Assert.True(await CommonConventionsPerServer.InitFromServiceDiscovery());
                 Assert.Equal(root + "onboarding/v2/", CommonConventionsPerServer.Singleton.OWS_ROOT);
@@ -51,8 +51,8 @@ namespace Tests.VmCore
         {
             using (var cloud = await CloudAt())
             {
-                cloud.Answer("GET", "/instantink/api/offers", "application/json",
-                    "{\"offerInfo\":{\"offer\":[{\"ink\":{\"plan\":[{\"priceCents\":499},{\"priceCents\":299}]}},{\"toner\":{\"plan\":[{\"priceCents\":999}]}}]}}");
+                cloud.Answer("/instantink/api/offers", _ => (200,
+                    "{\"offerInfo\":{\"offer\":[{\"ink\":{\"plan\":[{\"priceCents\":499},{\"priceCents\":299}]}},{\"toner\":{\"plan\":[{\"priceCents\":999}]}}]}}"));
                 var instantInk = new HpcInstantInk(new HPHttpProvider(), new HPSystemUtilities());
                 var user = new UserCredential(CredentialType.UserAccount, "access", "token");
 

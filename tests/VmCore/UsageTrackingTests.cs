@@ -9,7 +9,9 @@ using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.UsageTracking;
 using IXVEVO.UsageTracking.Abstractions;
-using Tests.Jarvis.Devices;
+using IXVEVO.Jarvis.Discovery;
+using Stubs.Printer;
+using Tests.Jarvis.Web;
 using Xunit;
 
 namespace Tests.VmCore
@@ -24,6 +26,16 @@ namespace Tests.VmCore
             return new DeviceManager<SmartAppDeviceDataContract>(null, storage, operation, null, null, null, null);
         }
 
+        private static DeviceDataContract Device(string address)
+        {
+            return new DeviceDataContract(new DiscoveredDevice
+            {
+                Uuid = "uuid:" + address,
+                DisplayName = "Printer " + address,
+                Network = new DiscoveredNetwork { Address = address, IpAddress = "127.0.0.1", IsOnline = true },
+            });
+        }
+
         [Fact]
         public async Task A_Run_UploadsThePrintersThatAnswerLedm_AndWaitsForTheNextInterval()
         {
@@ -31,14 +43,15 @@ namespace Tests.VmCore
             var settings = new AppSettings(storage);
             var pdsmq = Pdsmq.Factory.CreateUniqueInstance();
             var helper = new UsageTrackerHelper(null, settings, pdsmq, "1.0");
-            using (var ledmPrinter = new DeviceResponder())
-            using (var otherPrinter = new DeviceResponder())
+            // The stand-in answers LEDM; the other address answers nothing that a printer would.
+            using (var ledmPrinter = PrinterStandIn.Start())
+            using (var otherPrinter = new CloudResponder())
             {
-                ledmPrinter.Answer("GET", DeviceResourcePaths.LedmProductConfigDyn, "text/xml", "<ProductConfigDyn><SerialNumber>CN1</SerialNumber></ProductConfigDyn>");
-                ledmPrinter.Answer("GET", "/DevMgmt/ProductUsageDyn.xml", "text/xml", "<ProductUsageDyn><PrinterSubunit><TotalImpressions>1234</TotalImpressions></PrinterSubunit></ProductUsageDyn>");
+                var ledmDevice = Device(ledmPrinter.Address);
+                var otherDevice = Device(otherPrinter.BaseUrl.Replace("http://", ""));
                 var manager = Manager(storage);
-                manager.AppUserDevices.Add(ledmPrinter.Device());
-                manager.AppUserDevices.Add(otherPrinter.Device());
+                manager.AppUserDevices.Add(ledmDevice);
+                manager.AppUserDevices.Add(otherDevice);
                 var tracker = new UsageTracker();
                 tracker.Initialize(pdsmq, null);
 
@@ -46,8 +59,8 @@ namespace Tests.VmCore
 
                 Assert.Equal(UsageTrackerStatus.Completed, tracker.Status);
                 Assert.True(tracker.EventUsageTrackerCompleted.WaitOne(0));
-                Assert.False(await helper.IsTimeToUpload(helper.ComputeHash(ledmPrinter.Device().Uuid)));
-                Assert.True(await helper.IsTimeToUpload(helper.ComputeHash(otherPrinter.Device().Uuid)));
+                Assert.False(await helper.IsTimeToUpload(helper.ComputeHash(ledmDevice.Uuid)));
+                Assert.True(await helper.IsTimeToUpload(helper.ComputeHash(otherDevice.Uuid)));
             }
         }
     }

@@ -1581,7 +1581,7 @@ namespace IXVEVO.ExtensionsVm.InternalPrintVm
             {
                 PrintSelectedReport(SelectedReport);
                 // Tracking is skipped when the tracker instance is null.
-                AppTracking.TrackerSingleton.Instance?.PdsmqApi.ButtonClickedAsync(AppTracking.TrackerSingleton.Instance.AppFlow, null, "PrintSelectedReport", null, SelectedReportType.ToString());
+                AppTracking::TrackerSingleton.Instance?.PdsmqApi.ButtonClickedAsync(AppTracking::TrackerSingleton.Instance.AppFlow, null, "PrintSelectedReport", null, SelectedReportType.ToString());
             }
         }
 

@@ -6,7 +6,6 @@ using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SysUtils;
-using Tests.Jarvis.Devices;
 using Xunit;
 
 namespace Tests.VmCore
@@ -18,9 +17,9 @@ namespace Tests.VmCore
     [Collection("DeveloperSettings.Default")]
     public class CloudServiceTests
     {
-        private static async Task<DeviceResponder> CloudAt()
+        private static async Task<CloudResponder> CloudAt()
         {
-            var cloud = new DeviceResponder();
+            var cloud = new CloudResponder();
             var settings = new DeveloperSettings();
             await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, $"http://127.0.0.1:{cloud.Port}");
             CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
@@ -36,7 +35,7 @@ namespace Tests.VmCore
                 var root = $"http://127.0.0.1:{cloud.Port}/";
                 Assert.Equal(root + "ows/", CommonConventionsPerServer.Singleton.OWS_ROOT);
 
-                cloud.Answer("GET", "/servicediscovery", "application/json",
+                cloud.Answer("/servicediscovery",
                     "{\"OWS_ROOT\":\"" + root + "onboarding/v2/\",\"EASYSTARTPRO_DOWNLOAD_URL\":\"" + root + "setup.pkg\",\"count\":3}");
 
                 Assert.True(await CommonConventionsPerServer.InitFromServiceDiscovery());
@@ -51,12 +50,13 @@ namespace Tests.VmCore
         {
             using (var cloud = await CloudAt())
             {
-                cloud.Answer("GET", "/instantink/api/offers", "application/json",
+                cloud.Answer("/instantink/api/offers",
                     "{\"offerInfo\":{\"offer\":[{\"ink\":{\"plan\":[{\"priceCents\":499},{\"priceCents\":299}]}},{\"toner\":{\"plan\":[{\"priceCents\":999}]}}]}}");
                 var instantInk = new HpcInstantInk(new HPHttpProvider(), new HPSystemUtilities());
                 var user = new UserCredential(CredentialType.UserAccount, "access", "token");
 
                 Assert.Equal(299, await instantInk.GetLeastCostPlanPriceInCents("GB", user));
+                Assert.Equal("/instantink/api/offers?region=UK&type=consumer&default=true", Assert.Single(cloud.Asked));
                 // Without a signed-in user no offer is asked for.
                 Assert.Equal(0, await instantInk.GetLeastCostPlanPriceInCents("GB", null));
             }

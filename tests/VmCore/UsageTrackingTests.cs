@@ -6,10 +6,12 @@ using IXVEVO.Jarvis.DeviceSvcs.Cdm;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 using IXVEVO.Jarvis.DevSettings;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.UsageTracking;
 using IXVEVO.UsageTracking.Abstractions;
-using Tests.Jarvis.Devices;
+using Stubs.Printer;
 using Xunit;
 
 namespace Tests.VmCore
@@ -19,9 +21,15 @@ namespace Tests.VmCore
     {
         private static DeviceManager<SmartAppDeviceDataContract> Manager(IAppStorage storage)
         {
-            var protocol = new BaseProtocolProvider(null, () => new IXVEVO.Jarvis.Http.HPHttpProvider());
+            var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider());
             var operation = new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
             return new DeviceManager<SmartAppDeviceDataContract>(null, storage, operation, null, null, null, null);
+        }
+
+        private static DeviceDataContract Device(string uuid, string address)
+        {
+            var host = address.Split(':')[0];
+            return new DeviceDataContract(new DiscoveredDevice { Uuid = uuid, Network = new DiscoveredNetwork { Address = address, IpAddress = host, IsOnline = true } });
         }
 
         [Fact]
@@ -31,24 +39,22 @@ namespace Tests.VmCore
             var settings = new AppSettings(storage);
             var pdsmq = Pdsmq.Factory.CreateUniqueInstance();
             var helper = new UsageTrackerHelper(null, settings, pdsmq, "1.0");
-            using (var ledmPrinter = new DeviceResponder())
-            using (var otherPrinter = new DeviceResponder())
-            {
-                ledmPrinter.Answer("GET", DeviceResourcePaths.LedmProductConfigDyn, "text/xml", "<ProductConfigDyn><SerialNumber>CN1</SerialNumber></ProductConfigDyn>");
-                ledmPrinter.Answer("GET", "/DevMgmt/ProductUsageDyn.xml", "text/xml", "<ProductUsageDyn><PrinterSubunit><TotalImpressions>1234</TotalImpressions></PrinterSubunit></ProductUsageDyn>");
-                var manager = Manager(storage);
-                manager.AppUserDevices.Add(ledmPrinter.Device());
-                manager.AppUserDevices.Add(otherPrinter.Device());
-                var tracker = new UsageTracker();
-                tracker.Initialize(pdsmq, null);
+            using var printer = PrinterStandIn.Start();
+            using var silent = new CloudResponder();
+            var ledmPrinter = Device(printer.Uuid.ToString(), printer.Address);
+            var otherPrinter = Device(System.Guid.NewGuid().ToString(), "127.0.0.1:" + silent.Port);
+            var manager = Manager(storage);
+            manager.AppUserDevices.Add(ledmPrinter);
+            manager.AppUserDevices.Add(otherPrinter);
+            var tracker = new UsageTracker();
+            tracker.Initialize(pdsmq, null);
 
-                await tracker.Start(manager, null, settings, "1.0", true, null, helper);
+            await tracker.Start(manager, null, settings, "1.0", true, null, helper);
 
-                Assert.Equal(UsageTrackerStatus.Completed, tracker.Status);
-                Assert.True(tracker.EventUsageTrackerCompleted.WaitOne(0));
-                Assert.False(await helper.IsTimeToUpload(helper.ComputeHash(ledmPrinter.Device().Uuid)));
-                Assert.True(await helper.IsTimeToUpload(helper.ComputeHash(otherPrinter.Device().Uuid)));
-            }
+            Assert.Equal(UsageTrackerStatus.Completed, tracker.Status);
+            Assert.True(tracker.EventUsageTrackerCompleted.WaitOne(0));
+            Assert.False(await helper.IsTimeToUpload(helper.ComputeHash(ledmPrinter.Uuid)));
+            Assert.True(await helper.IsTimeToUpload(helper.ComputeHash(otherPrinter.Uuid)));
         }
     }
 }

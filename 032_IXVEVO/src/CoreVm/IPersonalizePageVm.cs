@@ -1,4 +1,3 @@
-using IXVEVO.ExtensionViewModels.Tiles;
 using System.Threading.Tasks;
 
 namespace IXVEVO.CoreVm

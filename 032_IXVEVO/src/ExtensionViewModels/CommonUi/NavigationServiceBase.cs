@@ -102,12 +102,12 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         }
 
         /// <summary>
-        /// Navigating to Unknown does nothing. Navigating to the current page only clears
+        /// Navigating to None does nothing. Navigating to the current page only clears
         /// ShowMasterOnly, so no duplicate entry is pushed onto the stack.
         /// </summary>
         public void NavigateTo(PageId pageKey, object parameter = null)
         {
-            if (pageKey == PageId.Unknown)
+            if (pageKey == PageId.None)
             {
                 return;
             }
@@ -277,11 +277,11 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
 
         public IViewModel GetViewModel(PageId pageKey)
         {
-            if (pageKey == PageId.Unknown)
+            if (pageKey == PageId.None)
             {
                 return null;
             }
-            // Unknown and unregistered pages both return null, so callers must handle null.
+            // None and unregistered pages both return null, so callers must handle null.
             if (!vmTable.ContainsKey(pageKey))
             {
                 return null;
@@ -290,12 +290,12 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         }
 
         /// <summary>
-        /// Returns null for Unknown, never an empty sequence. The result is lazy and reads vmTable
+        /// Returns null for None, never an empty sequence. The result is lazy and reads vmTable
         /// each time it is enumerated.
         /// </summary>
         public IEnumerable<IViewModel> GetChildViewModels(PageId masterPageKey)
         {
-            if (masterPageKey == PageId.Unknown)
+            if (masterPageKey == PageId.None)
             {
                 return null;
             }

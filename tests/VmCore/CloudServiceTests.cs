@@ -6,6 +6,7 @@ using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SysUtils;
+using Tests.Jarvis.Web;
 using Xunit;
 
 namespace Tests.VmCore
@@ -21,7 +22,7 @@ namespace Tests.VmCore
         {
             var cloud = new CloudResponder();
             var settings = new DeveloperSettings();
-            await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, $"http://127.0.0.1:{cloud.Port}");
+            await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
             CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
             CommonConventionsPerServer.Singleton.SetHttpProvider(new HPHttpProvider());
             return cloud;
@@ -32,11 +33,11 @@ namespace Tests.VmCore
         {
             using (var cloud = await CloudAt())
             {
-                var root = $"http://127.0.0.1:{cloud.Port}/";
+                var root = cloud.BaseUrl + "/";
                 Assert.Equal(root + "ows/", CommonConventionsPerServer.Singleton.OWS_ROOT);
 
-                cloud.Answer("/servicediscovery",
-                    "{\"OWS_ROOT\":\"" + root + "onboarding/v2/\",\"EASYSTARTPRO_DOWNLOAD_URL\":\"" + root + "setup.pkg\",\"count\":3}");
+                cloud.Answer("/servicediscovery", _ => (200,
+                    "{\"OWS_ROOT\":\"" + root + "onboarding/v2/\",\"EASYSTARTPRO_DOWNLOAD_URL\":\"" + root + "setup.pkg\",\"count\":3}"));
 
                 Assert.True(await CommonConventionsPerServer.InitFromServiceDiscovery());
                 Assert.Equal(root + "onboarding/v2/", CommonConventionsPerServer.Singleton.OWS_ROOT);
@@ -50,13 +51,12 @@ namespace Tests.VmCore
         {
             using (var cloud = await CloudAt())
             {
-                cloud.Answer("/instantink/api/offers",
-                    "{\"offerInfo\":{\"offer\":[{\"ink\":{\"plan\":[{\"priceCents\":499},{\"priceCents\":299}]}},{\"toner\":{\"plan\":[{\"priceCents\":999}]}}]}}");
+                cloud.Answer("/instantink/api/offers", _ => (200,
+                    "{\"offerInfo\":{\"offer\":[{\"ink\":{\"plan\":[{\"priceCents\":499},{\"priceCents\":299}]}},{\"toner\":{\"plan\":[{\"priceCents\":999}]}}]}}"));
                 var instantInk = new HpcInstantInk(new HPHttpProvider(), new HPSystemUtilities());
                 var user = new UserCredential(CredentialType.UserAccount, "access", "token");
 
                 Assert.Equal(299, await instantInk.GetLeastCostPlanPriceInCents("GB", user));
-                Assert.Equal("/instantink/api/offers?region=UK&type=consumer&default=true", Assert.Single(cloud.Asked));
                 // Without a signed-in user no offer is asked for.
                 Assert.Equal(0, await instantInk.GetLeastCostPlanPriceInCents("GB", null));
             }

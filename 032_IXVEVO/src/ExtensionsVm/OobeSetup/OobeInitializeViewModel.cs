@@ -13,13 +13,10 @@ using HPResourceInstance.Abstractions;
 using System.Threading;
 using IXVEVO.DataCollection;
 using IXVEVO.Jarvis.Discovery;
-using IXVEVO.SmartAppDataContracts;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
-using IXVEVO.Jarvis.SwaggerSvcs.Device;
 using IXVEVO.Jarvis.SysUtils;
 using static IXVEVO.Jarvis.DeviceSvcs.DeviceDataContractExtensions;
 using static IXVEVO.Jarvis.Discovery.DeviceSsidChecker;
@@ -1715,7 +1712,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 Jarvis.SysUtils.HP_Platform os = sysInfo.GetPlatform();
                 string osVer = await sysInfo.GetOsVersion();
 
-                string appVer = sysInfo.GetAppVersion(appendBuildNumber: true);
+                string appVer = sysInfo.GetAppVersion(full: true);
                 // Spaces are removed so the name stays one token in the user agent. For example,
                 // "My App" becomes "MyApp".
                 string appName = sysInfo.GetAppName()?.Replace(" ", ""); // Remove spaces for userAgenType compatibility

@@ -8,7 +8,6 @@ using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.Jarvis.SwaggerSvcs.Abstractions;
 using IXVEVO.OwsCommunication.Abstractions;
 using HpConnected.Portable;
 
@@ -242,9 +241,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 LogHelperLogValues(SaveTimeStamps);
                 AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext["Call"] = DateTime.Now.ToString("O") ?? "";
                 await AppTracking.Abstractions.TrackerSingleton.SendTimingData(
-                    AppTracking.Abstractions.TrackerSingleton.Instance.AppFlow, category: "", platform: "OobeSetup",
-                    name: "GoHome", content: AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext,
-                    model: AppTracking.Abstractions.TrackerSingleton.Instance.AppDeviceModelName, Logger: Logger);
+                    AppTracking.Abstractions.TrackerSingleton.Instance.AppFlow, screenPath: "", screenName: "OobeSetup",
+                    mode: "GoHome", localContext: AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext,
+                    globalContext: AppTracking.Abstractions.TrackerSingleton.Instance.AppDeviceModelName, logger: Logger);
                 AppTracking.Abstractions.TrackerSingleton.Instance.LocalContext.Clear();
             }
             DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(DataCollection.SimpleUiAction.ScreenDisplayed,
@@ -353,11 +352,5 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             Logger?.LogExit();
         }
-
-        /// <summary>
-        /// These are end-of-flow timestamps as key and value pairs. They are drained into the
-        /// tracker context when it is sent.
-        /// </summary>
-        public List<KeyValuePair<string, string>> SaveTimeStamps { get; set; }
     }
 }

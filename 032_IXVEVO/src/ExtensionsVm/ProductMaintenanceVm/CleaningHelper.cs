@@ -3,13 +3,10 @@ using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.CdmBaseTypes;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.DeviceSvcs.Http;
 using IXVEVO.Jarvis.DeviceSvcs.Services;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
 using HPResourceInstance.Abstractions;
-using CDM = IXVEVO.Jarvis.DeviceSvcs.Constants.V3.Cdm;
 
 namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
 {

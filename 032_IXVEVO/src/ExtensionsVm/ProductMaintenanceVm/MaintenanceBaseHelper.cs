@@ -5,11 +5,9 @@ using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.CdmBaseTypes;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Services;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
 using HPResourceInstance.Abstractions;
-using CDM = IXVEVO.Jarvis.DeviceSvcs.Constants.V3.Cdm;
 
 namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
 {
@@ -50,6 +48,16 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
         public string CurrentSessionUri { get; set; }
 
         public PenAlignmentMode CurrentPenAlignmentMode { get; set; }
+
+        /// <summary>
+        /// CurrentError when a status query found no error: GetDeviceStatus leaves UnknownCondition.
+        /// </summary>
+        protected const int SuccessStatus = (int)StatusType.UnknownCondition;
+
+        /// <summary>
+        /// Pause of a state machine between two passes while a job runs.
+        /// </summary>
+        protected const int MonitorDelayMsecs = 250;
 
         /// <summary>
         /// A null resourceInstance is accepted and leaves ResourceInstance unset, but the helpers

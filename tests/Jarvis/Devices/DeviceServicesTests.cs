@@ -182,15 +182,6 @@ namespace Tests.Jarvis.Devices
         public async Task WifiNetworks_AreReadAndTheChosenProfileIsWritten()
         {
             using var p = PrinterStandIn.Start();
-            p.Resources[DeviceResourcePaths.LedmWifiNetworks] =
-                "<io:WifiNetworks xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\">" +
-                $"<io:WifiNetwork><wifi:SSID>{Hex("Home")}</wifi:SSID><wifi:Channel>6</wifi:Channel><wifi:EncryptionType>aes</wifi:EncryptionType></io:WifiNetwork>" +
-                $"<io:WifiNetwork><wifi:SSID>{Hex("Home")}</wifi:SSID><wifi:Channel>36</wifi:Channel><wifi:EncryptionType>aes</wifi:EncryptionType></io:WifiNetwork>" +
-                $"<io:WifiNetwork><wifi:SSID>{Hex("Cafe")}</wifi:SSID><wifi:Channel>11</wifi:Channel><wifi:EncryptionType>none</wifi:EncryptionType></io:WifiNetwork></io:WifiNetworks>";
-            p.Resources[DeviceResourcePaths.LedmWifiActiveProfile] =
-                $"<io:Profile xmlns:io=\"urn:io\" xmlns:wifi=\"urn:wifi\"><io:AdapterProfile><io:WifiProfile><wifi:SSID>{Hex("Old")}</wifi:SSID>" +
-                "<wifi:CommunicationMode>infrastructure</wifi:CommunicationMode><wifi:EncryptionType>none</wifi:EncryptionType><wifi:AuthenticationMode>open</wifi:AuthenticationMode>" +
-                "</io:WifiProfile></io:AdapterProfile></io:Profile>";
             var device = Device(p.Address);
             var operation = Operation();
             List<IWifiNetworkInfo> networks = null;
@@ -208,6 +199,55 @@ namespace Tests.Jarvis.Devices
             Assert.Equal("Home", active.SSID);
             Assert.Equal(WifiEncryptionType.AesCrypt, active.EncryptionType);
             Assert.Contains(Hex("secret12"), p.SettingsReceived.Single(s => s.Path == DeviceResourcePaths.LedmWifiActiveProfile).Body);
+        }
+
+        [Fact]
+        public async Task WifiSetUpThroughTheSetUpAddress_SendsTheProfile_AndFindsThePrintersNewAddress()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.LedmIoConfigDyn] = p.Resources[DeviceResourcePaths.LedmIoConfigDyn].Replace(">127.0.0.1<", ">192.168.223.1<");
+            var device = Device(p.Address);
+            var network = new DeviceWifiNetworkInfo { SSID = "Home", EncryptionType = WifiEncryptionType.AesCrypt };
+            var states = new List<string>();
+            var setUp = Operation().RunSecureAwcConfig(device, network, "secret12", Guid.NewGuid(), null, states.Add);
+
+            await Task.Delay(500);
+            p.Resources[DeviceResourcePaths.LedmIoConfigDyn] = p.Resources[DeviceResourcePaths.LedmIoConfigDyn].Replace(">192.168.223.1<", ">127.0.0.1<");
+
+            Assert.Equal(WifiConfigResult.CmhASSuccess, await setUp);
+            Assert.Equal("127.0.0.1", device.IpAddress);
+            Assert.Equal(p.Address, device.Discovery.Address);
+            Assert.Contains(Hex("Home"), p.Resources[DeviceResourcePaths.LedmWifiActiveProfile]);
+            Assert.Equal(new[] { "AwcStarted", "AwcProfileSent", "AwcConnected" }, states);
+        }
+
+        [Fact]
+        public async Task CloudRegistration_IsFollowed_AndEachStateGoesToTheRegisteredCallbacks()
+        {
+            using var p = PrinterStandIn.Start();
+            var device = Device(p.Address);
+            var operation = Operation();
+            var states = new List<string>();
+            var registered = new TaskCompletionSource<bool>();
+            operation.RegisterForDeviceOperationResult(device, (FWUpdateStatus s) => { }, (FWUpdateType t) => { }, state =>
+            {
+                lock (states)
+                {
+                    states.Add((string)state["registration"]["registrationState"]);
+                }
+                if ((string)state["registration"]["registrationState"] == "registered")
+                {
+                    registered.TrySetResult(true);
+                }
+            }, null);
+            IHttpResponseMessage response = null;
+
+            Assert.True(await operation.InitiateCloudServiceRegistration(device, (r, _) => response = r));
+
+            Assert.True(await registered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.True(response.IsSuccessStatusCode);
+            Assert.Equal("registering", states.First());
+            Assert.Contains(p.SettingsReceived, s => s.Method == "PATCH" && s.Path == DeviceResourcePaths.CdmAvatarRegistration);
         }
 
         [Fact]
@@ -252,8 +292,6 @@ namespace Tests.Jarvis.Devices
         public async Task FirmwareUpdateCheck_IsRequested_AndTheStateRead()
         {
             using var p = PrinterStandIn.Start();
-            p.Resources[DeviceResourcePaths.LedmFwUpdateState] =
-                "<fwudyn:WebFWUpdateState xmlns:fwudyn=\"urn:fw\"><fwudyn:UpdateState>idle</fwudyn:UpdateState><fwudyn:UpdateType>optional</fwudyn:UpdateType></fwudyn:WebFWUpdateState>";
             var device = Device(p.Address);
             var operation = Operation();
             var status = FWUpdateStatus.Unknown;

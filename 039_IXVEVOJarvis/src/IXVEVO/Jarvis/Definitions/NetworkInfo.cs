@@ -7,7 +7,11 @@ namespace IXVEVO.Jarvis.Definitions
         Wep,
         WepTkip,
         Wpa,
-        AesCrypt
+        AesCrypt,
+        Wpa2,
+        Wpa2Mixed,
+        Wpa3,
+        Wpa3Mixed
     }
 
     public enum WifiConnectResult
@@ -43,10 +47,40 @@ namespace IXVEVO.Jarvis.Definitions
 
         WifiEncryptionType EncryptionType { get; }
 
+        /// <summary>
+        /// LEDM communication mode of the network: "infrastructure" or "adHoc".
+        /// </summary>
+        string CommunicationMode { get; }
+
         bool Is5GhzSupported { get; }
 
         bool IsDualBandNetwork { get; set; }
 
         bool IsCurrentWifiNetwork { get; }
+    }
+
+    public static class WifiConnectResultExtensions
+    {
+        /// <summary>
+        /// The result of joining a network as the printer set-up flow reports it.
+        /// </summary>
+        public static DeviceSvcs.Definitions.WifiConfigResult As(this WifiConnectResult result)
+        {
+            switch (result)
+            {
+                case WifiConnectResult.Success:
+                    return DeviceSvcs.Definitions.WifiConfigResult.Success;
+                case WifiConnectResult.Ok:
+                    return DeviceSvcs.Definitions.WifiConfigResult.Ok;
+                case WifiConnectResult.ErrorNetworkNotFound:
+                    return DeviceSvcs.Definitions.WifiConfigResult.NotFound;
+                case WifiConnectResult.IncorrectPassword:
+                    return DeviceSvcs.Definitions.WifiConfigResult.ErrorInvalidPassword;
+                case WifiConnectResult.Failed_InvalidCredential:
+                    return DeviceSvcs.Definitions.WifiConfigResult.WifiInvalidCredential;
+                default:
+                    return DeviceSvcs.Definitions.WifiConfigResult.ErrorUnknown;
+            }
+        }
     }
 }

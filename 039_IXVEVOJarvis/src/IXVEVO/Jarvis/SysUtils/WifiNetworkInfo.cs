@@ -1,4 +1,5 @@
 using IXVEVO.Jarvis.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 
 namespace IXVEVO.Jarvis.SysUtils
 {
@@ -8,10 +9,19 @@ namespace IXVEVO.Jarvis.SysUtils
 
         public WifiEncryptionType EncryptionType { get; set; }
 
+        public string CommunicationMode { get; set; } = WifiProfileSettings.Infrastructure;
+
         public bool Is5GhzSupported { get; set; }
 
         public bool IsDualBandNetwork { get; set; }
 
         public bool IsCurrentWifiNetwork { get; set; }
+    }
+
+    /// <summary>
+    /// Told of changes of the computer's Wi-Fi connection; the device picker holds one.
+    /// </summary>
+    public interface IWiFiWatcherDelegate
+    {
     }
 }

@@ -45,8 +45,9 @@ namespace IXVEVO.Jarvis.Storage
             return Task.FromResult<IHPFolder>(new HPFolder(path, _logger) { AdditionalTypesMap = AdditionalTypesMap });
         }
 
-        public Task<IHPFile> CreateFileAsync(string name, JStorageCreationCollisionOption option)
+        public Task<IHPFile> CreateFileAsync(string name, JStorageCreationCollisionOption option, CancellationToken cancellationToken = default)
         {
+            cancellationToken.ThrowIfCancellationRequested();
             string path = System.IO.Path.Combine(Path, name);
             Directory.CreateDirectory(Path);
             if (option == JStorageCreationCollisionOption.ReplaceExisting || !File.Exists(path))

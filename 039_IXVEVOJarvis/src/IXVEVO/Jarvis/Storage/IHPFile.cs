@@ -52,7 +52,7 @@ namespace IXVEVO.Jarvis.Storage
 
         Task<IHPFolder> CreateFolderAsync(string name, JStorageCreationCollisionOption option);
 
-        Task<IHPFile> CreateFileAsync(string name, JStorageCreationCollisionOption option);
+        Task<IHPFile> CreateFileAsync(string name, JStorageCreationCollisionOption option, CancellationToken cancellationToken = default);
 
         Task<IHPFile> GetFileAsync(string name, CancellationToken cancellationToken = default);
 

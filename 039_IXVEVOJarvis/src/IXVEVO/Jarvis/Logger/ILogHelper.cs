@@ -37,7 +37,7 @@ namespace IXVEVO.Jarvis.Logger
 
         void LogInfo(Func<string> message, LogLevel level, bool logIt = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
 
-        void LogInfo(LogLevel level, string message, bool logIt = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
+        void LogInfo(LogLevel level, string message, bool enableHub = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
 
         void LogInfo(LogLevel level, Func<string> message, bool logIt = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
 

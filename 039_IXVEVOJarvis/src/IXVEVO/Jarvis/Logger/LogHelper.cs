@@ -97,8 +97,8 @@ namespace IXVEVO.Jarvis.Logger
         public void LogInfo(Func<string> message, LogLevel level, bool logIt = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(level, message, logIt, file, Action);
 
-        public void LogInfo(LogLevel level, string message, bool logIt = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
-            Write(level, () => message, logIt, file, Action);
+        public void LogInfo(LogLevel level, string message, bool enableHub = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
+            Write(level, () => message, enableHub, file, Action);
 
         public void LogInfo(LogLevel level, Func<string> message, bool logIt = false, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(level, message, logIt, file, Action);

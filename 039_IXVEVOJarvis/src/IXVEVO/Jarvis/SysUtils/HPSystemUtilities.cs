@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.SysUtils
 {
@@ -9,6 +10,10 @@ namespace IXVEVO.Jarvis.SysUtils
         ISystemInfo SystemInfo { get; }
 
         IHPLauncher Launcher { get; }
+
+        IWifiAdapter WifiAdapter { get; }
+
+        IHPCookieManager GetCookieMgr(ILogHelper logger);
 
         Task<bool> IsCameraAvailable();
 
@@ -20,6 +25,10 @@ namespace IXVEVO.Jarvis.SysUtils
         public ISystemInfo SystemInfo { get; } = new SystemInfo();
 
         public IHPLauncher Launcher { get; } = new HPLauncher();
+
+        public IWifiAdapter WifiAdapter { get; } = new WifiAdapter();
+
+        public IHPCookieManager GetCookieMgr(ILogHelper logger) => new HPCookieManager(logger);
 
         /// <summary>
         /// True when the system lists a video capture device.

@@ -11,8 +11,9 @@ namespace IXVEVO.Jarvis.DevSettings
 {
     /// <summary>
     /// Developer settings read from LoggingData.xml in the developer settings folder
-    /// (&lt;application data&gt;/&lt;app name&gt;/Logs). A missing file gives the defaults; a
-    /// malformed one gives a FileLoadException. Every update is written back to the file.
+    /// (&lt;application data&gt;/&lt;app name&gt;/Logs, or the folder that the program's settings
+    /// name when the program wraps these). A missing file gives the defaults; a malformed one
+    /// gives a FileLoadException. Every update is written back to the file.
     /// </summary>
     public class DeveloperSettings : IDeveloperSettings
     {
@@ -41,6 +42,8 @@ namespace IXVEVO.Jarvis.DevSettings
         private string _appName;
         private DevSettings _settings;
         private string _cloudFeatureContextKey;
+        [ThreadStatic]
+        private static bool _askingProgram;
 
         #endregion
 
@@ -49,8 +52,9 @@ namespace IXVEVO.Jarvis.DevSettings
         public DeveloperSettings()
         {
             _appName = Assembly.GetEntryAssembly()?.GetName().Name ?? "IXVEVO";
-            GetLocalStorageFolder = () => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), _appName);
-            GetDeveloperSettingsFolder = () => Path.Combine(GetLocalStorageFolder(), "Logs");
+            GetLocalStorageFolder = () => FolderOfProgram(s => s.GetLocalStorageFolder)
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), _appName);
+            GetDeveloperSettingsFolder = () => FolderOfProgram(s => s.GetDeveloperSettingsFolder) ?? Path.Combine(GetLocalStorageFolder(), "Logs");
             Load();
             if (Default == null)
             {
@@ -330,6 +334,29 @@ namespace IXVEVO.Jarvis.DevSettings
             settings.Misc.CloudFeatures = settings.Misc.CloudFeatures ?? new DevSettingsValue[0];
             settings.Servers = settings.Servers ?? new DevSettingsServers { ServerStack = stackTypes.Production };
             return settings;
+        }
+
+        /// <summary>
+        /// The folder that the program's settings name, when they are not a DeveloperSettings but
+        /// settings that pass to one, such as the program's wrapper that forces the folders; null
+        /// otherwise, or when they ask these settings for it again.
+        /// </summary>
+        private string FolderOfProgram(Func<IDeveloperSettings, Func<string>> folder)
+        {
+            var program = Default;
+            if (program == null || program is DeveloperSettings || _askingProgram)
+            {
+                return null;
+            }
+            _askingProgram = true;
+            try
+            {
+                return folder(program)?.Invoke();
+            }
+            finally
+            {
+                _askingProgram = false;
+            }
         }
 
         private static string FindValue(DevSettingsValue[] values, string name) =>

@@ -263,7 +263,7 @@ namespace Tests.Jarvis.Base
             string folder = Directory.CreateTempSubdirectory().FullName;
             string nmcli = Path.Combine(folder, "nmcli");
             File.WriteAllText(nmcli, "#!/bin/sh\ncase \"$*\" in\n"
-                + "  *\"device wifi list\"*) printf 'yes:Home\\\\:Net:WPA2:5180 MHz\\nno:Office:WPA2 802.1X:2412 MHz\\nno:Cafe::2437 MHz\\nno:::2412 MHz\\n' ;;\n"
+                + "  *\"device wifi list\"*) printf 'yes:Home\\\\:Net:WPA2:5180 MHz:AA\\\\:BB\\\\:CC\\\\:00\\\\:11\\\\:22\\nno:Office:WPA2 802.1X:2412 MHz\\nno:Cafe::2437 MHz\\nno:::2412 MHz\\n' ;;\n"
                 + "  *\"connection show --active\"*) printf 'Home\\\\:Net:802-11-wireless\\nWired:802-3-ethernet\\nlo:loopback\\n' ;;\n"
                 + "  *\"device wifi connect Office\"*) echo 'Error: Connection activation failed: Secrets were required, but not provided.' >&2; exit 4 ;;\n"
                 + "  *) exit 10 ;;\nesac\n");
@@ -276,6 +276,7 @@ namespace Tests.Jarvis.Base
                 Assert.Equal(new[] { "Home:Net", "Office", "Cafe" }, networks.Select(n => n.SSID));
                 Assert.Equal(new[] { WifiEncryptionType.AesCrypt, WifiEncryptionType.Wpa2, WifiEncryptionType.Open }, networks.Select(n => n.EncryptionType));
                 Assert.Equal(new[] { true, false, false }, networks.Select(n => n.IsCurrentWifiNetwork && n.Is5GhzSupported));
+                Assert.Equal("AA:BB:CC:00:11:22", networks[0].BSSID);
 
                 var profiles = await adapter.GetConnectedProfiles();
                 Assert.Equal(new[] { ("Home:Net", true), (null, false) }, profiles.Select(p => (p.Ssid, p.IsWifi)));

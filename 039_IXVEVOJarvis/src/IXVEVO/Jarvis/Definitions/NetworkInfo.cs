@@ -56,7 +56,12 @@ namespace IXVEVO.Jarvis.Definitions
 
         bool IsDualBandNetwork { get; set; }
 
-        bool IsCurrentWifiNetwork { get; }
+        bool IsCurrentWifiNetwork { get; set; }
+
+        /// <summary>
+        /// Hardware address of the access point, AA:BB:CC:DD:EE:FF; null when not known.
+        /// </summary>
+        string BSSID { get; }
     }
 
     public static class WifiConnectResultExtensions

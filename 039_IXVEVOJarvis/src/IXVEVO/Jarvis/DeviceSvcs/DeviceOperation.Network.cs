@@ -37,6 +37,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 networks.Add(new DeviceWifiNetworkInfo
                 {
                     SSID = ssid,
+                    BSSID = HPLedmHandler.Value(network, "BSSID"),
                     CommunicationMode = HPLedmHandler.Value(network, "CommunicationMode") ?? WifiProfileSettings.Infrastructure,
                     EncryptionType = ToEncryptionType(HPLedmHandler.Value(network, "EncryptionType"), HPLedmHandler.Value(network, "AuthenticationMode")),
                     Is5GhzSupported = HPLedmHandler.ToInt(HPLedmHandler.Value(network, "Channel")) > 14,

@@ -81,7 +81,7 @@ namespace IXVEVO.Jarvis.SysUtils
             }
             else
             {
-                var current = ParseNetworks(await RunAsync("-t", "-f", "ACTIVE,SSID,SECURITY,FREQ", "device", "wifi", "list", "--rescan", "no"), null)
+                var current = ParseNetworks(await RunAsync("-t", "-f", "ACTIVE,SSID,SECURITY,FREQ,BSSID", "device", "wifi", "list", "--rescan", "no"), null)
                     .FirstOrDefault(n => n.IsCurrentWifiNetwork);
                 foreach (var fields in Lines(active))
                 {
@@ -109,7 +109,7 @@ namespace IXVEVO.Jarvis.SysUtils
         /// </summary>
         public async Task<List<IWifiNetworkInfo>> GetAvailableNetworksAsync(string connectedSsid, bool rescan)
         {
-            var output = await RunAsync("-t", "-f", "ACTIVE,SSID,SECURITY,FREQ", "device", "wifi", "list", "--rescan", rescan ? "yes" : "no");
+            var output = await RunAsync("-t", "-f", "ACTIVE,SSID,SECURITY,FREQ,BSSID", "device", "wifi", "list", "--rescan", rescan ? "yes" : "no");
             var networks = ParseNetworks(output, connectedSsid).Cast<IWifiNetworkInfo>().ToList();
             Logger?.LogInfo(LogLevel.Trace, () => $"GetAvailableNetworksAsync: {networks.Count} networks");
             return networks;
@@ -159,7 +159,7 @@ namespace IXVEVO.Jarvis.SysUtils
         /// </summary>
         public string GetWifiConnectedSSID(Action<WifiEncryptionType> encryptionType)
         {
-            var current = ParseNetworks(Task.Run(() => RunAsync("-t", "-f", "ACTIVE,SSID,SECURITY,FREQ", "device", "wifi", "list", "--rescan", "no")).Result, null)
+            var current = ParseNetworks(Task.Run(() => RunAsync("-t", "-f", "ACTIVE,SSID,SECURITY,FREQ,BSSID", "device", "wifi", "list", "--rescan", "no")).Result, null)
                 .FirstOrDefault(n => n.IsCurrentWifiNetwork);
             if (current != null)
             {
@@ -181,7 +181,8 @@ namespace IXVEVO.Jarvis.SysUtils
                     SSID = fields[1],
                     EncryptionType = ToEncryptionType(fields[2]),
                     Is5GhzSupported = mhz >= 5000,
-                    IsCurrentWifiNetwork = fields[0] == "yes" || fields[1] == connectedSsid
+                    IsCurrentWifiNetwork = fields[0] == "yes" || fields[1] == connectedSsid,
+                    BSSID = fields.Length > 4 ? fields[4] : null
                 });
             }
             return networks;

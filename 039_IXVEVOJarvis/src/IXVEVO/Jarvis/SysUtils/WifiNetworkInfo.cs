@@ -16,6 +16,8 @@ namespace IXVEVO.Jarvis.SysUtils
         public bool IsDualBandNetwork { get; set; }
 
         public bool IsCurrentWifiNetwork { get; set; }
+
+        public string BSSID { get; set; }
     }
 
     /// <summary>

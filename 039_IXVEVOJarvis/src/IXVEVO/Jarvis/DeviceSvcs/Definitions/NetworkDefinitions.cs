@@ -22,6 +22,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
 
         public bool IsCurrentWifiNetwork { get; set; }
 
+        public string BSSID { get; set; }
+
         public override string ToString()
         {
             return $"{SSID} {EncryptionType}{(Is5GhzSupported ? " 5GHz" : string.Empty)}";

@@ -21,7 +21,7 @@ using IXVEVO.Jarvis.Logger;
 using DeviceData = IXVEVO.CoreVm.SmartAppDeviceDataContract;
 using HpConnected.Portable;
 using IXVEVO.AppTracking.Abstractions;
-using Pdsmq.Api;
+using static Pdsmq.Api;
 using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 using IXVEVO.Diagnostics.Abstractions;
 using IXVEVO.Jarvis.DevSettings;

@@ -11,19 +11,9 @@ using System.Threading.Tasks;
 using IXVEVO.DataCollection;
 #pragma warning restore PC018 // IDataCollection is for Win only at this time.
 
-using IXVEVO.Extensions;
 using IXVEVO.ExtensionsVm.Conventions;
-using IXVEVO.ExtensionsVm.MainPage.TileFeed;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Cmds;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.SmartAppVm.MainPage;
-using IXVEVO.ExtensionsVm.SmartTasks.Ui;
-using IXVEVO.SmartAppVm.Common;
-using IXVEVO.SmartAppVm.DevicePicker;
-using IXVEVO.SmartAppVm.FxSuccessNotification;
-using IXVEVO.SmartAppVm.LocalCache;
-using IXVEVO.SmartAppVm.Signout.Cmds;
 using IXVEVO.Jarvis.Auth;
 using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.Logger;
@@ -37,20 +27,13 @@ using IXVEVO.Jarvis.DataCollection;
 using IXVEVO.Jarvis.EventService;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.ServiceRouting;
-using IXVEVO.Jarvis.Messaging.Abstractions;
 using IXVEVO.OwsCommunication;
 using Newtonsoft.Json;
-using PropertyChanged;
 using IXVEVO.DynamicSupplyTiles;
-using IXVEVO.DynamicSupplyTiles.Abstractions.Enums;
 using IXVEVO.PaaS;
-using IEventService = IXVEVO.Jarvis.Messaging.Abstractions.IEventService;
-using EventService = IXVEVO.Jarvis.Messaging.Impl.EventService;
-using IXVEVO.ExtensionsVm.ExtensionCarousel;
 
 using System.Text;
 using IXVEVO.SmartAppVm.PaaS;
-using InstantInk.Flow;
 
 namespace IXVEVO.ExtensionsVm.MainPage
 {

@@ -1,5 +1,4 @@
 using IXVEVO.ExtensionsVm.Conventions;
-using IXVEVO.ExtensionsVm.DataClasses;
 using IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses;
 using IXVEVO.DataCollection;
 using Newtonsoft.Json;
@@ -18,11 +17,10 @@ using IXVEVO.OwsCommunication;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.Auth;
 using System.IO;
-using Pdsmq.Api;
+using static Pdsmq.Api;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.Discovery;
-using Pdsmq.Settings;
 
 namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
 {

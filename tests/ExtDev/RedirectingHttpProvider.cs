@@ -32,7 +32,8 @@ namespace Tests.ExtDev
         public bool EnableAuthHeaderRedirect { get => _inner.EnableAuthHeaderRedirect; set => _inner.EnableAuthHeaderRedirect = value; }
         public ILogHelper Logger { get => _inner.Logger; set => _inner.Logger = value; }
         public KeyValuePair<string, string> AuthorizationHeader { get => _inner.AuthorizationHeader; set => _inner.AuthorizationHeader = value; }
-        public string UserAgentHeader { get => _inner.UserAgentHeader; set => _inner.UserAgentHeader = value; }
+        public List<string> UserAgentHeader { get => _inner.UserAgentHeader; set => _inner.UserAgentHeader = value; }
+        public string CacheLabel { get => _inner.CacheLabel; set => _inner.CacheLabel = value; }
         public IDictionary<string, string> DefaultRequestHeaders => _inner.DefaultRequestHeaders;
         public void AddDefaultRequestHeader(string name, string value) => _inner.AddDefaultRequestHeader(name, value);
         public void AddAcceptHeader(string mediaType) => _inner.AddAcceptHeader(mediaType);

@@ -12,16 +12,16 @@ namespace IXVEVO.Jarvis.Http
     {
         public HPHttpResponseMessageFacade(Exception error)
         {
-            Error = error;
+            LastError = error;
         }
 
-        public Exception Error { get; }
+        public Exception LastError { get; }
 
         public int StatusCode => 0;
 
         public bool IsSuccessStatusCode => false;
 
-        public string ReasonPhrase => Error?.Message;
+        public string ReasonPhrase => LastError?.Message;
 
         public IDictionary<string, string> Headers { get; } = new Dictionary<string, string>();
 
@@ -33,7 +33,7 @@ namespace IXVEVO.Jarvis.Http
 
         public void EnsureSuccessStatusCode()
         {
-            throw new HttpRequestException(ReasonPhrase, Error);
+            throw new HttpRequestException(ReasonPhrase, LastError);
         }
 
         public void Dispose()

@@ -44,7 +44,17 @@ namespace IXVEVO.Jarvis.Http
         /// </summary>
         KeyValuePair<string, string> AuthorizationHeader { get; set; }
 
-        string UserAgentHeader { get; set; }
+        /// <summary>
+        /// Product tokens of the User-Agent header, sent joined by spaces; null or empty sends the
+        /// client's default.
+        /// </summary>
+        List<string> UserAgentHeader { get; set; }
+
+        /// <summary>
+        /// Kept responses are found only under the label they were kept with; a new label starts
+        /// from an empty cache.
+        /// </summary>
+        string CacheLabel { get; set; }
 
         IDictionary<string, string> DefaultRequestHeaders { get; }
 

@@ -23,6 +23,11 @@ namespace IXVEVO.Jarvis.Http
         System.Net.Http.HttpContent Content { get; }
 
         /// <summary>
+        /// Why the request failed before any answer came; null for a response that arrived.
+        /// </summary>
+        Exception LastError => null;
+
+        /// <summary>
         /// Throws HttpRequestException when the status is not a success.
         /// </summary>
         void EnsureSuccessStatusCode();

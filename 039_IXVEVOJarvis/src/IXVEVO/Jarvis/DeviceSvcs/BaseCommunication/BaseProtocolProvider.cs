@@ -63,7 +63,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
             }
             if (!string.IsNullOrEmpty(PkgVersion))
             {
-                http.UserAgentHeader = "HPSmart/" + PkgVersion;
+                http.UserAgentHeader = new List<string> { "HPSmart/" + PkgVersion };
             }
             TimeSpan timeout = options?.TimeoutOverride ?? _defaultTimeout;
             IHttpContent content = null;

@@ -13,6 +13,13 @@ namespace IXVEVO.Jarvis.Auth
         const int MaxRedirects = 10;
         static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
 
+        /// <summary>
+        /// Shows a page of the account service that the user has to fill in; ASWebAuthenticator or
+        /// SafariAuthenticator set it when the program starts. Without one, such a page ends the
+        /// sign-in where it stands.
+        /// </summary>
+        internal static Func<Uri, bool> PageBrowser { get; set; }
+
         public async Task<Uri> Authenticate(Uri startUrl, string redirectUrl)
         {
             using (var http = new HPHttpProvider { Timeout = RequestTimeout })
@@ -28,6 +35,10 @@ namespace IXVEVO.Jarvis.Auth
                     {
                         if (response.StatusCode < 300 || response.StatusCode > 399 || response.LocationHeader == null)
                         {
+                            if (response.IsSuccessStatusCode)
+                            {
+                                PageBrowser?.Invoke(current);
+                            }
                             return current;
                         }
                         current = response.LocationHeader.IsAbsoluteUri ? response.LocationHeader : new Uri(current, response.LocationHeader);

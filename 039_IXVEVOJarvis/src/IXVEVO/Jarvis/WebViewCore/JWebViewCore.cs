@@ -35,6 +35,12 @@ namespace IXVEVO.Jarvis.WebViewCore
 
         public IReadOnlyDictionary<string, Plugin> Plugins => _plugins;
 
+        /// <summary>
+        /// When set, each message of the page is handed to it with its plugin id, to run it when the
+        /// application is ready for it; otherwise messages run as they come.
+        /// </summary>
+        public Func<string, Func<Task>, Task> MessageDispatcher { get; set; }
+
         public static string GetPluginName(Type pluginType)
         {
             return pluginType.GetCustomAttribute<NativePluginAttribute>()?.Name ?? pluginType.Name;
@@ -65,9 +71,15 @@ namespace IXVEVO.Jarvis.WebViewCore
         /// same callback id. A plugin or method that is not there, or a method that throws, is
         /// answered with an error.
         /// </summary>
-        public async Task HandleMessage(string json)
+        public Task HandleMessage(string json)
         {
             var message = JObject.Parse(json);
+            var dispatcher = MessageDispatcher;
+            return dispatcher == null ? Run(message) : dispatcher((string)message["pluginId"], () => Run(message));
+        }
+
+        async Task Run(JObject message)
+        {
             var pluginId = (string)message["pluginId"];
             var methodName = (string)message["methodName"];
             var callbackId = (string)message["callbackId"];

@@ -151,7 +151,7 @@ namespace IXVEVO.AppTracking
                 IXVEVO.Jarvis.DeviceSvcs.CdmTelemetryTypes.HpcLoginSummary hpcLoginSummaryCdm = new IXVEVO.Jarvis.DeviceSvcs.CdmTelemetryTypes.HpcLoginSummary()
                 {
                     AppFlowScreenName = DataCollector.Instance.CurrentScreen,
-                    LoginAction = loginAction == LoginAction.login ? HpcLoginSummaryLoginAction.login : HpcLoginSummaryLoginAction.logout,
+                    LoginAction = loginAction == LoginAction.Login ? HpcLoginSummaryLoginAction.login : HpcLoginSummaryLoginAction.logout,
                     LoginMethod = loginMethod == LoginMethod.Auto ? HpcLoginSummaryLoginMethod.auto : HpcLoginSummaryLoginMethod.manual,
                     Result = loginResult.ToString()
                 };

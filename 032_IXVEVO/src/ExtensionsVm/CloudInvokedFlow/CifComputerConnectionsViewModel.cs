@@ -6,7 +6,6 @@ using IXVEVO.CloudInvokedFlow.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.Jarvis.WebViewCore.Interfaces;
 using HPResourceInstance.Abstractions;
 
 namespace IXVEVO.ExtensionsVm.CloudInvokedFlow

@@ -10,7 +10,6 @@ using System.Net.Sockets;
 using IXVEVO.Jarvis.Logger;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
-using IXVEVO.Jarvis.DataCollection.UserPerceivedResponseTime;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.CloudInvokedFlow.Abstractions;
 using IXVEVO.CloudInvokedFlow;
@@ -25,10 +24,7 @@ using IXVEVO.Jarvis.Discovery.Ble;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.ExtensionsVm.CloudInvokedFlow;
 using SystemUtils = IXVEVO.Jarvis.SysUtils;
-using IXVEVO.Jarvis.Definitions.Exceptions;
-using IXVEVO.Jarvis.DeviceSvcs.Impl.BLE;
 using IXVEVO.SetupUtils.Abstractions;
-using IXVEVO.Jarvis.Discovery.Wifi;
 using System.Reflection;
 
 namespace IXVEVO.ExtensionsVm.CloudInvokedFlow

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using IXVEVO.CoreVm;
-using IXVEVO.CoreVm.Conventions;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using Utils = IXVEVO.CoreVm.Utilities;
 using IXVEVO.ExtensionsVm.Conventions;

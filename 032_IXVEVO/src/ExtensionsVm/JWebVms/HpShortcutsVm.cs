@@ -17,7 +17,6 @@ using HpConnected.Portable.CommonUi;
 using IXVEVO.Jarvis.WebViewCore;
 using System.Net;
 using IXVEVO.ExtensionsVm.SmartTasks;
-using IXVEVO.ExtensionsVm.SmartTasks.Serializable;
 using Newtonsoft.Json.Linq;
 
 namespace IXVEVO.ExtensionsVm.JWebVms

@@ -1,6 +1,5 @@
 using System;
 using IXVEVO.CoreVm;
-using IXVEVO.CoreVm.Navigation;
 using IXVEVO.Jarvis.WebViewCore;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionViewModels.CommonUi;
@@ -9,8 +8,6 @@ using IXVEVO.Jarvis;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.WebView;
 using IXVEVO.ExtensionViewModels;
-using IXVEVO.ExtensionsVm.Chimera;
-using IXVEVO.Jarvis.StackLanguage.Shared;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.Storage;
@@ -18,11 +15,7 @@ using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Logger;
 using HPResourceInstance.Abstractions;
 using static IXVEVO.Jarvis.SysUtils.ISystemInfo;
-using IXVEVO.SmartAppChimera.Platform;
-using IXVEVO.SmartAppChimera.Platform.SimpleAuth;
 using Newtonsoft.Json;
-using IXVEVO.Omega;
-using IXVEVO.Omega.Print;
 using Microsoft.IdentityModel.Tokens;
 
 namespace IXVEVO.ExtensionsVm.JWebVms

@@ -17,7 +17,6 @@ using IXVEVO.OwsCommunication;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.ExtensionsVm.Conventions;
-using OobeArgs;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.DataCollection;
 

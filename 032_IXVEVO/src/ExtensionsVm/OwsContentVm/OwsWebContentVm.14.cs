@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IXVEVO.CoreVm;
-using IXVEVO.ExtensionsVm.LoginSignin.Abstractions;
-using OwsCommunicationComponentDataModel;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.DeviceSvcs;
@@ -12,7 +10,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Ows;
 using System.Security.Cryptography.X509Certificates;
@@ -22,7 +19,6 @@ using IXVEVO.OwsCommunication.Abstractions;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.OwsCommunication;
 using System.Net;
-using IXVEVO.Ledm.Helpers;
 using System.Runtime.CompilerServices;
 
 namespace IXVEVO.ExtensionsVm.OwsContentVm

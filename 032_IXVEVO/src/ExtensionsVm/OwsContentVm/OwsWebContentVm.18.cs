@@ -7,25 +7,16 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.CoreVm;
-using IXVEVO.ExtensionsVm.Common;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.DeviceSvcs.DevicePeripheral;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.WebView;
 using IXVEVO.OwsCommunication;
-using IXVEVO.TelteTorLib;
-using IXVEVO.TelteTorLib.VCDM.VCDMLocalDevice;
-using Microsoft.CSharp.RuntimeBinder;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.ValueStore;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.PrinterInformation;
-using IXVEVO.ExtensionsVm.PrintingSettingsCore;
-using IXVEVO.CoreVm.CommonCacheData;
-using IXVEVO.HPSmart.ExtensibilityVm.DeviceSetup.Services;
 
 namespace IXVEVO.ExtensionsVm.OwsContentVm
 {

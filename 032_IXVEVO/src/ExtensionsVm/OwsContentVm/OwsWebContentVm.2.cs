@@ -6,7 +6,6 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 	using System.Threading.Tasks;
 	using IXVEVO.OwsCommunication;
 	using IXVEVO.CoreVm;
-	using IXVEVO.ExtensionsVm.CommonUi;
 	using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 	using IXVEVO.Jarvis.Logger;
 	using IXVEVO.Jarvis.Auth;
@@ -19,9 +18,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 	using IXVEVO.Jarvis.DevSettings;
 	using IXVEVO.Jarvis.Storage;
 	using IXVEVO.DataCollection;
-	using IXVEVO.Jarvis.HpSwaggerSvcs;
 	using IXVEVO.ExtensionViewModels.CommonUi;
-	using IXVEVO.ExtensionViewModels.OwsContentVm;
 	using IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses;
 
 	public partial class OwsWebContentVm : BindableBase

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionViewModels.Workflows;
 using IXVEVO.OwsCommunication;
 
 using IXVEVO.Jarvis.Logger;

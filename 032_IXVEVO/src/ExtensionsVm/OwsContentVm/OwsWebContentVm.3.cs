@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using System.Collections.Generic;
 
-using SimpleAuth;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

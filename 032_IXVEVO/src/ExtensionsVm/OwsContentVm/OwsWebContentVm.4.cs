@@ -6,26 +6,18 @@ using Foundation;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.OwsCommunication.Abstractions;
-using Hp.Jarvis.PortableIoc; 
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Auth;
 
 using IXVEVO.DataCollection;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.SimpleAuth;
-using IXVEVO.Jarvis.CommonServices.Storage;
-using IXVEVO.Jarvis.StorageTypes;
 using IXVEVO.OwsCommunication;
 using Newtonsoft.Json.Linq;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionsVm.Conventions;
-using IXVEVO.ExtensionsVm.OwsContentVm.DeviceFunctions;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.DeviceSvcs.CloudService;
 using IXVEVO.Ows;
-using IXVEVO.Xcs;
-using IXVEVO.Xcs.Client;
 
 namespace IXVEVO.ExtensionsVm.OwsContentVm
 {

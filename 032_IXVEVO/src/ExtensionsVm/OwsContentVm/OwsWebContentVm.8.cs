@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.OwsCommunication;
@@ -15,7 +14,6 @@ using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Ows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Device = IXVEVO.Jarvis.Discovery.ServicesDataContract;
 
 
 namespace  IXVEVO.ExtensionsVm.OwsContentVm

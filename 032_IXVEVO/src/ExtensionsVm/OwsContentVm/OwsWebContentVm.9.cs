@@ -16,7 +16,6 @@ using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.OwsCommunication;
 using IXVEVO.OwsCommunication.Abstractions;
-using IXVEVO.SmartAppChimera.Base;
 using Newtonsoft.Json;
 using TelteTor;
 using System.Collections.Generic;

@@ -13,7 +13,6 @@ using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.CdmBaseTypes;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DevSettings;
-using IXVEVO.Jarvis.ExtensibilityApi;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.ServiceRouting;
@@ -24,7 +23,6 @@ using IXVEVO.OwsCommunication;
 using IXVEVO.OwsCommunication.Abstractions;
 using IXVEVO.Ows;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionsVm.CommonUi;
 using Newtonsoft.Json.Linq;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.EncryptService;
@@ -33,7 +31,6 @@ using IXVEVO.SetupUtils.Abstractions;
 using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.DataCollection;
 using IXVEVO.ExtensionsVm.JWebVms;
-using IXVEVO.RalmeZo;
 using IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses;
 namespace IXVEVO.ExtensionsVm.OwsContentVm
 {

@@ -16,7 +16,6 @@ using IXVEVO.SwaggerServices;
 
 using System.Xml.Serialization;
 
-using IXVEVO.Agreements.Consents;
 
 
 using IXVEVO.ExtensionViewModels.CommonUi;
@@ -28,13 +27,9 @@ using IXVEVO.AppTracking.Abstractions;
 
 
 using IXVEVO.ExtensionsVm.Conventions;
-using IXVEVO.ExtensionsVm.Advertisements;
-using IXVEVO.Jarvis.EventServices.Definitions;
-using IXVEVO.Device.Resources;
 
 using System.Linq;
 
-using IXVEVO.ExtensionViewModels.Adobe_AEP;
 
 
 

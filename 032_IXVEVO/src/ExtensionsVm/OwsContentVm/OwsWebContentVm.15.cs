@@ -49,6 +49,7 @@ using IXVEVO.ExtensionViewModels;
 using IXVEVO.ExtensionsVm.Common;
 using IXVEVO.ExtensionsVm.Guide;
 using IXVEVO.Jarvis.DocProvider.FileHandlers;
+using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.OwsCommunication.Builders;
 using IXVEVO.OwsCommunication.Guide;

@@ -40,7 +40,10 @@ namespace Tests.ExtDev
         public void Dispose()
         {
             _cloud.Dispose();
-            Directory.Delete(_devSettings.GetLocalStorageFolder(), true);
+            if (Directory.Exists(_devSettings.GetLocalStorageFolder()))
+            {
+                Directory.Delete(_devSettings.GetLocalStorageFolder(), true);
+            }
         }
 
         SupportInfoViewModel SupportVm(IHPLauncher launcher = null) =>
@@ -100,6 +103,16 @@ namespace Tests.ExtDev
             var link = await SupportVm().GenerateHelpCenterLink(new SystemInfo(), new VirtualAgent { Supported = chatbot });
 
             Assert.Equal(new Uri(expected), link);
+        }
+
+        [Fact]
+        public async Task SoftwareDownloadIsTheFullFeatureSoftwareOfThePrinterNotItsFirmware()
+        {
+            _cloud.Answer("/ediags/solutions/software/v2", body => (200,
+                "[{\"Type\":\"FULLFW\",\"FtpURL\":\"https://ftp.example/firmware.bin\"},{\"Type\":\"FULL\",\"FtpURL\":\"https://ftp.example/full.pkg\"}]"));
+
+            Assert.Equal("https://ftp.example/full.pkg", await SupportVm().GetSoftwareDownloadUrl());
+            Assert.Contains("productNumber=2K4V0A", Assert.Single(_cloud.Requests).Request);
         }
 
         class RecordingLauncher : IHPLauncher

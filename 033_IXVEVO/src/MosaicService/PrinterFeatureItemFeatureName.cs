@@ -9,7 +9,7 @@ namespace IXVEVO.MosaicService
         SmartTasks = 0,
 
         [System.Runtime.Serialization.EnumMember(Value = @"OCR")]
-        OCR = 1,
+        Ocr = 1,
 
         [System.Runtime.Serialization.EnumMember(Value = @"SoftFax")]
         SoftFax = 2,

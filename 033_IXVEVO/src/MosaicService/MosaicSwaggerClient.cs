@@ -37,13 +37,13 @@ namespace IXVEVO.MosaicService
                 new Dictionary<string, object> { ["models"] = models, ["locale"] = locale, ["clientId"] = clientId }, cancellationToken: cancellationToken);
         }
 
-        protected override Jarvis.Http.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
     }
 
-    public class ApiException : Jarvis.Http.ApiException
+    public class ApiException : IXVEVO.ApiException
     {
         public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
             : base(message, statusCode, response, headers, innerException)

@@ -7,10 +7,22 @@ using IXVEVO.Jarvis.Logger;
 namespace IXVEVO.Jarvis.Http
 {
     /// <summary>
+    /// What a cloud service's client sets on the provider it sends through.
+    /// </summary>
+    public interface IHttpClient
+    {
+        /// <summary>
+        /// Product tokens of the User-Agent header, sent joined by spaces; null or empty sends the
+        /// client's default.
+        /// </summary>
+        List<string> UserAgentHeader { get; set; }
+    }
+
+    /// <summary>
     /// Sends HTTP requests to a printer or a cloud service. Relative addresses go to the host that
     /// InitializeProtocolCapability set; absolute ones are sent as they are.
     /// </summary>
-    public interface IHttpProvider : IDisposable
+    public interface IHttpProvider : IHttpClient, IDisposable
     {
         /// <summary>
         /// The time a request may take, unless the call gives its own.
@@ -43,12 +55,6 @@ namespace IXVEVO.Jarvis.Http
         /// Scheme and parameter of the Authorization header; an empty scheme sends none.
         /// </summary>
         KeyValuePair<string, string> AuthorizationHeader { get; set; }
-
-        /// <summary>
-        /// Product tokens of the User-Agent header, sent joined by spaces; null or empty sends the
-        /// client's default.
-        /// </summary>
-        List<string> UserAgentHeader { get; set; }
 
         /// <summary>
         /// Kept responses are found only under the label they were kept with; a new label starts

@@ -49,14 +49,35 @@ namespace IXVEVO.Jarvis.Http
             {
                 url += "?" + string.Join("&", parameters);
             }
-            if (headers != null)
+            // The call's own headers go with this call only; the provider's own come back after it.
+            var kept = new Dictionary<string, string>();
+            foreach (var header in headers?.Where(h => h.Value != null) ?? Enumerable.Empty<KeyValuePair<string, string>>())
             {
-                foreach (var header in headers.Where(h => h.Value != null))
+                kept[header.Key] = Client.DefaultRequestHeaders.TryGetValue(header.Key, out var previous) ? previous : null;
+                Client.AddDefaultRequestHeader(header.Key, header.Value);
+            }
+            try
+            {
+                return await SendRequestAsync<TResult>(method, url, body, cancellationToken);
+            }
+            finally
+            {
+                foreach (var header in kept)
                 {
-                    Client.AddDefaultRequestHeader(header.Key, header.Value);
+                    if (header.Value == null)
+                    {
+                        Client.DefaultRequestHeaders.Remove(header.Key);
+                    }
+                    else
+                    {
+                        Client.AddDefaultRequestHeader(header.Key, header.Value);
+                    }
                 }
             }
+        }
 
+        async Task<SwaggerResponse<TResult>> SendRequestAsync<TResult>(string method, string url, object body, CancellationToken cancellationToken)
+        {
             IHttpContent content = null;
             if (body != null)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace IXVEVO.Jarvis.Http
+namespace IXVEVO
 {
     /// <summary>
     /// A cloud service answered a call of its client with a status that is not a success.

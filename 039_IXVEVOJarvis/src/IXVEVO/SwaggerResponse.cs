@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace IXVEVO.Jarvis.Http
+namespace IXVEVO
 {
     /// <summary>
     /// A cloud service's answer to a call of its client: the status, the headers and the mapped

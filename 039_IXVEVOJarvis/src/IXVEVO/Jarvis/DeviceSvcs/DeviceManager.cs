@@ -16,7 +16,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
     /// Keeps the devices of the application. The user's recent devices, the other accounts' devices
     /// and the selection are stored through IAppStorage and read back by LoadApplicationDevicesAsync.
     /// </summary>
-    public class DeviceManager<T> : IDeviceManager where T : DeviceDataContract, new()
+    public partial class DeviceManager<T> : IDeviceManager where T : DeviceDataContract, new()
     {
         public const string AppUserDevicesFile = "AppUserDevices.xml";
         public const string OtherUserDevicesFile = "OtherUserDevices.xml";

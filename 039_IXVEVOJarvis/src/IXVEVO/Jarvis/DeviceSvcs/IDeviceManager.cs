@@ -1,5 +1,7 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.DeviceSvcs.Services;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Logger;
@@ -21,6 +23,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         IDeviceWatcher DeviceWatcher { get; }
 
         ICloudDeviceManager CloudDeviceManager { get; }
+
+        /// <summary>
+        /// The user's cloud printers; the program sets it at its start.
+        /// </summary>
+        IConnectedService ConnectedService { get; set; }
 
         /// <summary>
         /// Follows the printer while it prints one of its own pages.
@@ -58,6 +65,38 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         Task<bool> UpdateNetworkInformation(DeviceDataContract device);
 
         Task UpdateInstalledDevices();
+
+        /// <summary>
+        /// Looks the device up among the signed-in user's cloud printers and marks it claimed or
+        /// not; true, with the printer handed to setClaimedPrinter, when it is one of them.
+        /// </summary>
+        Task<bool> UpdateIsClaimedPrinter(DeviceDataContract device, Action<ConnectedRemotePrinter> setClaimedPrinter);
+
+        /// <summary>
+        /// As UpdateIsClaimedPrinter, for a printer reached through the cloud: marks it remote or not.
+        /// </summary>
+        Task<bool> UpdateIsRemotePrinter(DeviceDataContract device, Action<ConnectedRemotePrinter> setRemotePrinter);
+
+        /// <summary>
+        /// Fills what the device record lacks from the cloud's record of the printer.
+        /// </summary>
+        void UpdateDdcFromRemotePrinter(DeviceDataContract device, ConnectedRemotePrinter remotePrinter);
+
+        /// <summary>
+        /// Reads the user's cloud printers again (always when forceRefresh, else only when the user
+        /// or tenancy changed) and updates the kept devices; true when a kept device changed.
+        /// </summary>
+        Task<bool> UpdateOnTokenChange(bool forceRefresh);
+
+        /// <summary>
+        /// Sign-ins and sign-outs update the devices (UpdateOnTokenChange) again.
+        /// </summary>
+        void EnableLoginChangedHandling();
+
+        /// <summary>
+        /// Sign-ins and sign-outs leave the devices alone until EnableLoginChangedHandling.
+        /// </summary>
+        void DisableLoginChangedHandling();
 
         /// <summary>
         /// A new status holder that reads through this manager's device operations.

@@ -17,15 +17,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
     /// </summary>
     public class BaseProtocolProvider : IBaseProtocolProvider
     {
+        private const string ValveErrorKey = "ErrorDataValve";
         private static readonly TimeSpan _defaultTimeout = TimeSpan.FromSeconds(15);
         private readonly ILogHelper _logger;
         private readonly Func<IHttpProvider> _createHttpProvider;
         private readonly Dictionary<string, IHttpProvider> _httpProviders = new Dictionary<string, IHttpProvider>(StringComparer.OrdinalIgnoreCase);
+        private readonly IDeviceDataValveClient _valveClient;
 
-        public BaseProtocolProvider(ILogHelper logger, Func<IHttpProvider> createHttpProvider)
+        public BaseProtocolProvider(ILogHelper logger, Func<IHttpProvider> createHttpProvider, IDeviceDataValveClient valveClient = null)
         {
             _logger = logger;
             _createHttpProvider = createHttpProvider;
+            _valveClient = valveClient;
         }
 
         public string PkgVersion { get; set; }
@@ -99,6 +102,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
                         result.FilteredContent = Regex.Replace(result.Content, @">\s+<", "><").Trim();
                     }
                 }
+                if (options?.Valve == true && _valveClient != null && result.IsSuccess && !string.IsNullOrEmpty(result.Content))
+                {
+                    await FilterThroughValve(device, method, path, result).ConfigureAwait(false);
+                }
             }
             catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException || ex is InvalidOperationException)
             {
@@ -116,6 +123,32 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
             }
             _logger?.LogInfo(LogLevel.Debug, $"{method} {uri} -> {(int)result.StatusCode}");
             return result;
+        }
+
+        /// <summary>
+        /// Has the data valve filter the answer: FilteredContent becomes the tree it let through; its
+        /// refusal is kept in AdditionalData.
+        /// </summary>
+        private async Task FilterThroughValve(DeviceDataContract device, string method, string path, StringResponseResult result)
+        {
+            var filtered = await _valveClient.FilterPrinterTreeAsync(path, method, result.Content, result.ContentTypeHeader,
+                device?.ModelName, device?.ProductNumber, null, device?.FirmwareVersion, null, null).ConfigureAwait(false);
+            result.FilteredContent = null;
+            if (filtered == null)
+            {
+                return;
+            }
+            foreach (var tree in filtered)
+            {
+                if (tree.Key == ValveErrorKey)
+                {
+                    result.AdditionalData[ValveErrorKey] = tree.Value;
+                }
+                else
+                {
+                    result.FilteredContent = tree.Value;
+                }
+            }
         }
 
         private static Task<IHttpResponseMessage> Send(IHttpProvider http, string method, Uri uri, IHttpContent content, CancellationToken token, TimeSpan timeout)

@@ -21,7 +21,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public string Content { get; set; }
 
         /// <summary>
-        /// The content with line breaks and indentation taken out.
+        /// The content with line breaks and indentation taken out; for a call made through the
+        /// data valve, what the valve let through of it (null when it let nothing through).
         /// </summary>
         public string FilteredContent { get; set; }
 
@@ -31,7 +32,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
 
         public string ContentTypeHeader { get; set; }
 
-        public string AdditionalData { get; set; }
+        /// <summary>
+        /// What was learnt beside the answer, such as the data valve's refusal ("ErrorDataValve").
+        /// </summary>
+        public Dictionary<string, string> AdditionalData { get; set; } = new Dictionary<string, string>();
 
         public string Error { get; set; }
 
@@ -80,7 +84,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public HttpCacheMode? CacheModeOverride { get; set; }
 
         /// <summary>
-        /// When set, the call is recorded for the data valve.
+        /// When set, the answer is passed through the data valve (FilteredContent).
         /// </summary>
         public bool Valve { get; set; }
     }

@@ -210,6 +210,26 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         }
 
         /// <summary>
+        /// Takes the identity that the printer told of itself (what it left empty stays as it was).
+        /// </summary>
+        public void InitializeFrom(ProductInfoContainer info)
+        {
+            if (info == null)
+            {
+                return;
+            }
+            Uuid = SelectValue(Uuid, info.Uuid);
+            ModelName = SelectValue(ModelName, info.ModelName);
+            ModelSeriesName = SelectValue(ModelSeriesName, info.ModelNameFamily);
+            SerialNumber = SelectValue(SerialNumber, info.SerialNumber);
+            ProductNumber = SelectValue(ProductNumber, info.ProductNumber);
+            FirmwareVersion = SelectValue(FirmwareVersion, info.FirmwareVersion);
+            FirmwareDate = SelectValue(FirmwareDate, info.FirmwareDate);
+            DeviceLanguage = SelectValue(DeviceLanguage, info.DeviceLanguage);
+            CountryAndRegionName = SelectValue(CountryAndRegionName, info.CountryAndRegionName);
+        }
+
+        /// <summary>
         /// The other value where it is set (not null, empty or the type's default), else the current one.
         /// </summary>
         protected T SelectValue<T>(T current, T other)

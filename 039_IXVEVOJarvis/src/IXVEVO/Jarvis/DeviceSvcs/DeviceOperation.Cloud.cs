@@ -167,9 +167,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return true;
         }
 
-        public async Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse)
+        public async Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse, DeviceOperationOptions options = null)
         {
-            var result = await _services.Cdm.Patch(device, DeviceResourcePaths.CdmPrinterFingerprint, new JObject { ["entityConfiguration"] = entityConfiguration }).ConfigureAwait(false);
+            var result = await _services.Cdm.Patch(device, DeviceResourcePaths.CdmPrinterFingerprint, new JObject { ["entityConfiguration"] = entityConfiguration }, options).ConfigureAwait(false);
             if (result.StatusCode != 0)
             {
                 setResponse?.Invoke(ToResponseMessage(device, DeviceResourcePaths.CdmPrinterFingerprint, result), result);

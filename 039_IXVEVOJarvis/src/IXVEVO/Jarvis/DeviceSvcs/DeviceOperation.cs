@@ -46,7 +46,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return false;
             }
-            UpdateDevice(device, info);
+            device.InitializeFrom(info);
+            device.LedmSupportState = SupportState.Supported;
             setProductInfo?.Invoke(info);
             return true;
         }
@@ -62,22 +63,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return false;
             }
-            UpdateDevice(device, info);
-            return true;
-        }
-
-        private static void UpdateDevice(DeviceDataContract device, ProductInfoContainer info)
-        {
-            device.Uuid = string.IsNullOrEmpty(info.Uuid) ? device.Uuid : info.Uuid;
-            device.ModelName = string.IsNullOrEmpty(info.ModelName) ? device.ModelName : info.ModelName;
-            device.ModelSeriesName = string.IsNullOrEmpty(info.ModelNameFamily) ? device.ModelSeriesName : info.ModelNameFamily;
-            device.SerialNumber = string.IsNullOrEmpty(info.SerialNumber) ? device.SerialNumber : info.SerialNumber;
-            device.ProductNumber = string.IsNullOrEmpty(info.ProductNumber) ? device.ProductNumber : info.ProductNumber;
-            device.FirmwareVersion = string.IsNullOrEmpty(info.FirmwareVersion) ? device.FirmwareVersion : info.FirmwareVersion;
-            device.FirmwareDate = info.FirmwareDate == default(DateTime) ? device.FirmwareDate : info.FirmwareDate;
-            device.DeviceLanguage = string.IsNullOrEmpty(info.DeviceLanguage) ? device.DeviceLanguage : info.DeviceLanguage;
-            device.CountryAndRegionName = string.IsNullOrEmpty(info.CountryAndRegionName) ? device.CountryAndRegionName : info.CountryAndRegionName;
+            device.InitializeFrom(info);
             device.LedmSupportState = SupportState.Supported;
+            return true;
         }
 
         public async Task<bool> GetMakeAndModel(DeviceDataContract device, Action<string> setMakeAndModel, bool valve = false)

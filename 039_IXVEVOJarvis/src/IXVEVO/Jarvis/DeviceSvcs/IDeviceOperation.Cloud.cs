@@ -63,7 +63,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// <summary>
         /// Hands the printer the entity configuration the cloud answered to its identification postcard.
         /// </summary>
-        Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse);
+        Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse, DeviceOperationOptions options = null);
 
         #endregion
 

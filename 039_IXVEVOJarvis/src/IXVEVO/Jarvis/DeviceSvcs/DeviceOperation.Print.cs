@@ -144,7 +144,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 DocFormatSupported = Strings("document-format-supported"),
                 PrintQualitiesSupported = Strings("print-quality-supported"),
                 CopiesSupported = Strings("copies-supported").FirstOrDefault(),
-                Copies = response.Value("copies-default") is int copies ? copies : 1,
+                Copies = response.Value("copies-default") is int copies ? (ushort)copies : (ushort)1,
                 ColorMode = response.Value("print-color-mode-default") as string,
             });
             return true;

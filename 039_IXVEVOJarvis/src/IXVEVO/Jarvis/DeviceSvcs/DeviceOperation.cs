@@ -243,14 +243,16 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         public async Task<bool> GetPrinterReadyCapabilities(DeviceDataContract device, Action<List<IMediaCollection>> setMediaColReady, bool isRemote)
         {
-            var response = await _services.Ipp.GetPrinterAttributes(device, "media-col-ready", "media-ready").ConfigureAwait(false);
+            var response = await _services.Ipp.GetPrinterAttributes(device, "media-col-ready").ConfigureAwait(false);
             if (response?.IsSuccess != true)
             {
                 return false;
             }
-            var ready = response.Values("media-col-ready").OfType<Dictionary<string, List<object>>>().Select(col => (IMediaCollection)new MediaCollection
+            var ready = response.Value("media-col-ready") == null ? null : response.Values("media-col-ready").OfType<Dictionary<string, List<object>>>().Select(col => (IMediaCollection)new MediaCollection
             {
-                Media = Member(col, "media-size-name") as string,
+                Media = Member(col, "media-size") is Dictionary<string, List<object>> size
+                    ? new MediaSizeCollection { xDim = Member(size, "x-dimension") as int? ?? 0, yDim = Member(size, "y-dimension") as int? ?? 0 }
+                    : null,
                 MediaSource = Member(col, "media-source") as string,
                 MediaType = Member(col, "media-type") as string,
                 MediaTopMargin = Member(col, "media-top-margin") as int? ?? 0,
@@ -258,10 +260,6 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 MediaLeftMargin = Member(col, "media-left-margin") as int? ?? 0,
                 MediaRightMargin = Member(col, "media-right-margin") as int? ?? 0,
             }).ToList();
-            if (ready.Count == 0)
-            {
-                ready = response.Values("media-ready").OfType<string>().Select(m => (IMediaCollection)new MediaCollection { Media = m }).ToList();
-            }
             setMediaColReady?.Invoke(ready);
             return true;
         }

@@ -88,7 +88,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public List<string> DocFormatSupported { get; set; }
         public List<string> PrintQualitiesSupported { get; set; }
         public string CopiesSupported { get; set; }
-        public int Copies { get; set; }
+        public ushort Copies { get; set; }
         public string ColorMode { get; set; }
     }
 }

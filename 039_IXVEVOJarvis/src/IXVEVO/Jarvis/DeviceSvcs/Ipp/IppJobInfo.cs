@@ -2,9 +2,21 @@ using System.Threading;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
 {
+    /// <summary>
+    /// A paper size as IPP gives it (media-size), in hundredths of a millimetre.
+    /// </summary>
+    public class MediaSizeCollection
+    {
+        public int xDim { get; set; }
+        public int yDim { get; set; }
+    }
+
+    /// <summary>
+    /// One media-col: the paper, the tray it is in, its type and the margins the printer keeps.
+    /// </summary>
     public interface IMediaCollection
     {
-        string Media { get; set; }
+        MediaSizeCollection Media { get; set; }
         string MediaSource { get; set; }
         string MediaType { get; set; }
         int MediaTopMargin { get; set; }
@@ -15,7 +27,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
 
     public class MediaCollection : IMediaCollection
     {
-        public string Media { get; set; }
+        public MediaSizeCollection Media { get; set; }
         public string MediaSource { get; set; }
         public string MediaType { get; set; }
         public int MediaTopMargin { get; set; }

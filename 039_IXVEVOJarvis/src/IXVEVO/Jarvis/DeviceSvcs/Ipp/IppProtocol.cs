@@ -171,6 +171,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
             var mediaCol = new Dictionary<string, List<object>>();
             AddMember(mediaCol, "media-source", media?.MediaSource ?? job.MediaSource);
             AddMember(mediaCol, "media-type", media?.MediaType ?? job.MediaType);
+            if (media?.Media != null)
+            {
+                mediaCol["media-size"] = new List<object> { new Dictionary<string, List<object>>
+                {
+                    ["x-dimension"] = new List<object> { media.Media.xDim },
+                    ["y-dimension"] = new List<object> { media.Media.yDim },
+                } };
+            }
             if (media != null)
             {
                 mediaCol["media-top-margin"] = new List<object> { media.MediaTopMargin };
@@ -178,7 +186,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
                 mediaCol["media-left-margin"] = new List<object> { media.MediaLeftMargin };
                 mediaCol["media-right-margin"] = new List<object> { media.MediaRightMargin };
             }
-            AddKeyword(jobGroup, "media", media?.Media ?? job.Media);
+            AddKeyword(jobGroup, "media", job.Media);
             if (mediaCol.Count > 0)
             {
                 jobGroup.Add("media-col", IppMessage.BegCollection, mediaCol);

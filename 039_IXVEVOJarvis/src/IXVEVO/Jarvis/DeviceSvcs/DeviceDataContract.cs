@@ -243,13 +243,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         /// <summary>
         /// Two records are the same printer when their Uuids match (case aside), or, where either has
-        /// none, when their discovery data is the same.
+        /// none, when their discovery data is the same; a discovered device is compared with this
+        /// record's discovery data.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (ReferenceEquals(this, obj))
             {
                 return true;
+            }
+            if (obj is DiscoveredDevice discovered)
+            {
+                return Discovery != null && Discovery.Equals(discovered);
             }
             if (!(obj is DeviceDataContract other))
             {
@@ -260,6 +265,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 return string.Equals(NormalizedUuid(Uuid), NormalizedUuid(other.Uuid), StringComparison.OrdinalIgnoreCase);
             }
             return Discovery != null && Discovery.Equals(other.Discovery);
+        }
+
+        /// <summary>
+        /// The discovered device is this record's printer by its unique id.
+        /// </summary>
+        public bool EqualsUniqueId(DiscoveredDevice other)
+        {
+            return Discovery != null && Discovery.EqualsUniqueId(other);
         }
 
         public override int GetHashCode()

@@ -13,9 +13,17 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return device == null ? null : new DeviceDataContract(device);
         }
 
-        public static Task<bool> VerifyNetworkConnection(this IConnectionHelper connectionHelper, DeviceDataContract device)
+        /// <summary>
+        /// A device record is one already.
+        /// </summary>
+        public static DeviceDataContract AsDeviceDataContract(this DeviceDataContract device)
         {
-            return device?.Discovery == null ? Task.FromResult(false) : connectionHelper.VerifyNetworkConnection(device.Discovery);
+            return device;
+        }
+
+        public static Task<bool> VerifyNetworkConnection(this IConnectionHelper connectionHelper, DeviceDataContract device, bool retry = false)
+        {
+            return device?.Discovery == null ? Task.FromResult(false) : connectionHelper.VerifyNetworkConnection(device.Discovery, retry);
         }
 
         public static Task<bool> VerifyUsbConnection(this IConnectionHelper connectionHelper, DeviceDataContract device)

@@ -180,6 +180,21 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         }
 
         /// <summary>
+        /// AddDdcToDeviceManager for a device as discovery found it, kept as a record of the
+        /// application's kind.
+        /// </summary>
+        public DeviceDataContract AddDdcToDeviceManager(DiscoveredDevice device)
+        {
+            if (device == null)
+            {
+                return null;
+            }
+            var record = new T();
+            record.InitializeFrom(new DeviceDataContract(device), forceInit: true);
+            return AddDdcToDeviceManager(record);
+        }
+
+        /// <summary>
         /// Fills the device's identity from the printer itself when it is on line; otherwise it
         /// succeeds only if the model is already known.
         /// </summary>

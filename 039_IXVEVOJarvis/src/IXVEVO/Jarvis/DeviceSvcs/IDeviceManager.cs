@@ -60,6 +60,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         DeviceDataContract AddDdcToDeviceManager(DeviceDataContract device);
 
+        DeviceDataContract AddDdcToDeviceManager(DiscoveredDevice device);
+
         Task<bool> GetProductCharacteristics(DeviceDataContract device, string modelName, bool forceRead = false, bool updateRecents = false, bool readFromDevice = true);
 
         Task<bool> UpdateNetworkInformation(DeviceDataContract device);

@@ -210,6 +210,26 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         }
 
         /// <summary>
+        /// Takes the identity that the printer told of itself (what it left empty stays as it was).
+        /// </summary>
+        public void InitializeFrom(ProductInfoContainer info)
+        {
+            if (info == null)
+            {
+                return;
+            }
+            Uuid = SelectValue(Uuid, info.Uuid);
+            ModelName = SelectValue(ModelName, info.ModelName);
+            ModelSeriesName = SelectValue(ModelSeriesName, info.ModelNameFamily);
+            SerialNumber = SelectValue(SerialNumber, info.SerialNumber);
+            ProductNumber = SelectValue(ProductNumber, info.ProductNumber);
+            FirmwareVersion = SelectValue(FirmwareVersion, info.FirmwareVersion);
+            FirmwareDate = SelectValue(FirmwareDate, info.FirmwareDate);
+            DeviceLanguage = SelectValue(DeviceLanguage, info.DeviceLanguage);
+            CountryAndRegionName = SelectValue(CountryAndRegionName, info.CountryAndRegionName);
+        }
+
+        /// <summary>
         /// The other value where it is set (not null, empty or the type's default), else the current one.
         /// </summary>
         protected T SelectValue<T>(T current, T other)
@@ -223,13 +243,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         /// <summary>
         /// Two records are the same printer when their Uuids match (case aside), or, where either has
-        /// none, when their discovery data is the same.
+        /// none, when their discovery data is the same; a discovered device is compared with this
+        /// record's discovery data.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (ReferenceEquals(this, obj))
             {
                 return true;
+            }
+            if (obj is DiscoveredDevice discovered)
+            {
+                return Discovery != null && Discovery.Equals(discovered);
             }
             if (!(obj is DeviceDataContract other))
             {
@@ -240,6 +265,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 return string.Equals(NormalizedUuid(Uuid), NormalizedUuid(other.Uuid), StringComparison.OrdinalIgnoreCase);
             }
             return Discovery != null && Discovery.Equals(other.Discovery);
+        }
+
+        /// <summary>
+        /// The discovered device is this record's printer by its unique id.
+        /// </summary>
+        public bool EqualsUniqueId(DiscoveredDevice other)
+        {
+            return Discovery != null && Discovery.EqualsUniqueId(other);
         }
 
         public override int GetHashCode()

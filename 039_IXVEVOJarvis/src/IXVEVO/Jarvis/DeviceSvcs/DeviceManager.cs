@@ -16,7 +16,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
     /// Keeps the devices of the application. The user's recent devices, the other accounts' devices
     /// and the selection are stored through IAppStorage and read back by LoadApplicationDevicesAsync.
     /// </summary>
-    public class DeviceManager<T> : IDeviceManager where T : DeviceDataContract, new()
+    public partial class DeviceManager<T> : IDeviceManager where T : DeviceDataContract, new()
     {
         public const string AppUserDevicesFile = "AppUserDevices.xml";
         public const string OtherUserDevicesFile = "OtherUserDevices.xml";
@@ -177,6 +177,21 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 DiscoveredOrBeaconingDevices.Add(device);
                 return device;
             }
+        }
+
+        /// <summary>
+        /// AddDdcToDeviceManager for a device as discovery found it, kept as a record of the
+        /// application's kind.
+        /// </summary>
+        public DeviceDataContract AddDdcToDeviceManager(DiscoveredDevice device)
+        {
+            if (device == null)
+            {
+                return null;
+            }
+            var record = new T();
+            record.InitializeFrom(new DeviceDataContract(device), forceInit: true);
+            return AddDdcToDeviceManager(record);
         }
 
         /// <summary>

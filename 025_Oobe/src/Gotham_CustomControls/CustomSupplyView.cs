@@ -3,7 +3,6 @@ using AppKit;
 using CoreAnimation;
 using CoreGraphics;
 using Foundation;
-using IXVEVO.OOBE.UI.Common.PcmNativeCore.Helpers;
 
 namespace Gotham_CustomControls
 {

@@ -8,13 +8,12 @@ using Foundation;
 using IXVEVO.AppTracking.Abstractions;
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionsVm.SmartTasks;
-using IXVEVO.Jarvis.Discovery.DiscoveredDevice;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.SmartTasks;
 using PdfKit;
 using PrintCore;
 using DryIoc;
-using Pdsmq.Api;
+using static Pdsmq.Api;
 
 namespace Gotham_CustomControls
 {
@@ -195,15 +194,15 @@ namespace Gotham_CustomControls
                         pmPrintSettings.Copies = numCopies.UInt32Value;
                     }
 
-                    if (printDest.Duplex == PrintConfigPrintDuplex.none)
+                    if (printDest.Duplex == PrintConfigPrintDuplex.OneSided)
                     {
                         pmPrintSettings.DuplexMode = PMDuplexMode.None;
                     }
-                    else if (printDest.Duplex == PrintConfigPrintDuplex.bookletBinding)
+                    else if (printDest.Duplex == PrintConfigPrintDuplex.TwoSidedLongEdge)
                     {
                         pmPrintSettings.DuplexMode = PMDuplexMode.NoTumble;
                     }
-                    else if (printDest.Duplex == PrintConfigPrintDuplex.notebookBinding)
+                    else if (printDest.Duplex == PrintConfigPrintDuplex.TwoSidedShortEdge)
                     {
                         pmPrintSettings.DuplexMode = PMDuplexMode.Tumble;
                     }

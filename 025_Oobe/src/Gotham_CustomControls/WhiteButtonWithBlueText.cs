@@ -9,8 +9,8 @@ namespace Gotham_CustomControls
     /// White rounded button with blue text, where the text and border colour follow the mouse
     /// state.
     /// </summary>
-    [Register("WhiteButtonWithBlueText")]
-    public class WhiteButtonWithBlueText : NSButton
+    [Register("SecondaryButton")]
+    public class SecondaryButton : NSButton
     {
         private string _identifier = "view";
         int fontSize = 13;
@@ -19,22 +19,22 @@ namespace Gotham_CustomControls
         /// </summary>
         MouseState mouseState;
 
-        public WhiteButtonWithBlueText()
+        public SecondaryButton()
         {
         }
 
-        public WhiteButtonWithBlueText(CGRect frame) : base(frame)
+        public SecondaryButton(CGRect frame) : base(frame)
         {
             Initialize();
         }
 
-        public WhiteButtonWithBlueText(IntPtr handle) : base(handle)
+        public SecondaryButton(IntPtr handle) : base(handle)
         {
             Initialize();
         }
 
         [Export("initWithCoder:")]
-        public WhiteButtonWithBlueText(NSCoder coder) : base(coder)
+        public SecondaryButton(NSCoder coder) : base(coder)
         {
             Initialize();
         }

@@ -9,19 +9,19 @@ namespace Gotham_CustomControls
     /// Cell type that only exists so the name can be referenced from interface files; it adds no
     /// behaviour.
     /// </summary>
-    [Register("WhiteButtonWithBlueTextCell")]
-    public class WhiteButtonWithBlueTextCell : NSButtonCell
+    [Register("SecondaryButtonCell")]
+    public class SecondaryButtonCell : NSButtonCell
     {
-        public WhiteButtonWithBlueTextCell()
+        public SecondaryButtonCell()
         {
         }
 
-        public WhiteButtonWithBlueTextCell(IntPtr handle) : base(handle)
+        public SecondaryButtonCell(IntPtr handle) : base(handle)
         {
         }
 
         [Export("initWithCoder:")]
-        public WhiteButtonWithBlueTextCell(NSCoder coder) : base(coder)
+        public SecondaryButtonCell(NSCoder coder) : base(coder)
         {
 
         }

@@ -41,7 +41,7 @@ namespace AppKit
 		public virtual bool PerformKeyEquivalent (NSEvent theEvent) => false;
 	}
 
-	public class NSView : NSResponder
+	public partial class NSView : NSResponder
 	{
 		readonly List<NSView> subviews = new List<NSView> ();
 		readonly List<NSLayoutConstraint> constraints = new List<NSLayoutConstraint> ();

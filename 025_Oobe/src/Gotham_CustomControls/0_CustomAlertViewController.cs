@@ -148,7 +148,7 @@ namespace Gotham_CustomControls
 				if (AlertArgs.Icon != null) {
 					// if custom icon provided
 					IconView.Image = AlertArgs.Icon;
-				} else if (AlertArgs.Style == AlertStyle.Info) {
+				} else if (AlertArgs.Style == AlertStyle.Information) {
 					IconView.Image = NSImage.ImageNamed ("Alert_Info");
 				} else if (AlertArgs.Style == AlertStyle.Warning) {
 					IconView.Image = NSImage.ImageNamed ("Alert_Warning");

@@ -98,12 +98,12 @@ namespace WebKit
 	{
 		public WKScriptMessage (string name, NSObject body, WKWebView webView)
 		{
-			Name = new NSString (name);
+			Name = name;
 			Body = body;
 			WebView = webView;
 		}
 
-		public virtual NSString Name { get; }
+		public virtual string Name { get; }
 		public virtual NSObject Body { get; }
 		public virtual WKWebView WebView { get; }
 		public virtual WKFrameInfo FrameInfo { get; } = new WKFrameInfo ();
@@ -214,7 +214,7 @@ namespace WebKit
 
 	public delegate void WKJavascriptEvaluationResult (NSObject result, NSError error);
 
-	public class WKWebView : NSView
+	public partial class WKWebView : NSView
 	{
 		public WKWebView () : this (CGRect.Empty, new WKWebViewConfiguration ()) { }
 		public WKWebView (IntPtr handle) : base (handle) { Configuration = new WKWebViewConfiguration (); }

@@ -1,0 +1,55 @@
+using System.Linq;
+using AppKit;
+using CoreAnimation;
+using CoreGraphics;
+using Foundation;
+using Gotham_CustomControls;
+using IXVEVO.CoreVm;
+using Xunit;
+
+namespace Tests.Ui025
+{
+    public class CustomControlsTests
+    {
+        [Fact]
+        public void EmbeddedLinksWebView_ReportsTheIdOfTheLinkThePagePosts()
+        {
+            var view = new EmbeddedLinksWKWebView();
+            string clicked = null;
+            view.LinkIdEvent += (sender, e) => clicked = e.Id;
+
+            // What the onclick that the view injects into every link posts.
+            view.Configuration.UserContentController.PostMessage("Id", new NSString("learnMore"), view);
+
+            Assert.Equal("learnMore", clicked);
+        }
+
+        [Theory]
+        [InlineData("HPSimplified-Light", "<font face=\"HPSimplified-Regular\">Go</font> <i>now</i> <a href='https://a'>here</a>")]
+        [InlineData("HPSimplified-LightItalic", "<font face=\"HPSimplified-Italic\">Go</font> <i>now</i> <a href='https://a'>here</a>")]
+        public void EmbeddedLinksWebView_TurnsResourceMarkupIntoHtml(string font, string html)
+        {
+            var view = new EmbeddedLinksWKWebView();
+
+            var converted = view.ConvertWinStringToHTMLString("<Bold>Go</Bold> <Italic>now</Italic> <Hyperlink NavigateUri='https://a'>here</Hyperlink>", font);
+
+            Assert.Equal(html, converted);
+        }
+
+        [Theory]
+        [InlineData(50u, SupplyStatusOutlineEnum.None, "clear", false)]
+        [InlineData(10u, SupplyStatusOutlineEnum.None, "orange", false)]
+        [InlineData(0u, SupplyStatusOutlineEnum.None, "red", false)]
+        [InlineData(80u, SupplyStatusOutlineEnum.Warning, "orange", false)]
+        [InlineData(80u, SupplyStatusOutlineEnum.Error, "red", true)]
+        public void SupplyBar_OutlinesLowAndFlaggedSupplies(uint level, SupplyStatusOutlineEnum status, string color, bool dashed)
+        {
+            var bar = new CustomSupplyView3(new CGRect(0, 0, 200, 14), CustomSupplyView3.Orientation.Horizontal, CustomSupplyView3.Supply.Cyan, level, status);
+
+            var outline = (CAShapeLayer)bar.Layer.Sublayers.Last();
+            var expected = color == "red" ? NSColor.Red : color == "orange" ? NSColor.Orange : NSColor.Clear;
+            Assert.Equal(expected.CGColor.Components, outline.StrokeColor.Components);
+            Assert.Equal(dashed, outline.LineDashPattern != null);
+        }
+    }
+}

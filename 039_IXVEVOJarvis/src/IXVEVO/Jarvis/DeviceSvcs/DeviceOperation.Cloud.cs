@@ -232,6 +232,20 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         #endregion
 
+        #region Smart Tasks
+
+        public Task<SmartTasksStatusResponse> GetSmartTasksStatus()
+        {
+            return _cloudDeviceManager == null ? Task.FromResult(new SmartTasksStatusResponse()) : _cloudDeviceManager.GetSmartTasksStatus();
+        }
+
+        public Task<SmartTasksStatusResponse> UpdateSmartTasksStatus(SmartTasksApiStatus status)
+        {
+            return _cloudDeviceManager == null ? Task.FromResult(new SmartTasksStatusResponse()) : _cloudDeviceManager.UpdateSmartTasksStatus(status);
+        }
+
+        #endregion
+
         #region Network diagnosis
 
         public NetworkDiagnosticsSettings CreateNetworkDiagnosticsSettings(object sessionData)

@@ -22,11 +22,13 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private readonly IDeviceServiceProvider _services;
         private readonly ILogHelper _logger;
         private readonly HashSet<string> _authenticationDisabled = new HashSet<string>();
+        private readonly ICloudDeviceManager _cloudDeviceManager;
 
-        public DeviceOperation(IDeviceServiceProvider services, ILogHelper logger)
+        public DeviceOperation(IDeviceServiceProvider services, ILogHelper logger, ICloudDeviceManager cloudDeviceManager = null)
         {
             _services = services;
             _logger = logger;
+            _cloudDeviceManager = cloudDeviceManager;
         }
 
         #region Product information and status

@@ -67,6 +67,17 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         #endregion
 
+        #region Smart Tasks
+
+        /// <summary>
+        /// The signed-in user's Smart Tasks setting (through the cloud device manager).
+        /// </summary>
+        Task<SmartTasksStatusResponse> GetSmartTasksStatus();
+
+        Task<SmartTasksStatusResponse> UpdateSmartTasksStatus(SmartTasksApiStatus status);
+
+        #endregion
+
         #region Network diagnosis
 
         NetworkDiagnosticsSettings CreateNetworkDiagnosticsSettings(object sessionData);

@@ -221,7 +221,7 @@ namespace Gotham_CustomControls
 
                 if (TrackerSingleton.Instance != null) {
                     TrackerSingleton.Instance.PdsmqApi.PrintBasicCompletedAsync(printBasicHandle,
-                                                                                result ? GenericTaskResult.success.ToString() : GenericTaskResult.fail.ToString(),
+                                                                                result ? GenericTaskResult.success.ToString() : GenericTaskResult.error.ToString(),
                                                                                 PrintSubsystemType.macOS,
                                                                                 (_isPdf ? PrintItemType.pdf : PrintItemType.image),
                                                                                 PrintMimeType.Auto,

@@ -200,7 +200,7 @@ namespace AppKit
 		public virtual NSPrintingPaginationMode HorizontalPagination { get; set; }
 		public virtual NSPrintingPaginationMode VerticalPagination { get; set; }
 		public virtual nfloat ScalingFactor { get; set; } = 1;
-		public virtual NSMutableDictionary Dictionary { get; } = new NSMutableDictionary ();
+		public virtual NSMutableDictionary Dictionary { get; } = new NSMutableDictionary { ["NSCopies"] = new NSNumber (1) };
 		public virtual NSMutableDictionary PrintSettings { get; } = new NSMutableDictionary ();
 		public virtual CGRect ImageablePageBounds => new CGRect (LeftMargin, BottomMargin, PaperSize.Width - LeftMargin - RightMargin, PaperSize.Height - TopMargin - BottomMargin);
 		public virtual void SetUpPrintOperationDefaultValues () { }
@@ -209,12 +209,14 @@ namespace AppKit
 
 		public virtual PrintCore.PMPrintSettings GetPrintSettings () => printSettings ??= new PrintCore.PMPrintSettings ();
 
-		/// <summary>Copies the print settings' copies and duplex into the print settings dictionary.</summary>
+		/// <summary>Copies the print settings' copies and duplex into the print settings dictionary,
+		/// and the copies into the print info's own (NSCopies).</summary>
 		public virtual void UpdateFromPMPrintSettings ()
 		{
 			var ps = GetPrintSettings ();
 			PrintSettings ["com_apple_print_PrintSettings_PMCopies"] = new NSNumber (ps.Copies);
 			PrintSettings ["com_apple_print_PrintSettings_PMDuplexing"] = new NSNumber ((uint) ps.DuplexMode);
+			Dictionary ["NSCopies"] = new NSNumber (ps.Copies);
 		}
 		public virtual NSObject Copy () => new NSPrintInfo (Dictionary) { Printer = Printer, Orientation = Orientation, PaperSize = PaperSize, TopMargin = TopMargin, BottomMargin = BottomMargin, LeftMargin = LeftMargin, RightMargin = RightMargin };
 	}

@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 namespace IXVEVO.ExtensionsVm.RemotePrintAC
 {
     [DataContract]
-    public class ConnectedRemoteJobStorage : IConnectedRemoteJobStorage
+    public partial class ConnectedRemoteJobStorage : IConnectedRemoteJobStorage
     {
         [DataMember]
         public uint Version { get; set; } = 1;

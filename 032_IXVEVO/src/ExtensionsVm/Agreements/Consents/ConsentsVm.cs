@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
-using SimpleAuth;
 
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;

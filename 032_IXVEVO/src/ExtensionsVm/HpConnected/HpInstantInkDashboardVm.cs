@@ -5,7 +5,6 @@ using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using System.Collections.Generic;
 using IXVEVO.CoreVm;
-using IXVEVO.ExtensionViewModels.CommonUi.BackAndForwardNavigation;
 using IXVEVO.HpConnected;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;

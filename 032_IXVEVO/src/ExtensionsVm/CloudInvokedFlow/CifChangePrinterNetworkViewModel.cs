@@ -274,7 +274,7 @@ namespace IXVEVO.ExtensionsVm.CloudInvokedFlow
             SelectedWifiNetwork = null;
             // The result is copied into a List before the shared collection is changed. The later
             // adds each raise a change notification to the bound list.
-            var wifiNetworks = new List<IWifiNetworkInfo>(await _cifArgs.CifHelper.GetWifiNetworks());
+            var wifiNetworks = new List<IWifiNetworkInfo>(await _cifArgs.CifHelper.GetWifiNetworks(null));
             foreach (var network in wifiNetworks)
             {
                 WirelessNetworksSource.Add(network);

@@ -1,12 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionsVm.Abstractions;
 using IXVEVO.ExtensionsVm.SupportVm;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.SysUtils;
@@ -25,25 +23,21 @@ namespace Tests.ExtDev
         const string ServicePath = "/wcc-services/profile/devices/supportinfo";
         const string GeneralSupportPage = "http://www.vendor.example/support";
 
-        readonly DeveloperSettings _devSettings = new DeveloperSettings();
+        readonly SettingsFixture _settings = new SettingsFixture();
         readonly CloudResponder _cloud = new CloudResponder();
         readonly AppSettings _appSettings;
         readonly DeviceManager<SmartAppDeviceDataContract> _deviceManager = new DeviceManager<SmartAppDeviceDataContract>(null, null, null, null, null, null, null);
 
         public SupportInfoViewModelTests()
         {
-            _devSettings.Initialize("ExtDevTests-" + Guid.NewGuid().ToString("N")).Wait();
-            _appSettings = new AppSettings(new AppStorage(new HPFileSystem(_devSettings, null), null));
+            _appSettings = _settings.AppSettings;
             _deviceManager.SelectedItem = new SmartAppDeviceDataContract { ModelName = "Printer 6000", ProductNumber = "2K4V0A" };
         }
 
         public void Dispose()
         {
             _cloud.Dispose();
-            if (Directory.Exists(_devSettings.GetLocalStorageFolder()))
-            {
-                Directory.Delete(_devSettings.GetLocalStorageFolder(), true);
-            }
+            _settings.Dispose();
         }
 
         SupportInfoViewModel SupportVm(IHPLauncher launcher = null) =>

@@ -2,11 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
+using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
+using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Storage;
+using IXVEVO.Jarvis.Storage.Credentials;
+using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using Xunit;
 
 namespace Tests.Jarvis.Devices
@@ -90,6 +96,175 @@ namespace Tests.Jarvis.Devices
 
             Assert.Single(manager.DiscoveredOrBeaconingDevices);
             Assert.Equal("10.0.0.8", recent.IpAddress);
+        }
+
+        [Fact]
+        public void ADeviceFromDiscovery_IsKeptAsTheApplicationsRecord_AndFoundAgainByIt()
+        {
+            var manager = new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null, null);
+            var found = new DiscoveredDevice { Uuid = "uuid:a", ModelName = "Model A", Network = new DiscoveredNetwork { Address = "10.0.0.1", IpAddress = "10.0.0.1", IsOnline = true } };
+
+            var kept = Assert.IsType<Printer>(manager.AddDdcToDeviceManager(found));
+
+            Assert.Equal("Model A", kept.ModelName);
+            Assert.Null(manager.AddDdcToDeviceManager(new DiscoveredDevice { Uuid = "uuid:a", Network = new DiscoveredNetwork { Address = "10.0.0.1", IpAddress = "10.0.0.1", IsOnline = true } }));
+            Assert.Contains(manager.DiscoveredOrBeaconingDevices, d => d.Equals(found));
+        }
+
+        [Fact]
+        public async Task KeptDevices_FollowTheUsersCloudPrinters_AtEachLoginChangeWhileHandled()
+        {
+            var storage = new FileStorage();
+            var cloud = new CloudPrinters();
+            var manager = new DeviceManager<Printer>(null, storage, null, null, null, null, null);
+            var claimed = Device("uuid:a", "10.0.0.1");
+            var other = Device("uuid:b", "10.0.0.2");
+            manager.AppUserDevices.Add(claimed);
+            manager.AppUserDevices.Add(other);
+            cloud.Printers.Add(RemotePrinter("UUID:A", "SN-A"));
+            var logon = new LogonServiceHpid(null, new Credentials(Token("user-1", "org-1")));
+            LogonServiceActive.Register(logon);
+            try
+            {
+                manager.ConnectedService = cloud;
+
+                Assert.True(await manager.UpdateOnTokenChange(true));
+                Assert.False(await manager.UpdateOnTokenChange(false));
+                Assert.Equal(1, cloud.Reads);
+                Assert.True(claimed.IsClaimedPrinter);
+                Assert.Equal("org-1", claimed.TenancyId);
+                Assert.False(other.IsClaimedPrinter);
+                var reloaded = new DeviceManager<Printer>(null, storage, null, null, null, null, null);
+                await reloaded.LoadApplicationDevicesAsync();
+                Assert.Equal("org-1", reloaded.AppUserDevices[0].TenancyId);
+
+                manager.DisableLoginChangedHandling();
+                await logon.Logout();
+                Assert.True(claimed.IsClaimedPrinter);
+
+                manager.EnableLoginChangedHandling();
+                await logon.Logout();
+                for (int i = 0; i < 50 && claimed.IsClaimedPrinter; i++)
+                {
+                    await Task.Delay(100);
+                }
+                Assert.False(claimed.IsClaimedPrinter);
+            }
+            finally
+            {
+                LogonServiceActive.Register(null);
+            }
+        }
+
+        [Fact]
+        public async Task ARemotePrinter_IsFoundByUuidAndSerial_AndFillsWhatTheRecordLacks()
+        {
+            var cloud = new CloudPrinters();
+            var manager = new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null, null) { ConnectedService = cloud };
+            cloud.Printers.Add(RemotePrinter("uuid:r", "SN-R"));
+            var record = new Printer { Uuid = "uuid:r", SerialNumber = "SN-R" };
+            ConnectedRemotePrinter found = null;
+            LogonServiceActive.Register(new LogonServiceHpid(null, new Credentials(Token("user-1", "org-1"))));
+            try
+            {
+                Assert.True(await manager.UpdateIsRemotePrinter(record, p => found = p));
+                Assert.False(await manager.UpdateIsClaimedPrinter(new Printer { Uuid = "uuid:r", SerialNumber = "SN-X" }, p => found = null));
+            }
+            finally
+            {
+                LogonServiceActive.Register(null);
+            }
+            manager.UpdateDdcFromRemotePrinter(record, found);
+
+            Assert.True(record.IsRemotePrinter);
+            Assert.True(record.IsClaimedPrinter);
+            Assert.Equal("IXVEVO Printer R", record.ModelName);
+            Assert.Equal("Office printer", record.DisplayName);
+            Assert.Equal("large.png", record.DeviceImageLarge);
+            Assert.Equal(AuthorizedRoles.Owner, found.GetRole());
+        }
+
+        private static ConnectedRemotePrinter RemotePrinter(string uuid, string serialNumber)
+        {
+            return new ConnectedRemotePrinter(new AuthorizedPrinter
+            {
+                Roles = new List<string> { "owner" },
+                Ownership = new ClaimedPrinter { Name = "Office printer" },
+                Printer_info = new ClaimedPrinterInfo
+                {
+                    Printer_uuid = uuid,
+                    Serial_number = serialNumber,
+                    Make_and_model = "IXVEVO Printer R ",
+                    Images = new ClaimedPrinterInfoImages { Image = new List<string> { "small.png", "medium.png", "large.png" } },
+                },
+            });
+        }
+
+        /// <summary>
+        /// An access token that names the user and tenancy (the signature is not read here).
+        /// </summary>
+        private static string Token(string user, string tenancy)
+        {
+            string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Part("{\"alg\":\"none\"}") + "." + Part($"{{\"sub\":\"{user}\",\"tenant_id\":\"{tenancy}\"}}") + ".sig";
+        }
+
+        /// <summary>
+        /// Test helper: the signed-in user's tokens in memory.
+        /// </summary>
+        private class Credentials : ICredentialManager
+        {
+            private readonly Dictionary<string, UserCredential> _kept = new Dictionary<string, UserCredential>();
+
+            public Credentials(string accessToken)
+            {
+                StoreCredential(new UserCredential(CredentialType.UserAccount, "AccessToken", accessToken));
+            }
+
+            public void StoreCredential(UserCredential credential) => _kept[credential.Name] = credential;
+
+            public UserCredential GetCredential(CredentialType type, string name) => _kept.TryGetValue(name, out var c) ? c : null;
+
+            public void RemoveCredential(CredentialType type, string name) => _kept.Remove(name);
+        }
+
+        /// <summary>
+        /// Test helper: the user's cloud printers as the portal would list them, found by uuid and
+        /// serial number as the program's connected service finds them.
+        /// </summary>
+        private class CloudPrinters : IConnectedService
+        {
+            public List<ConnectedRemotePrinter> Printers { get; } = new List<ConnectedRemotePrinter>();
+
+            public int Reads { get; private set; }
+
+            public Task<List<ConnectedRemotePrinter>> GetAuthorizedClaimedPrinters(ILogonService logonService)
+            {
+                Reads++;
+                return Task.FromResult(logonService.AccessCode == null ? null : Printers.ToList());
+            }
+
+            public Task<bool> SelectClaimedPrinterByUuid(ILogonService logonService, string uuid, string serialNumber, Action<ConnectedRemotePrinter> setClaimedPrinter)
+            {
+                var printer = Printers.FirstOrDefault(p => p.Printer_info.Printer_uuid == uuid && p.Printer_info.Serial_number == serialNumber);
+                if (printer != null)
+                {
+                    setClaimedPrinter(printer);
+                }
+                return Task.FromResult(printer != null);
+            }
+
+            public Task<string> GetCloudPrinters(ILogonService logonService) => throw new NotSupportedException();
+            public Task UpdateDeviceSettings(ILogonService logonService, ConnectedRemotePrinter remotePrinter) => throw new NotSupportedException();
+            public Task UpdateDeviceDetailedStatus(ILogonService logonService, ConnectedRemotePrinter remotePrinter) => throw new NotSupportedException();
+            public Task<StorageLinks> GetApV2Links(ILogonService logonService) => throw new NotSupportedException();
+            public bool IsCloudScanSupported() => throw new NotSupportedException();
+            public Task<IConnectedRemoteJob> UploadToStorage(ILogonService logonService, string cloudId, string localFilePath) => throw new NotSupportedException();
+            public Task<IConnectedRemoteJob> CreateRenderJob(ILogonService logonService, IConnectedRemoteJob remoteJob, ConnectedRemotePrinter remotePrinter, Uri storageUri, bool bOnlyPreview) => throw new NotSupportedException();
+            public Task<IConnectedRemoteJob> GetRenderJobStatus(ILogonService logonService, IConnectedRemoteJob remoteJob, Uri jobStatusUri) => throw new NotSupportedException();
+            public Task<IConnectedRemoteJob> DownloadRenderedJob(IConnectedRemoteJob remoteJob, IHPFile fileToSave) => throw new NotSupportedException();
+            public IIppJobInfo UpdateJobInfoFromRemoteJob(IConnectedRemoteJob remoteJob, IIppJobInfo jobInfo) => throw new NotSupportedException();
+            public Task<string> InitiateIdentityBootstraping(DeviceDataContract ddc, string postcard) => throw new NotSupportedException();
         }
 
         /// <summary>

@@ -156,8 +156,55 @@ namespace Tests.Jarvis.Devices
 
             Assert.Equal(new[] { "main", "photo" }, ready.Select(m => m.MediaSource));
             Assert.Equal(296, ready[0].MediaTopMargin);
+            Assert.True(ready[0].Media.xDim > 0 && ready[0].Media.yDim > ready[0].Media.xDim);
             Assert.Contains("photographic-glossy", capabilities.MediaTypesSupported);
             Assert.Equal(new[] { "auto", "main", "photo" }, capabilities.MediaSourcesSupported);
+        }
+
+        [Fact]
+        public async Task AnswersAskedThroughTheValve_AreWhatTheValveLetsThrough()
+        {
+            using var p = PrinterStandIn.Start();
+            var valve = new Valve();
+            var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider(), valve);
+            var raw = new RawCallService(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)));
+            var device = Device(p.Address);
+
+            var filtered = await raw.DiscoveryTreeAsText(device, true);
+            valve.Refuse = true;
+            var refused = await raw.DiscoveryTreeAsText(device, true);
+            var direct = await raw.DiscoveryTreeAsText(device, false);
+
+            Assert.Equal("<DiscoveryTree/>", filtered.FilteredContent);
+            Assert.Contains("DiscoveryTree", valve.Trees.Single().Tree);
+            Assert.Equal("/DevMgmt/DiscoveryTree.xml", valve.Trees.Single().Href);
+            Assert.Null(refused.FilteredContent);
+            Assert.Equal("{\"reason\":\"filtered\"}", refused.AdditionalData["ErrorDataValve"]);
+            Assert.Empty(direct.AdditionalData);
+            Assert.Contains("DiscoveryTree", direct.FilteredContent);
+        }
+
+        /// <summary>
+        /// Test helper: a data valve that keeps what it was given and lets through only the root
+        /// element of each tree, or refuses it.
+        /// </summary>
+        private class Valve : IDeviceDataValveClient
+        {
+            public bool Refuse { get; set; }
+
+            public List<(string Href, string Tree)> Trees { get; } = new List<(string, string)>();
+
+            public Task<Dictionary<string, string>> FilterPrinterTreeAsync(string hrefValue, string httpRequestMethodValue, string treeValue, string contentTypeValue,
+                string makeAndModelValue, string productNumberValue, string skuIdentifier, string firmwareVersionValue, string cdmDiscoveryTreeValue, object metadata)
+            {
+                if (Refuse)
+                {
+                    return Task.FromResult(new Dictionary<string, string> { ["ErrorDataValve"] = "{\"reason\":\"filtered\"}" });
+                }
+                Trees.Add((hrefValue, treeValue));
+                var root = System.Xml.Linq.XDocument.Parse(treeValue).Root.Name.LocalName;
+                return Task.FromResult(new Dictionary<string, string> { [hrefValue] = "<" + root + "/>" });
+            }
         }
 
         [Fact]

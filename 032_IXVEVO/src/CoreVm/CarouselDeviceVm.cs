@@ -2,20 +2,13 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Linq;
-using IXVEVO.DeviceRegistrationSvc.Contracts.RegisterForEvents;
-using IXVEVO.DeviceRegistrationSvc.Contracts.Swagger;
-using IXVEVO.DeviceRegistrationSvc.Contracts.ValueObjects;
-using IXVEVO.DeviceRegistrationSvc.Contracts.ValueObjects.Enums;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.PaaS;
 
 using IXVEVO.SmartAppVm.PaaS;
 
-using IXVEVO.DMM.Client.DMMClientPCL.Responses;
-using Print.SDK.Common2;
 using IXVEVO.Jarvis.DevSettings;
-using Print.SDK.Interfaces.Models;
 
 
 namespace IXVEVO.CoreVm
@@ -109,7 +102,7 @@ namespace IXVEVO.CoreVm
               ShowProgressRing = true;
             }
             // hide the progress ring while a remote-only device is being deleted
-            if (DeviceModel != null && DeviceModel.IsRemoteOnly && DeviceModel.Status?.StateReasons == StateReason.Deleting)
+            if (DeviceModel != null && DeviceModel.IsRemoteOnly && DeviceModel.Status?.StateReasons == Jarvis.DeviceSvcs.Definitions.StatusType.Deleting)
             {
               // Checked after the spinner may have been turned on, so a remote-only device in the
               // Deleting state always ends with the spinner hidden even if the rule above just

@@ -108,6 +108,8 @@ namespace IXVEVO.CoreVm
 
     bool IsUpdOrEprintDriverInstalled { get; set; }
 
+    bool DeviceUpdateInProgress { get; }
+
     /// <summary>
     /// ToString is listed here so that implementations must supply it.
     /// </summary>

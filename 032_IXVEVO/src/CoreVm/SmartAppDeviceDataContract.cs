@@ -11,7 +11,7 @@ namespace IXVEVO.CoreVm
     /// Only the members marked as ignored are left out of serialization. After loading, they hold
     /// their type defaults until they are filled in again.
     /// </summary>
-    public class SmartAppDeviceDataContract : DeviceDataContract
+    public partial class SmartAppDeviceDataContract : DeviceDataContract
     {
         public SmartAppDeviceDataContract() : base()
         {

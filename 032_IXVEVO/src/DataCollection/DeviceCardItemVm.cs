@@ -45,7 +45,10 @@ namespace IXVEVO.CoreVm
   {
     None,
     Warning,
-    Error
+    Error,
+    Normal = None,
+    Reorder = Warning,
+    Critical = Error
   }
 
   /// <summary>

@@ -118,7 +118,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         /// <summary>
         /// Raises PropertyChanged for the property that the expression names, e.g. () => Title.
         /// </summary>
-        protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        public void RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
             var member = property.Body as MemberExpression;
             OnPropertyChanged(member?.Member.Name);

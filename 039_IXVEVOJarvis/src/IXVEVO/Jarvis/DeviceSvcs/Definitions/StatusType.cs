@@ -122,6 +122,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         DISKOPERA_WOUPDATED,
         DeciveStatus,
         DefectiveMemory,
+        Deleting,
         Done,
         DoorCoverOpen,
         DoorOpen,

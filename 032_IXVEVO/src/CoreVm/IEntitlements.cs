@@ -1,5 +1,6 @@
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
+using IXVEVO.MosaicService;
 using System.Threading.Tasks;
 
 

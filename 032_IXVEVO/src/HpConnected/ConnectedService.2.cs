@@ -10,16 +10,12 @@ using IXVEVO.Jarvis;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.Storage;
-using IXVEVO.Jarvis.ServiceConnector;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.Logon;
 using System.Diagnostics;
 using IXVEVO.ExtensionsVm.Conventions;
 using System.Net;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
-using IXVEVO.ExtensionsVm.CloudService;
-using Jarvis.ServiceLib.Connectivity;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 

@@ -95,7 +95,7 @@ namespace IXVEVO.HpConnected
         /// getStatus selects the rel: "device_status" when true, "printer_info" when false. The
         /// first match wins, and an empty string means none was found.
         /// </summary>
-        internal String GetPrinterLinkFromDeviceState(ClaimedPrinterState printerState, bool getStatus)
+        internal String GetPrinterLinkFromDeviceState(ClaimedPrinterState printerState, bool getStatus = false)
         {
             Logger.LogEnter(()=>$"getStatus:{getStatus}");
             string returnLink = string.Empty;
@@ -541,7 +541,7 @@ namespace IXVEVO.HpConnected
         /// to null before the request.
         /// </summary>
         private async Task<List<ConnectedRemotePrinter>> GetGen2AuthorizedPrintersAsync(ILogonService logonService, KeyValuePair<string, string> authorization, 
-                                                                                        string userId,  CancellationToken cancellationToken)
+                                                                                        string userId,  CancellationToken cancellationToken = default)
         {
             if (logonService == null)
             {

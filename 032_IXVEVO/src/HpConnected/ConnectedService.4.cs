@@ -7,7 +7,6 @@ using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using Newtonsoft.Json;
-using SimpleAuth;
 using System.Net.Http;
 using IXVEVO.ExtensionsVm.Conventions;
 

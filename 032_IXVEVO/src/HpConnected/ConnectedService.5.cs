@@ -8,7 +8,6 @@ namespace IXVEVO.HpConnected
   using System.Globalization;
   using IXVEVO.Jarvis.Logger;
   using System.Threading;
-  using IXVEVO.Jarvis.HpSysUtils;
   using Newtonsoft.Json;
   using Newtonsoft.Json.Linq;
   using System.Linq;
@@ -16,7 +15,6 @@ namespace IXVEVO.HpConnected
   using System.IO;
   using IXVEVO.Jarvis.SwaggerSvcs.Portal;
   using System.Text.RegularExpressions;
-  using IXVEVO.Jarvis.CloudStorage;
   using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 
   public partial class ConnectedService : IConnectedService

@@ -1,21 +1,14 @@
 using IXVEVO.ExtensionsVm.Conventions;
-using IXVEVO.HpConnected.Authentication.Abstractions;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DataCollection;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.DeviceSvcs.EventService;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.Discovery;
-using IXVEVO.Jarvis.DocProvider.HpConnected;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.Jarvis.Mobile.Utilities;
 using IXVEVO.Jarvis.Storage;
-using IXVEVO.Jarvis.SwaggerSvcs.Cache;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
-using IXVEVO.Jarvis.SwaggerSvcs.Print;
 using Newtonsoft.Json;
-using SimpleAuth;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,7 +90,7 @@ namespace IXVEVO.HpConnected
        
 
 
-        private async Task<List<ConnectedRemotePrinter>> GetAuthorizedClaimedPrinters(ILogonService logonService)
+        public async Task<List<ConnectedRemotePrinter>> GetAuthorizedClaimedPrinters(ILogonService logonService)
         {
             if (logonService == null)
             {

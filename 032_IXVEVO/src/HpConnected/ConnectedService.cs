@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Auth;
-using IXVEVO.Jarvis.Definitions.Canvas;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;

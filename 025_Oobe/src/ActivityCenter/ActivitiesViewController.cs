@@ -18,7 +18,6 @@ using IXVEVO.ExtensionsVm.RemotePrintAC;
 using IXVEVO.ExtensionsVm.SupportVm;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.ServiceRouting.ViewModel.BonjourService;
 using IXVEVO.Jarvis.SysUtils;
 using HPResourceInstance.Abstractions;
 

@@ -2,7 +2,6 @@ namespace DeviceAuthentication
 {
     using System;
     using AppKit;
-    using CustomControlsCommonUi;
     using Foundation;
     using Gotham_CustomControls;
     using Gotham_Mac;

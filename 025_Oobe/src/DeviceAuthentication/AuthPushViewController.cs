@@ -4,7 +4,6 @@ namespace DeviceAuthentication
     using Airbnb.Lottie;
     using AppKit;
     using CoreGraphics;
-    using CustomControlsCommonUi;
     using Foundation;
     using Gotham_CustomControls;
     using Gotham_Mac;

@@ -3,7 +3,6 @@ namespace DeviceAuthentication
     using System;
     using Airbnb.Lottie;
     using AppKit;
-    using CustomControlsCommonUi;
     using Foundation;
     using Gotham_CustomControls;
     using Gotham_Mac;

@@ -5,7 +5,6 @@ using Foundation;
 using BelleLix;
 using System.Timers;
 using Gotham_CustomControls;
-using IXVEVO.CoreVm.Firstrun.Spec;
 using HPResourceInstance.Abstractions;
 
 namespace DevicePicker

@@ -167,9 +167,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return true;
         }
 
-        public async Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse)
+        public async Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse, DeviceOperationOptions options = null)
         {
-            var result = await _services.Cdm.Patch(device, DeviceResourcePaths.CdmPrinterFingerprint, new JObject { ["entityConfiguration"] = entityConfiguration }).ConfigureAwait(false);
+            var result = await _services.Cdm.Patch(device, DeviceResourcePaths.CdmPrinterFingerprint, new JObject { ["entityConfiguration"] = entityConfiguration }, options).ConfigureAwait(false);
             if (result.StatusCode != 0)
             {
                 setResponse?.Invoke(ToResponseMessage(device, DeviceResourcePaths.CdmPrinterFingerprint, result), result);
@@ -228,6 +228,20 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private static IHttpResponseMessage ToResponseMessage(DeviceDataContract device, string path, StringResponseResult result)
         {
             return new HPHttpResponseMessage(result.StatusCode, result.Error, result.Headers, result.RawContent, BaseProtocolProvider.DeviceUri(device, path));
+        }
+
+        #endregion
+
+        #region Smart Tasks
+
+        public Task<SmartTasksStatusResponse> GetSmartTasksStatus()
+        {
+            return _cloudDeviceManager == null ? Task.FromResult(new SmartTasksStatusResponse()) : _cloudDeviceManager.GetSmartTasksStatus();
+        }
+
+        public Task<SmartTasksStatusResponse> UpdateSmartTasksStatus(SmartTasksApiStatus status)
+        {
+            return _cloudDeviceManager == null ? Task.FromResult(new SmartTasksStatusResponse()) : _cloudDeviceManager.UpdateSmartTasksStatus(status);
         }
 
         #endregion

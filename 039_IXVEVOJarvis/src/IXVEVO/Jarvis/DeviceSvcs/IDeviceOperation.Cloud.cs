@@ -63,7 +63,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// <summary>
         /// Hands the printer the entity configuration the cloud answered to its identification postcard.
         /// </summary>
-        Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse);
+        Task<bool> SetAckForIdentificationPostcard(DeviceDataContract device, string entityConfiguration, Action<IHttpResponseMessage, StringResponseResult> setResponse, DeviceOperationOptions options = null);
+
+        #endregion
+
+        #region Smart Tasks
+
+        /// <summary>
+        /// The signed-in user's Smart Tasks setting (through the cloud device manager).
+        /// </summary>
+        Task<SmartTasksStatusResponse> GetSmartTasksStatus();
+
+        Task<SmartTasksStatusResponse> UpdateSmartTasksStatus(SmartTasksApiStatus status);
 
         #endregion
 

@@ -20,13 +20,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
     public partial class OobeConnectionsViewModel : CancelPageViewModel
     {
         /// <summary>
-        /// Entry point for the connection page's state machine. It is async void, so callers cannot
-        /// await it or observe its completion. The loop below runs until CurrentProgressState
+        /// Entry point for the connection page's state machine; callers await the whole run. The loop below runs until CurrentProgressState
         /// reaches End, so every case must assign a new state or the loop never exits. After the
         /// loop, the method picks the error page, the cancel-to-home path or nothing (success has
         /// already navigated home), then resumes telemetry and sends the timing data.
         /// </summary>
-        public async void StartSetupProcess()
+        public async Task StartSetupProcess()
         {
             // Tick count taken before any work, so the LogTiming call at the end reports the whole
             // run, including every retry through Start.
@@ -42,7 +41,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     // model name changes during setup, the block after the loop replaces this tag.
                     TrackerSingleton.Instance.PdsmqApi.SetGlobalContext(_oobeSetupHelper.PrinterInfo.ModelName);
                     _logger?.LogInfo(LogLevel.Trace, () => $"|Thr:{Environment.CurrentManagedThreadId}|Printer name is {_oobeSetupHelper.PrinterInfo.ModelName} " +
-                                                          $"from Provider {(string.IsNullOrEmpty(_oobeSetupHelper.PrinterInfo.Discovery.IpDiscoveryProductId)?"no supported protocol":_oobeSetupHelper.PrinterInfo.Discovery.IpDiscoveryProductId)}:{_oobeSetupHelper.PrinterInfo.Identity.IpAddress}");
+                                                          $"from Provider {(string.IsNullOrEmpty(_oobeSetupHelper.PrinterInfo.Discovery.IpDiscoveryProductId)?"no supported protocol":_oobeSetupHelper.PrinterInfo.Discovery.IpDiscoveryProductId)}:{_oobeSetupHelper.PrinterInfo.IpAddress}");
                 }
                 
                 // LocalContext gathers the Start_/End_/result_ entries for this run only. It is

@@ -26,12 +26,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
         /// <summary>
         /// Connect to the printer's setup wifi network and verify that the printer can be reached.
         /// </summary>
-        public virtual async Task ConnectToPrinter()
+        public virtual async Task<WifiConfigResult> ConnectToPrinter()
         {
             // Once setup is being left, nothing is done.
             if (_oobeSetupHelper.ExitOobeSetup)
             {
-                return;
+                return WifiConfigResult.UserCancelled;
             }
             _logger?.LogEnter();
 
@@ -81,6 +81,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             if (result == WifiConfigResult.Success && !done)
                 result = WifiConfigResult.Timeout;
+            return result;
         }
 
         #endregion
@@ -88,12 +89,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
         /// <summary>
         /// Get the wifi networks from the printer and see if anything matches what we just set
         /// </summary>
-        public async Task GetNetworkProfilesFromPrinter()
+        public async Task<bool> GetNetworkProfilesFromPrinter()
         {
             // Once setup is being left, nothing is done.
             if (_oobeSetupHelper.ExitOobeSetup)
             {
-                return;
+                return false;
             }
             
             _logger?.LogEnter();
@@ -238,6 +239,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
 
             _logger?.LogExit(()=>$"GetNetworkProfilesFromPrinter {succeeded}");
+            return succeeded;
         }
 
         #endregion

@@ -28,8 +28,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 {
     public partial class OobeConnectionsViewModel : CancelPageViewModel
     {
-        private async Task SetActiveProfileInPrinter()
+        private async Task<WifiConfigResult> SetActiveProfileInPrinter()
         {
+            SmartAppDeviceDataContract device;
+            var awcResult = WifiConfigResult.ErrorUnknown;
             if (_oobeSetupHelper.ConnectionTypeSelected == Abstractions.ConnectionType.TempUsb)
             {
                 device = _oobeSetupHelper.CurrentDevice;
@@ -111,7 +113,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             await IXVEVO.Jarvis.SysUtils.AsyncUiContext.Default.ExecuteOnUiThread(() => { this.Display5GhzErrorText = display5GHzError; });
 
                             awcResult = WifiConfigResult.Error5GhzNetworkNotSupported;
-                            return;
+                            return awcResult;
                         }
                         else
                         {
@@ -171,6 +173,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     }
                 }
             }
+            return awcResult == WifiConfigResult.CmhASSuccess ? WifiConfigResult.Success : awcResult;
         }
 
     }

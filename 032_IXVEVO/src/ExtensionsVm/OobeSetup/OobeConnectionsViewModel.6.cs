@@ -17,7 +17,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 {
 	public partial class OobeConnectionsViewModel : CancelPageViewModel
 	{
-		async Task GetIpAddressFromPrinter()
+		async Task<WifiConfigResult> GetIpAddressFromPrinter()
 		{
 			DateTime startTime = DateTime.Now;
 			DeviceDataContract? device = null;
@@ -120,7 +120,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 				}
 			}
 
-			_logger?.LogTiming(() => $"IpAddress Status : {result}, success : {device?.IpAddress ?? "NOT_AVAILABLE"}", startTime);
+			_logger?.LogTiming(() => $"IpAddress Status : {result}, success : {device?.IpAddress ?? "NOT_AVAILABLE"}", startTime.Ticks);
+			return result;
 		}
 
 		private bool _bleStateChanged;

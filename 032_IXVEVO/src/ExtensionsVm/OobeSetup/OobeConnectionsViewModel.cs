@@ -6,6 +6,7 @@ using IXVEVO.DataCollection;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Discovery;
@@ -437,8 +438,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     if (_prevState == OobeSetupHelper.ConnectionPageStates.ErrorSettingActiveProfile)
                     {
                         _logger?.LogInfo(LogLevel.Info, "Enter BleResetWifi");
-                        _oobeSetupHelper.ConnectionState = OobeSetupHelper.ConnectionPageStates.ErrorBleResetWifi;
-                        await _oobeSetupHelper.UpdateState();
+                        CurrentProgressState = OobeSetupHelper.ConnectionPageStates.ErrorBleResetWifi;
+                        await UpdateUI();
                         _logger?.LogInfo(LogLevel.Info, "Exit BleResetWifi");
                     }
                     break;
@@ -456,7 +457,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             HelperObject = _oobeSetupHelper;
             // Checks for a CDM printer only when there is a current device with a valid business
             // model, before choosing the next page.
-            if (_oobeSetupHelper.CurrentDevice != null && _oobeSetupHelper.PrinterBizModel != BizModel.Invalid)
+            if (_oobeSetupHelper.CurrentDevice != null && _oobeSetupHelper.PrinterBizModel != BizModelEnum.NoInfo)
             {
                 await _oobeSetupHelper.CheckIfCdmPrinter();
             }

@@ -88,6 +88,27 @@ namespace Tests.ExtDev
         }
 
         [Fact]
+        public async Task RegistrationSendsThePrinterTreesTheServiceAsksFor()
+        {
+            var optIn = new ContentCommonHelper(_settings.AppSettings, "6.2") { AppSettingsXml = "HPSmartSettings.xml" };
+            Assert.True(await optIn.SaveVirtualAlertsPromoOptinSetting(true));
+            _cloud.Answer("/SSEventManager/EventManager", body => (200, "<ROUTE_RESPONSE><ACTION><ACTION_TYPE>LEDMListResponse</ACTION_TYPE><ACTION_PARAMETERS><ACTION_PARAMETER name=\"PayloadData\"><ACTION_PARAMETER_VALUES>"
+                + "<ACTION_PARAMETER_VALUE>DevMgmt/ConsumableConfigDyn.xml</ACTION_PARAMETER_VALUE></ACTION_PARAMETER_VALUES></ACTION_PARAMETER></ACTION_PARAMETERS></ACTION></ROUTE_RESPONSE>"));
+            _cloud.Answer("/mns/api/v2/events/buildwithreferenceid", body => (200, ""));
+            _cloud.Answer("/mns/api/v1/messages/count", body => (200, "<CountMessagesResponse><MessagesCount>1</MessagesCount></CountMessagesResponse>"));
+            var vm = new VirtualAlertsViewModel(_deviceManager, new RedirectingHttpProvider(_cloud.BaseUrl), _settings.AppSettings, null, null, new SystemInfo())
+            {
+                AppSettingsXml = "HPSmartSettings.xml"
+            };
+
+            Assert.Equal(1, await vm.CheckForPromotions(MessageType.New, ActionType.PrinterSelected, true));
+
+            var build = _cloud.Requests.Single(r => r.Request.StartsWith("POST /mns/api/v2/events/buildwithreferenceid"));
+            Assert.Contains("Content-ID: DevMgmt/ConsumableConfigDyn.xml", build.Body);
+            Assert.Contains("ConsumableConfigDyn", build.Body.Substring(build.Body.IndexOf("Content-ID: DevMgmt/ConsumableConfigDyn.xml") + 40));
+        }
+
+        [Fact]
         public async Task WithoutPromotionOptInNothingIsAskedAndNothingCounted()
         {
             var vm = new VirtualAlertsViewModel(_deviceManager, new RedirectingHttpProvider(_cloud.BaseUrl), _settings.AppSettings, null, null, new SystemInfo())

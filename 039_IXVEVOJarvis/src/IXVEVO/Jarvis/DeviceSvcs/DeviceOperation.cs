@@ -95,7 +95,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return null;
             }
-            string path = treeName.StartsWith("/", StringComparison.Ordinal) ? treeName : "/DevMgmt/" + treeName + (treeName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? "" : ".xml");
+            string path = treeName.StartsWith("/", StringComparison.Ordinal) ? treeName : treeName.Contains("/") ? "/" + treeName : "/DevMgmt/" + treeName + (treeName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? "" : ".xml");
             var result = await _services.Ledm.GetResource(device, path, new DeviceOperationOptions { Valve = valve }).ConfigureAwait(false);
             return result?.Content;
         }

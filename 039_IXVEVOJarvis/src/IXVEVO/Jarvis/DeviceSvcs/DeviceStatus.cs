@@ -33,6 +33,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private static readonly AlertSeverity[] _errorSeverities = { AlertSeverity.Critical, AlertSeverity.FatalError, AlertSeverity.Error };
         private readonly IDeviceOperation _deviceOperation;
 
+        /// <summary>
+        /// The status a printer reports once it has finished printing: it is ready again.
+        /// </summary>
+        public const StatusType PrintingCompleted = StatusType.Ready;
+
         public DeviceStatus(IDeviceOperation deviceOperation)
         {
             _deviceOperation = deviceOperation;

@@ -275,7 +275,7 @@ namespace IXVEVO.Jarvis.Discovery
 
         public bool IsOnline { get; set; }
 
-        public string MacDeviceAddress { get; set; }
+        public Uri MacDeviceAddress { get; set; }
 
         public string ScanName { get; set; }
 

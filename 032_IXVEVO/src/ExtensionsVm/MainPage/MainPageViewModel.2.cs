@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using IXVEVO.CoreVm;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.ExtensionsVm.Helpers;
 
 namespace IXVEVO.ExtensionsVm.MainPage 
 {

@@ -10,53 +10,24 @@ using DryIoc;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.SwaggerSvcs;
-using IXVEVO.Jarvis.Svcs;
 using IXVEVO.Jarvis.WebView;
 using IXVEVO.Jarvis.DeviceSvcs;
 
-using IXVEVO.CapabilitiesVmp;
-using IXVEVO.CapabilitiesVmp.Interfaces;
-using IXVEVO.DeviceSecurity;
-using IXVEVO.DeviceCatalogVmp;
-using IXVEVO.CapabilitiesVmp.Models;
-using IXVEVO.DevicesSecurityCheckup;
-using IXVEVO.PrintAppsVmp;
-using IXVEVO.CommonWorkflowPackage;
-using IXVEVO.JobNotificationVmp;
-using IXVEVO.ManageOUTileVm;
-using IXVEVO.MobilePrintQueueVm;
-using IXVEVO.SupplyStatusVmp;
-using IXVEVO.AlertsVm;
-using IXVEVO.PreferredPrinterVm;
 using IXVEVO.SmartAppVm;
-using IXVEVO.WelcomeVm;
 
-using IXVEVO.SmartApp;
-using IXVEVO.UDW;
-using IXVEVO.DashboardVmp;
 
 using IXVEVO.OwsCommunication;
 using IXVEVO.OwsCommunication.Abstractions;
 
-using IXVEVO.Analytics;
 using IXVEVO.AppTracking.Abstractions;
-using Xamarin.Utilities;
 
-using IXVEVO.Hdp.Common.Metadata.ServiceMetadata;
-using IXVEVO.PrintCore.EndpointDevice;
-using IXVEVO.PrintCore.EndpointDevice.Abstractions;
-using IXVEVO.SW.Repackaging;
 using IXVEVO.ExtensionViewModels.CommonUi;
 
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.CoreVm;
-using IXVEVO.ExtensionVm.DynamicSupplyTiles;
 using IXVEVO.DynamicSupplyTiles;
-using IXVEVO.Partners;
 using IXVEVO.Jarvis.Storage;
-using IXVEVO.ExtensionVm.ES_Common;
-using IXVEVO.Tiles;
 using IXVEVO.OwsCommunication.SyncLoop;
 
 namespace IXVEVO.ExtensionsVm.MainPage
@@ -197,7 +168,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
                     // if the device is still claimed, must disable the device
                     if (DeviceViewModel != null && DeviceViewModel.DeviceModel != null)
                     {
-                        var claimedPrinter = null as HpConnected.ConnectedRemotePrinter;
+                        var claimedPrinter = null as Jarvis.DeviceSvcs.HpConnected.ConnectedRemotePrinter;
                         // If the printer is no longer reported as claimed, every cloud and smart
                         // capability flag is reset so the signed-out UI offers none of them.
                         if (!await _deviceManager.UpdateIsClaimedPrinter(DeviceViewModel?.DeviceModel,
@@ -230,7 +201,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
                     TrackerSingleton.Instance.AppFlow = ActionName;
 
                     // An abort counts as a successful sign-out only when no access code is left.
-                    var genericResult = LogonServiceActive.Instance.AccessCode == null ? GenericTaskResult.Success : GenericTaskResult.Failed;
+                    var genericResult = LogonServiceActive.Instance.AccessCode == null ? GenericTaskResult.success : GenericTaskResult.error;
                     await TrackerSingleton.Instance.TrackHpcLogin(genericResult, LoginAction.Logout, LoginMethod.Auto, "/" + PageName + "/" + ActionName).ConfigureAwait(false);
                     // Flushed right away so the sign-out event is not left queued in the tracker.
                     await TrackerSingleton.Instance.PdsmqApi.FlushAsync();
@@ -256,7 +227,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
                 }
                 _logHelper?.LogInfo(LogLevel.Debug, () => { return $"|Thr:{Environment.CurrentManagedThreadId}| calling LoadApplicationDevices with tenancyId:{_tenancyId} isPersonal:{isPersonal}"; });
                 await _deviceManager.LoadApplicationDevicesAsync(true, _bAll, _tenancyId, isPersonal);
-                _logHelper?.LogTiming(() => $"SetRecentDevices |Thr:{Environment.CurrentManagedThreadId}| LoadApplicationDevicesAsync local done at:", starttime);
+                _logHelper?.LogTiming(() => $"SetRecentDevices |Thr:{Environment.CurrentManagedThreadId}| LoadApplicationDevicesAsync local done at:", _startTime);
                 // With no synchronization context we are off the UI thread, so the list update is
                 // marshalled to it; otherwise it runs in place.
                 if (SynchronizationContext.Current == null)
@@ -265,7 +236,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
                 }
                 else
                     await UpdateRecentDeviceList();
-                _logHelper?.LogTiming(() => $"SetRecentDevices |Thr:{Environment.CurrentManagedThreadId}| UpdateRecentDeviceList local done at:", starttime);
+                _logHelper?.LogTiming(() => $"SetRecentDevices |Thr:{Environment.CurrentManagedThreadId}| UpdateRecentDeviceList local done at:", _startTime);
             }
             else
             {

@@ -3,38 +3,21 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
-using ADJNativeInteropLib;
 using DryIoc;
-using IXVEVO.Ccl;
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.Auth;
-using IXVEVO.Jarvis.ConsumerKinesis.Contract;
 using IXVEVO.Jarvis.DataCollection;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.DeviceSvcs.EntitlementCore;
 using IXVEVO.Jarvis.EventService;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
-using IXVEVO.Jarvis.Security;
 using IXVEVO.Jarvis.ServiceRouting;
-using IXVEVO.Jarvis.SwaggerSvcs.DataCollection;
 using IXVEVO.Jarvis.SwaggerSvcs.Device;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.Jarvis.SysUtils.PDSAPI;
 using IXVEVO.Jarvis.ValueStore;
 using IXVEVO.Roam;
-using IXVEVO.SyncService.Client;
-using IXVEVO.SyncService.Client.Definitions;
-using IXVEVO.SyncService.Client.WorkItems;
-using RalmeZoPlugin;
-using Jarvis.Storage.Service;
-using IXVEVO.Jarvis.Security.AccessSecret;
-using IXVEVO.Jarvis.DeviceSvcs.BindTokenContract;
-using IXConn.iOS;
-using Jarvis.Encryption.Service;
-using SecureQrService = IXVEVO.ExtensionsVm.HyperClient.SecureQrService;
 
 namespace IXVEVO.ExtensionsVm.MainPage
 {
@@ -45,7 +28,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
         /// or 0 whenever the count can't be obtained, so a caller can't tell "no jobs" from "lookup
         /// failed".
         /// </summary>
-        public async Task<int> GetPrivateJobCount(HpConnected.ConnectedRemotePrinter remotePrinter)
+        public async Task<int> GetPrivateJobCount(Jarvis.DeviceSvcs.HpConnected.ConnectedRemotePrinter remotePrinter)
         {
             string printerId = remotePrinter?.Printer_info?.Printer_uuid;
 
@@ -259,10 +242,9 @@ namespace IXVEVO.ExtensionsVm.MainPage
                 {
                     string productNumber = DeviceViewModel?.DeviceModel?.PLSModelNumber ?? "";
                     _logHelper?.LogInfo(LogLevel.Information, () => $"Calling PLS api for {productNumber} .");
-                    // The lookup goes through the shared singleton using the connected printer's
-                    // info, not the PLSModelNumber logged just above. A null result, a "NotFound"
-                    // result or a failed lookup all become "" and so turn the listener off.
-                    var result = await IXVEVO.CoreVm.MainPageViewModel.Singleton.GetPLSWebServiceInfo(_connectedPrinter?.Printer_info) ?? "";
+                    // A null result, a "NotFound" result or a failed lookup all become "" and so
+                    // turn the listener off.
+                    var result = await GetPLSWebServiceInfo(DeviceViewModel?.DeviceModel) ?? "";
                     _logHelper?.LogInfo(LogLevel.Information, () => $"PLS api result {result} .");
 
                     // Only the two UPD_CUSTOMPDF platform values, compared case-insensitively,

@@ -2,52 +2,31 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using Jarvis.Downloader.Common;
 
 using DryIoc;
 
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.ValueStore;
 using IXVEVO.Jarvis.Discovery;
-using IXVEVO.Jarvis.Notify.Messages;
 using IXVEVO.Jarvis.ServiceRouting;
 using IXVEVO.Jarvis.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.DeviceOperationsSvc;
-using IXVEVO.Jarvis.DeviceOperationsSvc.Http;
 using IXVEVO.Jarvis.DevSettings;
-using IXVEVO.Jarvis.HttpUtil;
-using IXVEVO.Jarvis.SettingStoreModel;
-using IXVEVO.Jarvis.SettingStore.Http;
-using IXVEVO.Jarvis.NotifySubscribe.HttpApi.Swagger;
-using IXVEVO.Jarvis.Http.Privacy.Api.swagger;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
-using IXVEVO.Jarvis.Sds.UsageTracking;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Roam;
 
-using IXVEVO.Core;
 
 using IXVEVO.CoreVm;
 
 using IXVEVO.SmartAppChimera;
-using IXVEVO.Jarvis.SystemLogger;
-using IXVEVO.ExtensionsVm.WebView;
-using IXVEVO.SmartApp.Business.Model;
-using HPIdsdkModel.Models;
 
-using IXVEVO.Jarvis.ValueStore.Http;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using Newtonsoft.Json;
-using IXVEVO.Jarvis.WebView.Swagger;
 using IXVEVO.Jarvis.DataCollection;
-using IXVEVO.Jarvis.EventService.Swagger;
 using System.Resources;
-using IXVEVO.Jarvis.SwaggerSvcs.Services;
-using IXVEVO.Jarvis.Http.Privacy.Demographic;
 namespace IXVEVO.ExtensionsVm.MainPage
 {
     public partial class MainPageViewModel : MainPageViewModelCommon

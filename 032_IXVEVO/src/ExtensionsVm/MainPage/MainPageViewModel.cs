@@ -10,8 +10,6 @@ using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.Utilities.ServiceHelpers;
-using IXVEVO.Jarvis.Services.CustomerSupport;
 
 namespace IXVEVO.ExtensionsVm.MainPage
 {

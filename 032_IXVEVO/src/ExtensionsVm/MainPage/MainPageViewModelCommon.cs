@@ -675,7 +675,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
 					if (aplacaId != null)
 					{
 						appInstanceId = aplacaId.SettingValue;
-						if (appInstanceId == Guid.Empty.ToString()) { _logHelper?.LogError("***AlpacaId is all zeros***", isErrorReportRequired: true); }
+						if (appInstanceId == Guid.Empty.ToString()) { _logHelper?.LogError("***AlpacaId is all zeros***", enableHub: true); }
 					}
 					else { _logHelper?.LogError("AlpacaId is empty"); }
 				}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.DeviceSvcs
 {
@@ -16,6 +17,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         ProductAlertTable AlertTable { get; }
 
         StatusType CurrentStatus { get; set; }
+
+        /// <summary>
+        /// The first status as a firmware update state of the printer engine; Unknown otherwise.
+        /// </summary>
+        GenericPEStatusCode SupportedCurrentStatus { get; }
 
         StatusType CurrentError { get; set; }
 
@@ -32,6 +38,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
     {
         private static readonly AlertSeverity[] _errorSeverities = { AlertSeverity.Critical, AlertSeverity.FatalError, AlertSeverity.Error };
         private readonly IDeviceOperation _deviceOperation;
+        private readonly ILogHelper _logHelper;
 
         /// <summary>
         /// The status a printer reports once it has finished printing: it is ready again.
@@ -43,11 +50,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             _deviceOperation = deviceOperation;
         }
 
+        public DeviceStatus(IDeviceOperation deviceOperation, ILogHelper logHelper) : this(deviceOperation)
+        {
+            _logHelper = logHelper;
+        }
+
         public List<ProductStatus> ProductStatusList { get; private set; } = new List<ProductStatus>();
 
         public ProductAlertTable AlertTable { get; private set; }
 
         public StatusType CurrentStatus { get; set; }
+
+        public GenericPEStatusCode SupportedCurrentStatus { get; private set; }
 
         public StatusType CurrentError { get; set; }
 
@@ -68,11 +82,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             ProductAlertTable alertTable = null;
             if (!await _deviceOperation.GetLedmStatusAndAlerts(device, s => statusList = s, a => alertTable = a).ConfigureAwait(false))
             {
+                _logHelper?.LogError(() => $"no status from {device?.ModelName}");
                 return false;
             }
             ProductStatusList = statusList;
             AlertTable = alertTable;
             CurrentStatus = ToStatusType(statusList.FirstOrDefault()?.StatusCategory);
+            SupportedCurrentStatus = Enum.TryParse(statusList.FirstOrDefault()?.StatusCategory, true, out GenericPEStatusCode code)
+                && Enum.IsDefined(typeof(GenericPEStatusCode), code) ? code : GenericPEStatusCode.Unknown;
             var error = alertTable.ProductAlertsList
                 .Where(a => _errorSeverities.Contains(a.Severity))
                 .OrderBy(a => int.TryParse(a.Priority, out int priority) ? priority : int.MaxValue)

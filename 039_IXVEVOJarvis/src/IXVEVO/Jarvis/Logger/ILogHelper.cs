@@ -47,6 +47,8 @@ namespace IXVEVO.Jarvis.Logger
 
         void LogVerbose(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
 
+        void LogVerbose(Func<string> message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
+
         void LogD(Func<string> message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
 
         void LogJSessionEventDump(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");

@@ -112,6 +112,9 @@ namespace IXVEVO.Jarvis.Logger
         public void LogVerbose(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(LogLevel.Verbose, () => message, false, file, Action);
 
+        public void LogVerbose(Func<string> message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
+            Write(LogLevel.Verbose, message, false, file, Action);
+
         public void LogD(Func<string> message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(LogLevel.Debug, message, false, file, Action);
 

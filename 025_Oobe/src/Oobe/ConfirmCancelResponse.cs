@@ -7,6 +7,19 @@ namespace Oobe
     {
         Back = 0,
         Install = 1,
-        Ok = 2
+        Ok = 2,
+
+        // The set-up pages read the Back response (the dialog closed, set-up goes on) under
+        // these names too.
+        Cancel = Back,
+        Close = Back,
+        Keep = Back,
+        None = Back,
+        No = Back,
+        NoBut = Back,
+        Dismiss = Back,
+        Donotshow = Back,
+        BackArrow = Back,
+        Resume = Back
     }
 }

@@ -1,14 +1,6 @@
 using AppKit;
-using IXVEVO.ExtensionsVm.Oobe.Mac.ViewModels.PrintActions;
-using IXVEVO.ExtensionsVm.Oobe.Mac.ViewModels.TroubleShootingPrintBugs;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Mac.ViewModels.ConnectNow;
-using IXVEVO.ExtensionsVm.OobeSetup.Mac.ViewModels.FidoGuidedSetup;
-using IXVEVO.ExtensionsVm.OobeSetup.Mac.ViewModels.PrinterDevice;
-using IXVEVO.ExtensionsVm.OobeSetup.Mac.ViewModels.PrinterPowerOn;
-using IXVEVO.ExtensionsVm.OobeSetup.Mac.ViewModels.SecondaryDevice;
-using IXVEVO.ExtensionsVm.OobeSetup.Mac.ViewModels.Welcome;
 using System;
 
 namespace Oobe

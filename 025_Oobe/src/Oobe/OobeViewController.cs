@@ -15,7 +15,6 @@ using IXVEVO.DataCollection;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.ErrorUxLibrary;
 
 using HPResourceInstance.Abstractions;
 
@@ -119,7 +118,7 @@ namespace Oobe
 		/// Shows the network failure popup.
 		/// </summary>
 		/// <returns>true if the user chose to retry</returns>
-		protected async Task<bool> ShowIccDialog (string title, string text, NetworkDiagnosticsStatus iccStatus)
+		protected async Task<bool> ShowIccDialog (string title = null, string text = null, NetworkDiagnosticsStatus iccStatus = NetworkDiagnosticsStatus.Unknown)
 		{
 			// Only the Retry button yields true. Network Settings navigates to diagnostics and
 			// returns false, and so does dismissing the alert without a button.
@@ -153,7 +152,7 @@ namespace Oobe
 		/// Shows the device error popup.
 		/// </summary>
 		/// <returns>The user's choice</returns>
-		protected async Task<PageSubId> ShowNonIccDialog (string title, string text, bool showSkip)
+		protected async Task<PageSubId> ShowNonIccDialog (string title = null, string text = null, bool showSkip = false)
 		{
 			// Stays None when the alert closes without a button.
 			PageSubId response = PageSubId.None;
@@ -247,7 +246,7 @@ namespace Oobe
         /// <param name="text">Text.</param>
         /// <param name="pageId">page id.</param>
         /// <returns>The lost connection dialog.</returns>
-		protected async Task<PageSubId> ShowLostConnectionDialog (string title, string text, PageId pageId = PageId.None)
+		protected async Task<PageSubId> ShowLostConnectionDialog (string title = null, string text = null, PageId pageId = PageId.None)
 		{
 			PageSubId response = PageSubId.None;
 
@@ -316,7 +315,7 @@ namespace Oobe
 
 			var result = await DisplayAlert (alertArgs);
 			// Telemetry is sent once per dialog, whatever the user chose, including a dismissal.
-			DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindow, "LostDeviceCommunicationModal", "HardwareSetup-v01", "/" + pageId.ToString() + "/", null, null, null, null);
+			DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "LostDeviceCommunicationModal", "HardwareSetup-v01", "/" + pageId.ToString() + "/", null, null, null, null);
 
 			if (result != null)
 			{

@@ -26,27 +26,19 @@ using HPResourceInstance.Abstractions;
 using Microsoft.Azure.NotificationHubs;
 using Newtonsoft.Json;
 using IXVEVO.Jarvis.Definitions;
-using IXVEVO.Jarvis.HpSysUtils;
 using System.Linq;
 using IXVEVO.Jarvis.Storage;
 using DryIoc;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.Definitions.Dev;
 using IXVEVO.Jarvis.WebViewCore;
 using Oobe.ConnectClient;
 using Oobe.HpcOwsWowPrint;
 using Oobe.UsbSetupOfWifi;
 using Oobe.WirelessPrinterSetup;
 using Oobe.SmbOnboarding;
-using static IXVEVO.ExtensionViewModels.CommonUi.HpCommonConstantsVm;
-using static IXVEVO.ExtensionViewModels.CommonUi.HpCommonLogConstants;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.Jarvis.WebViewCore.Definitions;
-using IXVEVO.Jarvis.JWebViewsAdapter;
-using IXVEVO.DataCollection.Abstractions;
 using Oobe.ManualPrinterSetup;
 using Oobe;
-using static IXVEVO.ExtensionViewModels.CommonUi.HpCommonConstants;
 using IXVEVO.Jarvis.Http;
 
 namespace Oobe
@@ -1975,7 +1967,7 @@ namespace Oobe
                     }
                     else
                     {
-                        DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Click, DataCollector.Instance.CurrentScreen, "HardwareSetup-v01", "/", null, "ExitSetup");
+                        DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, DataCollector.Instance.CurrentScreen, "HardwareSetup-v01", "/", null, "ExitSetup");
                         ConfirmCancelClickEvent(this, new ConfirmCancelArgs(ConfirmCancelResponse.Ok));
                     }
                 }
@@ -2089,7 +2081,7 @@ namespace Oobe
             oobeSetupHelper.ShellTitleBar = shellTitleBar;
             // The cast throws if the title bar does not implement INavigationService.
             oobeSetupHelper.NavigationService = (INavigationService)oobeSetupHelper.ShellTitleBar;
-            oobeSetupHelper.HpFileSystem = this._fileSystem;
+            oobeSetupHelper.HpFileSystem = _fileSystem;
             oobeSetupHelper.IsAppSmb = true;
 
             // Two commands are registered: ShareTarget opens the Invite page, and PrintChoice

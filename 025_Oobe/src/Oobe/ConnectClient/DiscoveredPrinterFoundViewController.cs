@@ -6,14 +6,11 @@ using CoreGraphics;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using Gotham_Common;
-using Gotham_WF_Resources;
 using IXVEVO.ExtensionsVm.Abstractions;
-using V5CommonUi;
 using Gotham_CustomControls;
 using StandardStyles;
 using IXVEVO.Jarvis.DeviceSvcs;
 using System.ComponentModel;
-using Windows;
 
 namespace Oobe.ConnectClient
 {

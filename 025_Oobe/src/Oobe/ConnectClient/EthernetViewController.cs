@@ -5,7 +5,6 @@ using AppKit;
 
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.PrintingTech.EasyStart.Gotham_WF_Resources;
 using Gotham_Common;
 using Gotham_CustomControls;
 using Gotham_Mac;

@@ -4,8 +4,6 @@ using Foundation;
 using Gotham_Common;
 using BelleLix;
 using IXVEVO.CoreVm;
-using IXVEVO.Jarvis.Discovery.DiscoveredDevice;
-using IXVEVO.Jarvis.VmBase;
 using HPResourceInstance.Abstractions;
 using System;
 using System.Collections.Generic;

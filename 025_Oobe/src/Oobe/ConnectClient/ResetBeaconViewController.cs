@@ -1,5 +1,4 @@
 using AppKit;
-using CommonUi;
 using DryIoc;
 using Gotham_Common;
 using Gotham_CustomControls;

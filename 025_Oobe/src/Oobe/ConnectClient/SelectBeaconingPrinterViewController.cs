@@ -9,12 +9,11 @@ namespace Oobe.ConnectClient
 	using AppKit;
 	using Foundation;
 	using CoreGraphics;
-	using CollectionView.Mac;
 	using Gotham_Common;
 	using Gotham_CustomControls;
 	using BelleLix;
-	using IXVEVO.ExtensionSdk;
 	using IXVEVO.ExtensionsVm.OobeSetup;
+	using IXVEVO.ExtensionViewModels.CommonUi;
 	[Register ("SelectBeaconingPrinterViewController")]
 	public partial class SelectBeaconingPrinterViewController : OobeViewController
 	{

@@ -6,7 +6,6 @@ using Gotham_Common;
 using Gotham_CustomControls;
 using Gotham_Mac;
 using IXVEVO.CoreVm;
-using HP.DeviceAutomationTaskSvc;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.DeviceSvcs;
@@ -14,7 +13,6 @@ using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
 using Security;
-using ServiceRouting;
 using StandardStyles;
 using WebKit;
 
@@ -406,15 +404,15 @@ namespace Oobe.HpcOwsWowPrint
 		{
 			if (args.Value == ConfirmCancelResponse.Ok)
 			{
-				this._vm.CancelConfirmedHandler();
+				_vm.CancelConfirmedHandler();
 			}
 			else if (args.Value == ConfirmCancelResponse.Install)
 			{
-				this._vm.ManualInstallHandler();
+				_vm.ManualInstallHandler();
 			}
 			else if (args.Value == ConfirmCancelResponse.Donotshow)
 			{
-				this._vm.HideCancelDialog();
+				_vm.HideCancelDialog();
 			}
 		}
 

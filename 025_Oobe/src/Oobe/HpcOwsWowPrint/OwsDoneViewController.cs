@@ -5,8 +5,6 @@ using Gotham_Common;
 using Gotham_Mac;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionsVm.OobeSetup;
-using IXVEVO.ExtensionViewModels.DevicePicker.ViewModels.Support;
-using IXVEVO.ExtensionViewModels.DevicePicker.ViewModels;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Definitions;

@@ -142,11 +142,11 @@ namespace Oobe.HpcOwsWowPrint
                             _vm.OwsContentVm.SpinnerId++;
                             if (_vm.OwsContentVm?.IsUserSession == true)
                             {
-                                _spinnerType = SpinnerType.Wait;
+                                _spinnerType = SpinnerType.userOnboarding;
                             }
                             else
                             {
-                                _spinnerType = SpinnerType.Long;
+                                _spinnerType = SpinnerType.deviceOnboarding;
                             }
                         }
                         else if (_vm.OwsContentVm?.SpinnerId >= 2 && _spinnerTimer != null)

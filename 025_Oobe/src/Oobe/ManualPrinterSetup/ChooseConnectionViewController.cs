@@ -12,7 +12,6 @@ using ActionCenterResources.OSX;
 using Gotham.CustomControls;
 using Gotham_Mac;
 using DryIoc;
-using DevicePickerResources.OSX.Resource;
 
 namespace Oobe.ManualPrinterSetup
 {

@@ -11,7 +11,6 @@ using Gotham_CustomControls;
 
 namespace Oobe.ManualPrinterSetup
 {
-	[Register("ConnectionEthernetViewController")]
 	public partial class ConnectionEthernetViewController : OobeViewController
 	{
 	    /// <summary>

@@ -11,7 +11,6 @@ using Gotham_CustomControls;
 
 namespace Oobe.ManualPrinterSetup
 {
-	[Register("ConnectionTempUsbViewController")]
 	public partial class ConnectionTempUsbViewController : OobeViewController
 	{
 	    /// <summary>

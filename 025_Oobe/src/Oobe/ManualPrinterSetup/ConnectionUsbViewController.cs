@@ -10,7 +10,6 @@ using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 
 namespace Oobe.ManualPrinterSetup
 {
-	[Register("ConnectionUsbViewController")]
 	public partial class ConnectionUsbViewController : OobeViewController
 	{
 	    /// <summary>

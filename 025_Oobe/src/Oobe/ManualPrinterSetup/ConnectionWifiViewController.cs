@@ -4,12 +4,10 @@ using Foundation;
 using System.ComponentModel;
 using Gotham_Common;
 using Gotham_CustomControls;
-using IXVEVO.ExtensionsVm.HostAppSetup;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using CoreGraphics;
 using StandardStyles;
-using HelpChannel;
 
 namespace Oobe.ManualPrinterSetup
 {

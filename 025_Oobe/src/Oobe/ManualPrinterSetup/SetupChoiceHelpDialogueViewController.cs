@@ -2,20 +2,14 @@ using System;
 using AppKit;
 using Foundation;
 using Gotham_Common;
-using static Gotham_Common.Logger;
 using CoreGraphics;
 
-using CollectionView;
 
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using CommonUi;
-using Lottie;
 using HPResourceInstance.Abstractions;
 using CoreAnimation;
 using Gotham_CustomControls;
-using IXVEVO.ExtensionViewModels.WiFiSetup;
-using Utilities;
 
 namespace Oobe.ManualPrinterSetup
 {

@@ -8,15 +8,11 @@ using Foundation;
 using Gotham_Common;
 using Gotham_CustomControls;
 
-using IXVEVO.SmartAppOobePresentation.Views.macOS;
-using IXVEVO.SmartAppOobePresentation.Views.macOS.Views.ManualPrinterSetup;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.SmartAppOobePresentation.Views.macOS.Views.paperless;
 
 using HPResourceInstance.Abstractions;
-using IXVEVO.ExtensionViewModels.OOBE.paperless;
 
 using DryIoc;
 using System.ComponentModel;

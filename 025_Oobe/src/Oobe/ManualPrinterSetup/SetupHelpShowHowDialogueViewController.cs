@@ -6,8 +6,6 @@ using Foundation;
 
 using Gotham_CustomControls;
 
-using IXVEVO.SmartAppOobePresentation.Views.macOS;
-using IXVEVO.SmartAppOobePresentation.Views.macOS.Views.ManualPrinterSetup;
 using StandardStyles;
 
 namespace Oobe.ManualPrinterSetup

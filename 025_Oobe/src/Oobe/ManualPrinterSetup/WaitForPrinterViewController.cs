@@ -3,12 +3,9 @@ using System;
 using AppKit;
 using Foundation;
 using System.ComponentModel;
-using DeviceManagement;
 
 using Gotham_CustomControls;
 using StandardStyles;
-using OOBE_Common;
-using DeviceComm;
 using Gotham_Common;
 using Gotham_Mac;
 using IXVEVO.ExtensionsVm.OobeSetup;

@@ -5,7 +5,6 @@ using Foundation;
 using Gotham_Common;
 using Gotham_CustomControls;
 using IXVEVO.ExtensionsVm.OobeSetup;
-using OOBE_Common;
 using StandardStyles;
 using WebKit;
 

@@ -6,7 +6,6 @@ using Foundation;
 using CoreGraphics;
 using ObjCRuntime;
 using Oobe.SmbOnboarding;
-using CollectionView;
 using StandardStyles;
 using Gotham_CustomControls;
 using System.ComponentModel;
@@ -253,7 +252,7 @@ namespace Oobe.SmbOnboarding
                             // failures here are
                             // (1) can't set the required policy
                             // (2) Printer state never reaches AUTO / Notify
-                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.DialogComponentShow, "AfuOptinNonIccModal", "HardwareSetup-v01", 
+                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "AfuOptinNonIccModal", "HardwareSetup-v01", 
                                 "/OobeAfuOptin/");
                             // How to handle the results
                             var dialogResult = 

@@ -7,16 +7,9 @@ using Foundation;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
-using SwaggerSvc.Jarvis;
-using static PelneZo.Localization;
-using static Oobe.Resources.Localization;
-using static OobeResources.Localization;
 using Gotham_Common;
 using Gotham_CustomControls;
-using SwaggerService.Jarvis.StorageSvcs;
-using static OwsWebContentResources.Localization;
 using IXVEVO.DataCollection;
 
 namespace Oobe.SmbOnboarding
@@ -272,7 +265,7 @@ namespace Oobe.SmbOnboarding
         public override async void HandleRightButtonClick(object sender, EventArgs args)
         {
             await _vm.RightButtonHandler(isPairingChecked);
-            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Dialog, "OobeChoiceScreen", "HardwareSetup-v01", "/", null, "Continue", null, $"ContinuePairing={isPairingChecked.ToString()}");
+            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "OobeChoiceScreen", "HardwareSetup-v01", "/", null, "Continue", null, $"ContinuePairing={isPairingChecked.ToString()}");
         }
 
         public override async void HandleMiddleButtonClick(object sender, EventArgs args)

@@ -5,11 +5,9 @@ using Gotham_CustomControls;
 using Foundation;
 using CoreGraphics;
 using ObjCRuntime;
-using CollectionView;
 using StandardStyles;
 using IXVEVO.ExtensionViewModels;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.SmartAppVm.Services;
 using HPResourceInstance.Abstractions;
 
 namespace Oobe.SmbOnboarding

@@ -4,6 +4,7 @@ using Foundation;
 using Gotham_Common;
 using Gotham_CustomControls;
 using IXVEVO.ExtensionsVm.OobeSetup;
+using IXVEVO.ExtensionViewModels.CommonUi;
 using HPResourceInstance.Abstractions;
 
 namespace Oobe.SmbOnboarding {

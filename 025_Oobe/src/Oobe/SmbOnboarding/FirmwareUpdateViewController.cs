@@ -15,7 +15,6 @@ using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using Gotham_Common;
 using Gotham_CustomControls;
 
-using OobeSetup;
 
 
 namespace Oobe.SmbOnboarding
@@ -494,7 +493,7 @@ namespace Oobe.SmbOnboarding
                     CheckingText.StringValue = OobeViewController._resourceInstance.GetString("CheckingFirmwareUpdateText1.Text");
                     CheckingIccWarningText.StringValue = string.Empty;
                     IXVEVO.DataCollection.DataCollector.Instance.SendSimpleUiEventAction(
-                                                         IXVEVO.DataCollection.SimpleUiAction.PageDisplayed,
+                                                         IXVEVO.DataCollection.SimpleUiAction.ScreenDisplayed,
                                                          "OobeFirmwareUpdate",
                                                          "HardwareSetup-v01",
                                                          "/",
@@ -546,7 +545,7 @@ namespace Oobe.SmbOnboarding
                     UpdateText.StringValue = msg;
 
                     IXVEVO.DataCollection.DataCollector.Instance.SendSimpleUiEventAction(
-                                                         IXVEVO.DataCollection.SimpleUiAction.PageDisplayed,
+                                                         IXVEVO.DataCollection.SimpleUiAction.ScreenDisplayed,
                                                          "OobeFirmwareUpdate",
                                                          "HardwareSetup-v01",
                                                          "/",
@@ -567,7 +566,7 @@ namespace Oobe.SmbOnboarding
                     UpdatingText.StringValue = msg;
 
                     IXVEVO.DataCollection.DataCollector.Instance.SendSimpleUiEventAction(
-                                                         IXVEVO.DataCollection.SimpleUiAction.PageDisplayed,
+                                                         IXVEVO.DataCollection.SimpleUiAction.ScreenDisplayed,
                                                          "OobeFirmwareUpdate",
                                                          "HardwareSetup-v01",
                                                          "/",
@@ -583,7 +582,7 @@ namespace Oobe.SmbOnboarding
                     Wizard.RightButtonVisible = false;
 
                     IXVEVO.DataCollection.DataCollector.Instance.SendSimpleUiEventAction(
-                                                         IXVEVO.DataCollection.SimpleUiAction.PageDisplayed,
+                                                         IXVEVO.DataCollection.SimpleUiAction.ScreenDisplayed,
                                                          "OobeFirmwareUpdate",
                                                          "HardwareSetup-v01",
                                                          "/",
@@ -632,7 +631,7 @@ namespace Oobe.SmbOnboarding
                     Wizard.RightButtonVisible = false;
 
                     IXVEVO.DataCollection.DataCollector.Instance.SendSimpleUiEventAction(
-                                                         IXVEVO.DataCollection.SimpleUiAction.PageDisplayed,
+                                                         IXVEVO.DataCollection.SimpleUiAction.ScreenDisplayed,
                                                          "OobeFirmwareUpdate",
                                                          "HardwareSetup-v01",
                                                          "/",

@@ -8,7 +8,6 @@ using IXVEVO.DataCollection;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.Logger;
-using static Oobe.Resources.Localization;
 
 namespace Oobe.SmbOnboarding
 {

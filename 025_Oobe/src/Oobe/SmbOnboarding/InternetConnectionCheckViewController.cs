@@ -6,14 +6,12 @@ using Gotham_CustomControls;
 using Foundation;
 using CoreGraphics;
 using ObjCRuntime;
-using CollectionView;
 using StandardStyles;
 using IXVEVO.CrashTracker;
 using IXVEVO.ExtensionViewModels;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Logger;
 using Newtonsoft.Json;
 

@@ -4,7 +4,6 @@ using AppKit;
 using Foundation;
 using IXVEVO.ExtensionViewModels;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.SmartAppVm.Services;
 using HPResourceInstance.Abstractions;
 
 namespace Oobe.SmbOnboarding

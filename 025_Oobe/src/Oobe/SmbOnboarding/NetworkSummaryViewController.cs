@@ -23,7 +23,6 @@ using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.HpSysUtils;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SwaggerSvcs;
@@ -291,13 +290,13 @@ namespace Oobe.SmbOnboarding
                             AlertArguments alert = new AlertArguments(
                                 style: AlertStyle.Error,
                                 title: OobeViewController._resourceInstance.GetString("NetworkSettingsHeader.Text"),
-                                message: _vm.ErrorMsg
+                                text: _vm.ErrorMsg
                             );
                             alert.AddButton(AlertButtonStyle.Primary,
                                             OobeViewController._resourceInstance.GetString("CloseBtn.Content"),
                                             id: 1,
-                                            isDefault: true,
-                                            closesWindow: true);
+                                            enable: true,
+                                            shouldDismiss: true);
                             await DisplayAlert(alert);
                             // Reset after the alert closes so the same error can be raised again
                             // later.
@@ -325,7 +324,7 @@ namespace Oobe.SmbOnboarding
                         msg += _vm.ShowNonIccFail;
                         if (_vm.ShowNonIccFail)
                         {
-                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalOpen, "NetworkSummaryNonIccModal", "HardwareSetup-v01", "/OobeNetworkSummary/", null, null, null, null);
+                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "NetworkSummaryNonIccModal", "HardwareSetup-v01", "/OobeNetworkSummary/", null, null, null, null);
                             PageSubId nonIccResults = await ShowNonIccDialog(null, null, true);
                             if (nonIccResults == PageSubId.NetworkTry)
                             {
@@ -352,12 +351,12 @@ namespace Oobe.SmbOnboarding
                             AlertArguments infoAlert = new AlertArguments(
                                 style: AlertStyle.Error,
                                 title: "Network info not available",
-                                message: _vm.ErrorMsg);
+                                text: _vm.ErrorMsg);
                             infoAlert.AddButton(AlertButtonStyle.Primary,
                                             "Close",
                                             id: 1,
-                                            isDefault: true,
-                                            closesWindow: true);
+                                            enable: true,
+                                            shouldDismiss: true);
                             await DisplayAlert(infoAlert);
                             _vm.ShowInfoNotAvailable = false;
                         }
@@ -707,7 +706,7 @@ namespace Oobe.SmbOnboarding
 
             if (success)
             {
-                DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalOpen, "ManualNetworkIpLostConnectionModal", "HardwareSetup-v01", "/OobeNetworkSummary/", null, null, null, null);
+                DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "ManualNetworkIpLostConnectionModal", "HardwareSetup-v01", "/OobeNetworkSummary/", null, null, null, null);
                 // Keeps showing the lost-connection alert until the printer answers with the new
                 // settings. Only "Reconnect" (id 1) checks again. The support button opens a page
                 // and closes the alert, so the loop shows it again. There is no way out of this
@@ -719,18 +718,18 @@ namespace Oobe.SmbOnboarding
                     AlertArguments alert = new AlertArguments(
                         style: AlertStyle.Error,
                         title: titleString,
-                        message: msgString
+                        text: msgString
                     );
                     alert.AddButton(AlertButtonStyle.Primary,
                                     OobeViewController._resourceInstance.GetString("ReconnectBtn.Content"),
                                     id: 1,
-                                    isDefault: true,
-                                    closesWindow: true);
+                                    enable: true,
+                                    shouldDismiss: true);
                     alert.AddButton(AlertButtonStyle.Secondary,
                                     OobeViewController._resourceInstance.GetString("VisitSupportBtn.Content"),
                                     id: 2,
-                                    closesWindow: true,
-                                    alertAction: (buttonAlert) =>
+                                    shouldDismiss: true,
+                                    clickAction: (buttonAlert) =>
                                     {
                                         var url = _vm.IsHpPlus ? new NSUrl ("https://support.printvendor.example/printplus")
                                                                : new NSUrl("http://www.printvendor.example/support");

@@ -591,7 +591,7 @@ namespace Oobe.SmbOnboarding
                             AlertArguments args = new AlertArguments(AlertStyle.Error, _resourceInstance.GetString("ProxyErrorModalHeader.Text"), errorText);
                             args.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("OKButton.Content"), 1, true, true);
 
-                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.SimpleModal, "InvalidProxyFieldsModal", "HardwareSetup-v01", "/OobeProxySetup/");
+                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "InvalidProxyFieldsModal", "HardwareSetup-v01", "/OobeProxySetup/");
 
                             await DisplayAlert(args);
 
@@ -606,7 +606,7 @@ namespace Oobe.SmbOnboarding
                         
                         if (_vm.ShowNonIccFail)
                         {
-                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.SimpleModal, "ProxySetupNonIccModal", "HardwareSetup-v01", "/OobeProxySetup/");
+                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "ProxySetupNonIccModal", "HardwareSetup-v01", "/OobeProxySetup/");
 
                             // The dialog result chooses the next step, and the current field
                             // values go to the failure handler so the settings can be applied

@@ -10,7 +10,6 @@ using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using Gotham_Common;
 using HPResourceInstance.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Communication;
 using IXVEVO.DataCollection;
 using Newtonsoft.Json;
 using StandardStyles;
@@ -352,7 +351,7 @@ namespace Oobe.SmbOnboarding
                         msg += _vm.ShowNonIccFail.ToString();
                         if (_vm.ShowNonIccFail)
                         {
-                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Display, "RegionLangNonIccModal", "HardwareSetup-v01", 
+                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "RegionLangNonIccModal", "HardwareSetup-v01", 
                                "/OobeSetRegionLanguage/");
                             // Waits for the user to dismiss the unsupported-printer dialog, then
                             // passes the chosen page to the view model; false marks this as not a
@@ -488,7 +487,7 @@ namespace Oobe.SmbOnboarding
                         break;
                     // Cancel on this prompt is treated like the Close button rather than just
                     // dismissing it.
-                    case IXVEVO.ExtensionsVm.OobeSetup.AlertResult.Cancel:
+                    case AlertResult.Cancel:
                         _vm.HandleCloseButtonClick();
                         break;
                     case AlertResult.Ok:

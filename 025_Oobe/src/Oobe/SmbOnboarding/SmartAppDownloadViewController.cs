@@ -5,7 +5,6 @@ using Gotham_CustomControls;
 using Foundation;
 using CoreGraphics;
 using ObjCRuntime;
-using CollectionView;
 using StandardStyles;
 using IXVEVO.ExtensionViewModels;
 using IXVEVO.ExtensionViewModels.CommonUi;

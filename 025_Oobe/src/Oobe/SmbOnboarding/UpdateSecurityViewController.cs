@@ -6,19 +6,11 @@ using Gotham_CustomControls;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using Gotham_Common;
-using Gen3Framework;
-using Gen3Framework.Printer;
 using static Gotham_Common.BaseViewController;
-using static IXVEVO.ExtensionsVm.OobeSetup.OobeWizard;
-using IXVEVO.ExtensionVm.CommonUi;
 using System.Timers;
-using CommonResources;
 using System.Linq;
-using AddPrinter.UI;
-using AddPrinterTool;
 using Security;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using Printer = IXVEVO.ExtensionsVm.Common.OobeSetup.Printer;
 namespace Oobe.SmbOnboarding
 {
     public partial class UpdateSecurityViewController : OobeViewController
@@ -117,7 +109,7 @@ namespace Oobe.SmbOnboarding
                         if (_vm.ShowUpdateSuccess)
                         {
                             AlertArguments args = new AlertArguments(AlertStyle.Success, "","Security Enabled!");
-                            args.AddButton(AlertButtonStyle.Primary, "Continue", Gotham_CustomControls.AlertResult.OK);
+                            args.AddButton(AlertButtonStyle.Primary, "Continue", (int)Gotham_CustomControls.AlertResult.OK);
                             // The next step starts only after the user dismisses the success
                             // alert.
                             await DisplayAlert(args);

@@ -10,7 +10,6 @@ using Oobe;
 using StandardStyles;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.DataCollection;
-using IXVEVO.ExtensionsVm.CommonUi;
 
 namespace Oobe.UsbSetupOfWifi
 {
@@ -341,7 +340,7 @@ namespace Oobe.UsbSetupOfWifi
             SysPrefsAppUtils.LaunchMacOSSystemPreferencesWithPane(SysPrefsAppUtils.SysPrefsPanes.PrintAndScan);
 
             _vm.WasOpenSettingsLaunched = true;
-            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Button, DataCollector.Instance.CurrentScreen
+            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, DataCollector.Instance.CurrentScreen
                                                                 , "HardwareSetup-v01", "/", null, "PrintersAndScanners", null, null);
 
         }

@@ -192,7 +192,7 @@ namespace Oobe.UsbSetupOfWifi
 
 						var args = new AlertArguments (AlertStyle.Error, _resourceInstance.GetString ("ErrorInternetTitle.Text"),
 									inetBody);
-						args.AddButton (AlertButtonStyle.Primary, _resourceInstance.GetString ("Continue.Content"), 1, useAsDefault:true, isButtonInMessageBody:true);
+						args.AddButton (AlertButtonStyle.Primary, _resourceInstance.GetString ("Continue.Content"), 1, enable:true, shouldDismiss:true);
 						// The alert is awaited inside the main-thread lambda, so break runs only
 						// after it is dismissed.
 						await DisplayAlert (args);
@@ -207,7 +207,7 @@ namespace Oobe.UsbSetupOfWifi
 
 						var args = new AlertArguments (AlertStyle.Error, _resourceInstance.GetString ("SameNetworkHeader.Text"),
 									sameInetBody);
-						args.AddButton (AlertButtonStyle.Primary, _resourceInstance.GetString ("Continue.Content"), 1, useAsDefault:true, isButtonInMessageBody:true);
+						args.AddButton (AlertButtonStyle.Primary, _resourceInstance.GetString ("Continue.Content"), 1, enable:true, shouldDismiss:true);
 						// Button id 2 keeps the alert's Continue path and also opens the macOS
 						// Network settings pane.
 						args.AddButton (AlertButtonStyle.Secondary, _resourceInstance.GetString ("OpenSettingsButton.Content"), 2, 

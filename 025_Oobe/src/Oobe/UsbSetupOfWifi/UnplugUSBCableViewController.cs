@@ -1,12 +1,10 @@
 using System;
 using AppKit;
 using Foundation;
-using IXVEVO.Common.Diagnostics;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using Gotham_Views;
 using System.ComponentModel;
 using Gotham_CustomControls;
 using Gotham_Common;
@@ -130,7 +128,7 @@ namespace Oobe.UsbSetupOfWifi
 							string title = _resourceInstance.GetString("OobeUnplugUSBCableErrorTitle.Text");
 							string message = _resourceInstance.GetString("OobeUnplugUSBCableError.Text");
 							AlertArguments alertArgs = new AlertArguments(AlertStyle.Information, title, message, null);
-							alertArgs.AddButton(AlertButtonStyle.Primary, Wizard.RightButtonText, (nint)((int)ConfirmCancelResponse.Ok), true, true, null);
+							alertArgs.AddButton(AlertButtonStyle.Primary, Wizard.RightButtonText, (int)ConfirmCancelResponse.Ok, true, true, null);
 							// The view model learns of the dismissal only after the alert has
 							// closed.
 							await DisplayAlert(alertArgs);

@@ -3,8 +3,6 @@ using AppKit;
 using Foundation;
 using Gotham_Common;
 using Gotham_CustomControls;
-using Gotham_Views;
-using IXVEVO.Common.Diagnostics;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using System.ComponentModel;

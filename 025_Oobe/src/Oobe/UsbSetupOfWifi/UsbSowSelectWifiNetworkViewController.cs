@@ -4,11 +4,8 @@ using Foundation;
 using Gotham_Common;
 using Gotham_CustomControls;
 using Gotham_Mac;
-using Gotham_Views;
-using IXVEVO.Common.Diagnostics;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionViewModels.OobeSetup;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using System.Collections.Generic;
@@ -162,7 +159,7 @@ namespace Oobe.UsbSetupOfWifi
 							string title = _resourceInstance.GetString("WirelessNetworkSelectionTitle.Text");
 							string message = _resourceInstance.GetString("NoWirelessNetworkFound.Text");
 							AlertArguments alertArgs = new AlertArguments(AlertStyle.Warning, title, message, null);
-							alertArgs.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("OKButton.Content"), (nint)((int)ConfirmCancelResponse.Ok), true, true, null);
+							alertArgs.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("OKButton.Content"), (int)ConfirmCancelResponse.Ok, true, true, null);
 							// The alert is not awaited, so this handler returns before the user
 							// dismisses it.
 							Wizard.DisplayAlert(alertArgs).ConfigureAwait(false);

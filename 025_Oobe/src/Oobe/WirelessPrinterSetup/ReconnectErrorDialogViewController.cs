@@ -3,16 +3,13 @@ using System.Linq;
 using Foundation;
 using AppKit;
 using IXVEVO.DataCollection;
-using Oobe.Abstractions.HardwareSetup;
-using Gotham_Interfaces;
 using Gotham_Common;
 using Gotham_Mac;
 using HPResourceInstance.Abstractions;
 using DryIoc;
 using CoreGraphics;
-using Gotham_CustomControls.EmbeddedLinksWkWebViewDelegate;
+using static Gotham_CustomControls.EmbeddedLinksWkWebViewDelegate;
 using Gotham_CustomControls;
-using Gotham_CustomControls.ConstantsUtils;
 
 namespace Oobe.WirelessPrinterSetup
 {
@@ -91,7 +88,7 @@ namespace Oobe.WirelessPrinterSetup
                     SettingsButton.Activated += (object sender, EventArgs e) =>
                     {
                         SysPrefsAppUtils.LaunchMacOSSystemPreferencesWithPane(SysPrefsAppUtils.SysPrefsPanes.Network);
-                        DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Button,
+                        DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked,
                                                                        "PcWifiReconnectErrorModal",
                                                                        "HardwareSetup-v01",
                                                                        "/OobeConnectionWifi/",

@@ -182,12 +182,12 @@ namespace Oobe.HpcOwsWowPrint
                             if (TrackerSingleton.Instance != null)
                             {
                                 //6840 - Track Auto Install
-                                var result = err == true ? GenericTaskResult.Failed.ToString() : GenericTaskResult.Success.ToString();
+                                var result = err == true ? GenericTaskResult.error.ToString() : GenericTaskResult.success.ToString();
                                 var elapsedTime = DateTime.Now - autoInstallStartTime;
                                 Dictionary<string, string> installDetails = new Dictionary<string, string>();
-                                installDetails[InstallDetails.LaunchFrom.ToString()] = "oobe";
+                                installDetails[InstallDetails.launch_from.ToString()] = "oobe";
                                 await TrackerSingleton.Instance.TrackDriverInstall(result, elapsedTime.ToString(), installDetails);
-                                _logHelper.LogInfo(() => string.Format("TrackDriverInstallResult : LaunchFrom:{0},duration:{1}", installDetails[InstallDetails.LaunchFrom.ToString()], elapsedTime));
+                                _logHelper.LogInfo(() => string.Format("TrackDriverInstallResult : LaunchFrom:{0},duration:{1}", installDetails[InstallDetails.launch_from.ToString()], elapsedTime));
                             }
                             if (_vm.HelperObject.CurrentDevice != null) {
                                 UpdateDisplayNameToInstalled(_vm.HelperObject.CurrentDevice, false);

@@ -3,6 +3,7 @@
 using System;
 using AppKit;
 using Foundation;
+using DryIoc;
 using Gotham_Common;
 using Gotham_CustomControls;
 using IXVEVO.ExtensionsVm.OobeSetup;

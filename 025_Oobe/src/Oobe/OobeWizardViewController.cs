@@ -2063,6 +2063,16 @@ namespace Oobe
             return this.ViewType == PageId.OobeAppSetupOrientation;
         }
 
+        /// <summary>
+        /// Retry chosen in the lost-connection dialog of the page: the click is tracked for that
+        /// page, the page's view model runs the retry itself.
+        /// </summary>
+        public void HandleRetry(PageId pageId)
+        {
+            _logHelper?.LogInfo(LogLevel.Info, $"OobeWizard: retry after lost connection on {pageId}");
+            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "LostDeviceCommunicationModal", "HardwareSetup-v01", "/" + pageId + "/", null, "Retry");
+        }
+
         #region Event Helper/Fire methods
 
         /// <summary>

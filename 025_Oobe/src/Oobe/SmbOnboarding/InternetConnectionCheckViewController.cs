@@ -88,15 +88,15 @@ namespace Oobe.SmbOnboarding
             bool rval = await 
                 Wizard.OobeCommandArgs.OobeSetupHelper.SetupUtils.PerformInternetDiagnostics(
                     Wizard.OobeCommandArgs.OobeSetupHelper.CurrentDevice,
-                    setReturnStatus: (status) =>
+                    setStatus: (status) =>
                     {
                         iccStatus = status;
                     },
-                    networkDiagnosticsResultBeforeTest: (result) =>
+                    setResponseBefore: (result) =>
                     {
                         responseBefore = result;
                     },
-                    networkDiagnosticsResultAfterTest: (result) =>
+                    setResponseAfter: (result) =>
                     {
                         responseAfter = result;
                     }

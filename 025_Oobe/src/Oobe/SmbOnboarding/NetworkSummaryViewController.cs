@@ -182,7 +182,7 @@ namespace Oobe.SmbOnboarding
                 // In this connection mode the image comes from the mapped image server. Otherwise
                 // the device's own large image is used, then the selected item's, and finally the
                 // generic picture.
-                if (oobeArgs.OobeSetupHelper.PrinterConnection == PrinterConnectionType.HP_2or3MacroNoAlerts)
+                if (oobeArgs.OobeSetupHelper.PrinterConnection == PrinterConnectionType.BeaconingAwc)
                 {
                     BaseViewController._logHelper.LogInfo(() => "The device is in AWC mode..");
                     var deviceImgAwc = GetProductImageFileNameAwc();
@@ -326,7 +326,7 @@ namespace Oobe.SmbOnboarding
                         {
                             DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "NetworkSummaryNonIccModal", "HardwareSetup-v01", "/OobeNetworkSummary/", null, null, null, null);
                             PageSubId nonIccResults = await ShowNonIccDialog(null, null, true);
-                            if (nonIccResults == PageSubId.NetworkTry)
+                            if (nonIccResults == PageSubId.Retry)
                             {
                                 // Clearing DetailsLoaded lets PopulateData fill the fields again
                                 // after a retry.

@@ -271,7 +271,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             _logger?.LogEnter("---PerformSetUserOnboardingComplete");
             var cmd = owsAction.command.ToString();
             #region Perf Logging
-            OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("Start_Perform"+cmd,  DateTime.Now.ToString("O") ?? ""));
+            OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("Start_Perform"+cmd,  DateTime.Now.ToString("O") ?? ""));
             DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, noticeId: null,
                   parameters: "/", details: $"Start{cmd}");
 
@@ -392,7 +392,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 _actionCommands.AddNotComplete(owsAction, result);
             }
             #region Perf Logging
-            OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("End_Perform" + cmd,  DateTime.Now.ToString("O") ?? ""));
+            OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("End_Perform" + cmd,  DateTime.Now.ToString("O") ?? ""));
 
             DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, noticeId: null,
                   parameters: "/", details: $"End{cmd}");
@@ -436,7 +436,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             await UpdateWebview(oobeContinueUrl, result);
 
 
-            if (!await _owsLib.SetActionCompletion(owsAction, result, _sessionData, isError: false))
+            if (!await _owsLib.SetActionCompletion(owsAction, result, _sessionData, fromUserSession: false))
             {
                 _actionCommands.AddNotComplete(owsAction, result);
             }
@@ -705,7 +705,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 {
                     _sessionData.nonData.base64Result = treeAsText;
                 }
-                if (!await _owsLib.SetActionCompletion(owsAction, result, _sessionData, isError: false))
+                if (!await _owsLib.SetActionCompletion(owsAction, result, _sessionData, fromUserSession: false))
                 {
                     _actionCommands.AddNotComplete(owsAction, result);
                 }

@@ -470,8 +470,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 if (result && setCdmSetupStatus != null)
                 {
                     _logger?.LogInfo(LogLevel.Info, () => 
-                    $"cdm setup status {setCdmSetupStatus}", secureData: false);
-                    _sessionData.device.cdmSetupStatus = setCdmSetupStatus;
+                    $"cdm setup status {setCdmSetupStatus}", logIt: false);
+                    _sessionData.device.cdmSetupStatus = setCdmSetupStatus.FilteredJson;
                 }
                 // For this call the event uses the CDM protocol and the status resource path, not
                 // an Internal tree name.

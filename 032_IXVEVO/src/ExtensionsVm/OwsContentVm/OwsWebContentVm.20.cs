@@ -211,7 +211,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                                 (filteredResult) => { cloudServiceStateResult = filteredResult; }
                                 ))
                             {
-                                _sessionData.device.cdmAvatarRegistration = jcdmCloudServices;
+                                _sessionData.device.cdmAvatarRegistration = Newtonsoft.Json.Linq.JObject.Parse(jcdmCloudServices);
                             }
                             else
                             {

@@ -129,7 +129,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                     {
                         if (string.IsNullOrEmpty(constraintsResult?.FilteredContent))
                         {
-                            await AddOwsEvent(constraintsResult, eventProtocol: OwsEventProtocol.HTTP, eventUriResourcePath: "com.hp.cdm.service.system.version.1/constraints");
+                            await AddOwsEvent(constraintsResult, "GET", OwsEventProtocol.HTTP, "com.hp.cdm.service.system.version.1/constraints");
                         }
                     }
 

@@ -605,7 +605,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             }
             else
             {
-                if (spinnerType == SpinnerType.UserOnboarding)
+                if (spinnerType == SpinnerType.userOnboarding)
                 {
                     if (spinnerId == 1)
                     {

@@ -286,34 +286,6 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             await MandatoryTasksOnPopulateSession(isPostOobe);
         }
 
-        private async Task<bool> TryGetProductInfo(Action<ProductInfoContainer> setProductInfo)
-        {
-            // The container is filled by the callback passed to GetProductInfo. It may still be
-            // null after a successful call, hence the null check.
-            var container = (ProductInfoContainer)null;
-            var ok = false;
-
-            // Up to 10 attempts, with i counting from 9 down to 0. The loop ends early on success
-            // or on cancellation; a cancelled flow returns the last ok value.
-            for (var i = 9; i >= 0 && !ok && !IsFlowCancelled; i--)
-            {
-                ok = await _deviceManager.DeviceOperationService.GetProductInfo(CurrentDevice, c => container = c, _valve);
-                if (ok)
-                {
-                    // setProductInfo is called on every successful read, even one rejected just
-                    // below, so the caller keeps the most recent container.
-                    setProductInfo(container);
-                    // In valve mode a read with no ProductConfigDyn text counts as a failure and
-                    // is retried. If all attempts end like this, the method returns false.
-                    if (string.IsNullOrWhiteSpace(container?.ProductConfigDynAsString) && _valve)
-                    {
-                        ok = false;
-                    }
-                }
-            }
-
-            return ok;
-        }
         private async Task GetOptionalDataFromPrinter()
         {
             // Each step is bracketed by Start_ and End_ markers in ScreenDetails. If a call hangs,

@@ -18,7 +18,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
         /// session only when that step succeeds. Failed steps are skipped and never stop the
         /// sequence, and post-setup runs skip the first-time-only steps.
         /// </summary>
-        private async void GetOptionalDataFromPrinter()
+        private async System.Threading.Tasks.Task GetOptionalDataFromPrinter()
         {
             _logger.LogEnter();
             // result is reused by every step, so each check reads only the outcome of the call

@@ -192,7 +192,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                                 _logger?.LogInfo($"StartOwsLoop  --- inner loop --Thr:{Environment.CurrentManagedThreadId} -- start the task to perform {actionToWorkOn.command}");
                                 t = Task.Run(async () => 
                                 {
-                                    await PerformSetupCommand(actionToWorkOn, IsUserSession);
+                                    await (actionToWorkOn.command == OwsSupportedActionsEnum.StartWebFrame ? PerformSetupCommand(actionToWorkOn, IsUserSession) : PerformTasksInParallel(sessionUri, actionToWorkOn));
                                 }
                                 );
                                 // Registering the task in QueueTasks is what lets

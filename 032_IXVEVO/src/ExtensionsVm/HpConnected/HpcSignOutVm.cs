@@ -59,7 +59,7 @@ namespace IXVEVO.ExtensionsVm.HpConnected
             if (TrackerSingleton.Instance != null)
             {
                 var isLoggedOut = LogonServiceActive.Instance.AccessCode == null;
-                GenericTaskResult result = isLoggedOut ? GenericTaskResult.Success : GenericTaskResult.Failed;
+                GenericTaskResult result = isLoggedOut ? GenericTaskResult.success : GenericTaskResult.error;
 
                 // An existing flow is kept; this path is only a fallback so the event always
                 // carries a flow.

@@ -14,7 +14,6 @@ using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using HpConnected.Portable;
-using HpMnsConnected.Portable;
 using IXVEVO.Jarvis.WebView;
 using IXVEVO.Jarvis.WebViewCore;
 using static RalmeZo.ViewModels.Extensions.RalmeZoExtensionsPortable.CompleteViewModel;

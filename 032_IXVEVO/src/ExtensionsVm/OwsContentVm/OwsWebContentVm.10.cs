@@ -441,7 +441,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             }
             if (TrackerSingleton.Instance != null)
             {
-                GenericTaskResult loginResult = isValid ? GenericTaskResult.Success : GenericTaskResult.Failure;
+                GenericTaskResult loginResult = isValid ? GenericTaskResult.success : GenericTaskResult.error;
                 await TrackerSingleton.Instance.TrackHpcLogin(loginResult, LoginAction.Login, loginMethod).ConfigureAwait(false);
                 _logger.LogInfo(LogLevel.Unmasked, () => $"TrackHpcLogin {loginResult}  flow:{TrackerSingleton.Instance.AppFlow}");
 

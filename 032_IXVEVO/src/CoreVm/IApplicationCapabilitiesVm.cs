@@ -1,7 +1,6 @@
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
-using IXVEVO.Jarvis.DeviceSvcs.Observer;
 using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
@@ -10,7 +9,6 @@ using IXVEVO.ExtensionViewModels.CommonUi;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using IXVEVO.ExtensionViewModels.Tiles;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.SuppliesSubscription.Abstractions;
 

@@ -5,13 +5,11 @@ using IXVEVO.ExtensionViewModels.CommonUi;
 using System;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionViewModels;
-using IXVEVO.Jarvis.SwaggerServices.Technology;
 using IXVEVO.Jarvis.Definitions;
 using Newtonsoft.Json;
 using IXVEVO.Jarvis.Http;
 using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.Jarvis.DeviceSvcs.Abstractions;
 
 namespace IXVEVO.CoreVm
 {

@@ -1,5 +1,4 @@
 using IXVEVO.Jarvis.Http;
-using IXVEVO.Jarvis.SwaggerSvcs.UserOrgService;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -78,6 +78,11 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         public bool IsPageTypeWizard { get; set; }
 
         /// <summary>
+        /// The printer sign-in prompts that the program registered.
+        /// </summary>
+        public DeviceAuthenticationVm DeviceAuthentication => DeviceAuthenticationRegister.Instance;
+
+        /// <summary>
         /// A master page answers true when its list must be built again.
         /// </summary>
         public virtual bool NeedsUpdateMasterDetail => false;

@@ -37,11 +37,11 @@ namespace Tests.Ui025
         }
 
         [Theory]
-        [InlineData(50u, SupplyStatusOutlineEnum.None, "clear", false)]
-        [InlineData(10u, SupplyStatusOutlineEnum.None, "orange", false)]
-        [InlineData(0u, SupplyStatusOutlineEnum.None, "red", false)]
-        [InlineData(80u, SupplyStatusOutlineEnum.Warning, "orange", false)]
-        [InlineData(80u, SupplyStatusOutlineEnum.Error, "red", true)]
+        [InlineData(50u, SupplyStatusOutlineEnum.Normal, "clear", false)]
+        [InlineData(10u, SupplyStatusOutlineEnum.Normal, "orange", false)]
+        [InlineData(0u, SupplyStatusOutlineEnum.Normal, "red", false)]
+        [InlineData(80u, SupplyStatusOutlineEnum.Reorder, "orange", false)]
+        [InlineData(80u, SupplyStatusOutlineEnum.Critical, "red", true)]
         public void SupplyBar_OutlinesLowAndFlaggedSupplies(uint level, SupplyStatusOutlineEnum status, string color, bool dashed)
         {
             var bar = new CustomSupplyView3(new CGRect(0, 0, 200, 14), CustomSupplyView3.Orientation.Horizontal, CustomSupplyView3.Supply.Cyan, level, status);

@@ -77,7 +77,7 @@ namespace Gotham_CustomControls
 
 		}
 
-		public CustomSupplyView3(CGRect frameRect, Orientation orientation, Supply color, uint level, SupplyStatusOutlineEnum supplyStatusOutline = SupplyStatusOutlineEnum.None, bool tricolorEnabled = false) : base(frameRect)
+		public CustomSupplyView3(CGRect frameRect, Orientation orientation, Supply color, uint level, SupplyStatusOutlineEnum supplyStatusOutline = SupplyStatusOutlineEnum.Normal, bool tricolorEnabled = false) : base(frameRect)
 		{
 			if (!_initialized)
 			{
@@ -121,7 +121,7 @@ namespace Gotham_CustomControls
 		/// <summary>
 		/// Make a progress bar because this will look better than picking out CoreAnimator in C#
 		/// </summary>
-		public void BuildControl(uint supplyLevel, SupplyStatusOutlineEnum supplyStatusOutline = SupplyStatusOutlineEnum.None)
+		public void BuildControl(uint supplyLevel, SupplyStatusOutlineEnum supplyStatusOutline = SupplyStatusOutlineEnum.Normal)
 		{
 			_supplyLevel = supplyLevel;
 
@@ -131,12 +131,12 @@ namespace Gotham_CustomControls
 
 			// An explicit Reorder or Critical status takes priority; the level thresholds below
 			// apply only for Normal.
-			if(supplyStatusOutline == SupplyStatusOutlineEnum.Warning)
+			if(supplyStatusOutline == SupplyStatusOutlineEnum.Reorder)
 			{
 				_strokeColor = NSColor.Orange;
 				_strokeWidth = 2; 
 			}
-			else if(supplyStatusOutline == SupplyStatusOutlineEnum.Error)
+			else if(supplyStatusOutline == SupplyStatusOutlineEnum.Critical)
 			{
 				_strokeColor = NSColor.Red;
 				_strokeWidth = 2;
@@ -219,7 +219,7 @@ namespace Gotham_CustomControls
 
 			borderLayer.LineWidth = _strokeWidth;
 
-			if (supplyStatusOutline == SupplyStatusOutlineEnum.Error)
+			if (supplyStatusOutline == SupplyStatusOutlineEnum.Critical)
 			{
 				borderLayer.LineDashPattern = new NSNumber[] 
 				{

@@ -6,6 +6,7 @@
 //       <windowController|viewController|... id="ID" customClass="RegisterName"
 //                                              storyboardIdentifier="Name">
 //         <window key="window" customClass="RegisterName"/>   (window controllers only)
+//         <view key="view" customClass="RegisterName"/>       (view controllers: the root view)
 //         <connections>
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
 //                  identifier="Name" relationship="window.shadowedContentViewController"
@@ -278,6 +279,8 @@ namespace AppKit
 			case NSViewController vc:
 				vc.Storyboard = this;
 				vc.SceneId = id;
+				if (e.Elements ("view").FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement root)
+					vc.SceneView = NibLoader.Instantiate (root, typeof (NSView)) as NSView;
 				vc.AwakeFromNib ();
 				break;
 			case NSWindowController wc:

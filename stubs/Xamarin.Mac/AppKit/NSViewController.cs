@@ -28,6 +28,7 @@ namespace AppKit
 		public virtual NSBundle NibBundle { get; }
 		public virtual NSStoryboard Storyboard { get; internal set; }
 		internal string SceneId;
+		internal NSView SceneView;
 
 		public virtual string Title { get; set; }
 		public virtual CGSize PreferredContentSize { get; set; }
@@ -59,12 +60,13 @@ namespace AppKit
 
 		public bool IsViewLoaded => view != null;
 
-		/// <summary>Makes the root view; the storyboard's outlet views become its subviews.</summary>
+		/// <summary>Makes the root view (of the class that the scene's view names); the storyboard's
+		/// outlet views become its subviews.</summary>
 		public virtual void LoadView ()
 		{
 			if (view != null)
 				return;
-			view = new NSView ();
+			view = SceneView ?? new NSView ();
 			foreach (var outletView in NSStoryboard.OutletValues (this).OfType<NSView> ())
 				if (outletView.Superview == null && outletView != view)
 					view.AddSubview (outletView);

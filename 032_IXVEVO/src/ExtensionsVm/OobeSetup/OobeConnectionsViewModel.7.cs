@@ -25,13 +25,13 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 			if (this.DisplayConnectError) {
 				// Only one usage event is sent, chosen by the first error flag that is set, so the
 				// check order decides which modal is reported.
-				DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "AppPrinterConnectErrorModal", "HardwareSetup-v01", relativeUri: "/OobeConnectionWifi/", elementValue: "TryAgain");
+				DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "AppPrinterConnectErrorModal", "HardwareSetup-v01", screenPath: "/OobeConnectionWifi/", controlName: "TryAgain");
 			}
 			else if (this.DisplayError) {
-				DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "PrinterWifiConnectionErrorModal", "HardwareSetup-v01", relativeUri: "/OobeConnectionWifi/", elementValue: "TryAgain");
+				DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "PrinterWifiConnectionErrorModal", "HardwareSetup-v01", screenPath: "/OobeConnectionWifi/", controlName: "TryAgain");
 			}
 			else if (this.DisplaySecondError) {
-				DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "SecondWifiConnectionErrorModal", "HardwareSetup-v01", relativeUri: "/OobeConnectionWifi/", elementValue: "TryAgain");
+				DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "SecondWifiConnectionErrorModal", "HardwareSetup-v01", screenPath: "/OobeConnectionWifi/", controlName: "TryAgain");
 			}
 
 			// The title bar is reset before the flags are cleared; the retry branches below set it

@@ -418,10 +418,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             // DataCollection
             DataCollector.Instance.SendSimpleUiEventAction(
                 action: SimpleUiAction.ScreenDisplayed,
-                uiComponent: "OobePairing",
-                uiFlow: "HardwareSetup-v01",
-                group1: "/",
-                group2: trackingScreen
+                screenName: "OobePairing",
+                activity: "HardwareSetup-v01",
+                screenPath: "/",
+                screenMode: trackingScreen
             );
         }
 
@@ -449,10 +449,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             DataCollector.Instance.SendSimpleUiEventAction(
                  action: SimpleUiAction.ModalWindowDisplayed,
-                 uiComponent: "PairingInProgressModal",
-                 uiFlow: "HardwareSetup-v01",
-                 group1: "/OobePairing/",
-                 group2: IsHpPlus ? "SmbHpPlusPairing" : "SmbFlexPairing"
+                 screenName: "PairingInProgressModal",
+                 activity: "HardwareSetup-v01",
+                 screenPath: "/OobePairing/",
+                 screenMode: IsHpPlus ? "SmbHpPlusPairing" : "SmbFlexPairing"
                  );
             var succeeded = false;
             try
@@ -1025,11 +1025,11 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
 
             DataCollector.Instance.SendSimpleUiEventAction(action: SimpleUiAction.ControlButtonClicked,
-                                                           uiComponent: ThisPageId.ToString(),
-                                                           uiFlow: "HardwareSetup-v01",
-                                                           group1: "/",
-                                                           group2: IsHpPlus ? "SmbHpPlusHandOffToPortal" : "SmbFlexHandOffToPortal",
-                                                           valueName: "OpenHpSmartAdmin");
+                                                           screenName: ThisPageId.ToString(),
+                                                           activity: "HardwareSetup-v01",
+                                                           screenPath: "/",
+                                                           screenMode: IsHpPlus ? "SmbHpPlusHandOffToPortal" : "SmbFlexHandOffToPortal",
+                                                           controlName: "OpenHpSmartAdmin");
             PairingView = PairingView.Verify;
         }
 
@@ -1083,12 +1083,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 }
 
                 DataCollector.Instance.SendSimpleUiEventAction(action: SimpleUiAction.ControlButtonClicked,
-                                                           uiComponent: ThisPageId.ToString(),
-                                                           uiFlow: "HardwareSetup-v01",
-                                                           group1: "/",
-                                                           group2: IsHpPlus ? "SmbHpPlusPairing" : "SmbFlexPairing",
-                                                           valueName: "GetPairingCode",
-                                                           valueData: "PrinterType=" + GetpairingModeForPepto());
+                                                           screenName: ThisPageId.ToString(),
+                                                           activity: "HardwareSetup-v01",
+                                                           screenPath: "/",
+                                                           screenMode: IsHpPlus ? "SmbHpPlusPairing" : "SmbFlexPairing",
+                                                           controlName: "GetPairingCode",
+                                                           controlDetail: "PrinterType=" + GetpairingModeForPepto());
 
                 // If pairing already succeeded, pressing the button moves to Holding instead of
                 // pairing again.
@@ -1178,11 +1178,11 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             else if (PairingView == PairingView.Holding)
             {
                 DataCollector.Instance.SendSimpleUiEventAction(action: SimpleUiAction.ControlButtonClicked,
-                                                          uiComponent: ThisPageId.ToString(),
-                                                          uiFlow: "HardwareSetup-v01",
-                                                          group1: "/",
-                                                          group2: IsHpPlus ? "SmbHpPlusHandOffToPortal" : "SmbFlexHandOffToPortal",
-                                                          valueName: "SkipPairing");
+                                                          screenName: ThisPageId.ToString(),
+                                                          activity: "HardwareSetup-v01",
+                                                          screenPath: "/",
+                                                          screenMode: IsHpPlus ? "SmbHpPlusHandOffToPortal" : "SmbFlexHandOffToPortal",
+                                                          controlName: "SkipPairing");
 
                 ShowHoldingSkipModal = true;
             }
@@ -1247,12 +1247,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 }
 
                 DataCollector.Instance.SendSimpleUiEventAction(action: SimpleUiAction.ControlButtonClicked,
-                                                               uiComponent: ThisPageId.ToString(),
-                                                               uiFlow: "HardwareSetup-v01",
-                                                               group1: "/",
-                                                               group2: IsHpPlus ? "SmbHpPlusPairing" : "SmbFlexPairing",
-                                                               valueName: "SkipPairing",
-                                                               valueData: "PrinterType=" + GetpairingModeForPepto());
+                                                               screenName: ThisPageId.ToString(),
+                                                               activity: "HardwareSetup-v01",
+                                                               screenPath: "/",
+                                                               screenMode: IsHpPlus ? "SmbHpPlusPairing" : "SmbFlexPairing",
+                                                               controlName: "SkipPairing",
+                                                               controlDetail: "PrinterType=" + GetpairingModeForPepto());
 
                 // When Help was clicked, the flow moves on even if SkipPairing reported failure.
                 if (succeeded || HelpButtonClicked)

@@ -748,7 +748,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 DataCollector.Instance.CurrentScreen,
                 "HardwareSetup-v01",
                 "/",
-                controlHit: "ExitSetup");
+                controlName: "ExitSetup");
 
             _logger?.LogExit();
 

@@ -179,30 +179,30 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             if (args != null && args.LaunchFrom == OobeLaunchFrom.DeeplinkSignin.ToString())
             {
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: "End_EnrollAndConnect_SignInFlow", value: DateTime.Now.ToString("O") ?? ""));
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "PostOobe-v01",
-                    componentPath: "/", comments: "EndDeeplinkSignInFlow", rollbackLastEvent: true); 
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "PostOobe-v01",
+                    screenPath: "/", screenMode: "EndDeeplinkSignInFlow", performanceTracking: true); 
             }
             else if (args != null && args.LaunchFrom == OobeLaunchFrom.DeeplinkSignup.ToString())
             {
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: "End_EnrollAndConnect_SignUpFlow",value: DateTime.Now.ToString("O") ?? ""));
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "PostOobe-v01",
-                    componentPath: "/", comments: "EndDeeplinkSignUpFlow", rollbackLastEvent: true);
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "PostOobe-v01",
+                    screenPath: "/", screenMode: "EndDeeplinkSignUpFlow", performanceTracking: true);
             }
             else if (args != null && args.LaunchFrom == MNSSource.Deeplink.ToString())
             {
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: "End_EnrollAndConnect_AddPrinterFlow", value: DateTime.Now.ToString("O") ?? ""));
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "PostOobe-v01",
-                    componentPath: "/", comments: "EndDeeplinkAddPrinterFlow", rollbackLastEvent: true);
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "PostOobe-v01",
+                    screenPath: "/", screenMode: "EndDeeplinkAddPrinterFlow", performanceTracking: true);
             }
             else if (args != null && args.LaunchFrom == OobeLaunchFrom.DeeplinkFinishSetup.ToString())
             {
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: "End_EnrollAndConnect_FinishSetupFlow", value: DateTime.Now.ToString("O") ?? ""));
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "PostOobe-v01",
-                    componentPath: "/", comments: "EndDeeplinkFinishSetupFlow", rollbackLastEvent: true);
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "PostOobe-v01",
+                    screenPath: "/", screenMode: "EndDeeplinkFinishSetupFlow", performanceTracking: true);
             }
             else if (args != null && (args.LaunchFrom == OobeLaunchFrom.UserOnboardingLaunch.ToString() || (args.LaunchFrom == OobeLaunchFrom.UserOnboardingTile.ToString() || 
                                       args.LaunchFrom == OobeLaunchFrom.UserOnboardingPerson.ToString()) || args.LaunchFrom == OobeLaunchFrom.UserOnboardingToast.ToString() ||
@@ -210,25 +210,25 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                       args.LaunchFrom == OobeLaunchFrom.DeeplinkShortcuts.ToString()))
             {
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: "End_UserOnboarding_Flow", value: DateTime.Now.ToString("O") ?? ""));
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "UserOnboarding-v01",
-                    componentPath: "/", comments: "EndUserOnboardingFlow", rollbackLastEvent: true);
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "UserOnboarding-v01",
+                    screenPath: "/", screenMode: "EndUserOnboardingFlow", performanceTracking: true);
             }
             else
             {
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: "End_OOBE_Flow", value: DateTime.Now.ToString("O") ?? ""));
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "HardwareSetup-v01",
-                    componentPath: "/", comments: "EndOobeFlow", rollbackLastEvent: true);
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "HardwareSetup-v01",
+                    screenPath: "/", screenMode: "EndOobeFlow", performanceTracking: true);
             }
 
             // Leaving from the check page adds its own end event. The timestamp key carries the
             // current checkOdCount, then the count is reset for the next run.
             if (ShellTitleBar.CurrentNavPageId == PageId.OobeCheckOd)
             {
-                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, context: DataCollection.DataCollector.Instance.CurrentScreen,
-                    workflowVersion: "HardwareSetup-v01",
-                    componentPath: "/", comments: "EndOobeCheckOd", rollbackLastEvent: true);
+                DataCollection.DataCollector.Instance.AddToSimpleUiEventDataArray(action: DataCollection.SimpleUiAction.ScreenDisplayed, screenName: DataCollection.DataCollector.Instance.CurrentScreen,
+                    activity: "HardwareSetup-v01",
+                    screenPath: "/", screenMode: "EndOobeCheckOd", performanceTracking: true);
                 SaveTimeStamps.Add(new KeyValuePair<string, string>(key: $"End_OobeCheckOd{checkOdCount}", value: DateTime.Now.ToString("O") ?? ""));
                 checkOdCount = 0;
             }

@@ -509,7 +509,10 @@ namespace IXVEVO.SmartTasks
 		Mt = 44,
 
 		[System.Runtime.Serialization.EnumMember(Value = "de-LU")]
-		DeLU = 45
+		DeLU = 45,
+
+		[System.Runtime.Serialization.EnumMember(Value = "auto_select")]
+		auto_select = 46
 	}
 
 	[System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.1.2.0 (Newtonsoft.Json v9.0.0.0)")]

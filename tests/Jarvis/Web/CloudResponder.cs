@@ -33,6 +33,9 @@ namespace Tests.Jarvis.Web
         /// <summary>Method, path and query, and body of each request, in order.</summary>
         public List<(string Request, string Body)> Requests { get; } = new List<(string, string)>();
 
+        /// <summary>The Authorization header of each request (null when none), in order.</summary>
+        public List<string> Authorizations { get; } = new List<string>();
+
         /// <summary>Answers requests for the path (without query) with what the function gives for the body.</summary>
         public void Answer(string path, Func<string, (int Status, string Body)> answer)
         {
@@ -64,6 +67,7 @@ namespace Tests.Jarvis.Web
                 lock (_answers)
                 {
                     Requests.Add((context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery, body));
+                    Authorizations.Add(context.Request.Headers["Authorization"]);
                     _answers.TryGetValue(context.Request.Url.AbsolutePath, out answer);
                 }
                 var (status, text) = answer?.Invoke(body) ?? (404, "");

@@ -11,7 +11,7 @@ namespace IXVEVO.ExtensionsVm.Conventions
         /// <summary>
         /// The UTF-8 bytes of the text as Base64; null stays null.
         /// </summary>
-        public static string ToBase64String(string text)
+        public static string ToBase64String(this string text)
         {
             return text == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }

@@ -511,7 +511,7 @@ namespace IXVEVO.ExtensionsVm.SmartTasks.Utils
                             // Matches the feature name against the enum member's name,
                             // case-sensitively, with string Equals. A null FeatureName would throw
                             // and be rethrown from the catch below.
-                            if(feature.FeatureName.Equals(Enum.GetName(typeof(PrinterFeatureItemFeatureName), PrinterFeatureItemFeatureName.Ocr)))
+                            if(feature.FeatureName.ToString().Equals(Enum.GetName(typeof(PrinterFeatureItemFeatureName), PrinterFeatureItemFeatureName.Ocr)))
                             {
                                 // This only ever sets the flag to true. A device that no longer
                                 // reports OCR keeps any true value it already had.

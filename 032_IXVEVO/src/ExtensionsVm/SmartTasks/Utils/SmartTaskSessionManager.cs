@@ -12,19 +12,11 @@ using IXVEVO.Jarvis.EventService;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.SwaggerSvcs;
 using IXVEVO.Jarvis.Http;
-using IXVEVO.JarvisAppsDataContracts;
-using IXVEVO.ExtensionsVm.Customize;
-using IXVEVO.ExtensionsVm.Webview;
 using IXVEVO.Jarvis.ValueStore;
 using IXVEVO.Jarvis.Auth;
-using IXVEVO.Jarvis.Auth.Service;
-using IXVEVO.Jarvis.Auth.Service.DataContracts;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.DataCollection.UxEvents;
-using IXVEVO.ExtensionsVm.Utils;
 using IXVEVO.SmartTasks;
-using IXVEVO.Jarvis.Http.DotnetPortable;
 using IXVEVO.Jarvis.Logger;
 
 

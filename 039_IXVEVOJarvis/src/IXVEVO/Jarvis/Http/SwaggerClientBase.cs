@@ -9,8 +9,9 @@ namespace IXVEVO.Jarvis.Http
 {
     /// <summary>
     /// What the clients of the cloud services share: calls go through the IHttpProvider to paths
-    /// under BaseUrl, bodies are JSON both ways, and an answer that is not a success becomes an
-    /// ApiException (the client's own kind, from CreateException).
+    /// under BaseUrl, bodies are JSON both ways (a body that is already IHttpContent, such as an
+    /// uploaded file, goes as it is), and an answer that is not a success becomes an ApiException
+    /// (the client's own kind, from CreateException).
     /// </summary>
     public abstract class SwaggerClientBase
     {
@@ -78,8 +79,8 @@ namespace IXVEVO.Jarvis.Http
 
         async Task<SwaggerResponse<TResult>> SendRequestAsync<TResult>(string method, string url, object body, CancellationToken cancellationToken)
         {
-            IHttpContent content = null;
-            if (body != null)
+            var content = body as IHttpContent;
+            if (body != null && content == null)
             {
                 content = Client.CreateContent(JsonConvert.SerializeObject(body, JsonSettings));
                 content.ContentTypeHeader = "application/json";

@@ -80,15 +80,21 @@ namespace Tests.Jarvis.Web
         }
 
         [Fact]
-        public async Task ForcedTokenComesFromTheRefreshToken()
+        public async Task ForcedTokenComesFromTheRefreshToken_ALastingOneIsKeptWhenOnlyARefreshIfNeededIsAsked()
         {
             var logonService = CreateLogonService(new MemoryCredentialManager());
             await logonService.ShowLoginScreen(null, false, null);
             var before = logonService.AccessCode;
 
+            var kept = await logonService.FetchToken(
+                new List<TokenLifetimeRequirement> { new TokenLifetimeRequirement(TokenLifetimeRequirementType.ShouldRefresh, 0) }, false, null);
+            var keptToken = logonService.AccessCode;
+            // The name the cloud printer calls give after the service refused the token.
             var fetched = await logonService.FetchToken(
-                new List<TokenLifetimeRequirement> { new TokenLifetimeRequirement(TokenLifetimeRequirementType.ForceNew) }, false, null);
+                new List<TokenLifetimeRequirement> { new TokenLifetimeRequirement(TokenLifetimeRequirementType.AccessToken) }, false, null);
 
+            Assert.True(kept);
+            Assert.Equal(before, keptToken);
             Assert.True(fetched);
             Assert.NotEqual(before, logonService.AccessCode);
         }

@@ -348,7 +348,7 @@ namespace IXVEVO.Jarvis.Auth
             var minimum = TimeSpan.Zero;
             foreach (var requirement in requirements ?? new List<TokenLifetimeRequirement>())
             {
-                if (requirement.Type == TokenLifetimeRequirementType.ForceNew)
+                if (requirement.Type != TokenLifetimeRequirementType.MinimumLifetime && requirement.Type != TokenLifetimeRequirementType.ShouldRefresh)
                 {
                     return false;
                 }

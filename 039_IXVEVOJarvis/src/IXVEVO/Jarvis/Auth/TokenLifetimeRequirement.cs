@@ -9,7 +9,18 @@ namespace IXVEVO.Jarvis.Auth
         /// <summary>
         /// A new token is fetched whatever the current one's lifetime.
         /// </summary>
-        ForceNew
+        ForceNew,
+        /// <summary>
+        /// The token is refreshed only when it no longer lasts the given seconds.
+        /// </summary>
+        ShouldRefresh,
+        /// <summary>
+        /// The callers' names of ForceNew after the service refused the token: a new access token
+        /// (AccessToken), one with the whole lifetime (Max, getMinimumTokenLifetime).
+        /// </summary>
+        AccessToken,
+        getMinimumTokenLifetime,
+        Max
     }
 
     public class TokenLifetimeRequirement

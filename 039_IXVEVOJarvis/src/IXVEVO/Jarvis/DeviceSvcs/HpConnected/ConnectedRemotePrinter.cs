@@ -30,6 +30,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.HpConnected
                 Printer_info = printer.Printer_info;
                 Device_status = printer.Device_status;
                 Pls = printer.Pls;
+                supportsSmartSecurity = printer.supportsSmartSecurity;
+                deviceSecurityAssessmentResult = printer.deviceSecurityAssessmentResult;
+                Awareness = printer.Awareness;
             }
         }
 

@@ -42,6 +42,20 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Portal
         public ClaimedPrinterDeviceStatus Device_status { get; set; }
 
         public PrinterSolutions Pls { get; set; }
+
+        public bool? supportsSmartSecurity { get; set; }
+
+        public string deviceSecurityAssessmentResult { get; set; }
+
+        /// <summary>The printer's awareness pages, by category (such as "print_anywhere").</summary>
+        public List<Awareness> Awareness { get; set; }
+    }
+
+    public class Awareness
+    {
+        public string Category { get; set; }
+
+        public string Url { get; set; }
     }
 
     public class PrinterSolutions
@@ -169,6 +183,44 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Portal
         public int? copies_supported { get; set; }
 
         public DocumentFormats document_format_supported { get; set; }
+
+        public InputBins input_bins { get; set; }
+    }
+
+    /// <summary>
+    /// The printer's trays: what each supports, and the default one.
+    /// </summary>
+    public class InputBins
+    {
+        public List<InputBin> input_bin { get; set; }
+
+        public InputBinDefault input_bin_default { get; set; }
+    }
+
+    public class InputBin
+    {
+        public PlexSupported plex_supported { get; set; }
+    }
+
+    public class PlexSupported
+    {
+        public List<string> plex { get; set; }
+    }
+
+    public class InputBinDefault
+    {
+        public string input_bin_name { get; set; }
+
+        public string plex_default { get; set; }
+
+        public MediaCombination default_media_combination { get; set; }
+    }
+
+    public class MediaCombination
+    {
+        public string media_size_name { get; set; }
+
+        public string media_size_type { get; set; }
     }
 
     public class PrintQualities
@@ -191,6 +243,12 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Portal
     public class PrintDefaultSettings
     {
         public string print_quality_default { get; set; }
+
+        public string color_default { get; set; }
+
+        public int? copies_default { get; set; }
+
+        public InputBins input_bins { get; set; }
     }
 
     /// <summary>
@@ -208,5 +266,47 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Portal
         public string rel { get; set; }
 
         public string href { get; set; }
+    }
+
+    /// <summary>
+    /// What the cloud storage answers for a new file: the links to upload it and read it back.
+    /// </summary>
+    public class StorageFileLinks
+    {
+        public List<CsLink> links { get; set; }
+    }
+
+    /// <summary>
+    /// A render or print job of the cloud service, as submitting or polling it answers.
+    /// </summary>
+    public class SubmittedJob
+    {
+        public CsJob job { get; set; }
+    }
+
+    public class CsJob
+    {
+        public string id { get; set; }
+
+        /// <summary>Such as "DONE" or "ABORTED".</summary>
+        public string status { get; set; }
+
+        public List<CsLink> links { get; set; }
+
+        public List<CsJobOutput> outputs { get; set; }
+
+        public List<CsJobError> errors { get; set; }
+    }
+
+    public class CsJobOutput
+    {
+        public string mime_type { get; set; }
+
+        public List<CsLink> links { get; set; }
+    }
+
+    public class CsJobError
+    {
+        public string code { get; set; }
     }
 }

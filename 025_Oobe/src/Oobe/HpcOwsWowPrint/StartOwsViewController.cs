@@ -3,6 +3,7 @@
 using System;
 using AppKit;
 using Foundation;
+using DryIoc;
 using Gotham_Common;
 using Gotham_CustomControls;
 using IXVEVO.ExtensionsVm.OobeSetup;
@@ -142,11 +143,11 @@ namespace Oobe.HpcOwsWowPrint
                             _vm.OwsContentVm.SpinnerId++;
                             if (_vm.OwsContentVm?.IsUserSession == true)
                             {
-                                _spinnerType = SpinnerType.Wait;
+                                _spinnerType = SpinnerType.userOnboarding;
                             }
                             else
                             {
-                                _spinnerType = SpinnerType.Long;
+                                _spinnerType = SpinnerType.deviceOnboarding;
                             }
                         }
                         else if (_vm.OwsContentVm?.SpinnerId >= 2 && _spinnerTimer != null)

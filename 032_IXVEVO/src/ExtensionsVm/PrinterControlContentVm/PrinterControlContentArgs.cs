@@ -7,10 +7,10 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
         /// <summary>
         /// ContentTypeString and AnalyticsLabel are only set for the four listed content types.
         /// </summary>
-        public PrinterControlContentArgs(IExtensionCommand extCommand, ContentType type, UserType user = UserType.Unknown)
+        public PrinterControlContentArgs(IExtensionCommand launchFrom, ContentType contentType, UserType userType = UserType.Unknown)
         {
-            Command = extCommand; ContentType = type; userType = user;
-            switch (type)
+            Command = launchFrom; ContentType = contentType; this.userType = userType;
+            switch (contentType)
             {
                 case ContentType.WelcomeContent:
                     ContentTypeString = "WelcomeContent";

@@ -12,7 +12,6 @@ namespace IXVEVO.CoreVm
     using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
     using IXVEVO.Jarvis.Discovery;
     using IXVEVO.Jarvis.Logger;
-    using IXVEVO.Jarvis.StorageItems;
     using IXVEVO.Jarvis.SwaggerSvcs.Portal;
     using IXVEVO.Jarvis.SysUtils;
     using IXVEVO.SmartAppVm;

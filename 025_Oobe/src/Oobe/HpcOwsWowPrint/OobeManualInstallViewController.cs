@@ -4,13 +4,9 @@ using Foundation;
 using AppKit;
 using Gotham_Common;
 using Gotham_Mac;
-using SystemConfiguration;
 using IXVEVO.AppTracking.Abstractions;
-using IXVEVO.ExtensionViewModels.DevicePicker.ViewModels;
-using IXVEVO.ExtensionViewModels.DevicePicker.ViewModels.Support;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.ExtensionsVm.OobeSetup.Channels;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Definitions;
@@ -186,12 +182,12 @@ namespace Oobe.HpcOwsWowPrint
                             if (TrackerSingleton.Instance != null)
                             {
                                 //6840 - Track Auto Install
-                                var result = err == true ? GenericTaskResult.Failed.ToString() : GenericTaskResult.Success.ToString();
+                                var result = err == true ? GenericTaskResult.error.ToString() : GenericTaskResult.success.ToString();
                                 var elapsedTime = DateTime.Now - autoInstallStartTime;
                                 Dictionary<string, string> installDetails = new Dictionary<string, string>();
-                                installDetails[InstallDetails.LaunchFrom.ToString()] = "oobe";
+                                installDetails[InstallDetails.launch_from.ToString()] = "oobe";
                                 await TrackerSingleton.Instance.TrackDriverInstall(result, elapsedTime.ToString(), installDetails);
-                                _logHelper.LogInfo(() => string.Format("TrackDriverInstallResult : LaunchFrom:{0},duration:{1}", installDetails[InstallDetails.LaunchFrom.ToString()], elapsedTime));
+                                _logHelper.LogInfo(() => string.Format("TrackDriverInstallResult : LaunchFrom:{0},duration:{1}", installDetails[InstallDetails.launch_from.ToString()], elapsedTime));
                             }
                             if (_vm.HelperObject.CurrentDevice != null) {
                                 UpdateDisplayNameToInstalled(_vm.HelperObject.CurrentDevice, false);

@@ -9,8 +9,6 @@ using System.Linq;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Jarvis.Http.Client;
-using IXVEVO.SmartAppVm.Utilities;
 
 namespace IXVEVO.SmartAppVm
 {

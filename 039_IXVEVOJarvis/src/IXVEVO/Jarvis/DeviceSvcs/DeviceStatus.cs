@@ -19,9 +19,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         StatusType CurrentStatus { get; set; }
 
         /// <summary>
-        /// The first status as a firmware update state of the printer engine; Unknown otherwise.
+        /// The status last read, or NotConnected when the printer could not be read.
         /// </summary>
-        GenericPEStatusCode SupportedCurrentStatus { get; }
+        StatusType SupportedCurrentStatus { get; }
 
         StatusType CurrentError { get; set; }
 
@@ -61,7 +61,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         public StatusType CurrentStatus { get; set; }
 
-        public GenericPEStatusCode SupportedCurrentStatus { get; private set; }
+        public StatusType SupportedCurrentStatus { get; private set; }
 
         public StatusType CurrentError { get; set; }
 
@@ -83,13 +83,13 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             if (!await _deviceOperation.GetLedmStatusAndAlerts(device, s => statusList = s, a => alertTable = a).ConfigureAwait(false))
             {
                 _logHelper?.LogError(() => $"no status from {device?.ModelName}");
+                SupportedCurrentStatus = StatusType.NotConnected;
                 return false;
             }
             ProductStatusList = statusList;
             AlertTable = alertTable;
             CurrentStatus = ToStatusType(statusList.FirstOrDefault()?.StatusCategory);
-            SupportedCurrentStatus = Enum.TryParse(statusList.FirstOrDefault()?.StatusCategory, true, out GenericPEStatusCode code)
-                && Enum.IsDefined(typeof(GenericPEStatusCode), code) ? code : GenericPEStatusCode.Unknown;
+            SupportedCurrentStatus = CurrentStatus;
             var error = alertTable.ProductAlertsList
                 .Where(a => _errorSeverities.Contains(a.Severity))
                 .OrderBy(a => int.TryParse(a.Priority, out int priority) ? priority : int.MaxValue)

@@ -1,14 +1,17 @@
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+
 namespace IXVEVO.Jarvis.DeviceSvcs
 {
     /// <summary>
-    /// The printer engine's firmware update states that the program follows, named as the printer
-    /// reports them in its status category; Unknown for every other status.
+    /// The statuses of the printer engine while it takes a firmware update: downloading it,
+    /// receiving it, ending the upgrade.
     /// </summary>
-    public enum GenericPEStatusCode
+    public static class GenericPEStatusCode
     {
-        Unknown,
-        SftDwnld,
-        RcvSftwr,
-        EndSftUpgd,
+        public const StatusType SftDwnld = StatusType.SftDwnld;
+
+        public const StatusType RcvSftwr = StatusType.RcvSftwr;
+
+        public const StatusType EndSftUpgd = StatusType.EndSftUpgd;
     }
 }

@@ -7,7 +7,6 @@ using IXVEVO.CoreVm.Converters;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionsVm.PrinterInformation;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionViewModels.Localization;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
@@ -896,7 +895,7 @@ namespace IXVEVO.ExtensionsVm.PrinterSettings
             {
                 // Only whether the key is present matters: any non-null value, including an empty
                 // string, enables the option. The key depends on the printer's USB address.
-                string testString = await _appSettings.GetAppSetting("HPSmartSettings.xml", "ShowUSBToWireless_" + _deviceManager.SelectedItem.Discovery.Usb.Address);
+                var testString = await _appSettings.GetAppSetting("HPSmartSettings.xml", "ShowUSBToWireless_" + _deviceManager.SelectedItem.Discovery.Usb.Address);
 
                 if (testString != null)
                     showUsbToWireless = true;

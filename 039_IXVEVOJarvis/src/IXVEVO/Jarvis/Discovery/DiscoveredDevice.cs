@@ -275,6 +275,11 @@ namespace IXVEVO.Jarvis.Discovery
 
         public bool IsOnline { get; set; }
 
+        /// <summary>
+        /// Where this computer reaches the USB printer in this session; not kept with stored devices.
+        /// </summary>
+        [IgnoreDataMember]
+        [XmlIgnore]
         public Uri MacDeviceAddress { get; set; }
 
         public string ScanName { get; set; }

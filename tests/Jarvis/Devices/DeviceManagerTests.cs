@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -13,6 +15,7 @@ using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
+using Stubs.Printer;
 using Xunit;
 
 namespace Tests.Jarvis.Devices
@@ -182,6 +185,73 @@ namespace Tests.Jarvis.Devices
             Assert.Equal("Office printer", record.DisplayName);
             Assert.Equal("large.png", record.DeviceImageLarge);
             Assert.Equal(AuthorizedRoles.Owner, found.GetRole());
+        }
+
+        [Fact]
+        public async Task RemotePrint_GoesToTheClaimedPrintersIppEndPointWithTheUsersToken()
+        {
+            using var printer = PrinterStandIn.Start();
+            using var endPoint = new HttpListener();
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            endPoint.Prefixes.Add($"http://127.0.0.1:{port}/cloud/");
+            endPoint.Start();
+            var authorizations = new List<string>();
+            // The cloud's IPP end point of the printer: what it is given goes on to the printer.
+            _ = Task.Run(async () =>
+            {
+                using var http = new HttpClient();
+                while (endPoint.IsListening)
+                {
+                    var context = await endPoint.GetContextAsync();
+                    authorizations.Add(context.Request.Headers["Authorization"]);
+                    var body = new MemoryStream();
+                    await context.Request.InputStream.CopyToAsync(body);
+                    var answer = await http.PostAsync(printer.BaseUri + "/ipp/print", new ByteArrayContent(body.ToArray()) { Headers = { { "Content-Type", "application/ipp" } } });
+                    context.Response.ContentType = "application/ipp";
+                    await context.Response.OutputStream.WriteAsync(await answer.Content.ReadAsByteArrayAsync());
+                    context.Response.Close();
+                }
+            });
+            var claimed = RemotePrinter("uuid:r", "SN-R");
+            claimed.LinkIppEndpoint = $"ipp://127.0.0.1:{port}/cloud/p1";
+            var cloud = new CloudPrinters();
+            cloud.Printers.Add(claimed);
+            var token = Token("user-1", "org-1");
+            DeviceManagerActive.Register(new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null, null) { ConnectedService = cloud });
+            LogonServiceActive.Register(new LogonServiceHpid(null, new Credentials(token)));
+            var document = Path.GetTempFileName();
+            File.WriteAllText(document, "%PDF-1.4 remote page");
+            var protocol = new IXVEVO.Jarvis.DeviceSvcs.BaseCommunication.BaseProtocolProvider(null, () => new IXVEVO.Jarvis.Http.HPHttpProvider());
+            var operation = new DeviceOperation(new DeviceServiceProvider(protocol, null, null, new IppProtocol(protocol, null)), null);
+            // The printer is not on this network: it has no address.
+            var device = new Printer { Uuid = "uuid:r", SerialNumber = "SN-R" };
+            try
+            {
+                Assert.False(await operation.GetIppStatus(new Printer { Uuid = "uuid:r", SerialNumber = "SN-X" }, true));
+                Assert.True(await operation.GetIppStatus(device, true));
+                var jobInfo = await operation.CreateJobInfo(device, true);
+                jobInfo.DocumentUri = document;
+                jobInfo.DocFormat = "application/pdf";
+                jobInfo = await operation.CreateJob(device, jobInfo, true);
+                Assert.True(await operation.SendJob(device, jobInfo, true));
+                Assert.True(await operation.CloseJob(device, jobInfo, true));
+
+                Assert.Equal(claimed.LinkIppEndpoint, jobInfo.PrinterUri);
+                var job = Assert.Single(printer.PrintJobs);
+                Assert.Equal(jobInfo.jobID, job.Id);
+                Assert.Equal("%PDF-1.4 remote page", Encoding.ASCII.GetString(Assert.Single(job.Documents).Data));
+                Assert.Equal(4, authorizations.Count);
+                Assert.All(authorizations, a => Assert.Equal("Bearer " + token, a));
+            }
+            finally
+            {
+                DeviceManagerActive.Register(null);
+                LogonServiceActive.Register(null);
+                File.Delete(document);
+            }
         }
 
         private static ConnectedRemotePrinter RemotePrinter(string uuid, string serialNumber)

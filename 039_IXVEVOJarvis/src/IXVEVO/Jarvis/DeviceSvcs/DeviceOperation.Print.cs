@@ -102,13 +102,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return _services.Ledm.SetValues(device, jobUri, new Dictionary<string, string> { ["JobState"] = "Canceled" });
         }
 
-        public Task<bool> CancelPrintJob(DeviceDataContract device, IIppJobInfo job, bool isRemote)
+        public async Task<bool> CancelPrintJob(DeviceDataContract device, IIppJobInfo job, bool isRemote)
         {
             if (job == null || job.jobID < 0)
             {
-                return Task.FromResult(false);
+                return false;
             }
-            return _services.Ipp.CancelJob(device, job.jobID);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            return ipp != null && await ipp.CancelJob(device, job.jobID).ConfigureAwait(false);
         }
 
         public async Task<bool> AreAllJobsInJobCategoryIdle(DeviceDataContract device, FWJobCategory category, Action<bool> setIsIdle)
@@ -127,7 +128,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         public async Task<bool> GetPrinterCapabilities(DeviceDataContract device, Action<PrinterCapabilites> setCapabilities, bool isRemote)
         {
-            var response = await _services.Ipp.GetPrinterAttributes(device, "media-supported", "media-type-supported", "media-source-supported",
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            var response = ipp == null ? null : await ipp.GetPrinterAttributes(device, "media-supported", "media-type-supported", "media-source-supported",
                 "print-color-mode-supported", "print-color-mode-default", "document-format-supported", "print-quality-supported",
                 "copies-supported", "copies-default").ConfigureAwait(false);
             if (response?.IsSuccess != true)

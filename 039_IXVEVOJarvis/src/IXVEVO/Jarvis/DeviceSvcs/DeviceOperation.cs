@@ -7,9 +7,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
@@ -23,12 +25,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private readonly ILogHelper _logger;
         private readonly HashSet<string> _authenticationDisabled = new HashSet<string>();
         private readonly ICloudDeviceManager _cloudDeviceManager;
+        private readonly IHttpProvider _remoteHttp;
 
         public DeviceOperation(IDeviceServiceProvider services, ILogHelper logger, ICloudDeviceManager cloudDeviceManager = null)
         {
             _services = services;
             _logger = logger;
             _cloudDeviceManager = cloudDeviceManager;
+            _remoteHttp = new HPHttpProvider(null, null, logger);
         }
 
         #region Product information and status
@@ -222,7 +226,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// </summary>
         public async Task<bool> GetIppStatus(DeviceDataContract device, bool isRemote)
         {
-            var response = await _services.Ipp.GetPrinterAttributes(device, "printer-state", "printer-state-reasons", "printer-is-accepting-jobs").ConfigureAwait(false);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            if (ipp == null)
+            {
+                return false;
+            }
+            var response = await ipp.GetPrinterAttributes(device, "printer-state", "printer-state-reasons", "printer-is-accepting-jobs").ConfigureAwait(false);
             if (response?.IsSuccess != true)
             {
                 device.IsIppSupported = response == null ? device.IsIppSupported : SupportState.NotSupported;
@@ -239,13 +248,15 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         public async Task<bool> IsPrinterAcceptingJobs(DeviceDataContract device, bool isRemote)
         {
-            var response = await _services.Ipp.GetPrinterAttributes(device, "printer-is-accepting-jobs").ConfigureAwait(false);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            var response = ipp == null ? null : await ipp.GetPrinterAttributes(device, "printer-is-accepting-jobs").ConfigureAwait(false);
             return response?.IsSuccess == true && response.Value("printer-is-accepting-jobs") is bool accepting && accepting;
         }
 
         public async Task<bool> GetPrinterReadyCapabilities(DeviceDataContract device, Action<List<IMediaCollection>> setMediaColReady, bool isRemote)
         {
-            var response = await _services.Ipp.GetPrinterAttributes(device, "media-col-ready").ConfigureAwait(false);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            var response = ipp == null ? null : await ipp.GetPrinterAttributes(device, "media-col-ready").ConfigureAwait(false);
             if (response?.IsSuccess != true)
             {
                 return false;
@@ -266,20 +277,27 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return true;
         }
 
-        public Task<IIppJobInfo> CreateJobInfo(DeviceDataContract device, bool isRemote)
+        public async Task<IIppJobInfo> CreateJobInfo(DeviceDataContract device, bool isRemote)
         {
-            IIppJobInfo job = new IppJobInfo { PrinterUri = IppProtocol.PrinterUri(device) };
-            return Task.FromResult(job);
+            string printerUri = isRemote ? (await RemotePrinter(device).ConfigureAwait(false))?.LinkIppEndpoint : IppProtocol.PrinterUri(device);
+            return new IppJobInfo { PrinterUri = printerUri };
         }
 
-        public Task<bool> ValidateJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
+        public async Task<bool> ValidateJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
         {
-            return _services.Ipp.ValidateJob(device, jobInfo);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            return ipp != null && await ipp.ValidateJob(device, jobInfo).ConfigureAwait(false);
         }
 
         public async Task<IIppJobInfo> CreateJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
         {
-            await _services.Ipp.CreateJob(device, jobInfo).ConfigureAwait(false);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            if (ipp == null)
+            {
+                jobInfo.jobID = -1;
+                return jobInfo;
+            }
+            await ipp.CreateJob(device, jobInfo).ConfigureAwait(false);
             return jobInfo;
         }
 
@@ -293,18 +311,59 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             {
                 return false;
             }
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            if (ipp == null)
+            {
+                return false;
+            }
             string localPath = LocalPath(jobInfo.DocumentUri);
             if (localPath != null)
             {
                 byte[] document = await File.ReadAllBytesAsync(localPath).ConfigureAwait(false);
-                return await _services.Ipp.SendDocument(device, jobInfo, document).ConfigureAwait(false);
+                return await ipp.SendDocument(device, jobInfo, document).ConfigureAwait(false);
             }
-            return await _services.Ipp.SendUri(device, jobInfo).ConfigureAwait(false);
+            return await ipp.SendUri(device, jobInfo).ConfigureAwait(false);
         }
 
-        public Task<bool> CloseJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
+        public async Task<bool> CloseJob(DeviceDataContract device, IIppJobInfo jobInfo, bool isRemote)
         {
-            return _services.Ipp.CloseJob(device, jobInfo);
+            var ipp = await Ipp(device, isRemote).ConfigureAwait(false);
+            return ipp != null && await ipp.CloseJob(device, jobInfo).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The printer's own IPP, or for a remote print the IPP end point of the user's claimed
+        /// printer with the user's authorization; null when the user has no such printer.
+        /// </summary>
+        private async Task<IIppProtocol> Ipp(DeviceDataContract device, bool isRemote)
+        {
+            if (!isRemote)
+            {
+                return _services.Ipp;
+            }
+            string endpoint = (await RemotePrinter(device).ConfigureAwait(false))?.LinkIppEndpoint;
+            if (string.IsNullOrEmpty(endpoint))
+            {
+                _logger?.LogError($"no IPP end point of a claimed printer for {device?.Uuid}");
+                return null;
+            }
+            return new RemoteIppProtocol(_remoteHttp, endpoint, LogonServiceActive.Instance?.GetCurrentAuthorization() ?? default(KeyValuePair<string, string>), _logger);
+        }
+
+        /// <summary>
+        /// The signed-in user's claimed printer that the device is, as the program's cloud
+        /// service knows it.
+        /// </summary>
+        private async Task<ConnectedRemotePrinter> RemotePrinter(DeviceDataContract device)
+        {
+            var logonService = LogonServiceActive.Instance;
+            var connectedService = DeviceManagerActive.Instance?.ConnectedService;
+            ConnectedRemotePrinter printer = null;
+            if (device != null && logonService != null && connectedService != null)
+            {
+                await connectedService.SelectClaimedPrinterByUuid(logonService, device.Uuid, device.SerialNumber, p => printer = p).ConfigureAwait(false);
+            }
+            return printer;
         }
 
         private static object Member(Dictionary<string, List<object>> collection, string name)

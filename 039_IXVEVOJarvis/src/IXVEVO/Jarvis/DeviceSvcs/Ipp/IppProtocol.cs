@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
@@ -26,11 +27,26 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
             return uri == null ? null : "ipp://" + uri.Authority + uri.AbsolutePath;
         }
 
+        /// <summary>
+        /// The printer-uri that the requests name.
+        /// </summary>
+        protected virtual string TargetUri(DeviceDataContract device)
+        {
+            return PrinterUri(device);
+        }
+
+        /// <summary>
+        /// Carries an encoded request to the printer and answers what came back.
+        /// </summary>
+        protected virtual Task<StringResponseResult> Post(DeviceDataContract device, byte[] request, CancellationToken token)
+        {
+            return _protocol.SendAsync(device, "POST", DeviceResourcePaths.IppPrinter, DeviceResourcePaths.IppContentType, request, null, token);
+        }
+
         public async Task<IppMessage> Send(DeviceDataContract device, IppMessage request, CancellationToken token = default(CancellationToken))
         {
             request.RequestId = Interlocked.Increment(ref _requestId);
-            var result = await _protocol.SendAsync(device, "POST", DeviceResourcePaths.IppPrinter, DeviceResourcePaths.IppContentType,
-                request.Encode(), null, token).ConfigureAwait(false);
+            var result = await Post(device, request.Encode(), token).ConfigureAwait(false);
             if (!result.IsSuccess || result.RawContent == null)
             {
                 _logger?.LogError($"IPP operation {request.Code:X4}: HTTP {(int)result.StatusCode} {result.Error}");
@@ -51,7 +67,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
 
         public Task<IppMessage> GetPrinterAttributes(DeviceDataContract device, params string[] requested)
         {
-            var request = IppMessage.Request(IppMessage.GetPrinterAttributes, PrinterUri(device));
+            var request = IppMessage.Request(IppMessage.GetPrinterAttributes, TargetUri(device));
             if (requested != null && requested.Length > 0)
             {
                 request.Group(IppMessage.OperationAttributesTag).Add("requested-attributes", IppMessage.Keyword, requested);
@@ -99,14 +115,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
 
         public async Task<bool> CloseJob(DeviceDataContract device, IIppJobInfo job)
         {
-            var request = IppMessage.Request(IppMessage.CloseJob, PrinterUri(device));
+            var request = IppMessage.Request(IppMessage.CloseJob, TargetUri(device));
             request.Group(IppMessage.OperationAttributesTag).Add("job-id", IppMessage.Integer, job.jobID);
             return Finish(job, await Send(device, request, Token(job)).ConfigureAwait(false));
         }
 
         public async Task<bool> CancelJob(DeviceDataContract device, int jobId)
         {
-            var request = IppMessage.Request(IppMessage.CancelJob, PrinterUri(device));
+            var request = IppMessage.Request(IppMessage.CancelJob, TargetUri(device));
             request.Group(IppMessage.OperationAttributesTag).Add("job-id", IppMessage.Integer, jobId);
             var response = await Send(device, request).ConfigureAwait(false);
             return response?.IsSuccess == true;
@@ -114,14 +130,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
 
         public Task<IppMessage> GetJobAttributes(DeviceDataContract device, int jobId)
         {
-            var request = IppMessage.Request(IppMessage.GetJobAttributes, PrinterUri(device));
+            var request = IppMessage.Request(IppMessage.GetJobAttributes, TargetUri(device));
             request.Group(IppMessage.OperationAttributesTag).Add("job-id", IppMessage.Integer, jobId);
             return Send(device, request);
         }
 
         private IppMessage JobRequest(short operation, DeviceDataContract device, IIppJobInfo job)
         {
-            var request = IppMessage.Request(operation, PrinterUri(device));
+            var request = IppMessage.Request(operation, TargetUri(device));
             var operationGroup = request.Group(IppMessage.OperationAttributesTag);
             operationGroup.Add("job-name", IppMessage.NameWithoutLanguage, job.JobName ?? job.DocumentName ?? "HPSmart");
             if (job.jobImpressions > 0)
@@ -137,7 +153,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
 
         private IppMessage DocumentRequest(short operation, DeviceDataContract device, IIppJobInfo job)
         {
-            var request = IppMessage.Request(operation, PrinterUri(device));
+            var request = IppMessage.Request(operation, TargetUri(device));
             var operationGroup = request.Group(IppMessage.OperationAttributesTag);
             operationGroup.Add("job-id", IppMessage.Integer, job.jobID);
             if (!string.IsNullOrEmpty(job.DocumentName))

@@ -18,7 +18,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
         /// session only when that step succeeds. Failed steps are skipped and never stop the
         /// sequence, and post-setup runs skip the first-time-only steps.
         /// </summary>
-        private async void GetOptionalDataFromPrinter()
+        private async System.Threading.Tasks.Task GetOptionalDataFromPrinter()
         {
             _logger.LogEnter();
             // result is reused by every step, so each check reads only the outcome of the call
@@ -470,8 +470,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 if (result && setCdmSetupStatus != null)
                 {
                     _logger?.LogInfo(LogLevel.Info, () => 
-                    $"cdm setup status {setCdmSetupStatus}", secureData: false);
-                    _sessionData.device.cdmSetupStatus = setCdmSetupStatus;
+                    $"cdm setup status {setCdmSetupStatus}", logIt: false);
+                    _sessionData.device.cdmSetupStatus = setCdmSetupStatus.FilteredJson;
                 }
                 // For this call the event uses the CDM protocol and the status resource path, not
                 // an Internal tree name.

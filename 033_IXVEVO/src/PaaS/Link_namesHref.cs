@@ -16,5 +16,8 @@ namespace IXVEVO.PaaS
 
         [System.Runtime.Serialization.EnumMember(Value = @"track_order")]
         Track_order = 3,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"order_status")]
+        Order_status = 4,
     }
 }

@@ -44,5 +44,31 @@ namespace IXVEVO.PaaS
         
         [System.Runtime.Serialization.EnumMember(Value = @"claimed")]
         Claimed = 7,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"order_placed")]
+        OrderPlaced = 8,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"order_processing")]
+        OrderProcessing = 9,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"order_shipped")]
+        OrderShipped = 10,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"order_delivered")]
+        OrderDelivered = 11,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"hp_waiting")]
+        HP_Waiting = 12,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"cancelled")]
+        Cancelled = 13,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"returned")]
+        Returned = 14,
+
+        // The names that the usage data of the orders gives the same stages.
+        ORDER_PLACED = OrderPlaced,
+
+        DELIVERED = Delivered,
     }
 }

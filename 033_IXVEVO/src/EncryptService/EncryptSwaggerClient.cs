@@ -22,7 +22,7 @@ namespace IXVEVO.EncryptService
             return SendAsync<IDictionary<string, string>>("POST", "v1/encrypt/" + System.Uri.EscapeDataString(purpose ?? string.Empty), null, body, null, cancellationToken);
         }
 
-        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
@@ -30,7 +30,7 @@ namespace IXVEVO.EncryptService
 
     public class ApiException : IXVEVO.ApiException
     {
-        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
             : base(message, statusCode, response, headers, innerException)
         {
         }

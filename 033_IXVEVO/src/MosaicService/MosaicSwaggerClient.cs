@@ -37,7 +37,7 @@ namespace IXVEVO.MosaicService
                 new Dictionary<string, object> { ["models"] = models, ["locale"] = locale, ["clientId"] = clientId }, cancellationToken: cancellationToken);
         }
 
-        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
@@ -45,7 +45,7 @@ namespace IXVEVO.MosaicService
 
     public class ApiException : IXVEVO.ApiException
     {
-        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
             : base(message, statusCode, response, headers, innerException)
         {
         }

@@ -76,7 +76,7 @@ namespace IXVEVO.SmartTasks
             return await SendAsync<object>("PATCH", JobPath(id), null, body, Authorization(authorization), cancellationToken);
         }
 
-        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
@@ -129,7 +129,7 @@ namespace IXVEVO.SmartTasks
             return new SwaggerResponse<Session>(response.StatusCode, response.Headers, response.Result);
         }
 
-        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
@@ -147,7 +147,7 @@ namespace IXVEVO.SmartTasks
 
     public class ApiException : IXVEVO.ApiException
     {
-        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, System.Exception innerException)
+        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, System.Exception innerException)
             : base(message, statusCode, response, headers, innerException)
         {
         }

@@ -8,7 +8,7 @@ namespace IXVEVO
     /// </summary>
     public class ApiException : Exception
     {
-        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, Exception innerException)
+        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, Exception innerException)
             : base($"{message}\n\nStatus: {statusCode}\nResponse: \n{response}", innerException)
         {
             StatusCode = statusCode;
@@ -20,6 +20,6 @@ namespace IXVEVO
 
         public string Response { get; }
 
-        public IReadOnlyDictionary<string, IEnumerable<string>> Headers { get; }
+        public IReadOnlyDictionary<string, string> Headers { get; }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionsVm.JWebVms;
 using IXVEVO.Jarvis.DocProvider;
-using IXVEVO.Jarvis.ServiceRouting;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -14,9 +13,9 @@ namespace Tests.Jarvis.Web
         public async Task BootstrapPagesEventsReachTheSetupFlowOnceItsServiceIsJoined()
         {
             var host = new WebViewHost();
-            var manager = ServiceManager.ServiceManagerActive.Instance;
-            manager.RegisterService(new DocSourceService("TestBootstrap"));
-            var service = manager.LaunchServiceInstance("TestBootstrap", null, null, null, host);
+            // The service instance as the service manager's presentation gives it its web view.
+            var service = new DocSourceService("TestBootstrap").Create();
+            host.PresentService(service, null, null);
             var plugins = new JWebPluginManager(null, null);
             var noPlan = new List<bool>();
             var errors = new List<(string, JObject)>();

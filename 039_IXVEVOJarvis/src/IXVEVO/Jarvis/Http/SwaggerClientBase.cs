@@ -97,7 +97,8 @@ namespace IXVEVO.Jarvis.Http
                 if (!response.IsSuccessStatusCode)
                 {
                     var error = response.Content == null ? string.Empty : await response.Content.ReadAsStringAsync();
-                    throw CreateException($"The HTTP status code of the response was not expected ({response.StatusCode}).", response.StatusCode, error, responseHeaders, response.LastError);
+                    throw CreateException($"The HTTP status code of the response was not expected ({response.StatusCode}).", response.StatusCode, error,
+                        new Dictionary<string, string>(response.Headers, StringComparer.OrdinalIgnoreCase), response.LastError);
                 }
                 var result = default(TResult);
                 if (response.Content != null && ReadResponseAsString)
@@ -116,7 +117,7 @@ namespace IXVEVO.Jarvis.Http
             }
         }
 
-        protected virtual ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, Exception innerException)
+        protected virtual ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }

@@ -26,7 +26,7 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Device
             return new SwaggerResponse<Devicehelpres>(response.StatusCode, response.Headers, response.Result);
         }
 
-        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
@@ -50,7 +50,7 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Device
             return new SwaggerResponse<ProductDetails>(response.StatusCode, response.Headers, response.Result);
         }
 
-        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, Exception innerException)
+        protected override IXVEVO.ApiException CreateException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, Exception innerException)
         {
             return new ApiException(message, statusCode, response, headers, innerException);
         }
@@ -58,7 +58,7 @@ namespace IXVEVO.Jarvis.SwaggerSvcs.Device
 
     public class ApiException : IXVEVO.ApiException
     {
-        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, Exception innerException)
+        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, string> headers, Exception innerException)
             : base(message, statusCode, response, headers, innerException)
         {
         }

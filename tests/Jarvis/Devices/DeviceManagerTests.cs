@@ -20,6 +20,8 @@ using Xunit;
 
 namespace Tests.Jarvis.Devices
 {
+    // DeviceManagerActive is the program's one device manager: not beside the other tests that set it.
+    [Collection("DeveloperSettings.Default")]
     public class DeviceManagerTests
     {
         public class Printer : DeviceDataContract

@@ -16,7 +16,6 @@ using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using HpConnected.Portable;
 using IXVEVO.Jarvis.WebView;
 using IXVEVO.Jarvis.WebViewCore;
-using static RalmeZo.ViewModels.Extensions.RalmeZoExtensionsPortable.CompleteViewModel;
 using Newtonsoft.Json.Linq;
 
 namespace IXVEVO.ExtensionsVm.JWebVms

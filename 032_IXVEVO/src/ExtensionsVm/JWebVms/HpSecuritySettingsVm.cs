@@ -12,8 +12,6 @@ using IXVEVO.Jarvis.WebView;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.Conventions;
 using HpConnected.Portable;
-using HpConnected.Portable.Conventions;
-using HpConnected.Portable.CommonUi;
 
 namespace IXVEVO.ExtensionsVm.JWebVms
 { 

@@ -16,7 +16,6 @@ using IXVEVO.Jarvis.Logger;
 using HPResourceInstance.Abstractions;
 using static IXVEVO.Jarvis.SysUtils.ISystemInfo;
 using Newtonsoft.Json;
-using Microsoft.IdentityModel.Tokens;
 
 namespace IXVEVO.ExtensionsVm.JWebVms
 {

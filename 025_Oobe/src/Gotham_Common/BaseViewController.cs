@@ -25,7 +25,6 @@ using IXVEVO.Jarvis.Discovery;
 using PrintCore;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
-using IXVEVO.Jarvis.DeviceSvcs.Events;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.Storage;
@@ -34,25 +33,18 @@ using System.Net;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.ExtensionsVm.ExtensionBase;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using Oobe.OobeContent;
 
 using IXVEVO.Jarvis.DevSettings;
-using Gotham_Common.Constants;
 using Oobe;
 using IXVEVO.DataCollection;
-using IXVEVO.Jarvis.Auth.Types;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using IXVEVO.ExtensionsVm;
 using IXVEVO.OwsCommunication.Abstractions;
 using IXVEVO.Jarvis.SysUtils;
 using HPResourceInstance.Abstractions;
 using Oobe.ConnectClient;
-using Oobe.Agent;
-using DevicePicker.DevicePickerContent;
 using Gotham_Common;
-using Gotham_Common.Utilities;
 using StoreKit;
-using IXVEVO.Common.Abstractions;
 using IXVEVO.AppTracking.Abstractions;
 
 namespace Gotham_Common
@@ -745,9 +737,9 @@ namespace Gotham_Common
             var title = resourceInstance.GetString("LoginUnavailableTitle");
             string message = string.Empty;
 
-            // Unknown and SignInError show the same message. LoginCancelled leaves the message
+            // LoginUnavailable and SignInError show the same message. LoginCancelled leaves the message
             // empty, so no alert is shown for a cancel.
-            if (error == HPC_SIGNIN_ERROR.Unknown)
+            if (error == HPC_SIGNIN_ERROR.LoginUnavailable)
             {
                 message = resourceInstance.GetString("LoginUnavailable");
             }
@@ -1309,7 +1301,7 @@ namespace Gotham_Common
                     // Each run gets its font from the end of the text built so far, so runs must
                     // be appended in order. Runs that are neither italic nor bold keep the default
                     // attributes.
-                    if (run.RunType == TextFormatHelper.RunTypeEnum.Italics)
+                    if (run.RunType == TextFormatHelper.RunTypeEnum.Italic)
                     {
                         var range = new NSRange(strToDisplay.Length - run.RunValue.Length, run.RunValue.Length);
                         strToDisplay.ApplyFontTraits(NSFontTraitMask.Unbold, range);
@@ -1356,7 +1348,7 @@ namespace Gotham_Common
             }
         }
 
-        public bool RaiseSubViewCommandEvent(SubViewCommand cmd, object arg)
+        public bool RaiseSubViewCommandEvent(SubViewCommand cmd, object arg = null)
         {
             SubViewCommandEvent(this, new SubViewCommandArgs(cmd, arg));
             return true;

@@ -110,7 +110,8 @@ namespace Gotham_Common
         BlankSpace = 16,
         Login = 17,
         QuickRef = 18,
-        Settings = 19
+        Settings = 19,
+        Share = 20
     }
 
     /// <summary>

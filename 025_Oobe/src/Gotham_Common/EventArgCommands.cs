@@ -133,14 +133,14 @@ namespace Gotham_Common
 		/// </summary>
 		/// <param name="cmd">The PageId to navigate to.</param>
 		/// <param name="stackNav">Should this be part of a stack navigation pattern.</param>
-		/// <param name="arg">Argument.</param>
-        public NavigationCommandArgs(PageId cmd, bool stackNav = false, Object arg = null)
+		/// <param name="param">Argument.</param>
+        public NavigationCommandArgs(PageId cmd, bool stackNav = false, Object param = null)
         {
             // StackNav defaults to false, so a plain navigation does not record a page to return
             // to.
             Command = cmd;
             StackNav = stackNav;
-            Arg = arg;
+            Arg = param;
         }
     }
 

@@ -23,7 +23,6 @@ using IXVEVO.UsageTracking.Abstractions;
 using HPResourceInstance.Abstractions;
 using ManateeJson = Manatee.Json;
 using Manatee.Json.Serialization;
-using Manatee.Json.Enumeration;
 using Newtonsoft.Json;
 using UserNotifications;
 using Microsoft.Azure.NotificationHubs;

@@ -2,7 +2,6 @@ using AppKit;
 using CoreImage;
 using Foundation;
 using Gotham_Common;
-using Gotham_Mac.WebViewer;
 using IXVEVO.CoreVm;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.Logger;
@@ -20,9 +19,6 @@ using System.Collections.Generic;
 
 using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.RLib;
-using Gotham_Mac.Notifications;
-using Gotham_CustomControls.Dialogs;
 using DryIoc;
 using HPResourceInstance.Abstractions;
 using HPResourceInstance;
@@ -159,7 +155,7 @@ namespace Gotham_Mac
 
                     // A DashType with no matching branch leaves _vm null, and the next line then
                     // throws.
-                    if (DashType == DashboardType.AccountsDashboard)
+                    if (DashType == DashboardType.Accounts)
                     {
                         _vm = new HpAccountDashboardVm(_logHelper, _devSettings, _deviceManager, _appSettings, _sysUtils);
                     }

@@ -141,10 +141,10 @@ namespace Gotham_Mac
 
             string _appVersion = NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"].ToString();
 
-            ContentType _contentType = ContentType.Json;
+            ContentType _contentType = ContentType.WelcomeContent;
             
             // The user type picks the title text and the font size in InitializeTabViews.
-            UserType userType = BaseViewController.InUpgradeFlow ? UserType.ExistingUser : UserType.NewUser;
+            UserType userType = BaseViewController.InUpgradeFlow ? UserType.AppUpgrade : UserType.FreshInstall;
 
             // Tab content is built before the view model exists. The Yes/No handlers read
             // _viewModel only when clicked, by which time it has been created.
@@ -364,7 +364,7 @@ namespace Gotham_Mac
 
             ConsentBody.StringValue = $"{_resourceInstance.GetString("WelcomeMainDescription1.Text")}";
 
-			if (userType == UserType.ExistingUser)
+			if (userType == UserType.AppUpgrade)
 			{
 				ConsentTitle.StringValue = _resourceInstance.GetString("WelcomeMainTitleUpdate.Text");
 				// Existing users get both fonts two points smaller, for example 24 becomes 22.

@@ -12,7 +12,7 @@ namespace Gotham_Mac
     /// Title bar for the Mac shell: pages are switched by raising events for the window controller
     /// to handle, and most of the title bar element methods here do nothing.
     /// </summary>
-    public class MacShellTitleBar : IShellTitleBar
+    public partial class MacShellTitleBar : IShellTitleBar
     {
         private PageId _currPageId;
         private PageId _lastPageId;

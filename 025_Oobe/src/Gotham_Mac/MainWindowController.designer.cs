@@ -8,7 +8,6 @@ namespace Gotham_Mac
 	using DryIoc;
 	using Gotham_Common;
 	using Gotham_CustomControls;
-	using IXVEVO.CommonPackage.Util.ViewUtility;
 	using IXVEVO.CoreVm;
 	using IXVEVO.Diagnostics.Abstractions;
 	using IXVEVO.ExtensionsVm;
@@ -29,7 +28,6 @@ namespace Gotham_Mac
 	using IXVEVO.Jarvis.Storage;
 	using IXVEVO.OwsCommunication;
 	using IXVEVO.OwsCommunication.Abstractions;
-	using IXVEVO.HpSysUtils;
 	using IXVEVO.Jarvis.SysUtils;
 	using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 	using IXVEVO.Jarvis.DeviceSvcs.Ipp;

@@ -5,10 +5,7 @@ using Foundation;
 using AppKit;
 using CoreGraphics;
 using IXVEVO.ExtensionsVm.PrinterControlContentVm;
-using IXVEVO.ExtensionViewModels.Constants;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Shared.UX.Utilities.Constants;
-using IXVEVO.DeviceServices;
 using IXVEVO.Jarvis.Logger;
 using ObjCRuntime;
 using WebKit;
@@ -19,8 +16,7 @@ using System.Net.Security;
 using Gotham_Mac.SmartWebView;
 using Gotham_CustomControls;
 using HPResourceInstance.Abstractions;
-using IXVEVO.Jarvis.Metrics.MetricSets;
-using IXVEVO.Jarvis.WelcomeInterop;
+using DryIoc;
 
 namespace Gotham_Mac
 {
@@ -151,11 +147,11 @@ namespace Gotham_Mac
             // they run still reach the handler.
             _agreementsVm.PropertyChanged += AgreementsVm_PropertyChanged;
 
-            await _agreementsVm.InitializeSettings(_appVersionCurrent, _appSettings, "HPSmartSettings.xml", ContentType.Welcome, UserType.Unknown, titlebar, _connectionHelper);
+            await _agreementsVm.InitializeSettings(_appVersionCurrent, _appSettings, "HPSmartSettings.xml", ContentType.WelcomeContent, UserType.Unknown, titlebar, _connectionHelper);
             _agreementsVm.StartTime = BaseViewController._start;
             // PCWelcomeUpdateAgreements selects the agreements flow; any other PageContext selects
             // the privacy flow.
-            await _agreementsVm.InitializeAgreementsSettings(PageContext == PageId.PCWelcomeUpdateAgreements ? ContentType.WelcomeUpdateAgreements : ContentType.WelcomeUpdatePrivacy);
+            await _agreementsVm.InitializeAgreementsSettings(PageContext == PageId.PCWelcomeUpdateAgreements ? ContentType.WelcomeContent : ContentType.ManageSettingsWv);
         }
         private async void AgreementsVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -3,7 +3,6 @@ using CoreGraphics;
 using Foundation;
 using WebKit;
 using System;
-using IXVEVO.ExtensionViewModels.Constants;
 using HPResourceInstance.Abstractions;
 using System.Threading;
 using Gotham_Common;

@@ -7,7 +7,6 @@ using CoreImage;
 using CoreGraphics;
 using WebKit;
 using Gotham_Common;
-using Gotham_Mac.XamlToolkit;
 using System.Collections.Generic;
 using HPResourceInstance.Abstractions;
 using HPResourceInstance;

@@ -2,19 +2,9 @@ using System;
 using System.Collections.Generic;
 using AppKit;
 using Foundation;
-using DesignWin;
 using Gotham_Common;
 using Gotham_CustomControls;
-using IXVEVO.OSLib.Alerts;
-using IXVEVO.Core.VM3.Decorators;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.Core.Tracking;
-using IXVEVO.SysUtilsLib.HpSystemHelper.Network;
-using IXVEVO.OSLib.Foundation;
-using IXVEVO.ApplicationCore.Util;
-using IXVEVO.Jarvis.Definitions.Section;
-using IXVEVO.Jarvis.SimpleMessageQueue.FeedBacks;
-using IXVEVO.ApplicationEntities;
 namespace Gotham_Mac
 {
 	[Register("PrivacyViewController")]

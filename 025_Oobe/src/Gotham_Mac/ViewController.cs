@@ -175,8 +175,8 @@ namespace Gotham_Mac {
 					AgreementsPageViewModel AgreementsVm = new AgreementsPageViewModel (systemInfo, http, _appSettings, _deviceManager, _deviceManager?.Logger);
 
 					await AgreementsVm.InitializeSettings (_appVersionCurrent, _appSettings, "HPSmartSettings.xml",
-														   ContentType.AgreementContent,
-														   InUpgradeFlow ? UserType.Upgraded : UserType.FirstLaunch,
+														   ContentType.WelcomeContent,
+														   InUpgradeFlow ? UserType.AppUpgrade : UserType.FreshInstall,
 														   new MacShellTitleBar (),
 														   _connectionHelper);
 

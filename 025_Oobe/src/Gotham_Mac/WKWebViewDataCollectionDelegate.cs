@@ -1,10 +1,8 @@
 using AppKit;
 using Foundation;
 using IXVEVO.ExtensionsVm.JWebVms;
-using IXVEVO.RLib;
 using Gotham_Common;
 using WebKit;
-using Resources;
 using Gotham_Mac.SmartWebView;
 using HPResourceInstance.Abstractions;
 using HPResourceInstance;

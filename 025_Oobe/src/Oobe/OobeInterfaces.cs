@@ -21,7 +21,7 @@ namespace Oobe
         /// <summary>
         /// An empty ContinueFrom is the default when no resume point is given.
         /// </summary>
-        public OOBE_LAUNCH_ARGS(OobeLaunchFrom launchFrom, object arg, string continueFrom = "")
+        public OOBE_LAUNCH_ARGS(OobeLaunchFrom launchFrom, object arg = null, string continueFrom = "")
         {
             LaunchFrom = launchFrom;
             Arg = arg;

@@ -1,9 +1,6 @@
-using PdsmqLib;
 using AppKit;
 using Foundation;
 using Gotham_Common;
-using Gotham_Common.CDMFileAccess;
-using Gotham_Mac.DeviceScreen;
 using Gotham_Mac.UpgradeApp;
 using IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses;
 using IXVEVO.Jarvis.DevSettings;
@@ -17,7 +14,6 @@ using CoreGraphics;
 using ObjCRuntime;
 using Gotham_CustomControls;
 using Gotham_Mac;
-using IXVEVO.Jarvis.DeviceOobeVm;
 using DryIoc;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.Jarvis.Http;

@@ -5,7 +5,6 @@ using CoreGraphics;
 using DeviceAuthentication;
 using Foundation;
 using Gotham_Common;
-using Gotham_Common_Mac;
 using IXVEVO.ExtensionViewModels.CommonUi; 
 using HPResourceInstance.Abstractions;
 

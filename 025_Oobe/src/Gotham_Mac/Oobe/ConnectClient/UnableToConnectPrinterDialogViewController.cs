@@ -5,7 +5,6 @@ using Foundation;
 using Gotham_Common;
 using Gotham_Mac.CustomControls;
 using HPResourceInstance.Abstractions;
-using OSXInterop;
 
 namespace Gotham_Mac.Oobe.ConnectClient
 {

@@ -4,14 +4,11 @@ using IXVEVO.ExtensionsVm.OobeSetup;
 using AppKit;
 using Foundation;
 using Gotham_Common;
-using Gotham_Common.ViewHandles;
 using Gotham_CustomControls;
 using Gotham_Mac.CustomControls;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using HPResourceInstance.Abstractions;
-using OSXInterop;
 using Oobe;
-using Gotham_Mac.Oobe.OpenSharing;
 
 namespace Gotham_Mac.Oobe.HpcOwsWowPrint
 {

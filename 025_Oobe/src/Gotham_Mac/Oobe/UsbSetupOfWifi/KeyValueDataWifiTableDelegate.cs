@@ -3,9 +3,7 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using Gotham_Common;
-using Gotham_Common.ViewHandles;
 using Gotham_Mac.CustomControls;
-using OSXInterop;
 
 namespace Gotham_Mac.Oobe.UsbSetupOfWifi
 {

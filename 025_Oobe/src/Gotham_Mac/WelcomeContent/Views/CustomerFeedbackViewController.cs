@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AttributedTextView;
 using Foundation;
 using Gotham_CustomControls;
 using Gotham_Common;
@@ -8,13 +7,8 @@ using AppKit;
 using System.Resources;
 using DryIoc;
 using IXVEVO.ExtensionsVm.CustomerFeedback;
-using IXVEVO.ExtensionsVm.Connection;
-using IXVEVO.ExtensionsVm.DeviceDiscovery;
 using IXVEVO.Jarvis.SysUtils;
-using IXVEVO.IOTWidget.Services;
-using IXVEVO.ExtensionViewModels.DataManagement;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using static IXVEVO.ExtensionsVm.DataManagement.DataManagementConstants;
 using HPResourceInstance.Abstractions;
 
 namespace Gotham_Mac.WelcomeContent.Views

@@ -114,9 +114,9 @@ namespace Gotham_Mac.WelcomeContent.Views
             string changeNetwork = _moduleEinstance.GetString("ChangeNetworkBtn.Content");
 
             AlertArguments arg = new AlertArguments(Gotham_CustomControls.AlertStyle.Warning, title, msg);
-            arg.AddButton(Gotham_CustomControls.AlertButtonStyle.Secondary, cancelTxt, 1, autoCloseOnClick: true);
-            arg.AddButton(Gotham_CustomControls.AlertButtonStyle.Primary, retryText, 2, autoCloseOnClick: true);
-            arg.AddButton(Gotham_CustomControls.AlertButtonStyle.Secondary, changeNetwork, 3, autoCloseOnClick: false, callback: (obj) => {
+            arg.AddButton(Gotham_CustomControls.AlertButtonStyle.Secondary, cancelTxt, 1, shouldDismiss: true);
+            arg.AddButton(Gotham_CustomControls.AlertButtonStyle.Primary, retryText, 2, shouldDismiss: true);
+            arg.AddButton(Gotham_CustomControls.AlertButtonStyle.Secondary, changeNetwork, 3, shouldDismiss: false, clickAction: (obj) => {
                 SysPrefsAppUtils.LaunchMacOSSystemPreferencesWithPane(SysPrefsAppUtils.SysPrefsPanes.Network);
                });
             var result = await DisplayAlert(arg);

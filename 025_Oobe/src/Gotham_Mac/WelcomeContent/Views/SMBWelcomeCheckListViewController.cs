@@ -3,7 +3,6 @@ using CoreFoundation;
 using CoreLocation;
 using Foundation;
 using Gotham_Common;
-using Gotham_Common.Navigations;
 using Gotham_CustomControls;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Logger;
@@ -157,8 +156,8 @@ namespace Gotham_Mac.WelcomeContent.Views
             string desc3 = _resourceInstance.GetString("LocationAccessDescThree.Content");
             string message = desc1 + "\n\n" + desc2 + "\n\n" + desc3 ;
             AlertArguments arg = new AlertArguments(AlertStyle.Error, _resourceInstance.GetString("LocationAccessHead.Content"), message);
-            arg.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("PrivacySettings"), 1, autoCloseOnClick: true);
-            arg.AddButton(AlertButtonStyle.Secondary, _resourceInstanceProduct.GetString("Exit"), 2, autoCloseOnClick: true);
+            arg.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("PrivacySettings"), 1, shouldDismiss: true);
+            arg.AddButton(AlertButtonStyle.Secondary, _resourceInstanceProduct.GetString("Exit"), 2, shouldDismiss: true);
             var result = await DisplayAlert(arg);
             if (result != null && result.Value is int)
             {

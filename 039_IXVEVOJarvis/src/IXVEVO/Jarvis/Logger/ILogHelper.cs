@@ -27,6 +27,8 @@ namespace IXVEVO.Jarvis.Logger
 
         Task ClearLog(bool clearOobeLog);
 
+        Task ForceSaveLog(bool includeOobeLog);
+
         void LogInfo(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");
 
         void LogInfo(string message, bool logIt, [CallerFilePath] string file = "", [CallerMemberName] string Action = "");

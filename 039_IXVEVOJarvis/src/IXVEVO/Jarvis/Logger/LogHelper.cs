@@ -82,6 +82,12 @@ namespace IXVEVO.Jarvis.Logger
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Each line of both logs is appended to its file as it is written, so nothing is left
+        /// to save.
+        /// </summary>
+        public Task ForceSaveLog(bool includeOobeLog) => Task.CompletedTask;
+
         public void LogInfo(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(LogLevel.Info, () => message, false, file, Action);
 

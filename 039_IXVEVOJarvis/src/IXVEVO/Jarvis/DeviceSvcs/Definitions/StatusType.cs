@@ -537,6 +537,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         UnsupportedPaper,
         UpdNotUpdated,
         UsedSupply,
+        Warning,
         WarningPaperOut,
         WrongPrintheadInstalled,
     }

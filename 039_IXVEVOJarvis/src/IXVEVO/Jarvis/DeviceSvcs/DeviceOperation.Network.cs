@@ -280,6 +280,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 MacAddress = HPLedmHandler.Value(adaptor, "MacAddress"),
                 IPv4Settings = new IPv4Settings
                 {
+                    IsEnabled = !string.IsNullOrEmpty(address),
                     IPv4Address = new IPv4AddressSettings
                     {
                         IPv4Address = address,
@@ -290,12 +291,23 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                     DNSServer = string.Join(",", adaptor.Descendants().Where(e => e.Name.LocalName.StartsWith("DNSServer", StringComparison.Ordinal) && !e.HasElements)
                         .Select(e => e.Value.Trim()).Where(v => v.Length > 0)),
                 },
+                IPv6Settings = ToIPv6Settings(adaptor),
                 DomainNames = new DomainNames
                 {
                     IPv4DomainName = HPLedmHandler.Value(adaptor, "DomainName"),
                     IPv6DomainName = HPLedmHandler.Value(adaptor, "IPv6DomainName"),
                 },
             };
+        }
+
+        /// <summary>
+        /// The adaptor's IPv6 addresses (its IPv6Address elements), in the order the printer lists them.
+        /// </summary>
+        private static IPv6Settings ToIPv6Settings(XElement adaptor)
+        {
+            var addresses = adaptor.Descendants().Where(e => e.Name.LocalName == "IPv6Address" && !e.HasElements && e.Value.Trim().Length > 0)
+                .Select(e => new IPv6AddressSettings { IPv6Address = e.Value.Trim() }).ToList();
+            return new IPv6Settings { IsEnabled = addresses.Count > 0, IPv6Addresses = addresses };
         }
 
         private static WifiEncryptionType ToEncryptionType(string encryption, string authentication)

@@ -4,7 +4,6 @@ using AppKit;
 using CoreGraphics;
 using DeviceAuthentication;
 using Gotham_Common;
-using Gotham_Common_Mac;
 using HPResourceInstance.Abstractions;
 using System.Linq;
 

@@ -16,7 +16,7 @@ namespace Gotham.CustomControls
 		/// Fills a band across the top of the box with two rounded top corners. It uses the fill
 		/// colour if given, otherwise the box border colour.
 		/// </summary>
-		public static void AddBannerToBox(NSBox box, nfloat bannerHeight, NSColor fill=null)
+		public static void AddBannerToBox(this NSBox box, nfloat bannerHeight, NSColor fill=null)
 		{
 			var boxHeight = box.Frame.Height;
 			// The width excludes both borders. For example, a 200-wide box with a 1-point border
@@ -54,7 +54,7 @@ namespace Gotham.CustomControls
 		/// Rebuilds the label text as attributed text with its current colour and font, plus the
 		/// given line spacing.
 		/// </summary>
-		public static void SetLineSpacing(NSTextField label, float lineSpacing)
+		public static void SetLineSpacing(this NSTextField label, float lineSpacing)
 		{
 			//set the Label LineSpacing
 			var labelText = label.StringValue;

@@ -540,6 +540,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         UnsupportedPaper,
         UpdNotUpdated,
         UsedSupply,
+        Warning,
         WarningPaperOut,
         WrongPrintheadInstalled,
     }

@@ -73,8 +73,9 @@ namespace IXVEVO.Jarvis.Storage
 
         public Task<ulong> CurrentStreamPosition() => Task.FromResult((ulong)(_stream?.Position ?? 0));
 
-        public Task CloseAsync()
+        public Task CloseAsync(CancellationToken cancellationToken = default)
         {
+            cancellationToken.ThrowIfCancellationRequested();
             _stream?.Dispose();
             _stream = null;
             return Task.CompletedTask;

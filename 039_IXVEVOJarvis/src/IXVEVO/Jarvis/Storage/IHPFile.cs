@@ -30,7 +30,7 @@ namespace IXVEVO.Jarvis.Storage
 
         Task<ulong> CurrentStreamPosition();
 
-        Task CloseAsync();
+        Task CloseAsync(CancellationToken cancellationToken = default);
 
         Task DeleteAsync();
 

@@ -1,0 +1,220 @@
+// Stand-in for the online set-up service (not any real service): it keeps the install and user
+// sessions the program opens, with the session data sent and patched, and serves each session's
+// first-print page. The real service commands the set-up step by step; this one has no steps to
+// give: every poll for the next actions answers that none remain.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace Stubs.Cloud
+{
+    /// <summary>An install (printer set-up) or user session: the data sent, then each patch.</summary>
+    public sealed class OwsSession
+    {
+        public string Id { get; set; } = CloudStandIn.NewId();
+        /// <summary>"installs" or "users".</summary>
+        public string Kind { get; set; }
+        public JsonNode Data { get; set; }
+        public List<JsonNode> Patches { get; } = new List<JsonNode>();
+        public int Polls { get; set; }
+    }
+
+    public sealed partial class CloudStandIn
+    {
+        public List<OwsSession> OwsSessions { get; } = new List<OwsSession>();
+
+        /// <summary>Each account-features question the set-up sent.</summary>
+        public List<JsonNode> AccountFeatureRequests { get; } = new List<JsonNode>();
+    }
+
+    internal sealed class Ows : Service
+    {
+        private const string Root = "/ows/v9/";
+
+        public Ows(CloudStandIn cloud) : base(cloud)
+        {
+        }
+
+        public override bool Handle(Request req)
+        {
+            string[] m;
+            if (!req.Path.StartsWith(Root, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            if (req.Is("GET", Root + "config"))
+            {
+                Config(req);
+            }
+            else if (req.Is("POST", Root + "installs") || req.Is("POST", Root + "ucdeUser"))
+            {
+                NewSession(req, req.Path.TrimEnd('/').EndsWith("installs", StringComparison.OrdinalIgnoreCase) ? "installs" : "users");
+            }
+            else if ((m = req.Match("GET", Root + "installs/*")) != null)
+            {
+                lock (Cloud.Lock)
+                {
+                    var session = Cloud.OwsSessions.FirstOrDefault(s => s.Id == m[0] && s.Kind == "installs");
+                    if (session == null)
+                    {
+                        req.SendJson(404, new JsonObject { ["error"] = "no such install" });
+                    }
+                    else
+                    {
+                        req.SendJson(200, new JsonObject { [session.Id] = SessionUrl(req, session) });
+                    }
+                }
+            }
+            else if ((m = req.Match("GET", Root + "*/*/session/actions/next")) != null)
+            {
+                WithSession(req, m, session =>
+                {
+                    session.Polls++;
+                    req.SendJson(200, new JsonObject { ["actions"] = new JsonArray(), ["noRemainingActions"] = true, ["exitActions"] = new JsonArray() });
+                });
+            }
+            else if ((m = req.Match("PATCH", Root + "*/*/session")) != null || (m = req.Match("PATCH", Root + "*/*/user")) != null)
+            {
+                WithSession(req, m, session =>
+                {
+                    JsonNode patch;
+                    try
+                    {
+                        patch = JsonNode.Parse(req.Body);
+                    }
+                    catch (System.Text.Json.JsonException)
+                    {
+                        req.SendJson(400, new JsonObject { ["error"] = "the session data is not JSON" });
+                        return;
+                    }
+                    session.Patches.Add(patch);
+                    req.SendJson(200, new JsonObject { ["id"] = session.Id });
+                });
+            }
+            else if ((m = req.Match("GET", Root + "*/*/firstprint")) != null)
+            {
+                WithSession(req, m, session => req.Send(200, FirstPrint(session), "application/pdf"));
+            }
+            else if (req.Is("POST", Root + "accountFeatures"))
+            {
+                lock (Cloud.Lock)
+                {
+                    Cloud.AccountFeatureRequests.Add(req.Json);
+                }
+                req.SendJson(200, new JsonObject
+                {
+                    ["accountService"] = "HPID",
+                    ["accountServiceUri"] = req.Root + "/authz/landing",
+                    ["accountLandingPage"] = req.Root + "/authz/landing",
+                    ["valuePropUri"] = req.Root + "/web/valueprop",
+                    ["accountServiceMandatory"] = false
+                });
+            }
+            else
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The service's settings: it serves every region for the connected services, Instant Ink
+        /// only where a test offers plans.
+        /// </summary>
+        private void Config(Request req)
+        {
+            var regions = CultureInfo.GetCultures(CultureTypes.SpecificCultures)
+                .Select(c => { try { return new RegionInfo(c.Name).TwoLetterISORegionName; } catch (ArgumentException) { return null; } })
+                .Where(r => r != null && r.Length == 2).Distinct().OrderBy(r => r).ToList();
+            lock (Cloud.Lock)
+            {
+                req.SendJson(200, new JsonObject
+                {
+                    ["apiVersion"] = "9.0",
+                    ["apiMajorVersionNum"] = "9",
+                    ["apiMinorVersionNum"] = "0",
+                    ["codeVersion"] = "stand-in",
+                    ["actionsGetTimeoutMin"] = "0",
+                    ["actionsGetTimeoutMax"] = "180",
+                    ["actionsGetTimeoutDefault"] = "180",
+                    ["hpConnectedCountries"] = new JsonArray(regions.Select(r => (JsonNode)r).ToArray()),
+                    ["inkSubscriptionCountries"] = new JsonArray(Cloud.InstantInkPlans.Keys.Select(k => k.Region == "UK" ? "GB" : k.Region).Distinct().Select(r => (JsonNode)r).ToArray()),
+                    ["accountService"] = "HPID"
+                });
+            }
+        }
+
+        /// <summary>
+        /// Opens a session with the data posted: its id, first-print and user addresses as strings,
+        /// and its address in Location.
+        /// </summary>
+        private void NewSession(Request req, string kind)
+        {
+            if (req.Json == null)
+            {
+                req.SendJson(400, new JsonObject { ["error"] = "the session data is not JSON" });
+                return;
+            }
+            var session = new OwsSession { Kind = kind, Data = req.Json };
+            lock (Cloud.Lock)
+            {
+                Cloud.OwsSessions.Add(session);
+            }
+            var address = req.Root + Root + kind + "/" + session.Id;
+            req.SendJson(201, new JsonObject
+            {
+                ["id"] = session.Id,
+                ["first_print_url"] = address + "/firstprint",
+                ["user_url"] = address + "/user"
+            }, new Dictionary<string, string> { ["Location"] = SessionUrl(req, session) });
+        }
+
+        private void WithSession(Request req, string[] m, Action<OwsSession> action)
+        {
+            lock (Cloud.Lock)
+            {
+                var session = Cloud.OwsSessions.FirstOrDefault(s => s.Id == m[1] && s.Kind == m[0]);
+                if (session == null)
+                {
+                    req.SendJson(404, new JsonObject { ["error"] = "no such session" });
+                    return;
+                }
+                action(session);
+            }
+        }
+
+        private static string SessionUrl(Request req, OwsSession session) => req.Root + Root + session.Kind + "/" + session.Id + "/session";
+
+        /// <summary>A one-page PDF that tells of the session's set-up.</summary>
+        private static byte[] FirstPrint(OwsSession session)
+        {
+            var stream = "BT /F1 24 Tf 72 700 Td (Your printer is set up. Session " + session.Id + ") Tj ET";
+            var objects = new[]
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+                "<< /Length " + Encoding.ASCII.GetByteCount(stream) + " >>\nstream\n" + stream + "\nendstream",
+                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"
+            };
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var offsets = new List<int>();
+            for (int i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(Encoding.ASCII.GetByteCount(pdf.ToString()));
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
+            }
+            int xref = Encoding.ASCII.GetByteCount(pdf.ToString());
+            pdf.Append("xref\n0 ").Append(objects.Length + 1).Append("\n0000000000 65535 f \n");
+            foreach (var offset in offsets)
+            {
+                pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
+            }
+            pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            return Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+    }
+}

@@ -347,18 +347,16 @@ namespace Stubs.Cloud
 
         public void Redirect(string location) => Send(302, null, null, new Dictionary<string, string> { ["Location"] = location });
 
+        private static CloudUser UserOf(string authorization) =>
+            authorization != null && authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? UserOfToken(authorization.Substring(7).Trim()) : null;
+
         /// <summary>
-        /// The user that a "Bearer" token of the sign-in stand-in names: its payload is read and
-        /// its exp checked; it carries no signature.
+        /// The user that a token of the sign-in stand-in names: its payload is read and its exp
+        /// checked; it carries no signature.
         /// </summary>
-        private static CloudUser UserOf(string authorization)
+        internal static CloudUser UserOfToken(string token)
         {
-            if (authorization == null || !authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
-            }
-            var token = authorization.Substring(7).Trim();
-            var parts = token.Split('.');
+            var parts = token?.Split('.') ?? Array.Empty<string>();
             if (parts.Length < 2)
             {
                 return null;

@@ -65,6 +65,21 @@ namespace Stubs.Cloud
             return printer;
         }
 
+        /// <summary>The user claims the printer: the first to claim it owns it, later ones share it (call under the lock).</summary>
+        internal CloudPrinter Claim(string uuid, string userId)
+        {
+            var printer = PrinterOf(uuid);
+            if (printer.OwnerId == null)
+            {
+                printer.OwnerId = userId;
+            }
+            else if (!printer.Authorizes(userId))
+            {
+                printer.SharedWith.Add(userId);
+            }
+            return printer;
+        }
+
         /// <summary>
         /// The printer UUID that a postcard carries: the printer's UUID bytes in base64, possibly
         /// base64 again, or the payload of a compact JOSE object; null when it carries none.
@@ -203,17 +218,9 @@ namespace Stubs.Cloud
             }
             lock (Cloud.Lock)
             {
-                var printer = Cloud.PrinterOf(uuid);
+                var printer = Cloud.Claim(uuid, user.Id);
                 printer.SerialNumber = (string)body["serial_number"];
                 printer.ProductNumber = (string)body["product_number"];
-                if (printer.OwnerId == null)
-                {
-                    printer.OwnerId = user.Id;
-                }
-                else if (!printer.Authorizes(user.Id))
-                {
-                    printer.SharedWith.Add(user.Id);
-                }
                 req.SendJson(200, AuthorizedPrinters(req, user.Id));
             }
         }
@@ -288,7 +295,7 @@ namespace Stubs.Cloud
         {
             var body = req.Json as JsonObject;
             var ownershipId = (string)body?["parameters"]?["ownership_id"];
-            var userId = UserOfToken((string)body?["wpp_access_token"]);
+            var userId = Request.UserOfToken((string)body?["wpp_access_token"])?.Id;
             lock (Cloud.Lock)
             {
                 var printer = Cloud.Printers.FirstOrDefault(p => p.OwnershipId == ownershipId);
@@ -489,19 +496,6 @@ namespace Stubs.Cloud
         /// <summary>Links as [{"rel", "href"}].</summary>
         private static JsonArray Links(params (string Rel, string Href)[] links) =>
             new JsonArray(links.Select(l => (JsonNode)new JsonObject { ["rel"] = l.Rel, ["href"] = l.Href }).ToArray());
-
-        private static string UserOfToken(string token)
-        {
-            var claims = CloudStandIn.FromBase64(token?.Split('.').ElementAtOrDefault(1) ?? string.Empty);
-            try
-            {
-                return claims == null ? null : (string)JsonNode.Parse(claims)?["sub"];
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
 
         #endregion
     }

@@ -1,6 +1,7 @@
 // Stand-in for the online set-up service (not any real service): it keeps the install and user
-// sessions the program opens, with the session data sent and patched, and serves each session's
-// first-print page. The real service commands the set-up step by step; this one has no steps to
+// sessions the program opens, with the session data sent and patched, claims the printer for the
+// user when the data carries both the printer's claim postcard and the user's token, and serves
+// each session's first-print page. The real service commands the set-up step by step; this one has no steps to
 // give: every poll for the next actions answers that none remain.
 using System;
 using System.Collections.Generic;
@@ -91,6 +92,7 @@ namespace Stubs.Cloud
                         return;
                     }
                     session.Patches.Add(patch);
+                    Claim(patch);
                     req.SendJson(200, new JsonObject { ["id"] = session.Id });
                 });
             }
@@ -162,6 +164,7 @@ namespace Stubs.Cloud
             lock (Cloud.Lock)
             {
                 Cloud.OwsSessions.Add(session);
+                Claim(session.Data);
             }
             var address = req.Root + Root + kind + "/" + session.Id;
             req.SendJson(201, new JsonObject
@@ -170,6 +173,36 @@ namespace Stubs.Cloud
                 ["first_print_url"] = address + "/firstprint",
                 ["user_url"] = address + "/user"
             }, new Dictionary<string, string> { ["Location"] = SessionUrl(req, session) });
+        }
+
+        /// <summary>
+        /// Session data with the user's token (user.authz_access_token) and the printer's postcard
+        /// (device.claimPostcard or cdmClaimPostcard) claims the printer, named as its CDM system
+        /// identity gives (call under the lock).
+        /// </summary>
+        private void Claim(JsonNode data)
+        {
+            CloudUser user;
+            string uuid;
+            try
+            {
+                user = Request.UserOfToken((string)data?["user"]?["authz_access_token"]);
+                uuid = CloudStandIn.UuidOfPostcard((string)data?["device"]?["claimPostcard"] ?? (string)data?["device"]?["cdmClaimPostcard"]);
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
+            if (user == null || uuid == null)
+            {
+                return;
+            }
+            var printer = Cloud.Claim(uuid, user.Id);
+            var identity = data["device"]["cdmSystemIdentity"] as JsonObject;
+            printer.SerialNumber = (string)identity?["serialNumber"] ?? printer.SerialNumber;
+            printer.ProductNumber = (string)identity?["productNumber"] ?? printer.ProductNumber;
+            printer.ModelName = (string)identity?["makeAndModel"]?["name"] ?? printer.ModelName;
+            printer.FirmwareVersion = (string)identity?["firmwareVersion"] ?? printer.FirmwareVersion;
         }
 
         private void WithSession(Request req, string[] m, Action<OwsSession> action)

@@ -14,6 +14,7 @@ using JWebVm = IXVEVO.ExtensionsVm.JWebVms;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
+using IXVEVO.Jarvis.WebView;
 using IXVEVO.Jarvis.WebViewCore;
 
 namespace IXVEVO.ExtensionsVm.JWebVms

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using HPResourceInstance.Abstractions;
+using IXVEVO.CoreVm;
+using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.ExtensionsVm.OobeSetup;
+using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
+using IXVEVO.Jarvis.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs;
+using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+using IXVEVO.Jarvis.DeviceSvcs.Cdm;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.Ipp;
+using IXVEVO.Jarvis.DeviceSvcs.Ledm;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Discovery.Sockets;
+using IXVEVO.Jarvis.Http;
+using IXVEVO.Jarvis.Logger;
+using IXVEVO.Jarvis.SysUtils;
+using Stubs.Printer;
+using Xunit;
+
+namespace Tests.ExtOobe
+{
+    /// <summary>
+    /// The printer set-up pages as the set-up wizard joins them: a set-up helper with the device
+    /// services, the set-up utilities and the computer's Wi-Fi adapter, against the printer
+    /// stand-in. The shell only records where set-up goes.
+    /// </summary>
+    [Collection("ResourceModuleRegistry")]
+    public class OobeSetupTests
+    {
+        const string Home = "Home";
+
+        readonly LogHelper _logger = new LogHelper(null);
+        readonly List<string> _shell = new List<string>();
+
+        public OobeSetupTests()
+        {
+            ResourceModule.Register<OobeSetupResources.OSX.OobeSetupResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+        }
+
+        static string Hex(string text) => Convert.ToHexString(Encoding.UTF8.GetBytes(text));
+
+        static SmartAppDeviceDataContract Printer(PrinterStandIn p, string ssid = null) =>
+            new SmartAppDeviceDataContract(new DiscoveredDevice
+            {
+                Network = new DiscoveredNetwork { Address = p.Address, IpAddress = PrinterStandIn.Host, IsOnline = true },
+                WiFi = new DiscoveredWiFi { Ssid = ssid, Info = ssid == null ? null : new DeviceWifiNetworkInfo { SSID = ssid } }
+            }) { ModelName = PrinterStandIn.ModelName };
+
+        (OobeConnectionsViewModel page, OobeSetupHelper helper) Page(IWifiAdapter computerWifi = null)
+        {
+            var protocol = new BaseProtocolProvider(_logger, () => new HPHttpProvider());
+            var services = new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, _logger), new CdmHandler(protocol, _logger), new IppProtocol(protocol, _logger));
+            var deviceManager = new DeviceManager<SmartAppDeviceDataContract>(_logger, null, new DeviceOperation(services, _logger), services, null, null, null);
+            var connectionHelper = new ConnectionHelper(new TcpStreamClient(), _logger);
+            var helper = new OobeSetupHelper(null, null, null)
+            {
+                Logger = _logger,
+                DeviceManager = deviceManager,
+                ConnectionHelper = connectionHelper,
+                WifiAdapter = computerWifi ?? new WifiAdapter { Logger = _logger },
+                SetupUtils = new IXVEVO.SetupUtils.SetupUtils(deviceManager, connectionHelper, new HPSystemUtilities(), _logger),
+                ShellTitleBar = RecordingShell.Create(_shell),
+                ConnectedSsid = Home,
+                ConnectedWifiNetworkSecurityKey = "secret12",
+                NetworkPrinterDisplayName = PrinterStandIn.ModelName
+            };
+            helper.NavigationService = helper.ShellTitleBar;
+            return (new OobeConnectionsViewModel(deviceManager, null, null, _logger), helper);
+        }
+
+        async Task Run(OobeConnectionsViewModel page, OobeSetupHelper helper)
+        {
+            page.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty });
+            await page.Initialize();
+        }
+
+        [Fact]
+        public async Task UsbSetUpOfWifi_SendsTheNetworkToThePrinter_AndMovesOnToThePrinterConnectedPage()
+        {
+            using var p = PrinterStandIn.Start();
+            var (page, helper) = Page();
+            helper.ConnectionTypeSelected = ConnectionType.TempUsb;
+            helper.PrinterConnection = PrinterConnectionType.NoFrontPanelUsb;
+            helper.CurrentDevice = helper.PrinterInfo = Printer(p);
+
+            await Run(page, helper);
+
+            var profile = p.Resources[DeviceResourcePaths.LedmWifiActiveProfile];
+            Assert.Contains(Hex(Home), profile);
+            Assert.Contains(Hex("secret12"), profile);
+            Assert.Equal(Home, helper.ConnectedWifiNetworkInfo.SSID);
+            Assert.Equal(OobeProgressStates.AwcCmplt, helper.CurrentState);
+            Assert.Equal(PrinterConnectionType.UsbSetupOfWireless, helper.PrinterConnection);
+            Assert.Equal(ConnectionType.Wifi, helper.ConnectionTypeSelected);
+            Assert.Contains("NavigateTo " + PageId.OobePrinterConnected, _shell);
+            Assert.False(page.DisplayError || page.DisplayConnectError);
+        }
+
+        [Fact]
+        public async Task SetUpThroughThePrintersSetUpNetwork_JoinsIt_SendsTheProfile_AndGoesBackToTheHomeNetwork()
+        {
+            using var p = PrinterStandIn.Start();
+            var computerWifi = new ComputerWifi();
+            var (page, helper) = Page(computerWifi);
+            helper.ConnectionTypeSelected = ConnectionType.Wifi;
+            helper.PrinterInfo = Printer(p, "DIRECT-12-IXVEVO Setup");
+
+            await Run(page, helper);
+
+            Assert.Equal(new[] { "join DIRECT-12-IXVEVO Setup", "leave DIRECT-12-IXVEVO Setup for Home" }, computerWifi.Calls);
+            Assert.Contains(Hex(Home), p.Resources[DeviceResourcePaths.LedmWifiActiveProfile]);
+            Assert.Equal(OobeProgressStates.AwcCmplt, helper.CurrentState);
+            Assert.Equal(PrinterConnectionType.BeaconingAwc, helper.PrinterConnection);
+            Assert.Equal("IXVEVO " + PrinterStandIn.ModelName, helper.CurrentDevice.ModelName);
+            Assert.Contains("NavigateTo " + PageId.OobePrinterConnected, _shell);
+        }
+
+        [Fact]
+        public async Task PrinterThatCannotBeReachedOnItsSetUpNetwork_ShowsTheConnectErrorAndStaysOnTheHomeNetwork()
+        {
+            var computerWifi = new ComputerWifi();
+            var (page, helper) = Page(computerWifi);
+            helper.PrinterInfo = new SmartAppDeviceDataContract(new DiscoveredDevice
+            {
+                Network = new DiscoveredNetwork { Address = "127.0.0.1:1", IpAddress = "127.0.0.1" },
+                WiFi = new DiscoveredWiFi { Ssid = "DIRECT-12-IXVEVO Setup", Info = new DeviceWifiNetworkInfo { SSID = "DIRECT-12-IXVEVO Setup" } }
+            }) { ModelName = PrinterStandIn.ModelName };
+
+            await Run(page, helper);
+
+            Assert.True(page.DisplayConnectError);
+            Assert.Equal(OobeProgressStates.AwcFail, helper.CurrentState);
+            Assert.Equal(PrinterConnectionType.BeaconingAwcError, helper.PrinterConnection);
+            Assert.DoesNotContain(computerWifi.Calls, c => c.StartsWith("leave"));
+            Assert.DoesNotContain("NavigateTo " + PageId.OobePrinterConnected, _shell);
+        }
+
+        [Fact]
+        public async Task KeyTooShortForTheNetwork_IsNotSentToThePrinter_AndTheErrorIsShown()
+        {
+            using var p = PrinterStandIn.Start();
+            var (page, helper) = Page();
+            helper.ConnectionTypeSelected = ConnectionType.TempUsb;
+            helper.CurrentDevice = helper.PrinterInfo = Printer(p);
+            helper.ConnectedWifiNetworkSecurityKey = "short";
+
+            await Run(page, helper);
+
+            Assert.True(page.DisplayError);
+            Assert.True(page.DisplayGenericErrorText);
+            Assert.Equal(OobeProgressStates.AwcFail, helper.CurrentState);
+            Assert.DoesNotContain(p.SettingsReceived, s => s.Path == DeviceResourcePaths.LedmWifiActiveProfile);
+            Assert.DoesNotContain("NavigateTo " + PageId.OobePrinterConnected, _shell);
+        }
+
+        [Fact]
+        public async Task FailedSetUpOfAPrinterSoldWithItsSuppliesService_OffersEthernetInstead()
+        {
+            using var p = PrinterStandIn.Start();
+            var (page, helper) = Page();
+            helper.ConnectionTypeSelected = ConnectionType.TempUsb;
+            helper.CurrentDevice = helper.PrinterInfo = Printer(p);
+            helper.ConnectedWifiNetworkSecurityKey = "short";
+            helper.PrinterBizModel = BizModelEnum.E2E;
+            helper.PrinterHasEthernetPort = true;
+
+            await Run(page, helper);
+
+            Assert.True(page.ShowTryEthernetError);
+            Assert.True(page.ShowTryEthernetButton);
+            Assert.False(page.DisplayError);
+        }
+
+        [Fact]
+        public async Task ChoosingInternetDuringSetUp_IsWrittenToThePrintersSetUpStatus_AndSetUpMovesOn()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.CdmSetupStatus] = p.Resources[DeviceResourcePaths.CdmSetupStatus].Replace("\"allowsInternetDuringOobe\":true", "\"allowsInternetDuringOobe\":false");
+            var (_, helper) = Page();
+            helper.CurrentDevice = Printer(p);
+            var page = new OobeConnectToInternetViewModel(helper.DeviceManager, _logger);
+            page.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper });
+
+            page.Initialize();
+            for (int i = 0; i < 100 && page.WaitingForData; i++)
+            {
+                await Task.Delay(50);
+            }
+            await page.RightButtonHandler(true);
+
+            Assert.Contains("\"allowsInternetDuringOobe\":true", p.Resources[DeviceResourcePaths.CdmSetupStatus]);
+            Assert.Contains("NavigateTo " + PageId.OobeSetRegionLanguage, _shell);
+        }
+
+        [Fact]
+        public async Task DecliningInternetDuringSetUp_HandsTheSetUpBackToThePrinter_AndSkips()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.CdmSetupStatus] = p.Resources[DeviceResourcePaths.CdmSetupStatus].Replace("clientNone", "clientSoftwareActive");
+            var (_, helper) = Page();
+            helper.CurrentDevice = Printer(p);
+            var page = new OobeConnectToInternetViewModel(helper.DeviceManager, _logger);
+            page.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper });
+
+            await page.RightButtonHandler(false);
+
+            Assert.Contains("\"clientCoordination\":\"clientNone\"", p.Resources[DeviceResourcePaths.CdmSetupStatus]);
+            Assert.Contains("NavigateTo " + PageId.OobeSetRegionLanguage, _shell);
+        }
+
+        /// <summary>
+        /// The computer's Wi-Fi adapter: joining and leaving a network always works, and is recorded.
+        /// </summary>
+        sealed class ComputerWifi : IWifiAdapter
+        {
+            public List<string> Calls { get; } = new List<string>();
+            public ILogHelper Logger { get; set; }
+
+            public Task<List<INetworkInfo>> GetConnectedProfiles() =>
+                Task.FromResult(new List<INetworkInfo> { new ConnectedNetworkInfo { Ssid = Home, IsWifi = true, EncryptionType = WifiEncryptionType.AesCrypt } });
+
+            public Task<List<IWifiNetworkInfo>> GetAvailableNetworksAsync(string connectedSsid, bool rescan) => Task.FromResult(new List<IWifiNetworkInfo>());
+
+            public Task<WifiConnectResult> ConnectAsync(string ssid, string securityKey)
+            {
+                Calls.Add("join " + ssid);
+                return Task.FromResult(WifiConnectResult.Success);
+            }
+
+            public Task<WifiConnectResult> ConnectAsync(IWifiNetworkInfo network, bool useSecurityKey = false, string securityKey = null) => ConnectAsync(network?.SSID, securityKey);
+
+            public Task<WifiConnectResult> DisconnectAsync(string printerSsid, string ssid, string securityKey)
+            {
+                Calls.Add($"leave {printerSsid} for {ssid}");
+                return Task.FromResult(WifiConnectResult.Success);
+            }
+
+            public string GetWifiConnectedSSID(Action<WifiEncryptionType> encryptionType) => Home;
+        }
+
+        /// <summary>
+        /// The shell's title bar and navigation: each call is recorded as its name and first
+        /// argument.
+        /// </summary>
+        public class RecordingShell : DispatchProxy
+        {
+            List<string> _calls;
+
+            public static IShellTitleBar Create(List<string> calls)
+            {
+                var shell = DispatchProxy.Create<IShellTitleBar, RecordingShell>();
+                ((RecordingShell)(object)shell)._calls = calls;
+                return shell;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                lock (_calls)
+                {
+                    _calls.Add((targetMethod.Name + " " + args?.FirstOrDefault()).Trim());
+                }
+                var type = targetMethod.ReturnType;
+                if (type == typeof(Task))
+                {
+                    return Task.CompletedTask;
+                }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                {
+                    var result = type.GetGenericArguments()[0];
+                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result).Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
+                }
+                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
+        }
+    }
+}

@@ -69,6 +69,7 @@ namespace Stubs.Printer
                 version,
                 new XElement(Dd3 + "IOAdaptorConfig",
                     new XElement(Dd3 + "NetworkAdaptorConfig",
+                        new XElement(Dd3 + "DeviceConnectivityPortType", "ethernet"),
                         new XElement(Dd3 + "IPVersionConfig",
                             new XElement(Dd3 + "IPVersionSupport", "SupportsIPv4"),
                             new XElement(Dd3 + "IPConfig",

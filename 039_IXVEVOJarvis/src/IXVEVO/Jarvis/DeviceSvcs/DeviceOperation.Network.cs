@@ -271,7 +271,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private static IPSettings ToIPSettings(XElement adaptor)
         {
             string port = HPLedmHandler.Value(adaptor, "DeviceConnectivityPortType");
-            string address = HPLedmHandler.Value(adaptor, "IPAddress");
+            // IPVersionConfig names the IP versions the adaptor runs (e.g. SupportsIPv4IPv6) and
+            // lists its addresses; an address with a colon is an IPv6 one.
+            var addresses = HPLedmHandler.Elements(adaptor, "IPAddress").Select(e => e.Value.Trim()).Where(a => a.Length > 0).ToList();
+            string address = addresses.FirstOrDefault(a => !a.Contains(':'));
+            var ipv6 = addresses.Where(a => a.Contains(':')).Select(a => new IPv6AddressSettings { IPv6Address = a }).ToArray();
+            string support = HPLedmHandler.Value(adaptor, "IPVersionSupport");
             string connected = HPLedmHandler.Value(adaptor, "IsConnected") ?? HPLedmHandler.Value(adaptor, "ConnectionState");
             return new IPSettings
             {
@@ -280,6 +285,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 MacAddress = HPLedmHandler.Value(adaptor, "MacAddress"),
                 IPv4Settings = new IPv4Settings
                 {
+                    IsEnabled = support?.Contains("IPv4") ?? address != null,
                     IPv4Address = new IPv4AddressSettings
                     {
                         IPv4Address = address,
@@ -289,6 +295,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                     },
                     DNSServer = string.Join(",", adaptor.Descendants().Where(e => e.Name.LocalName.StartsWith("DNSServer", StringComparison.Ordinal) && !e.HasElements)
                         .Select(e => e.Value.Trim()).Where(v => v.Length > 0)),
+                },
+                IPv6Settings = new IPv6Settings
+                {
+                    IsEnabled = support?.Contains("IPv6") ?? ipv6.Length > 0,
+                    IPv6Addresses = ipv6.Length > 0 ? ipv6 : null,
                 },
                 DomainNames = new DomainNames
                 {

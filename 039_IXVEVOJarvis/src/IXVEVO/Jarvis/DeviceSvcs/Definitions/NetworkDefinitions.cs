@@ -143,10 +143,27 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     {
         public IPv4AddressSettings IPv4Address { get; set; }
 
+        public bool IsEnabled { get; set; }
+
         /// <summary>
         /// The DNS servers, separated by commas.
         /// </summary>
         public string DNSServer { get; set; }
+    }
+
+    public class IPv6AddressSettings
+    {
+        public string IPv6Address { get; set; }
+    }
+
+    public class IPv6Settings
+    {
+        public bool IsEnabled { get; set; }
+
+        /// <summary>
+        /// The adaptor's IPv6 addresses; null when it has none.
+        /// </summary>
+        public IPv6AddressSettings[] IPv6Addresses { get; set; }
     }
 
     public class DomainNames
@@ -164,6 +181,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public bool IsConnected { get; set; }
         public string MacAddress { get; set; }
         public IPv4Settings IPv4Settings { get; set; } = new IPv4Settings();
+        public IPv6Settings IPv6Settings { get; set; } = new IPv6Settings();
         public DomainNames DomainNames { get; set; } = new DomainNames();
     }
 

@@ -56,6 +56,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// Reads ProductStatusDyn. CurrentStatus is the first status; CurrentError the alert of
         /// error severity with the highest priority (lowest number), or Unknown when there is none;
         /// an error whose alert id the program does not tell apart is the status the printer reports.
+        /// IoRef is that error's string id (the alert's text in the program's alert table).
         /// </summary>
         public async Task<bool> GetDeviceStatus(DeviceDataContract device, ProtocolType protocol)
         {
@@ -75,6 +76,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             CurrentError = error == null ? StatusType.Unknown
                 : error.ProductStatusAlertId == ProductStatusAlertIDEnum.NoID ? CurrentStatus : ToStatusType(error.ProductStatusAlertId.ToString());
             AlertDetails = error?.ProductAlertDetails;
+            IoRef = error?.StringId;
             return true;
         }
 

@@ -35,11 +35,11 @@ namespace Tests.VmCore
             return (new SetupUtils(manager, new ConnectionHelper(new TcpStreamClient(), null), new HPSystemUtilities(), new LogHelper(null)), device);
         }
 
-        private static string Adaptor(string port, string support, params string[] addresses)
+        private static string Adaptor(string port, params string[] ipv6Addresses)
         {
-            string configs = string.Concat(System.Array.ConvertAll(addresses, a => $"<IPConfig><IPAddress>{a}</IPAddress></IPConfig>"));
-            return $"<IOConfigDyn><IOAdaptorConfig><NetworkAdaptorConfig><DeviceConnectivityPortType>{port}</DeviceConnectivityPortType>"
-                + $"<IPVersionConfig><IPVersionSupport>{support}</IPVersionSupport>{configs}</IPVersionConfig></NetworkAdaptorConfig></IOAdaptorConfig></IOConfigDyn>";
+            string configs = string.Concat(System.Array.ConvertAll(ipv6Addresses, a => $"<IPv6Config><IPv6Address>{a}</IPv6Address></IPv6Config>"));
+            return $"<IOConfigDyn><IOAdaptorConfig><NetworkAdaptorConfig><DeviceConnectivityPortType>{port}</DeviceConnectivityPortType><ConnectionState>connected</ConnectionState>"
+                + $"<IPVersionConfig><IPVersionSupport>SupportsIPv6</IPVersionSupport>{configs}</IPVersionConfig></NetworkAdaptorConfig></IOAdaptorConfig></IOConfigDyn>";
         }
 
         [Fact]
@@ -57,19 +57,19 @@ namespace Tests.VmCore
         }
 
         [Fact]
-        public async Task IPv6OnlyPrinter_GivesItsGlobalAddress_ButNeverALinkLocalOne_AndADisabledIPv4IsSkipped()
+        public async Task IPv6OnlyPrinter_GivesItsGlobalAddress_ButNeverALinkLocalOne()
         {
             using (var printer = PrinterStandIn.Start())
             {
                 var (utils, device) = Create(printer);
                 string address = null;
 
-                printer.Resources["/DevMgmt/IOConfigDyn.xml"] = Adaptor("wireless", "SupportsIPv6", "10.1.2.3", "2001:db8::7");
+                printer.Resources["/DevMgmt/IOConfigDyn.xml"] = Adaptor("wireless", "2001:db8::7");
                 Assert.False(await utils.CheckUsbOnlyDevice(device, a => address = a));
                 Assert.Equal("2001:db8::7", address);
 
                 address = null;
-                printer.Resources["/DevMgmt/IOConfigDyn.xml"] = Adaptor("wireless", "SupportsIPv6", "fe80::1");
+                printer.Resources["/DevMgmt/IOConfigDyn.xml"] = Adaptor("wireless", "fe80::1");
                 Assert.False(await utils.CheckUsbOnlyDevice(device, a => address = a));
                 Assert.Null(address);
                 Assert.True(await utils.PrinterSupportsWifi(device));

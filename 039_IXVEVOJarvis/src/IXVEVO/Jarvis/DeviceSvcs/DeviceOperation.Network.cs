@@ -271,12 +271,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         private static IPSettings ToIPSettings(XElement adaptor)
         {
             string port = HPLedmHandler.Value(adaptor, "DeviceConnectivityPortType");
-            // IPVersionConfig names the IP versions the adaptor runs (e.g. SupportsIPv4IPv6) and
-            // lists its addresses; an address with a colon is an IPv6 one.
-            var addresses = HPLedmHandler.Elements(adaptor, "IPAddress").Select(e => e.Value.Trim()).Where(a => a.Length > 0).ToList();
-            string address = addresses.FirstOrDefault(a => !a.Contains(':'));
-            var ipv6 = addresses.Where(a => a.Contains(':')).Select(a => new IPv6AddressSettings { IPv6Address = a }).ToArray();
-            string support = HPLedmHandler.Value(adaptor, "IPVersionSupport");
+            string address = HPLedmHandler.Value(adaptor, "IPAddress");
             string connected = HPLedmHandler.Value(adaptor, "IsConnected") ?? HPLedmHandler.Value(adaptor, "ConnectionState");
             return new IPSettings
             {
@@ -285,7 +280,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 MacAddress = HPLedmHandler.Value(adaptor, "MacAddress"),
                 IPv4Settings = new IPv4Settings
                 {
-                    IsEnabled = support?.Contains("IPv4") ?? address != null,
+                    IsEnabled = !string.IsNullOrEmpty(address),
                     IPv4Address = new IPv4AddressSettings
                     {
                         IPv4Address = address,
@@ -296,17 +291,23 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                     DNSServer = string.Join(",", adaptor.Descendants().Where(e => e.Name.LocalName.StartsWith("DNSServer", StringComparison.Ordinal) && !e.HasElements)
                         .Select(e => e.Value.Trim()).Where(v => v.Length > 0)),
                 },
-                IPv6Settings = new IPv6Settings
-                {
-                    IsEnabled = support?.Contains("IPv6") ?? ipv6.Length > 0,
-                    IPv6Addresses = ipv6.Length > 0 ? ipv6 : null,
-                },
+                IPv6Settings = ToIPv6Settings(adaptor),
                 DomainNames = new DomainNames
                 {
                     IPv4DomainName = HPLedmHandler.Value(adaptor, "DomainName"),
                     IPv6DomainName = HPLedmHandler.Value(adaptor, "IPv6DomainName"),
                 },
             };
+        }
+
+        /// <summary>
+        /// The adaptor's IPv6 addresses (its IPv6Address elements), in the order the printer lists them.
+        /// </summary>
+        private static IPv6Settings ToIPv6Settings(XElement adaptor)
+        {
+            var addresses = adaptor.Descendants().Where(e => e.Name.LocalName == "IPv6Address" && !e.HasElements && e.Value.Trim().Length > 0)
+                .Select(e => new IPv6AddressSettings { IPv6Address = e.Value.Trim() }).ToList();
+            return new IPv6Settings { IsEnabled = addresses.Count > 0, IPv6Addresses = addresses };
         }
 
         private static WifiEncryptionType ToEncryptionType(string encryption, string authentication)

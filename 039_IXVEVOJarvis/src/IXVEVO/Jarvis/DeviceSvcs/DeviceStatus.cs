@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.Jarvis.DeviceSvcs
 {
@@ -16,6 +17,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         ProductAlertTable AlertTable { get; }
 
         StatusType CurrentStatus { get; set; }
+
+        /// <summary>
+        /// The status last read, or NotConnected when the printer could not be read.
+        /// </summary>
+        StatusType SupportedCurrentStatus { get; }
 
         StatusType CurrentError { get; set; }
 
@@ -32,10 +38,21 @@ namespace IXVEVO.Jarvis.DeviceSvcs
     {
         private static readonly AlertSeverity[] _errorSeverities = { AlertSeverity.Critical, AlertSeverity.FatalError, AlertSeverity.Error };
         private readonly IDeviceOperation _deviceOperation;
+        private readonly ILogHelper _logHelper;
+
+        /// <summary>
+        /// The status a printer reports once it has finished printing: it is ready again.
+        /// </summary>
+        public const StatusType PrintingCompleted = StatusType.Ready;
 
         public DeviceStatus(IDeviceOperation deviceOperation)
         {
             _deviceOperation = deviceOperation;
+        }
+
+        public DeviceStatus(IDeviceOperation deviceOperation, ILogHelper logHelper) : this(deviceOperation)
+        {
+            _logHelper = logHelper;
         }
 
         public List<ProductStatus> ProductStatusList { get; private set; } = new List<ProductStatus>();
@@ -43,6 +60,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public ProductAlertTable AlertTable { get; private set; }
 
         public StatusType CurrentStatus { get; set; }
+
+        public StatusType SupportedCurrentStatus { get; private set; }
 
         public StatusType CurrentError { get; set; }
 
@@ -64,11 +83,14 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             ProductAlertTable alertTable = null;
             if (!await _deviceOperation.GetLedmStatusAndAlerts(device, s => statusList = s, a => alertTable = a).ConfigureAwait(false))
             {
+                _logHelper?.LogError(() => $"no status from {device?.ModelName}");
+                SupportedCurrentStatus = StatusType.NotConnected;
                 return false;
             }
             ProductStatusList = statusList;
             AlertTable = alertTable;
             CurrentStatus = ToStatusType(statusList.FirstOrDefault()?.StatusCategory);
+            SupportedCurrentStatus = CurrentStatus;
             var error = alertTable.ProductAlertsList
                 .Where(a => _errorSeverities.Contains(a.Severity))
                 .OrderBy(a => int.TryParse(a.Priority, out int priority) ? priority : int.MaxValue)

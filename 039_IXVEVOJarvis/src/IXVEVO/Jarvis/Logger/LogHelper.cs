@@ -82,6 +82,12 @@ namespace IXVEVO.Jarvis.Logger
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Each line of both logs is appended to its file as it is written, so nothing is left
+        /// to save.
+        /// </summary>
+        public Task ForceSaveLog(bool includeOobeLog) => Task.CompletedTask;
+
         public void LogInfo(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(LogLevel.Info, () => message, false, file, Action);
 
@@ -111,6 +117,9 @@ namespace IXVEVO.Jarvis.Logger
 
         public void LogVerbose(string message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(LogLevel.Verbose, () => message, false, file, Action);
+
+        public void LogVerbose(Func<string> message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
+            Write(LogLevel.Verbose, message, false, file, Action);
 
         public void LogD(Func<string> message, [CallerFilePath] string file = "", [CallerMemberName] string Action = "") =>
             Write(LogLevel.Debug, message, false, file, Action);

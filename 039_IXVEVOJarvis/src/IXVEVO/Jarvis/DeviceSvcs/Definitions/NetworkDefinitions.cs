@@ -141,9 +141,9 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
 
     public class IPv4Settings
     {
-        public IPv4AddressSettings IPv4Address { get; set; }
-
         public bool IsEnabled { get; set; }
+
+        public IPv4AddressSettings IPv4Address { get; set; }
 
         /// <summary>
         /// The DNS servers, separated by commas.
@@ -160,10 +160,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     {
         public bool IsEnabled { get; set; }
 
-        /// <summary>
-        /// The adaptor's IPv6 addresses; null when it has none.
-        /// </summary>
-        public IPv6AddressSettings[] IPv6Addresses { get; set; }
+        public System.Collections.Generic.List<IPv6AddressSettings> IPv6Addresses { get; set; } = new System.Collections.Generic.List<IPv6AddressSettings>();
     }
 
     public class DomainNames

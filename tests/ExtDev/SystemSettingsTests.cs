@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using HPResourceInstance.Abstractions;
 using IXVEVO.ExtensionsVm.PrinterInformation;
 using Stubs.Printer;
 using Xunit;
@@ -9,8 +10,15 @@ namespace Tests.ExtDev
     /// <summary>
     /// The printer's language and country/region, read from and written to the printer stand-in.
     /// </summary>
+    [Collection("ResourceModuleRegistry")]
     public class SystemSettingsTests
     {
+        public SystemSettingsTests()
+        {
+            ResourceModule.Register<PrinterInformationResources.OSX.PrinterInformationResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+            ResourceModule.Register<PrinterSettingsResources.OSX.PrinterSettingsResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+        }
+
         [Fact]
         public async Task ChosenCountryAndLanguageAreWrittenToThePrinterAndReadBack()
         {

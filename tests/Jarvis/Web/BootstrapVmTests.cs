@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using HPResourceInstance.Abstractions;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionsVm.JWebVms;
 using IXVEVO.Jarvis.DocProvider;
@@ -7,8 +8,14 @@ using Xunit;
 
 namespace Tests.Jarvis.Web
 {
+    [Collection("ResourceModuleRegistry")]
     public class BootstrapVmTests
     {
+        public BootstrapVmTests()
+        {
+            ResourceModule.Register<JWebViewsResources.OSX.JWebViewsResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+        }
+
         [Fact]
         public async Task BootstrapPagesEventsReachTheSetupFlowOnceItsServiceIsJoined()
         {

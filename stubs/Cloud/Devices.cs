@@ -81,8 +81,9 @@ namespace Stubs.Cloud
         }
 
         /// <summary>
-        /// The printer UUID that a postcard carries: the printer's UUID bytes in base64, possibly
-        /// base64 again, or the payload of a compact JOSE object; null when it carries none.
+        /// The printer UUID that a postcard carries: the printer's UUID (or its bytes in base64),
+        /// possibly base64 again, the payload of a compact JOSE object, or a printer's postcard or
+        /// fingerprint document; null when it carries none.
         /// </summary>
         internal static string UuidOfPostcard(string postcard, int depth = 0)
         {
@@ -94,6 +95,18 @@ namespace Stubs.Cloud
             if (Guid.TryParse(Subject(postcard), out var guid))
             {
                 return guid.ToString();
+            }
+            if (postcard.StartsWith("{"))
+            {
+                try
+                {
+                    var json = JsonNode.Parse(postcard);
+                    return UuidOfPostcard((string)(json?["postcard"] ?? json?["fingerprint"]), depth + 1);
+                }
+                catch (Exception e) when (e is System.Text.Json.JsonException || e is InvalidOperationException)
+                {
+                    return null;
+                }
             }
             var parts = postcard.Split('.');
             if (parts.Length == 3 || parts.Length == 5)

@@ -74,9 +74,8 @@ namespace IXVEVO.Jarvis.Definitions
             switch (result)
             {
                 case WifiConnectResult.Success:
-                    return DeviceSvcs.Definitions.WifiConfigResult.Success;
                 case WifiConnectResult.Ok:
-                    return DeviceSvcs.Definitions.WifiConfigResult.Ok;
+                    return DeviceSvcs.Definitions.WifiConfigResult.Success;
                 case WifiConnectResult.ErrorNetworkNotFound:
                     return DeviceSvcs.Definitions.WifiConfigResult.NotFound;
                 case WifiConnectResult.IncorrectPassword:

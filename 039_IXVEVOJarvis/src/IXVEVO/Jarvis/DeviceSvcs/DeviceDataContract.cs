@@ -18,6 +18,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public DeviceDataContract()
         {
             DeviceGuid = Guid.NewGuid();
+            Discovery = new DiscoveredDevice();
         }
 
         public DeviceDataContract(DiscoveredDevice device) : this()

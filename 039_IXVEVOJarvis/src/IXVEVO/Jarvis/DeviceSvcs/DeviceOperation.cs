@@ -21,6 +21,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 {
     public partial class DeviceOperation : IDeviceOperation
     {
+        public event EventHandler<IXVEVO.Jarvis.Discovery.Ble.HpBleStatus> BleStateChanged;
+
         private readonly IDeviceServiceProvider _services;
         private readonly ILogHelper _logger;
         private readonly HashSet<string> _authenticationDisabled = new HashSet<string>();

@@ -14,6 +14,12 @@ namespace IXVEVO.Jarvis.DeviceSvcs
     /// </summary>
     public partial interface IDeviceOperation
     {
+        /// <summary>
+        /// The state of a set-up over Bluetooth LE; nothing here reaches a printer over it, so it
+        /// is never raised.
+        /// </summary>
+        event EventHandler<IXVEVO.Jarvis.Discovery.Ble.HpBleStatus> BleStateChanged;
+
         #region Product information and status
 
         /// <summary>

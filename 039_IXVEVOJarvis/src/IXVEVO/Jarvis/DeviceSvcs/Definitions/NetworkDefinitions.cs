@@ -50,10 +50,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     }
 
     /// <summary>
-    /// How putting a printer on a Wi-Fi network ended.
+    /// How putting a printer on a Wi-Fi network ended; a result not yet known reads as ErrorUnknown.
     /// </summary>
     public enum WifiConfigResult
     {
+        ErrorUnknown,
         Success,
         BleFailure,
         Cancelled,
@@ -65,7 +66,6 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         ErrorAWCSsidNotFound,
         ErrorInvalidPassword,
         ErrorOperationCanceled,
-        ErrorUnknown,
         Exception802D1xCannotConfig,
         Exeption802D1xNotSupport,
         FailedPinMatch,

@@ -87,7 +87,7 @@ namespace IXVEVO.Jarvis.Auth
         /// <param name="orgId">The organization the token is for; a token for another one is
         /// exchanged for one for this (a refused exchange keeps the current token and answers false).</param>
         /// <param name="setStatusCode">Gets the status of the token request (200 when the token at hand will do).</param>
-        Task<bool> FetchToken(List<TokenLifetimeRequirement> requirements, bool allowUserInteraction, string orgId, Action<int> setStatusCode = null);
+        Task<bool> FetchToken(List<TokenLifetimeRequirement> requirements, bool allowUserInteraction = false, string orgId = null, Action<int> setStatusCode = null);
 
         /// <summary>
         /// FetchToken for the tenancy, with a new token when forceNew is set.

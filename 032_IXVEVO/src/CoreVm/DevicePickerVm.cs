@@ -394,7 +394,7 @@ namespace IXVEVO.CoreVm
                     if (TrackerSingleton.Instance != null)
                     {
                         TrackerSingleton.Instance.LocalContext["End_LoadDevicePicker"] = DateTime.Now.ToString("O");
-                        TrackerSingleton.SendTimingData(appFlow: TrackerSingleton.Instance.AppFlow, route: "", category: "DevicePicker", variable: "Discovery", context: TrackerSingleton.Instance.LocalContext, appDeviceModelName: TrackerSingleton.Instance.AppDeviceModelName, logHelper: _logger).ContinueWith(x =>
+                        TrackerSingleton.SendTimingData(flow: TrackerSingleton.Instance.AppFlow, screenPath: "", screenName: "DevicePicker", mode: "Discovery", localContext: TrackerSingleton.Instance.LocalContext, globalContext: TrackerSingleton.Instance.AppDeviceModelName, logger: _logger).ContinueWith(x =>
                         {
                             TrackerSingleton.Instance.LocalContext.Clear();
                             logdata = false;

@@ -150,6 +150,26 @@ namespace IXVEVO.CoreVm
 		}
 
 		/// <summary>
+		/// Shows the device as reached over USB, or over the network at its IP address.
+		/// </summary>
+		public void SetConnectionType(bool usb)
+		{
+			AddressString = usb ? "USB" : (DeviceModel?.IpAddress ?? _remoteString);
+			RaisePropertyChanged(() => DeviceConnectionIcon);
+		}
+
+		/// <summary>
+		/// Whether the tile is drawn in the primary colour (a device that can be used now).
+		/// </summary>
+		public bool IsPrimaryColor { get; private set; }
+
+		public void SetPrimaryColor(bool primary)
+		{
+			IsPrimaryColor = primary;
+			OnPropertyChanged("IsPrimaryColor");
+		}
+
+		/// <summary>
 		/// Static factory method for client.
 		/// </summary>
 		/// <param name="device"></param>

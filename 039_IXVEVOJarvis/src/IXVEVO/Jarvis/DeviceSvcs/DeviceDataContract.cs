@@ -49,8 +49,22 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         [XmlIgnore]
         public bool IsAssociated => Discovery?.IsAssociated ?? false;
 
+        /// <summary>
+        /// The device's network address; setting it keeps it with the discovery data.
+        /// </summary>
         [XmlIgnore]
-        public string IpAddress => Discovery?.IpAddress;
+        public string IpAddress
+        {
+            get => Discovery?.IpAddress;
+            set
+            {
+                if (Discovery.Network == null)
+                {
+                    Discovery.Network = new DiscoveredNetwork();
+                }
+                Discovery.Network.IpAddress = value;
+            }
+        }
 
         [XmlIgnore]
         public bool IsBluetoothConnected => Discovery?.IsBluetoothConnected ?? false;

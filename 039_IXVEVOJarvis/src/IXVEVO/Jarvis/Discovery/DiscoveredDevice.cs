@@ -37,6 +37,16 @@ namespace IXVEVO.Jarvis.Discovery
         }
 
         /// <summary>
+        /// A copy of how the application's record of a device was found, with the record's names.
+        /// </summary>
+        public DiscoveredDevice(IXVEVO.Jarvis.DeviceSvcs.DeviceDataContract device) : this(device.Discovery)
+        {
+            Uuid = string.IsNullOrEmpty(device.Uuid) ? Uuid : device.Uuid;
+            DisplayName = string.IsNullOrEmpty(device.DisplayName) ? DisplayName : device.DisplayName;
+            ModelName = string.IsNullOrEmpty(device.ModelName) ? ModelName : device.ModelName;
+        }
+
+        /// <summary>
         /// The device's unique id: the mDNS "UUID" TXT value, or the WS-Discovery endpoint address
         /// without its "urn:uuid:" prefix.
         /// </summary>

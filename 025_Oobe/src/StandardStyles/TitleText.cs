@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using ObjCRuntime;
 using Foundation;
-using Gotham.CustomControls;
 
 namespace StandardStyles
 {

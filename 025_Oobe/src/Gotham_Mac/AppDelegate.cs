@@ -1,34 +1,23 @@
 using AppKit;
-using EError;
 using Foundation;
 using Gotham_Common;
 using IXVEVO.Jarvis.Auth;
 using System;
 using System.Threading.Tasks;
-using EError.GothamCommon;
-using Gotham_Mac.Welcome;
-using Gotham_Mac.Support;
-using IXVEVO.HPSmartVm;
-using IXVEVO.HPSmartVm.Printing;
-using IXVEVO.Jarvis.AppSettings;
 using System.Security.Cryptography;
 using System.Text;
 using IXVEVO.CrashTracker;
 using IXVEVO.Jarvis.Logger;
-using PII;
 using UserNotifications;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.HPSmartVm.OutpostDotGo;
 using DryIoc;
 using IXVEVO.Jarvis.Storage;
-using IXVEVO.Gotham.Storage;
-using IXVEVO.HPSmartVm.Connection;
 
 namespace Gotham_Mac
 {
     [Register("AppDelegate")]
-    public class AppDelegate : NSApplicationDelegate
+    public partial class AppDelegate : NSApplicationDelegate
     {
         public const int MITag_AppMenu = 1;
 
@@ -114,80 +103,6 @@ namespace Gotham_Mac
             set { _afuinprogress = value; }
         }
 
-        public override async void DidFinishLaunching(NSNotification notification)
-        {
-            try
-            {
-                // Queues left from an earlier session are cleared before anything else. If the
-                // main view controller is not available yet, the outer catch absorbs the failure
-                // and the rest of this block is skipped.
-                GetMainViewController().DeleteAllPotgQueues();
-                IAppSettings storage = null;
-                CustomizeMenus();
-                MainWindowController mainWindowController = GetMainWindowController();
-
-
-                if (mainWindowController != null)
-                {
-                    logHelper = mainWindowController?.TheContainer.Resolve<ILogHelper>();
-                    storage = mainWindowController?.TheContainer.Resolve<IAppSettings>();
-                    if (storage != null)
-                    {
-                        var usage = await storage.GetAppSetting("HPSmartSettings.xml", "AppUsageDataOptin");
-                    }                   
-                }
-
-                // When the app is launched by clicking a user notification, the launch
-                // notification's UserInfo carries the response. Its "aps" dictionary's "signin"
-                // value is saved under the "notify" user default for later use.
-                var userInfo = notification?.UserInfo;
-
-                if (userInfo != null)
-                {
-                    // This inner catch keeps a malformed payload from aborting launch. logHelper
-                    // is still null here if the main window controller was not found.
-                    try
-                    {
-                        if (userInfo["NSApplicationLaunchUserNotificationKey"] != null)
-                        {
-                            var centerdel = userInfo["NSApplicationLaunchUserNotificationKey"] as UNNotificationResponse;
-                            if (centerdel != null)
-                            {
-                                var usernoti = centerdel.Notification.Request.Content.UserInfo;
-                                var entitlement = usernoti[new NSString("aps")] as NSDictionary;
-
-                                var entnoti = entitlement["signin"];
-
-                                NSUserDefaults.StandardUserDefaults.SetString(entnoti.ToString(), "notify");
-                            }
-                        }
-
-                    }
-                    catch (Exception ex)
-                    {
-                        logHelper.LogInfo(LogLevel.Warn, ex.Message, false);
-                    }
-                }
-            }
-
-            catch (Exception)
-            {
-            }
-
-            //Register for push notifications.
-            //Request the remote notification types
-            NSApplication.SharedApplication.RegisterForRemoteNotificationTypes(NSRemoteNotificationType.Alert | NSRemoteNotificationType.Badge | NSRemoteNotificationType.Sound);
-            // Catalina and later use ASWebAuthenticator. Older systems fall back to
-            // SafariAuthenticator, which needs a string lookup for its UI text.
-            if (SysUtils.GetOsVersion() >= SysUtils.OSVersion.CATALINA)
-            {
-                ASWebAuthenticator.Activate();
-            }
-            else
-            {
-                SafariAuthenticator.Activate((id) => GetString(id));
-            }
-        }
         /// <summary>
         /// Only "Continue.Content" comes from the Welcome resource module; every other id comes
         /// from CommonUI. The result is null if the module is not registered.
@@ -251,19 +166,6 @@ namespace Gotham_Mac
 
 
 
-        /// <summary>
-        /// WillTerminate does not wait for async work, so the one-second delay gives
-        /// AppWillTerminateEvent handlers a short head start before the queues are deleted. Nothing
-        /// here guarantees those handlers have finished by then.
-        /// </summary>
-        public override async void WillTerminate(NSNotification notification)
-        {
-            // The default empty delegate on the event means this call never fails with no
-            // subscribers.
-            AppWillTerminateEvent(this, EventArgs.Empty);
-            await Task.Delay(1000);
-            GetMainViewController().DeleteAllPotgQueues();
-        }
 
         public override bool ApplicationShouldTerminateAfterLastWindowClosed(NSApplication sender)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Foundation;
 using IXVEVO.ExtensionViewModels.CommonUi;
@@ -23,6 +24,8 @@ namespace Gotham_Mac
         /// the page most recently navigated to.
         /// </summary>
         static Stack<PageId> _navStack = new Stack<PageId>();
+        private ShellBackEventHandler _backEventHandlers;
+        private ShellBackEventOverrideHandler _backEventOverrides;
 
 
         /// <summary>
@@ -133,6 +136,12 @@ namespace Gotham_Mac
         /// </summary>
         public void GoBack()
         {
+            if (_backEventOverrides != null)
+            {
+                _backEventOverrides(new BackEventOverrideArgs());
+                return;
+            }
+            _backEventHandlers?.Invoke(_currPageId);
             if (CanGoBack)
             {
                 
@@ -269,6 +278,132 @@ namespace Gotham_Mac
         {
             MnsSourceData = sourceData;
         }
+
+        public MasterDetailMode CurrentMasterDetailMode { get; set; }
+
+        public bool ShowUserRemovedDlg { get; set; }
+
+        /// <summary>
+        /// When this title bar was made, in ticks.
+        /// </summary>
+        public long StartTime { get; } = DateTime.Now.Ticks;
+
+        public bool IsHome
+        {
+            get { return _currPageId == PageId.ManagePrintersHome; }
+        }
+
+        /// <summary>
+        /// The history as NavigationArgs, oldest first, so the last entry is the current page.
+        /// </summary>
+        public IList<NavigationArgs> BackStackArgs
+        {
+            get
+            {
+                List<PageId> lStack = new List<PageId>(_navStack.ToArray());
+                lStack.Reverse();
+                return lStack.Select(p => new NavigationArgs { PageKey = p, Navigation = this, ViewModel = GetViewModel(p) }).ToList();
+            }
+        }
+
+        public IEnumerable<IViewModel> GetChildViewModels(PageId masterPageKey)
+        {
+            return _viewModels.Values.Where(vm => vm.HasMasterPage && vm.MasterPageId == masterPageKey).ToList();
+        }
+
+        /// <summary>
+        /// Goes to the page pushed after the current one, when there is one.
+        /// </summary>
+        public void GoForward()
+        {
+            List<PageId> lStack = new List<PageId>(_navStack.ToArray());
+            int i = lStack.IndexOf(_currPageId);
+            if (i > 0)
+            {
+                _lastPageId = _currPageId;
+                _currPageId = lStack[i - 1];
+                RaiseNavigationEvent(_currPageId);
+            }
+        }
+
+        public void SetTitleBarElements(string pageId)
+        { }
+
+        public void SetTitleBarElements(string pageTitle = null, PageId? backButtonPageId = null, bool showBack = false, bool showCancel = false, EventHandler cancelListener = null, bool showBackButton = false, bool showHomeButton = false, bool showCancelButton = false, bool showDoneButton = false, bool isPopUp = false, bool onlyTitle = false, Action cancelHandler = null, bool showHelpBtn = false, bool showCancelBtn = false, bool showNextBtn = false, bool showFinishBtn = false, bool cancelVisible = false, bool optionsVisible = false, PageId oobePage = PageId.None, string command = null, PageId pageId = PageId.None)
+        {
+            if (cancelHandler != null)
+            {
+                SetCancelEventhandlerAction(cancelHandler);
+            }
+            DisableNavigation(!(showCancel || showCancelButton || showCancelBtn || cancelVisible));
+        }
+
+        public void SetMainPageFlag(bool showInstallPage, OwsSetupOnboardingType callLogIn = OwsSetupOnboardingType.unknown, bool callLogOut = false, bool showUserRemovedDlg = false)
+        {
+            ShowInstallPage = showInstallPage;
+            CallLogIn = callLogIn;
+            CallLogOut = callLogOut;
+            ShowUserRemovedDlg = showUserRemovedDlg;
+        }
+
+        public void SetIconDropdownList(List<BellIconDropdownListItem> dropdownList)
+        { }
+
+        /// <summary>
+        /// Back handlers are called by GoBack with the page being left.
+        /// </summary>
+        public void AddBackEventhandler(ShellBackEventHandler handler)
+        {
+            _backEventHandlers += handler;
+        }
+
+        public void RemoveBackEventhandler(ShellBackEventHandler handler)
+        {
+            _backEventHandlers -= handler;
+        }
+
+        public void AddBackEventOverride(ShellBackEventOverrideHandler handler)
+        {
+            _backEventOverrides += handler;
+        }
+
+        public void RemoveBackEventOverride(ShellBackEventOverrideHandler handler)
+        {
+            _backEventOverrides -= handler;
+        }
+
+        public void ShowDevicePickerEntryPoint(bool show)
+        { }
+
+        public void HideForAnimation(bool hide)
+        { }
+
+        /// <summary>
+        /// Marks the main page to sign the user out and goes there.
+        /// </summary>
+        public Task LogOutHpcUser()
+        {
+            CallLogOut = true;
+            RaiseNavigationEvent(PageId.MacMainPage);
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> StartHpPlusConversionPoobeFlow(JObject data)
+        {
+            NavigateTo(PageId.Oobe, data);
+            return Task.FromResult(true);
+        }
+
+        public void ShowTenancyUserRemovedDlg()
+        {
+            ShowUserRemovedDlg = true;
+        }
+
+        public void SelectGroup(string groupId)
+        { }
+
+        public void PublishJarvisEvent(string eventName, string key, string val)
+        { }
 
         public class BoolNavigationEventArgs : EventArgs
         {

@@ -163,6 +163,14 @@ namespace Gotham_Mac {
         }
 
 
+        //---- Private methods...
+        private void CustomizeMenus() {
+            // 1013 is macOS 10.13; the Diagnose item is hidden there and on earlier versions.
+            if (SysUtils.GetOsVersion() <= 1013) {
+                DiagnoseMenuItem.Hidden = true;
+            }
+        }
+
         /// <summary>
         /// async void: the system can finish terminating before these awaits complete. Subscribers
         /// to the event get about 1000 ms first, then queues are removed and Pdsmq gets up to 5000

@@ -376,16 +376,6 @@ namespace Gotham_Mac
         // Outlets
         [Outlet]
         AppKit.NSMenuItem DiagnoseMenuItem { get; set; }
-        private void CustomizeMenus()
-        {
-            // Diagnose is hidden on High Sierra and older. The outlet must already be connected
-            // when DidFinishLaunching calls this, or the assignment throws.
-            if (SysUtils.GetOsVersion() <= SysUtils.OSVersion.HIGHSIERRA)
-            {
-                DiagnoseMenuItem.Hidden = true;
-                return;
-            }
-        }
 
         private void HandleMigrationOfUpgradedApplication()
         {

@@ -5,11 +5,9 @@ using ObjCRuntime;
 using System.ComponentModel;
 using HPResourceInstance.Abstractions;
 using System.Threading.Tasks;
-using IXVEVO.ExtensionViewModels.DevicePicker;
 using IXVEVO.ExtensionsVm.PrinterControlContentVm;
 using Gotham_Common;
 using Gotham_CustomControls;
-using IXVEVO.ExtensionViewModels.PrinterControlContentVm;
 using IXVEVO.ExtensionViewModels.CommonUi;
 
 namespace Gotham_Mac

@@ -173,7 +173,7 @@ namespace Gotham_Mac
                         // The flag is cleared before the navigation is raised, so the receiving
                         // screen already sees that welcome content is over.
                         BaseViewController.InWelcomeContent = false;
-                        RaiseNavigationCommandEvent(PageId.PrinterPicker, new NavigationCommandArgs(PageId.PrinterPicker));
+                        RaiseNavigationCommandEvent(PageId.DevicePicker, new NavigationCommandArgs(PageId.DevicePicker));
                     }
                     else if (e.Page == PageId.Welcome)
                     {
@@ -214,10 +214,10 @@ namespace Gotham_Mac
                             _logHelper?.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Debug, "Ignoring request to navigate to Welcome because ShowUnrecoverableErrorModal was true.");
                         }
                     }
-                    else if (e.Page == PageId.MainShell)
+                    else if (e.Page == PageId.ManagePrintersHome)
                     {
                         BaseViewController.InWelcomeContent = false;
-                        RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
+                        RaiseNavigationCommandEvent(PageId.MainArea, new NavigationCommandArgs(PageId.MainArea));
                     }
                 };
 
@@ -236,7 +236,7 @@ namespace Gotham_Mac
             {
                 _logHelper?.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Debug, "Not going to show anything so navigate to main");
                 BaseViewController.InWelcomeContent = false;
-                RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
+                RaiseNavigationCommandEvent(PageId.MainArea, new NavigationCommandArgs(PageId.MainArea));
             }
         }
 
@@ -454,7 +454,7 @@ namespace Gotham_Mac
             SeahawkBtn.Activated += (sender, e) =>
             {
 				BaseViewController.InWelcomeContent = false;
-                RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
+                RaiseNavigationCommandEvent(PageId.MainArea, new NavigationCommandArgs(PageId.MainArea));
 			};
         }
 

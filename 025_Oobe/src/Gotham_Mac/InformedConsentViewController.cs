@@ -392,7 +392,7 @@ namespace Gotham_Mac
 			// is rewritten to Id=DataCollectionDetails so that LinkIdEvent reports that id, and
 			// the handler below opens the details page in the default browser.
 			consentWebContent = consentWebContent.Replace("NavigateUri='#" + detailsTextID + "'", "Id=" + detailsTextID);
-			ConsentWebView.SetWebViewContent(consentWebContent, isLarge: true, isCenterAligned: true);
+			ConsentWebView.SetWebViewContent(consentWebContent, true, true);
 			ConsentWebView.LinkIdEvent += (sender, e) =>
 			{
 				if (e.Id.Equals(detailsTextID))
@@ -423,7 +423,7 @@ namespace Gotham_Mac
 			peptoWebContent += _resourceInstance.GetString("UsageDataOptInText.Text");
 			peptoWebContent += htmlEndTag;
 
-			PeptoWebView.SetWebViewContent(peptoWebContent, isLarge: true, isCenterAligned: false);
+			PeptoWebView.SetWebViewContent(peptoWebContent, true, false);
 
             PeptoNoBtn.Title = _resourceInstance.GetString("No");
             PeptoNoBtn.Activated += async (sender, e) =>
@@ -449,7 +449,7 @@ namespace Gotham_Mac
 			seahawkWebContent += "<br><br>";
 			seahawkWebContent += _oobeSetupResourceInstance.GetString("WelcomeConsentBody.Text");
 
-			SeahawkWebView.SetWebViewContent(seahawkWebContent, isLarge: true, isCenterAligned: true, "HPSimplified-Light", 15, 1.7);
+			SeahawkWebView.SetWebViewContent(seahawkWebContent, true, true, "HPSimplified-Light", 15, 1.7);
             SeahawkBtn.Title = _resourceInstance.GetString("Continue.Content");
             SeahawkBtn.Activated += (sender, e) =>
             {

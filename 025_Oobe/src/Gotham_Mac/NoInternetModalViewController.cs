@@ -116,10 +116,10 @@ namespace Gotham_Mac
             _title3 = _resourceInstance.GetString("ErrorInternetDesc2.Text");
 
             txtWebTitle3.SetWebViewContent(_title3,
-                allowTextSelection: true,
-                doNotClearBackground: true,
-                fontFamily:"HPSimplified-Light", fontSize:15,
-                lineHeight: 1.7);
+                true,
+                true,
+                "HPSimplified-Light", 15,
+                1.7);
 
             btnContinue.Title = fileResources?.GetString("Continue.Content");
 
@@ -180,11 +180,11 @@ namespace Gotham_Mac
             _dataTimerDelegate = new TimerCallback(Timer_Tick);
             _tick = 0;
             txtWebTitle3.SetWebViewContent(_resourceInstance.GetString("SpinnerInternet1.Text"),
-                allowTextSelection: true,
-                doNotClearBackground: true,
-                fontFamily: "HPSimplified-Light", 
-                fontSize: 15,
-                lineHeight: 1.7);
+                true,
+                true,
+                "HPSimplified-Light", 
+                15,
+                1.7);
             // Due time 0 fires the first tick immediately, with a 1000 ms period after that.
             _dataTimer = new Timer(_dataTimerDelegate, this, 0, 1000);
         }
@@ -201,20 +201,20 @@ namespace Gotham_Mac
                 if (_tick == 2)
                 {
                     txtWebTitle3.SetWebViewContent(_resourceInstance.GetString("SpinnerInternet2.Text"),
-                        allowTextSelection: true,
-                        doNotClearBackground: true,
-                        fontFamily: "HPSimplified-Light",
-                        fontSize: 15,
-                        lineHeight: 1.7);
+                        true,
+                        true,
+                        "HPSimplified-Light",
+                        15,
+                        1.7);
                 }
                 if (_tick == 4)
                 {
                     txtWebTitle3.SetWebViewContent(_resourceInstance.GetString("SpinnerInternet3.Text"),
-                        allowTextSelection: true,
-                        doNotClearBackground: true,
-                        fontFamily: "HPSimplified-Light", 
-                        fontSize: 15, 
-                        lineHeight: 1.7);
+                        true,
+                        true,
+                        "HPSimplified-Light", 
+                        15, 
+                        1.7);
                 }
                 // Connectivity is checked only on every fifth tick (5, 10, 15, 20), so at most
                 // four checks are made before the timeout.
@@ -237,11 +237,11 @@ namespace Gotham_Mac
                         txtTitle2.Hidden = false;
 
                         txtWebTitle3.SetWebViewContent(_title3,
-                            allowTextSelection: true,
-                            doNotClearBackground: true,
-                            fontFamily: "HPSimplified-Light", 
-                            fontSize: 15, 
-                            lineHeight: 1.7);
+                            true,
+                            true,
+                            "HPSimplified-Light", 
+                            15, 
+                            1.7);
                         btnContinue.Hidden = false;
                         _dataTimer?.Change(Timeout.Infinite, Timeout.Infinite);
                         _dataTimer?.Dispose();

@@ -315,7 +315,7 @@ namespace Gotham_Mac {
 			// guards against the device being deselected before the block runs.
 			BeginInvokeOnMainThread (async () => {
 				if (SelectedDevice != null) {
-					await SelectedDevice.Device.UpdateDeviceStatus ();
+					await SelectedDevice.Device.UpdateDeviceStatus (false);
 					await SelectedDevice.Device.UpdateDeviceSupplies ();
 				}
 			});

@@ -469,6 +469,11 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
 
         void SetCancelEventhandlerAction(System.Action handler);
 
+        /// <summary>
+        /// Acts as the title bar's cancel button was clicked.
+        /// </summary>
+        void OnCancelClick();
+
         string DeviceModelTitle { get; set; }
 
         string CancelButtonTitle { get; set; }

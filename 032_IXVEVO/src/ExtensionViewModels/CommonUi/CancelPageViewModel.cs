@@ -15,17 +15,12 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         #endregion
 
         #region Construction
-        public CancelPageViewModel(PageId pageId)
+        public CancelPageViewModel(PageId pageId) : base(pageId)
         {
-            ThisPageId = pageId;
         }
         #endregion
 
         #region properties
-        public PageId ThisPageId { get; }
-
-        public INavigationService Navigation { get; set; }
-
         /// <summary>
         /// The set-up args of the page, set in FirstTimeInit.
         /// </summary>

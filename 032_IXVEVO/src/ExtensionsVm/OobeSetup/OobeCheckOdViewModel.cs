@@ -600,10 +600,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                                     // The presentation delegate is registered before
                                                     // launch, and the same delegate is passed to the
                                                     // launch call.
-                                                    ServiceManager.ServiceManagerActive.Instance.RegisterServicePresentationDelegate(JWebPresentation, "OnboardingCenter");
+                                                    ServiceManager.ServiceManagerActive.Instance.RegisterServicePresentationDelegate(JWebPresentationVm.Instance, "OnboardingCenter");
 
                                                     svcInstance = ServiceManager.ServiceManagerActive.Instance.LaunchServiceInstance(bootstrapcontroller.Key,
-                                                        options, null, (object) _currentWindow,JWebPresentation);
+                                                        options, null, (object) _currentWindow,JWebPresentationVm.Instance);
                                                 }
                                                 if (svcInstance == null)
                                                 {

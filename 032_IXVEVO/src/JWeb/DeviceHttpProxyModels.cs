@@ -74,6 +74,13 @@ namespace IXVEVO.JWeb
         public bool? AllowUserInteraction { get; set; }
     }
 
+    /// <summary>Names the device a call is for, by its session id.</summary>
+    public class HttpDevice
+    {
+        [JsonProperty("sessionId")]
+        public string SessionId { get; set; }
+    }
+
     public class HttpRequestWithCacheStrategy
     {
         [JsonProperty("request")]
@@ -107,7 +114,7 @@ namespace IXVEVO.JWeb
         public string Path { get; set; }
 
         [JsonProperty("statusCode")]
-        public System.Net.HttpStatusCode StatusCode { get; set; }
+        public int StatusCode { get; set; }
 
         [JsonProperty("headers")]
         public IDictionary<string, string> Headers { get; set; }

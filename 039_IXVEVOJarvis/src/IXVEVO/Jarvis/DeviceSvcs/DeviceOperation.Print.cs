@@ -112,6 +112,49 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return ipp != null && await ipp.CancelJob(device, job.jobID).ConfigureAwait(false);
         }
 
+        public Task<IIppJobInfo> CreateRemoteIppJobInfo(string remoteIppResourcePath, KeyValuePair<string, string> authorization)
+        {
+            if (string.IsNullOrEmpty(remoteIppResourcePath))
+            {
+                return Task.FromResult<IIppJobInfo>(null);
+            }
+            return Task.FromResult<IIppJobInfo>(new IppJobInfo { PrinterUri = remoteIppResourcePath });
+        }
+
+        public async Task<bool> GetRemotePrintJobStatus(string remoteIppResourcePath, KeyValuePair<string, string> authorization, IIppJobInfo job)
+        {
+            if (job == null || job.jobID < 0 || string.IsNullOrEmpty(remoteIppResourcePath))
+            {
+                return false;
+            }
+            var ipp = new RemoteIppProtocol(_remoteHttp, remoteIppResourcePath, authorization, _logger);
+            var response = await ipp.GetJobAttributes(null, job.jobID).ConfigureAwait(false);
+            job.StatusCode = response?.Code ?? -1;
+            if (response?.IsSuccess != true)
+            {
+                return false;
+            }
+            if (response.Value("job-state") is int state)
+            {
+                job.jobState = state;
+            }
+            return true;
+        }
+
+        public async Task<bool> CancelRemotePrintJob(string remoteIppResourcePath, KeyValuePair<string, string> authorization, IIppJobInfo job)
+        {
+            if (job == null || job.jobID < 0 || string.IsNullOrEmpty(remoteIppResourcePath))
+            {
+                return false;
+            }
+            var ipp = new RemoteIppProtocol(_remoteHttp, remoteIppResourcePath, authorization, _logger);
+            if (!await ipp.CancelJob(null, job.jobID).ConfigureAwait(false))
+            {
+                return false;
+            }
+            return await GetRemotePrintJobStatus(remoteIppResourcePath, authorization, job).ConfigureAwait(false);
+        }
+
         public async Task<bool> AreAllJobsInJobCategoryIdle(DeviceDataContract device, FWJobCategory category, Action<bool> setIsIdle)
         {
             XDocument doc = await _services.Ledm.GetDocument(device, DeviceResourcePaths.LedmJobList).ConfigureAwait(false);

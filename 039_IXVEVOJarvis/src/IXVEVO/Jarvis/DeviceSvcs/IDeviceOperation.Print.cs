@@ -43,6 +43,19 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         /// </summary>
         Task<bool> CancelPrintJob(DeviceDataContract device, IIppJobInfo job, bool isRemote);
 
+        /// <summary>
+        /// A job record for a remote job kept at the cloud IPP resource path, asked for with the
+        /// user's authorization.
+        /// </summary>
+        Task<IIppJobInfo> CreateRemoteIppJobInfo(string remoteIppResourcePath, KeyValuePair<string, string> authorization);
+
+        /// <summary>
+        /// Reads the remote job's state into job (jobState, StatusCode).
+        /// </summary>
+        Task<bool> GetRemotePrintJobStatus(string remoteIppResourcePath, KeyValuePair<string, string> authorization, IIppJobInfo job);
+
+        Task<bool> CancelRemotePrintJob(string remoteIppResourcePath, KeyValuePair<string, string> authorization, IIppJobInfo job);
+
         Task<bool> AreAllJobsInJobCategoryIdle(DeviceDataContract device, FWJobCategory category, Action<bool> setIsIdle);
 
         Task<bool> GetPrinterCapabilities(DeviceDataContract device, Action<PrinterCapabilites> setCapabilities, bool isRemote);

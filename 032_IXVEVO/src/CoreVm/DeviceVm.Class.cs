@@ -111,7 +111,19 @@ namespace IXVEVO.CoreVm
         /// <summary>
         /// A printer that answers here, or a cloud-only printer that its cloud service reports online.
         /// </summary>
-        public bool IsOnline => DeviceModel != null && (DeviceModel.IsOnline || (DeviceModel.IsRemoteOnly && DeviceModel.IsRemoteOnline));
+        public bool IsOnline
+        {
+            get { return DeviceModel != null && (DeviceModel.IsOnline || (DeviceModel.IsRemoteOnly && DeviceModel.IsRemoteOnline)); }
+            set
+            {
+                // A cloud-only printer is online as its cloud record says.
+                if (DeviceModel != null && DeviceModel.IsRemoteOnly)
+                {
+                    DeviceModel.IsRemoteOnline = value;
+                }
+                OnPropertyChanged(nameof(IsOnline));
+            }
+        }
 
         public ConnectedRemotePrinter RemotePrinter { get; set; }
 
@@ -128,6 +140,22 @@ namespace IXVEVO.CoreVm
             OnPropertyChanged(nameof(DeviceImageSmall));
             OnPropertyChanged(nameof(IsOnline));
             UpdateDeviceStatusIcon();
+        }
+
+        /// <summary>
+        /// Shows the record's images again once the product information was read; an image given
+        /// replaces the large one.
+        /// </summary>
+        public Task UpdateDeviceImage(string deviceImageLarge)
+        {
+            if (DeviceModel != null && !string.IsNullOrEmpty(deviceImageLarge))
+            {
+                DeviceModel.DeviceImageLarge = deviceImageLarge;
+            }
+            OnPropertyChanged(nameof(DeviceImageLarge));
+            OnPropertyChanged(nameof(DeviceImageSmall));
+            OnPropertyChanged(nameof(DeviceImageSquare));
+            return Task.CompletedTask;
         }
 
         private void TakeModelValues()

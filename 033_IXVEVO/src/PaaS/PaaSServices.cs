@@ -16,6 +16,22 @@ namespace IXVEVO.PaaS
 
         [System.Runtime.Serialization.EnumMember(Value = @"native_add_printer")]
         Native_add_printer = 3,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"web")]
+        _Web = 4,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"app")]
+        App = 5,
+
+        [System.Runtime.Serialization.EnumMember(Value = @"uri")]
+        _Uri = 6,
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.1.2.0 (Newtonsoft.Json v9.0.0.0)")]
+    public enum Hw_type
+    {
+        [System.Runtime.Serialization.EnumMember(Value = @"printer")]
+        PRINTER = 0,
     }
 
     [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.1.2.0 (Newtonsoft.Json v9.0.0.0)")]

@@ -45,13 +45,16 @@ namespace IXVEVO.PaaS
         public PaaSObjectStage Stage { get; set; }
 
         [JsonProperty("stage_icon_url")]
-        public string Stage_icon_url { get; set; }
+        public ICollection<string> Stage_icon_url { get; set; }
 
         [JsonProperty("date_of_purchase")]
         public string Date_of_purchase { get; set; }
 
         [JsonProperty("shipping_date")]
         public string Shipping_date { get; set; }
+
+        [JsonProperty("hw_type", ItemConverterType = typeof(StringEnumConverter))]
+        public ICollection<Hw_type> Hw_type { get; set; }
 
         [JsonProperty("image")]
         public ICollection<string> Image { get; set; }

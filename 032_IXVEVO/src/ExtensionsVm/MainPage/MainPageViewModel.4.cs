@@ -240,7 +240,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
                 }
                 else
                 {
-                    string productNumber = DeviceViewModel?.DeviceModel?.PLSModelNumber ?? "";
+                    string productNumber = DeviceViewModel?.DeviceModel?.ProductNumber ?? "";
                     _logHelper?.LogInfo(LogLevel.Information, () => $"Calling PLS api for {productNumber} .");
                     // A null result, a "NotFound" result or a failed lookup all become "" and so
                     // turn the listener off.

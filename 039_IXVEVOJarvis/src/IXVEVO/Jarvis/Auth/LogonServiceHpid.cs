@@ -37,6 +37,7 @@ namespace IXVEVO.Jarvis.Auth
         JObject _userInfo;
         bool _loaded;
         LoginChangedEventArgs.LoginChangeType _state = LoginChangedEventArgs.LoginChangeType.LoggedOut;
+        string _announcedAccessCode;
 
         public LogonServiceHpid(IOAuth2Service authService, ICredentialManager credentialManager, ILogHelper logHelper = null)
         {
@@ -340,7 +341,10 @@ namespace IXVEVO.Jarvis.Auth
         {
             var previous = _state;
             _state = type;
-            LoginChangedMessage?.Invoke(this, new LoginChangedEventArgs(type, previous, error));
+            var accessCode = AccessCode;
+            var accessCodeChanged = accessCode != _announcedAccessCode;
+            _announcedAccessCode = accessCode;
+            LoginChangedMessage?.Invoke(this, new LoginChangedEventArgs(type, previous, error, accessCode, accessCodeChanged));
         }
 
         static bool Meets(OAuthTokens tokens, List<TokenLifetimeRequirement> requirements)

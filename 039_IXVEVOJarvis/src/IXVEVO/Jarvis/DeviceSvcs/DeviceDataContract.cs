@@ -118,6 +118,8 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         [DataMember] public bool IsOcrSupported { get; set; }
         [DataMember] public bool IsCaptureAppSupported { get; set; }
         [DataMember] public bool IsSmartSecuritySupported { get; set; }
+        [DataMember] public bool IsSmartDriverSupported { get; set; }
+        [DataMember] public bool IsOfflinceCompatible { get; set; }
         [DataMember] public bool IsPrinterInstallWizardSupported { get; set; }
         [DataMember] public bool? IsSmartClickEnabled { get; set; }
         [DataMember] public bool IsSmbDevice { get; set; }

@@ -221,6 +221,14 @@ namespace Gotham_Mac
             _cancelActionHandler = handler;
         }
 
+        /// <summary>
+        /// Runs the cancel action last handed to SetCancelEventhandlerAction.
+        /// </summary>
+        public void OnCancelClick()
+        {
+            _cancelActionHandler?.Invoke();
+        }
+
         public void HideHamburger(bool disable)
         { }
 

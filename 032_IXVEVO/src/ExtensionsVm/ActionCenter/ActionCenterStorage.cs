@@ -146,7 +146,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                     {
                         // Entries whose text needs device details receive the device's detail
                         // block; this writes into the IORefRec built above.
-                        if (resRec.alertDetailsNeeded != AlertDetailsNeededEnum.NoneNeeded)
+                        if (resRec.alertDetailsNeeded != AlertDetailsEnum.None)
                         {
                             resRec.alertDetails = devAlertData.ProductAlertDetails;
                         }

@@ -29,6 +29,15 @@ namespace IXVEVO.OwsCommunication
         /// </summary>
         public string resultUrl { get; set; }
 
+        /// <summary>
+        /// The extension and the id the service gave this action, and the work token that goes with it.
+        /// </summary>
+        public string extensionId { get; set; }
+
+        public string actionId { get; set; }
+
+        public string workToken { get; set; }
+
         public OwsAction()
         {
         }

@@ -186,6 +186,7 @@ namespace IXVEVO.OwsCommunication
 		PerformPostOwsActivities,
 		LaunchAuthBrowser,
         StopWebFrame,
+		RegisterMfp,
 
 	}
 

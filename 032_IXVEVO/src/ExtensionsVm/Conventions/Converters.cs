@@ -16,7 +16,7 @@ namespace IXVEVO.ExtensionsVm.Conventions
             return text == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
-        public static bool IsBase64String(string text)
+        public static bool IsBase64String(this string text)
         {
             if (string.IsNullOrWhiteSpace(text) || text.Length % 4 != 0)
             {

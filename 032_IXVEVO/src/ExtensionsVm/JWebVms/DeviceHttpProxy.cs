@@ -200,15 +200,15 @@ namespace IXVEVO.ExtensionsVm.JWebVms
             {
                 DataCollector.Instance.AddToSimpleUiEventDataArray(
                     action: SimpleUiAction.ScreenDisplayed,
-                    currentScreen: DataCollector.Instance.CurrentScreen,
-                    flowId: "HardwareSetup-v01",
-                    referrerScreen: "/",
-                    elementId: "StartDeviceHttpProxy",
-                    eventSource: null,
-                    request: null,
-                    additionalData: $"method={req?.Method}&path={req?.Path}&sessionId={req?.SessionId}",
-                    saveToFile: true,
-                    abortFlow: false
+                    screenName: DataCollector.Instance.CurrentScreen,
+                    activity: "HardwareSetup-v01",
+                    screenPath: "/",
+                    screenMode: "StartDeviceHttpProxy",
+                    controlName: null,
+                    controlDetail: null,
+                    actionAuxParameters: $"method={req?.Method}&path={req?.Path}&sessionId={req?.SessionId}",
+                    performanceTracking: true,
+                    addAndSend: false
                 );
             }
 
@@ -441,15 +441,15 @@ namespace IXVEVO.ExtensionsVm.JWebVms
             {
                 DataCollector.Instance.AddToSimpleUiEventDataArray(
                     action: SimpleUiAction.ScreenDisplayed,
-                    currentScreen: DataCollector.Instance.CurrentScreen,
-                    flowId: "HardwareSetup-v01",
-                    referrerScreen: "/",
-                    elementId: "EndDeviceHttpProxy",
-                    eventSource: null,
-                    request: null,
-                    additionalData: $"method={req?.Method}&path={req?.Path}&sessionId={req?.SessionId}&error={error}",
-                    saveToFile: true,
-                    abortFlow: false
+                    screenName: DataCollector.Instance.CurrentScreen,
+                    activity: "HardwareSetup-v01",
+                    screenPath: "/",
+                    screenMode: "EndDeviceHttpProxy",
+                    controlName: null,
+                    controlDetail: null,
+                    actionAuxParameters: $"method={req?.Method}&path={req?.Path}&sessionId={req?.SessionId}&error={error}",
+                    performanceTracking: true,
+                    addAndSend: false
                 );
             }
 

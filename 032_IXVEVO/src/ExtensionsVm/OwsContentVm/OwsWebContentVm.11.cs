@@ -111,7 +111,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
                 var httpProvider = new HPHttpProvider();
                 encryptSwaggerClient = new EncryptSwaggerClient(httpProvider);
-                encryptSwaggerClient.BaseUrl = CommonConventionsPerServer.Singleton.HPSMARTCOM_API2_BASEURL(_developerSettings.StackSetting);
+                encryptSwaggerClient.BaseUrl = CommonConventionsPerServer.Singleton.HPSMARTCOM_API2_BASEURL;
                 // Protocol capability is initialised from the base URL, so BaseUrl must be set
                 // before this call.
                 httpProvider.InitializeProtocolCapability(new Uri(encryptSwaggerClient.BaseUrl));
@@ -272,8 +272,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             var cmd = owsAction.command.ToString();
             #region Perf Logging
             OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("Start_Perform"+cmd,  DateTime.Now.ToString("O") ?? ""));
-            DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, noticeId: null,
-                  parameters: "/", details: $"Start{cmd}");
+            DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, activity: null,
+                  screenPath: "/", screenMode: $"Start{cmd}");
 
             #endregion
 
@@ -394,8 +394,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             #region Perf Logging
             OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("End_Perform" + cmd,  DateTime.Now.ToString("O") ?? ""));
 
-            DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, noticeId: null,
-                  parameters: "/", details: $"End{cmd}");
+            DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, activity: null,
+                  screenPath: "/", screenMode: $"End{cmd}");
 
             #endregion
 

@@ -276,8 +276,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 {
                     success = await _deviceManager
                                  .DeviceOperationService
-                                 .GetCdmPrinterFingerprint(CurrentDevice,
-                                                           null,
+                                 .GetIdentificationPostcard(CurrentDevice,
                                                            fingerprint =>
                                                                setFingerprint = fingerprint,
                                                            response =>

@@ -94,7 +94,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                     // With no CDM tree, the LEDM registration state from nonData decides whether
                     // to continue. The work token is only logged as present or absent, never by
                     // value.
-                    _logger?.LogInfo(() => $"extensionid:{owsAction.extensionId} owsActionId:{owsAction.actionId} url:{owsAction.url} worktoken:{(string.IsNullOrEmpty(owsAction.workToken) ? "none" : "[redacted]")}");
+                    _logger?.LogInfo(() => $"extensionid:{owsAction.extensionId} owsActionId:{owsAction.actionId} url:{owsAction.resultUrl} worktoken:{(string.IsNullOrEmpty(owsAction.workToken) ? "none" : "[redacted]")}");
                     if (!string.IsNullOrWhiteSpace(_sessionData.nonData.registrationState))
                     {
                         // These comparisons ignore case. Any other non-blank state counts as

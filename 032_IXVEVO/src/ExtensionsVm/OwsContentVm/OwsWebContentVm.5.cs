@@ -103,7 +103,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                         OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("ows_id", _id));
 
                         DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, "HardwareSetup-v01", @"/", "OwsSessionCreated", null,
-                            null, "owsSessionId=" + _id, applyImmediately: true);
+                            null, "owsSessionId=" + _id, addAndSend: true);
 
                     }
                 }

@@ -65,9 +65,9 @@ namespace  IXVEVO.ExtensionsVm.OwsContentVm
 
                 // Device purpose is only set when the string is a known key. The employee range is
                 // only applied when that maps to Business.
-                if (Conventions.DevicePurposeStringToDevicePurposeEnumMap.ContainsKey(devicePurposeString))
+                if (OwsCommunication.Abstractions.Conventions.DevicePurposeStringToDevicePurposeEnumMap.ContainsKey(devicePurposeString))
                 {
-                    usageDataCollectionSettings.DevicePurpose = Conventions.DevicePurposeStringToDevicePurposeEnumMap[devicePurposeString];
+                    usageDataCollectionSettings.DevicePurpose = OwsCommunication.Abstractions.Conventions.DevicePurposeStringToDevicePurposeEnumMap[devicePurposeString];
                 }
 
                 if (usageDataCollectionSettings.DevicePurpose == DevicePurposeEnum.Business)

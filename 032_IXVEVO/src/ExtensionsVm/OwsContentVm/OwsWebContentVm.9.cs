@@ -491,7 +491,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
             var functionToWatch = owsAction.command.ToString();
             OobeArgs.OobeSetupHelper.SaveTimeStamps.Add(new KeyValuePair<string, string>("Start_Perform" + functionToWatch, DateTime.Now.ToString("O") ?? ""));
-            DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, null,  path:"/", controlName: "StartPerformSignInHp");
+            DataCollector.Instance.AddToSimpleUiEventDataArray(SimpleUiAction.ScreenDisplayed, DataCollector.Instance.CurrentScreen, null,  screenPath:"/", controlName: "StartPerformSignInHp");
 
             var result = CompletionCodeEnum.InvalidParameter;
 

@@ -141,9 +141,10 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return true;
         }
 
-        public async Task<bool> GetGen2CloudServiceClaimPostcard(DeviceDataContract device, Action<string> setPostcard)
+        public async Task<bool> GetGen2CloudServiceClaimPostcard(DeviceDataContract device, Action<string> setPostcard, Action<StringResponseResult> setResult = null)
         {
             var result = await _services.Protocol.SendAsync(device, "GET", DeviceResourcePaths.LedmGen2ClaimPostcard, null, null).ConfigureAwait(false);
+            setResult?.Invoke(result);
             if (!result.IsSuccess || string.IsNullOrWhiteSpace(result.Content))
             {
                 return false;

@@ -18,7 +18,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             XDocument doc = await _services.Ledm.GetDocument(device, DeviceResourcePaths.LedmEPrintConfigDyn, new DeviceOperationOptions { Valve = valve }, r => result = r).ConfigureAwait(false);
             if (doc == null)
             {
-                setEprintSettings?.Invoke(new EprintSettingsContainer { LastError = result?.Error ?? result?.StatusCode.ToString() });
+                setEprintSettings?.Invoke(new EprintSettingsContainer { LastError = result });
                 return false;
             }
             var settings = new EprintSettingsContainer

@@ -43,6 +43,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             return true;
         }
 
+        public Task<bool> SetOobeConfigAppInfo(DeviceDataContract device, string appName, string appVersion)
+        {
+            return _services.Ledm.SetValues(device, DeviceResourcePaths.LedmOobeStatus, new Dictionary<string, string> { ["AppName"] = appName ?? string.Empty, ["AppVersion"] = appVersion ?? string.Empty });
+        }
+
         public Task<bool> SetOwsOobeCompleted(DeviceDataContract device, bool completed)
         {
             return SetOobeStatus(device, "OwsSetupComplete", completed ? "true" : "false");

@@ -56,7 +56,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         Task<bool> GetCdmGen2CloudServicePostcard(DeviceDataContract device, Action<string> setPostcard, Action<StringResponseResult> setResult);
 
-        Task<bool> GetGen2CloudServiceClaimPostcard(DeviceDataContract device, Action<string> setPostcard);
+        Task<bool> GetGen2CloudServiceClaimPostcard(DeviceDataContract device, Action<string> setPostcard, Action<StringResponseResult> setResult = null);
 
         Task<bool> GetIdentificationPostcard(DeviceDataContract device, Action<string> setPostcard, Action<StringResponseResult> setResult, DeviceOperationOptions options = null);
 

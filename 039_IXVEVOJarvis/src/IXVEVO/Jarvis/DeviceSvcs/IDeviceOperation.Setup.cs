@@ -16,6 +16,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
 
         Task<bool> CheckOobeComplete(DeviceDataContract device, Action<OobeConfigContainer> setOobeConfig);
 
+        /// <summary>
+        /// Writes the name and version of the app doing the set-up into the printer's OOBE status.
+        /// </summary>
+        Task<bool> SetOobeConfigAppInfo(DeviceDataContract device, string appName, string appVersion);
+
         Task<bool> SetOwsOobeCompleted(DeviceDataContract device, bool completed);
 
         Task<bool> SetSetupOobeStage(DeviceDataContract device, OobeNameEnum stage);

@@ -14,6 +14,6 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
 
         public string CloudId { get; set; }
 
-        public string LastError { get; set; }
+        public StringResponseResult LastError { get; set; }
     }
 }

@@ -32,7 +32,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
         public EnableDisableEnum IsFaxSupported { get; set; }
         public ControlPanelAccessEnum ControlPanelAccess { get; set; }
         public string ProductConfigDynAsString { get; set; }
-        public string LastError { get; set; }
+        public StringResponseResult LastError { get; set; }
         public DateTime TimeStamp { get; set; }
     }
 }

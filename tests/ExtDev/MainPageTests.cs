@@ -1,0 +1,72 @@
+using System;
+using System.Threading.Tasks;
+using IXVEVO.CoreVm;
+using IXVEVO.ExtensionsVm.MainPage;
+using IXVEVO.Jarvis.DeviceSvcs;
+using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+using IXVEVO.Jarvis.DeviceSvcs.Cdm;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.Ipp;
+using IXVEVO.Jarvis.DeviceSvcs.Ledm;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Http;
+using IXVEVO.Jarvis.Logger;
+using Stubs.Printer;
+using Xunit;
+
+namespace Tests.ExtDev
+{
+    /// <summary>
+    /// The home page as the main controller opens it: constructed and initialized, it shows the
+    /// selected printer, read through the device services from the printer stand-in.
+    /// </summary>
+    [Collection("DeveloperSettings.Default")]
+    public class MainPageTests
+    {
+        private static DeviceManager<SmartAppDeviceDataContract> Manager()
+        {
+            var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider());
+            var operation = new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
+            return new DeviceManager<SmartAppDeviceDataContract>(null, null, operation, null, null, null, null);
+        }
+
+        private static MainPageViewModel MainPage(IDeviceManager manager)
+        {
+            return new MainPageViewModel(manager, null, null, null, null, null, null, "HPSmartSettings.xml", false, null, null, null, null,
+                new LogHelper(null), "1.0", null, DateTime.Now.Ticks);
+        }
+
+        private static async Task UntilRead(DeviceVm device)
+        {
+            for (var i = 0; i < 100 && (device.DeviceUpdateInProgress || device.SuppliesData == null || device.SuppliesData.Count == 0); i++)
+            {
+                await Task.Delay(100);
+            }
+        }
+
+        [Fact]
+        public async Task MainPage_ShowsTheSelectedPrintersStatusAndSupplies()
+        {
+            using (var printer = PrinterStandIn.Start())
+            {
+                var manager = Manager();
+                manager.SelectedItem = new SmartAppDeviceDataContract(new DiscoveredDevice
+                {
+                    Uuid = "uuid:" + printer.Address,
+                    DisplayName = "Printer " + printer.Address,
+                    Network = new DiscoveredNetwork { Address = printer.Address, IpAddress = "127.0.0.1", IsOnline = true, DnsHostName = PrinterStandIn.HostName },
+                });
+                var page = MainPage(manager);
+
+                await page.Initialize(null, null, null);
+                await UntilRead(page.DeviceViewModel);
+
+                Assert.Same(manager.SelectedItem, page.DeviceViewModel.DeviceModel);
+                Assert.True(page.CarouselViewModel.IsSelectedItem);
+                Assert.Equal(StatusType.Ready, page.DeviceViewModel.CompositeStatusVm.PrinterStatus);
+                Assert.Equal(4, page.DeviceViewModel.SuppliesData.Count);
+                Assert.False(page.ShowFWUpdatePending);
+            }
+        }
+    }
+}

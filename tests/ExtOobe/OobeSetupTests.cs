@@ -17,6 +17,7 @@ using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Discovery.Mdns;
 using IXVEVO.Jarvis.Discovery.Sockets;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
@@ -53,11 +54,11 @@ namespace Tests.ExtOobe
                 WiFi = new DiscoveredWiFi { Ssid = ssid, Info = ssid == null ? null : new DeviceWifiNetworkInfo { SSID = ssid } }
             }) { ModelName = PrinterStandIn.ModelName };
 
-        (OobeConnectionsViewModel page, OobeSetupHelper helper) Page(IWifiAdapter computerWifi = null)
+        (OobeConnectionsViewModel page, OobeSetupHelper helper) Page(IWifiAdapter computerWifi = null, IDeviceDiscoveryService discovery = null)
         {
             var protocol = new BaseProtocolProvider(_logger, () => new HPHttpProvider());
             var services = new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, _logger), new CdmHandler(protocol, _logger), new IppProtocol(protocol, _logger));
-            var deviceManager = new DeviceManager<SmartAppDeviceDataContract>(_logger, null, new DeviceOperation(services, _logger), services, null, null, null);
+            var deviceManager = new DeviceManager<SmartAppDeviceDataContract>(_logger, null, new DeviceOperation(services, _logger), services, discovery, null, null);
             var connectionHelper = new ConnectionHelper(new TcpStreamClient(), _logger);
             var helper = new OobeSetupHelper(null, null, null)
             {
@@ -79,6 +80,52 @@ namespace Tests.ExtOobe
         {
             page.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty });
             await page.Initialize();
+        }
+
+        [Fact]
+        public async Task SetUpOnEthernet_FindsThePrinterPluggedIn_AndShowsItConnected()
+        {
+            var discovery = new DeviceDiscoveryService(new IDeviceProvider[]
+            {
+                new BonjourDeviceProvider(new BonjourPrintersManager(new UdpMulticastClient(), null, _logger) { MulticastEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 5353) }, _logger)
+            }, null, _logger);
+            var (_, helper) = Page(new ComputerWifi(), discovery);
+            var dm = helper.DeviceManager;
+            var args = new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty };
+
+            var choose = new OobeChooseConnectionViewModel(dm, _logger);
+            choose.FirstTimeInit(args);
+            await choose.Initialize();
+            choose.EthernetSelected = true;
+            await choose.NextButtonHandler();
+            Assert.Equal("NavigateTo " + PageId.OobeConnectionEthernet, _shell.Last(c => c.StartsWith("NavigateTo")));
+
+            var ethernet = new OobeConnectionEthernetViewModel(dm, _logger);
+            ethernet.FirstTimeInit(args);
+            ethernet.Initialize();
+            ethernet.NextButtonHandler();
+            Assert.Equal("NavigateTo " + PageId.OobeWaitForPrinter, _shell.Last(c => c.StartsWith("NavigateTo")));
+
+            // The printer is plugged in once set-up waits for it.
+            using var p = PrinterStandIn.Start(discovery: true);
+            var wait = new OobeWaitForPrinterViewModel(_logger);
+            wait.FirstTimeInit(args);
+            await wait.Initialize();
+            Assert.Equal("NavigateTo " + PageId.OobeDiscoveredPrinterFound, _shell.Last(c => c.StartsWith("NavigateTo")));
+
+            var found = new OobeDiscoveredPrinterFoundViewModel(dm, _logger);
+            found.FirstTimeInit(args);
+            found.Initialize();
+            found.NextButtonHandler();
+            for (int i = 0; i < 100 && _shell.Last(c => c.StartsWith("NavigateTo")) != "NavigateTo " + PageId.OobePrinterConnected; i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.Equal("NavigateTo " + PageId.OobePrinterConnected, _shell.Last(c => c.StartsWith("NavigateTo")));
+            Assert.Equal(PrinterStandIn.Host, helper.CurrentDevice.IpAddress);
+            Assert.Equal(ConnectionType.Ethernet, helper.ConnectionTypeSelected);
+            Assert.Equal(PrinterConnectionType.AlreadyConnectedEthernet, helper.PrinterConnection);
         }
 
         [Fact]

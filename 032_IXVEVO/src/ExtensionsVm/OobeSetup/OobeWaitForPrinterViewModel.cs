@@ -104,7 +104,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             this.HelperObject = _oobeSetupHelper;
             // The resource instance is looked up once here and kept for the life of the view
             // model.
-            _resourceInstance = GetRegisteredInstance(ResourceModuleId.Default);
+            _resourceInstance = GetRegisteredInstance(ResourceModuleId.OobeSetup);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

@@ -123,9 +123,17 @@ namespace Tests.ExtOobe
             }
 
             Assert.Equal("NavigateTo " + PageId.OobePrinterConnected, _shell.Last(c => c.StartsWith("NavigateTo")));
-            Assert.Equal(PrinterStandIn.Host, helper.CurrentDevice.IpAddress);
             Assert.Equal(ConnectionType.Ethernet, helper.ConnectionTypeSelected);
             Assert.Equal(PrinterConnectionType.AlreadyConnectedEthernet, helper.PrinterConnection);
+
+            var connected = new OobePrinterConnectedViewModel(dm, new IXVEVO.Jarvis.Storage.AppSettings(null), _logger, new IXVEVO.Jarvis.DevSettings.DeveloperSettings());
+            connected.FirstTimeInit(args);
+            await connected.Initialize();
+
+            Assert.False(connected.ShowDeviceConnectionError);
+            Assert.Equal(OobeProgressStates.AwcCmplt, helper.CurrentState);
+            Assert.Same(helper.CurrentDevice, dm.SelectedItem);
+            Assert.Equal(PrinterStandIn.Host, ((SmartAppDeviceDataContract)dm.SelectedItem).IpAddress);
         }
 
         [Fact]

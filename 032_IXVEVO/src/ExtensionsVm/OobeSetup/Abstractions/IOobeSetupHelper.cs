@@ -35,6 +35,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         /// so the same label may appear more than once and order of insertion is kept.
         /// </summary>
         List<KeyValuePair<string, string>> SaveTimeStamps { get; set; } 
+        /// <summary>
+        /// The printer's ink offer status as read back after the set-up asked it to suppress its own prompt.
+        /// </summary>
+        InstantInkOfferStatusEnum oobeInkSubscriptionStatus { get; set; }
         string CurrentFrameTypeName { get; set; }
         /// <summary>
         /// Defaults to Start, the first member of OobeProgressStates, until a value is assigned.

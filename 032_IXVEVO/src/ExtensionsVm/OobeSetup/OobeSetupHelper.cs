@@ -85,6 +85,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             set { _saveTimeStamps = value; }
         }
 
+        public InstantInkOfferStatusEnum oobeInkSubscriptionStatus { get; set; }
+
         public IDeviceManager DeviceManager { get; set; }
 
         public IXVEVO.Jarvis.DevSettings.IDeveloperSettings DeveloperSettings { get; set; }

@@ -27,7 +27,9 @@ namespace Tests.ExtDev
         {
             var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider());
             var operation = new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
-            return new DeviceManager<SmartAppDeviceDataContract>(null, null, operation, null, null, null, null);
+            // No discovery provider: a printer that does not answer stays offline when refreshed.
+            var discovery = new DeviceDiscoveryService(new IDeviceProvider[0], null, null);
+            return new DeviceManager<SmartAppDeviceDataContract>(null, null, operation, null, discovery, null, null);
         }
 
         private static MainPageViewModel MainPage(IDeviceManager manager)
@@ -44,18 +46,23 @@ namespace Tests.ExtDev
             }
         }
 
+        private static SmartAppDeviceDataContract Device(PrinterStandIn printer)
+        {
+            return new SmartAppDeviceDataContract(new DiscoveredDevice
+            {
+                Uuid = "uuid:" + printer.Address,
+                DisplayName = "Printer " + printer.Address,
+                Network = new DiscoveredNetwork { Address = printer.Address, IpAddress = "127.0.0.1", IsOnline = true, DnsHostName = PrinterStandIn.HostName },
+            });
+        }
+
         [Fact]
         public async Task MainPage_ShowsTheSelectedPrintersStatusAndSupplies()
         {
             using (var printer = PrinterStandIn.Start())
             {
                 var manager = Manager();
-                manager.SelectedItem = new SmartAppDeviceDataContract(new DiscoveredDevice
-                {
-                    Uuid = "uuid:" + printer.Address,
-                    DisplayName = "Printer " + printer.Address,
-                    Network = new DiscoveredNetwork { Address = printer.Address, IpAddress = "127.0.0.1", IsOnline = true, DnsHostName = PrinterStandIn.HostName },
-                });
+                manager.SelectedItem = Device(printer);
                 var page = MainPage(manager);
 
                 await page.Initialize(null, null, null);
@@ -67,6 +74,50 @@ namespace Tests.ExtDev
                 Assert.Equal(4, page.DeviceViewModel.SuppliesData.Count);
                 Assert.False(page.ShowFWUpdatePending);
             }
+        }
+
+        [Fact]
+        public async Task MainPage_PrinterHoldingAnUpdate_ShowsThePendingUpdateAndNotTheUpdateScreen()
+        {
+            using (var printer = PrinterStandIn.Start())
+            {
+                var path = "/FirmwareUpdate/WebFWUpdate/State";
+                printer.Resources[path] = printer.Resources[path].Replace(">idle<", ">pending<");
+                var manager = Manager();
+                manager.SelectedItem = Device(printer);
+                var page = MainPage(manager);
+
+                await page.Initialize(null, null, null);
+
+                Assert.True(page.ShowFWUpdatePending);
+                Assert.False(page.ShowFWUpdateScreen);
+                Assert.False(page.ShowFwUpdateProgressBar);
+            }
+        }
+
+        [Fact]
+        public async Task MainPage_PrinterThatNoLongerAnswers_ShowsItOfflineWithItsKeptSupplies()
+        {
+            var manager = Manager();
+            SmartAppDeviceDataContract device;
+            using (var printer = PrinterStandIn.Start())
+            {
+                device = Device(printer);
+                manager.SelectedItem = device;
+                var first = MainPage(manager);
+                await first.Initialize(null, null, null);
+                await UntilRead(first.DeviceViewModel);
+            }
+            device.Discovery.Network.IsOnline = false;
+            var page = MainPage(manager);
+
+            await page.Initialize(null, null, null);
+            await UntilRead(page.DeviceViewModel);
+
+            Assert.False(page.DeviceViewModel.IsOnline);
+            Assert.Equal(4, page.DeviceViewModel.SuppliesData.Count);
+            Assert.Equal(StatusType.PrinterOffline, page.DeviceViewModel.CompositeStatusVm.PrinterStatus);
+            Assert.False(page.ShowSetupButton);
         }
     }
 }

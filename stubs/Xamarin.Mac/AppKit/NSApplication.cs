@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Mac (AppKit.NSApplication): the host's part of the start. Main creates the
-// class registered as "AppDelegate", calls WillFinishLaunching, shows the initial controller of the
+// class registered as "AppDelegate" (its outlets filled, as the Main storyboard's application scene
+// does), calls WillFinishLaunching, shows the initial controller of the
 // Main storyboard, calls DidFinishLaunching, and then runs the main-thread queue until Terminate.
 using System;
 using System.Collections.Generic;
@@ -52,8 +53,11 @@ namespace AppKit
 		{
 			if (Delegate == null) {
 				var type = NibLoader.FindRegisteredType ("AppDelegate");
-				if (type != null)
-					Delegate = (INSApplicationDelegate) NibLoader.Create (type);
+				if (type != null) {
+					var created = NibLoader.Create (type);
+					NibLoader.FillOutlets (created);
+					Delegate = (INSApplicationDelegate) created;
+				}
 			}
 			var launched = new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null);
 			Delegate?.WillFinishLaunching (launched);

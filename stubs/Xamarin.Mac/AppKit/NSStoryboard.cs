@@ -7,7 +7,9 @@
 //                                              storyboardIdentifier="Name">
 //         <window key="window" customClass="RegisterName"/>   (window controllers only)
 //         <view key="view" customClass="RegisterName"/>       (view controllers: the root view)
+//         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <connections>
+//           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
 //                  identifier="Name" relationship="window.shadowedContentViewController"
 //                  customClass="RegisterName"/>
@@ -49,6 +51,7 @@ namespace AppKit
 			["textField"] = typeof (NSTextField),
 			["button"] = typeof (NSButton),
 			["imageView"] = typeof (NSImageView),
+			["segmentedControl"] = typeof (NSSegmentedControl),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it
@@ -163,6 +166,8 @@ namespace AppKit
 			var obj = Create (type);
 			if (obj is NSView view && e.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "frame") is XElement rect)
 				view.Frame = ReadRect (rect);
+			if (obj is NSSegmentedControl segmented)
+				segmented.SegmentCount = e.Descendants ("segment").Count ();
 			return obj;
 		}
 
@@ -204,6 +209,19 @@ namespace AppKit
 				o.AwakeFromNib ();
 			}
 			return NSArray.FromNSObjects (top.ToArray ());
+		}
+
+		/// <summary>Makes a storyboard scene's &lt;outlet property= destination=&gt; connections to the
+		/// objects that the scene declares.</summary>
+		public static void ConnectOutlets (XElement controller, NSObject owner)
+		{
+			var scene = controller.Parent ?? controller;
+			foreach (var outlet in controller.Elements ("connections").Elements ("outlet")) {
+				var id = (string) outlet.Attribute ("destination");
+				var target = scene.Descendants ().FirstOrDefault (d => d != controller && (string) d.Attribute ("id") == id);
+				if (target != null)
+					SetOutlet (owner, (string) outlet.Attribute ("property"), Instantiate (target, typeof (NSObject)));
+			}
 		}
 
 		static void SetOutlet (NSObject source, string name, NSObject target)
@@ -274,6 +292,7 @@ namespace AppKit
 				return null;
 			var obj = NibLoader.Instantiate (e, typeof (NSViewController));
 			var id = (string) e.Attribute ("id");
+			NibLoader.ConnectOutlets (e, obj);
 			NibLoader.FillOutlets (obj);
 			switch (obj) {
 			case NSViewController vc:

@@ -14,7 +14,7 @@ namespace Gotham_CustomControls
 		/// Text in the light or regular face, with the &lt;Bold&gt; runs in the bold face and the
 		/// tags dropped; center aligns the paragraph in the middle.
 		/// </summary>
-		public static NSAttributedString GetBoldedAttributedString(string text, nfloat fontSize, bool center = false, bool light = false)
+		public static NSAttributedString GetBoldedAttributedString(this string text, nfloat fontSize, bool center = false, bool light = false)
 		{
 			var regular = new NSStringAttributes { Font = NSFont.FromFontName(light ? "HPSimplified-Light" : "HPSimplified-Regular", fontSize) };
 			var bold = new NSStringAttributes { Font = NSFont.FromFontName("HPSimplified-Bold", fontSize) };

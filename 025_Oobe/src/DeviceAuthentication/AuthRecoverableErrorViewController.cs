@@ -82,7 +82,7 @@ namespace DeviceAuthentication
                     // The view model is cancelled first and only then is navigation back to the
                     // home page requested.
                     DeviceAuthVm.CancelCommand.Execute(null);
-                    RaiseNavigationCommandEvent(PageId.MainArea);
+                    RaiseNavigationCommandEvent(PageId.Home);
                 };
             }
         }

@@ -104,7 +104,7 @@ namespace Gotham_Mac
         private void _shellTitleBar_NavigationEvent(object sender, MacShellTitleBar.NavigationEventArgs e)
         {
             // Any title bar navigation request sends the user to Home.
-            RaiseNavigationCommandEvent(PageId.MainArea);
+            RaiseNavigationCommandEvent(PageId.Home);
         }
 
         #endregion Constructors

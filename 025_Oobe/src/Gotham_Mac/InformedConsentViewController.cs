@@ -217,7 +217,7 @@ namespace Gotham_Mac
                     else if (e.Page == PageId.ManagePrintersHome)
                     {
                         BaseViewController.InWelcomeContent = false;
-                        RaiseNavigationCommandEvent(PageId.MainArea, new NavigationCommandArgs(PageId.MainArea));
+                        RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
                     }
                 };
 
@@ -236,7 +236,7 @@ namespace Gotham_Mac
             {
                 _logHelper?.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Debug, "Not going to show anything so navigate to main");
                 BaseViewController.InWelcomeContent = false;
-                RaiseNavigationCommandEvent(PageId.MainArea, new NavigationCommandArgs(PageId.MainArea));
+                RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
             }
         }
 
@@ -454,7 +454,7 @@ namespace Gotham_Mac
             SeahawkBtn.Activated += (sender, e) =>
             {
 				BaseViewController.InWelcomeContent = false;
-                RaiseNavigationCommandEvent(PageId.MainArea, new NavigationCommandArgs(PageId.MainArea));
+                RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
 			};
         }
 

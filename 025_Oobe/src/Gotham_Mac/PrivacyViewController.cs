@@ -103,7 +103,7 @@ namespace Gotham_Mac
             {
 				// This link navigates inside the app to the personal info page instead of opening
 				// a browser.
-				HandleNavigationCommand(this, new NavigationCommandArgs(PageId.PersonalInfo, false, null));
+				HandleNavigationCommand(this, new NavigationCommandArgs(PageId.PII, false, null));
 			};
 		}
 		#endregion

@@ -613,7 +613,7 @@ namespace Oobe.SmbOnboarding
                             // again.
                             var pageSubId = await ShowNonIccDialog();
 
-                            _vm.PrinterFailureHandler(pageSubId, CreateProxyHandler());
+                            _vm.PrinterFailureHandler(pageSubId, CreateProxyHandler(), false);
                         }
                         break;
 

@@ -109,7 +109,7 @@ namespace Oobe.SmbOnboarding
                         if (_vm.ShowUpdateSuccess)
                         {
                             AlertArguments args = new AlertArguments(AlertStyle.Success, "","Security Enabled!");
-                            args.AddButton(AlertButtonStyle.Primary, "Continue", (int)Gotham_CustomControls.AlertResult.OK);
+                            args.AddButton(AlertButtonStyle.Primary, "Continue", (int)Gotham_Common.AlertResult.OK);
                             // The next step starts only after the user dismisses the success
                             // alert.
                             await DisplayAlert(args);

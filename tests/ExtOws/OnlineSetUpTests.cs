@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using HPResourceInstance.Abstractions;
+using IXVEVO.ExtensionsVm.Conventions;
+using IXVEVO.ExtensionsVm.OobeSetup;
+using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
+using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.Jarvis.Auth;
+using IXVEVO.Jarvis.DeviceSvcs;
+using IXVEVO.Jarvis.DevSettings;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Discovery.Sockets;
+using IXVEVO.Jarvis.Http;
+using IXVEVO.Jarvis.Logger;
+using IXVEVO.Jarvis.Storage;
+using IXVEVO.Jarvis.Storage.Credentials;
+using IXVEVO.Jarvis.SysUtils;
+using IXVEVO.OwsCommunication;
+using Newtonsoft.Json.Linq;
+using Stubs.Cloud;
+using Stubs.Printer;
+using Tests.ExtDev;
+using Tests.ExtOobe;
+using Xunit;
+using Instance = IXVEVO.ResourceInstance.HPResourceInstance;
+
+namespace Tests.ExtOws
+{
+    /// <summary>
+    /// The online set-up page as the set-up wizard opens it: OobeStartOwsViewModel with the
+    /// program's online set-up client, against the cloud and printer stand-ins on 127.0.0.1.
+    /// </summary>
+    [Collection("ResourceModuleRegistry")]
+    public class OnlineSetUpTests
+    {
+        /// <summary>No user has signed in on this computer.</summary>
+        sealed class NoCredentials : ICredentialManager
+        {
+            public void StoreCredential(UserCredential credential) { }
+            public UserCredential GetCredential(CredentialType type, string name) => null;
+            public void RemoveCredential(CredentialType type, string name) { }
+        }
+
+        [Fact]
+        public async Task TheOnboardingDirectorsPrinterStage_OpensTheInstallSession_AndEndsCompleted()
+        {
+            using var settings = new SettingsFixture();
+            using var printer = PrinterStandIn.Start();
+            using var cloud = CloudStandIn.Start();
+            ResourceModule.UnregisterAll();
+            ResourceModule.Register<OobeSetupResources.OSX.OobeSetupResourceModule, Instance>(this);
+            ResourceModule.Register<OwsWebContentResources.OSX.OwsWebContentResourceModule, Instance>(this);
+            var logger = new LogHelper(null);
+            var devSettings = new DeveloperSettings();
+            await devSettings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseAddress);
+            CommonConventionsPerServer.Init(devSettings, new SystemInfo(), false);
+
+            var deviceManager = PrinterServiceTests.ManagerOf(printer);
+            DeviceManagerActive.Register(deviceManager);
+            DeviceAuthenticationRegister.Register(new DeviceAuthenticationVm { Logger = logger });
+            var connectionHelper = new ConnectionHelper(new TcpStreamClient(), logger);
+            var sysUtils = new HPSystemUtilities();
+            var shell = new List<string>();
+            var helper = new OobeSetupHelper(null, null, devSettings)
+            {
+                Logger = logger,
+                DeveloperSettings = devSettings,
+                DeviceManager = deviceManager,
+                ConnectionHelper = connectionHelper,
+                SetupUtils = new IXVEVO.SetupUtils.SetupUtils(deviceManager, connectionHelper, sysUtils, logger),
+                ShellTitleBar = OobeSetupTests.RecordingShell.Create(shell),
+                CurrentDevice = (IXVEVO.CoreVm.SmartAppDeviceDataContract)deviceManager.SelectedItem,
+                ConnectionTypeSelected = ConnectionType.Wifi,
+            };
+            helper.NavigationService = helper.ShellTitleBar;
+            var fileSystem = new HPFileSystem(devSettings, null);
+            var owsLib = new OwsCommunications(new HPHttpProvider(), new ILogonService[] { new LogonServiceHpid(new OAuthHpcApi(new OAuthHpcAuthenticatorWrapper(), null), new NoCredentials()) }, connectionHelper, sysUtils, settings.AppSettings, fileSystem, logger, devSettings);
+            // The onboarding director hands the printer stage its session context.
+            var args = new OobeExtCommandEventArgs
+            {
+                OobeSetupHelper = helper,
+                LaunchFrom = string.Empty,
+                additionalArgs = new Dictionary<string, object>
+                {
+                    ["appSessionId"] = "od-1",
+                    ["onboardingContext"] = JObject.Parse("{\"sessionContext\":{\"flow\":\"printerSetup\"}}")
+                }
+            };
+
+            var page = new OobeStartOwsViewModel(deviceManager, new HPLauncher(), settings.AppSettings, sysUtils, logger, devSettings);
+            page.FirstTimeInit(args, owsLib);
+            await page.Initialize();
+
+            var session = Assert.Single(cloud.OwsSessions);
+            Assert.Equal("installs", session.Kind);
+            Assert.Equal(OobeProgressStates.OwsCmplt, helper.CurrentState);
+        }
+    }
+}

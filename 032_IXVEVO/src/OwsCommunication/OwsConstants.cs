@@ -151,7 +151,11 @@ namespace IXVEVO.OwsCommunication
         [System.ComponentModel.DescriptionAttribute("signout")]
         signout,
         [System.ComponentModel.DescriptionAttribute("printerSetup")]
-		printerSetup
+		printerSetup,
+        [System.ComponentModel.DescriptionAttribute("printerOwnershipSelfTransfer")]
+        PrinterOwnershipSelfTransfer,
+        [System.ComponentModel.DescriptionAttribute("genericClaimQueue")]
+        GenericClaimQueue
 	}
 
 	/// <summary>

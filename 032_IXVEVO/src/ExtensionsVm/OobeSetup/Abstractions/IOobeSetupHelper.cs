@@ -302,7 +302,35 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         BackFromNetworkHelpPage,
         BackFromWifiHelpPage,
         Deeplink,
-        SptReconnect
+        SptReconnect,
+        AdvancedSettings,
+        AdvancedSettingsPCconnectivity,
+        Beaconing,
+        BeaconingLedConnection,
+        BeaconingOobe,
+        DevicePickerConnectAnywhereOffline,
+        DevicePickerMainPage,
+        DevicePickerSettings,
+        Easystart,
+        FaxFromAnywhere,
+        FunctionTile,
+        InternetlessOnboarding,
+        LegacyOwsLaunch,
+        LegacyOwsWelcome,
+        MainPage,
+        ManuallyAdd,
+        OobeLaunchFromPickerNoWifiBluetooth,
+        Print,
+        PrinterPicker,
+        Remote,
+        Schoolwork,
+        SmartApp,
+        StartFromTile,
+        UseThisPrinter,
+        UserOnBoardingConsents,
+        UserOnboardingFlow,
+        WalletPrint,
+        WebLinkDeviceCard
     }
 
     /// <summary>
@@ -522,7 +550,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         SbSaveNetConfigNotFound,
         SbProfileMissingKeywords,
         SbProfileParamsMissing,
-        SbWorkflowNeedsReset
+        SbWorkflowNeedsReset,
+        Restarting
     }
 
     /// <summary>

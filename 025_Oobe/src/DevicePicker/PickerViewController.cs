@@ -345,9 +345,9 @@ namespace DevicePicker
                     _sections,
                     s => s.Items,
                     "PickerViewItem",
-                    isSliding: false,
-                    getOverlayViewController: null,
-                    getLayout: (itemSize) =>
+                    multipleSelection: false,
+                    headerViewControllerFactory: null,
+                    layoutFunc: (itemSize) =>
                     {
                         return (new NSCollectionViewFlowLayout()
                         {

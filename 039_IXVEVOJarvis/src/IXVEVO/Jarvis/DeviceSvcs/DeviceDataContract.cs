@@ -50,7 +50,18 @@ namespace IXVEVO.Jarvis.DeviceSvcs
         public bool IsAssociated => Discovery?.IsAssociated ?? false;
 
         [XmlIgnore]
-        public string IpAddress => Discovery?.IpAddress;
+        public string IpAddress
+        {
+            get => Discovery?.IpAddress;
+            set
+            {
+                if (Discovery != null)
+                {
+                    Discovery.Network = Discovery.Network ?? new DiscoveredNetwork();
+                    Discovery.Network.IpAddress = value;
+                }
+            }
+        }
 
         [XmlIgnore]
         public bool IsBluetoothConnected => Discovery?.IsBluetoothConnected ?? false;

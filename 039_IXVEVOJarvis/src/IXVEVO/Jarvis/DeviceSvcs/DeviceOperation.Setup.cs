@@ -385,7 +385,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             }
             XDocument doc = await _services.Ledm.GetDocument(device, DeviceResourcePaths.LedmConsumableConfigDyn).ConfigureAwait(false);
             var consumable = HPLedmHandler.Elements(doc?.Root, "ConsumableInfo")
-                .FirstOrDefault(c => HPLedmHandler.Value(c, "ConsumableLabelCode") == actionData.SupplyColor);
+                .FirstOrDefault(c => actionData.SupplyColor != null && HPLedmHandler.ToLabelCode(HPLedmHandler.Value(c, "ConsumableLabelCode")) == actionData.SupplyColor);
             if (consumable == null)
             {
                 return false;

@@ -176,7 +176,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Definitions
     public class PendingConsumableActionData
     {
         public string AcknowledgementType { get; set; }
-        public string SupplyColor { get; set; }
+        /// <summary>
+        /// The label code of the supply the action is for; null when the printer names a code the
+        /// program does not know.
+        /// </summary>
+        public ConsumableLableCodesEnum? SupplyColor { get; set; }
         public string SupplyState { get; set; }
         public string SupportMsg { get; set; }
         public ConsumableStateActionEnum DefaultAction { get; set; }

@@ -161,7 +161,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
                 PendingActionData = Elements(c, "ConsumableStateAction").Any() ? new PendingConsumableActionData
                 {
                     AcknowledgementType = Value(c, "AcknowledgementType"),
-                    SupplyColor = Value(c, "ConsumableLabelCode"),
+                    SupplyColor = ToLabelCode(Value(c, "ConsumableLabelCode")),
                     SupplyState = Value(c, "ConsumableState"),
                     SupportMsg = Value(c, "SupportMsg"),
                     DefaultAction = ParseEnum<ConsumableStateActionEnum>(Value(c, "ConsumableStateAction")),
@@ -320,6 +320,40 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
         public static int ToInt(string value)
         {
             return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : 0;
+        }
+
+        private static readonly Dictionary<string, ConsumableLableCodesEnum> LabelCodes = new Dictionary<string, ConsumableLableCodesEnum>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "K", ConsumableLableCodesEnum.Black },
+            { "PK", ConsumableLableCodesEnum.PhotoBlack },
+            { "C", ConsumableLableCodesEnum.Cyan },
+            { "M", ConsumableLableCodesEnum.Magenta },
+            { "Y", ConsumableLableCodesEnum.Yellow },
+            { "CMY", ConsumableLableCodesEnum.CyanMagentaYellow },
+        };
+
+        /// <summary>
+        /// The label code of an LEDM ConsumableLabelCode ("K", "CMY", … or the colour's name);
+        /// null for a code that names none.
+        /// </summary>
+        public static ConsumableLableCodesEnum? ToLabelCode(string code)
+        {
+            if (string.IsNullOrEmpty(code))
+            {
+                return null;
+            }
+            if (LabelCodes.TryGetValue(code, out ConsumableLableCodesEnum label))
+            {
+                return label;
+            }
+            foreach (ConsumableLableCodesEnum candidate in Enum.GetValues(typeof(ConsumableLableCodesEnum)))
+            {
+                if (string.Equals(candidate.ToString(), code, StringComparison.OrdinalIgnoreCase))
+                {
+                    return candidate;
+                }
+            }
+            return null;
         }
     }
 }

@@ -93,9 +93,19 @@ namespace Tests.ExtOws
             page.FirstTimeInit(args, owsLib);
             await page.Initialize();
 
+            // One install session, with the printer's identity and claim postcard and the app that
+            // sets it up, polled until the service had no actions left.
             var session = Assert.Single(cloud.OwsSessions);
             Assert.Equal("installs", session.Kind);
+            Assert.Equal(PrinterStandIn.SerialNumber, (string)session.Data["device"]["cdmSystemIdentity"]["serialNumber"]);
+            Assert.False(string.IsNullOrEmpty((string)session.Data["device"]["cdmClaimPostcard"]));
+            Assert.Equal("printerSetup", (string)session.Data["setupApp"]["onboardingDirectorSessionContext"]["flow"]);
+            Assert.Equal(CommonConventionsPerServer.Singleton.OWS_CID, (string)session.Data["setupApp"]["clientID"]);
+            Assert.False(string.IsNullOrEmpty((string)session.Data["setupApp"]["version"]));
+            Assert.True(session.Polls >= 1);
             Assert.Equal(OobeProgressStates.OwsCmplt, helper.CurrentState);
+            Assert.Equal("od-1", helper.AppSessionIdFromOD);
+            Assert.Equal(cloud.BaseAddress + "/ows/v9/installs/" + session.Id + "/firstprint", helper.FirstPrintUrl);
         }
     }
 }

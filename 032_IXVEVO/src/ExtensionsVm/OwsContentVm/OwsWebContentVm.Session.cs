@@ -230,7 +230,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
         /// <summary>
         /// Reads what the printer session needs from the printer: the mandatory identity or
-        /// configuration and status, then the secure-by-default steps. A data valve refusal while
+        /// configuration and status, then fills the app and host that the session takes from the
+        /// user session data, then the secure-by-default steps. A data valve refusal while
         /// reading sets ErrorDataValve.
         /// </summary>
         private async Task<bool> PopulateInitialData(bool isPostOobe)
@@ -239,6 +240,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             bool succeeded = await GetMandatoryDataFromPrinter();
             if (succeeded && !IsFlowCancelled)
             {
+                await PopulateUserSession(OobeArgs.AlpacaId, OwsSetupOnboardingType.printerSetup, null, isPostOobe);
                 await DoSecureByDefaultTasks(isPostOobe);
             }
             else if (_isDataValveError)

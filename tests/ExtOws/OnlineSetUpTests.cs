@@ -23,6 +23,7 @@ using Stubs.Cloud;
 using Stubs.Printer;
 using Tests.ExtDev;
 using Tests.ExtOobe;
+using Tests.Jarvis.Web;
 using Xunit;
 using Instance = IXVEVO.ResourceInstance.HPResourceInstance;
 
@@ -33,14 +34,21 @@ namespace Tests.ExtOws
     /// program's online set-up client, against the cloud and printer stand-ins on 127.0.0.1.
     /// </summary>
     [Collection("ResourceModuleRegistry")]
-    public class OnlineSetUpTests
+    public class OnlineSetUpTests : IDisposable
     {
-        /// <summary>No user has signed in on this computer.</summary>
-        sealed class NoCredentials : ICredentialManager
+        public void Dispose()
         {
-            public void StoreCredential(UserCredential credential) { }
-            public UserCredential GetCredential(CredentialType type, string name) => null;
-            public void RemoveCredential(CredentialType type, string name) { }
+            DeviceManagerActive.Register(null);
+            LogonServiceActive.Register(null);
+        }
+
+        /// <summary>The user's credentials, kept in memory instead of the user's file.</summary>
+        sealed class MemoryCredentials : ICredentialManager
+        {
+            readonly Dictionary<string, UserCredential> _stored = new Dictionary<string, UserCredential>();
+            public void StoreCredential(UserCredential credential) => _stored[credential.Type + credential.Name] = credential;
+            public UserCredential GetCredential(CredentialType type, string name) => _stored.TryGetValue(type + name, out var c) ? c : null;
+            public void RemoveCredential(CredentialType type, string name) => _stored.Remove(type + name);
         }
 
         [Fact]
@@ -49,12 +57,14 @@ namespace Tests.ExtOws
             using var settings = new SettingsFixture();
             using var printer = PrinterStandIn.Start();
             using var cloud = CloudStandIn.Start();
+            using var signIn = new SignInStandIn();
             ResourceModule.UnregisterAll();
             ResourceModule.Register<OobeSetupResources.OSX.OobeSetupResourceModule, Instance>(this);
             ResourceModule.Register<OwsWebContentResources.OSX.OwsWebContentResourceModule, Instance>(this);
             var logger = new LogHelper(null);
             var devSettings = new DeveloperSettings();
             await devSettings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseAddress);
+            await devSettings.UpdateCustomString(DeveloperSettings.SignInServiceBaseUrlKey, signIn.BaseUrl);
             CommonConventionsPerServer.Init(devSettings, new SystemInfo(), false);
 
             var deviceManager = PrinterServiceTests.ManagerOf(printer);
@@ -76,7 +86,11 @@ namespace Tests.ExtOws
             };
             helper.NavigationService = helper.ShellTitleBar;
             var fileSystem = new HPFileSystem(devSettings, null);
-            var owsLib = new OwsCommunications(new HPHttpProvider(), new ILogonService[] { new LogonServiceHpid(new OAuthHpcApi(new OAuthHpcAuthenticatorWrapper(), null), new NoCredentials()) }, connectionHelper, sysUtils, settings.AppSettings, fileSystem, logger, devSettings);
+            // The user signed in to the app before setting the printer up.
+            var logonService = new LogonServiceHpid(new OAuthHpcApi(new OAuthHpcAuthenticatorWrapper(), devSettings), new MemoryCredentials());
+            var owsLib = new OwsCommunications(new HPHttpProvider(), new ILogonService[] { logonService }, connectionHelper, sysUtils, settings.AppSettings, fileSystem, logger, devSettings);
+            await owsLib.InitializeLogonService();
+            Assert.True(await logonService.ShowLoginScreen(null, false, null));
             // The onboarding director hands the printer stage its session context.
             var args = new OobeExtCommandEventArgs
             {
@@ -103,6 +117,10 @@ namespace Tests.ExtOws
             Assert.Equal(CommonConventionsPerServer.Singleton.OWS_CID, (string)session.Data["setupApp"]["clientID"]);
             Assert.False(string.IsNullOrEmpty((string)session.Data["setupApp"]["version"]));
             Assert.True(session.Polls >= 1);
+            // The service claimed the printer for the signed-in user.
+            var claimed = Assert.Single(cloud.Printers);
+            Assert.Equal(SignInStandIn.UserId, claimed.OwnerId);
+            Assert.Equal(PrinterStandIn.SerialNumber, claimed.SerialNumber);
             Assert.Equal(OobeProgressStates.OwsCmplt, helper.CurrentState);
             Assert.Equal("od-1", helper.AppSessionIdFromOD);
             Assert.Equal(cloud.BaseAddress + "/ows/v9/installs/" + session.Id + "/firstprint", helper.FirstPrintUrl);

@@ -1,6 +1,5 @@
 using System.Linq;
 using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionVm.Common;
 using HPResourceInstance.Abstractions;
 
 using IXVEVO.SmartTasks;

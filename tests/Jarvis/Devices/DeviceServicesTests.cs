@@ -85,6 +85,23 @@ namespace Tests.Jarvis.Devices
         }
 
         [Fact]
+        public async Task SupplyActionAck_GoesToTheSupplyOfItsLabelCode_AndIsReadBackAsPending()
+        {
+            using var p = PrinterStandIn.Start();
+            var operation = Operation();
+
+            Assert.True(await operation.SendConsumableConfigDynAck(Device(p.Address),
+                new PendingConsumableActionData { SupplyColor = ConsumableLableCodesEnum.Cyan, SelectedAction = ConsumableStateActionEnum.PageSupplyPrintContinue }));
+            List<SupplyData> supplies = null;
+            Assert.True(await operation.GetSupplyLevelAndCartridgeInfo(Device(p.Address), value => supplies = value));
+
+            var pending = Assert.Single(supplies, s => s.PendingActionData != null).PendingActionData;
+            Assert.Equal(ConsumableLableCodesEnum.Cyan, pending.SupplyColor);
+            Assert.Equal(ConsumableStateActionEnum.PageSupplyPrintContinue, pending.DefaultAction);
+            Assert.False(await operation.SendConsumableConfigDynAck(Device(p.Address), new PendingConsumableActionData { SupplyColor = ConsumableLableCodesEnum.PhotoBlack }));
+        }
+
+        [Fact]
         public async Task DeviceStatus_TakesTheErrorOfHighestPriority_WithTypedAlertDetails()
         {
             using var p = PrinterStandIn.Start();

@@ -36,10 +36,16 @@ namespace Tests.ExtOws
     [Collection("ResourceModuleRegistry")]
     public class OnlineSetUpTests : IDisposable
     {
+        readonly DeveloperSettings _devSettings = new DeveloperSettings();
+
         public void Dispose()
         {
             DeviceManagerActive.Register(null);
             LogonServiceActive.Register(null);
+            if (System.IO.Directory.Exists(_devSettings.GetLocalStorageFolder()))
+            {
+                System.IO.Directory.Delete(_devSettings.GetLocalStorageFolder(), true);
+            }
         }
 
         /// <summary>The user's credentials, kept in memory instead of the user's file.</summary>
@@ -62,7 +68,8 @@ namespace Tests.ExtOws
             ResourceModule.Register<OobeSetupResources.OSX.OobeSetupResourceModule, Instance>(this);
             ResourceModule.Register<OwsWebContentResources.OSX.OwsWebContentResourceModule, Instance>(this);
             var logger = new LogHelper(null);
-            var devSettings = new DeveloperSettings();
+            var devSettings = _devSettings;
+            await devSettings.Initialize("ExtOwsTests-" + Guid.NewGuid().ToString("N"));
             await devSettings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseAddress);
             await devSettings.UpdateCustomString(DeveloperSettings.SignInServiceBaseUrlKey, signIn.BaseUrl);
             CommonConventionsPerServer.Init(devSettings, new SystemInfo(), false);

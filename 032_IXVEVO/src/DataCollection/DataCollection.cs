@@ -33,7 +33,7 @@ namespace IXVEVO.DataCollection
 {
 	using static IXVEVO.Jarvis.DataCollection.DataCollectionService.ControlledData;
 
-	public class DataCollection : IDataCollectionServiceConfigurationProvider, IDeviceDataValveClient
+	public partial class DataCollection : IDataCollectionServiceConfigurationProvider, IDeviceDataValveClient
 	{
 		private readonly Dictionary<ClickEvent, DataCollectionService.SimpleUiEvent> _clickEventDataMap;
 

@@ -58,11 +58,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs
             get => Discovery?.IpAddress;
             set
             {
-                if (Discovery.Network == null)
+                if (Discovery != null)
                 {
-                    Discovery.Network = new DiscoveredNetwork();
+                    Discovery.Network = Discovery.Network ?? new DiscoveredNetwork();
+                    Discovery.Network.IpAddress = value;
                 }
-                Discovery.Network.IpAddress = value;
             }
         }
 

@@ -264,8 +264,8 @@ namespace DevicePicker
                         TheContainer.Resolve<IHPFileSystem>(),
                         TheContainer.Resolve<IDeveloperSettings>(),
                         logger,
-                        isManualSearch: true,
-                        isOobeEasyStart: true,
+                        includeRecents: true,
+                        trickleDevices: true,
                         platform: si.GetPlatform());
                     _pickerVm.ShellTitleBar = _shellTitleBar;
                     _pickerVm.ContinueFrom = _oobeExtArgs?.ContinueFrom;

@@ -39,7 +39,11 @@ namespace IXVEVO.CoreVm
 			DpFoundPrinters,
 			DpFoundNetwork,
 			DpFoundWifiBt,
-			DpEnd
+			DpEnd,
+			LandingDiscover,
+			RegularDiscover,
+			Beaconing,
+			Completed
 		};
 
 		#region EventHandler

@@ -281,8 +281,8 @@ namespace Oobe.HpcOwsWowPrint
                 switch (prop)
                 {
                     case "ShowUnrecoverableError":
-                        msg += _vm.OwsContentVm.ShowUnrecoverableError.ToString();
-                        if (_vm.OwsContentVm.ShowUnrecoverableError)
+                        msg += _vm.ShowUnrecoverableError.ToString();
+                        if (_vm.ShowUnrecoverableError)
                         {
                             var alertBody = _resourceInstance.GetString("UnrecoverableOdErrorBody.Text");
                             // The link attribute is rewritten to an Id so the web-link callback

@@ -111,5 +111,15 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
             }
         }
         #endregion
+
+        /// <summary>
+        /// Whether the printer being set up is on line.
+        /// </summary>
+        public bool IsDeviceConnected => HelperObject?.CurrentDevice?.IsOnline == true;
+
+        /// <summary>
+        /// Whether the printer being set up is on line and the computer has a print queue for it.
+        /// </summary>
+        public bool IsDeviceConnectedAndAssociated => IsDeviceConnected && HelperObject.CurrentDevice.IsAssociated;
     }
 }

@@ -1767,5 +1767,25 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             _lookupDeviceSwaggerClient = null;
             _lookupDeviceSession = null;
         }
+
+        private bool _showLostConnectionError;
+
+        public bool ShowLostConnectionError
+        {
+            get { return _showLostConnectionError; }
+            set { SetProperty(ref _showLostConnectionError, value); }
+        }
+
+        /// <summary>
+        /// Answer of the lost connection dialog: goes where the setup steps send that answer.
+        /// </summary>
+        public void PrinterFailureHandler(PageSubId resp, bool isLostConnection)
+        {
+            if (isLostConnection)
+            {
+                ShowLostConnectionError = false;
+            }
+            _oobeSetupHelper.GoToPage(_oobeSetupHelper.NextSeahawkPage(ThisPageId, resp), _oobeArgs);
+        }
     }
 }

@@ -561,5 +561,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             this.HelperObject = this._oobeSetupHelper;
             _oobeSetupHelper.GoToPage(PageId.OobeDriverUnavailable, _oobeArgs);
         }
+
+        /// <summary>
+        /// True while the computer has no print queue for the printer.
+        /// </summary>
+        public bool IsManualInstallNeeded => _oobeSetupHelper?.IsDeviceInstalled == false;
     }
 }

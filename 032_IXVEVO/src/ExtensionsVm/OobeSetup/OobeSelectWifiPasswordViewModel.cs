@@ -1122,5 +1122,14 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             return availableNetworks;
         }
+
+        /// <summary>
+        /// Invoked when the user picks another network from the list.
+        /// </summary>
+        public void SelectionChangedHandler(IWifiNetworkInfo network)
+        {
+            SelectedWifiNetwork = network;
+            WifiNetworkSelected = network != null;
+        }
     }
 }

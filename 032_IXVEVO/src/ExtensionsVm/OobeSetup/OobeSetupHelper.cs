@@ -555,5 +555,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
         {
             await Task.Delay(0);
         }
+
+        /// <summary>
+        /// Set while the printer is connected through the connections (AWC) page.
+        /// </summary>
+        public bool IsAwcFlow { get; set; }
     }
 }

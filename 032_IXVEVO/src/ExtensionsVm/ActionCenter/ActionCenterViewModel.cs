@@ -26,6 +26,7 @@ using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 using IXVEVO.Diagnostics.Abstractions;
 using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.ActionCenterVm.DataStructures;
+using HpPortalLinkType = IXVEVO.ExtensionsVm.ActionCenter.ActionCenterElement;
 
 namespace IXVEVO.ExtensionsVm.ActionCenter
 {
@@ -551,12 +552,12 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                 {
                     foreach (SupplyData supply in _supplies)
                     {
-                        if (supply.SlotIdentifier >= 0)
+                        if (int.TryParse(supply.SlotIdentifier, out int slot) && slot >= 0)
                         {
                             // Dictionary.Add throws on a duplicate slot identifier. The empty
                             // catch then stops the map at that point, and later supplies are left
                             // out of it.
-                            map.Add(supply.SlotIdentifier, supply.SupplyLabelCode);
+                            map.Add(slot, supply.SupplyLabelCode);
                         }
                     }
                 }
@@ -631,7 +632,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
 
                     if (prodAlertTable != null)
                     {
-                        ActionCenterStorage ACStorage = new ActionCenterStorage(fileSystem, sModelName, sSerialNumber);
+                        ActionCenterStorage ACStorage = new ActionCenterStorage(fileSystem, sModelName, sSerialNumber, null);
                         ProcessAlertTable(device, prodAlertTable);
 
                         // The write time is read before loading. DateTime.MinValue means no file
@@ -648,7 +649,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                         // alert table is then ignored, but the count is still returned.
                         if (!BIT_SET(ACStorage.Flags, StorageFlag_NoProcessAlertChanges))
                         {
-                            ActionCenterStorage ACStorageNew = new ActionCenterStorage(fileSystem, sModelName, sSerialNumber, prodAlertTable, device);
+                            ActionCenterStorage ACStorageNew = new ActionCenterStorage(fileSystem, sModelName, sSerialNumber, prodAlertTable, device, null);
                             if (ACStorage.Update(ACStorageNew))
                             {
                                 await ACStorage.Save();
@@ -1137,7 +1138,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                                     // Get the supply type from the supply's supply type string
                                     AlertDetailsConsumableTypeEnum supplyType = _mapSupplyTypeStringToEnum.ContainsKey(supply.SupplyType) ? _mapSupplyTypeStringToEnum[supply.SupplyType] : AlertDetailsConsumableTypeEnum.Unknown;
                                     // match the supply color found in the supply with the marker color
-                                    if (supply.PendingActionData.SupplyColor == labelCode && supplyType == productAlert.ProductAlertDetails.AlertDetailsConsumableType)
+                                    if (supply.PendingActionData.SupplyColor == labelCode.ToString() && supplyType == productAlert.ProductAlertDetails.AlertDetailsConsumableType)
                                     {
                                         PendingConsumableActionData actionData = new PendingConsumableActionData();
                                         actionData.AcknowledgementType = supply.PendingActionData.AcknowledgementType;

@@ -23,13 +23,15 @@ using Xunit;
 
 namespace Tests.ExtDev
 {
-    [Collection("DeveloperSettings.Default")]
-    public class ActionCenterTests
+    [Collection("ResourceModuleRegistry")]
+    public class ActionCenterTests : IDisposable
     {
         public ActionCenterTests()
         {
             HPResourceInstance.Abstractions.ResourceModule.Register<DeviceStatusResources.OSX.DeviceStatusResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
         }
+
+        public void Dispose() => HPResourceInstance.Abstractions.ResourceModule.Unregister(HPResourceInstance.Abstractions.ResourceModuleId.DeviceStatus);
 
         [Fact]
         public async Task ActionCenter_ListsTheAlertThePrinterReports()

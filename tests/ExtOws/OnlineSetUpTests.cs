@@ -37,11 +37,13 @@ namespace Tests.ExtOws
     public class OnlineSetUpTests : IDisposable
     {
         readonly DeveloperSettings _devSettings = new DeveloperSettings();
+        readonly DeviceAuthenticationVm _deviceAuthentication = DeviceAuthenticationRegister.Instance;
 
         public void Dispose()
         {
             DeviceManagerActive.Register(null);
             LogonServiceActive.Register(null);
+            DeviceAuthenticationRegister.Register(_deviceAuthentication);
             if (System.IO.Directory.Exists(_devSettings.GetLocalStorageFolder()))
             {
                 System.IO.Directory.Delete(_devSettings.GetLocalStorageFolder(), true);

@@ -194,11 +194,11 @@ namespace Gotham_CustomControls
                         ps.Copies = NumOfCopies.UInt32Value;
                     }
 
-                    if (printDest.Duplex == PrintConfigPrintDuplex.None)
+                    if (printDest.Duplex == PrintConfigPrintDuplex.OneSided)
                         ps.DuplexMode = PMDuplexMode.None;
-                    else if (printDest.Duplex == PrintConfigPrintDuplex.Long)
+                    else if (printDest.Duplex == PrintConfigPrintDuplex.TwoSidedLongEdge)
                         ps.DuplexMode = PMDuplexMode.NoTumble;
-                    else if (printDest.Duplex == PrintConfigPrintDuplex.Short)
+                    else if (printDest.Duplex == PrintConfigPrintDuplex.TwoSidedShortEdge)
                         ps.DuplexMode = PMDuplexMode.Tumble;
 
                     printOp.PrintInfo.UpdateFromPMPrintSettings();

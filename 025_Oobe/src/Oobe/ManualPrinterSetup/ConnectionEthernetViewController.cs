@@ -73,7 +73,7 @@ namespace Oobe.ManualPrinterSetup
             Wizard.LeftButtonText = _resourceInstance.GetString("Back.Content");
 
             string text = _resourceInstance.GetString("EthernetClient2Desc.Text");
-            EthernetClient2Desc.AttributedStringValue = text.GetBoldedAttributedString(EthernetClient2Desc.Font.PointSize, blockBold: false, withClickableLinks:true);
+            EthernetClient2Desc.AttributedStringValue = text.GetBoldedAttributedString(EthernetClient2Desc.Font.PointSize, false, true);
 
             HelpButton.Hidden = true;
         }

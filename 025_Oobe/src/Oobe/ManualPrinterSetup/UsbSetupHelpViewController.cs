@@ -163,7 +163,7 @@ namespace Oobe.ManualPrinterSetup
                 body_one_resid = _resourceInstance.GetString("TroubleshootIssuesMobile.Text");
             }
 
-            this.BodyOneCustom.SetWebViewContent(body_one_resid, true, false, bodyFont, bodyFontSize);
+            this.BodyOneCustom.SetWebViewContent(body_one_resid, true, false, bodyFont, (int)bodyFontSize);
 
             BodyOneCustom.DisableScrolling = true;
 
@@ -172,7 +172,7 @@ namespace Oobe.ManualPrinterSetup
             // so the embedded web view reports clicks through LinkIdEvent with the id
             // "UsbConnect", which the handler below matches.
             htmlText = htmlText.Replace("NavigateUri='#UsbConnect'", "Id=UsbConnect");
-            InstructionTwoCustom.SetWebViewContent( htmlText, true, false, bodyFont, bodyFontSize);
+            InstructionTwoCustom.SetWebViewContent( htmlText, true, false, bodyFont, (int)bodyFontSize);
             InstructionTwoCustom.TranslatesAutoresizingMaskIntoConstraints = false;
             InstructionTwoCustom.DisableScrolling = true;
             InstructionTwoCustom.LinkIdEvent += (object sender, WKLinkIdEventArgs e) =>

@@ -166,11 +166,11 @@ namespace Oobe.ManualPrinterSetup
             string htmlText = _resourceInstance.GetString("TroubleshootCloseEasyStart.Text");
             // The final argument, 1.7, is passed to SetWebViewContent alongside the font settings.
             // Both web views on this page use the same value.
-            BodyOneCustom.SetWebViewContent(htmlText, true, false, bodyFont, bodyFontSize, 1.7);
+            BodyOneCustom.SetWebViewContent(htmlText, true, false, bodyFont, (int)bodyFontSize, 1.7);
             BodyOneCustom.DisableScrolling = true;
 
             htmlText = _resourceInstance.GetString("TroubleshootIssuesSupport_Mac.Text");
-            BodyTwoCustom.SetWebViewContent(htmlText, true, false, bodyFont, bodyFontSize, 1.7);
+            BodyTwoCustom.SetWebViewContent(htmlText, true, false, bodyFont, (int)bodyFontSize, 1.7);
             BodyTwoCustom.TranslatesAutoresizingMaskIntoConstraints = false;
             BodyTwoCustom.DisableScrolling = true;
             // Unlike the USB page, no height constraint is set here. Only a constraint update is

@@ -617,7 +617,7 @@ namespace Oobe.SmbOnboarding
                     msg += "<br><br>";
                     msg += $"After the update is complete, return to {BaseViewController.AppName} and finish setup.";
 
-                    IncompleteWebView.SetWebViewContent(msg, true, true, "HPSimplified-Light", (nfloat)15.0, 1.7);
+                    IncompleteWebView.SetWebViewContent(msg, true, true, "HPSimplified-Light", 15, 1.7);
                     // Removing first keeps exactly one subscription when this state is shown
                     // again. Removing a handler that is not attached does nothing.
                     IncompleteWebView.LinkIdEvent -= IncompleteWebView_LinkIdEvent;

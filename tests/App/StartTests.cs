@@ -24,11 +24,17 @@ namespace Tests.App
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             Assembly.GetEntryAssembly()?.GetName().Name ?? "IXVEVO", "Logs", DeveloperSettings.SettingsFileName);
         private readonly string _saved;
+        // Once its main view starts, the program reads its settings again from its shared folder.
+        private readonly string _sharedSettingsFile = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
+            "Library", "Application Support", "HP Easy Start Pro", "Logs", DeveloperSettings.SettingsFileName);
+        private readonly string _sharedSaved;
 
         public StartTests()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_settingsFile));
             _saved = File.Exists(_settingsFile) ? File.ReadAllText(_settingsFile) : null;
+            _sharedSaved = File.Exists(_sharedSettingsFile) ? File.ReadAllText(_sharedSettingsFile) : null;
         }
 
         public void Dispose()
@@ -37,6 +43,10 @@ namespace Tests.App
                 File.WriteAllText(_settingsFile, _saved);
             else
                 File.Delete(_settingsFile);
+            if (_sharedSaved != null)
+                File.WriteAllText(_sharedSettingsFile, _sharedSaved);
+            else if (File.Exists(_sharedSettingsFile))
+                File.Delete(_sharedSettingsFile);
         }
 
         /// <summary>
@@ -72,6 +82,8 @@ namespace Tests.App
         public void StartReadsTheShippedSettingsThatPointDiscoveryAtThisMachine()
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _settingsFile, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(_sharedSettingsFile));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _sharedSettingsFile, true);
 
             Assert.True(RunMain(true, out var error));
             Assert.Null(error);

@@ -1138,7 +1138,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                                     // Get the supply type from the supply's supply type string
                                     AlertDetailsConsumableTypeEnum supplyType = _mapSupplyTypeStringToEnum.ContainsKey(supply.SupplyType) ? _mapSupplyTypeStringToEnum[supply.SupplyType] : AlertDetailsConsumableTypeEnum.Unknown;
                                     // match the supply color found in the supply with the marker color
-                                    if (supply.PendingActionData.SupplyColor == labelCode.ToString() && supplyType == productAlert.ProductAlertDetails.AlertDetailsConsumableType)
+                                    if (supply.PendingActionData.SupplyColor == labelCode && supplyType == productAlert.ProductAlertDetails.AlertDetailsConsumableType)
                                     {
                                         PendingConsumableActionData actionData = new PendingConsumableActionData();
                                         actionData.AcknowledgementType = supply.PendingActionData.AcknowledgementType;

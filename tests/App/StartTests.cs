@@ -29,6 +29,8 @@ namespace Tests.App
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_settingsFile));
             _saved = File.Exists(_settingsFile) ? File.ReadAllText(_settingsFile) : null;
+            // each test is a new start of the program, which has no settings yet
+            DeveloperSettings.Default = null;
         }
 
         public void Dispose()
@@ -71,17 +73,32 @@ namespace Tests.App
         [Fact]
         public void StartReadsTheShippedSettingsThatPointDiscoveryAtThisMachine()
         {
-            File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _settingsFile, true);
-
+            // The first start names the folder the program keeps its settings in (ViewController's
+            // forced folder); the shipped settings put there, and in the folder Main reads before
+            // that, are read by the next start.
             Assert.True(RunMain(true, out var error));
             Assert.Null(error);
+            string programFile = Path.Combine(DeveloperSettings.Default.GetDeveloperSettingsFolder(), DeveloperSettings.SettingsFileName);
+            string programSaved = File.ReadAllText(programFile);
+            try
+            {
+                string shipped = Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName);
+                File.Copy(shipped, programFile, true);
+                File.Copy(shipped, _settingsFile, true);
+                DeveloperSettings.Default = null;
+                Assert.True(RunMain(true, out error));
+                Assert.Null(error);
 
-            var settings = (IDeveloperSettings)EntryPoint.DeclaringType
-                .GetField("_devSettings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
-            Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
-            Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
-            Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
+                var settings = DeveloperSettings.Default;
+                Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
+                Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
+                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
+                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
+            }
+            finally
+            {
+                File.WriteAllText(programFile, programSaved);
+            }
         }
 
         [Fact]

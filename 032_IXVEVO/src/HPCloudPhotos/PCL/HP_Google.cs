@@ -1,62 +1,76 @@
-// Stands in for the Google Photos / Google Drive client: Google's sign-in and content services
-// cannot be reached from here, so sign-in does not succeed and nothing is listed.
-using System;
+// Stands in for the program's own Google Photos / Google Drive client (Google sign-in, then album,
+// folder and item listing and download), which is not part of the first commit. It does not talk to
+// Google: sign-in answers "not signed in" (as when the user cancels), listings answer empty and
+// nothing downloads, so the picker runs with "On my Mac" only.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXVEVO.Jarvis.Logger;
 
 namespace HPCloudPhotos.PCL
 {
-    public class HP_Google : ICloudSource
-    {
-        public enum Platform
-        {
-            Photos,
-            Drive
-        }
+	public class HP_Google : ICloudSource
+	{
+		public enum Platform
+		{
+			Photos,
+			Drive
+		}
 
-        private readonly Platform _platform;
-        private readonly ILogHelper _logger;
+		readonly Platform _platform;
+		readonly ILogHelper _logHelper;
 
-        public HP_Google(Platform platform, ILogHelper logger)
-        {
-            _platform = platform;
-            _logger = logger;
-        }
+		public HP_Google(Platform platform, ILogHelper logHelper)
+		{
+			_platform = platform;
+			_logHelper = logHelper;
+			CloudContents = new List<CloudContent>();
+		}
 
-        public List<CloudContent> CloudContents { get; } = new List<CloudContent>();
+		public List<CloudContent> CloudContents { get; private set; }
+		public bool SignedIn { get; private set; }
+		public bool MoreItems => false;
+		public bool NewsFeed { get; set; }
 
-        public bool SignedIn { get; private set; }
+		public Task<bool> StartAuthentication(string clientId, string secret, string redirect_uri)
+		{
+			_logHelper?.LogInfo("Google " + _platform + " sign-in is not available; not signed in.");
+			SignedIn = false;
+			return Task.FromResult(false);
+		}
 
-        public bool MoreItems => false;
+		public Task<CloudProfile> GetUserProfileAsync()
+		{
+			return Task.FromResult<CloudProfile>(null);
+		}
 
-        public bool NewsFeed { get; set; }
+		public void LogoutUser()
+		{
+			SignedIn = false;
+			CloudContents.Clear();
+		}
 
-        public Task<bool> StartAuthentication(string clientId, string secret, string redirect_uri)
-        {
-            _logger?.LogInfo($"HP_Google {_platform}: Google sign-in is not available");
-            SignedIn = false;
-            return Task.FromResult(false);
-        }
+		public void CancelCurrentOperation()
+		{
+		}
 
-        public Task<CloudProfile> GetUserProfileAsync() => Task.FromResult<CloudProfile>(null);
+		public Task<List<CloudContent>> GetItemsAsync(int pageSize, CloudContent selectedContainer = null)
+		{
+			return Task.FromResult(new List<CloudContent>());
+		}
 
-        public void LogoutUser()
-        {
-            SignedIn = false;
-            CloudContents.Clear();
-        }
+		public Task<List<CloudContent>> GetContainersAsync(int pageSize)
+		{
+			return Task.FromResult(new List<CloudContent>());
+		}
 
-        public void CancelCurrentOperation()
-        {
-        }
+		public Task<List<CloudContent>> GetMoreItemsAsync()
+		{
+			return Task.FromResult(new List<CloudContent>());
+		}
 
-        public Task<List<CloudContent>> GetItemsAsync(int pageSize, CloudContent selectedContainer = null) => Task.FromResult(new List<CloudContent>(CloudContents));
-
-        public Task<List<CloudContent>> GetContainersAsync(int pageSize) => Task.FromResult(new List<CloudContent>());
-
-        public Task<List<CloudContent>> GetMoreItemsAsync() => Task.FromResult(new List<CloudContent>());
-
-        public Task<byte[]> DownloadItemAsync(CloudContent item) => Task.FromResult<byte[]>(null);
-    }
+		public Task<byte[]> DownloadItemAsync(CloudContent item)
+		{
+			return Task.FromResult<byte[]>(null);
+		}
+	}
 }

@@ -24,13 +24,17 @@ namespace Tests.App
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             Assembly.GetEntryAssembly()?.GetName().Name ?? "IXVEVO", "Logs", DeveloperSettings.SettingsFileName);
         private readonly string _saved;
+        // Once its main view starts, the program reads its settings again from its shared folder.
+        private readonly string _sharedSettingsFile = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
+            "Library", "Application Support", "HP Easy Start Pro", "Logs", DeveloperSettings.SettingsFileName);
+        private readonly string _sharedSaved;
 
         public StartTests()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_settingsFile));
             _saved = File.Exists(_settingsFile) ? File.ReadAllText(_settingsFile) : null;
-            // each test is a new start of the program, which has no settings yet
-            DeveloperSettings.Default = null;
+            _sharedSaved = File.Exists(_sharedSettingsFile) ? File.ReadAllText(_sharedSettingsFile) : null;
         }
 
         public void Dispose()
@@ -39,6 +43,10 @@ namespace Tests.App
                 File.WriteAllText(_settingsFile, _saved);
             else
                 File.Delete(_settingsFile);
+            if (_sharedSaved != null)
+                File.WriteAllText(_sharedSettingsFile, _sharedSaved);
+            else if (File.Exists(_sharedSettingsFile))
+                File.Delete(_sharedSettingsFile);
         }
 
         /// <summary>
@@ -73,32 +81,19 @@ namespace Tests.App
         [Fact]
         public void StartReadsTheShippedSettingsThatPointDiscoveryAtThisMachine()
         {
-            // The first start names the folder the program keeps its settings in (ViewController's
-            // forced folder); the shipped settings put there, and in the folder Main reads before
-            // that, are read by the next start.
+            File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _settingsFile, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(_sharedSettingsFile));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _sharedSettingsFile, true);
+
             Assert.True(RunMain(true, out var error));
             Assert.Null(error);
-            string programFile = Path.Combine(DeveloperSettings.Default.GetDeveloperSettingsFolder(), DeveloperSettings.SettingsFileName);
-            string programSaved = File.ReadAllText(programFile);
-            try
-            {
-                string shipped = Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName);
-                File.Copy(shipped, programFile, true);
-                File.Copy(shipped, _settingsFile, true);
-                DeveloperSettings.Default = null;
-                Assert.True(RunMain(true, out error));
-                Assert.Null(error);
 
-                var settings = DeveloperSettings.Default;
-                Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
-                Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
-                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
-                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
-            }
-            finally
-            {
-                File.WriteAllText(programFile, programSaved);
-            }
+            var settings = (IDeveloperSettings)EntryPoint.DeclaringType
+                .GetField("_devSettings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
+            Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
+            Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
+            Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
         }
 
         [Fact]

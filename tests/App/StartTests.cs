@@ -24,17 +24,13 @@ namespace Tests.App
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             Assembly.GetEntryAssembly()?.GetName().Name ?? "IXVEVO", "Logs", DeveloperSettings.SettingsFileName);
         private readonly string _saved;
-        // Once its main view starts, the program reads its settings again from its shared folder.
-        private readonly string _sharedSettingsFile = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
-            "Library", "Application Support", "HP Easy Start Pro", "Logs", DeveloperSettings.SettingsFileName);
-        private readonly string _sharedSaved;
 
         public StartTests()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_settingsFile));
             _saved = File.Exists(_settingsFile) ? File.ReadAllText(_settingsFile) : null;
-            _sharedSaved = File.Exists(_sharedSettingsFile) ? File.ReadAllText(_sharedSettingsFile) : null;
+            // each test is a new start of the program, which has no settings yet
+            DeveloperSettings.Default = null;
         }
 
         public void Dispose()
@@ -43,10 +39,6 @@ namespace Tests.App
                 File.WriteAllText(_settingsFile, _saved);
             else
                 File.Delete(_settingsFile);
-            if (_sharedSaved != null)
-                File.WriteAllText(_sharedSettingsFile, _sharedSaved);
-            else if (File.Exists(_sharedSettingsFile))
-                File.Delete(_sharedSettingsFile);
         }
 
         /// <summary>
@@ -81,19 +73,37 @@ namespace Tests.App
         [Fact]
         public void StartReadsTheShippedSettingsThatPointDiscoveryAtThisMachine()
         {
-            File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _settingsFile, true);
-            Directory.CreateDirectory(Path.GetDirectoryName(_sharedSettingsFile));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName), _sharedSettingsFile, true);
-
+            // The first start names the folder that the program reads its settings from once its
+            // main view starts (ViewController's forced folder); the shipped settings, put there
+            // and where Main reads them before that, are read by the next start.
             Assert.True(RunMain(true, out var error));
             Assert.Null(error);
+            string programFile = Path.Combine(DeveloperSettings.Default.GetDeveloperSettingsFolder(), DeveloperSettings.SettingsFileName);
+            string programSaved = File.Exists(programFile) ? File.ReadAllText(programFile) : null;
+            try
+            {
+                string shipped = Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName);
+                Directory.CreateDirectory(Path.GetDirectoryName(programFile));
+                File.Copy(shipped, programFile, true);
+                File.Copy(shipped, _settingsFile, true);
+                DeveloperSettings.Default = null;
+                Assert.True(RunMain(true, out error));
+                Assert.Null(error);
 
-            var settings = (IDeveloperSettings)EntryPoint.DeclaringType
-                .GetField("_devSettings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
-            Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
-            Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
-            Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
+                var settings = (IDeveloperSettings)EntryPoint.DeclaringType
+                    .GetField("_devSettings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
+                Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
+                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
+                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
+            }
+            finally
+            {
+                if (programSaved != null)
+                    File.WriteAllText(programFile, programSaved);
+                else
+                    File.Delete(programFile);
+            }
         }
 
         [Fact]

@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Linq;
 using AppKit;
 using IXVEVO.Jarvis.DevSettings;
-using IXVEVO.Jarvis.Discovery.Mdns;
-using IXVEVO.Jarvis.Discovery.Wsd;
+using Stubs.Printer;
 using Xunit;
 
 namespace Tests.App
@@ -42,10 +42,11 @@ namespace Tests.App
         }
 
         /// <summary>
-        /// Runs Main on its own thread, as the program's main thread. Once Main is in its run loop
-        /// it is stopped; answers false when Main did not come back in time.
+        /// Runs Main on its own thread, as the program's main thread, and calls
+        /// <paramref name="whileRunning"/> once Main is started. Then its run loop is stopped; answers
+        /// false when Main did not come back in time.
         /// </summary>
-        private static bool RunMain(bool stopRunLoop, out Exception error)
+        private static bool RunMain(bool stopRunLoop, out Exception error, Action whileRunning = null)
         {
             Exception thrown = null;
             var main = new Thread(() =>
@@ -54,6 +55,7 @@ namespace Tests.App
                 catch (TargetInvocationException e) { thrown = e.InnerException; }
             });
             main.Start();
+            whileRunning?.Invoke();
             var deadline = DateTime.UtcNow.AddSeconds(20);
             while (!main.Join(200) && DateTime.UtcNow < deadline)
             {
@@ -70,8 +72,20 @@ namespace Tests.App
             return returned;
         }
 
+        private static T WaitFor<T>(Func<T> value) where T : class
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            T found = null;
+            while (DateTime.UtcNow < deadline && (found = value()) == null)
+                Thread.Sleep(200);
+            return found;
+        }
+
+        private static NSCollectionView FindCollectionView(NSView view) =>
+            view as NSCollectionView ?? view.Subviews.Select(FindCollectionView).FirstOrDefault(c => c != null);
+
         [Fact]
-        public void StartReadsTheShippedSettingsThatPointDiscoveryAtThisMachine()
+        public void StartWithTheShippedSettings_AddPrinterListsThePrinterDiscoveryFinds()
         {
             // The first start names the folder that the program reads its settings from once its
             // main view starts (ViewController's forced folder); the shipped settings, put there
@@ -87,15 +101,31 @@ namespace Tests.App
                 File.Copy(shipped, programFile, true);
                 File.Copy(shipped, _settingsFile, true);
                 DeveloperSettings.Default = null;
-                Assert.True(RunMain(true, out error));
-                Assert.Null(error);
+                using var printer = PrinterStandIn.Start(discovery: true);
+                int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+                nint listed = 0;
 
-                var settings = (IDeveloperSettings)EntryPoint.DeclaringType
-                    .GetField("_devSettings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                Assert.Equal("127.0.0.1:5353", settings.GetCustomString(BonjourPrintersManager.MulticastEndPointKey));
-                Assert.Equal("127.0.0.1:3702", settings.GetCustomString(WsdDiscoveryServer.MulticastEndPointKey));
-                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.SignInServiceBaseUrlKey));
-                Assert.StartsWith("http://127.0.0.1:", settings.GetCustomString(DeveloperSettings.CloudServiceBaseUrlKey));
+                Assert.True(RunMain(true, out error, () =>
+                {
+                    // the user's Add button in the main window's toolbar opens the device picker
+                    var main = WaitFor(() => NSApplication.SharedApplication.Windows.Skip(windowsBefore)
+                        .Select(w => w.ContentViewController).OfType<Gotham_Mac.ViewController>()
+                        .FirstOrDefault(vc => vc.SubviewController != null));
+                    NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
+                    WaitFor(() =>
+                    {
+                        NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                        {
+                            listed = 0;
+                            var devices = main.SubviewController is DevicePicker.PickerViewController picker ? FindCollectionView(picker.View) : null;
+                            for (nint section = 0; devices != null && section < devices.GetNumberOfSections(); section++)
+                                listed += devices.GetNumberOfItems(section);
+                        });
+                        return listed > 0 ? main : null;
+                    });
+                }));
+                Assert.Null(error);
+                Assert.Equal(1, listed);
             }
             finally
             {

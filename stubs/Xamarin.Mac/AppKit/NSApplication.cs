@@ -62,6 +62,8 @@ namespace AppKit
 			var launched = new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null);
 			Delegate?.WillFinishLaunching (launched);
 			if (NSBundle.MainBundle.PathForResource ("Main", "storyboard") != null) {
+				// The Main storyboard's application scene gives the app its main menu (no items in the plain storyboard).
+				MainMenu ??= new NSMenu ();
 				var initial = NSStoryboard.FromName ("Main", null).InstantiateInitialController ();
 				switch (initial) {
 				case NSWindowController wc:

@@ -8,6 +8,8 @@
 //         <window key="window" customClass="RegisterName"/>   (window controllers only)
 //         <view key="view" customClass="RegisterName"/>       (view controllers: the root view)
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
+//         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
+//         <tabView id="ID"><tabViewItems><tabViewItem/>…</tabViewItems></tabView>   (each item a view)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -52,6 +54,8 @@ namespace AppKit
 			["button"] = typeof (NSButton),
 			["imageView"] = typeof (NSImageView),
 			["segmentedControl"] = typeof (NSSegmentedControl),
+			["toolbarItem"] = typeof (NSToolbarItem),
+			["tabView"] = typeof (NSTabView),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it
@@ -168,6 +172,11 @@ namespace AppKit
 				view.Frame = ReadRect (rect);
 			if (obj is NSSegmentedControl segmented)
 				segmented.SegmentCount = e.Descendants ("segment").Count ();
+			if (obj is NSToolbarItem item && e.Elements ().FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement itemView)
+				item.View = (NSView) Instantiate (itemView, typeof (NSView));
+			if (obj is NSTabView tabView)
+				foreach (var tab in e.Descendants ("tabViewItem"))
+					tabView.Add (new NSTabViewItem { View = new NSView () });
 			return obj;
 		}
 

@@ -123,6 +123,22 @@ namespace AppKit
 			if (Window != null)
 				aView.ViewDidMoveToWindow ();
 			DidAddSubview (aView);
+			if (Window?.IsVisible == true)
+				aView.ShowControllers (true);
+		}
+
+		/// <summary>The controller whose view this is: AppKit shows it when the view enters a shown
+		/// window and hides it when the view leaves.</summary>
+		internal NSViewController Controller;
+
+		void ShowControllers (bool shown)
+		{
+			if (shown)
+				Controller?.Appear ();
+			else
+				Controller?.Disappear ();
+			foreach (var v in subviews.ToArray ())
+				v.ShowControllers (shown);
 		}
 
 		public virtual void AddSubview (NSView aView, NSWindowOrderingMode place, NSView otherView)
@@ -146,11 +162,14 @@ namespace AppKit
 			var s = Superview;
 			if (s == null)
 				return;
+			var shown = Window?.IsVisible == true;
 			s.WillRemoveSubview (this);
 			s.subviews.Remove (this);
 			s.constraints.RemoveAll (c => c.FirstItem == this || c.SecondItem == this);
 			Superview = null;
 			ViewDidMoveToSuperview ();
+			if (shown)
+				ShowControllers (false);
 		}
 
 		public virtual void ReplaceSubviewWith (NSView oldView, NSView newView)

@@ -46,6 +46,7 @@ namespace AppKit
 						LoadView ();
 						if (view == null)
 							view = new NSView ();
+						view.Controller ??= this;
 						ViewDidLoad ();
 					} finally {
 						loading = false;

@@ -65,7 +65,13 @@ namespace Foundation
 			loopThread = null;
 		}
 
-		public static void Stop () => BeginInvoke (() => stop = true);
+		/// <summary>Ends the running loop after the work item in hand; with no loop running it does
+		/// nothing, so that it cannot end the next run.</summary>
+		public static void Stop ()
+		{
+			if (loopThread != null)
+				stop = true;
+		}
 
 		/// <summary>Puts work at the head of the queue, to run first when the loop starts.</summary>
 		public static void BeginInvokeFirst (Action action) => queue.Add (action);

@@ -9,6 +9,7 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
+using SkiaSharp;
 
 namespace CoreImage
 {
@@ -93,12 +94,23 @@ namespace ImageIO
 		public NSDictionary Dictionary => LossyCompressionQuality.HasValue ? new NSDictionary (new NSString ("kCGImageDestinationLossyCompressionQuality"), new NSNumber (LossyCompressionQuality.Value)) : new NSDictionary ();
 	}
 
-	/// <summary>An image file's bytes; its properties give the pixel size from the header.</summary>
+	/// <summary>An image file's bytes; its properties give the pixel size from the header. An
+	/// animated GIF's frames, their delays and its loop count are read through SkiaSharp.</summary>
 	public class CGImageSource : IDisposable
 	{
+		static readonly NSString Gif = new NSString ("{GIF}");
 		readonly byte [] bytes;
+		readonly SKCodec codec;
 
-		CGImageSource (byte [] bytes) { this.bytes = bytes; }
+		CGImageSource (byte [] bytes)
+		{
+			this.bytes = bytes;
+			codec = SKCodec.Create (SKData.CreateCopy (bytes));
+			if (codec?.EncodedFormat != SKEncodedImageFormat.Gif) {
+				codec?.Dispose ();
+				codec = null;
+			}
+		}
 
 		public static CGImageSource FromData (NSData data) => data == null ? null : new CGImageSource (data.ToArray ());
 
@@ -106,25 +118,39 @@ namespace ImageIO
 
 		public static CGImageSource FromUrl (NSUrl url) => FromData (NSData.FromUrl (url));
 
-		public nint ImageCount => bytes.Length > 0 ? 1 : 0;
+		public nint ImageCount => codec != null ? Math.Max (codec.FrameCount, 1) : bytes.Length > 0 ? 1 : 0;
 
 		public NSDictionary CopyProperties (NSDictionary dict, int imageIndex)
 		{
 			var image = new NSImage (NSData.FromArray (bytes));
-			return new NSDictionary (CGImageProperties.PixelWidth, new NSNumber ((double) image.Size.Width), CGImageProperties.PixelHeight, new NSNumber ((double) image.Size.Height));
+			var size = new NSDictionary (CGImageProperties.PixelWidth, new NSNumber ((double) image.Size.Width), CGImageProperties.PixelHeight, new NSNumber ((double) image.Size.Height));
+			if (codec == null)
+				return size;
+			var delay = codec.FrameCount > imageIndex ? codec.FrameInfo [imageIndex].Duration / 1000.0 : 0;
+			return new NSDictionary (CGImageProperties.PixelWidth, size [CGImageProperties.PixelWidth], CGImageProperties.PixelHeight, size [CGImageProperties.PixelHeight],
+				Gif, new NSDictionary (new NSString ("DelayTime"), new NSNumber (delay)));
 		}
 
 		public NSDictionary CopyProperties (CGImageOptions options, int imageIndex) => CopyProperties ((NSDictionary) null, imageIndex);
 
 		public CGImagePropertiesDictionary GetProperties (int index, CGImageOptions options = null) => new CGImagePropertiesDictionary (CopyProperties ((NSDictionary) null, index));
 
-		public CGImagePropertiesDictionary GetProperties (CGImageOptions options) => GetProperties (0, options);
+		/// <summary>The file's own properties: a GIF's loop count (0 for ever).</summary>
+		public CGImagePropertiesDictionary GetProperties (CGImageOptions options) => codec == null ? GetProperties (0, options)
+			: new CGImagePropertiesDictionary (new NSDictionary (Gif, new NSDictionary (new NSString ("LoopCount"), new NSNumber (Math.Max (codec.RepetitionCount, 0)))));
 
-		public CGImage CreateImage (int index, CGImageOptions options) => new NSImage (NSData.FromArray (bytes)).CGImage;
+		public CGImage CreateImage (int index, CGImageOptions options)
+		{
+			if (codec == null || codec.FrameCount <= 1)
+				return new NSImage (NSData.FromArray (bytes)).CGImage;
+			using (var frame = new SKBitmap (codec.Info.WithColorType (SKColorType.Rgba8888)))
+			using (var png = (codec.GetPixels (frame.Info, frame.GetPixels (), new SKCodecOptions (index)) == SKCodecResult.Success ? frame : null)?.Encode (SKEncodedImageFormat.Png, 100))
+				return png == null ? null : new NSImage (NSData.FromArray (png.ToArray ())).CGImage;
+		}
 
 		public CGImage CreateThumbnail (int thumbnailIndex, CGImageThumbnailOptions options) => CreateImage (thumbnailIndex, options);
 
-		public void Dispose () { }
+		public void Dispose () => codec?.Dispose ();
 	}
 
 	/// <summary>Writes the images added to it to the URL when closed, through NSBitmapImageRep.</summary>

@@ -1,7 +1,9 @@
 // Stands in for Xamarin.Mac (WebKit): a web view with no browser engine. LoadRequest fetches the
 // page with HttpClient and tells the navigation delegate each step as WebKit does (policy, start,
-// authentication challenge, response policy, commit, finish or fail), on the main thread. There is
-// no JavaScript engine: scripts answer with WebKit's JavaScript error, and pages send no messages.
+// authentication challenge, response policy, commit, finish or fail), on the main thread. Scripts run
+// in Jint against the page's navigator and a body as high as the view; the rest of the page's DOM is
+// not modelled, so a script that uses it answers with WebKit's JavaScript error, and pages send no
+// messages.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -434,15 +436,47 @@ namespace WebKit
 
 		static NSError ScriptError => new NSError (new NSString ("WKErrorDomain"), 4, new NSDictionary (NSError.LocalizedDescriptionKey, new NSString ("A JavaScript exception occurred")));
 
+		/// <summary>What the page's scripts see as navigator.userAgent.</summary>
+		string UserAgent => CustomUserAgent ?? ("Mozilla/5.0 (Macintosh) AppleWebKit/605.1.15 (KHTML, like Gecko) " + Configuration.ApplicationNameForUserAgent).TrimEnd ();
+
+		NSObject Run (string javascript)
+		{
+			var engine = new Jint.Engine ();
+			var navigator = new Jint.Native.JsObject (engine);
+			navigator.Set ("userAgent", UserAgent);
+			engine.SetValue ("navigator", navigator);
+			// No layout: the page's body is as high as the view that shows it.
+			var body = new Jint.Native.JsObject (engine);
+			body.Set ("scrollHeight", (double) Frame.Height);
+			var document = new Jint.Native.JsObject (engine);
+			document.Set ("body", body);
+			engine.SetValue ("document", document);
+			return NSObject.FromObject (engine.Evaluate (javascript).ToObject ());
+		}
+
 		public virtual void EvaluateJavaScript (string javascript, WKJavascriptEvaluationResult completionHandler)
 		{
+			NSObject result = null;
+			NSError error = null;
+			try {
+				result = Run (javascript);
+			} catch (Exception) {
+				error = ScriptError;
+			}
 			if (completionHandler != null)
-				OnMain (() => completionHandler (null, ScriptError));
+				OnMain (() => completionHandler (result, error));
 		}
 
 		public virtual void EvaluateJavaScript (NSString javascript, WKJavascriptEvaluationResult completionHandler) => EvaluateJavaScript ((string) javascript, completionHandler);
 
-		public virtual Task<NSObject> EvaluateJavaScriptAsync (string javascript) => Task.FromException<NSObject> (new NSErrorException (ScriptError));
+		public virtual Task<NSObject> EvaluateJavaScriptAsync (string javascript)
+		{
+			try {
+				return Task.FromResult (Run (javascript));
+			} catch (Exception) {
+				return Task.FromException<NSObject> (new NSErrorException (ScriptError));
+			}
+		}
 
 		public virtual Task<NSObject> EvaluateJavaScriptAsync (NSString javascript) => EvaluateJavaScriptAsync ((string) javascript);
 	}

@@ -28,7 +28,7 @@ namespace Tests.ExtDev
                 var settings = new DeveloperSettings();
                 await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
                 CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
-                LogonServiceActive.Register(new LogonServiceHpid(null, new Credentials("token-1")));
+                LogonServiceActive.Register(new LogonServiceHpid(null, new MemoryCredentials("token-1")));
                 try
                 {
                     var smartTasks = new SmartTasksMainViewModel(new HPSystemUtilities(), null, null);
@@ -52,25 +52,6 @@ namespace Tests.ExtDev
                     LogonServiceActive.Register(null);
                 }
             }
-        }
-
-        /// <summary>
-        /// Test helper: the signed-in user's access token in memory.
-        /// </summary>
-        private class Credentials : ICredentialManager
-        {
-            private readonly Dictionary<string, UserCredential> _kept = new Dictionary<string, UserCredential>();
-
-            public Credentials(string accessToken)
-            {
-                StoreCredential(new UserCredential(CredentialType.UserAccount, "AccessToken", accessToken));
-            }
-
-            public void StoreCredential(UserCredential credential) => _kept[credential.Name] = credential;
-
-            public UserCredential GetCredential(CredentialType type, string name) => _kept.TryGetValue(name, out var c) ? c : null;
-
-            public void RemoveCredential(CredentialType type, string name) => _kept.Remove(name);
         }
     }
 }

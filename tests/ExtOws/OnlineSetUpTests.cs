@@ -50,15 +50,6 @@ namespace Tests.ExtOws
             }
         }
 
-        /// <summary>The user's credentials, kept in memory instead of the user's file.</summary>
-        sealed class MemoryCredentials : ICredentialManager
-        {
-            readonly Dictionary<string, UserCredential> _stored = new Dictionary<string, UserCredential>();
-            public void StoreCredential(UserCredential credential) => _stored[credential.Type + credential.Name] = credential;
-            public UserCredential GetCredential(CredentialType type, string name) => _stored.TryGetValue(type + name, out var c) ? c : null;
-            public void RemoveCredential(CredentialType type, string name) => _stored.Remove(type + name);
-        }
-
         [Fact]
         public async Task TheOnboardingDirectorsPrinterStage_OpensTheInstallSession_AndEndsCompleted()
         {

@@ -127,7 +127,7 @@ namespace Tests.Jarvis.Devices
             manager.AppUserDevices.Add(claimed);
             manager.AppUserDevices.Add(other);
             cloud.Printers.Add(RemotePrinter("UUID:A", "SN-A"));
-            var logon = new LogonServiceHpid(null, new Credentials(Token("user-1", "org-1")));
+            var logon = new LogonServiceHpid(null, new MemoryCredentials(Token("user-1", "org-1")));
             LogonServiceActive.Register(logon);
             try
             {
@@ -169,7 +169,7 @@ namespace Tests.Jarvis.Devices
             cloud.Printers.Add(RemotePrinter("uuid:r", "SN-R"));
             var record = new Printer { Uuid = "uuid:r", SerialNumber = "SN-R" };
             ConnectedRemotePrinter found = null;
-            LogonServiceActive.Register(new LogonServiceHpid(null, new Credentials(Token("user-1", "org-1"))));
+            LogonServiceActive.Register(new LogonServiceHpid(null, new MemoryCredentials(Token("user-1", "org-1"))));
             try
             {
                 Assert.True(await manager.UpdateIsRemotePrinter(record, p => found = p));
@@ -223,7 +223,7 @@ namespace Tests.Jarvis.Devices
             cloud.Printers.Add(claimed);
             var token = Token("user-1", "org-1");
             DeviceManagerActive.Register(new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null, null) { ConnectedService = cloud });
-            LogonServiceActive.Register(new LogonServiceHpid(null, new Credentials(token)));
+            LogonServiceActive.Register(new LogonServiceHpid(null, new MemoryCredentials(token)));
             var document = Path.GetTempFileName();
             File.WriteAllText(document, "%PDF-1.4 remote page");
             var protocol = new IXVEVO.Jarvis.DeviceSvcs.BaseCommunication.BaseProtocolProvider(null, () => new IXVEVO.Jarvis.Http.HPHttpProvider());
@@ -279,25 +279,6 @@ namespace Tests.Jarvis.Devices
         {
             string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             return Part("{\"alg\":\"none\"}") + "." + Part($"{{\"sub\":\"{user}\",\"tenant_id\":\"{tenancy}\"}}") + ".sig";
-        }
-
-        /// <summary>
-        /// Test helper: the signed-in user's tokens in memory.
-        /// </summary>
-        private class Credentials : ICredentialManager
-        {
-            private readonly Dictionary<string, UserCredential> _kept = new Dictionary<string, UserCredential>();
-
-            public Credentials(string accessToken)
-            {
-                StoreCredential(new UserCredential(CredentialType.UserAccount, "AccessToken", accessToken));
-            }
-
-            public void StoreCredential(UserCredential credential) => _kept[credential.Name] = credential;
-
-            public UserCredential GetCredential(CredentialType type, string name) => _kept.TryGetValue(name, out var c) ? c : null;
-
-            public void RemoveCredential(CredentialType type, string name) => _kept.Remove(name);
         }
 
         /// <summary>

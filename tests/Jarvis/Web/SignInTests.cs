@@ -18,20 +18,6 @@ namespace Tests.Jarvis.Web
             _standIn = standIn;
         }
 
-        /// <summary>
-        /// Keeps the credentials in memory, so the tests do not share the user's file.
-        /// </summary>
-        class MemoryCredentialManager : ICredentialManager
-        {
-            public readonly Dictionary<string, UserCredential> Stored = new Dictionary<string, UserCredential>();
-
-            public void StoreCredential(UserCredential credential) => Stored[credential.Type + credential.Name] = credential;
-
-            public UserCredential GetCredential(CredentialType type, string name) => Stored.TryGetValue(type + name, out var c) ? c : null;
-
-            public void RemoveCredential(CredentialType type, string name) => Stored.Remove(type + name);
-        }
-
         LogonServiceHpid CreateLogonService(ICredentialManager credentials, List<LoginChangedEventArgs> changes = null)
         {
             var authService = new OAuthHpcApi(new OAuthHpcAuthenticatorWrapper(), null);
@@ -45,7 +31,7 @@ namespace Tests.Jarvis.Web
         public async Task SignInGivesTheTokenThatGetCurrentAuthorizationReturnsAndSignOutClearsIt()
         {
             var changes = new List<LoginChangedEventArgs>();
-            var logonService = CreateLogonService(new MemoryCredentialManager(), changes);
+            var logonService = CreateLogonService(new MemoryCredentials(), changes);
 
             var signedIn = await logonService.ShowLoginScreen(null, false, null);
             var authorization = logonService.GetCurrentAuthorization();
@@ -67,7 +53,7 @@ namespace Tests.Jarvis.Web
         [Fact]
         public async Task SignedInUserIsFoundAgainThroughTheCredentialManager()
         {
-            var credentials = new MemoryCredentialManager();
+            var credentials = new MemoryCredentials();
             var first = CreateLogonService(credentials);
             await first.ShowLoginScreen(null, false, null);
 
@@ -82,7 +68,7 @@ namespace Tests.Jarvis.Web
         [Fact]
         public async Task ForcedTokenComesFromTheRefreshToken_ALastingOneIsKeptWhenOnlyARefreshIfNeededIsAsked()
         {
-            var logonService = CreateLogonService(new MemoryCredentialManager());
+            var logonService = CreateLogonService(new MemoryCredentials());
             await logonService.ShowLoginScreen(null, false, null);
             var before = logonService.AccessCode;
 
@@ -102,7 +88,7 @@ namespace Tests.Jarvis.Web
         [Fact]
         public async Task RefusedRefreshTokenSignsTheUserOut()
         {
-            var credentials = new MemoryCredentialManager();
+            var credentials = new MemoryCredentials();
             var changes = new List<LoginChangedEventArgs>();
             var logonService = CreateLogonService(credentials, changes);
             await logonService.ShowLoginScreen(null, false, null);
@@ -122,7 +108,7 @@ namespace Tests.Jarvis.Web
         [Fact]
         public async Task TokenIsSwitchedToAnotherTenancyOfTheUserAndNotToOneOfAnother()
         {
-            var logonService = CreateLogonService(new MemoryCredentialManager());
+            var logonService = CreateLogonService(new MemoryCredentials());
             logonService.AutoUpdateTenancyEnabled = true;
             await logonService.ShowLoginScreen(null, false, null);
             var first = logonService.CurrentTenancy;
@@ -148,7 +134,7 @@ namespace Tests.Jarvis.Web
             var changes = new List<LoginChangedEventArgs>();
             var authService = new OAuthHpcApi(new OAuthHpcAuthenticatorWrapper(), null);
             authService.Init(RedirectUrl, null, null, _ => "test-client", _ => null);
-            var logonService = new LogonServiceHpid(authService, new MemoryCredentialManager());
+            var logonService = new LogonServiceHpid(authService, new MemoryCredentials());
             logonService.LoginChangedMessage += (sender, e) => changes.Add(e);
 
             Assert.False(await logonService.ShowLoginScreen(null, false, null));

@@ -1561,6 +1561,34 @@ namespace Oobe
                     DisplaySubview(choiceScreenVC, command, ContentView);
                     break;
 
+                case PageId.OobeOfflineAlert:
+                    var connectToInternetViewController = (ConnectToInternetViewController)NSStoryboard.FromName("SmbOnboarding", NSBundle.MainBundle)
+                        .InstantiateControllerWithIdentifier("ConnectToInternetID");
+
+                    connectToInternetViewController.Wizard = this;
+
+                    LeftButtonVisible = false;
+                    MiddleButtonText = _resourceInstance.GetString("LearnMore.Content");
+                    RightButtonText = _connectText;
+                    connectToInternetViewController.SelectedDevice = SelectedDevice;
+
+                    DisplaySubview(connectToInternetViewController, command, ContentView);
+                    break;
+
+                case PageId.NetworkDiagnostics:
+                    var internetConnectionCheckViewController = (InternetConnectionCheckViewController)NSStoryboard.FromName("SmbOnboarding", NSBundle.MainBundle)
+                        .InstantiateControllerWithIdentifier("InternetConnectionCheckID");
+
+                    internetConnectionCheckViewController.Wizard = this;
+
+                    LeftButtonVisible = false;
+                    MiddleButtonVisible = false;
+                    RightButtonText = _resourceInstance.GetString("ExitButton.Content");
+                    internetConnectionCheckViewController.SelectedDevice = SelectedDevice;
+
+                    DisplaySubview(internetConnectionCheckViewController, command, ContentView);
+                    break;
+
                 case PageId.SetRegionLanguage:
                     var setRegionLanguageViewBoard = NSStoryboard.FromName("SmbOnboarding", NSBundle.MainBundle);
 

@@ -9,7 +9,7 @@
 //         <view key="view" customClass="RegisterName"/>       (view controllers: the root view)
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
-//         <tabView id="ID"><tabViewItems><tabViewItem/>…</tabViewItems></tabView>   (each item a view)
+//         <tabView id="ID"><tabViewItems><tabViewItem label="L"/>…</tabViewItems></tabView>   (each item a view)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -176,7 +176,7 @@ namespace AppKit
 				item.View = (NSView) Instantiate (itemView, typeof (NSView));
 			if (obj is NSTabView tabView)
 				foreach (var tab in e.Descendants ("tabViewItem"))
-					tabView.Add (new NSTabViewItem { View = new NSView () });
+					tabView.Add (new NSTabViewItem { View = new NSView (), Label = (string) tab.Attribute ("label") });
 			return obj;
 		}
 

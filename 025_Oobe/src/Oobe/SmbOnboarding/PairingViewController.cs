@@ -3,6 +3,7 @@ using System.ComponentModel;
 using AppKit;
 using Foundation;
 using Gotham_Common;
+using Gotham_CustomControls;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionViewModels.CommonUi;
@@ -103,6 +104,31 @@ namespace Oobe.SmbOnboarding
                 {
                     case nameof(_vm.StatusMessage):
                         StatusText.StringValue = _vm.StatusMessage ?? string.Empty;
+                        break;
+
+                    case nameof(_vm.PairingView):
+                        // The page shows the buttons of its step: skip, and go on.
+                        bool step = _vm.PairingView == PairingView.Pairing || _vm.PairingView == PairingView.Holding || _vm.PairingView == PairingView.Verify;
+                        Wizard.LeftButtonText = _resourceInstance.GetString("SkipButton.Content");
+                        Wizard.LeftButtonVisible = step && _vm.ShowSkip && _vm.PairingView != PairingView.Verify;
+                        Wizard.RightButtonText = _resourceInstance.GetString("Continue.Content");
+                        Wizard.RightButtonVisible = step || _vm.PairingView == PairingView.AlreadyPaired;
+                        break;
+
+                    case nameof(_vm.ShowPairingSkipModal):
+                    case nameof(_vm.ShowHoldingSkipModal):
+                        if (_vm.ShowPairingSkipModal || _vm.ShowHoldingSkipModal)
+                        {
+                            var skip = new AlertArguments(AlertStyle.Warning, _resourceInstance.GetString("SkipButton.Content"), string.Empty);
+                            skip.AddButton(AlertButtonStyle.Primary, _resourceInstance.GetString("SkipButton.Content"), 1);
+                            skip.AddButton(AlertButtonStyle.Secondary, _resourceInstance.GetString("Back.Content"), 2);
+                            var answer = await DisplayAlert(skip);
+                            _vm.ShowPairingSkipModal = _vm.ShowHoldingSkipModal = false;
+                            if (answer?.Value == 1)
+                            {
+                                await _vm.HandlePairingSkip();
+                            }
+                        }
                         break;
 
                     case nameof(_vm.ShowIccFail):

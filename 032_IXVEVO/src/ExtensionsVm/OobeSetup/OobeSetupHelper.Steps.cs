@@ -463,7 +463,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 setStatus?.Invoke(NetworkDiagnosticsStatus.NotTested);
                 return false;
             }
-            return await SetupUtils.PerformInternetDiagnostics(CurrentDevice, setStatus, null, null);
+            return await SetupUtils.PerformInternetDiagnostics(CurrentDevice, setStatus, _ => { }, _ => { });
         }
         #endregion
 

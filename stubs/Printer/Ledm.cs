@@ -114,6 +114,13 @@ namespace Stubs.Printer
                 case "/ePrint/ePrintConfigDyn.xml":
                     MoveOn(path, "RegistrationState", "registering", "registered", "PrinterID", _device.Uuid.ToString("N").Substring(0, 16));
                     return null;
+                case "/IoMgmt/Adapters/Wifi0/Profiles/Active":
+                    // A profile sent without a key joins an open network.
+                    if (string.IsNullOrEmpty(Value(sent, "PassPhrase")) && string.IsNullOrEmpty(Value(sent, "WepKey")))
+                    {
+                        r[path] = WithValue(WithValue(now, "EncryptionType", "none"), "AuthenticationMode", "open");
+                    }
+                    return null;
                 case "/IoMgmt/InternetDiagnostics":
                     MoveOn(path, "DiagnosticsStatus", "initialize", "pass", "ResultAgeInSeconds", "0");
                     return null;

@@ -115,6 +115,11 @@ namespace Oobe.SmbOnboarding
                         Wizard.RightButtonVisible = step || _vm.PairingView == PairingView.AlreadyPaired;
                         break;
 
+                    case nameof(_vm.WaitingForData):
+                    case nameof(_vm.PairingInProgress):
+                        Wizard.WizardLeftButton.Enabled = Wizard.WizardRightButton.Enabled = !_vm.WaitingForData && !_vm.PairingInProgress;
+                        break;
+
                     case nameof(_vm.ShowPairingSkipModal):
                     case nameof(_vm.ShowHoldingSkipModal):
                         if (_vm.ShowPairingSkipModal || _vm.ShowHoldingSkipModal)

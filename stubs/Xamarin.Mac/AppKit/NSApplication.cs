@@ -35,6 +35,7 @@ namespace AppKit
 		{
 			var app = SharedApplication;
 			app.arguments = args;
+			app.terminating = false;
 			MainThread.BeginInvokeFirst (app.FinishLaunching);
 			MainThread.Run ();
 		}

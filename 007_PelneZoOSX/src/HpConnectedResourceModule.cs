@@ -8,7 +8,7 @@ namespace PelneZo.OSX
     public class HpConnectedResourceModule : ResourceModule
     {
         public HpConnectedResourceModule()
-            : base(ResourceModuleId.HpConnected)
+            : base(ResourceModuleId.PelneZo)
         {
             // Relative path for localized text, not an absolute file path.
             RelativePath = ".Localization.Resources";

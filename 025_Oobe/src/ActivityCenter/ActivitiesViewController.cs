@@ -56,7 +56,7 @@ namespace ActivityCenter
 
         void Initialize()
         {
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActivityCenter);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.MAIN);
 
             Name = _resourceInstance.GetString("ActivityCenterExtDisplayNameId");
 
@@ -266,7 +266,7 @@ namespace ActivityCenter
             {
                 _appeared = true;
                 _waitingForData = true;
-                IResourceInstance headerInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActivityCenter);
+                IResourceInstance headerInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Header);
                 if (View.Window != null)
                 {
                     View.Window.Title = headerInstance.GetString("RemotePrintACDropdown");

@@ -76,7 +76,7 @@ namespace ActivityCenter
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SupplyDetail);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.MfeDevicesFeatures);
                 _estimatedLevels = _resourceInstance.GetString("SupplyDetail_PageHeader.Text");
                 _lastConnected = _resourceInstance.GetString("SupplyDetail_LastConnected.Text");
             }

@@ -46,7 +46,7 @@ namespace DeviceAuthentication
             // Only the first construction fetches the instance; later ones reuse it.
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.UI);
             }
         }
 

@@ -732,14 +732,14 @@ namespace Gotham_Common
 
         public void DisplayHpcSignInError(HPC_SIGNIN_ERROR error)
         {
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
 
             var title = resourceInstance.GetString("LoginUnavailableTitle");
             string message = string.Empty;
 
-            // LoginUnavailable and SignInError show the same message. LoginCancelled leaves the message
+            // Unknown and SignInError show the same message. LoginCancelled leaves the message
             // empty, so no alert is shown for a cancel.
-            if (error == HPC_SIGNIN_ERROR.LoginUnavailable)
+            if (error == HPC_SIGNIN_ERROR.Unknown)
             {
                 message = resourceInstance.GetString("LoginUnavailable");
             }
@@ -921,7 +921,7 @@ namespace Gotham_Common
 
         protected async Task DisplayAutoInstallSuccess(string printerName)
         {
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
             var msg = string.Format(resourceInstance.GetString("InstalledPrinterDriverMessage.Text"), printerName);
 
             AlertArguments autoInstallSuccessArgs = new AlertArguments(
@@ -947,7 +947,7 @@ namespace Gotham_Common
 
         protected async Task DisplayConnectUSBSuccess(string printerName)
         {
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
             var msg = string.Format(resourceInstance.GetString("InstalledPrinterDriverMessage.Text"), printerName);
 
             AlertArguments autoInstallSuccessArgs = new AlertArguments(
@@ -1021,7 +1021,7 @@ namespace Gotham_Common
         public async Task<bool> ForgetThisPrinter(string printerName = "")
         {
             var didForget = false;
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Mac);
 
             var titleStr = resourceInstance.GetString("ForgetThisPrinterTitle_Mac");
             var prnName = printerName;

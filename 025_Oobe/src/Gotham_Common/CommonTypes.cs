@@ -25,7 +25,8 @@ namespace Gotham_Common
         LoginUnavailable = 0,
         LoginCancelled = 1,
         SignInError = 2,
-        TimeCheckError = 3
+        TimeCheckError = 3,
+        Unknown = 4
     }
 
     /// <summary>

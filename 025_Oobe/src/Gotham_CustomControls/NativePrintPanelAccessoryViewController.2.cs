@@ -60,7 +60,7 @@ namespace Gotham_CustomControls
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.InternalPrint);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.MacApp);
             }
         }
 

@@ -62,7 +62,7 @@ namespace Gotham_CustomControls
         {
             // The resource lookup is shared by all instances and fetched only once.
             if(_resourceInstance == null)
-                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.InternalPrint);
+                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.SmartUltron);
         }
 
         public override void LoadView()

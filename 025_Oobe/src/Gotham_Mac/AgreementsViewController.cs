@@ -76,7 +76,7 @@ namespace Gotham_Mac
             // this controller.
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OwsCommon);
             }
 
 			Name = "WHAT GOES HERE";

@@ -71,7 +71,7 @@ namespace Gotham_Mac
         void Initialize()
         {
             // The jarvis resource module supplies the dashboard title.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActionCenter);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.jarvis);
             Name = _resourceInstance.GetString("AccountNotificationsExtDescriptionId");
             ToolbarItems = new List<ToolbarItem>
             {
@@ -95,7 +95,7 @@ namespace Gotham_Mac
                 _shellTitleBar.NavigationEvent += _shellTitleBar_NavigationEvent;
                 // The title bar is created just above, so it is never null at this point.
                 _shellTitleBar?.SetTitleBarElements(null, PageId.Dashboard);
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ActionCenter);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.jarvis);
                 // The device is taken once at construction and is not refreshed later.
                 _deviceVm = SelectedDevice?.Device;
             }

@@ -96,7 +96,7 @@ namespace Gotham_Mac
 
 			//Load the ResourceInstance. 
 			if (_resourceInstance == null)
-				_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+				_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.G4SwCommon);
 
 			// Add background view and set background color to white
 			View.WantsLayer = true;

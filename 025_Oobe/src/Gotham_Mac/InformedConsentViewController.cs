@@ -141,7 +141,7 @@ namespace Gotham_Mac
 
             string _appVersion = NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"].ToString();
 
-            ContentType _contentType = ContentType.WelcomeContent;
+            ContentType _contentType = ContentType.Json;
             
             // The user type picks the title text and the font size in InitializeTabViews.
             UserType userType = BaseViewController.InUpgradeFlow ? UserType.AppUpgrade : UserType.FreshInstall;
@@ -173,7 +173,7 @@ namespace Gotham_Mac
                         // The flag is cleared before the navigation is raised, so the receiving
                         // screen already sees that welcome content is over.
                         BaseViewController.InWelcomeContent = false;
-                        RaiseNavigationCommandEvent(PageId.DevicePicker, new NavigationCommandArgs(PageId.DevicePicker));
+                        RaiseNavigationCommandEvent(PageId.PrinterPicker, new NavigationCommandArgs(PageId.PrinterPicker));
                     }
                     else if (e.Page == PageId.Welcome)
                     {
@@ -214,7 +214,7 @@ namespace Gotham_Mac
                             _logHelper?.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Debug, "Ignoring request to navigate to Welcome because ShowUnrecoverableErrorModal was true.");
                         }
                     }
-                    else if (e.Page == PageId.ManagePrintersHome)
+                    else if (e.Page == PageId.MainShell)
                     {
                         BaseViewController.InWelcomeContent = false;
                         RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));

@@ -151,7 +151,7 @@ namespace Gotham_Mac
             _agreementsVm.StartTime = BaseViewController._start;
             // PCWelcomeUpdateAgreements selects the agreements flow; any other PageContext selects
             // the privacy flow.
-            await _agreementsVm.InitializeAgreementsSettings(PageContext == PageId.PCWelcomeUpdateAgreements ? ContentType.WelcomeContent : ContentType.ManageSettingsWv);
+            await _agreementsVm.InitializeAgreementsSettings(PageContext == PageId.PCWelcomeUpdateAgreements ? ContentType.WelcomeUpdateAgreements : ContentType.WelcomeUpdatePrivacy);
         }
         private async void AgreementsVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -55,7 +55,7 @@ namespace Gotham_Mac
 
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.WPC_EWS);
             }
 
         }

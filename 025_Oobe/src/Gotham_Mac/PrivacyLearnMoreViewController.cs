@@ -48,7 +48,7 @@ namespace Gotham_Mac
             // Runs from every constructor, so the resource instance is only looked up once.
             if (null == _resourceInstance)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.gotham);
             }
 
             // The title comes from the gotham resource module, while the dashboard reads from the

@@ -42,7 +42,7 @@ namespace Gotham_Mac
 		void Initialize ()
 		{
 			if (_resourceInstance == null)
-				_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance (HPResourceInstance.Abstractions.ResourceModuleId.Welcome);//EASYSTART = 36
+				_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance (HPResourceInstance.Abstractions.ResourceModuleId.EASYSTART);//EASYSTART = 36
 			// The items are listed in toolbar order, with the title placed between two flexible
 			// spaces.
 			PrivacyToolbarItems = new List<ToolbarItem> ();
@@ -103,7 +103,7 @@ namespace Gotham_Mac
             {
 				// This link navigates inside the app to the personal info page instead of opening
 				// a browser.
-				HandleNavigationCommand(this, new NavigationCommandArgs(PageId.PII, false, null));
+				HandleNavigationCommand(this, new NavigationCommandArgs(PageId.PersonalInfo, false, null));
 			};
 		}
 		#endregion

@@ -1138,7 +1138,7 @@ namespace Gotham_Mac
             var resourceMenu = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
             //Get the printercontrol resource instance
             var controlResource = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterControl);
-            var settingsResource = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+            var settingsResource = ResourceModule.GetRegisteredInstance(ResourceModuleId.Settings);
             var TargetResource = ResourceModule.GetRegisteredInstance(ResourceModuleId.ShareTarget);
             var feedbackResource = ResourceModule.GetRegisteredInstance(ResourceModuleId.CustomerFeedback);
 

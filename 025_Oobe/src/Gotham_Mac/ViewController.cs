@@ -175,7 +175,7 @@ namespace Gotham_Mac {
 					AgreementsPageViewModel AgreementsVm = new AgreementsPageViewModel (systemInfo, http, _appSettings, _deviceManager, _deviceManager?.Logger);
 
 					await AgreementsVm.InitializeSettings (_appVersionCurrent, _appSettings, "HPSmartSettings.xml",
-														   ContentType.WelcomeContent,
+														   ContentType.AgreementContent,
 														   InUpgradeFlow ? UserType.AppUpgrade : UserType.FreshInstall,
 														   new MacShellTitleBar (),
 														   _connectionHelper);
@@ -196,11 +196,11 @@ namespace Gotham_Mac {
 					if (!firstLaunchComplete || newDefaults) {
 						_logHelper?.LogInfo (LogLevel.Info, "Navigating to WelcomeContent because agreementsVm.IsFirstLaunchComplete() returned true.");
 						IsLegacyUser = false;
-						HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Welcome));
+						HandleNavigationCommand (this, new NavigationCommandArgs (PageId.WelcomeContent));
 						appDelegate.AutoCheckForUpdates ();
 					} else if (shouldShowConsents) {
 						_logHelper?.LogInfo (LogLevel.Info, "Navigating to WelcomeContent because agreementsVm.ShowWelcomeContent returned true.");
-						HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Welcome));
+						HandleNavigationCommand (this, new NavigationCommandArgs (PageId.WelcomeContent));
 						appDelegate.AutoCheckForUpdates ();
 					} else if (_connectionHelper != null && !_connectionHelper.IsInternetAvailable ("")) {
 						// check internet connection here and load Home  page if successful
@@ -260,7 +260,7 @@ namespace Gotham_Mac {
 
 		public void StartupMainPage () {
 			WaitingForData = true;
-			HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Welcome));
+			HandleNavigationCommand (this, new NavigationCommandArgs (PageId.WelcomeContent));
 		}
 
 		/// <summary>
@@ -330,7 +330,7 @@ namespace Gotham_Mac {
 			_deviceManager.SaveApplicationDevicesAsync ();
 
 			SetSelectedDevice (null);
-			HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Home));
+			HandleNavigationCommand (this, new NavigationCommandArgs (PageId.MainArea));
 		}
 
 		public override void HandleNavigationCommand (object sender, EventArgs e) {
@@ -344,7 +344,7 @@ namespace Gotham_Mac {
 			}
 			// Pending sheets are dismissed on every navigation except to the main area; the list
 			// is copied first because it is changed inside the loop.
-			if (cmd != PageId.Home) {
+			if (cmd != PageId.MainArea) {
 				foreach (NSViewController sheet in _sheetsToDismiss.ToArray ()) {
 					DismissViewController (sheet);
 					_sheetsToDismiss.Remove (sheet);
@@ -355,21 +355,21 @@ namespace Gotham_Mac {
 				// MyPrinter is reported to tracking as PrinterInformation, and moving to the main
 				// area clears the tracked flow.
 				string pageId = cmd == PageId.MyPrinter ? PageId.PrinterInformation.ToString () : cmd.ToString ();
-				BeginInvokeOnMainThread (() => { TrackerSingleton.Instance.AppFlow = cmd != PageId.Home ? pageId : null; });
+				BeginInvokeOnMainThread (() => { TrackerSingleton.Instance.AppFlow = cmd != PageId.MainArea ? pageId : null; });
 			}
 			else
 			{
 				_logHelper?.LogInfo (LogLevel.Info, "TrackerSingleton.Instance is null");
 			}
 			switch (cmd) {
-			case PageId.Welcome:
+			case PageId.WelcomeContent:
 				InWelcomeContent = true;
 				InformedConsentViewController inco = (InformedConsentViewController)NSStoryboard.FromName ("WelcomeContent", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("InformedConsentID");
 				processed = DisplaySubview (inco, cmd, View);
 				_windowController.SetTitlebar (inco.ToolbarItems, inco.Name, "");
 				break;
 
-			case PageId.Oobe:
+			case PageId.PersonalizeTilesPrivacy:
 				PrivacyViewController pvc = (PrivacyViewController)NSStoryboard.FromName ("WelcomeContent", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("PrivacyViewID");
 				processed = DisplaySubview (pvc, cmd, View);
 				_windowController.SetTitlebar (pvc.PrivacyToolbarItems, pvc.Name, "");
@@ -390,7 +390,7 @@ namespace Gotham_Mac {
 				break;
 
 			case PageId.PotgConsent:
-			case PageId.OptIn:
+			case PageId.ManagePrivacy:
 				ManagePrivacyViewController manageprivacy = (ManagePrivacyViewController)NSStoryboard.FromName ("WelcomeContent", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("ManagePrivacyID");
 				manageprivacy.PageContext = cmd;
 				processed = DisplaySubview (manageprivacy, cmd, View);
@@ -404,19 +404,19 @@ namespace Gotham_Mac {
 				_forwardStack.Clear ();
 				break;
 
-			case PageId.CustomerFeedback:
+			case PageId.FeedbackPage:
 				Gotham_Mac.WelcomeContent.Views.CustomerFeedbackViewController feedbackCtrl = (Gotham_Mac.WelcomeContent.Views.CustomerFeedbackViewController)NSStoryboard.FromName ("WelcomeContent", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("FeedbackID");
 				processed = DisplaySubview (feedbackCtrl, cmd, View);
 				_windowController.SetTitlebar (feedbackCtrl.FeedbackToolbarItems, AppName, "");
 				break;
 
-			case PageId.PII:
+			case PageId.PiiConsent:
 				PiiViewController pvmPiiCtrl = (PiiViewController)NSStoryboard.FromName ("WelcomeContent", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("PiiConsentID");
 				processed = DisplaySubview (pvmPiiCtrl, cmd, View);
 				_windowController.SetTitlebar (pvmPiiCtrl.ToolbarItems, AppName, "");
 				break;
 
-			case PageId.Home:
+			case PageId.MainArea:
 				_homepageViewController = (MainPage.HomePageViewController)NSStoryboard.FromName ("MainPage", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("HomePageID");
 				processed = DisplaySubview (_homepageViewController, cmd, View, true);
 				_windowController.SetTitlebar (_homepageViewController.ToolbarItems, AppName, "");
@@ -426,7 +426,7 @@ namespace Gotham_Mac {
 				DevicePicker.PickerViewController picker = (DevicePicker.PickerViewController)NSStoryboard.FromName ("Picker", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("PickerID");
 				picker.DeviceSelected += (DeviceModel device) => {
 					SetSelectedDevice (device);
-					HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Home));
+					HandleNavigationCommand (this, new NavigationCommandArgs (PageId.MainArea));
 				};
 				processed = DisplaySubview (picker, cmd, View);
 				if (args is not null && args.Arg is not null) {
@@ -483,7 +483,7 @@ namespace Gotham_Mac {
 				_windowController.SetTitlebar (subViewController.ToolbarItems, subViewController.Name, "");
 				break;
 
-			case PageId.Discovery:
+			case PageId.OOBEWizard:
 				global::Oobe.OobeWizardViewController oobe = (global::Oobe.OobeWizardViewController)NSStoryboard.FromName ("OobeWizard", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("OobeWizardID");
 				oobe.SelectedDevice = SelectedDevice;
 				var lph = new MacShellTitleBar();
@@ -540,7 +540,7 @@ namespace Gotham_Mac {
 				}
 				oobe.DeviceSelected += (DeviceModel device) => {
 					SetSelectedDevice (device);
-					HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Home));
+					HandleNavigationCommand (this, new NavigationCommandArgs (PageId.MainArea));
 				};
 				oobe.OobeTestMode = false;
 				// The result of DisplaySubview is ignored here, so the OOBE page is always pushed
@@ -556,7 +556,7 @@ namespace Gotham_Mac {
 				_windowController.SetTitlebar (helpCenter.HelpCenterToolbarItems, helpCenter.Name, "");
 				break;
 
-			case PageId.NotificationCenter:
+			case PageId.Notifications:
 				DashboardViewController notificationViewController = (DashboardViewController)NSStoryboard.FromName ("Dashboards", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("DashboardId");
 				notificationViewController.DashType = DashboardType.AccountsNotification;
 				processed = DisplaySubview (notificationViewController, cmd, View);
@@ -604,7 +604,7 @@ namespace Gotham_Mac {
 						if (allow) {
 							handled = SubviewController.HomeButtonHandled ();
 							if (!handled) {
-								HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Home));
+								HandleNavigationCommand (this, new NavigationCommandArgs (PageId.MainArea));
 								handled = true;
 							}
 						}
@@ -861,10 +861,10 @@ namespace Gotham_Mac {
 
 		public void ReloadMainPage (bool reloadCards = false) {
 			// parameter to notify Homepage that the page has been reloaded
-			if (ViewType == PageId.Home)
+			if (ViewType == PageId.MainArea)
 				ViewType = PageId.None;
 			_forceRefreshCards = reloadCards;
-			HandleNavigationCommand (this, new NavigationCommandArgs (PageId.Home));
+			HandleNavigationCommand (this, new NavigationCommandArgs (PageId.MainArea));
 		}
 
 		void ReleaseDesignerOutlets () {
@@ -882,7 +882,7 @@ namespace Gotham_Mac {
 			string specialChar = "\u0026";
 			string appname = SystemInfoStatic.GetAppName();
 
-			IResourceInstance EasyStartIResourceManager = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
+			IResourceInstance EasyStartIResourceManager = ResourceModule.GetRegisteredInstance(ResourceModuleId.EasyStart);
 			IResourceInstance IResourceManager_DevicePickerExtensionVm = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
 			IResourceInstance IResourceManager_WelcomeExtensionVm = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
 			IResourceInstance IResourceManager_ShareTargetExtensionVm = ResourceModule.GetRegisteredInstance(ResourceModuleId.ShareTarget);
@@ -1080,7 +1080,7 @@ namespace Gotham_Mac {
 
 			_logHelper?.LogInfo (LogLevel.Info, () => { return "MacOS version = " + NSProcessInfo.ProcessInfo.OperatingSystemVersion.ToString (); });
 
-			string VersionFormat = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi).GetString("VersionFormat");
+			string VersionFormat = ResourceModule.GetRegisteredInstance(ResourceModuleId.EasyStart).GetString("VersionFormat");
 
 			string appVersion = string.Format (VersionFormat, SystemInfoStatic.GetAppVersionForDisplay());
 

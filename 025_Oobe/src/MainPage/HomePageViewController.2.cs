@@ -47,7 +47,7 @@ namespace MainPage
 
             // Strings and fonts are applied on every appearance, so the title follows the current
             // resource language.
-            var _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.Welcome);
+            var _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.HomepageModuleId);
             RestartBtn.Title = _resourceInstance.GetString("RestartBtn.Content");
             RestartBtn.Font = NSFont.FromFontName("HPSimplified-Regular", RestartBtn.Font.PointSize);
         }

@@ -147,7 +147,7 @@ namespace IXVEVO.CoreVm
 
 			_logger = logger;
 
-			_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.Personalize);
+			_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.G1svc);
 
 			_appCaps = appCaps;
 			_sysInfo = systemInfo;

@@ -543,7 +543,7 @@ namespace IXVEVO.CoreVm
             string retStr = string.Empty;
             if (_resourceInstance == null)
             {
-                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.DeviceStatus);
+                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.SmartAppServices);
             }
             if(_resourceInstance != null)
             {
@@ -898,7 +898,7 @@ namespace IXVEVO.CoreVm
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.DeviceStatus);
+                _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.SmartAppServices);
             }
             // The icons load only once per process, the first time a helper is available. The
             // eAgentHigh entry being null stands for "not loaded yet".

@@ -70,6 +70,8 @@ namespace IXVEVO.DataCollection
     ControlToggleEnabled,
     ControlToggleDisabled,
     ModuleInitialized,
-    ModuleDisplayed
+    ModuleDisplayed,
+    Dialog = ControlButtonClicked,
+    Display = ModalWindowDisplayed
   }
 }

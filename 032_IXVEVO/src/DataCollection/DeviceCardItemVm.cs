@@ -58,7 +58,8 @@ namespace IXVEVO.CoreVm
   {
     NoOrg,
     Smb,
-    Personal
+    Personal,
+    Print
   }
 
 }

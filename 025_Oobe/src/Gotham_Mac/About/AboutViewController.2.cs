@@ -35,7 +35,7 @@ namespace Gotham_Mac.About
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HelpAbout);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Home);
             }
         }
 

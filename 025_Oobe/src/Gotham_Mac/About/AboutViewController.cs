@@ -48,7 +48,7 @@ namespace Gotham_Mac.About
             // Resource instance theApp
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HelpAbout);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.App);
             }
 
 

@@ -35,7 +35,7 @@ namespace Gotham_Mac.DeviceAuthentication
             base.ViewDidLoad();
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OsxMainAppRes);
             }
             // Increase font size for labels
             TitleView.Font = NSFont.SystemFontOfSize(32, NSFontWeight.Regular);

@@ -73,7 +73,7 @@ namespace Gotham_Mac.DeviceAuthentication
             {
                 // Resolved lazily here rather than in the constructors, so an instance already
                 // assigned is kept.
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceAuthenticationVM);
             }
             TitleView.Font = NSFont.SystemFontOfSize(32, NSFontWeight.Regular);
             _appDelegate = NSApplication.SharedApplication.Delegate as AppDelegate;

@@ -63,7 +63,7 @@ namespace Gotham_Mac.DeviceAuthentication
 
 			if(_resourceInstance == null)
 			{
-				_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.PrinterSettings);
+				_resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.DeviceAuth);
 			}
 
             View.WantsLayer = true;

@@ -51,7 +51,7 @@ namespace Gotham_Mac.DeviceAuthentication
             base.ViewDidLoad();
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterSettings);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OsxMainAppRes);
             }
             View.WantsLayer = true;
             View.Layer.BackgroundColor = NSColor.White.CGColor;

@@ -96,7 +96,7 @@ namespace Gotham_Mac.HelpCenter
             // controller is created. The resource instance is fetched once and reused.
             if (_resourceInstance == null)
             {
-                this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HelpAbout);
+                this._resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Instance);
             }
 
             // Title sits between two flexible spaces, and three fixed spaces follow it.

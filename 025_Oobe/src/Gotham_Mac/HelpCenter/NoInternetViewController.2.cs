@@ -49,7 +49,7 @@ namespace Gotham_Mac.HelpCenter
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HelpAbout);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.EasyStartExtension);
             }
         }
 

@@ -67,7 +67,7 @@ namespace Gotham_Mac.HelpCenter
         {
             if (this._resourceInstance == null)
             {
-                this._resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.HelpAbout);
+                this._resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.Instance);
             }
         }
         public override void ViewWillAppear()

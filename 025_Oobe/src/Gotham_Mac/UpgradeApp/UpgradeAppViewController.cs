@@ -415,7 +415,7 @@ namespace Gotham_Mac.UpgradeApp
 		static void InsureResourceModuleLoaded()
 		{
 			// The resource module is fetched once and cached for all instances and static calls.
-			if (_resourceInstance == null) {_resourceInstance = ResourceModule.GetRegisteredInstance (ResourceModuleId.HelpAbout);}
+			if (_resourceInstance == null) {_resourceInstance = ResourceModule.GetRegisteredInstance (ResourceModuleId.Gotham_Ultron_MacApp);}
 		}
 
 		static bool ReadNeverAgainValueFromAppPrefs(IXVEVO.Jarvis.Storage.IAppSettings appSettings)

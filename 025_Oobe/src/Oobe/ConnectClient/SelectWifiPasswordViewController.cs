@@ -254,7 +254,7 @@ namespace Oobe.ConnectClient
 
             // This state means a previous attempt with this SSID and key is being retried. The
             // stored key is put back into the field and the wrong-password label is shown.
-            if (Wizard.OobeCommandArgs.OobeSetupHelper.CurrentState == OobeProgressStates.AwcFailWrongCred)
+            if (Wizard.OobeCommandArgs.OobeSetupHelper.CurrentState == OobeProgressStates.UseWifiSsidAndSecurityKey)
             {
                 if (!string.IsNullOrEmpty(Wizard.OobeCommandArgs.OobeSetupHelper.ConnectedWifiNetworkSecurityKey))
                 {
@@ -319,7 +319,7 @@ namespace Oobe.ConnectClient
 
                 // The wrong-password label is shown if either the view model reports a security
                 // error or the wizard came back in the state for retrying the SSID and key.
-                if (_vm.DisplaySecurityError || (Wizard.OobeCommandArgs.OobeSetupHelper.CurrentState == OobeProgressStates.AwcFailWrongCred))
+                if (_vm.DisplaySecurityError || (Wizard.OobeCommandArgs.OobeSetupHelper.CurrentState == OobeProgressStates.UseWifiSsidAndSecurityKey))
                 {
                     lblWrongPwd.Hidden = false;
                 }

@@ -71,7 +71,7 @@ namespace Oobe.HpcOwsWowPrint
 		void Initialize()
 		{
 			_resourceInstanceOwsWebContent = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(
-					HPResourceInstance.Abstractions.ResourceModuleId.OwsWebContent);
+					HPResourceInstance.Abstractions.ResourceModuleId.RESOURCE_MODULE_OWS_WEB_PRINTING_MAC);
 		}
 		public NSViewController Presentor
 		{

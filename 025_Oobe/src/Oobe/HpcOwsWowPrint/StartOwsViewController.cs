@@ -143,11 +143,11 @@ namespace Oobe.HpcOwsWowPrint
                             _vm.OwsContentVm.SpinnerId++;
                             if (_vm.OwsContentVm?.IsUserSession == true)
                             {
-                                _spinnerType = SpinnerType.userOnboarding;
+                                _spinnerType = SpinnerType.Wait;
                             }
                             else
                             {
-                                _spinnerType = SpinnerType.deviceOnboarding;
+                                _spinnerType = SpinnerType.Long;
                             }
                         }
                         else if (_vm.OwsContentVm?.SpinnerId >= 2 && _spinnerTimer != null)

@@ -71,7 +71,7 @@ namespace Oobe.HpcOwsWowPrint
 				var launcher = TheContainer.Resolve<IXVEVO.Jarvis.SysUtils.IHPLauncher>();
 				_vm = new OobeUserOnboardingViewModel(_deviceManager, launcher, _appSettings, _sysUtils, _logHelper, _devSettings);
 				resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(
-					HPResourceInstance.Abstractions.ResourceModuleId.OwsWebContent);
+					HPResourceInstance.Abstractions.ResourceModuleId.RESOURCE_MODULE_OWS_WEB_PRINTING_MAC);
 			}
 		}
 

@@ -265,7 +265,7 @@ namespace Oobe.SmbOnboarding
         public override async void HandleRightButtonClick(object sender, EventArgs args)
         {
             await _vm.RightButtonHandler(isPairingChecked);
-            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ControlButtonClicked, "OobeChoiceScreen", "HardwareSetup-v01", "/", null, "Continue", null, $"ContinuePairing={isPairingChecked.ToString()}");
+            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Dialog, "OobeChoiceScreen", "HardwareSetup-v01", "/", null, "Continue", null, $"ContinuePairing={isPairingChecked.ToString()}");
         }
 
         public override async void HandleMiddleButtonClick(object sender, EventArgs args)

@@ -99,7 +99,7 @@ namespace Oobe.SmbOnboarding
             // These are static and the view model is created lazily, so the lookups and the view
             // model survive across appearances.
             if (_infoResourceInstance == null)
-                _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterInformation);
+                _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ContentIcon);
 
             if (_resourceInstance == null)
                 _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);

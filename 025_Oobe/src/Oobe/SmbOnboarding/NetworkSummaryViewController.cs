@@ -124,7 +124,7 @@ namespace Oobe.SmbOnboarding
             {
                 if (_infoResourceInstance == null)
                 {
-                    _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.PrinterInformation);
+                    _infoResourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.AnywhereResource);
                 }
                 if (OobeViewController._resourceInstance == null)
                 {
@@ -182,7 +182,7 @@ namespace Oobe.SmbOnboarding
                 // In this connection mode the image comes from the mapped image server. Otherwise
                 // the device's own large image is used, then the selected item's, and finally the
                 // generic picture.
-                if (oobeArgs.OobeSetupHelper.PrinterConnection == PrinterConnectionType.BeaconingAwc)
+                if (oobeArgs.OobeSetupHelper.PrinterConnection == PrinterConnectionType.HP_2or3MacroNoAlerts)
                 {
                     BaseViewController._logHelper.LogInfo(() => "The device is in AWC mode..");
                     var deviceImgAwc = GetProductImageFileNameAwc();

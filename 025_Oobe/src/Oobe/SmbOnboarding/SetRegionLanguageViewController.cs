@@ -351,7 +351,7 @@ namespace Oobe.SmbOnboarding
                         msg += _vm.ShowNonIccFail.ToString();
                         if (_vm.ShowNonIccFail)
                         {
-                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.ModalWindowDisplayed, "RegionLangNonIccModal", "HardwareSetup-v01", 
+                            DataCollector.Instance.SendSimpleUiEventAction(SimpleUiAction.Display, "RegionLangNonIccModal", "HardwareSetup-v01", 
                                "/OobeSetRegionLanguage/");
                             // Waits for the user to dismiss the unsupported-printer dialog, then
                             // passes the chosen page to the view model; false marks this as not a

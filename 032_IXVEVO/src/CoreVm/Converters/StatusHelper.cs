@@ -180,7 +180,7 @@ namespace IXVEVO.CoreVm.Converters
 			_statusStringDictionary = statusStringDictionary ?? DefaultStatusStringDictionary;
 			// This may be null. In that case GetString(string) returns the raw resource id instead
 			// of localized text.
-			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceStatus);
+			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HPPsmWebShellVm);
 		}
 
 		private static List<int> IORefExclusions = new List<int>()

@@ -323,7 +323,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
 				{
 					if (_resourceInstance == null)
 					{
-						_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Supplies);
+						_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartAppResource);
 					}
 
 					_paasDeviceOrderStateUiStringMap.Add(PaaSObjectStage.Processing, new List<string> { "", "", "" });

@@ -212,7 +212,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ExtensionsVm);
             // Copies the session flag from the args onto the helper so that later pages read it
             // from the helper.
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;

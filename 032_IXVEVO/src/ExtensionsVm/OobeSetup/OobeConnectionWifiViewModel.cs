@@ -216,7 +216,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             HelperObject = _oobeSetupHelper;
             // Initialize reads the header text through this instance, so it must be resolved here
             // first.
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.OobeSetup);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.SmartAppVM);
 
             // Passes the session-creation permission from the launching args to the shared helper
             // so later pages see it.

@@ -149,7 +149,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             HelperObject = _oobeSetupHelper;
 
             // AxP
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HpJarvisEwsAxP);
             // The session flag is copied from the args so that later pages read it from the
             // helper.
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;

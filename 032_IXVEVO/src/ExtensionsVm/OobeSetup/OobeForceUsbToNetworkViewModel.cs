@@ -22,7 +22,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 		public OobeForceUsbToNetworkViewModel(IDeviceManager deviceManager, ILogHelper logger) :base(PageId.OobeForceUsbToNetwork, deviceManager, logger) {
 			_deviceManager = deviceManager;
 			_logger = logger;
-			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HPSmartAppChimera);
 		}
 
 		private readonly ILogHelper _logger;

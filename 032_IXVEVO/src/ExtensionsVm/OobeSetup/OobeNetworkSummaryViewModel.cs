@@ -170,7 +170,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Labels are read once at construction and used as dictionary keys for the shown data.
             // Keys with fixed English text, such as the DHCP and subnet labels, are not localized.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.NetworkInformation);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.NfcMirroring);
             _wifiOnOff_Label = _resourceInstance.GetString("Wireless/Text");
             _status_Label = _resourceInstance.GetString("Status/Text");
             _bonjourName_Label = _resourceInstance.GetString("BonjourName/Text");
@@ -203,7 +203,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
 
             // this page is using changedProductSettings resource so change _resourceInstance to that resource
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.NetworkInformation);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ChangedProductSettings);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

@@ -155,7 +155,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Loaded here rather than in the constructor, so page content is unavailable until
             // FirstTimeInit has run.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ResourceBundle_PageContent);
             // Copies the session permission from the incoming arguments onto the helper, which
             // later pages read from.
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;

@@ -232,7 +232,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
 
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartAppPlugin);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

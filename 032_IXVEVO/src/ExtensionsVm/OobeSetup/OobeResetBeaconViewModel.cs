@@ -161,7 +161,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
 
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartApp);
 
             if (_owsLib == null)
             {

@@ -520,7 +520,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HpExtensions);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
             // The typed SSID is cleared on each push so that a name typed in an earlier visit is
             // not shown again.

@@ -73,7 +73,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             ExtensionEventArgs = _oobeArgs;
             HelperObject = _oobeSetupHelper;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartApps);
             // Copies the session flag from the args onto the shared helper so later pages see the
             // same value.
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;

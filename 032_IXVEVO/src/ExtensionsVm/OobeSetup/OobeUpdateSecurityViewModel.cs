@@ -48,7 +48,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             HelperObject = _oobeSetupHelper;
             ExtensionEventArgs = _oobeArgs;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SmartApps);
             _oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;
         }
 

@@ -91,7 +91,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 			}
 			ExtensionEventArgs = _oobeArgs;
 			HelperObject = _oobeSetupHelper;
-			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.RoamImages);
 			// Carries the caller's session permission onto the shared helper, so it also affects
 			// later pages using the same helper.
 			_oobeSetupHelper.CanCreateOwsSession = _oobeArgs.CanCreateOwsSession;

@@ -76,7 +76,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 			}
 			ExtensionEventArgs = _oobeArgs;
 			HelperObject = _oobeSetupHelper;
-			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+			_resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.RoamImages);
 		}
 
 

@@ -302,8 +302,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 {
                     // check if their is a selected org in the already signed in session
                     selectedOrg = UserOrgs.Instance.CurrentSelectedOrg;
-                    // don't show org selector if the session already has an org selected
-                    if (selectedOrg != null && selectedOrg.TypeOfOrg != OrgType.NoOrg)
+                    // don't show org selector if the selected org is not of type print
+                    if (selectedOrg != null && selectedOrg.TypeOfOrg != OrgType.Print)
                     {
                         showOrgPicker = false;
                     }

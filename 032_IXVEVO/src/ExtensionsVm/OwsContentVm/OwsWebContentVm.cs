@@ -81,7 +81,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             _logger = logger;
             // The spinner and title strings below are read from this instance, so it must already
             // be registered when the constructor runs.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OwsWebContent);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.WillowSmartApp);
             _developerSettings = developerSettings;
             _launcher = launcher;
 

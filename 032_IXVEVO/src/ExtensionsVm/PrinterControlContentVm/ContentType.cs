@@ -13,6 +13,10 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
 		PinToStart,
 		ManageSettingsWv,
 		PrinterSettingsWv,
-        DeleteAccountWv
+        DeleteAccountWv,
+		Json = WelcomeContent,
+		AgreementContent = WelcomeContent,
+		WelcomeUpdateAgreements = WelcomeContent,
+		WelcomeUpdatePrivacy = ManageSettingsWv
     }
 }

@@ -199,7 +199,7 @@ namespace IXVEVO.ExtensionsVm.PrinterSettings
             _deviceManager = deviceManager;
 
             // Strings for the offline error message come from this shared resource module.
-            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.PrinterSettings);
+            _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.SmartAppCommon);
             // The system settings view model shares the same device manager and logger as this
             // page.
             _systemSettingsViewModel = new SystemSettingsViewModel(deviceManager, null, logger);

@@ -37,7 +37,7 @@ namespace IXVEVO.ExtensionsVm.ShopForSuppliesVm
                 throw new ArgumentNullException("deviceManager");
             }
             _deviceManager = deviceManager;
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Supplies);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SMART_APP_ACTIONS);
             _logger = logger;
             // A null systemInfo leaves the version null, which adds nothing to the address.
             _appVersion = systemInfo?.GetAppVersion(true);

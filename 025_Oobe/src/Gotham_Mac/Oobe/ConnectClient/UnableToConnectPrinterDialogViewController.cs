@@ -38,7 +38,7 @@ namespace Gotham_Mac.Oobe.ConnectClient
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.HplaunchPlugin);
             }
         }
 

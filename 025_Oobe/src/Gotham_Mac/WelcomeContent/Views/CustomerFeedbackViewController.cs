@@ -87,7 +87,7 @@ namespace Gotham_Mac.WelcomeContent.Views
             //Singleton instance of the resource library
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CustomerFeedback);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.BasicSettings);
             }
 
             // Toolbar slots in display order. The two flexible spaces keep the title centred, and

@@ -45,7 +45,7 @@ namespace Gotham_Mac.WelcomeContent.Views
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.GOTHAM_COMMON);
             }
 
             ToolbarItems = new List<ToolbarItem>();

@@ -48,12 +48,12 @@ namespace Gotham_Mac.WelcomeContent.Views
         {
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.Welcome);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.GOTHAM_COMMON);
             }
 
             if (_resourceInstanceProduct == null)
             {
-                _resourceInstanceProduct = ResourceModule.GetRegisteredInstance(ResourceModuleId.CommonUi);
+                _resourceInstanceProduct = ResourceModule.GetRegisteredInstance(ResourceModuleId.GOTHAM_PRODUCTCONFIG);
             }
             Name = SystemInfoStatic.GetAppName();
             ToolbarItems = new System.Collections.Generic.List<ToolbarItem>()

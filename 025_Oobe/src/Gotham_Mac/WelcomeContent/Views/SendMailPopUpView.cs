@@ -67,7 +67,7 @@ namespace Gotham_Mac.WelcomeContent.Views
             //Singleton instance of the resource library
             if (_resourceInstance == null)
             {
-                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.CustomerFeedback);
+                _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.BasicSettings);
             }
             IHPSystemUtilities _utilities = TheContainer.Resolve<IHPSystemUtilities>();
             // This view model is separate from the one used by the feedback screen, so the details

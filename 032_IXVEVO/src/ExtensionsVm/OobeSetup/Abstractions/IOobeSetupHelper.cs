@@ -305,9 +305,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         SptReconnect,
         AdvancedSettings,
         AdvancedSettingsPCconnectivity,
-        Beaconing,
         BeaconingLedConnection,
-        BeaconingOobe,
         DevicePickerConnectAnywhereOffline,
         DevicePickerMainPage,
         DevicePickerSettings,
@@ -321,16 +319,18 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         ManuallyAdd,
         OobeLaunchFromPickerNoWifiBluetooth,
         Print,
-        PrinterPicker,
-        Remote,
         Schoolwork,
         SmartApp,
         StartFromTile,
         UseThisPrinter,
         UserOnBoardingConsents,
-        UserOnboardingFlow,
         WalletPrint,
-        WebLinkDeviceCard
+        WebLinkDeviceCard,
+        Beaconing = DPBeaconingClickedEntry,
+        BeaconingOobe = DPBeaconingClickedEntry,
+        PrinterPicker = DPDeviceClickedEntry,
+        Remote = DPDeviceClickedEntry,
+        UserOnboardingFlow = UserOnboardingLaunch
     }
 
     /// <summary>
@@ -551,7 +551,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         SbProfileMissingKeywords,
         SbProfileParamsMissing,
         SbWorkflowNeedsReset,
-        Restarting
+        Restarting,
+        UseWifiSsidAndSecurityKey = AwcFailWrongCred
     }
 
     /// <summary>
@@ -573,7 +574,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
         UsbSetupOfWireless,
         UsbToWifi,
         UsbSetupOfWirelessError,
-        UsbToWifiError
+        UsbToWifiError,
+        HP_2or3MacroNoAlerts = BeaconingAwc
     }
     
     /// <summary>
@@ -583,7 +585,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup.Abstractions
     public enum SpinnerType
     {
         userOnboarding,
-        deviceOnboarding
+        deviceOnboarding,
+        Wait = userOnboarding,
+        Long = deviceOnboarding
     }
 
     /// <summary>

@@ -54,7 +54,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
             _fileSystem = fileSystem;
             // Error and tip texts are looked up from the shared resource module, so every message
             // key below must exist there.
-            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.ScanCapture);
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.SaCommon);
         }
 
         /// <summary>

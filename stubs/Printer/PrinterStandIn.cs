@@ -35,6 +35,7 @@ namespace Stubs.Printer
         internal readonly Ledm Ledm;
         private readonly Cdm _cdm;
         private readonly WsDiscovery _wsDiscovery;
+        private Credentials _credentials;
 
         /// <summary>The ports the HTTP services listen on; the first one is the device's main port.</summary>
         public IReadOnlyList<int> Ports { get; }
@@ -90,7 +91,7 @@ namespace Stubs.Printer
         /// Starts the stand-in on 127.0.0.1 at the port (0: a free one, see <see cref="Port"/>), with
         /// its discovery responders when <paramref name="discovery"/> is set.
         /// </summary>
-        public static PrinterStandIn Start(int port = 0, bool discovery = false)
+        public static PrinterStandIn Start(int port = 0, bool discovery = false, string pin = null, string adminPassword = null)
         {
             if (port == 0)
             {
@@ -99,14 +100,17 @@ namespace Stubs.Printer
                 port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
             }
-            return Start(new[] { port }, discovery);
+            return Start(new[] { port }, discovery, pin, adminPassword);
         }
 
-        /// <summary>Starts the stand-in with every service answering on each of the ports.</summary>
-
-        public static PrinterStandIn Start(int[] ports, bool discovery)
+        /// <summary>
+        /// Starts the stand-in with every service answering on each of the ports; with a PIN or an
+        /// admin password, its settings writes want it (see <see cref="Credentials"/>).
+        /// </summary>
+        public static PrinterStandIn Start(int[] ports, bool discovery, string pin = null, string adminPassword = null)
         {
             var device = new PrinterStandIn(ports);
+            device._credentials = new Credentials(pin, adminPassword);
             try
             {
                 foreach (var port in ports)
@@ -171,7 +175,8 @@ namespace Stubs.Printer
             try
             {
                 var req = new Request(ctx);
-                bool handled = _ipp.Handle(req)
+                bool handled = _credentials.Refuse(req)
+                    || _ipp.Handle(req)
                     || _escl.Handle(req)
                     || _ledmScan.Handle(req)
                     || _soapScan.Handle(req)
@@ -284,6 +289,7 @@ namespace Stubs.Printer
         public string ContentType { get; }
         public byte[] Body { get; }
         public string BodyText => Encoding.UTF8.GetString(Body);
+        public string Authorization => _ctx.Request.Headers["Authorization"];
         public string HostHeader => _ctx.Request.Headers["Host"] ?? (PrinterStandIn.Host + ":" + _ctx.Request.LocalEndPoint.Port);
 
         public bool Is(string method, string path) =>

@@ -1,6 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Threading.Tasks;
+using IXVEVO.CoreVm;
 using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Http;
+using Stubs.Printer;
 using Xunit;
 
 namespace Tests.VmCore
@@ -46,6 +53,35 @@ namespace Tests.VmCore
             auth.ClearAuthenticationSession();
             Assert.False(await pin);
             Assert.False(auth.ShowPinLabelUi);
+        }
+
+        [Fact]
+        public async Task PrinterWantingItsAdminPassword_AsksForIt_AndAfterWrongTriesShowsItsLockOut()
+        {
+            using var printer = PrinterStandIn.Start(adminPassword: "secret");
+            var auth = new DeviceAuthenticationVm();
+            DeviceAuthenticationRegister.Register(auth);
+            var device = new SmartAppDeviceDataContract(new DiscoveredDevice { Network = new DiscoveredNetwork { Address = printer.Address, IpAddress = PrinterStandIn.Host } });
+            var write = new BaseProtocolProvider(null, () => new HPHttpProvider()).SendAsync(device, "PUT", DeviceResourcePaths.LedmFwUpdateConfig,
+                DeviceResourcePaths.XmlContentType, Encoding.UTF8.GetBytes("<WebFWUpdateConfig/>"));
+
+            async Task Shown(Func<bool> prompt)
+            {
+                for (int i = 0; i < 100 && !prompt(); i++)
+                    await Task.Delay(50);
+                Assert.True(prompt());
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                await Shown(() => auth.ShowPasswordUi);
+                auth.Password = "wrong";
+                auth.ConfirmCommand.Execute(null);
+            }
+            await Shown(() => auth.ShowLockOutUi);
+            auth.CancelCommand.Execute(null);
+
+            Assert.Equal(403, (await write).StatusCode);
+            Assert.Empty(printer.SettingsReceived);
         }
 
         /// <summary>Any page view model reaches the registered prompts.</summary>

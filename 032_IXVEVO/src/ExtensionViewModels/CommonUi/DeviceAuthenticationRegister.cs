@@ -1,7 +1,10 @@
+using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
+
 namespace IXVEVO.ExtensionViewModels.CommonUi
 {
     /// <summary>
-    /// The device sign-in view model of the program, registered at its start.
+    /// The device sign-in view model of the program, registered at its start; the device layer
+    /// asks it when the printer refuses a request for want of its PIN or password.
     /// </summary>
     public static class DeviceAuthenticationRegister
     {
@@ -10,6 +13,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         public static void Register(DeviceAuthenticationVm deviceAuthentication)
         {
             Instance = deviceAuthentication;
+            BaseProtocolProvider.AskForCredentials = deviceAuthentication.CredentialsForAsync;
         }
     }
 }

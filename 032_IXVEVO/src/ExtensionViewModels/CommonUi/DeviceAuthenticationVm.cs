@@ -1,6 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Logger;
 
 namespace IXVEVO.ExtensionViewModels.CommonUi
@@ -105,9 +108,9 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
 
         public string PlaceHolderText { get; set; }
 
-        public string IncorrectPasswordText { get; set; }
+        public string IncorrectPasswordText { get; set; } = "Incorrect password";
 
-        public string IncorrectPinText { get; set; }
+        public string IncorrectPinText { get; set; } = "Incorrect PIN";
 
         public string NetworkErrorText { get; set; }
 
@@ -193,13 +196,36 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
                 return Task.FromResult(false);
             }
             _pending?.TrySetResult(false);
-            Retrying = promptProperty == _pendingPrompt && !string.IsNullOrEmpty(Password);
+            bool retrying = promptProperty == _pendingPrompt && !string.IsNullOrEmpty(Password);
             _pendingPrompt = promptProperty;
             _pending = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var request = _pending.Task;
             ClearUiPage();
             GetType().GetProperty(promptProperty).SetValue(this, true);
+            // Told once the prompt is open and listens, so that it shows a retry's error.
+            _retrying = retrying;
+            OnPropertyChanged(nameof(Retrying));
             return request;
+        }
+
+        /// <summary>
+        /// Asks for what the printer refused a request for want of: the lock-out prompt when it
+        /// locked out (its answer says when to try again), else the PIN prompt when its challenge
+        /// names the PIN and the password prompt when it names another. Answers the Basic
+        /// credentials entered, or null when there is nothing to ask or the user cancelled (the
+        /// lock-out prompt only cancels).
+        /// </summary>
+        public async Task<string> CredentialsForAsync(StringResponseResult refused)
+        {
+            refused.Headers.TryGetValue("WWW-Authenticate", out string challenge);
+            string prompt = refused.Headers.ContainsKey("Retry-After") ? nameof(ShowLockOutUi)
+                : challenge == null ? null
+                : challenge.Contains("PIN") ? nameof(ShowPinLabelUi) : nameof(ShowPasswordUi);
+            if (!await RequestAsync(prompt))
+            {
+                return null;
+            }
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes((User ?? "admin") + ":" + Password));
         }
 
         private void Answer(bool confirmed)

@@ -33,6 +33,13 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 
         public string PkgVersion { get; set; }
 
+        /// <summary>
+        /// Asks the user for what the printer refused a request for want of (its PIN or admin
+        /// password): given the refused answer, the Basic credentials to send it again with, or null
+        /// to give up. The program's printer sign-in prompts answer it.
+        /// </summary>
+        public static Func<StringResponseResult, Task<string>> AskForCredentials { get; set; }
+
         public IHttpProvider GetHttpProvider(DeviceDataContract device)
         {
             Uri baseUri = DeviceUri(device, "/");
@@ -55,6 +62,20 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
 
         public async Task<StringResponseResult> SendAsync(DeviceDataContract device, string method, string path, string contentType,
             byte[] body, DeviceOperationOptions options = null, CancellationToken token = default(CancellationToken))
+        {
+            StringResponseResult result = await SendOnceAsync(device, method, path, contentType, body, options, token).ConfigureAwait(false);
+            string credentials;
+            while ((result.StatusCode == 401 || result.StatusCode == 403) && AskForCredentials != null
+                && (credentials = await AskForCredentials(result).ConfigureAwait(false)) != null)
+            {
+                GetHttpProvider(device).AuthorizationHeader = new KeyValuePair<string, string>("Basic", credentials);
+                result = await SendOnceAsync(device, method, path, contentType, body, options, token).ConfigureAwait(false);
+            }
+            return result;
+        }
+
+        private async Task<StringResponseResult> SendOnceAsync(DeviceDataContract device, string method, string path, string contentType,
+            byte[] body, DeviceOperationOptions options, CancellationToken token)
         {
             var result = new StringResponseResult { Request = $"{method} {path}" };
             Uri uri = DeviceUri(device, path);

@@ -45,10 +45,15 @@ namespace Tests.App
         public void MalformedSettingsFileIsReportedAndTheProgramEndsWithoutStarting()
         {
             File.WriteAllText(SettingsFile, "<DevSettings><Logging>");
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
 
             // Main shows the alert and returns: it neither throws nor enters the run loop.
             Assert.True(RunMain(false, out var error));
             Assert.Null(error);
+            var shown = NSApplication.SharedApplication.Windows.Skip(windowsBefore)
+                .SelectMany(w => w.ContentView.Subviews).OfType<NSTextField>().Select(f => f.StringValue).ToList();
+            Assert.Equal(DeveloperSettings.SettingsFileName, shown[0]);
+            Assert.StartsWith(SettingsFile + " is not a valid settings file", shown[1]);
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stands in for Xamarin.Mac (AppKit): alerts, the workspace, bezier paths, printing and sharing.
-// An alert answers its first button at once; the workspace hands addresses to the system's opener
-// (xdg-open); printing runs its pages through the view with no print panel and no printer;
-// sharing offers no services.
+// An alert shows its texts in its window and answers its first button at once; the workspace hands
+// addresses to the system's opener (xdg-open); printing runs its pages through the view with no
+// print panel and no printer; sharing offers no services.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -40,9 +40,18 @@ namespace AppKit
 			return b;
 		}
 
-		/// <summary>Answers as a user taking the default (first) button would: 1000, the first button's
-		/// response, or 1000 (OK) when no button was added.</summary>
-		public virtual nint RunModal () => (nint) (long) NSAlertButtonReturn.First;
+		/// <summary>Shows the alert's window (its message and informative text as labels) and answers as a
+		/// user taking the default (first) button would: 1000, the first button's response, or 1000 (OK)
+		/// when no button was added. The window is then ordered out and stays among the app's windows.</summary>
+		public virtual nint RunModal ()
+		{
+			Window.ContentView = new NSView ();
+			Window.ContentView.AddSubview (NSTextField.CreateLabel (MessageText));
+			Window.ContentView.AddSubview (NSTextField.CreateLabel (InformativeText));
+			Window.OrderFront (this);
+			Window.OrderOut (this);
+			return (nint) (long) NSAlertButtonReturn.First;
+		}
 
 		public virtual void BeginSheet (NSWindow window) { }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using AppKit;
+using Foundation;
 using IXVEVO.Jarvis.DevSettings;
 using Stubs.Printer;
 using Xunit;
@@ -31,8 +32,12 @@ namespace Tests.App
                     {
                         listed = 0;
                         var devices = main.SubviewController is DevicePicker.PickerViewController picker ? FindView<NSCollectionView>(picker.View) : null;
+                        // other stand-in printers on this machine may be listed too: count this one's tiles
                         for (nint section = 0; devices != null && section < devices.GetNumberOfSections(); section++)
-                            listed += devices.GetNumberOfItems(section);
+                            for (nint item = 0; item < devices.GetNumberOfItems(section); item++)
+                                if ((devices.GetItem(NSIndexPath.FromItemSection(item, section)).RepresentedObject as BelleLix.ItemViewModel<DevicePicker.PickerDeviceModel, DevicePicker.PickerCollectionViewItemViewModel>)
+                                    ?.ItemObject.Device.DeviceModel.Discovery.Address == printer.Address)
+                                    listed++;
                     });
                     return listed > 0 ? main : null;
                 });

@@ -82,7 +82,7 @@ namespace Stubs.Cloud
             {
                 ConsentUrls(req);
             }
-            else if (req.Is("GET", "/hpc3/consents/submit"))
+            else if (req.Is("GET", "/hpc3/consents/submit") || req.Match("GET", "/hpc3/consents/*/submit") != null)
             {
                 GiveConsent(req);
             }
@@ -234,8 +234,8 @@ namespace Stubs.Cloud
         }
 
         /// <summary>
-        /// The consent form's submit: records the choices (a checked box sends "on") and sends the
-        /// browser to the callback with them.
+        /// The consent form's submit, from a consent page or its update page: records the choices (a
+        /// checked box sends "on") and sends the browser to the callback with them.
         /// </summary>
         private void GiveConsent(Request req)
         {

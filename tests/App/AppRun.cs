@@ -37,6 +37,8 @@ namespace Tests.App
 
         public virtual void Dispose()
         {
+            // the program's settings, with its folders, are not left to the tests that follow
+            DeveloperSettings.Default = null;
             Restore(SettingsFile, _saved);
             if (_programFile != null)
                 Restore(_programFile, _programSaved);

@@ -7,6 +7,7 @@ using Gotham_Common;
 using Gotham_CustomControls;
 using Gotham_Mac.SmartWebView;
 using IXVEVO.ExtensionsVm.Conventions;
+using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
 using IXVEVO.ExtensionsVm.PrinterControlContentVm;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Http;
@@ -218,6 +219,12 @@ namespace Gotham_Mac
                     {
                         BaseViewController.InWelcomeContent = false;
                         RaiseNavigationCommandEvent(PageId.Home, new NavigationCommandArgs(PageId.Home));
+                    }
+                    else if (e.Page == PageId.OobeInitialize && e.Param is OobeExtCommandEventArgs onboarding)
+                    {
+                        BaseViewController.InWelcomeContent = false;
+                        RaiseNavigationCommandEvent(PageId.Discovery, new NavigationCommandArgs(PageId.Discovery, false,
+                            new global::Oobe.OOBE_LAUNCH_ARGS((OobeLaunchFrom)Enum.Parse(typeof(OobeLaunchFrom), onboarding.LaunchFrom), onboarding)));
                     }
                 };
 

@@ -112,13 +112,17 @@ namespace Gotham_Mac
             base.ViewDidAppear();
 
             MacShellTitleBar titlebar = new MacShellTitleBar();
-            // Only a title bar request for the PrinterControl page is forwarded; other pages are
-            // ignored here.
+            // A title bar request for the PrinterControl page is forwarded and one for home (the
+            // view model's GoHome after the form) goes home; other pages are ignored here.
             titlebar.NavigationEvent += (object sender, MacShellTitleBar.NavigationEventArgs e) =>
             {
                 if (e.Page == PageId.PrinterControl)
                 {
                     RaiseNavigationCommandEvent(PageId.PrinterControl);
+                }
+                else if (e.Page == PageId.ManagePrintersHome)
+                {
+                    RaiseNavigationCommandEvent(PageId.Home);
                 }
             };
 

@@ -216,6 +216,7 @@ namespace Foundation
 		Cancelled = -999,
 		BadURL = -1000,
 		TimedOut = -1001,
+		UnsupportedURL = -1002,
 		CannotFindHost = -1003,
 		CannotConnectToHost = -1004,
 		NetworkConnectionLost = -1005,

@@ -1,6 +1,8 @@
 // Stands in for Xamarin.Mac (WebKit): a web view with no browser engine. LoadRequest fetches the
 // page with HttpClient and tells the navigation delegate each step as WebKit does (policy, start,
-// authentication challenge, response policy, commit, finish or fail), on the main thread. Scripts run
+// authentication challenge, a server's redirect after the policy for its address, response policy,
+// commit, finish or fail), on the main thread; an address that is not http, https, file or about
+// fails as an unsupported URL. Scripts run
 // in Jint against the page's navigator and a body as high as the view; the rest of the page's DOM is
 // not modelled, so a script that uses it answers with WebKit's JavaScript error, and pages send no
 // messages.
@@ -29,6 +31,7 @@ namespace WebKit
 
 	public class WKNavigation : NSObject
 	{
+		internal WKNavigationType Type;
 	}
 
 	public class WKFrameInfo : NSObject
@@ -254,27 +257,36 @@ namespace WebKit
 		/// <summary>A click on a link in the page.</summary>
 		public WKNavigation ActivateLink (NSUrl url) => Navigate (new NSUrlRequest (url), WKNavigationType.LinkActivated);
 
-		WKNavigation Navigate (NSUrlRequest request, WKNavigationType type)
+		/// <summary>Asks the navigation delegate before each address is loaded, a server's redirect
+		/// (<paramref name="redirected"/>, the navigation it goes on) included, as WebKit does.</summary>
+		WKNavigation Navigate (NSUrlRequest request, WKNavigationType type, WKNavigation redirected = null)
 		{
-			var navigation = new WKNavigation ();
-			var action = new WKNavigationAction { Request = request, NavigationType = type, SourceFrame = new WKFrameInfo { Request = current }, TargetFrame = new WKFrameInfo { Request = request } };
+			var navigation = redirected ?? new WKNavigation { Type = type };
+			var action = new WKNavigationAction { Request = request, NavigationType = navigation.Type, SourceFrame = new WKFrameInfo { Request = current }, TargetFrame = new WKFrameInfo { Request = request } };
 			OnMain (() => {
 				if (Nav == null)
-					Start (request, navigation);
+					Start (request, navigation, redirected != null);
 				else
-					Nav.DecidePolicy (this, action, policy => {
+					Nav.DecidePolicy (this, action, policy => OnMain (() => {
 						if (policy == WKNavigationActionPolicy.Allow)
-							OnMain (() => Start (request, navigation));
-					});
+							Start (request, navigation, redirected != null);
+						else if (redirected != null)
+							Fail (navigation, Interrupted, true);
+					}));
 			});
 			return navigation;
 		}
 
-		void Start (NSUrlRequest request, WKNavigation navigation)
+		static NSError Interrupted => new NSError (new NSString ("WebKitErrorDomain"), 102, new NSDictionary (NSError.LocalizedDescriptionKey, new NSString ("Frame load interrupted")));
+
+		void Start (NSUrlRequest request, WKNavigation navigation, bool redirect)
 		{
 			IsLoading = true;
 			EstimatedProgress = 0.1;
-			Nav?.DidStartProvisionalNavigation (this, navigation);
+			if (redirect)
+				Nav?.DidReceiveServerRedirectForProvisionalNavigation (this, navigation);
+			else
+				Nav?.DidStartProvisionalNavigation (this, navigation);
 			if (request.Url?.Scheme == "about") {
 				Commit (request, navigation, string.Empty, null);
 				return;
@@ -287,6 +299,10 @@ namespace WebKit
 				}
 				return;
 			}
+			if (request.Url?.Scheme != "http" && request.Url?.Scheme != "https") {
+				Fail (navigation, new NSError (NSError.NSUrlErrorDomain, (nint) (long) NSUrlError.UnsupportedURL, new NSDictionary (NSError.LocalizedDescriptionKey, new NSString ("unsupported URL"))), true);
+				return;
+			}
 			Fetch (request, navigation, false, null);
 		}
 
@@ -297,6 +313,7 @@ namespace WebKit
 				var errors = System.Net.Security.SslPolicyErrors.None;
 				var handler = new HttpClientHandler {
 					UseCookies = true,
+					AllowAutoRedirect = false,
 					CookieContainer = Cookies (request.Url),
 					ServerCertificateCustomValidationCallback = (m, cert, chain, e) => {
 						certificate = cert == null ? null : new X509Certificate2 (cert);
@@ -316,6 +333,10 @@ namespace WebKit
 							var ns = NSHttpUrlResponse.From (response);
 							if (response.StatusCode == HttpStatusCode.Unauthorized && credential == null && response.Headers.WwwAuthenticate.Count > 0) {
 								Challenge (request, navigation, NSUrlProtectionSpace.AuthenticationMethodHTTPBasic, null, ns, trustServer);
+								return;
+							}
+							if ((int) response.StatusCode / 100 == 3 && response.Headers.Location != null) {
+								Navigate (new NSUrlRequest (new NSUrl (response.Headers.Location.OriginalString, request.Url)), navigation.Type, navigation);
 								return;
 							}
 							OnMain (() => Respond (request, navigation, ns, body));
@@ -372,7 +393,7 @@ namespace WebKit
 				if (policy == WKNavigationResponsePolicy.Allow)
 					Commit (request, navigation, body, response);
 				else
-					Fail (navigation, new NSError (new NSString ("WebKitErrorDomain"), 102, new NSDictionary (NSError.LocalizedDescriptionKey, new NSString ("Frame load interrupted"))), true);
+					Fail (navigation, Interrupted, true);
 			}));
 		}
 

@@ -86,7 +86,7 @@ namespace Stubs.Printer
                 new XAttribute(XNamespace.Xmlns + "pwg", Pwg),
                 new XElement(Pwg + "Version", Version),
                 new XElement(Pwg + "MakeAndModel", PrinterStandIn.MakeAndModel),
-                new XElement(Pwg + "SerialNumber", PrinterStandIn.SerialNumber),
+                new XElement(Pwg + "SerialNumber", _device.DeviceSerialNumber),
                 new XElement(Scan + "Platen", new XElement(Scan + "PlatenInputCaps", InputCaps())),
                 new XElement(Scan + "Adf",
                     new XElement(Scan + "AdfSimplexInputCaps", InputCaps()),

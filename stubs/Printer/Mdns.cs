@@ -29,7 +29,7 @@ namespace Stubs.Printer
         }
 
         private string Instance => PrinterStandIn.MakeAndModel + " [" + _device.Uuid.ToString("N").Substring(0, 6).ToUpperInvariant() + "]";
-        private string HostTarget => PrinterStandIn.HostName + ".local";
+        private string HostTarget => _device.DeviceHostName + ".local";
 
         /// <summary>Each service type the device offers, with its TXT keys.</summary>
         private IEnumerable<(string Type, string[] Txt)> Services()
@@ -66,29 +66,28 @@ namespace Stubs.Printer
                     {
                         return;
                     }
-                    byte[] answer;
+                    List<byte[]> answers;
                     try
                     {
-                        answer = Answer(received.Buffer);
+                        answers = PrinterStandIn.AnswersOfAll(d => d.Mdns.Answer(received.Buffer));
                     }
                     catch (Exception)
                     {
                         continue;
                     }
-                    if (answer == null)
+                    foreach (var answer in answers)
                     {
-                        continue;
-                    }
-                    try
-                    {
-                        await udp.SendAsync(answer, answer.Length, received.RemoteEndPoint);
-                        if (received.RemoteEndPoint.Port == Port)
+                        try
                         {
-                            await udp.SendAsync(answer, answer.Length, new IPEndPoint(Group, Port));
+                            await udp.SendAsync(answer, answer.Length, received.RemoteEndPoint);
+                            if (received.RemoteEndPoint.Port == Port)
+                            {
+                                await udp.SendAsync(answer, answer.Length, new IPEndPoint(Group, Port));
+                            }
                         }
-                    }
-                    catch (SocketException)
-                    {
+                        catch (SocketException)
+                        {
+                        }
                     }
                 }
             });

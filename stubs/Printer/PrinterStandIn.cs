@@ -34,7 +34,14 @@ namespace Stubs.Printer
         private readonly Ipp _ipp;
         internal readonly Ledm Ledm;
         private readonly Cdm _cdm;
-        private readonly WsDiscovery _wsDiscovery;
+        internal readonly WsDiscovery WsDiscovery;
+        internal Mdns Mdns;
+
+        /// <summary>
+        /// The stand-ins of this process that answer discovery. A probe sent to one address and port
+        /// reaches one of the sockets bound there, so that socket answers for all of them.
+        /// </summary>
+        private static readonly List<PrinterStandIn> Discoverable = new List<PrinterStandIn>();
 
         /// <summary>The ports the HTTP services listen on; the first one is the device's main port.</summary>
         public IReadOnlyList<int> Ports { get; }
@@ -44,6 +51,12 @@ namespace Stubs.Printer
         public string Address => Host + ":" + Port;
         /// <summary>The device's UUID, used in discovery answers, eSCL and IPP.</summary>
         public Guid Uuid { get; } = Guid.NewGuid();
+        /// <summary>
+        /// The host name and serial number the device reports everywhere: the constants, with "-" and
+        /// the name it was started with after them, so that each stand-in with a name is a device of its own.
+        /// </summary>
+        public string DeviceHostName { get; }
+        public string DeviceSerialNumber { get; }
 
         /// <summary>Sheets lying in the document feeder; each ADF page taken removes one.</summary>
         public int AdfSheets { get; set; }
@@ -73,24 +86,27 @@ namespace Stubs.Printer
 
         internal readonly object Lock = new object();
 
-        private PrinterStandIn(int[] ports)
+        private PrinterStandIn(int[] ports, string name)
         {
             Ports = ports;
+            DeviceHostName = name == null ? HostName : HostName + "-" + name;
+            DeviceSerialNumber = name == null ? SerialNumber : SerialNumber + "-" + name;
             _escl = new Escl(this);
             _ledmScan = new LedmScan(this);
             _soapScan = new SoapScan(this);
             _ipp = new Ipp(this);
             Ledm = new Ledm(this);
             _cdm = new Cdm(this);
-            _wsDiscovery = new WsDiscovery(this);
+            WsDiscovery = new WsDiscovery(this);
             Seed.Fill(this);
         }
 
         /// <summary>
         /// Starts the stand-in on 127.0.0.1 at the port (0: a free one, see <see cref="Port"/>), with
-        /// its discovery responders when <paramref name="discovery"/> is set.
+        /// its discovery responders when <paramref name="discovery"/> is set, under its own
+        /// <paramref name="name"/> when one is given.
         /// </summary>
-        public static PrinterStandIn Start(int port = 0, bool discovery = false)
+        public static PrinterStandIn Start(int port = 0, bool discovery = false, string name = null)
         {
             if (port == 0)
             {
@@ -99,14 +115,14 @@ namespace Stubs.Printer
                 port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
             }
-            return Start(new[] { port }, discovery);
+            return Start(new[] { port }, discovery, name);
         }
 
         /// <summary>Starts the stand-in with every service answering on each of the ports.</summary>
 
-        public static PrinterStandIn Start(int[] ports, bool discovery)
+        public static PrinterStandIn Start(int[] ports, bool discovery, string name = null)
         {
-            var device = new PrinterStandIn(ports);
+            var device = new PrinterStandIn(ports, name);
             try
             {
                 foreach (var port in ports)
@@ -120,8 +136,13 @@ namespace Stubs.Printer
                 }
                 if (discovery)
                 {
-                    device._responders.Add(device._wsDiscovery.StartUdp());
-                    device._responders.Add(new Mdns(device).Start());
+                    lock (Discoverable)
+                    {
+                        Discoverable.Add(device);
+                    }
+                    device.Mdns = new Mdns(device);
+                    device._responders.Add(device.WsDiscovery.StartUdp());
+                    device._responders.Add(device.Mdns.Start());
                 }
             }
             catch
@@ -134,6 +155,10 @@ namespace Stubs.Printer
 
         public void Dispose()
         {
+            lock (Discoverable)
+            {
+                Discoverable.Remove(this);
+            }
             _cts.Cancel();
             foreach (var r in _responders)
             {
@@ -175,7 +200,7 @@ namespace Stubs.Printer
                     || _escl.Handle(req)
                     || _ledmScan.Handle(req)
                     || _soapScan.Handle(req)
-                    || _wsDiscovery.Handle(req)
+                    || WsDiscovery.Handle(req)
                     || _cdm.Handle(req)
                     || Ledm.Handle(req);
                 if (!handled)
@@ -194,6 +219,15 @@ namespace Stubs.Printer
                 catch (Exception)
                 {
                 }
+            }
+        }
+
+        /// <summary>The answers of every stand-in of this process that answers discovery, to one probe.</summary>
+        internal static List<T> AnswersOfAll<T>(Func<PrinterStandIn, T> answer) where T : class
+        {
+            lock (Discoverable)
+            {
+                return Discoverable.Select(answer).Where(a => a != null).ToList();
             }
         }
 

@@ -8,19 +8,21 @@ namespace Stubs.Printer
     public static class Program
     {
         /// <summary>
-        /// Printer PORT [MORE PORTS…] [--adf-sheets N] [--no-discovery]: serves on 127.0.0.1 at each
-        /// port until stopped, and answers discovery probes unless --no-discovery is given.
+        /// Printer PORT [MORE PORTS…] [--adf-sheets N] [--no-discovery] [--name NAME]: serves on 127.0.0.1
+        /// at each port until stopped, and answers discovery probes unless --no-discovery is given; with
+        /// a name, under a host name and serial number of its own.
         /// </summary>
         public static int Main(string[] args)
         {
             var ports = args.TakeWhile(a => !a.StartsWith("--")).Select(a => int.TryParse(a, out var p) ? p : -1).ToArray();
             if (ports.Length == 0 || ports.Any(p => p <= 0 || p > 65535))
             {
-                Console.Error.WriteLine("usage: Printer PORT [MORE PORTS...] [--adf-sheets N] [--no-discovery]");
+                Console.Error.WriteLine("usage: Printer PORT [MORE PORTS...] [--adf-sheets N] [--no-discovery] [--name NAME]");
                 return 2;
             }
             int sheets = Array.IndexOf(args, "--adf-sheets") is int i && i >= 0 && i + 1 < args.Length && int.TryParse(args[i + 1], out var n) ? n : 0;
-            using (var device = PrinterStandIn.Start(ports, !args.Contains("--no-discovery")))
+            string name = Array.IndexOf(args, "--name") is int k && k >= 0 && k + 1 < args.Length ? args[k + 1] : null;
+            using (var device = PrinterStandIn.Start(ports, !args.Contains("--no-discovery"), name))
             {
                 device.AdfSheets = sheets;
                 Console.WriteLine("Stand-in printer listening on " + string.Join(", ", ports.Select(p => "http://127.0.0.1:" + p)));

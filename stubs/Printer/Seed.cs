@@ -44,7 +44,7 @@ namespace Stubs.Printer
                     new XElement(Dd + "Description", PrinterStandIn.ModelName),
                     new XElement(Dd + "ProductNumber", "STANDIN01"),
                     new XElement(Dd + "MakeAndModelFamily", "OfficeJet Stand-in"),
-                    new XElement(Dd + "SerialNumber", PrinterStandIn.SerialNumber),
+                    new XElement(Dd + "SerialNumber", d.DeviceSerialNumber),
                     new XElement(Dd + "UUID", d.Uuid.ToString()),
                     new XElement(Dd + "Version", new XElement(Dd + "Revision", "STANDIN_1.0"), new XElement(Dd + "Date", "2024-01-15"))),
                 new XElement(Prdcfg + "ProductSettings",
@@ -82,7 +82,7 @@ namespace Stubs.Printer
                 new XElement(Ep + "AllowUpgrade", "enabled")).ToString();
             r["/DevMgmt/NetAppsDyn.xml"] = Doc("NetAppsDyn",
                 E("ProxyConfig", E("ProxySupport", "off"), E("ProxyServer", ""), E("ProxyPort", 0), E("ProxyUserName", ""), E("ProxyPassword", "")),
-                E("BonjourServiceName", PrinterStandIn.ModelName + " [" + PrinterStandIn.SerialNumber + "]"));
+                E("BonjourServiceName", PrinterStandIn.ModelName + " [" + d.DeviceSerialNumber + "]"));
             r["/DevMgmt/ProductConfigCap.xml"] = Doc("ProductConfigCap",
                 E("DeviceLanguageSupport", new[] { "en", "de", "fr", "es", "it" }.Select(l => E("DeviceLanguage", l))),
                 E("CountryAndRegionSupport", new[] { "unitedStates", "unitedKingdom", "germany", "france", "spain", "italy" }.Select(c => E("CountryAndRegionName", c))),
@@ -141,7 +141,7 @@ namespace Stubs.Printer
             {
                 ["version"] = "1.0.0",
                 ["makeAndModel"] = new JsonObject { ["name"] = PrinterStandIn.MakeAndModel, ["family"] = "OfficeJet Stand-in" },
-                ["serialNumber"] = PrinterStandIn.SerialNumber,
+                ["serialNumber"] = d.DeviceSerialNumber,
                 ["productNumber"] = "STANDIN01",
                 ["deviceUuid"] = d.Uuid.ToString(),
                 ["firmwareVersion"] = "STANDIN_1.0",

@@ -128,8 +128,8 @@ namespace Stubs.Printer
             new XElement(Wsd + "MetadataVersion", 1),
             new XElement(Hpd + "VendorExtension",
                 new XElement(Hpd + "IPv4Address", DeviceAddress),
-                new XElement(Hpd + "Hostname", PrinterStandIn.HostName),
-                new XElement(Hpd + "DeviceId", "MFG:IXVEVO;MDL:" + PrinterStandIn.ModelName + ";CLS:PRINTER;SN:" + PrinterStandIn.SerialNumber + ";"),
+                new XElement(Hpd + "Hostname", _device.DeviceHostName),
+                new XElement(Hpd + "DeviceId", "MFG:IXVEVO;MDL:" + PrinterStandIn.ModelName + ";CLS:PRINTER;SN:" + _device.DeviceSerialNumber + ";"),
                 new XElement(Hpd + "Services", "eSCL RESTScan")),
         };
 
@@ -142,9 +142,9 @@ namespace Stubs.Printer
                         new XElement(Wsdp + "ModelName", PrinterStandIn.ModelName))),
                 new XElement(Mex + "MetadataSection", new XAttribute("Dialect", "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisDevice"),
                     new XElement(Wsdp + "ThisDevice",
-                        new XElement(Wsdp + "FriendlyName", PrinterStandIn.MakeAndModel + " (" + PrinterStandIn.HostName + ")"),
+                        new XElement(Wsdp + "FriendlyName", PrinterStandIn.MakeAndModel + " (" + _device.DeviceHostName + ")"),
                         new XElement(Wsdp + "FirmwareVersion", "STANDIN_1.0"),
-                        new XElement(Wsdp + "SerialNumber", PrinterStandIn.SerialNumber))),
+                        new XElement(Wsdp + "SerialNumber", _device.DeviceSerialNumber))),
                 new XElement(Mex + "MetadataSection", new XAttribute("Dialect", "http://schemas.xmlsoap.org/ws/2006/02/devprof/Relationship"),
                     new XElement(Wsdp + "Relationship", new XAttribute("Type", "http://schemas.xmlsoap.org/ws/2006/02/devprof/host"),
                         new XElement(Wsdp + "Host",
@@ -180,8 +180,8 @@ namespace Stubs.Printer
                     {
                         return;
                     }
-                    var answer = Answer(Encoding.UTF8.GetString(received.Buffer));
-                    if (answer != null)
+                    var probe = Encoding.UTF8.GetString(received.Buffer);
+                    foreach (var answer in PrinterStandIn.AnswersOfAll(d => d.WsDiscovery.Answer(probe)))
                     {
                         var bytes = Encoding.UTF8.GetBytes(answer);
                         try

@@ -1,17 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using AppKit;
+using DevicePicker;
 using Foundation;
 using Gotham_Mac.SmartWebView;
 using Stubs.Cloud;
+using Stubs.Printer;
 using WebKit;
 using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>After the welcome page, from Main: the consent leads on to set-up.</summary>
+    /// <summary>After the welcome page, from Main: the consent leads on to set-up, a picked printer is saved as the program's printer.</summary>
     [Collection("DeveloperSettings.Default")]
     public class ConsentAndDevicesTests : AppRun
     {
@@ -36,6 +39,53 @@ namespace Tests.App
             Assert.Null(error);
             Assert.True(cloud.Consents.Values.Single().Analytics);
             Assert.NotNull(shown);
+        }
+
+        [Fact]
+        public void APickedPrinterIsSavedAsTheProgramsPrinter()
+        {
+            UseShippedSettings();
+            using var first = PrinterStandIn.Start(discovery: true);
+            using var second = PrinterStandIn.Start(discovery: true, name: "second");
+            Func<PickerDeviceModel, bool> ours = d => d.Address.EndsWith(":" + first.Port) || d.Address.EndsWith(":" + second.Port);
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            List<PickerDeviceModel> listed = null, again = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                // the user opens the picker, sees both printers and picks the second
+                var main = WaitForMainView(windowsBefore);
+                listed = Picker(main, p => p.Count(ours) == 2, out var devices);
+                var picked = listed.First(d => d.Address.EndsWith(":" + second.Port));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => devices.ClickItems(new NSSet<NSIndexPath>(
+                    devices.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().First(i => Item(devices, i) == picked))));
+                WaitFor(() => picked.Device.IsCurrentDevice ? picked : null);
+                // home, and the picker opened again reads the saved printers: the second is the program's printer
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
+                WaitFor(() => OnMain(() => main.SubviewController is PickerViewController ? null : main.SubviewController));
+                again = Picker(main, p => p.Any(d => d.Device.IsCurrentDevice), out _);
+            }));
+            Assert.Null(error);
+            Assert.Equal(2, listed.Where(ours).Select(d => d.DisplayName).Distinct().Count());
+            Assert.EndsWith(":" + second.Port, again?.Single(d => d.Device.IsCurrentDevice).Address);
+        }
+
+        private static PickerDeviceModel Item(NSCollectionView collection, NSIndexPath path) =>
+            (collection.GetItem(path)?.RepresentedObject as BelleLix.ItemViewModel<PickerDeviceModel, PickerCollectionViewItemViewModel>)?.ItemObject;
+
+        /// <summary>The printers the picker lists once the toolbar's Add opened it and <paramref name="done"/> holds.</summary>
+        private static List<PickerDeviceModel> Picker(Gotham_Mac.ViewController main, Func<List<PickerDeviceModel>, bool> done, out NSCollectionView collection)
+        {
+            NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
+            NSCollectionView devices = null;
+            var items = WaitFor(() => OnMain(() =>
+            {
+                devices = main.SubviewController is PickerViewController picker ? FindView<NSCollectionView>(picker.View) : null;
+                var found = devices?.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().Select(i => Item(devices, i)).Where(d => d != null).ToList();
+                return found != null && done(found) ? found : null;
+            }));
+            collection = devices;
+            return items;
         }
     }
 }

@@ -1074,6 +1074,7 @@ namespace Gotham_Mac {
 			_appStorage.AdditionalTypesMap.Add (typeof (DeviceDataContract), new[] { typeof (SmartAppDeviceDataContract) });
 			_appStorage.AdditionalTypesMap.Add (typeof (SmartAppDeviceDataContract), new[] { typeof (DeviceDataContract) });
 			AppStorageSingleton.Register (_appStorage);
+			TheContainer.UseInstance (typeof (IAppStorage), _appStorage);
 			_appSettings = new AppSettings (_appStorage);
 
 			_appVersionCurrent = ((NSString)NSBundle.MainBundle.InfoDictionary[(NSString)"CFBundleShortVersionString"]).ToString ();

@@ -718,6 +718,8 @@ namespace IXVEVO.CoreVm
             GroupDevices = new ObservableCollection<PickerDeviceVm>();
 
             _remoteString = _resourceInstance.GetString("RemoteId/Text");
+            SearchingText = _resourceInstance.GetString("SearchingId/Text");
+            ErrorText = _resourceInstance.GetString("SearchErrorId/Text");
             _assembly = GetType().GetTypeInfo().Assembly;
 
             _wifiWatcher = null;

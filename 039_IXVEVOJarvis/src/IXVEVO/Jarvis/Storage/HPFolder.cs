@@ -104,9 +104,20 @@ namespace IXVEVO.Jarvis.Storage
         internal Task SaveList<T>(string fileName, List<T> list)
         {
             Directory.CreateDirectory(Path);
-            using (var writer = XmlWriter.Create(System.IO.Path.Combine(Path, fileName), new XmlWriterSettings { Indent = true }))
+            // Written beside the file and then moved in its place, so that a reader meanwhile finds
+            // the old list or the new one, never half a file.
+            string path = System.IO.Path.Combine(Path, fileName), written = path + "." + Guid.NewGuid().ToString("N");
+            try
             {
-                Serializer<List<T>>(typeof(T)).WriteObject(writer, list);
+                using (var writer = XmlWriter.Create(written, new XmlWriterSettings { Indent = true }))
+                {
+                    Serializer<List<T>>(typeof(T)).WriteObject(writer, list);
+                }
+                File.Move(written, path, true);
+            }
+            finally
+            {
+                File.Delete(written);
             }
             return Task.CompletedTask;
         }

@@ -1,7 +1,8 @@
 // Stands in for Xamarin.Mac (AppKit.NSApplication): the host's part of the start. Main creates the
 // class registered as "AppDelegate" (its outlets filled, as the Main storyboard's application scene
-// does), calls WillFinishLaunching, shows the initial controller of the
-// Main storyboard, calls DidFinishLaunching, and then runs the main-thread queue until Terminate.
+// does), calls WillFinishLaunching, gives the app the main menu of that scene, shows the initial
+// controller of the Main storyboard, calls DidFinishLaunching, and then runs the main-thread queue
+// until Terminate. An action with no target goes up the responder chain to the app's delegate.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,9 +63,9 @@ namespace AppKit
 			var launched = new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null);
 			Delegate?.WillFinishLaunching (launched);
 			if (NSBundle.MainBundle.PathForResource ("Main", "storyboard") != null) {
-				// The Main storyboard's application scene gives the app its main menu (no items in the plain storyboard).
-				MainMenu ??= new NSMenu ();
-				var initial = NSStoryboard.FromName ("Main", null).InstantiateInitialController ();
+				var main = NSStoryboard.FromName ("Main", null);
+				MainMenu ??= main.LoadMainMenu (Delegate as NSObject) ?? new NSMenu ();
+				var initial = main.InstantiateInitialController ();
 				switch (initial) {
 				case NSWindowController wc:
 					wc.ShowWindow (this);
@@ -207,11 +208,21 @@ namespace AppKit
 
 		public virtual bool SendAction (Selector theAction, NSObject theTarget, NSObject sender)
 		{
-			var target = theTarget ?? (NSObject) keyWindow?.FirstResponder ?? Delegate as NSObject;
+			var target = theTarget ?? TargetForAction (theAction);
 			if (target == null || !target.RespondsToSelector (theAction))
 				return false;
 			target.PerformSelector (theAction, sender);
 			return true;
+		}
+
+		/// <summary>The first that takes the action: the key window's first responder and the
+		/// responders after it, the window, its delegate and controller, the app, its delegate.</summary>
+		public virtual NSObject TargetForAction (Selector theAction)
+		{
+			for (var r = keyWindow?.FirstResponder; r != null; r = r.NextResponder)
+				if (r.RespondsToSelector (theAction))
+					return r;
+			return new [] { keyWindow, keyWindow?.WeakDelegate, keyWindow?.WindowController, this, WeakDelegate }.FirstOrDefault (o => o != null && o.RespondsToSelector (theAction));
 		}
 
 		public virtual void OrderFrontStandardAboutPanel (NSObject sender) { }

@@ -10,6 +10,9 @@
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
 //         <tabView id="ID"><tabViewItems><tabViewItem/>…</tabViewItems></tabView>   (each item a view)
+//         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
+//         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
+//         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -17,10 +20,18 @@
 //                  customClass="RegisterName"/>
 //         </connections>
 //       </...>
+//     </objects></scene>
+//     <scene><objects><application><menu key="mainMenu">          (the application scene: main menu)
+//       <items><menuItem title="T" tag="N"><menu key="submenu">…</menu>
+//         <connections><action selector="Name:" target="-1"/></connections></menuItem></items></menu>
+//       </application>
+//       <customObject id="ID" customClass="AppDelegate"><connections><outlet …/></connections></customObject>
 //     </objects></scene></scenes>
 //   </document>
 // A controller's class is the managed class registered ([Register]) under customClass, or the AppKit
-// class that the element names. Each [Outlet] property gets a new instance of its declared type.
+// class that the element names. An object that a scene or nib names once is one instance; each
+// [Outlet] property left unconnected gets a new instance of its declared type. An action whose target
+// is the First Responder (-1) goes up the responder chain.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -56,6 +67,15 @@ namespace AppKit
 			["segmentedControl"] = typeof (NSSegmentedControl),
 			["toolbarItem"] = typeof (NSToolbarItem),
 			["tabView"] = typeof (NSTabView),
+			["scrollView"] = typeof (NSScrollView),
+			["clipView"] = typeof (NSClipView),
+			["collectionView"] = typeof (NSCollectionView),
+			["box"] = typeof (NSBox),
+			["textView"] = typeof (NSTextView),
+			["comboBox"] = typeof (NSComboBox),
+			["progressIndicator"] = typeof (NSProgressIndicator),
+			["menu"] = typeof (NSMenu),
+			["menuItem"] = typeof (NSMenuItem),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it
@@ -159,25 +179,69 @@ namespace AppKit
 			return File.Exists (direct) ? direct : NSBundle.MainBundle.PathForResource (name, extension);
 		}
 
-		/// <summary>Creates the object that an element of a storyboard or nib describes.</summary>
-		public static NSObject Instantiate (XElement e, Type fallback)
+		/// <summary>Creates the object that an element of a storyboard or nib describes, with the
+		/// objects it holds; byId keeps each object made under its id, so that it is made once.</summary>
+		public static NSObject Instantiate (XElement e, Type fallback, Dictionary<string, NSObject> byId = null)
 		{
+			var id = (string) e.Attribute ("id");
+			if (id != null && byId != null && byId.TryGetValue (id, out var made))
+				return made;
 			var custom = (string) e.Attribute ("customClass");
 			var type = FindRegisteredType (custom);
 			if (type == null && custom != null)
 				throw new InvalidOperationException ($"Unknown class '{custom}' named in Interface Builder file.");
 			type ??= elementTypes.TryGetValue (e.Name.LocalName, out var t) ? t : fallback;
 			var obj = Create (type);
+			if (id != null && byId != null)
+				byId [id] = obj;
 			if (obj is NSView view && e.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "frame") is XElement rect)
 				view.Frame = ReadRect (rect);
+			if (obj is NSView parent)
+				foreach (var sub in e.Elements ("subviews").Elements ())
+					parent.AddSubview ((NSView) Instantiate (sub, typeof (NSView), byId));
+			if (obj is NSScrollView scroll && e.Elements ("clipView").Elements ().FirstOrDefault (d => elementTypes.ContainsKey (d.Name.LocalName)) is XElement document)
+				scroll.DocumentView = (NSView) Instantiate (document, typeof (NSView), byId);
 			if (obj is NSSegmentedControl segmented)
 				segmented.SegmentCount = e.Descendants ("segment").Count ();
 			if (obj is NSToolbarItem item && e.Elements ().FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement itemView)
-				item.View = (NSView) Instantiate (itemView, typeof (NSView));
+				item.View = (NSView) Instantiate (itemView, typeof (NSView), byId);
 			if (obj is NSTabView tabView)
 				foreach (var tab in e.Descendants ("tabViewItem"))
 					tabView.Add (new NSTabViewItem { View = new NSView () });
+			if (obj is NSMenu menu) {
+				menu.Title = (string) e.Attribute ("title") ?? string.Empty;
+				foreach (var i in e.Elements ("items").Elements ("menuItem"))
+					menu.AddItem ((NSMenuItem) Instantiate (i, typeof (NSMenuItem), byId));
+			}
+			if (obj is NSMenuItem menuItem) {
+				menuItem.Title = (string) e.Attribute ("title") ?? string.Empty;
+				menuItem.Tag = (int?) e.Attribute ("tag") ?? 0;
+				if (e.Element ("menu") is XElement submenu)
+					menuItem.Submenu = (NSMenu) Instantiate (submenu, typeof (NSMenu), byId);
+			}
 			return obj;
+		}
+
+		/// <summary>Makes the &lt;outlet property= destination=&gt; and &lt;action selector= target=&gt;
+		/// connections of the elements whose objects byId holds.</summary>
+		public static void Connect (XElement root, Dictionary<string, NSObject> byId)
+		{
+			foreach (var e in root.DescendantsAndSelf ().Where (d => d.Element ("connections") != null)) {
+				if (!byId.TryGetValue ((string) e.Attribute ("id") ?? string.Empty, out var source))
+					continue;
+				foreach (var c in e.Element ("connections").Elements ()) {
+					byId.TryGetValue ((string) c.Attribute ("destination") ?? (string) c.Attribute ("target") ?? string.Empty, out var target);
+					if (c.Name.LocalName == "outlet" && target != null)
+						SetOutlet (source, (string) c.Attribute ("property"), target);
+					else if (c.Name.LocalName == "action" && source is NSControl control) {
+						control.Action = new Selector ((string) c.Attribute ("selector"));
+						control.Target = target;
+					} else if (c.Name.LocalName == "action" && source is NSMenuItem menuItem) {
+						menuItem.Action = new Selector ((string) c.Attribute ("selector"));
+						menuItem.Target = target;
+					}
+				}
+			}
 		}
 
 		/// <summary>Loads name.xib: creates each object under &lt;objects&gt; (File's Owner, id -2, is
@@ -190,29 +254,15 @@ namespace AppKit
 				return null;
 			var root = XDocument.Load (path).Root;
 			var byId = new Dictionary<string, NSObject> ();
+			if (owner != null)
+				byId ["-2"] = owner;
 			var top = new List<NSObject> ();
-			var elements = root.Element ("objects")?.Elements ().ToList () ?? new List<XElement> ();
-			foreach (var e in elements) {
+			foreach (var e in root.Element ("objects")?.Elements () ?? Enumerable.Empty<XElement> ()) {
 				var id = (string) e.Attribute ("id");
-				if (id == "-2") {
-					if (owner != null)
-						byId [id] = owner;
-					continue;
-				}
-				if (id == "-1" || id == "-3")
-					continue;
-				var obj = Instantiate (e, typeof (NSObject));
-				if (id != null)
-					byId [id] = obj;
-				top.Add (obj);
+				if (id != "-1" && id != "-2" && id != "-3")
+					top.Add (Instantiate (e, typeof (NSObject), byId));
 			}
-			foreach (var e in elements) {
-				if (!byId.TryGetValue ((string) e.Attribute ("id") ?? string.Empty, out var source))
-					continue;
-				foreach (var outlet in e.Elements ("connections").Elements ("outlet"))
-					if (byId.TryGetValue ((string) outlet.Attribute ("destination") ?? string.Empty, out var target))
-						SetOutlet (source, (string) outlet.Attribute ("property"), target);
-			}
+			Connect (root, byId);
 			foreach (var o in top) {
 				FillOutlets (o);
 				o.AwakeFromNib ();
@@ -221,25 +271,24 @@ namespace AppKit
 		}
 
 		/// <summary>Makes a storyboard scene's &lt;outlet property= destination=&gt; connections to the
-		/// objects that the scene declares.</summary>
-		public static void ConnectOutlets (XElement controller, NSObject owner)
+		/// objects that the scene declares, made once each (byId).</summary>
+		public static void ConnectOutlets (XElement controller, NSObject owner, Dictionary<string, NSObject> byId)
 		{
 			var scene = controller.Parent ?? controller;
 			foreach (var outlet in controller.Elements ("connections").Elements ("outlet")) {
 				var id = (string) outlet.Attribute ("destination");
 				var target = scene.Descendants ().FirstOrDefault (d => d != controller && (string) d.Attribute ("id") == id);
 				if (target != null)
-					SetOutlet (owner, (string) outlet.Attribute ("property"), Instantiate (target, typeof (NSObject)));
+					SetOutlet (owner, (string) outlet.Attribute ("property"), Instantiate (target, typeof (NSObject), byId));
 			}
 		}
 
 		static void SetOutlet (NSObject source, string name, NSObject target)
 		{
-			var props = source.GetType ().GetProperties (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			var props = source.GetType ().GetProperties (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where (x => x.CanWrite && x.PropertyType.IsInstanceOfType (target));
 			var p = props.FirstOrDefault (x => x.GetCustomAttributes<ExportAttribute> (true).Any (a => a.Selector == name))
 				?? props.FirstOrDefault (x => string.Equals (x.Name, name, StringComparison.OrdinalIgnoreCase));
-			if (p != null && p.CanWrite && p.PropertyType.IsInstanceOfType (target))
-				p.SetValue (source, target);
+			p?.SetValue (source, target);
 		}
 
 		public static CGRect ReadRect (XElement rect)
@@ -292,23 +341,41 @@ namespace AppKit
 			return Instantiate (e);
 		}
 
+		/// <summary>The application scene's main menu. The outlets of the scene's object of the
+		/// delegate's class are the delegate's.</summary>
+		internal NSMenu LoadMainMenu (NSObject appDelegate)
+		{
+			var app = document.Descendants ("application").FirstOrDefault ();
+			if (app?.Elements ("menu").FirstOrDefault (m => (string) m.Attribute ("key") == "mainMenu") is not XElement main)
+				return null;
+			var byId = new Dictionary<string, NSObject> ();
+			foreach (var o in app.Parent.Elements ("customObject"))
+				if (appDelegate != null && NibLoader.FindRegisteredType ((string) o.Attribute ("customClass"))?.IsInstanceOfType (appDelegate) == true)
+					byId [(string) o.Attribute ("id")] = appDelegate;
+			var menu = (NSMenu) NibLoader.Instantiate (main, typeof (NSMenu), byId);
+			NibLoader.Connect (app.Parent, byId);
+			return menu;
+		}
+
 		/// <summary>Creates the scene's controller, fills its outlets and calls AwakeFromNib; a
 		/// window controller also gets its window and the content controller of its relationship
-		/// segue.</summary>
+		/// segue. A control of the scene with a segue performs it when clicked, if the controller
+		/// agrees (ShouldPerformSegue).</summary>
 		NSObject Instantiate (XElement e)
 		{
 			if (e == null)
 				return null;
 			var obj = NibLoader.Instantiate (e, typeof (NSViewController));
 			var id = (string) e.Attribute ("id");
-			NibLoader.ConnectOutlets (e, obj);
+			var byId = new Dictionary<string, NSObject> { [id ?? string.Empty] = obj };
+			NibLoader.ConnectOutlets (e, obj, byId);
 			NibLoader.FillOutlets (obj);
 			switch (obj) {
 			case NSViewController vc:
 				vc.Storyboard = this;
 				vc.SceneId = id;
 				if (e.Elements ("view").FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement root)
-					vc.SceneView = NibLoader.Instantiate (root, typeof (NSView)) as NSView;
+					vc.SceneView = NibLoader.Instantiate (root, typeof (NSView), byId) as NSView;
 				vc.AwakeFromNib ();
 				break;
 			case NSWindowController wc:
@@ -332,6 +399,14 @@ namespace AppKit
 				obj.AwakeFromNib ();
 				break;
 			}
+			foreach (var trigger in e.Descendants ().Where (d => d.Elements ("connections").Elements ("segue").Any ()))
+				if (byId.TryGetValue ((string) trigger.Attribute ("id") ?? string.Empty, out var made) && made is NSControl control) {
+					var segue = (string) trigger.Element ("connections").Element ("segue").Attribute ("identifier");
+					control.Activated += (sender, args) => {
+						if (obj is NSWindowController wc ? wc.ShouldPerformSegue (segue, control) : ((NSViewController) obj).ShouldPerformSegue (segue, control))
+							PerformSegue (obj, id, segue, control);
+					};
+				}
 			return obj;
 		}
 

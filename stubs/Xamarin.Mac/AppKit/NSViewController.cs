@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Mac (AppKit): view controllers, windows and window controllers. A
-// controller loads its view on first use (LoadView, then ViewDidLoad) and calls ViewWillAppear and
+// controller loads its view on first use (LoadView, then ViewDidLoad) from its storyboard scene or
+// from the nib it names (NibName.xib, the controller its File's Owner), and calls ViewWillAppear and
 // ViewDidAppear when it is shown, ViewWillDisappear and ViewDidDisappear when it goes, as AppKit
 // does. Segues are performed by the storyboard the controller came from.
 using System;
@@ -62,10 +63,13 @@ namespace AppKit
 		public bool IsViewLoaded => view != null;
 
 		/// <summary>Makes the root view (of the class that the scene's view names); the storyboard's
-		/// outlet views become its subviews.</summary>
+		/// outlet views become its subviews. A controller from no storyboard loads the nib it names,
+		/// which sets its view and outlets.</summary>
 		public virtual void LoadView ()
 		{
 			if (view != null)
+				return;
+			if (Storyboard == null && NibName != null && NibLoader.LoadNib (NibName, this) != null && view != null)
 				return;
 			view = SceneView ?? new NSView ();
 			foreach (var outletView in NSStoryboard.OutletValues (this).OfType<NSView> ())
@@ -164,6 +168,11 @@ namespace AppKit
 
 		public virtual void DismissViewController (NSViewController viewController)
 		{
+			// A presented controller that dismisses itself asks the one that presented it.
+			if (viewController?.PresentingViewController is NSViewController presenter && presenter != this) {
+				presenter.DismissViewController (viewController);
+				return;
+			}
 			if (viewController == null || !presented.Remove (viewController))
 				return;
 			var w = viewController.PresentationWindow;

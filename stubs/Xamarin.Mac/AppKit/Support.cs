@@ -487,7 +487,29 @@ namespace AppKit
 		public virtual nint IndexOf (NSMenuItem item) => items.IndexOf (item);
 		public virtual nint IndexOfItem (NSMenuItem item) => items.IndexOf (item);
 		public virtual nint IndexOfItem (nint tag) => items.FindIndex (i => i.Tag == tag);
-		public virtual void Update () { }
+		/// <summary>Enables the items as AppKit does when the menu opens (AutoEnablesItems): an item
+		/// with an action, when a target takes it (its own, else one up the responder chain) and that
+		/// target's validateMenuItem:, where it has one, says yes.</summary>
+		public virtual void Update ()
+		{
+			if (!AutoEnablesItems)
+				return;
+			foreach (var item in items.Where (i => i.Action != null)) {
+				var target = item.Target ?? NSApplication.SharedApplication.TargetForAction (item.Action);
+				var validate = target == null ? null : FindExport (target.GetType (), "validateMenuItem:");
+				item.Enabled = target != null && (validate == null || (bool) validate.Invoke (target, new object [] { item }));
+			}
+		}
+
+		/// <summary>Chooses the item at the index, as a click does: the menu validates its items, and
+		/// an enabled, shown item sends its action.</summary>
+		public virtual void PerformActionForItem (nint index)
+		{
+			Update ();
+			if (ItemAt (index) is NSMenuItem item && item.Enabled && !item.Hidden)
+				item.PerformActivate ();
+		}
+
 		public static void PopUpContextMenu (NSMenu menu, NSEvent theEvent, NSView view) { }
 		public virtual bool PopUpMenu (NSMenuItem item, CGPoint location, NSView view) => false;
 	}

@@ -154,6 +154,7 @@ namespace Gotham_Mac {
 				_deviceManager.CloudDeviceManager.DeviceApiBaseUrl = CommonConventionsPerServer.Singleton.STRATUS_DEVICE_API_URL;
 				_deviceManager.CloudDeviceManager.SecurityMgrApiBaseUrl = CommonConventionsPerServer.Singleton.STRATUS_SECURITYMGR_API_URL;
 				_deviceManager.CloudDeviceManager.HpsmartApiBaseUrl = CommonConventionsPerServer.Singleton.HPSMARTCOM_API2_BASEURL;
+				await InitializeAppCapabilities ();
 				_windowController.SetTitlebar (ToolbarItems, IXVEVO.Jarvis.SysUtils.SystemInfoStatic.GetAppName (), "");
 				HandleCmdLine ();
 

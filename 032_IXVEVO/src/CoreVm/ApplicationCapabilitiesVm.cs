@@ -16,6 +16,7 @@ using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
 using IXVEVO.Jarvis.Auth;
+using IXVEVO.Jarvis.Http;
 using IXVEVO.ExtensionsVm.ExtensionBase;
 using System.Collections.ObjectModel;
 using IXVEVO.SuppliesSubscription.Abstractions;
@@ -133,6 +134,13 @@ namespace IXVEVO.CoreVm
             }
 
             await _appCaps.GetSupportedAppItems();
+
+            // The signed-in user's entitlements, from the feature service.
+            var logonService = LogonServiceActive.Instance;
+            if (logonService != null && await logonService.IsUserLoggedIn())
+            {
+                UpdateEntitlements(await new EntitlementsVm(new HPHttpProvider(), logHelper).GetEntitlements(logonService.UserId));
+            }
             _logHelper?.LogTiming("done with Initialization", start);
         }
 

@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Mac (AppKit.NSApplication): the host's part of the start. Main creates the
 // class registered as "AppDelegate" (its outlets filled, as the Main storyboard's application scene
-// does), calls WillFinishLaunching, gives the app the main menu of that scene, shows the initial
+// does), gives the app the main menu of that scene, calls WillFinishLaunching, shows the initial
 // controller of the Main storyboard, calls DidFinishLaunching, and then runs the main-thread queue
 // until Terminate. An action with no target goes up the responder chain to the app's delegate.
 using System;
@@ -52,19 +52,19 @@ namespace AppKit
 		/// <summary>The launch steps that AppKit takes before the run loop starts.</summary>
 		void FinishLaunching ()
 		{
-			if (Delegate == null) {
-				var type = NibLoader.FindRegisteredType ("AppDelegate");
-				if (type != null) {
-					var created = NibLoader.Create (type);
-					NibLoader.FillOutlets (created);
-					Delegate = (INSApplicationDelegate) created;
-				}
+			// Each start has a delegate of its own, as the main storyboard makes one.
+			var type = NibLoader.FindRegisteredType ("AppDelegate");
+			if (type != null) {
+				var created = NibLoader.Create (type);
+				NibLoader.FillOutlets (created);
+				Delegate = (INSApplicationDelegate) created;
 			}
+			var main = NSBundle.MainBundle.PathForResource ("Main", "storyboard") != null ? NSStoryboard.FromName ("Main", null) : null;
+			if (main != null)
+				MainMenu = main.LoadMainMenu (Delegate as NSObject) ?? new NSMenu ();
 			var launched = new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null);
 			Delegate?.WillFinishLaunching (launched);
-			if (NSBundle.MainBundle.PathForResource ("Main", "storyboard") != null) {
-				var main = NSStoryboard.FromName ("Main", null);
-				MainMenu ??= main.LoadMainMenu (Delegate as NSObject) ?? new NSMenu ();
+			if (main != null) {
 				var initial = main.InstantiateInitialController ();
 				switch (initial) {
 				case NSWindowController wc:

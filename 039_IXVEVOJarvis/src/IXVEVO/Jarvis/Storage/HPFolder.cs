@@ -104,10 +104,13 @@ namespace IXVEVO.Jarvis.Storage
         internal Task SaveList<T>(string fileName, List<T> list)
         {
             Directory.CreateDirectory(Path);
-            using (var writer = XmlWriter.Create(System.IO.Path.Combine(Path, fileName), new XmlWriterSettings { Indent = true }))
+            // Written beside the file and moved over it, so that a reader never finds it half written.
+            string path = System.IO.Path.Combine(Path, fileName), written = path + "." + Guid.NewGuid().ToString("N");
+            using (var writer = XmlWriter.Create(written, new XmlWriterSettings { Indent = true }))
             {
                 Serializer<List<T>>(typeof(T)).WriteObject(writer, list);
             }
+            File.Move(written, path, true);
             return Task.CompletedTask;
         }
 

@@ -37,6 +37,8 @@ namespace Tests.App
 
         public virtual void Dispose()
         {
+            // the program's settings go with it: the next test in the collection starts without them
+            DeveloperSettings.Default = null;
             Restore(SettingsFile, _saved);
             if (_programFile != null)
                 Restore(_programFile, _programSaved);

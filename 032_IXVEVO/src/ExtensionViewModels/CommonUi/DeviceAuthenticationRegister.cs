@@ -13,7 +13,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         public static void Register(DeviceAuthenticationVm deviceAuthentication)
         {
             Instance = deviceAuthentication;
-            BaseProtocolProvider.AskForCredentials = deviceAuthentication.CredentialsForAsync;
+            BaseProtocolProvider.AskForCredentials = deviceAuthentication == null ? null : deviceAuthentication.CredentialsForAsync;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Tests.App
             using var cloud = CloudStandIn.Start();
             UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
-            NSViewController shown = null;
+            OwsSession onboarding = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -34,11 +34,12 @@ namespace Tests.App
                 var fields = Regex.Matches(page.Content, "name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value)));
                 var submit = new NSUrl("submit?" + string.Join("&", fields) + "&required=on&analytics=on&advertising=on&personalization=on", page.Url);
                 NSApplication.SharedApplication.InvokeOnMainThread(() => page.LoadRequest(new NSUrlRequest(submit)));
-                shown = WaitFor(() => OnMain(() => main.SubviewController as global::Oobe.OobeWizardViewController));
+                // set-up starts with the user's onboarding, whose first page opens its session at the cloud
+                onboarding = WaitFor(() => cloud.OwsSessions.ToArray().FirstOrDefault(s => s.Kind == "users"));
             }));
             Assert.Null(error);
             Assert.True(cloud.Consents.Values.Single().Analytics);
-            Assert.NotNull(shown);
+            Assert.NotNull(onboarding);
         }
 
         [Fact]

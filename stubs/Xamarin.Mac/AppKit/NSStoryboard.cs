@@ -9,7 +9,7 @@
 //         <view key="view" customClass="RegisterName"/>       (view controllers: the root view)
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
-//         <tabView id="ID"><tabViewItems><tabViewItem/>…</tabViewItems></tabView>   (each item a view)
+//         <tabView id="ID"><tabViewItems><tabViewItem label="L"/>…</tabViewItems></tabView>   (each item a view)
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
@@ -207,7 +207,7 @@ namespace AppKit
 				item.View = (NSView) Instantiate (itemView, typeof (NSView), byId);
 			if (obj is NSTabView tabView)
 				foreach (var tab in e.Descendants ("tabViewItem"))
-					tabView.Add (new NSTabViewItem { View = new NSView () });
+					tabView.Add (new NSTabViewItem { View = new NSView (), Label = (string) tab.Attribute ("label") });
 			if (obj is NSMenu menu) {
 				menu.Title = (string) e.Attribute ("title") ?? string.Empty;
 				foreach (var i in e.Elements ("items").Elements ("menuItem"))

@@ -37,6 +37,8 @@ namespace Tests.App
 
         public virtual void Dispose()
         {
+            // the program's settings, with its folders, are not left to the tests that follow
+            DeveloperSettings.Default = null;
             Restore(SettingsFile, _saved);
             if (_programFile != null)
                 Restore(_programFile, _programSaved);
@@ -54,7 +56,7 @@ namespace Tests.App
         /// Puts the shipped settings (025_Oobe/LoggingData.xml), changed by <paramref name="edit"/>,
         /// where the next start reads them. A first start names the folder that the program reads
         /// its settings from once its main view starts (ViewController's forced folder); the
-        /// file goes there and where Main reads it before that.
+        /// file goes there and where Main reads it before that, and the program's saved state goes.
         /// </summary>
         protected void UseShippedSettings(Func<string, string> edit = null)
         {
@@ -64,6 +66,9 @@ namespace Tests.App
                 Assert.Null(error);
                 _programFile = Path.Combine(DeveloperSettings.Default.GetDeveloperSettingsFolder(), DeveloperSettings.SettingsFileName);
                 _programSaved = File.Exists(_programFile) ? File.ReadAllText(_programFile) : null;
+                // and the next start is a first one: what earlier runs saved (consents, onboarding done, printers) goes
+                foreach (string saved in Directory.GetFiles(DeveloperSettings.Default.GetLocalStorageFolder(), "*.xml"))
+                    File.Delete(saved);
             }
             string shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName));
             if (edit != null)

@@ -1,7 +1,8 @@
 // Stands in for Xamarin.Mac (AppKit.NSApplication): the host's part of the start. Main creates the
 // class registered as "AppDelegate" (its outlets filled, as the Main storyboard's application scene
-// does), calls WillFinishLaunching, shows the initial controller of the
-// Main storyboard, calls DidFinishLaunching, and then runs the main-thread queue until Terminate.
+// does), gives the app the main menu of that scene, calls WillFinishLaunching, shows the initial
+// controller of the Main storyboard, calls DidFinishLaunching, and then runs the main-thread queue
+// until Terminate. An action with no target goes up the responder chain to the app's delegate.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,20 +53,20 @@ namespace AppKit
 		/// <summary>The launch steps that AppKit takes before the run loop starts.</summary>
 		void FinishLaunching ()
 		{
-			if (Delegate == null) {
-				var type = NibLoader.FindRegisteredType ("AppDelegate");
-				if (type != null) {
-					var created = NibLoader.Create (type);
-					NibLoader.FillOutlets (created);
-					Delegate = (INSApplicationDelegate) created;
-				}
+			// Each start has a delegate of its own, as the main storyboard makes one.
+			var type = NibLoader.FindRegisteredType ("AppDelegate");
+			if (type != null) {
+				var created = NibLoader.Create (type);
+				NibLoader.FillOutlets (created);
+				Delegate = (INSApplicationDelegate) created;
 			}
+			var main = NSBundle.MainBundle.PathForResource ("Main", "storyboard") != null ? NSStoryboard.FromName ("Main", null) : null;
+			if (main != null)
+				MainMenu = main.LoadMainMenu (Delegate as NSObject) ?? new NSMenu ();
 			var launched = new NSNotification ("NSApplicationWillFinishLaunchingNotification", this, null);
 			Delegate?.WillFinishLaunching (launched);
-			if (NSBundle.MainBundle.PathForResource ("Main", "storyboard") != null) {
-				// The Main storyboard's application scene gives the app its main menu (no items in the plain storyboard).
-				MainMenu ??= new NSMenu ();
-				var initial = NSStoryboard.FromName ("Main", null).InstantiateInitialController ();
+			if (main != null) {
+				var initial = main.InstantiateInitialController ();
 				switch (initial) {
 				case NSWindowController wc:
 					wc.ShowWindow (this);
@@ -208,11 +209,21 @@ namespace AppKit
 
 		public virtual bool SendAction (Selector theAction, NSObject theTarget, NSObject sender)
 		{
-			var target = theTarget ?? (NSObject) keyWindow?.FirstResponder ?? Delegate as NSObject;
+			var target = theTarget ?? TargetForAction (theAction);
 			if (target == null || !target.RespondsToSelector (theAction))
 				return false;
 			target.PerformSelector (theAction, sender);
 			return true;
+		}
+
+		/// <summary>The first that takes the action: the key window's first responder and the
+		/// responders after it, the window, its delegate and controller, the app, its delegate.</summary>
+		public virtual NSObject TargetForAction (Selector theAction)
+		{
+			for (var r = keyWindow?.FirstResponder; r != null; r = r.NextResponder)
+				if (r.RespondsToSelector (theAction))
+					return r;
+			return new [] { keyWindow, keyWindow?.WeakDelegate, keyWindow?.WindowController, this, WeakDelegate }.FirstOrDefault (o => o != null && o.RespondsToSelector (theAction));
 		}
 
 		public virtual void OrderFrontStandardAboutPanel (NSObject sender) { }

@@ -104,13 +104,13 @@ namespace IXVEVO.Jarvis.Storage
         internal Task SaveList<T>(string fileName, List<T> list)
         {
             Directory.CreateDirectory(Path);
-            // written beside the file, then moved over it: a reader never sees it half written
-            string path = System.IO.Path.Combine(Path, fileName), written = path + "." + Guid.NewGuid().ToString("N");
+            // written beside the file and moved over it, so a reader on another thread never finds it half written
+            string file = System.IO.Path.Combine(Path, fileName), written = file + "." + Guid.NewGuid().ToString("N");
             using (var writer = XmlWriter.Create(written, new XmlWriterSettings { Indent = true }))
             {
                 Serializer<List<T>>(typeof(T)).WriteObject(writer, list);
             }
-            File.Move(written, path, true);
+            File.Move(written, file, true);
             return Task.CompletedTask;
         }
 

@@ -87,6 +87,9 @@ namespace Tests.App
         protected static bool RunMain(bool stopRunLoop, out Exception error, Action whileRunning = null)
         {
             Exception thrown = null;
+            // a new start is a new program: the one-alert lock that an alert of an earlier run still holds is not its lock
+            var alertLock = typeof(Gotham_Common.BaseViewController).GetField("_alertLock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            alertLock.GetType().GetField("_semaphore", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(alertLock, new SemaphoreSlim(1, 1));
             var main = new Thread(() =>
             {
                 try { EntryPoint.Invoke(null, new object[] { new string[0] }); }

@@ -36,6 +36,7 @@ namespace AppKit
 		{
 			var app = SharedApplication;
 			app.arguments = args;
+			app.terminating = false;
 			MainThread.BeginInvokeFirst (app.FinishLaunching);
 			MainThread.Run ();
 		}

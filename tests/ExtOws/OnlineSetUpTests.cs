@@ -60,6 +60,7 @@ namespace Tests.ExtOws
             ResourceModule.UnregisterAll();
             ResourceModule.Register<OobeSetupResources.OSX.OobeSetupResourceModule, Instance>(this);
             ResourceModule.Register<OwsWebContentResources.OSX.OwsWebContentResourceModule, Instance>(this);
+            ResourceModule.Register<PrinterSettingsResources.OSX.PrinterSettingsResourceModule, Instance>(this);
             var logger = new LogHelper(null);
             var devSettings = _devSettings;
             await devSettings.Initialize("ExtOwsTests-" + Guid.NewGuid().ToString("N"));

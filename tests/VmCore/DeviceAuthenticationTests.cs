@@ -12,8 +12,14 @@ using Xunit;
 
 namespace Tests.VmCore
 {
+    [Collection("ResourceModuleRegistry")]
     public class DeviceAuthenticationTests
     {
+        public DeviceAuthenticationTests()
+        {
+            HPResourceInstance.Abstractions.ResourceModule.Register<PrinterSettingsResources.OSX.PrinterSettingsResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+        }
+
         [Fact]
         public async Task Prompt_IsShownUntilAnswered_ARefusedPasswordIsAskedAgainAsARetry()
         {

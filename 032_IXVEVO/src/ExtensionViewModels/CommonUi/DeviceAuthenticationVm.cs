@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using HPResourceInstance.Abstractions;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.Logger;
 
@@ -53,6 +54,9 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
                 ResetCredentials();
                 Answer(false);
             });
+            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceAuthenticationVM);
+            IncorrectPasswordText = resourceInstance?.GetString("IncorrectPassword.Text");
+            IncorrectPinText = resourceInstance?.GetString("IncorrectPin.Text");
         }
 
         public ILogHelper Logger { get; set; }
@@ -108,9 +112,9 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
 
         public string PlaceHolderText { get; set; }
 
-        public string IncorrectPasswordText { get; set; } = "Incorrect password";
+        public string IncorrectPasswordText { get; set; }
 
-        public string IncorrectPinText { get; set; } = "Incorrect PIN";
+        public string IncorrectPinText { get; set; }
 
         public string NetworkErrorText { get; set; }
 

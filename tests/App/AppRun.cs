@@ -62,7 +62,9 @@ namespace Tests.App
         {
             if (_programFile == null)
             {
-                Assert.True(RunMain(true, out var error));
+                // its start runs to the main view, so that no start-up work of it is left running into the next start
+                int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+                Assert.True(RunMain(true, out var error, () => WaitForMainView(windowsBefore)));
                 Assert.Null(error);
                 _programFile = Path.Combine(DeveloperSettings.Default.GetDeveloperSettingsFolder(), DeveloperSettings.SettingsFileName);
                 _programSaved = File.Exists(_programFile) ? File.ReadAllText(_programFile) : null;

@@ -34,7 +34,7 @@ namespace Foundation
 				});
 				done.Wait ();
 				if (error != null)
-					throw error;
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error).Throw ();
 			}
 		}
 

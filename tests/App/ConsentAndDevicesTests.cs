@@ -7,6 +7,7 @@ using AppKit;
 using DevicePicker;
 using Foundation;
 using Gotham_Mac.SmartWebView;
+using HPResourceInstance.Abstractions;
 using Stubs.Cloud;
 using Stubs.Printer;
 using WebKit;
@@ -69,6 +70,27 @@ namespace Tests.App
             Assert.Null(error);
             Assert.Equal(2, listed.Where(ours).Select(d => d.DisplayName).Distinct().Count());
             Assert.EndsWith(":" + second.Port, again?.Single(d => d.Device.IsCurrentDevice).Address);
+        }
+
+        [Fact]
+        public void ABadAddressShowsThePickersErrorText()
+        {
+            UseShippedSettings();
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            string shown = null, expected = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                // the user opens the picker, types an address that names no printer and presses Return
+                var main = WaitForMainView(windowsBefore);
+                Picker(main, p => true, out var devices);
+                var search = OnMain(() => FindView<NSSearchField>(main.SubviewController.View));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => { search.StringValue = "no-such-printer.invalid"; search.PerformClick(search); });
+                expected = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker).GetString("SearchErrorId/Text");
+                shown = WaitFor(() => OnMain(() => search.Superview.Subviews.OfType<NSTextField>().FirstOrDefault(t => !(t is NSSearchField) && t.StringValue == expected)?.StringValue));
+            }));
+            Assert.Null(error);
+            Assert.False(string.IsNullOrEmpty(shown));
         }
 
         private static PickerDeviceModel Item(NSCollectionView collection, NSIndexPath path) =>

@@ -13,6 +13,7 @@
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
+//         <searchField id="ID"><connections><action selector="Name:" target="ID"/></connections></searchField>
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -62,6 +63,7 @@ namespace AppKit
 			["customObject"] = typeof (NSObject),
 			["window"] = typeof (NSWindow),
 			["textField"] = typeof (NSTextField),
+			["searchField"] = typeof (NSSearchField),
 			["button"] = typeof (NSButton),
 			["imageView"] = typeof (NSImageView),
 			["segmentedControl"] = typeof (NSSegmentedControl),
@@ -376,6 +378,7 @@ namespace AppKit
 				vc.SceneId = id;
 				if (e.Elements ("view").FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement root)
 					vc.SceneView = NibLoader.Instantiate (root, typeof (NSView), byId) as NSView;
+				NibLoader.Connect (e, byId);
 				vc.AwakeFromNib ();
 				break;
 			case NSWindowController wc:

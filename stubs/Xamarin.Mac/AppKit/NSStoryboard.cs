@@ -359,7 +359,7 @@ namespace AppKit
 			return menu;
 		}
 
-		/// <summary>Creates the scene's controller, fills its outlets and calls AwakeFromNib; a
+		/// <summary>Creates the scene's controller, fills its outlets, makes its actions and calls AwakeFromNib; a
 		/// window controller also gets its window and the content controller of its relationship
 		/// segue. A control of the scene with a segue performs it when clicked, if the controller
 		/// agrees (ShouldPerformSegue).</summary>

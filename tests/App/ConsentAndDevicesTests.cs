@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using AppKit;
 using DevicePicker;
@@ -91,6 +92,31 @@ namespace Tests.App
             }));
             Assert.Null(error);
             Assert.False(string.IsNullOrEmpty(shown));
+        }
+
+        [Fact]
+        public void WithNoPrinterFoundThePickerSaysSo()
+        {
+            // discovery asks a socket of the test's own, where no printer answers (other tests' printers answer on the shipped end points)
+            using var nowhere = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            string silent = nowhere.Client.LocalEndPoint.ToString();
+            UseShippedSettings(s => s.Replace("127.0.0.1:5353", silent).Replace("127.0.0.1:3702", silent));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            bool hiddenWhileSearching = false;
+            NSTextField message = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                // the user opens the picker; once discovery ends with nothing found, its message shows
+                var main = WaitForMainView(windowsBefore);
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
+                message = WaitFor(() => OnMain(() => (main.SubviewController as PickerViewController)?.View.Subviews.OfType<NSTextField>().FirstOrDefault(t => t.StringValue == "No printers found")));
+                hiddenWhileSearching = OnMain(() => message.Hidden);
+                WaitFor(() => OnMain(() => message.Hidden ? null : message), 45);
+            }));
+            Assert.Null(error);
+            Assert.True(hiddenWhileSearching);
+            Assert.False(message.Hidden);
         }
 
         private static PickerDeviceModel Item(NSCollectionView collection, NSIndexPath path) =>

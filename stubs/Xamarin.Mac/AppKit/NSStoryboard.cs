@@ -14,6 +14,10 @@
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
 //         <searchField id="ID"><connections><action selector="Name:" target="ID"/></connections></searchField>
+//         <textField id="ID"><textFieldCell key="cell" title="T"/>           (its string value)
+//           <connections><binding destination="ID" name="hidden" keyPath="self.Key">
+//             <dictionary key="options"><string key="NSValueTransformerName">NSNegateBoolean</string></dictionary>
+//           </binding></connections></textField>                      (follows the key, as Cocoa bindings do)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -203,6 +207,8 @@ namespace AppKit
 					parent.AddSubview ((NSView) Instantiate (sub, typeof (NSView), byId));
 			if (obj is NSScrollView scroll && e.Elements ("clipView").Elements ().FirstOrDefault (d => elementTypes.ContainsKey (d.Name.LocalName)) is XElement document)
 				scroll.DocumentView = (NSView) Instantiate (document, typeof (NSView), byId);
+			if (obj is NSTextField field && e.Elements ("textFieldCell").FirstOrDefault ()?.Attribute ("title") is XAttribute title)
+				field.StringValue = title.Value;
 			if (obj is NSSegmentedControl segmented)
 				segmented.SegmentCount = e.Descendants ("segment").Count ();
 			if (obj is NSToolbarItem item && e.Elements ().FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement itemView)
@@ -241,9 +247,28 @@ namespace AppKit
 					} else if (c.Name.LocalName == "action" && source is NSMenuItem menuItem) {
 						menuItem.Action = new Selector ((string) c.Attribute ("selector"));
 						menuItem.Target = target;
+					} else if (c.Name.LocalName == "binding" && target != null) {
+						Bind (source, (string) c.Attribute ("name"), target, (string) c.Attribute ("keyPath"),
+							c.Descendants ("string").Any (o => (string) o.Attribute ("key") == "NSValueTransformerName" && o.Value == "NSNegateBoolean"));
 					}
 				}
 			}
+		}
+
+		/// <summary>A Cocoa binding: the source's binding (a key such as hidden) follows the observed
+		/// object's key path (self.Key), negated for the NSNegateBoolean transformer.</summary>
+		static void Bind (NSObject source, string binding, NSObject observed, string keyPath, bool negate)
+		{
+			var key = new NSString (keyPath.StartsWith ("self.", StringComparison.Ordinal) ? keyPath.Substring (5) : keyPath);
+			void Update ()
+			{
+				var value = observed.ValueForKey (key);
+				if (negate)
+					value = NSNumber.FromBoolean (!(value is NSNumber n && n.BoolValue));
+				source.SetValueForKey (value, new NSString (binding));
+			}
+			observed.AddObserver (key, NSKeyValueObservingOptions.New, change => Update ());
+			Update ();
 		}
 
 		/// <summary>Loads name.xib: creates each object under &lt;objects&gt; (File's Owner, id -2, is

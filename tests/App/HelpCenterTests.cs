@@ -1,0 +1,49 @@
+using System.Linq;
+using System.Runtime.InteropServices;
+using AppKit;
+using Gotham_Common;
+using Gotham_CustomControls;
+using Gotham_Mac.HelpCenter;
+using IXVEVO.ExtensionViewModels.CommonUi;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>The help center, from Main.</summary>
+    [Collection("DeveloperSettings.Default")]
+    public class HelpCenterTests : AppRun
+    {
+        private const int CLONE_NEWNET = 0x40000000;
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int unshare(int flags);
+
+        [Fact]
+        public void WithNoNetwork_TheHelpCentersSheetClosesByItsOk()
+        {
+            UseShippedSettings();
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            int unshared = -1;
+            NoInternetViewController sheet = null;
+            HelpCenterViewController helpCenter = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                var main = WaitForMainView(windowsBefore);
+                // the computer has no network: the program's main thread, where the help center checks
+                // for a network interface with a gateway, is moved to a network namespace of its own
+                NSApplication.SharedApplication.InvokeOnMainThread(() => unshared = unshare(CLONE_NEWNET));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => main.HandleNavigationCommand(main, new NavigationCommandArgs(PageId.HelpCenter)));
+                helpCenter = WaitFor(() => OnMain(() => main.SubviewController as HelpCenterViewController));
+                sheet = WaitFor(() => OnMain(() => helpCenter.PresentedViewControllers.OfType<NoInternetViewController>().FirstOrDefault()));
+                // the user reads the sheet and presses its OK
+                NSApplication.SharedApplication.InvokeOnMainThread(() => FindView<PrimaryButton>(sheet.View).PerformClick(null));
+                WaitFor(() => OnMain(() => helpCenter.PresentedViewControllers.Length == 0 ? helpCenter : null));
+            }));
+            Assert.Null(error);
+            Assert.Equal(0, unshared);
+            Assert.NotNull(sheet);
+            Assert.Empty(helpCenter.PresentedViewControllers);
+        }
+    }
+}

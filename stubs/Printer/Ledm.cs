@@ -14,6 +14,7 @@ namespace Stubs.Printer
     internal sealed class Ledm
     {
         private const string JobList = "/Jobs/JobList";
+        private const string ProductConfig = "/DevMgmt/ProductConfigDyn.xml";
         private const string CalibrationState = "/Calibration/State";
         private const string CalibrationSession = "/Calibration/Session/";
 
@@ -109,7 +110,12 @@ namespace Stubs.Printer
             {
                 case "/FirmwareUpdate/WebFWUpdate/State":
                     MoveOn(path, "UpdateState", "checkPending", "updateAvailable");
-                    MoveOn(path, "UpdateState", "pending", "successful");
+                    if (Value(now, "UpdateState") == "pending")
+                    {
+                        // the printer takes the update and restarts on its new firmware
+                        MoveOn(path, "UpdateState", "pending", "successPendingOnline");
+                        _device.Later(() => r[ProductConfig] = WithValue(r[ProductConfig], "Revision", "STANDIN_1.1"));
+                    }
                     return null;
                 case "/ePrint/ePrintConfigDyn.xml":
                     MoveOn(path, "RegistrationState", "registering", "registered", "PrinterID", _device.Uuid.ToString("N").Substring(0, 16));

@@ -18,20 +18,21 @@ namespace Tests.App
     public class SetupWizardTests : AppRun
     {
         [Fact]
-        public void PickingThePrinterWalksTheSetUpPagesToTheDriverInstall()
+        public void GoingHomeFromTheWizardShowsHome_PickingThePrinterAgainWalksTheSetUpPagesToTheDriverInstall()
         {
             using var printer = PrinterStandIn.Start(discovery: true);
             using var cloud = CloudStandIn.Start();
-            // the printer takes mandatory firmware updates only, and has none to take
-            printer.Resources["/FirmwareUpdate/WebFWUpdate/State"] = printer.Resources["/FirmwareUpdate/WebFWUpdate/State"].Replace("optional", "mandatory");
             UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             var shown = new List<string>();
-            // what the user does on each page, in turn: a button of the wizard, a choice on the page or an alert's button
+            // what the user does on each page, in turn: the toolbar's Add or Home, the printer in the picker, a button
+            // of the wizard, a choice on the page, another language in the page's pop-up or an alert's button
             var steps = new Queue<(string Page, string Press)>(new[]
             {
-                ("NetworkSummary", "Right"), ("ChoiceScreen", "ChoiceScreenPairingBox"), ("ChoiceScreen", "Right"), ("SetRegionLanguage", "Right"),
-                ("UpdateSecurity", "Right"), ("UpdateSecurity", "alert 1"), ("Pairing", "Right"), ("Pairing", "Left"), ("Pairing", "alert 1"),
+                ("Picker", "printer"), ("NetworkSummary", "Home"), ("NetworkSummary", "alert 1"), ("HomePage", "Add"), ("Picker", "printer"),
+                ("NetworkSummary", "Right"), ("ChoiceScreen", "ChoiceScreenPairingBox"), ("ChoiceScreen", "Right"),
+                ("SetRegionLanguage", "LanguagePopupId"), ("SetRegionLanguage", "alert 2"), ("SetRegionLanguage", "Right"),
+                ("UpdateSecurity", "Right"), ("UpdateSecurity", "alert 1"), ("FirmwareUpdate", "Right"), ("Pairing", "Right"), ("Pairing", "Left"), ("Pairing", "alert 1"),
                 ("InstallPrinter", "Middle"), ("InstallPrinter", "alert 2"),
             });
 
@@ -39,36 +40,29 @@ namespace Tests.App
             {
                 var main = WaitForMainView(windowsBefore);
                 NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
-                var ours = WaitFor(() => OnMain(() =>
-                {
-                    var devices = main.SubviewController is PickerViewController picker ? FindView<NSCollectionView>(picker.View) : null;
-                    var path = devices?.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().FirstOrDefault(i =>
-                        (devices.GetItem(i)?.RepresentedObject as BelleLix.ItemViewModel<PickerDeviceModel, PickerCollectionViewItemViewModel>)?.ItemObject.Address.EndsWith(":" + printer.Port) == true);
-                    return path == null ? null : (Action)(() => devices.ClickItems(new NSSet<NSIndexPath>(path)));
-                }));
-                if (ours != null)
-                    NSApplication.SharedApplication.InvokeOnMainThread(ours);
-                while (ours != null && steps.Count > 0 && WaitFor(() => OnMain(() => Press(main, steps.Peek(), shown)), 60) != null)
+                while (steps.Count > 0 && WaitFor(() => OnMain(() => Press(main, steps.Peek(), shown, printer.Port)), 90) != null)
                     steps.Dequeue();
             });
             Assert.Null(error);
-            Assert.Equal(new[] { "Initialize", "NetworkSummary", "ChoiceScreen", "SetRegionLanguage", "UpdateSecurity", "FirmwareUpdate", "Pairing", "InstallPrinter" }, shown);
+            // the wizard's Home, then the alert's Exit, leads home; the printer picked again starts the wizard anew
+            Assert.Equal(new[] { "Picker", "Initialize", "NetworkSummary", "HomePage", "Picker", "Initialize", "NetworkSummary", "ChoiceScreen", "SetRegionLanguage", "UpdateSecurity", "FirmwareUpdate", "Pairing", "InstallPrinter" }, shown);
             Assert.Empty(steps);
             // the driver install page's Exit ends the program
             Assert.True(ended);
-            // the printer's internet check, the firmware check, the pairing code printed, the pairing skipped
+            // the printer's internet check, the language picked, the firmware check and the update it offered, the pairing code printed, the pairing skipped
             Assert.Contains(printer.SettingsReceived, r => r.Path == "/IoMgmt/InternetDiagnostics");
-            Assert.Contains(printer.SettingsReceived, r => r.Path == "/FirmwareUpdate/WebFWUpdate/State");
+            Assert.Contains(printer.SettingsReceived, r => r.Path == "/DevMgmt/ProductConfigDyn.xml" && r.Body.Contains(">de<"));
+            Assert.Contains(printer.SettingsReceived, r => r.Path == "/FirmwareUpdate/WebFWUpdate/State" && r.Body.Contains(">pending<"));
             Assert.Contains(printer.SettingsReceived, r => r.Body == "{\"reportId\":\"pairingCode\"}");
             Assert.Contains(printer.SettingsReceived, r => r.Body == "{\"hideSkipPairingOnFrontPanel\":false}");
         }
 
-        /// <summary>Presses the step's button once its page shows it; answers null until then.</summary>
-        private static string Press(Gotham_Mac.ViewController main, (string Page, string Press) step, List<string> shown)
+        /// <summary>Does the step once its page shows what it needs; answers null until then.</summary>
+        private static string Press(Gotham_Mac.ViewController main, (string Page, string Press) step, List<string> shown, int port)
         {
             var wizard = main.SubviewController as global::Oobe.OobeWizardViewController;
-            string page = wizard?.SubviewController?.GetType().Name.Replace("ViewController", "");
-            if (page != null && shown.LastOrDefault() != page)
+            string page = (wizard != null ? wizard.SubviewController : main.SubviewController)?.GetType().Name.Replace("ViewController", "");
+            if (page != null && shown.LastOrDefault() != page && (shown.Count > 0 || page == step.Page))
                 shown.Add(page);
             var alert = main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault();
             if (page != step.Page || (alert != null) != step.Press.StartsWith("alert"))
@@ -76,6 +70,31 @@ namespace Tests.App
             if (alert != null)
             {
                 alert.GetButton(int.Parse(step.Press.Substring(6))).PerformClick(null);
+                return page;
+            }
+            if (step.Press == "Add" || step.Press == "Home")
+            {
+                _ = main.HandleToolbarCommand(null, step.Press);
+                return page;
+            }
+            if (step.Press == "printer")
+            {
+                // the user clicks this printer among those that discovery lists
+                var devices = FindView<NSCollectionView>(main.SubviewController.View);
+                var path = devices?.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().FirstOrDefault(i =>
+                    (devices.GetItem(i)?.RepresentedObject as BelleLix.ItemViewModel<PickerDeviceModel, PickerCollectionViewItemViewModel>)?.ItemObject.Address.EndsWith(":" + port) == true);
+                if (path == null)
+                    return null;
+                devices.ClickItems(new NSSet<NSIndexPath>(path));
+                return page;
+            }
+            if (step.Press.EndsWith("PopupId"))
+            {
+                // the user opens the page's pop-up and chooses the item after the one shown (the last is the hint)
+                var popup = WithIdentifier(wizard.SubviewController.View, step.Press) as NSPopUpButton;
+                if (popup == null || popup.Hidden || !popup.Enabled || popup.ItemCount < 3)
+                    return null;
+                popup.Menu.PerformActionForItem((popup.IndexOfSelectedItem + 1) % (popup.ItemCount - 1));
                 return page;
             }
             var button = step.Press == "Right" ? wizard.WizardRightButton : step.Press == "Middle" ? wizard.WizardMiddleButton : step.Press == "Left" ? wizard.WizardLeftButton : null;
@@ -89,5 +108,8 @@ namespace Tests.App
                 return null;
             return page;
         }
+
+        private static NSView WithIdentifier(NSView view, string identifier) =>
+            view?.Identifier == identifier ? view : view?.Subviews.Select(v => WithIdentifier(v, identifier)).FirstOrDefault(v => v != null);
     }
 }

@@ -226,9 +226,10 @@ namespace AppKit
 		public virtual string [] ItemTitles => Menu.Items.Select (i => i.Title).ToArray ();
 		public virtual NSMenuItem LastItem => Menu.Items.LastOrDefault ();
 
+		/// <summary>Adds an item; choosing it in the menu selects it and sends the button's action.</summary>
 		public virtual void AddItem (string title)
 		{
-			Menu.AddItem (new NSMenuItem (title));
+			Menu.AddItem (new NSMenuItem (title, (item, e) => { SelectItem ((NSMenuItem) item); SendAction (Action, Target); }));
 			if (IndexOfSelectedItem < 0)
 				IndexOfSelectedItem = 0;
 		}

@@ -9,7 +9,8 @@
 //         <view key="view" customClass="RegisterName"/>       (view controllers: the root view)
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
-//         <tabView id="ID"><tabViewItems><tabViewItem label="L"/>…</tabViewItems></tabView>   (each item a view)
+//         <tabView id="ID"><tabViewItems><tabViewItem label="L"><view key="view">…</view></tabViewItem>…</tabViewItems></tabView>   (each item a view)
+//         <popUpButton id="ID" identifier="Name"/>                  (a view's identifier)
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
@@ -64,6 +65,7 @@ namespace AppKit
 			["window"] = typeof (NSWindow),
 			["textField"] = typeof (NSTextField),
 			["searchField"] = typeof (NSSearchField),
+			["popUpButton"] = typeof (NSPopUpButton),
 			["button"] = typeof (NSButton),
 			["imageView"] = typeof (NSImageView),
 			["segmentedControl"] = typeof (NSSegmentedControl),
@@ -198,6 +200,8 @@ namespace AppKit
 				byId [id] = obj;
 			if (obj is NSView view && e.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "frame") is XElement rect)
 				view.Frame = ReadRect (rect);
+			if (obj is NSView identified && e.Attribute ("identifier") is XAttribute identifier)
+				identified.Identifier = identifier.Value;
 			if (obj is NSView parent)
 				foreach (var sub in e.Elements ("subviews").Elements ())
 					parent.AddSubview ((NSView) Instantiate (sub, typeof (NSView), byId));
@@ -208,8 +212,8 @@ namespace AppKit
 			if (obj is NSToolbarItem item && e.Elements ().FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement itemView)
 				item.View = (NSView) Instantiate (itemView, typeof (NSView), byId);
 			if (obj is NSTabView tabView)
-				foreach (var tab in e.Descendants ("tabViewItem"))
-					tabView.Add (new NSTabViewItem { View = new NSView (), Label = (string) tab.Attribute ("label") });
+				foreach (var tab in e.Elements ("tabViewItems").Elements ("tabViewItem"))
+					tabView.Add (new NSTabViewItem { View = tab.Element ("view") is XElement tabItemView ? (NSView) Instantiate (tabItemView, typeof (NSView), byId) : new NSView (), Label = (string) tab.Attribute ("label") });
 			if (obj is NSMenu menu) {
 				menu.Title = (string) e.Attribute ("title") ?? string.Empty;
 				foreach (var i in e.Elements ("items").Elements ("menuItem"))

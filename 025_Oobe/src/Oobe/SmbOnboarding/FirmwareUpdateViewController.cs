@@ -530,8 +530,10 @@ namespace Oobe.SmbOnboarding
                     Note2.StringValue = OobeViewController._resourceInstance.GetString("DownloadingFirmwareUpdateText2.Text");
                     break;
 
-                // Required
+                // Update (an optional update) and Required: the page that offers the update
+                case FirmwareUpdateView.Update:
                 case FirmwareUpdateView.Required:
+                    tab = (int)FirmwareUpdateView.Required;
                     AfuTitle.StringValue = OobeViewController._resourceInstance.GetString("UpdateFirmwareTitle.Text");
                     Wizard.LeftButtonVisible = false;
                     Wizard.MiddleButtonVisible = false;
@@ -549,7 +551,7 @@ namespace Oobe.SmbOnboarding
                                                          "OobeFirmwareUpdate",
                                                          "HardwareSetup-v01",
                                                          "/",
-                                                         "Required",
+                                                         afuView.ToString(),
                                                          null, null, null);
                     break;
 

@@ -6,7 +6,6 @@ using AppKit;
 using DevicePicker;
 using Foundation;
 using Gotham_CustomControls;
-using ObjCRuntime;
 using Stubs.Cloud;
 using Stubs.Printer;
 using Xunit;
@@ -103,7 +102,7 @@ namespace Tests.App
                 // a choice on the page: the user clicks its box
                 ((NSView)wizard.SubviewController.GetType().GetProperty(step.Press, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wizard.SubviewController)).GestureRecognizers[0].Recognize();
             else if (visible && button.Enabled)
-                NSApplication.SharedApplication.SendAction(new Selector("On" + step.Press + "Button_Click:"), wizard, button);
+                button.PerformClick(null);
             else
                 return null;
             return page;

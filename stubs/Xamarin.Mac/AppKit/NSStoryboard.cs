@@ -10,7 +10,10 @@
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
 //         <tabView id="ID"><tabViewItems><tabViewItem label="L"><view key="view">…</view></tabViewItem>…</tabViewItems></tabView>   (each item a view)
-//         <popUpButton id="ID" identifier="Name"/>                  (a view's identifier)
+//         <popUpButton id="ID" identifier="Name" tag="N"/>          (a view's identifier and tag)
+//         <textField id="ID"><textFieldCell key="cell" id="ID"/></textField>   (a control's cell)
+//         <stackView id="ID"><subviews>…</subviews></stackView>      (its arranged subviews)
+//         <view key="view"><constraints><constraint id="ID"/></constraints></view>   (a constraint, made for its outlet)
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
@@ -66,6 +69,13 @@ namespace AppKit
 			["textField"] = typeof (NSTextField),
 			["searchField"] = typeof (NSSearchField),
 			["popUpButton"] = typeof (NSPopUpButton),
+			["secureTextField"] = typeof (NSSecureTextField),
+			["textFieldCell"] = typeof (NSTextFieldCell),
+			["constraint"] = typeof (NSLayoutConstraint),
+			["stackView"] = typeof (NSStackView),
+			["tableView"] = typeof (NSTableView),
+			["webView"] = typeof (WebKit.WebView),
+			["wkWebView"] = typeof (WebKit.WKWebView),
 			["button"] = typeof (NSButton),
 			["imageView"] = typeof (NSImageView),
 			["segmentedControl"] = typeof (NSSegmentedControl),
@@ -202,9 +212,18 @@ namespace AppKit
 				view.Frame = ReadRect (rect);
 			if (obj is NSView identified && e.Attribute ("identifier") is XAttribute identifier)
 				identified.Identifier = identifier.Value;
+			if (obj is NSView tagged && e.Attribute ("tag") is XAttribute tag)
+				tagged.Tag = (int) tag;
+			if (obj is NSControl withCell && e.Elements ().FirstOrDefault (c => (string) c.Attribute ("key") == "cell") is XElement cell)
+				withCell.Cell = (NSCell) Instantiate (cell, typeof (NSCell), byId);
 			if (obj is NSView parent)
-				foreach (var sub in e.Elements ("subviews").Elements ())
-					parent.AddSubview ((NSView) Instantiate (sub, typeof (NSView), byId));
+				foreach (var sub in e.Elements ("subviews").Elements ()) {
+					var subview = (NSView) Instantiate (sub, typeof (NSView), byId);
+					if (parent is NSStackView stack)
+						stack.AddArrangedSubview (subview);
+					else
+						parent.AddSubview (subview);
+				}
 			if (obj is NSScrollView scroll && e.Elements ("clipView").Elements ().FirstOrDefault (d => elementTypes.ContainsKey (d.Name.LocalName)) is XElement document)
 				scroll.DocumentView = (NSView) Instantiate (document, typeof (NSView), byId);
 			if (obj is NSSegmentedControl segmented)

@@ -15,8 +15,6 @@ namespace Oobe
         Close = Back,
         Keep = Back,
         None = Back,
-        No = Back,
-        NoBut = Back,
         Dismiss = Back,
         Donotshow = Back,
         BackArrow = Back,

@@ -9,7 +9,6 @@ namespace IXVEVO.Jarvis.Logger
     {
         Always = 0,
         Critical = 0,
-        Defcon = 0,
         Defcon1 = 0,
         Error = 0,
         Certify = 0,
@@ -23,18 +22,13 @@ namespace IXVEVO.Jarvis.Logger
         Information = 2,
         Informational = 2,
         LL_INFO = 2,
-        Event = 2,
         Normal = 2,
         Default = 2,
         Minimal = 2,
         min = 2,
-        Log = 2,
-        Log2 = 2,
         defaulton = 2,
         High = 2,
 
-        Medium = 3,
-        Smart = 3,
         System = 3,
         OobeSetup = 3,
         Print = 3,
@@ -42,7 +36,6 @@ namespace IXVEVO.Jarvis.Logger
         Debug = 4,
         DEBUG = 4,
         DBG = 4,
-        Debug_ = 4,
         Debug_1 = 4,
         Debug1 = 4,
         Debug3 = 4,
@@ -62,7 +55,6 @@ namespace IXVEVO.Jarvis.Logger
         Trace = 6,
         TRACE = 6,
         VeryVerbose = 6,
-        VerboseDevelopment = 6,
 
         /// <summary>Above every level the settings offer, so such a line is never written.</summary>
         Off = 100

@@ -182,6 +182,14 @@ namespace Tests.Jarvis.Web
                 return (ingressStatus, "");
             });
             DataCollectionService.Shared.ConfigurationProvider = new Provider();
+            // what runs of the program left in the shared queue goes first: the test reads only what its own job sends
+            ingressStatus = 200;
+            await DataCollectionService.Shared.FlushAccumulator();
+            lock (ingress)
+            {
+                ingress.Clear();
+            }
+            ingressStatus = 503;
             var statuses = new List<EventInfo>();
             var subscriber = Subscriber.Create();
             subscriber.Subscribe(JarvisDataCollectionEventName.CdmEventStatus, "TelemetryTest", statuses.Add);
@@ -208,8 +216,7 @@ namespace Tests.Jarvis.Web
             Assert.Equal(ingress[0].ToString(), ingress[1].ToString());
             Assert.Equal("ingress-client", (string)ingress[1]["clientId"]);
             Assert.Equal("account-1", (string)ingress[1]["accountId"]);
-            // events that runs of the program left in the shared queue go along; this test's is for app-1
-            var sent = (JObject)ingress[1]["notifications"].Single(n => (string)n["valveControllerMetadata"]["appInstanceId"] == "app-1");
+            var sent = (JObject)ingress[1]["notifications"].Single();
             Assert.Equal("app-1", (string)sent["valveControllerMetadata"]["appInstanceId"]);
             Assert.Equal("Home", (string)sent["events"].Single()["eventDetail"]["screenName"]);
             Assert.Equal(new[] { 503, 200 }, statuses.Select(s => (int)((JObject)s.eventData["data"])["statusCode"]));

@@ -631,7 +631,7 @@ namespace Gotham_Mac
             AlertArguments alertArgs = new AlertArguments(AlertStyle.Error, title, content);
             alertArgs.AddButton(Gotham_CustomControls.AlertButtonStyle.Primary, instance.GetString("TryAgainBtn.Content"), 1, true, true, null);
             alertArgs.AddButton(Gotham_CustomControls.AlertButtonStyle.Secondary, instance.GetString("HpcSignOutDialog_CancelBtn.Content"), 2, true, true, null);
-            AlertResultCommandArgs result = await _contentViewController.DisplayAlert(alertArgs);
+            AlertResultCommandArgs result = await ViewController.DisplayAlert(alertArgs);
 
             if (result != null && result.Value == 1)
             { 

@@ -15,11 +15,11 @@ namespace Tests.Jarvis.Web
 
         readonly Process _process;
 
-        public SignInStandIn()
+        public SignInStandIn(string tenancies = PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme")
         {
             _process = Process.Start(new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SignIn.dll"), "--user", UserId, "--email", "seven@example.com", "--tenancies", PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme" },
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SignIn.dll"), "--user", UserId, "--email", "seven@example.com", "--tenancies", tenancies },
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             });

@@ -1,12 +1,16 @@
 // Stand-in for the online set-up service (not any real service): it keeps the install and user
 // sessions the program opens, with the session data sent and patched, claims the printer for the
 // user when the data carries both the printer's claim postcard and the user's token, and serves
-// each session's first-print page. The real service commands the set-up step by step; this one has no steps to
-// give: every poll for the next actions answers that none remain.
+// each session's first-print page. The real service commands the set-up step by step; this one gives
+// each new session the actions its starter named for the session's kind (OwsActions), one per poll in
+// that order once the one before is done, each with the address its result goes to; an action is done
+// when the program reports it there, and then none remain. The page a StartWebFrame points at is
+// served here too.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -21,11 +25,31 @@ namespace Stubs.Cloud
         public JsonNode Data { get; set; }
         public List<JsonNode> Patches { get; } = new List<JsonNode>();
         public int Polls { get; set; }
+        /// <summary>The actions this session gives, in order.</summary>
+        public List<OwsStep> Steps { get; } = new List<OwsStep>();
+    }
+
+    /// <summary>An action a session gives: its command, whether a poll gave it, and the result the program reported at its resultUrl.</summary>
+    public sealed class OwsStep
+    {
+        public string Command { get; set; }
+        /// <summary>For a StartWebFrame, the name of the stand-in's page that it shows.</summary>
+        public string Page { get; set; }
+        public bool Given { get; set; }
+        /// <summary>The completion the program sent (completionCode, value, events); null until then.</summary>
+        public JsonNode Result { get; set; }
+        public bool Done => Result != null;
     }
 
     public sealed partial class CloudStandIn
     {
         public List<OwsSession> OwsSessions { get; } = new List<OwsSession>();
+
+        /// <summary>
+        /// The actions that each new session of a kind ("installs", "users") gives, in order: a
+        /// command's name, or "StartWebFrame:PAGE" for a web frame showing the stand-in's page PAGE.
+        /// </summary>
+        public Dictionary<string, List<string>> OwsActions { get; } = new Dictionary<string, List<string>>();
 
         /// <summary>Each account-features question the set-up sent.</summary>
         public List<JsonNode> AccountFeatureRequests { get; } = new List<JsonNode>();
@@ -71,10 +95,29 @@ namespace Stubs.Cloud
             }
             else if ((m = req.Match("GET", Root + "*/*/session/actions/next")) != null)
             {
+                WithSession(req, m, session => NextActions(req, session));
+            }
+            else if ((m = req.Match("PUT", Root + "*/*/session/actions/*")) != null)
+            {
                 WithSession(req, m, session =>
                 {
-                    session.Polls++;
-                    req.SendJson(200, new JsonObject { ["actions"] = new JsonArray(), ["noRemainingActions"] = true, ["exitActions"] = new JsonArray() });
+                    var step = int.TryParse(m[2], out var i) && i >= 0 && i < session.Steps.Count ? session.Steps[i] : null;
+                    if (step == null || !step.Given || req.Json == null)
+                    {
+                        req.SendJson(step == null ? 404 : 400, new JsonObject { ["error"] = "no such action given, or no result" });
+                        return;
+                    }
+                    step.Result = req.Json;
+                    req.SendJson(200, new JsonObject { ["actionId"] = i.ToString(CultureInfo.InvariantCulture) });
+                });
+            }
+            else if ((m = req.Match("GET", Root + "*/*/pages/*")) != null)
+            {
+                WithSession(req, m, session =>
+                {
+                    var title = WebUtility.HtmlEncode(m[2]);
+                    req.SendText(200, "<!DOCTYPE html><html><head><title>" + title + "</title></head><body><h1>" + title + "</h1><p>"
+                        + WebUtility.HtmlEncode(session.Kind + " session " + session.Id) + "</p></body></html>", "text/html; charset=utf-8");
                 });
             }
             else if ((m = req.Match("PATCH", Root + "*/*/session")) != null || (m = req.Match("PATCH", Root + "*/*/user")) != null)
@@ -163,6 +206,11 @@ namespace Stubs.Cloud
             var session = new OwsSession { Kind = kind, Data = req.Json };
             lock (Cloud.Lock)
             {
+                foreach (var action in Cloud.OwsActions.TryGetValue(kind, out var actions) ? actions : new List<string>())
+                {
+                    var parts = action.Split(':', 2);
+                    session.Steps.Add(new OwsStep { Command = parts[0], Page = parts.Length > 1 ? parts[1] : null });
+                }
                 Cloud.OwsSessions.Add(session);
                 Claim(session.Data);
             }
@@ -203,6 +251,37 @@ namespace Stubs.Cloud
             printer.ProductNumber = (string)identity?["productNumber"] ?? printer.ProductNumber;
             printer.ModelName = (string)identity?["makeAndModel"]?["name"] ?? printer.ModelName;
             printer.FirmwareVersion = (string)identity?["firmwareVersion"] ?? printer.FirmwareVersion;
+        }
+
+        /// <summary>
+        /// The next action not yet given, once every one given is done (none while one is still
+        /// under way); when all are given and done, none remain.
+        /// </summary>
+        private static void NextActions(Request req, OwsSession session)
+        {
+            session.Polls++;
+            var actions = new JsonArray();
+            int next = session.Steps.FindIndex(s => !s.Given);
+            bool waiting = session.Steps.Any(s => s.Given && !s.Done);
+            if (next >= 0 && !waiting)
+            {
+                var step = session.Steps[next];
+                step.Given = true;
+                var address = req.Root + Root + session.Kind + "/" + session.Id;
+                var parameters = new JsonObject();
+                if (step.Page != null)
+                {
+                    parameters["url"] = address + "/pages/" + Uri.EscapeDataString(step.Page);
+                }
+                actions.Add(new JsonObject
+                {
+                    ["command"] = step.Command,
+                    ["Params"] = parameters,
+                    ["resultUrl"] = address + "/session/actions/" + next.ToString(CultureInfo.InvariantCulture),
+                    ["actionId"] = next.ToString(CultureInfo.InvariantCulture)
+                });
+            }
+            req.SendJson(200, new JsonObject { ["actions"] = actions, ["noRemainingActions"] = next < 0 && !waiting, ["exitActions"] = new JsonArray() });
         }
 
         private void WithSession(Request req, string[] m, Action<OwsSession> action)

@@ -6,26 +6,38 @@ using System.Text.RegularExpressions;
 using AppKit;
 using DevicePicker;
 using Foundation;
+using Gotham_Common;
+using Gotham_CustomControls;
+using Gotham_Mac;
 using Gotham_Mac.SmartWebView;
 using HPResourceInstance.Abstractions;
+using IXVEVO.Jarvis.Auth;
+using MainPage;
+using Oobe;
+using Oobe.HpcOwsWowPrint;
 using Stubs.Cloud;
 using Stubs.Printer;
+using Tests.Jarvis.Web;
 using WebKit;
 using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>After the welcome page, from Main: the consent leads on to set-up, a picked printer is saved as the program's printer.</summary>
+    /// <summary>After the welcome page, from Main: the consent leads through the user onboarding to home, a picked printer is saved as the program's printer.</summary>
     [Collection("DeveloperSettings.Default")]
     public class ConsentAndDevicesTests : AppRun
     {
         [Fact]
-        public void AcceptingTheConsentLeadsOnToSetUp()
+        public void AcceptingTheConsentLeadsThroughTheUserOnboardingAndItsSignInToHome()
         {
             using var cloud = CloudStandIn.Start();
-            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            using var signIn = new SignInStandIn(SignInStandIn.PersonalTenant + ":personal:Seven");
+            // the online set-up service leads the user onboarding: its value proposition page, the sign-in, the completion
+            cloud.OwsActions["users"] = new List<string> { "StartWebFrame:valueprop", "SignInHp", "SetUserOnboardingCompleted", "StopWebFrame" };
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress).Replace("http://127.0.0.1:5100", signIn.BaseUrl));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
-            OwsSession onboarding = null;
+            string shown = null, asked = null;
+            BaseViewController home = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -35,12 +47,30 @@ namespace Tests.App
                 var fields = Regex.Matches(page.Content, "name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value)));
                 var submit = new NSUrl("submit?" + string.Join("&", fields) + "&required=on&analytics=on&advertising=on&personalization=on", page.Url);
                 NSApplication.SharedApplication.InvokeOnMainThread(() => page.LoadRequest(new NSUrlRequest(submit)));
-                // set-up starts with the user's onboarding, whose first page opens its session at the cloud
-                onboarding = WaitFor(() => cloud.OwsSessions.ToArray().FirstOrDefault(s => s.Kind == "users"));
+                // set-up starts with the user's onboarding, whose page shows the service's value proposition page
+                var onboarding = WaitFor(() => OnMain(() => main.SubviewController is OobeWizardViewController wizard && wizard.SubviewController is UserOnboardingViewController ? wizard : null));
+                shown = WaitFor(() => OnMain(() => FindView<SmartAppWebView>(onboarding.SubviewController?.View)?.Content is string content && content.Contains("valueprop") ? content : null));
+                // the user presses Home as the onboarding, its actions done, goes home: the page asks
+                ((MacShellTitleBar)onboarding.OobeCommandArgs.OobeSetupHelper.ShellTitleBar).HideNavigationEvent += (s, e) =>
+                {
+                    if (asked == null && cloud.OwsSessions.Single(o => o.Kind == "users").Steps.All(o => o.Done))
+                    {
+                        _ = main.HandleToolbarCommand(null, "Home");
+                        asked = main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault()?.AlertArgs.Title ?? string.Empty;
+                    }
+                };
+                home = WaitFor(() => OnMain(() => main.SubviewController as HomePageViewController));
             }));
             Assert.Null(error);
             Assert.True(cloud.Consents.Values.Single().Analytics);
-            Assert.NotNull(onboarding);
+            Assert.Contains("users session", shown);
+            // the service has the onboarding done, sign-in and completion reported as succeeded, and the user is signed in
+            var session = cloud.OwsSessions.Single(s => s.Kind == "users");
+            Assert.All(session.Steps, s => Assert.True(s.Done));
+            Assert.All(session.Steps.Where(s => s.Command == "SignInHp" || s.Command == "SetUserOnboardingCompleted"), s => Assert.Equal(1, (int)s.Result["completionCode"]));
+            Assert.Equal(SignInStandIn.UserId, LogonServiceActive.Instance.UserId);
+            Assert.Equal(ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup).GetString("CancelNotCompleteTitle.Text"), asked);
+            Assert.NotNull(home);
         }
 
         [Fact]

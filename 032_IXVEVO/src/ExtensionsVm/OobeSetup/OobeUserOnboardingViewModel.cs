@@ -416,15 +416,17 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     // not hold up the move to the home screen.
                     TrackerSingleton.Instance?.PdsmqApi.FlushAsync(10000);
 
-                    // Ending the session, clearing the content view model and going home all run
-                    // together on the UI thread. Clearing the field means a later Initialize
-                    // builds a new one.
-                    await AsyncUiContext.Default.ExecuteOnUiThread(() =>
+                    // Ending the session, going home and clearing the content view model all run
+                    // together on the UI thread. The page shows, and reads the content view model,
+                    // until going home has taken it away; then clearing the field means a later
+                    // Initialize builds a new one.
+                    await AsyncUiContext.Default.ExecuteOnUiThread(async () =>
                     {
                         _owsLib?.EndOwsSession();
+                        if (_oobeSetupHelper != null)
+                            await _oobeSetupHelper.GoHome(_oobeArgs);
                         _logger?.LogInfo(LogLevel.Verbose, "_owsWebContentVm set to null");
                         _owsWebContentVm = null;
-                        _oobeSetupHelper?.GoHome(_oobeArgs);
                     });
                 }
             }

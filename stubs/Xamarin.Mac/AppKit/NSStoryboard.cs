@@ -14,6 +14,7 @@
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
 //         <searchField id="ID"><connections><action selector="Name:" target="ID"/></connections></searchField>
+//         <toolbar|secureTextField|textFieldCell|stackView|tableView|constraint id="ID"/>   (objects of those classes)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -78,6 +79,12 @@ namespace AppKit
 			["progressIndicator"] = typeof (NSProgressIndicator),
 			["menu"] = typeof (NSMenu),
 			["menuItem"] = typeof (NSMenuItem),
+			["toolbar"] = typeof (NSToolbar),
+			["secureTextField"] = typeof (NSSecureTextField),
+			["textFieldCell"] = typeof (NSTextFieldCell),
+			["stackView"] = typeof (NSStackView),
+			["tableView"] = typeof (NSTableView),
+			["constraint"] = typeof (NSLayoutConstraint),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it
@@ -392,6 +399,7 @@ namespace AppKit
 					window.AwakeFromNib ();
 				}
 				wc.Window = window;
+				NibLoader.Connect (e, byId);
 				wc.AwakeFromNib ();
 				var content = Segues (e).FirstOrDefault (s => (string) s.Attribute ("kind") == "relationship");
 				if (content != null)

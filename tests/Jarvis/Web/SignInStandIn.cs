@@ -15,7 +15,12 @@ namespace Tests.Jarvis.Web
 
         readonly Process _process;
 
-        public SignInStandIn(string tenancies = PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme")
+        public SignInStandIn() : this(PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme")
+        {
+        }
+
+        /// <summary>The stand-in for the account with these tenancies (ID:TYPE:NAME,…).</summary>
+        internal SignInStandIn(string tenancies)
         {
             _process = Process.Start(new ProcessStartInfo("dotnet")
             {

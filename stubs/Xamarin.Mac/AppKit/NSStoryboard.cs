@@ -22,6 +22,7 @@
 //           <connections><binding destination="ID" name="hidden" keyPath="self.Key">
 //             <dictionary key="options"><string key="NSValueTransformerName">NSNegateBoolean</string></dictionary>
 //           </binding></connections></textField>                      (follows the key, as Cocoa bindings do)
+//         <toolbar id="ID"/>                                          (an object of that class)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
 //           <segue destination="ID" kind="relationship|show|modal|sheet|popover|embed|custom"
@@ -94,6 +95,7 @@ namespace AppKit
 			["progressIndicator"] = typeof (NSProgressIndicator),
 			["menu"] = typeof (NSMenu),
 			["menuItem"] = typeof (NSMenuItem),
+			["toolbar"] = typeof (NSToolbar),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it
@@ -440,6 +442,7 @@ namespace AppKit
 					window.AwakeFromNib ();
 				}
 				wc.Window = window;
+				NibLoader.Connect (e, byId);
 				wc.AwakeFromNib ();
 				var content = Segues (e).FirstOrDefault (s => (string) s.Attribute ("kind") == "relationship");
 				if (content != null)

@@ -15,11 +15,16 @@ namespace Tests.Jarvis.Web
 
         readonly Process _process;
 
-        public SignInStandIn()
+        public SignInStandIn() : this(PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme")
+        {
+        }
+
+        /// <summary>The stand-in for the account with these tenancies (ID:TYPE:NAME,…).</summary>
+        internal SignInStandIn(string tenancies)
         {
             _process = Process.Start(new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SignIn.dll"), "--user", UserId, "--email", "seven@example.com", "--tenancies", PersonalTenant + ":personal:Seven," + OrgTenant + ":smb:Acme" },
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SignIn.dll"), "--user", UserId, "--email", "seven@example.com", "--tenancies", tenancies },
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             });

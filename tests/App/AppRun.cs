@@ -92,6 +92,9 @@ namespace Tests.App
             // a new start is a new program: the one-alert lock that an alert of an earlier run still holds is not its lock
             var alertLock = typeof(Gotham_Common.BaseViewController).GetField("_alertLock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             alertLock.GetType().GetField("_semaphore", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(alertLock, new SemaphoreSlim(1, 1));
+            // nor are the main window and its controller that the app delegate kept (statics) of an earlier run's
+            foreach (var kept in new[] { "_viewController", "_windowController" })
+                typeof(Gotham_Mac.AppDelegate).GetField(kept, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             var main = new Thread(() =>
             {
                 try { EntryPoint.Invoke(null, new object[] { new string[0] }); }

@@ -1,8 +1,15 @@
+using System;
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using AppKit;
+using Foundation;
 using Gotham_Mac;
+using Gotham_Mac.SmartWebView;
+using Gotham_Mac.WelcomeContent.Views;
 using IXVEVO.Jarvis.SysUtils;
 using Stubs.Cloud;
+using WebKit;
 using Xunit;
 
 namespace Tests.App
@@ -23,17 +30,109 @@ namespace Tests.App
             {
                 WaitForMainView(windowsBefore);
                 // the user opens the app's menu and chooses About
-                NSApplication.SharedApplication.InvokeOnMainThread(() =>
-                {
-                    var appMenu = NSApplication.SharedApplication.MainMenu.ItemWithTag(AppDelegate.MITag_AppMenu).Submenu;
-                    appMenu.PerformActionForItem(appMenu.IndexOf(appMenu.ItemWithTag(AppDelegate.MITag_About)));
-                });
+                ChooseFromAppMenu(AppDelegate.MITag_About);
                 shown = WaitFor(() => OnMain(() => NSApplication.SharedApplication.Windows.Skip(windowsBefore)
                     .Select(w => w.ContentViewController).OfType<Gotham_Mac.About.AboutViewController>()
                     .Select(about => about.View.Subviews.OfType<NSTextField>().Select(f => f.StringValue).ToArray()).FirstOrDefault()));
             }));
             Assert.Null(error);
             Assert.Contains("Version " + SystemInfoStatic.GetAppVersionForDisplay(), shown);
+        }
+
+        [Fact]
+        public void DataTransmissionChosenFromTheAppMenu_TheUsersChoiceIsSaved()
+        {
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            NSButton again = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                var main = HomeAfterConsent(windowsBefore);
+                // the user opens Data transmission, ticks its box and goes home
+                var optIn = PiiCheckbox(main);
+                Assert.Equal(NSCellStateValue.Off, OnMain(() => optIn.State));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => optIn.PerformClick(optIn));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
+                WaitFor(() => OnMain(() => main.SubviewController is PiiViewController ? null : main.SubviewController));
+                // opened again, the page shows the saved choice
+                again = WaitFor(() => PiiCheckbox(main) is NSButton box && OnMain(() => box.State) == NSCellStateValue.On ? box : null, 10);
+            }));
+            Assert.Null(error);
+            Assert.NotNull(again);
+        }
+
+        [Fact]
+        public void CustomerFeedbackChosenFromTheAppMenu_TheScoreAndTextReachTheCloud()
+        {
+            // the cloud stand-in serves the services and, on the port CdmConfig.xml names, the events
+            using var cloud = CloudStandIn.Start(8470);
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            string comment = "Feedback " + Guid.NewGuid().ToString("N"), sent = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                var main = HomeAfterConsent(windowsBefore);
+                ChooseFromAppMenu(AppDelegate.MITag_CustomerFeedback);
+                var page = WaitFor(() => OnMain(() => main.SubviewController is CustomerFeedbackViewController feedback
+                    && FindView<NSComboBox>(feedback.View)?.Count > 0 ? feedback : null));
+                // the user gives a score of 9, picks an ease of use, types a comment and sends
+                NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                {
+                    var view = page.View;
+                    Buttons(view).Single(b => b.ButtonType == NSButtonType.Radio && b.Tag == 9).PerformClick(null);
+                    var ease = FindView<NSComboBox>(view);
+                    ease.SelectItem(ease.Count - 1);
+                    ease.PerformClick(ease);
+                    view.Subviews.OfType<NSTextField>().Single(f => f.StringValue == string.Empty && !(f is NSComboBox)).StringValue = comment;
+                    Buttons(view).Single(b => b.Enabled && b.Action?.Name == "OnSendFeedBackClick:").PerformClick(null);
+                });
+                // thanked, the user goes back, and the page's report goes out with the page change
+                var back = WaitFor(() => OnMain(() => page.ShowThankYou ? Buttons(page.View).Single(b => b.Action?.Name == "OnBackAction:") : null));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => back.PerformClick(null));
+                sent = WaitFor(() => cloud.CdmEvents.ToArray().Select(e => e.Payload).FirstOrDefault(p => p.Contains(comment)));
+            }));
+            Assert.Null(error);
+            Assert.Contains("CustomerFeedback", sent);
+            Assert.Matches("\"Nps\"\\s*:\\s*\"9\"", sent);
+        }
+
+        /// <summary>Chooses the item with the tag from the app's menu, as the user does.</summary>
+        private static void ChooseFromAppMenu(int tag) => NSApplication.SharedApplication.InvokeOnMainThread(() =>
+        {
+            var appMenu = NSApplication.SharedApplication.MainMenu.ItemWithTag(AppDelegate.MITag_AppMenu).Submenu;
+            appMenu.PerformActionForItem(appMenu.IndexOf(appMenu.ItemWithTag(tag)));
+        });
+
+        /// <summary>The checkbox of the Data transmission page, chosen from the app's menu, once the page shows the stored choice.</summary>
+        private static NSButton PiiCheckbox(Gotham_Mac.ViewController main)
+        {
+            ChooseFromAppMenu(AppDelegate.MITag_DTOptIn);
+            return WaitFor(() => OnMain(() => main.SubviewController is PiiViewController pii && pii.DataTransmitOptInText != null
+                ? Buttons(pii.View).Single(b => b.ButtonType == NSButtonType.Switch) : null));
+        }
+
+        private static NSButton[] Buttons(NSView view) =>
+            view.Subviews.SelectMany(v => v is NSButton b ? new[] { b } : Buttons(v)).ToArray();
+
+        /// <summary>
+        /// The new user's way past the welcome page to home: its consent submitted, analytics given.
+        /// </summary>
+        private static Gotham_Mac.ViewController HomeAfterConsent(int windowsBefore)
+        {
+            var main = WaitForMainView(windowsBefore);
+            var page = WaitFor(() => OnMain(() => FindView<SmartAppWebView>(main.SubviewController?.View) is WKWebView web && web.Content?.Contains("<form") == true ? web : null));
+            var fields = Regex.Matches(page.Content, "name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value)));
+            var submit = new NSUrl("submit?" + string.Join("&", fields) + "&required=on&analytics=on", page.Url);
+            NSApplication.SharedApplication.InvokeOnMainThread(() => page.LoadRequest(new NSUrlRequest(submit)));
+            // the consent leads on to set-up, or home; from set-up the user goes home
+            var next = WaitFor(() => OnMain(() => main.SubviewController is global::Oobe.OobeWizardViewController or MainPage.HomePageViewController ? main.SubviewController : null));
+            if (next is global::Oobe.OobeWizardViewController wizard)
+                NSApplication.SharedApplication.InvokeOnMainThread(() => wizard.OobeCommandArgs.OobeSetupHelper.ShellTitleBar.GoHome());
+            WaitFor(() => OnMain(() => main.SubviewController as MainPage.HomePageViewController));
+            return main;
         }
     }
 }

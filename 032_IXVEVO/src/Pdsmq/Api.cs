@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Manatee.Json;
@@ -79,6 +80,12 @@ namespace Pdsmq
         private bool _started;
         private bool _paused;
 
+        /// <summary>
+        /// The engine is started and stopped by one caller at a time (the program flushes on each
+        /// page change without waiting), and takes events only while started.
+        /// </summary>
+        private readonly SemaphoreSlim _engineLock = new SemaphoreSlim(1, 1);
+
         internal Api(CDMLib.Api engine)
         {
             _engine = engine;
@@ -96,9 +103,17 @@ namespace Pdsmq
         {
             _appName = appName;
             EnsureLocalSettings();
-            await _engine.SetUserOptInAsync(true, EventCategory);
-            await _engine.StartupAsync(appName);
-            _started = true;
+            await _engineLock.WaitAsync();
+            try
+            {
+                await _engine.SetUserOptInAsync(true, EventCategory);
+                await _engine.StartupAsync(appName);
+                _started = true;
+            }
+            finally
+            {
+                _engineLock.Release();
+            }
             await Track("startup", ("why", why.ToString()), ("how", how.ToString()));
             if (trackSystemInfo)
             {
@@ -118,8 +133,19 @@ namespace Pdsmq
             if (_started)
             {
                 await Track("shutdown");
-                _started = false;
-                await _engine.ShutdownAsync(timeoutMsec);
+                await _engineLock.WaitAsync();
+                try
+                {
+                    if (_started)
+                    {
+                        _started = false;
+                        await _engine.ShutdownAsync(timeoutMsec);
+                    }
+                }
+                finally
+                {
+                    _engineLock.Release();
+                }
             }
         }
 
@@ -128,10 +154,18 @@ namespace Pdsmq
         /// </summary>
         public async Task FlushAsync(int timeoutMsec = 10000)
         {
-            if (_started)
+            await _engineLock.WaitAsync();
+            try
             {
-                await _engine.ShutdownAsync(timeoutMsec);
-                await _engine.StartupAsync(_appName);
+                if (_started)
+                {
+                    await _engine.ShutdownAsync(timeoutMsec);
+                    await _engine.StartupAsync(_appName);
+                }
+            }
+            finally
+            {
+                _engineLock.Release();
             }
         }
 
@@ -303,7 +337,15 @@ namespace Pdsmq
             {
                 e["xparams"] = ToJson(xparams);
             }
-            await _engine.TrackCustomEventAsync(e, "pdsmq." + kind, EventCategory);
+            await _engineLock.WaitAsync();
+            try
+            {
+                await _engine.TrackCustomEventAsync(e, "pdsmq." + kind, EventCategory);
+            }
+            finally
+            {
+                _engineLock.Release();
+            }
         }
 
         private static JsonObject ToJson(IDictionary<string, string> values)

@@ -39,6 +39,9 @@ namespace AppKit
 			app.terminating = false;
 			MainThread.BeginInvokeFirst (app.FinishLaunching);
 			MainThread.Run ();
+			// the program's windows end with it: a later start in the same process does not find them
+			app.windows.Clear ();
+			app.keyWindow = null;
 		}
 
 		string [] arguments;

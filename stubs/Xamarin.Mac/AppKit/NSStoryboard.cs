@@ -13,6 +13,7 @@
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
+//         <button id="ID" tag="N"><buttonCell key="cell" type="check|radio"/></button>  (a view's tag; a checkbox or radio button)
 //         <searchField id="ID"><connections><action selector="Name:" target="ID"/></connections></searchField>
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
@@ -198,6 +199,10 @@ namespace AppKit
 				byId [id] = obj;
 			if (obj is NSView view && e.Elements ("rect").FirstOrDefault (r => (string) r.Attribute ("key") == "frame") is XElement rect)
 				view.Frame = ReadRect (rect);
+			if (obj is NSView tagged && (int?) e.Attribute ("tag") is int tag)
+				tagged.Tag = tag;
+			if (obj is NSButton button && (string) e.Element ("buttonCell")?.Attribute ("type") is string buttonType)
+				button.SetButtonType (buttonType == "radio" ? NSButtonType.Radio : buttonType == "check" ? NSButtonType.Switch : NSButtonType.MomentaryPushIn);
 			if (obj is NSView parent)
 				foreach (var sub in e.Elements ("subviews").Elements ())
 					parent.AddSubview ((NSView) Instantiate (sub, typeof (NSView), byId));

@@ -10,7 +10,10 @@
 //         <segmentedControl id="ID"><segments><segment/>…</segments></segmentedControl>
 //         <toolbarItem id="ID"><textField key="view"/></toolbarItem>   (an item with a custom view)
 //         <tabView id="ID"><tabViewItems><tabViewItem label="L"/>…</tabViewItems></tabView>   (each item a view)
+//         <tabViewItem><view key="view"><subviews>…</subviews></view></tabViewItem>   (an item's view and its subviews)
+//         <view id="ID"><constraints><constraint id="ID"/></constraints></view>   (a constraint an outlet names)
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
+//         <stackView id="ID"><subviews>…</subviews></stackView>             (its subviews arranged)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
 //         <button id="ID" tag="N"><buttonCell key="cell" type="check|radio"/></button>  (a view's tag; a checkbox or radio button)
@@ -79,6 +82,8 @@ namespace AppKit
 			["progressIndicator"] = typeof (NSProgressIndicator),
 			["menu"] = typeof (NSMenu),
 			["menuItem"] = typeof (NSMenuItem),
+			["stackView"] = typeof (NSStackView),
+			["constraint"] = typeof (NSLayoutConstraint),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it
@@ -204,8 +209,13 @@ namespace AppKit
 			if (obj is NSButton button && (string) e.Element ("buttonCell")?.Attribute ("type") is string buttonType)
 				button.SetButtonType (buttonType == "radio" ? NSButtonType.Radio : buttonType == "check" ? NSButtonType.Switch : NSButtonType.MomentaryPushIn);
 			if (obj is NSView parent)
-				foreach (var sub in e.Elements ("subviews").Elements ())
-					parent.AddSubview ((NSView) Instantiate (sub, typeof (NSView), byId));
+				foreach (var sub in e.Elements ("subviews").Elements ()) {
+					var subview = (NSView) Instantiate (sub, typeof (NSView), byId);
+					if (parent is NSStackView stack)
+						stack.AddArrangedSubview (subview);
+					else
+						parent.AddSubview (subview);
+				}
 			if (obj is NSScrollView scroll && e.Elements ("clipView").Elements ().FirstOrDefault (d => elementTypes.ContainsKey (d.Name.LocalName)) is XElement document)
 				scroll.DocumentView = (NSView) Instantiate (document, typeof (NSView), byId);
 			if (obj is NSSegmentedControl segmented)
@@ -213,8 +223,8 @@ namespace AppKit
 			if (obj is NSToolbarItem item && e.Elements ().FirstOrDefault (v => (string) v.Attribute ("key") == "view") is XElement itemView)
 				item.View = (NSView) Instantiate (itemView, typeof (NSView), byId);
 			if (obj is NSTabView tabView)
-				foreach (var tab in e.Descendants ("tabViewItem"))
-					tabView.Add (new NSTabViewItem { View = new NSView (), Label = (string) tab.Attribute ("label") });
+				foreach (var tab in e.Elements ("tabViewItems").Elements ("tabViewItem"))
+					tabView.Add (new NSTabViewItem { View = tab.Element ("view") is XElement content ? (NSView) Instantiate (content, typeof (NSView), byId) : new NSView (), Label = (string) tab.Attribute ("label") });
 			if (obj is NSMenu menu) {
 				menu.Title = (string) e.Attribute ("title") ?? string.Empty;
 				foreach (var i in e.Elements ("items").Elements ("menuItem"))

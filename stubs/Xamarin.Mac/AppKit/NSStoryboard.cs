@@ -14,9 +14,11 @@
 //         <textField id="ID"><textFieldCell key="cell" id="ID"/></textField>   (a control's cell)
 //         <stackView id="ID"><subviews>…</subviews></stackView>      (its arranged subviews)
 //         <view key="view"><constraints><constraint id="ID"/></constraints></view>   (a constraint, made for its outlet)
+//         <tabViewItem><view key="view"><subviews>…</subviews></view></tabViewItem>   (an item's view and its subviews)
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
+//         <button id="ID" tag="N"><buttonCell key="cell" type="check|radio"/></button>  (a view's tag; a checkbox or radio button)
 //         <searchField id="ID"><connections><action selector="Name:" target="ID"/></connections></searchField>
 //         <textField id="ID"><textFieldCell key="cell" title="T"/>           (its string value)
 //           <connections><binding destination="ID" name="hidden" keyPath="self.Key">
@@ -222,6 +224,8 @@ namespace AppKit
 				tagged.Tag = (int) tag;
 			if (obj is NSControl withCell && e.Elements ().FirstOrDefault (c => (string) c.Attribute ("key") == "cell") is XElement cell)
 				withCell.Cell = (NSCell) Instantiate (cell, typeof (NSCell), byId);
+			if (obj is NSButton button && (string) e.Element ("buttonCell")?.Attribute ("type") is string buttonType)
+				button.SetButtonType (buttonType == "radio" ? NSButtonType.Radio : buttonType == "check" ? NSButtonType.Switch : NSButtonType.MomentaryPushIn);
 			if (obj is NSView parent)
 				foreach (var sub in e.Elements ("subviews").Elements ()) {
 					var subview = (NSView) Instantiate (sub, typeof (NSView), byId);

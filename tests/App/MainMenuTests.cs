@@ -136,7 +136,7 @@ namespace Tests.App
             {
                 // the toolbar's Home, and the alert's Exit where the wizard asks
                 NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
-                var alert = WaitFor(() => OnMain(() => main.SubviewController is MainPage.HomePageViewController ? main.SubviewController
+                var alert = WaitFor(() => OnMain<NSViewController>(() => main.SubviewController is MainPage.HomePageViewController ? main.SubviewController
                     : main.PresentedViewControllers.OfType<Gotham_CustomControls.CustomAlertViewController>().FirstOrDefault()));
                 if (alert is Gotham_CustomControls.CustomAlertViewController exit)
                     NSApplication.SharedApplication.InvokeOnMainThread(() => exit.GetButton(1).PerformClick(null));

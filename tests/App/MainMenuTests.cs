@@ -1,7 +1,7 @@
 using System.Linq;
 using AppKit;
+using Foundation;
 using Gotham_Mac;
-using IXVEVO.Jarvis.SysUtils;
 using Stubs.Cloud;
 using Xunit;
 
@@ -33,7 +33,8 @@ namespace Tests.App
                     .Select(about => about.View.Subviews.OfType<NSTextField>().Select(f => f.StringValue).ToArray()).FirstOrDefault()));
             }));
             Assert.Null(error);
-            Assert.Contains("Version " + SystemInfoStatic.GetAppVersionForDisplay(), shown);
+            // a plain version, as the bundle gives it: the version the program is known by, with no build number after it
+            Assert.Contains("Version " + NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"], shown);
         }
     }
 }

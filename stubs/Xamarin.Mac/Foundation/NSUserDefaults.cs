@@ -243,7 +243,8 @@ namespace Foundation
 
 		public string BundleIdentifier => Program.GetName ().Name;
 
-		/// <summary>Info.plist's keys, made from the program's assembly (name and version).</summary>
+		/// <summary>Info.plist's keys, made from the program's assembly: its name, its version's first
+		/// three parts as the version, and its fourth as the build number.</summary>
 		public NSDictionary InfoDictionary {
 			get {
 				var name = Program.GetName ();
@@ -253,7 +254,7 @@ namespace Foundation
 				d ["CFBundleExecutable"] = new NSString (name.Name);
 				d ["CFBundleIdentifier"] = new NSString (BundleIdentifier);
 				d ["CFBundleShortVersionString"] = new NSString (version.ToString (3));
-				d ["CFBundleVersion"] = new NSString (version.ToString ());
+				d ["CFBundleVersion"] = new NSString (Math.Max (version.Revision, 0).ToString ());
 				return d;
 			}
 		}
@@ -318,14 +319,17 @@ namespace Foundation
 	{
 		public static NSProcessInfo ProcessInfo { get; } = new NSProcessInfo ();
 
+		/// <summary>The macOS version this host stands in for: the environment variable MACOS_VERSION
+		/// ("10.13", "14.2.1"), else 15.0, which every version check of the program takes as current.</summary>
 		public NSOperatingSystemVersion OperatingSystemVersion {
 			get {
-				var v = Environment.OSVersion.Version;
+				if (!Version.TryParse (Environment.GetEnvironmentVariable ("MACOS_VERSION"), out var v))
+					v = new Version (15, 0);
 				return new NSOperatingSystemVersion (v.Major, v.Minor, Math.Max (v.Build, 0));
 			}
 		}
 
-		public string OperatingSystemVersionString => Environment.OSVersion.VersionString;
+		public string OperatingSystemVersionString => "Version " + OperatingSystemVersion;
 
 		public string [] Arguments => Environment.GetCommandLineArgs ();
 

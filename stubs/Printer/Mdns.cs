@@ -261,7 +261,7 @@ namespace Stubs.Printer
             return Record(instance, Srv, true, 120, data);
         }
 
-        private byte[] ARecord() => Record(HostTarget, A, true, 120, IPAddress.Loopback.GetAddressBytes());
+        private byte[] ARecord() => Record(HostTarget, A, true, 120, IPAddress.Parse(_device.IpAddress).GetAddressBytes());
 
         private static byte[] TxtData(string[] entries)
         {

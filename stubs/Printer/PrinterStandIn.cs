@@ -1,6 +1,7 @@
 // Stand-in for a network printer and scanner (not a real device): one HTTP listener on 127.0.0.1
-// serves the paths the program's own clients call (eSCL, LEDM, WS-Scan SOAP, CDM, IPP), and the
-// discovery responders answer its WS-Discovery and mDNS probes on loopback.
+// (or, for a device with a name, a loopback address of its own) serves the paths the program's own
+// clients call (eSCL, LEDM, WS-Scan SOAP, CDM, IPP), and the discovery responders answer its
+// WS-Discovery and mDNS probes on loopback.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,9 +48,14 @@ namespace Stubs.Printer
         /// <summary>The ports the HTTP services listen on; the first one is the device's main port.</summary>
         public IReadOnlyList<int> Ports { get; }
         public int Port => Ports[0];
-        public string BaseUri => "http://" + Host + ":" + Port;
+        public string BaseUri => "http://" + IpAddress + ":" + Port;
         /// <summary>The address to give the program's clients: "127.0.0.1:port".</summary>
-        public string Address => Host + ":" + Port;
+        public string Address => IpAddress + ":" + Port;
+        /// <summary>
+        /// The address the device listens on and reports in every answer: <see cref="Host"/>, or for a
+        /// device with a name one of its own, 127.0.0.2 to 127.0.0.254, that the name picks.
+        /// </summary>
+        public string IpAddress { get; }
         /// <summary>The device's UUID, used in discovery answers, eSCL and IPP.</summary>
         public Guid Uuid { get; } = Guid.NewGuid();
         /// <summary>
@@ -92,6 +98,7 @@ namespace Stubs.Printer
             Ports = ports;
             DeviceHostName = name == null ? HostName : HostName + "-" + name;
             DeviceSerialNumber = name == null ? SerialNumber : SerialNumber + "-" + name;
+            IpAddress = name == null ? Host : "127.0.0." + (2 + name.Aggregate(0, (h, c) => (h * 31 + c) % 65521) % 253);
             _escl = new Escl(this);
             _ledmScan = new LedmScan(this);
             _soapScan = new SoapScan(this);
@@ -103,7 +110,7 @@ namespace Stubs.Printer
         }
 
         /// <summary>
-        /// Starts the stand-in on 127.0.0.1 at the port (0: a free one, see <see cref="Port"/>), with
+        /// Starts the stand-in on its address at the port (0: a free one, see <see cref="Port"/>), with
         /// its discovery responders when <paramref name="discovery"/> is set, under its own
         /// <paramref name="name"/> when one is given.
         /// </summary>
@@ -111,7 +118,7 @@ namespace Stubs.Printer
         {
             if (port == 0)
             {
-                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                var probe = new System.Net.Sockets.TcpListener(name == null ? IPAddress.Loopback : IPAddress.Any, 0);
                 probe.Start();
                 port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
@@ -132,8 +139,11 @@ namespace Stubs.Printer
                 foreach (var port in ports)
                 {
                     var listener = new HttpListener();
-                    listener.Prefixes.Add("http://" + Host + ":" + port + "/");
-                    listener.Prefixes.Add("http://localhost:" + port + "/");
+                    listener.Prefixes.Add("http://" + device.IpAddress + ":" + port + "/");
+                    if (name == null)
+                    {
+                        listener.Prefixes.Add("http://localhost:" + port + "/");
+                    }
                     listener.Start();
                     device._listeners.Add(listener);
                     device._loops.Add(Task.Run(() => device.Serve(listener)));
@@ -324,7 +334,7 @@ namespace Stubs.Printer
         public byte[] Body { get; }
         public string BodyText => Encoding.UTF8.GetString(Body);
         public string Authorization => _ctx.Request.Headers["Authorization"];
-        public string HostHeader => _ctx.Request.Headers["Host"] ?? (PrinterStandIn.Host + ":" + _ctx.Request.LocalEndPoint.Port);
+        public string HostHeader => _ctx.Request.Headers["Host"] ?? _ctx.Request.LocalEndPoint.ToString();
 
         public bool Is(string method, string path) =>
             Method == method && string.Equals(Path.TrimEnd('/'), path, StringComparison.OrdinalIgnoreCase);

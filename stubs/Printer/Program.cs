@@ -11,7 +11,7 @@ namespace Stubs.Printer
         /// Printer PORT [MORE PORTS…] [--adf-sheets N] [--no-discovery] [--pin PIN | --admin-password P]
         /// [--name NAME]: serves on 127.0.0.1 at each port until stopped, and answers discovery probes
         /// unless --no-discovery is given; with a PIN or admin password, its settings writes want it;
-        /// with a name, under a host name and serial number of its own.
+        /// with a name, under a host name, serial number and loopback address of its own.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -26,7 +26,7 @@ namespace Stubs.Printer
             using (var device = PrinterStandIn.Start(ports, !args.Contains("--no-discovery"), Option("--pin"), Option("--admin-password"), Option("--name")))
             {
                 device.AdfSheets = sheets;
-                Console.WriteLine("Stand-in printer listening on " + string.Join(", ", ports.Select(p => "http://127.0.0.1:" + p)));
+                Console.WriteLine("Stand-in printer listening on " + string.Join(", ", ports.Select(p => "http://" + device.IpAddress + ":" + p)));
                 var stop = new ManualResetEventSlim();
                 Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
                 AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();

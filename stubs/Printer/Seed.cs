@@ -73,7 +73,7 @@ namespace Stubs.Printer
                         new XElement(Dd3 + "IPVersionConfig",
                             new XElement(Dd3 + "IPVersionSupport", "SupportsIPv4"),
                             new XElement(Dd3 + "IPConfig",
-                                new XElement(Dd + "IPAddress", PrinterStandIn.Host),
+                                new XElement(Dd + "IPAddress", d.IpAddress),
                                 new XElement(Dd + "SubnetMask", "255.0.0.0")))))).ToString();
             r["/ePrint/ePrintConfigDyn.xml"] = new XElement(Ep + "ePrintConfigDyn", Prefixes(Ep, "ep"),
                 new XElement(Ep + "RegistrationState", "unregistered"),

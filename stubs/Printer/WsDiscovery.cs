@@ -1,7 +1,7 @@
 // Stand-in for a device's WS-Discovery answers (not a real device), written from what
 // Chimera.Discovery.WSDiscovery.DiscoveryServer, WSDiscoveredDevice and WSTransferDevice send and
-// parse: a Probe or Resolve by UDP to port 3702 (multicast group 239.255.255.250 or unicast to
-// 127.0.0.1) gets ProbeMatches/ResolveMatches back to the sender; a directed Probe POSTed over HTTP
+// parse: a Probe or Resolve by UDP to port 3702 (multicast group 239.255.255.250, or unicast to
+// 127.0.0.1 or the device's own address) gets ProbeMatches/ResolveMatches back to the sender; a directed Probe POSTed over HTTP
 // gets ProbeMatches; a WS-Transfer Get POSTed to the XAddrs gets the device's metadata.
 using System;
 using System.Linq;
@@ -117,8 +117,8 @@ namespace Stubs.Printer
             new XAttribute(XNamespace.Xmlns + "wprt", Wprt),
         };
 
-        /// <summary>The address the device gives for itself: plain 127.0.0.1 when it listens on port 80, else with its port.</summary>
-        private string DeviceAddress => _device.Ports.Contains(80) ? PrinterStandIn.Host : PrinterStandIn.Host + ":" + _device.Port;
+        /// <summary>The address the device gives for itself: its plain IP address when it listens on port 80, else with its port.</summary>
+        private string DeviceAddress => _device.Ports.Contains(80) ? _device.IpAddress : _device.Address;
 
         private object[] Match() => new object[]
         {
@@ -157,36 +157,43 @@ namespace Stubs.Printer
         }
 
         /// <summary>
-        /// Listens on UDP port 3702 for probes: unicast to 127.0.0.1, and the multicast group on
-        /// loopback and on each local interface the program probes from. Answers go to the sender.
+        /// Listens on UDP port 3702 for probes: unicast to 127.0.0.1 (where the shipped settings point
+        /// discovery) and the multicast group on loopback and on each local interface the program
+        /// probes from, which every device answers, and unicast to a named device's own address,
+        /// which that device answers. Answers go to the sender.
         /// </summary>
         public IDisposable StartUdp()
         {
             var udp = new UdpClient(AddressFamily.InterNetwork);
             udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             udp.Client.Bind(new IPEndPoint(IPAddress.Any, Port));
+            udp.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.PacketInformation, true);
             JoinGroup(udp, Group);
             var cts = new CancellationTokenSource();
+            var buffer = new byte[65536];
             _ = Task.Run(async () =>
             {
                 while (!cts.IsCancellationRequested)
                 {
-                    UdpReceiveResult received;
+                    SocketReceiveMessageFromResult received;
                     try
                     {
-                        received = await udp.ReceiveAsync(cts.Token);
+                        received = await udp.Client.ReceiveMessageFromAsync(buffer, SocketFlags.None, new IPEndPoint(IPAddress.Any, 0), cts.Token);
                     }
                     catch (Exception)
                     {
                         return;
                     }
-                    var probe = Encoding.UTF8.GetString(received.Buffer);
-                    foreach (var answer in PrinterStandIn.AnswersOfAll(d => d.WsDiscovery.Answer(probe)))
+                    var probe = Encoding.UTF8.GetString(buffer, 0, received.ReceivedBytes);
+                    // a probe to a named device's own address is for it alone
+                    var to = received.PacketInformation.Address?.ToString();
+                    bool all = to == null || !to.StartsWith("127.") || to == PrinterStandIn.Host;
+                    foreach (var answer in PrinterStandIn.AnswersOfAll(d => all || d.IpAddress == to ? d.WsDiscovery.Answer(probe) : null))
                     {
                         var bytes = Encoding.UTF8.GetBytes(answer);
                         try
                         {
-                            await udp.SendAsync(bytes, bytes.Length, received.RemoteEndPoint);
+                            await udp.SendAsync(bytes, bytes.Length, (IPEndPoint)received.RemoteEndPoint);
                         }
                         catch (SocketException)
                         {

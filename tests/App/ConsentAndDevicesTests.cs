@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using AppKit;
 using DevicePicker;
 using Foundation;
+using Gotham_Mac;
 using Gotham_Mac.SmartWebView;
 using HPResourceInstance.Abstractions;
 using Stubs.Cloud;
@@ -44,40 +45,54 @@ namespace Tests.App
         }
 
         [Fact]
-        public void APickedPrinterIsSavedAsTheProgramsPrinter()
+        public void PickedPrintersAreSavedAsTheProgramsPrinters()
         {
             UseShippedSettings();
-            using var first = PrinterStandIn.Start(discovery: true);
+            using var first = PrinterStandIn.Start(discovery: true, name: "first");
             using var second = PrinterStandIn.Start(discovery: true, name: "second");
-            Func<PickerDeviceModel, bool> ours = d => d.Address.EndsWith(":" + first.Port) || d.Address.EndsWith(":" + second.Port);
+            Func<PickerDeviceModel, bool> ours = d => d.Address == first.Address || d.Address == second.Address;
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             List<PickerDeviceModel> listed = null, again = null;
+            NSMenuItem diagnose = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
-                // the user opens the picker, sees both printers and picks the second
+                // the user opens the picker, sees both printers and picks the first; once set-up has shown its first page for it, the second
                 var main = WaitForMainView(windowsBefore);
-                listed = Picker(main, p => p.Count(ours) == 2, out var devices);
-                var picked = listed.First(d => d.Address.EndsWith(":" + second.Port));
-                NSApplication.SharedApplication.InvokeOnMainThread(() => devices.ClickItems(new NSSet<NSIndexPath>(
-                    devices.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().First(i => Item(devices, i) == picked))));
-                WaitFor(() => picked.Device.IsCurrentDevice ? picked : null);
-                // home, and the picker opened again reads the saved printers: the second is the program's printer
-                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
-                WaitFor(() => OnMain(() => main.SubviewController is PickerViewController ? null : main.SubviewController));
-                again = Picker(main, p => p.Any(d => d.Device.IsCurrentDevice), out _);
+                foreach (var printer in new[] { first, second })
+                {
+                    listed = Picker(main, p => p.Count(ours) == 2, out var devices);
+                    var picked = listed.First(d => d.Address == printer.Address);
+                    NSApplication.SharedApplication.InvokeOnMainThread(() => devices.ClickItems(new NSSet<NSIndexPath>(
+                        devices.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().First(i => Item(devices, i) == picked))));
+                    WaitFor(() => OnMain(() => (main.SubviewController as global::Oobe.OobeWizardViewController)?.SubviewController?.GetType().Name == "NetworkSummaryViewController" ? main : null), 60);
+                }
+                // with a printer picked, the menu shows the item that diagnoses it (enabled once set-up has selected it)
+                diagnose = OnMain(() =>
+                {
+                    var menu = NSApplication.SharedApplication.MainMenu.Items.Select(i => i.Submenu).First(m => m?.ItemWithTag(AppDelegate.MITag_Diagnose) != null);
+                    menu.Update();
+                    return menu.ItemWithTag(AppDelegate.MITag_Diagnose);
+                });
+                // the picker opened again reads the saved printers: both, each at its address, the second the program's printer
+                again = Picker(main, p => p.Count(ours) == 2 && p.Any(d => d.Device.IsCurrentDevice), out _);
             }));
             Assert.Null(error);
-            Assert.Equal(2, listed.Where(ours).Select(d => d.DisplayName).Distinct().Count());
-            Assert.EndsWith(":" + second.Port, again?.Single(d => d.Device.IsCurrentDevice).Address);
+            // each by its own host name (mDNS gives it with ".local") and display name
+            Assert.StartsWith(first.DeviceHostName, again.Single(d => d.Address == first.Address).Device.HostName);
+            Assert.StartsWith(second.DeviceHostName, again.Single(d => d.Address == second.Address).Device.HostName);
+            Assert.Equal(2, again.Where(ours).Select(d => d.DisplayName).Distinct().Count());
+            Assert.Equal(second.Address, again.Single(d => d.Device.IsCurrentDevice).Address);
+            Assert.False(diagnose.Hidden);
         }
 
         [Fact]
-        public void ABadAddressShowsThePickersErrorText()
+        public void SearchingByAddress_ABadOneShowsThePickersErrorText_OneWhereAPrinterAnswersShowsItsHostName()
         {
             UseShippedSettings();
+            using var printer = PrinterStandIn.Start(discovery: true);
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
-            string shown = null, expected = null;
+            string shown = null, expected = null, found = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -88,9 +103,14 @@ namespace Tests.App
                 NSApplication.SharedApplication.InvokeOnMainThread(() => { search.StringValue = "no-such-printer.invalid"; search.PerformClick(search); });
                 expected = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker).GetString("SearchErrorId/Text");
                 shown = WaitFor(() => OnMain(() => search.Superview.Subviews.OfType<NSTextField>().FirstOrDefault(t => !(t is NSSearchField) && t.StringValue == expected)?.StringValue));
+                // then this machine's name, where the printer answers (the picker takes the first Return after a search as
+                // that search's end, the next one searches): the field shows the printer's own host name
+                NSApplication.SharedApplication.InvokeOnMainThread(() => { search.StringValue = "localhost"; search.PerformClick(search); search.PerformClick(search); });
+                found = WaitFor(() => OnMain(() => search.StringValue == PrinterStandIn.HostName ? search.StringValue : null));
             }));
             Assert.Null(error);
             Assert.False(string.IsNullOrEmpty(shown));
+            Assert.NotNull(found);
         }
 
         private static PickerDeviceModel Item(NSCollectionView collection, NSIndexPath path) =>

@@ -29,6 +29,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs
                 DisplayName = device.DisplayName;
                 Uuid = device.Uuid;
                 ModelName = device.ModelName;
+                HostName = device.Network?.DnsHostName;
             }
         }
 

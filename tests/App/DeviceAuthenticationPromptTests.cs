@@ -1,25 +1,21 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using AppKit;
 using DeviceAuthentication;
-using DryIoc;
-using Gotham_Common;
+using DevicePicker;
+using Foundation;
+using Gotham_CustomControls;
 using Gotham_Mac;
-using IXVEVO.CoreVm;
-using IXVEVO.ExtensionViewModels.CommonUi;
-using IXVEVO.ExtensionsVm.OobeSetup;
-using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
-using IXVEVO.Jarvis.DeviceSvcs;
-using IXVEVO.Jarvis.Discovery;
-using IXVEVO.Jarvis.Logger;
+using HPResourceInstance.Abstractions;
+using ObjCRuntime;
+using Stubs.Cloud;
 using Stubs.Printer;
 using Xunit;
 
 namespace Tests.App
 {
-    /// <summary>The printer's PIN prompt, from Main, when a set-up step writes to a printer that wants its PIN.</summary>
+    /// <summary>The printer's PIN prompt, from Main, when set-up writes to a printer that wants its PIN.</summary>
     [Collection("DeveloperSettings.Default")]
     public class DeviceAuthenticationPromptTests : AppRun
     {
@@ -34,7 +30,7 @@ namespace Tests.App
         /// </summary>
         static (AuthPinViewController, string) Enter(ViewController main, string pin, AuthPinViewController before = null)
         {
-            var prompt = WaitFor(() => OnMain(() => main.PresentedViewControllers.OfType<AuthPinViewController>().FirstOrDefault(p => p != before)));
+            var prompt = WaitFor(() => OnMain(() => main.PresentedViewControllers.OfType<AuthPinViewController>().FirstOrDefault(p => p != before)), 60);
             Assert.NotNull(prompt);
             return (prompt, OnMain(() =>
             {
@@ -49,44 +45,66 @@ namespace Tests.App
             }));
         }
 
-        [Fact]
-        public void SetUpStepWritingToAPrinterWithAPin_AsksForIt_AWrongPinAgainWithItsError_TheRightOneFinishesTheStep()
+        /// <summary>Does the step on the set-up page once it shows: the wizard's Right, a box on the page or an alert's button.</summary>
+        static string Press(ViewController main, (string Page, string Press) step)
         {
-            UseShippedSettings();
-            using var printer = PrinterStandIn.Start(pin: Pin);
+            var wizard = main.SubviewController as global::Oobe.OobeWizardViewController;
+            string page = wizard?.SubviewController?.GetType().Name.Replace("ViewController", "");
+            var alert = main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault();
+            if (page != step.Page || (alert != null) != step.Press.StartsWith("alert"))
+                return null;
+            if (alert != null)
+                alert.GetButton(int.Parse(step.Press.Substring(6))).PerformClick(null);
+            else if (step.Press != "Right")
+                ((NSView)wizard.SubviewController.GetType().GetProperty(step.Press, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wizard.SubviewController)).GestureRecognizers[0].Recognize();
+            else if (wizard.RightButtonVisible && wizard.WizardRightButton.Enabled)
+                NSApplication.SharedApplication.SendAction(new Selector("OnRightButton_Click:"), wizard, wizard.WizardRightButton);
+            else
+                return null;
+            return page;
+        }
+
+        [Fact]
+        public void SettingUpAPrinterWithAPin_AsksForIt_AWrongPinAgainWithItsError_TheRightOneIsTaken()
+        {
+            using var printer = PrinterStandIn.Start(discovery: true, pin: Pin);
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
-            PageId next = PageId.None;
             string errorShown = null;
-            Task apply = null;
+            string[] shown = null, expected = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
+                // the user picks the printer from the toolbar's Add and goes through set-up to the firmware page
                 var main = WaitForMainView(windowsBefore);
-                // the firmware-update step of set-up for the printer picked, as its page joins it:
-                // the program's devices, and the page hands its prompts to the main view
-                var shell = new MacShellTitleBar();
-                shell.NavigationEvent += (s, e) => next = e.Page;
-                var helper = new OobeSetupHelper(null, null, null)
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
+                var pick = WaitFor(() => OnMain(() =>
                 {
-                    ShellTitleBar = shell,
-                    NavigationService = shell,
-                    CurrentDevice = new SmartAppDeviceDataContract(new DiscoveredDevice { Network = new DiscoveredNetwork { Address = printer.Address, IpAddress = PrinterStandIn.Host, IsOnline = true } })
-                };
-                var step = new OobeAfuOptinViewModel(BaseViewController.TheContainer.Resolve<IDeviceManager>(), new LogHelper(null));
-                step.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty });
-                step.DeviceAuthentication.PropertyChanged += (s, e) => main.HandleSubViewCommandRequest(step,
-                    new SubViewCommandArgs(SubViewCommand.DeviceAuth, new DeviceAuthCommandArgs(step.DeviceAuthentication, e.PropertyName, "AfuOptinViewController")));
-                apply = step.ApplyAfuOptinSetting(true, false);
+                    var devices = main.SubviewController is PickerViewController picker ? FindView<NSCollectionView>(picker.View) : null;
+                    var path = devices?.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().FirstOrDefault(i =>
+                        (devices.GetItem(i)?.RepresentedObject as BelleLix.ItemViewModel<PickerDeviceModel, PickerCollectionViewItemViewModel>)?.ItemObject.Address.EndsWith(":" + printer.Port) == true);
+                    return path == null ? null : (Action)(() => devices.ClickItems(new NSSet<NSIndexPath>(path)));
+                }));
+                NSApplication.SharedApplication.InvokeOnMainThread(pick);
+                foreach (var step in new[] { ("NetworkSummary", "Right"), ("ChoiceScreen", "ChoiceScreenPairingBox"), ("ChoiceScreen", "Right"),
+                    ("SetRegionLanguage", "Right"), ("UpdateSecurity", "Right"), ("UpdateSecurity", "alert 1") })
+                    Assert.NotNull(WaitFor(() => OnMain(() => Press(main, step)), 60));
 
+                // its firmware check is a write that the printer takes with its PIN only: a wrong one, then the right one
                 var (wrong, _) = Enter(main, "0000");
                 (_, errorShown) = Enter(main, Pin, wrong);
-                apply.Wait(TimeSpan.FromSeconds(30));
+                shown = OnMain(() => new[] { Outlet<NSTextField>(wrong, "TitleView").StringValue, Outlet<NSTextField>(wrong, "DescriptionView").StringValue,
+                    Outlet<NSImageView>(wrong, "StickerViewItem").Image?.GetType().Name, Outlet<NSImageView>(wrong, "LockImageView").Image?.GetType().Name });
+                var texts = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceAuthenticationVM);
+                expected = new[] { texts.GetString("PinTitle.Text"), texts.GetString("PinDetail.Text"), nameof(NSImage), nameof(NSImage) };
+                WaitFor(() => printer.SettingsReceived.ToArray().Any(r => r.Path == "/FirmwareUpdate/WebFWUpdate/State") ? printer : null);
             }));
             Assert.Null(error);
-            Assert.True(apply.IsCompletedSuccessfully);
             Assert.Equal("Incorrect PIN", errorShown);
-            Assert.Contains(printer.SettingsReceived, s => s.Path == "/FirmwareUpdate/WebFWUpdate/Config" && s.Body.Contains("AutomaticUpdate>enabled"));
-            Assert.NotEqual(PageId.None, next);
+            Assert.Equal(expected, shown);
+            Assert.All(expected, Assert.NotNull);
+            Assert.Contains(printer.SettingsReceived, r => r.Path == "/FirmwareUpdate/WebFWUpdate/State");
         }
     }
 }

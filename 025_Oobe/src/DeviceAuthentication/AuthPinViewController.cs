@@ -57,19 +57,13 @@ namespace DeviceAuthentication
 
                 // Each stream is rewound before reading so the image loads from its start even if
                 // the stream was read before.
-                if (DeviceAuthVm.PrinterImage != null)
-                {
-                    DeviceAuthVm.PrinterImage.Seek(0, System.IO.SeekOrigin.Begin);
-                    StickerViewItem.Image = NSImage.FromStream(DeviceAuthVm.PrinterImage);
-                }
+                DeviceAuthVm.PrinterImage.Seek(0, System.IO.SeekOrigin.Begin);
+                StickerViewItem.Image = NSImage.FromStream(DeviceAuthVm.PrinterImage);
 
                 CancelBtn.Title = _resourceInstance.GetString("CancelButtonText.Text");
                 ContinueBtn.Title = _resourceInstance.GetString("SubmitBtn.Text");
-                if (DeviceAuthVm.LockIcon != null)
-                {
-                    DeviceAuthVm.LockIcon.Seek(0, System.IO.SeekOrigin.Begin);
-                    LockImageView.Image = NSImage.FromStream(DeviceAuthVm.LockIcon);
-                }
+                DeviceAuthVm.LockIcon.Seek(0, System.IO.SeekOrigin.Begin);
+                LockImageView.Image = NSImage.FromStream(DeviceAuthVm.LockIcon);
 
                 // Continue starts disabled; typing only updates Password, so the button is turned
                 // on only through the view model's EnableButton.

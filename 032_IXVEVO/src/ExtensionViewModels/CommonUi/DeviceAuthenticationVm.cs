@@ -44,6 +44,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         private string _password;
         private bool _retrying;
         private bool _networkError;
+        private readonly IResourceInstance _resourceInstance;
 
         public DeviceAuthenticationVm()
         {
@@ -54,9 +55,13 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
                 ResetCredentials();
                 Answer(false);
             });
-            var resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceAuthenticationVM);
-            IncorrectPasswordText = resourceInstance?.GetString("IncorrectPassword.Text");
-            IncorrectPinText = resourceInstance?.GetString("IncorrectPin.Text");
+            _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceAuthenticationVM);
+            IncorrectPasswordText = _resourceInstance?.GetString("IncorrectPassword.Text");
+            IncorrectPinText = _resourceInstance?.GetString("IncorrectPin.Text");
+            // The label on the printer that carries its PIN, and the lock beside the field.
+            var assets = new CommonUiHelper();
+            PrinterImage = assets.GetGraphicAsset(Asset.Sticker);
+            LockIcon = assets.GetGraphicAsset(Asset.Lock);
         }
 
         public ILogHelper Logger { get; set; }
@@ -205,6 +210,10 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
             _pending = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var request = _pending.Task;
             ClearUiPage();
+            // The PIN and password prompts say what the printer asks for; the others have their own texts.
+            string texts = promptProperty == nameof(ShowPinLabelUi) ? "Pin" : promptProperty == nameof(ShowPasswordUi) ? "Password" : null;
+            TitleText = texts == null ? null : _resourceInstance?.GetString(texts + "Title.Text");
+            DetailText = texts == null ? null : _resourceInstance?.GetString(texts + "Detail.Text");
             GetType().GetProperty(promptProperty).SetValue(this, true);
             // Told once the prompt is open and listens, so that it shows a retry's error.
             _retrying = retrying;

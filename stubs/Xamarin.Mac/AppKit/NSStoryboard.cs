@@ -13,6 +13,7 @@
 //         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
+//         <customView id="ID"><constraints><constraint id="ID"/></constraints></customView>  (a constraint an outlet names)
 //         <searchField id="ID"><connections><action selector="Name:" target="ID"/></connections></searchField>
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
@@ -63,6 +64,7 @@ namespace AppKit
 			["customObject"] = typeof (NSObject),
 			["window"] = typeof (NSWindow),
 			["textField"] = typeof (NSTextField),
+			["secureTextField"] = typeof (NSSecureTextField),
 			["searchField"] = typeof (NSSearchField),
 			["button"] = typeof (NSButton),
 			["imageView"] = typeof (NSImageView),
@@ -78,6 +80,7 @@ namespace AppKit
 			["progressIndicator"] = typeof (NSProgressIndicator),
 			["menu"] = typeof (NSMenu),
 			["menuItem"] = typeof (NSMenuItem),
+			["constraint"] = typeof (NSLayoutConstraint),
 		};
 
 		/// <summary>Finds the class registered under the name, in the program and the assemblies it

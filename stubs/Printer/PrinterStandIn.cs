@@ -49,7 +49,7 @@ namespace Stubs.Printer
         public IReadOnlyList<int> Ports { get; }
         public int Port => Ports[0];
         public string BaseUri => "http://" + IpAddress + ":" + Port;
-        /// <summary>The address to give the program's clients: "127.0.0.1:port".</summary>
+        /// <summary>The address to give the program's clients: "127.0.0.1:port", or the named device's own address and port.</summary>
         public string Address => IpAddress + ":" + Port;
         /// <summary>
         /// The address the device listens on and reports in every answer: <see cref="Host"/>, or for a

@@ -1,8 +1,9 @@
 // Stand-in for a device's WS-Discovery answers (not a real device), written from what
 // Chimera.Discovery.WSDiscovery.DiscoveryServer, WSDiscoveredDevice and WSTransferDevice send and
 // parse: a Probe or Resolve by UDP to port 3702 (multicast group 239.255.255.250, or unicast to
-// 127.0.0.1 or the device's own address) gets ProbeMatches/ResolveMatches back to the sender; a directed Probe POSTed over HTTP
-// gets ProbeMatches; a WS-Transfer Get POSTed to the XAddrs gets the device's metadata.
+// 127.0.0.1 or the device's own address) gets ProbeMatches/ResolveMatches back to the sender; a
+// directed Probe POSTed over HTTP gets ProbeMatches; a WS-Transfer Get POSTed to the XAddrs gets the
+// device's metadata.
 using System;
 using System.Linq;
 using System.Net;

@@ -7,7 +7,6 @@ using Foundation;
 using Gotham_Mac;
 using Gotham_Mac.SmartWebView;
 using Gotham_Mac.WelcomeContent.Views;
-using IXVEVO.Jarvis.SysUtils;
 using Stubs.Cloud;
 using WebKit;
 using Xunit;
@@ -38,7 +37,8 @@ namespace Tests.App
                 licence = OnMain(() => FindView<NSTextView>(about.View).Value);
             }));
             Assert.Null(error);
-            Assert.Contains("Version " + SystemInfoStatic.GetAppVersionForDisplay(), shown);
+            // a plain version, as the bundle gives it: the version the program is known by, with no build number after it
+            Assert.Contains("Version " + NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"], shown);
             Assert.StartsWith("MIT License", licence);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -54,22 +55,20 @@ namespace Tests.App
 
         /// <summary>
         /// Puts the shipped settings (025_Oobe/LoggingData.xml), changed by <paramref name="edit"/>,
-        /// where the next start reads them. A first start names the folder that the program reads
-        /// its settings from once its main view starts (ViewController's forced folder); the
-        /// file goes there and where Main reads it before that, and the program's saved state goes.
+        /// where the next start reads them: in the folder that the program reads its settings from
+        /// once its main view starts (ViewController's forced folder, the one under Application
+        /// Support whose Logs holds them), and where Main reads them before that; the program's
+        /// saved state goes. Where no start has made that folder yet, the program is started as the
+        /// README's Start says, and stopped once it has.
         /// </summary>
         protected void UseShippedSettings(Func<string, string> edit = null)
         {
             if (_programFile == null)
             {
-                // its start runs to the main view, so that no start-up work of it is left running into the next start
-                int windowsBefore = NSApplication.SharedApplication.Windows.Length;
-                Assert.True(RunMain(true, out var error, () => WaitForMainView(windowsBefore)));
-                Assert.Null(error);
-                _programFile = Path.Combine(DeveloperSettings.Default.GetDeveloperSettingsFolder(), DeveloperSettings.SettingsFileName);
-                _programSaved = File.Exists(_programFile) ? File.ReadAllText(_programFile) : null;
+                _programFile = ProgramSettingsFile() ?? FirstStart();
+                _programSaved = File.ReadAllText(_programFile);
                 // and the next start is a first one: what earlier runs saved (consents, onboarding done, printers) goes
-                foreach (string saved in Directory.GetFiles(DeveloperSettings.Default.GetLocalStorageFolder(), "*.xml"))
+                foreach (string saved in Directory.GetFiles(Path.GetDirectoryName(Path.GetDirectoryName(_programFile)), "*.xml"))
                     File.Delete(saved);
             }
             string shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, DeveloperSettings.SettingsFileName));
@@ -81,6 +80,30 @@ namespace Tests.App
             DeveloperSettings.Default = null;
         }
 
+        /// <summary>The settings file in the program's folder under Application Support, once a start has made it.</summary>
+        private static string ProgramSettingsFile()
+        {
+            string support = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Application Support");
+            return Directory.Exists(support)
+                ? Directory.GetDirectories(support).Select(d => Path.Combine(d, "Logs", DeveloperSettings.SettingsFileName)).SingleOrDefault(File.Exists)
+                : null;
+        }
+
+        /// <summary>
+        /// The program's first start, in a process of its own: it makes its folder with default
+        /// settings, which name no cloud, so its welcome page stays behind the alert that it cannot
+        /// reach one; it is stopped (Ctrl-C in the README) once the settings are written.
+        /// </summary>
+        private static string FirstStart()
+        {
+            using var first = Process.Start("dotnet", EntryPoint.Module.Assembly.Location);
+            string made = WaitFor(() => ProgramSettingsFile() is string file && File.ReadAllText(file).TrimEnd().EndsWith("</DevSettings>") ? file : null, 60);
+            first.Kill(true);
+            first.WaitForExit();
+            Assert.NotNull(made);
+            return made;
+        }
+
         /// <summary>
         /// Runs Main on its own thread, as the program's main thread, and calls
         /// <paramref name="whileRunning"/> once Main is started. Then its run loop is stopped; answers
@@ -89,10 +112,7 @@ namespace Tests.App
         protected static bool RunMain(bool stopRunLoop, out Exception error, Action whileRunning = null)
         {
             Exception thrown = null;
-            // a new start is a new program: the one-alert lock that an alert of an earlier run still holds is not its lock
-            var alertLock = typeof(Gotham_Common.BaseViewController).GetField("_alertLock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            alertLock.GetType().GetField("_semaphore", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(alertLock, new SemaphoreSlim(1, 1));
-            // nor are the main window and its controller that the app delegate kept (statics) of an earlier run's
+            // a new start is a new program: the main window and its controller that the app delegate kept (statics) are not an earlier run's
             foreach (var kept in new[] { "_viewController", "_windowController" })
                 typeof(Gotham_Mac.AppDelegate).GetField(kept, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             var main = new Thread(() =>

@@ -61,6 +61,10 @@ namespace Tests.App
                     }
                 };
                 home = WaitFor(() => OnMain(() => main.SubviewController as HomePageViewController));
+                // home already, the user closes the question by its Back
+                var question = OnMain(() => main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault());
+                NSApplication.SharedApplication.InvokeOnMainThread(() => question?.GetButton(3).PerformClick(null));
+                WaitFor(() => OnMain(() => main.PresentedViewControllers.Contains(question) ? null : main));
             }));
             Assert.Null(error);
             Assert.True(cloud.Consents.Values.Single().Analytics);
@@ -77,7 +81,8 @@ namespace Tests.App
         [Fact]
         public void PickedPrintersAreSavedAsTheProgramsPrinters()
         {
-            UseShippedSettings();
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             using var first = PrinterStandIn.Start(discovery: true, name: "first");
             using var second = PrinterStandIn.Start(discovery: true, name: "second");
             Func<PickerDeviceModel, bool> ours = d => d.Address == first.Address || d.Address == second.Address;
@@ -119,7 +124,8 @@ namespace Tests.App
         [Fact]
         public void SearchingByAddress_ABadOneShowsThePickersErrorText_OneWhereAPrinterAnswersShowsItsHostName()
         {
-            UseShippedSettings();
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             using var printer = PrinterStandIn.Start(discovery: true);
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             string shown = null, expected = null, found = null;
@@ -149,7 +155,8 @@ namespace Tests.App
             // discovery asks a socket of the test's own, where no printer answers (other tests' printers answer on the shipped end points)
             using var nowhere = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             string silent = nowhere.Client.LocalEndPoint.ToString();
-            UseShippedSettings(s => s.Replace("127.0.0.1:5353", silent).Replace("127.0.0.1:3702", silent));
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress).Replace("127.0.0.1:5353", silent).Replace("127.0.0.1:3702", silent));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             bool hiddenWhileSearching = false;
             NSTextField message = null;

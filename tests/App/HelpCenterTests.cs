@@ -5,6 +5,7 @@ using Gotham_Common;
 using Gotham_CustomControls;
 using Gotham_Mac.HelpCenter;
 using IXVEVO.ExtensionViewModels.CommonUi;
+using Stubs.Cloud;
 using Xunit;
 
 namespace Tests.App
@@ -21,7 +22,8 @@ namespace Tests.App
         [Fact]
         public void WithNoNetwork_TheHelpCentersSheetClosesByItsOk()
         {
-            UseShippedSettings();
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             int unshared = -1;
             NoInternetViewController sheet = null;

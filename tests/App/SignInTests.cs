@@ -55,7 +55,11 @@ namespace Tests.App
                 // with no network (the main thread in a network namespace of its own), the button shows the program's alert
                 NSApplication.SharedApplication.InvokeOnMainThread(() => unshared = unshare(CLONE_NEWNET));
                 NSApplication.SharedApplication.InvokeOnMainThread(() => account.PerformClick(null));
-                alertTitle = WaitFor(() => OnMain(() => main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault()?.AlertArgs.Title));
+                var alert = WaitFor(() => OnMain(() => main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault()));
+                alertTitle = alert.AlertArgs.Title;
+                // which the user cancels
+                NSApplication.SharedApplication.InvokeOnMainThread(() => alert.GetButton(2).PerformClick(null));
+                WaitFor(() => OnMain(() => main.PresentedViewControllers.Contains(alert) ? null : main));
             }));
             Assert.Null(error);
             Assert.True(signedInThen);

@@ -4,6 +4,7 @@ using System.Linq;
 using AppKit;
 using Foundation;
 using IXVEVO.Jarvis.DevSettings;
+using Stubs.Cloud;
 using Stubs.Printer;
 using Xunit;
 
@@ -16,7 +17,8 @@ namespace Tests.App
         [Fact]
         public void StartWithTheShippedSettings_AddPrinterListsThePrinterDiscoveryFinds()
         {
-            UseShippedSettings();
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             using var printer = PrinterStandIn.Start(discovery: true);
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             nint listed = 0;

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using AppKit;
 using IXVEVO.Jarvis.DevSettings;
@@ -137,6 +138,17 @@ namespace Tests.App
             error = thrown;
             return returned;
         }
+
+        private const int CLONE_NEWNET = 0x40000000;
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int unshare(int flags);
+
+        /// <summary>
+        /// Called on the program's main thread, takes it off the network (a network namespace of its
+        /// own, which needs root): the computer has no network there. Answers 0 when done.
+        /// </summary>
+        protected static int LeaveTheNetwork() => unshare(CLONE_NEWNET);
 
         /// <summary>Waits up to <paramref name="seconds"/> for a value that is not null.</summary>
         protected static T WaitFor<T>(Func<T> value, int seconds = 30) where T : class

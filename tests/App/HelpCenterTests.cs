@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Runtime.InteropServices;
 using AppKit;
 using Gotham_Common;
 using Gotham_CustomControls;
@@ -14,11 +13,6 @@ namespace Tests.App
     [Collection("DeveloperSettings.Default")]
     public class HelpCenterTests : AppRun
     {
-        private const int CLONE_NEWNET = 0x40000000;
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int unshare(int flags);
-
         [Fact]
         public void WithNoNetwork_TheHelpCentersSheetClosesByItsOk()
         {
@@ -34,7 +28,7 @@ namespace Tests.App
                 var main = WaitForMainView(windowsBefore);
                 // the computer has no network: the program's main thread, where the help center checks
                 // for a network interface with a gateway, is moved to a network namespace of its own
-                NSApplication.SharedApplication.InvokeOnMainThread(() => unshared = unshare(CLONE_NEWNET));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => unshared = LeaveTheNetwork());
                 NSApplication.SharedApplication.InvokeOnMainThread(() => main.HandleNavigationCommand(main, new NavigationCommandArgs(PageId.HelpCenter)));
                 helpCenter = WaitFor(() => OnMain(() => main.SubviewController as HelpCenterViewController));
                 sheet = WaitFor(() => OnMain(() => helpCenter.PresentedViewControllers.OfType<NoInternetViewController>().FirstOrDefault()));

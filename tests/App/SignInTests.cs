@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using AppKit;
 using Foundation;
 using Gotham_CustomControls;
@@ -17,11 +16,6 @@ namespace Tests.App
     [Collection("DeveloperSettings.Default")]
     public class SignInTests : AppRun
     {
-        private const int CLONE_NEWNET = 0x40000000;
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int unshare(int flags);
-
         static T Outlet<T>(NSObject owner, string name) =>
             (T)owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
@@ -53,7 +47,7 @@ namespace Tests.App
                 NSApplication.SharedApplication.InvokeOnMainThread(() => FindView<NSButton>(sheet.View.Subviews.Last()).PerformClick(null));
                 WaitFor(() => OnMain(() => main.PresentedViewControllers.Contains(sheet) ? null : main));
                 // with no network (the main thread in a network namespace of its own), the button shows the program's alert
-                NSApplication.SharedApplication.InvokeOnMainThread(() => unshared = unshare(CLONE_NEWNET));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => unshared = LeaveTheNetwork());
                 NSApplication.SharedApplication.InvokeOnMainThread(() => account.PerformClick(null));
                 var alert = WaitFor(() => OnMain(() => main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault()));
                 alertTitle = alert.AlertArgs.Title;

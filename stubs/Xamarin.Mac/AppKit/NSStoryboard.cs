@@ -23,7 +23,8 @@
 //         <textField id="ID"><textFieldCell key="cell" title="T"/>           (its string value)
 //           <connections><binding destination="ID" name="hidden" keyPath="self.Key">
 //             <dictionary key="options"><string key="NSValueTransformerName">NSNegateBoolean</string></dictionary>
-//           </binding></connections></textField>                      (follows the key, as Cocoa bindings do)
+//           </binding></connections></textField>                      (follows the key, as Cocoa bindings do:
+//                                                        hidden, enabled, value, title, animate)
 //         <toolbar id="ID"/>                                          (an object of that class)
 //         <connections>
 //           <outlet property="Name" destination="ID"/>          (an object the scene declares)
@@ -284,17 +285,30 @@ namespace AppKit
 			}
 		}
 
-		/// <summary>A Cocoa binding: the source's binding (a key such as hidden) follows the observed
-		/// object's key path (self.Key), negated for the NSNegateBoolean transformer.</summary>
+		/// <summary>A Cocoa binding: the source's binding follows the observed object's key path
+		/// (self.Key), negated for the NSNegateBoolean transformer: hidden and enabled, a text field's
+		/// value (its string), a checkbox's value (its state), a button's title, a progress
+		/// indicator's animate.</summary>
 		static void Bind (NSObject source, string binding, NSObject observed, string keyPath, bool negate)
 		{
 			var key = new NSString (keyPath.StartsWith ("self.", StringComparison.Ordinal) ? keyPath.Substring (5) : keyPath);
 			void Update ()
 			{
 				var value = observed.ValueForKey (key);
+				bool on = value is NSNumber n && n.BoolValue;
 				if (negate)
-					value = NSNumber.FromBoolean (!(value is NSNumber n && n.BoolValue));
-				source.SetValueForKey (value, new NSString (binding));
+					value = NSNumber.FromBoolean (on = !on);
+				if (binding == "animate" && source is NSProgressIndicator progress) {
+					if (on)
+						progress.StartAnimation (observed);
+					else
+						progress.StopAnimation (observed);
+				} else if (binding == "value" && source is NSButton button)
+					button.State = on ? NSCellStateValue.On : NSCellStateValue.Off;
+				else if ((binding == "value" || binding == "title") && source is NSControl control)
+					control.StringValue = value?.ToString () ?? string.Empty;
+				else
+					source.SetValueForKey (value, new NSString (binding));
 			}
 			observed.AddObserver (key, NSKeyValueObservingOptions.New, change => Update ());
 			Update ();

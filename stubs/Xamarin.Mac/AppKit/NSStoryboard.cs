@@ -287,7 +287,7 @@ namespace AppKit
 
 		/// <summary>A Cocoa binding: the source's binding follows the observed object's key path
 		/// (self.Key), negated for the NSNegateBoolean transformer: hidden and enabled, a text field's
-		/// value (its string), a checkbox's value (its state), a button's title, a progress
+		/// value (its string), a checkbox's value (its state, which a click sets back), a button's title, a progress
 		/// indicator's animate.</summary>
 		static void Bind (NSObject source, string binding, NSObject observed, string keyPath, bool negate)
 		{
@@ -312,6 +312,9 @@ namespace AppKit
 			}
 			observed.AddObserver (key, NSKeyValueObservingOptions.New, change => Update ());
 			Update ();
+			// a checkbox's value goes both ways: a click sets the key
+			if (binding == "value" && source is NSButton box)
+				box.Activated += (s, e) => observed.SetValueForKey (NSNumber.FromBoolean ((box.State == NSCellStateValue.On) != negate), key);
 		}
 
 		/// <summary>Loads name.xib: creates each object under &lt;objects&gt; (File's Owner, id -2, is

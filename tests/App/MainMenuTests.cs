@@ -7,6 +7,7 @@ using Foundation;
 using Gotham_Mac;
 using Gotham_Mac.SmartWebView;
 using Gotham_Mac.WelcomeContent.Views;
+using HPResourceInstance.Abstractions;
 using Stubs.Cloud;
 using WebKit;
 using Xunit;
@@ -43,18 +44,22 @@ namespace Tests.App
         }
 
         [Fact]
-        public void DataTransmissionChosenFromTheAppMenu_TheUsersChoiceIsSaved()
+        public void DataTransmissionChosenFromTheAppMenu_ShowsItsTitle_TheUsersChoiceIsSaved()
         {
             using var cloud = CloudStandIn.Start();
             UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             NSButton again = null;
+            string title = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
                 var main = HomeAfterConsent(windowsBefore);
                 // the user opens Data transmission, ticks its box and goes home
                 var optIn = PiiCheckbox(main);
+                // the page's title, its first text
+                title = WaitFor(() => OnMain(() => main.SubviewController is PiiViewController pii
+                    && pii.View.Subviews.OfType<NSTextField>().First().StringValue is { Length: > 0 } text ? text : null), 10);
                 Assert.Equal(NSCellStateValue.Off, OnMain(() => optIn.State));
                 NSApplication.SharedApplication.InvokeOnMainThread(() => optIn.PerformClick(optIn));
                 NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
@@ -63,17 +68,20 @@ namespace Tests.App
                 again = WaitFor(() => PiiCheckbox(main) is NSButton box && OnMain(() => box.State) == NSCellStateValue.On ? box : null, 10);
             }));
             Assert.Null(error);
+            Assert.Equal(ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup).GetString("DataTransmitOptInTitle.Text"), title);
             Assert.NotNull(again);
         }
 
         [Fact]
-        public void CustomerFeedbackChosenFromTheAppMenu_TheScoreAndTextReachTheCloud()
+        public void CustomerFeedbackChosenFromTheAppMenu_ThanksOnceSent_TheScoreAndTextReachTheCloud()
         {
             // the cloud stand-in serves the services and, on the port CdmConfig.xml names, the events
             using var cloud = CloudStandIn.Start(8470);
             UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             string comment = "Feedback " + Guid.NewGuid().ToString("N"), sent = null;
+            bool thanksHiddenBeforeSend = false;
+            NSView thanksShown = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -81,6 +89,9 @@ namespace Tests.App
                 ChooseFromAppMenu(AppDelegate.MITag_CustomerFeedback);
                 var page = WaitFor(() => OnMain(() => main.SubviewController is CustomerFeedbackViewController feedback
                     && FindView<NSComboBox>(feedback.View)?.Count > 0 ? feedback : null));
+                // the thank-you view, which holds the Back button, is not shown over the form
+                var back = OnMain(() => Buttons(page.View).Single(b => b.Action?.Name == "OnBackAction:"));
+                thanksHiddenBeforeSend = OnMain(() => back.Superview.Hidden);
                 // the user gives a score of 9, picks an ease of use, types a comment and sends
                 NSApplication.SharedApplication.InvokeOnMainThread(() =>
                 {
@@ -93,11 +104,13 @@ namespace Tests.App
                     Buttons(view).Single(b => b.Enabled && b.Action?.Name == "OnSendFeedBackClick:").PerformClick(null);
                 });
                 // thanked, the user goes back, and the page's report goes out with the page change
-                var back = WaitFor(() => OnMain(() => page.ShowThankYou ? Buttons(page.View).Single(b => b.Action?.Name == "OnBackAction:") : null));
+                thanksShown = WaitFor(() => OnMain(() => back.Superview.Hidden ? null : back.Superview));
                 NSApplication.SharedApplication.InvokeOnMainThread(() => back.PerformClick(null));
                 sent = WaitFor(() => cloud.CdmEvents.ToArray().Select(e => e.Payload).FirstOrDefault(p => p.Contains(comment)));
             }));
             Assert.Null(error);
+            Assert.True(thanksHiddenBeforeSend);
+            Assert.NotNull(thanksShown);
             Assert.Contains("CustomerFeedback", sent);
             Assert.Matches("\"Nps\"\\s*:\\s*\"9\"", sent);
         }

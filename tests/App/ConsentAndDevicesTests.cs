@@ -129,6 +129,7 @@ namespace Tests.App
             using var printer = PrinterStandIn.Start(discovery: true);
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             string shown = null, expected = null, found = null;
+            bool[] hiddenBefore = null, hiddenWithError = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -136,9 +137,13 @@ namespace Tests.App
                 var main = WaitForMainView(windowsBefore);
                 Picker(main, p => true, out var devices);
                 var search = OnMain(() => FindView<NSSearchField>(main.SubviewController.View));
+                // the picker's message row and its error icon
+                var row = OnMain(() => new NSView[] { search.Superview.Subviews.OfType<NSTextField>().First(t => !(t is NSSearchField)), search.Superview.Subviews.OfType<NSImageView>().First(v => !(v is ProgressIndicator)) });
+                hiddenBefore = OnMain(() => row.Select(v => v.Hidden).ToArray());
                 NSApplication.SharedApplication.InvokeOnMainThread(() => { search.StringValue = "no-such-printer.invalid"; search.PerformClick(search); });
                 expected = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker).GetString("SearchErrorId/Text");
                 shown = WaitFor(() => OnMain(() => search.Superview.Subviews.OfType<NSTextField>().FirstOrDefault(t => !(t is NSSearchField) && t.StringValue == expected)?.StringValue));
+                hiddenWithError = OnMain(() => row.Select(v => v.Hidden).ToArray());
                 // then this machine's name, where the printer answers (the picker takes the first Return after a search as
                 // that search's end, the next one searches): the field shows the printer's own host name
                 NSApplication.SharedApplication.InvokeOnMainThread(() => { search.StringValue = "localhost"; search.PerformClick(search); search.PerformClick(search); });
@@ -146,6 +151,8 @@ namespace Tests.App
             }));
             Assert.Null(error);
             Assert.False(string.IsNullOrEmpty(shown));
+            Assert.Equal(new[] { true, true }, hiddenBefore);
+            Assert.Equal(new[] { false, false }, hiddenWithError);
             Assert.NotNull(found);
         }
 
@@ -160,6 +167,7 @@ namespace Tests.App
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             bool hiddenWhileSearching = false;
             NSTextField message = null;
+            ProgressIndicator spinner = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -168,11 +176,15 @@ namespace Tests.App
                 NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
                 message = WaitFor(() => OnMain(() => (main.SubviewController as PickerViewController)?.View.Subviews.OfType<NSTextField>().FirstOrDefault(t => t.StringValue == "No printers found")));
                 hiddenWhileSearching = OnMain(() => message.Hidden);
+                // its spinner turns while it discovers
+                spinner = WaitFor(() => OnMain(() => FindView<ProgressIndicator>(message.Superview) is ProgressIndicator p && !p.Hidden && message.Hidden ? p : null));
                 WaitFor(() => OnMain(() => message.Hidden ? null : message), 45);
             }));
             Assert.Null(error);
             Assert.True(hiddenWhileSearching);
+            Assert.NotNull(spinner);
             Assert.False(message.Hidden);
+            Assert.True(spinner.Hidden);
         }
 
         private static PickerDeviceModel Item(NSCollectionView collection, NSIndexPath path) =>

@@ -469,7 +469,8 @@ namespace Oobe.SmbOnboarding
         private void SetAfuView(FirmwareUpdateView afuView)
         {
             // The enum's numeric value is used directly as the tab index. Tabs in the view must
-            // stay in the enum's order, or the wrong panel shows.
+            // stay in the enum's order, or the wrong panel shows. Update is the exception: it shows
+            // Required's tab.
             int tab = (int)afuView;
             string msg = string.Empty;
 

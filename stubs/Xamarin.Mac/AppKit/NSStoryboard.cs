@@ -287,7 +287,7 @@ namespace AppKit
 
 		/// <summary>A Cocoa binding: the source's binding follows the observed object's key path
 		/// (self.Key), negated for the NSNegateBoolean transformer: hidden and enabled, a text field's
-		/// value (its string), a checkbox's value (its state, which a click sets back), a button's title, a progress
+		/// value (its string), a checkbox's value (its state, which a click sets back), an image view's value (its image), a button's title, a progress
 		/// indicator's animate.</summary>
 		static void Bind (NSObject source, string binding, NSObject observed, string keyPath, bool negate)
 		{
@@ -303,7 +303,9 @@ namespace AppKit
 						progress.StartAnimation (observed);
 					else
 						progress.StopAnimation (observed);
-				} else if (binding == "value" && source is NSButton button)
+				} else if (binding == "value" && source is NSImageView imageView)
+					imageView.Image = value as NSImage;
+				else if (binding == "value" && source is NSButton button)
 					button.State = on ? NSCellStateValue.On : NSCellStateValue.Off;
 				else if ((binding == "value" || binding == "title") && source is NSControl control)
 					control.StringValue = value?.ToString () ?? string.Empty;

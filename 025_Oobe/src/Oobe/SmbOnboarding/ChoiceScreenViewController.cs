@@ -51,6 +51,7 @@ namespace Oobe.SmbOnboarding
         /// radio image always match the choice. KVO is raised under the key "isChecked", not under
         /// this property's name.
         /// </summary>
+        [Export("isChecked")]
         public bool isPairingChecked
         {
             get { return _isPairingChecked; }

@@ -88,7 +88,7 @@ namespace Tests.App
             Func<PickerDeviceModel, bool> ours = d => d.Address == first.Address || d.Address == second.Address;
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             List<PickerDeviceModel> listed = null, again = null;
-            NSMenuItem diagnose = null;
+            string[] shared = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
@@ -102,15 +102,18 @@ namespace Tests.App
                         devices.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().First(i => Item(devices, i) == picked))));
                     WaitFor(() => OnMain(() => (main.SubviewController as global::Oobe.OobeWizardViewController)?.SubviewController?.GetType().Name == "NetworkSummaryViewController" ? main : null), 60);
                 }
-                // with a printer picked, the menu shows the item that diagnoses it (enabled once set-up has selected it)
-                diagnose = OnMain(() =>
-                {
-                    var menu = NSApplication.SharedApplication.MainMenu.Items.Select(i => i.Submenu).First(m => m?.ItemWithTag(AppDelegate.MITag_Diagnose) != null);
-                    menu.Update();
-                    return menu.ItemWithTag(AppDelegate.MITag_Diagnose);
-                });
                 // the picker opened again reads the saved printers: both, each at its address, the second the program's printer
                 again = Picker(main, p => p.Count(ours) == 2 && p.Any(d => d.Device.IsCurrentDevice), out _);
+                // home, the user chooses Share printer from the menu: the share picker offers the invitation to the printer
+                var before = NSSharingServicePicker.Shown;
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
+                WaitFor(() => OnMain(() => main.SubviewController as HomePageViewController));
+                NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                {
+                    var menu = NSApplication.SharedApplication.MainMenu.Items.Select(i => i.Submenu).First(m => m?.ItemWithTag(AppDelegate.MITag_InviteToPrint) != null);
+                    menu.PerformActionForItem(menu.IndexOf(menu.ItemWithTag(AppDelegate.MITag_InviteToPrint)));
+                });
+                shared = WaitFor(() => OnMain(() => NSSharingServicePicker.Shown != before ? NSSharingServicePicker.Shown.Items.Select(i => i.ToString()).ToArray() : null));
             }));
             Assert.Null(error);
             // each by its own host name (mDNS gives it with ".local") and display name
@@ -118,7 +121,8 @@ namespace Tests.App
             Assert.StartsWith(second.DeviceHostName, again.Single(d => d.Address == second.Address).Device.HostName);
             Assert.Equal(2, again.Where(ours).Select(d => d.DisplayName).Distinct().Count());
             Assert.Equal(second.Address, again.Single(d => d.Device.IsCurrentDevice).Address);
-            Assert.False(diagnose.Hidden);
+            // the invitation names the printer's model
+            Assert.StartsWith(string.Format(ResourceModule.GetRegisteredInstance(ResourceModuleId.ShareTarget).GetString("Invitation.Text"), PrinterStandIn.MakeAndModel), shared?[0]);
         }
 
         [Fact]

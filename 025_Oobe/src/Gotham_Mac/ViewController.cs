@@ -573,6 +573,12 @@ namespace Gotham_Mac {
 				_windowController.SetTitlebar (supplyControl.ToolbarItems, supplyControl.Name, "");
 				break;
 
+			case PageId.InviteToPrint:
+			case PageId.Share:
+				HandleSubViewCommandRequest (this, new SubViewCommandArgs (SubViewCommand.InviteToPrint, null));
+				processed = false;
+				break;
+
 			default:
 				processed = false;
 				break;

@@ -362,8 +362,12 @@ namespace AppKit
 		public NSObject [] Items { get; }
 		public virtual NSSharingServicePickerDelegate Delegate { get; set; }
 
+		/// <summary>The picker shown last, so that what it offered can be read (nothing is drawn).</summary>
+		public static NSSharingServicePicker Shown { get; private set; }
+
 		public virtual void ShowRelativeToRect (CGRect rect, NSView view, NSRectEdge preferredEdge)
 		{
+			Shown = this;
 			var services = Delegate?.SharingServicesForItems (this, Items, NSSharingService.SharingServicesForItems (Items)) ?? NSSharingService.SharingServicesForItems (Items);
 			Delegate?.DidChooseSharingService (this, services.FirstOrDefault ());
 		}

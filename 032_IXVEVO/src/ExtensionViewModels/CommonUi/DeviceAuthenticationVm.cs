@@ -58,10 +58,11 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
             _resourceInstance = ResourceModule.GetRegisteredInstance(ResourceModuleId.DeviceAuthenticationVM);
             IncorrectPasswordText = _resourceInstance?.GetString("IncorrectPassword.Text");
             IncorrectPinText = _resourceInstance?.GetString("IncorrectPin.Text");
-            // The label on the printer that carries its PIN, and the lock beside the field.
+            // The label on the printer that carries its PIN, the lock beside the field, and the lock-out's icon.
             var assets = new CommonUiHelper();
             PrinterImage = assets.GetGraphicAsset(Asset.Sticker);
             LockIcon = assets.GetGraphicAsset(Asset.Lock);
+            ErrorIcon = assets.GetGraphicAsset(Asset.Recoverable);
         }
 
         public ILogHelper Logger { get; set; }
@@ -210,10 +211,13 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
             _pending = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var request = _pending.Task;
             ClearUiPage();
-            // The PIN and password prompts say what the printer asks for; the others have their own texts.
-            string texts = promptProperty == nameof(ShowPinLabelUi) ? "Pin" : promptProperty == nameof(ShowPasswordUi) ? "Password" : null;
+            // The PIN and password prompts say what the printer asks for, the lock-out prompt that it
+            // takes no more tries for now; the other prompts are given no texts here.
+            string texts = promptProperty == nameof(ShowPinLabelUi) ? "Pin" : promptProperty == nameof(ShowPasswordUi) ? "Password"
+                : promptProperty == nameof(ShowLockOutUi) ? "LockOut" : null;
             TitleText = texts == null ? null : _resourceInstance?.GetString(texts + "Title.Text");
             DetailText = texts == null ? null : _resourceInstance?.GetString(texts + "Detail.Text");
+            LeftButtonText = texts == "LockOut" ? _resourceInstance?.GetString("LockOutButton.Text") : null;
             GetType().GetProperty(promptProperty).SetValue(this, true);
             // Told once the prompt is open and listens, so that it shows a retry's error.
             _retrying = retrying;

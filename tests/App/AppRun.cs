@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,9 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using AppKit;
+using DevicePicker;
+using Foundation;
+using Gotham_CustomControls;
 using IXVEVO.Jarvis.DevSettings;
 using Xunit;
 
@@ -177,5 +181,69 @@ namespace Tests.App
         /// <summary>The first view of type T in <paramref name="view"/>'s tree.</summary>
         protected static T FindView<T>(NSView view) where T : NSView =>
             view as T ?? view?.Subviews.Select(FindView<T>).FirstOrDefault(v => v != null);
+
+        /// <summary>
+        /// Does a step of a walk through set-up once its page shows what it needs: the toolbar's Add or Home, the
+        /// printer on <paramref name="port"/> among those that discovery lists, a pop-up's next item, a box on the
+        /// page, a button of the wizard that shows or an alert's button. Adds each page shown to
+        /// <paramref name="shown"/>; answers the page (after a wizard button, with the titles of the buttons that
+        /// showed), null until then.
+        /// </summary>
+        protected static string Press(Gotham_Mac.ViewController main, (string Page, string Press) step, List<string> shown, int port)
+        {
+            var wizard = main.SubviewController as global::Oobe.OobeWizardViewController;
+            string page = (wizard != null ? wizard.SubviewController : main.SubviewController)?.GetType().Name.Replace("ViewController", "");
+            if (page != null && shown.LastOrDefault() != page && (shown.Count > 0 || page == step.Page))
+                shown.Add(page);
+            var alert = main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault();
+            if (page != step.Page || (alert != null) != step.Press.StartsWith("alert"))
+                return null;
+            if (alert != null)
+            {
+                alert.GetButton(int.Parse(step.Press.Substring(6))).PerformClick(null);
+                return page;
+            }
+            if (step.Press == "Add" || step.Press == "Home")
+            {
+                _ = main.HandleToolbarCommand(null, step.Press);
+                return page;
+            }
+            if (step.Press == "printer")
+            {
+                // the user clicks this printer among those that discovery lists
+                var devices = FindView<NSCollectionView>(main.SubviewController.View);
+                var path = devices?.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().FirstOrDefault(i =>
+                    (devices.GetItem(i)?.RepresentedObject as BelleLix.ItemViewModel<PickerDeviceModel, PickerCollectionViewItemViewModel>)?.ItemObject.Address.EndsWith(":" + port) == true);
+                if (path == null)
+                    return null;
+                devices.ClickItems(new NSSet<NSIndexPath>(path));
+                return page;
+            }
+            if (step.Press.EndsWith("PopupId"))
+            {
+                // the user opens the page's pop-up and chooses the item after the one shown (the last is the hint)
+                var popup = WithIdentifier(wizard.SubviewController.View, step.Press) as NSPopUpButton;
+                if (popup == null || popup.Hidden || !popup.Enabled || popup.ItemCount < 3)
+                    return null;
+                popup.Menu.PerformActionForItem((popup.IndexOfSelectedItem + 1) % (popup.ItemCount - 1));
+                return page;
+            }
+            var buttons = new[] { wizard.WizardLeftButton, wizard.WizardMiddleButton, wizard.WizardRightButton };
+            var button = step.Press == "Right" ? buttons[2] : step.Press == "Middle" ? buttons[1] : step.Press == "Left" ? buttons[0] : null;
+            if (button == null)
+                // a choice on the page: the user clicks its box
+                ((NSView)wizard.SubviewController.GetType().GetProperty(step.Press, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wizard.SubviewController)).GestureRecognizers[0].Recognize();
+            else if (!button.Hidden && button.Enabled)
+            {
+                page += ": " + string.Join(", ", buttons.Where(b => !b.Hidden).Select(b => b.Title));
+                button.PerformClick(null);
+            }
+            else
+                return null;
+            return page;
+        }
+
+        private static NSView WithIdentifier(NSView view, string identifier) =>
+            view?.Identifier == identifier ? view : view?.Subviews.Select(v => WithIdentifier(v, identifier)).FirstOrDefault(v => v != null);
     }
 }

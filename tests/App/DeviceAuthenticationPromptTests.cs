@@ -1,14 +1,10 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using AppKit;
 using DeviceAuthentication;
-using DevicePicker;
-using Foundation;
-using Gotham_CustomControls;
 using Gotham_Mac;
 using HPResourceInstance.Abstractions;
-using ObjCRuntime;
 using Stubs.Cloud;
 using Stubs.Printer;
 using Xunit;
@@ -45,25 +41,6 @@ namespace Tests.App
             }));
         }
 
-        /// <summary>Does the step on the set-up page once it shows: the wizard's Right, a box on the page or an alert's button.</summary>
-        static string Press(ViewController main, (string Page, string Press) step)
-        {
-            var wizard = main.SubviewController as global::Oobe.OobeWizardViewController;
-            string page = wizard?.SubviewController?.GetType().Name.Replace("ViewController", "");
-            var alert = main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault();
-            if (page != step.Page || (alert != null) != step.Press.StartsWith("alert"))
-                return null;
-            if (alert != null)
-                alert.GetButton(int.Parse(step.Press.Substring(6))).PerformClick(null);
-            else if (step.Press != "Right")
-                ((NSView)wizard.SubviewController.GetType().GetProperty(step.Press, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wizard.SubviewController)).GestureRecognizers[0].Recognize();
-            else if (wizard.RightButtonVisible && wizard.WizardRightButton.Enabled)
-                NSApplication.SharedApplication.SendAction(new Selector("OnRightButton_Click:"), wizard, wizard.WizardRightButton);
-            else
-                return null;
-            return page;
-        }
-
         [Fact]
         public void SettingUpAPrinterWithAPin_AsksForIt_AWrongPinAgainWithItsError_TheRightOneIsTaken()
         {
@@ -79,17 +56,10 @@ namespace Tests.App
                 // the user picks the printer from the toolbar's Add and goes through set-up to the firmware page
                 var main = WaitForMainView(windowsBefore);
                 NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
-                var pick = WaitFor(() => OnMain(() =>
-                {
-                    var devices = main.SubviewController is PickerViewController picker ? FindView<NSCollectionView>(picker.View) : null;
-                    var path = devices?.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().FirstOrDefault(i =>
-                        (devices.GetItem(i)?.RepresentedObject as BelleLix.ItemViewModel<PickerDeviceModel, PickerCollectionViewItemViewModel>)?.ItemObject.Address.EndsWith(":" + printer.Port) == true);
-                    return path == null ? null : (Action)(() => devices.ClickItems(new NSSet<NSIndexPath>(path)));
-                }));
-                NSApplication.SharedApplication.InvokeOnMainThread(pick);
-                foreach (var step in new[] { ("NetworkSummary", "Right"), ("ChoiceScreen", "ChoiceScreenPairingBox"), ("ChoiceScreen", "Right"),
+                var pages = new List<string>();
+                foreach (var step in new[] { ("Picker", "printer"), ("NetworkSummary", "Right"), ("ChoiceScreen", "ChoiceScreenPairingBox"), ("ChoiceScreen", "Right"),
                     ("SetRegionLanguage", "Right"), ("UpdateSecurity", "Right"), ("UpdateSecurity", "alert 1") })
-                    Assert.NotNull(WaitFor(() => OnMain(() => Press(main, step)), 60));
+                    Assert.NotNull(WaitFor(() => OnMain(() => Press(main, step, pages, printer.Port)), 60));
 
                 // its firmware check is a write that the printer takes with its PIN only: a wrong one, then the right one
                 var (wrong, _) = Enter(main, "0000");

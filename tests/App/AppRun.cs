@@ -25,10 +25,11 @@ namespace Tests.App
     {
         private static readonly MethodInfo EntryPoint = typeof(Gotham_Mac.CustomControls.NSWhiteAlert).Assembly.EntryPoint;
 
-        /// <summary>Where Main reads the developer settings before the main view starts.</summary>
+        /// <summary>Where Main reads the developer settings before the main view starts (the user's application data folder, made if new).</summary>
         protected readonly string SettingsFile = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-            Assembly.GetEntryAssembly()?.GetName().Name ?? "IXVEVO", "Logs", DeveloperSettings.SettingsFileName);
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
+            EntryPoint.Module.Assembly.GetName().Name, "Logs", DeveloperSettings.SettingsFileName);
+        private readonly Assembly _testHost = Assembly.GetEntryAssembly();
         private readonly string _saved;
         private string _programFile;
         private string _programSaved;
@@ -39,12 +40,17 @@ namespace Tests.App
             _saved = File.Exists(SettingsFile) ? File.ReadAllText(SettingsFile) : null;
             // each test is a new start of the program, which has no settings yet
             DeveloperSettings.Default = null;
+            // and the program is the process's entry, as when it is started: its name, version and folders are its own
+            Assembly.SetEntryAssembly(EntryPoint.Module.Assembly);
         }
 
         public virtual void Dispose()
         {
             // the program's settings, with its folders, are not left to the tests that follow
             DeveloperSettings.Default = null;
+            Assembly.SetEntryAssembly(_testHost);
+            // nor is the main thread of the run, which has ended: the code the tests that follow call has no UI thread
+            System.Threading.Tasks.Task.Run(() => IXVEVO.Jarvis.SysUtils.AsyncUiContext.Default.Init(null)).Wait();
             Restore(SettingsFile, _saved);
             if (_programFile != null)
                 Restore(_programFile, _programSaved);

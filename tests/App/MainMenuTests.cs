@@ -38,8 +38,8 @@ namespace Tests.App
                 licence = OnMain(() => FindView<NSTextView>(about.View).Value);
             }));
             Assert.Null(error);
-            // a plain version, as the bundle gives it: the version the program is known by, with no build number after it
-            Assert.Contains("Version " + NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"], shown);
+            // the program's version, which the project leaves at its default, with no build number after it
+            Assert.Contains("Version 1.0.0", shown);
             Assert.StartsWith("MIT License", licence);
         }
 

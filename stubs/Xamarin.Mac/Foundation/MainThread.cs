@@ -52,7 +52,8 @@ namespace Foundation
 		{
 			loopThread = Thread.CurrentThread;
 			stop = false;
-			SynchronizationContext.SetSynchronizationContext (new MainSynchronizationContext ());
+			var context = new MainSynchronizationContext ();
+			SynchronizationContext.SetSynchronizationContext (context);
 			while (!stop) {
 				if (queue.TryTake (out var action, 100)) {
 					try {
@@ -62,6 +63,7 @@ namespace Foundation
 					}
 				}
 			}
+			context.Ended = true;
 			loopThread = null;
 		}
 
@@ -93,9 +95,18 @@ namespace Foundation
 			}
 		}
 
+		/// <summary>The main thread of one run: once its loop has ended, as the program's process
+		/// would have, what is posted to it (an await's continuation) is not run in a later run.</summary>
 		sealed class MainSynchronizationContext : SynchronizationContext
 		{
-			public override void Post (SendOrPostCallback d, object state) => BeginInvoke (() => d (state));
+			public volatile bool Ended;
+
+			public override void Post (SendOrPostCallback d, object state)
+			{
+				if (!Ended)
+					BeginInvoke (() => d (state));
+			}
+
 			public override void Send (SendOrPostCallback d, object state) => Invoke (() => d (state));
 			public override SynchronizationContext CreateCopy () => this;
 		}

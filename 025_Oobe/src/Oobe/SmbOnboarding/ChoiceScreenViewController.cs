@@ -48,8 +48,8 @@ namespace Oobe.SmbOnboarding
 
         /// <summary>
         /// The setter repaints both boxes before storing the value, so the selected border and
-        /// radio image always match the choice. KVO is raised under the key "isChecked", not under
-        /// this property's name.
+        /// radio image always match the choice. KVO is raised under the key "isChecked", the key the
+        /// property is exported under, not under its C# name.
         /// </summary>
         [Export("isChecked")]
         public bool isPairingChecked

@@ -184,6 +184,10 @@ namespace Tests.App
                 .Select(w => w.ContentViewController).OfType<Gotham_Mac.ViewController>()
                 .FirstOrDefault(vc => vc.SubviewController != null));
 
+        /// <summary>The outlet <paramref name="name"/> that the storyboard gave <paramref name="owner"/>.</summary>
+        protected static T Outlet<T>(NSObject owner, string name) =>
+            (T)owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
         /// <summary>The first view of type T in <paramref name="view"/>'s tree.</summary>
         protected static T FindView<T>(NSView view) where T : NSView =>
             view as T ?? view?.Subviews.Select(FindView<T>).FirstOrDefault(v => v != null);

@@ -161,6 +161,47 @@ namespace Tests.App
         }
 
         [Fact]
+        public void PrinterIsntListed_OpensTheAddPrinterSheet_ItsSearchShowsTheError_FindingThePrinterClosesItAndThePickerListsIt()
+        {
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            using var printer = PrinterStandIn.Start(discovery: true);
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            IResourceInstance texts = null;
+            string title = null, errorText = null;
+            AddPrinterViewController closed = null;
+            List<PickerDeviceModel> listed = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                // the user opens the picker and clicks the link under its list
+                var main = WaitForMainView(windowsBefore);
+                Picker(main, p => true, out var devices);
+                var picker = (PickerViewController)main.SubviewController;
+                texts = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
+                NSApplication.SharedApplication.InvokeOnMainThread(() => Outlet<HyperLinkText>(picker, "SetupNewButton").HyperLink_Click(null, EventArgs.Empty));
+                var sheet = WaitFor(() => OnMain(() => picker.PresentedViewControllers.OfType<AddPrinterViewController>().FirstOrDefault()));
+                title = OnMain(() => Outlet<NSTextField>(sheet, "TitleText").StringValue);
+                // an address where no printer answers, then the stand-in printer's
+                void Search(string address) => NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                {
+                    Outlet<NSTextField>(sheet, "EntryTextField").StringValue = address;
+                    Outlet<BlueButtonWithText>(sheet, "SearchButton").PerformClick(null);
+                });
+                Search("no-such-printer.invalid");
+                errorText = WaitFor(() => OnMain(() => Outlet<NSTextField>(sheet, "StatusText").StringValue is var t && t == texts.GetString("SearchErrorId/Text") ? t : null));
+                Search(printer.IpAddress);
+                closed = WaitFor(() => OnMain(() => picker.PresentedViewControllers.Length == 0 ? sheet : null));
+                listed = WaitFor(() => OnMain(() => devices.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().Select(i => Item(devices, i)).Where(d => d != null).ToList() is var l && l.Any() ? l : null));
+            }));
+            Assert.Null(error);
+            Assert.Equal(texts.GetString("PrinterNotListed.Content"), title);
+            Assert.NotNull(errorText);
+            Assert.NotNull(closed);
+            Assert.Equal(printer.Address, listed.Single().Address);
+        }
+
+        [Fact]
         public void WithNoPrinterFoundThePickerSaysSo()
         {
             // discovery asks a socket of the test's own, where no printer answers (other tests' printers answer on the shipped end points)

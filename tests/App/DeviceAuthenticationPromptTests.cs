@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AppKit;
 using DeviceAuthentication;
 using Gotham_Mac;
@@ -16,9 +15,6 @@ namespace Tests.App
     public class DeviceAuthenticationPromptTests : AppRun
     {
         const string Pin = "12345678";
-
-        static T Outlet<T>(NSViewController prompt, string name) =>
-            (T)prompt.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(prompt);
 
         /// <summary>
         /// Waits for a PIN prompt other than <paramref name="before"/>, types the PIN in it and

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using AppKit;
 using Foundation;
 using Gotham_CustomControls;
@@ -16,9 +15,6 @@ namespace Tests.App
     [Collection("DeveloperSettings.Default")]
     public class SignInTests : AppRun
     {
-        static T Outlet<T>(NSObject owner, string name) =>
-            (T)owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
         [Fact]
         public void TheToolbarsSignInSheet_SignsInNamesTheUserAndSignsOut_WithNoNetworkTheProgramsAlertShows()
         {

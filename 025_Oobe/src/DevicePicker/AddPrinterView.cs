@@ -241,6 +241,13 @@ namespace DevicePicker
                         ShowError = VM.ShowError;
                     });
                     break;
+                case nameof(DevicePickerVm.ManualDevice):
+                    // The found printer is listed by the picker, so the sheet closes.
+                    if (VM.ManualDevice != null)
+                    {
+                        InvokeOnMainThread(() => Presentor.DismissViewController(this));
+                    }
+                    break;
                 default:
                     break;
             }
@@ -255,6 +262,7 @@ namespace DevicePicker
         void OnCancel_Click(NSObject sender)
         {
             VM.CancelCommand.Execute(this);
+            Presentor.DismissViewController(this);
         }
 
         [Action("OnSearch_Click:")]

@@ -641,6 +641,10 @@ namespace DevicePicker
                             case DevicePickerVm.DpState.Completed:
                                 CompletedDiscovery();
                                 break;
+
+                            case DevicePickerVm.DpState.DpPrinterNotListed:
+                                PerformSegue("AddPrinterSegue", this);
+                                break;
                         }
                     });
                     break;

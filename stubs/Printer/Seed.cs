@@ -70,6 +70,7 @@ namespace Stubs.Printer
                 new XElement(Dd3 + "IOAdaptorConfig",
                     new XElement(Dd3 + "NetworkAdaptorConfig",
                         new XElement(Dd3 + "DeviceConnectivityPortType", "ethernet"),
+                        new XElement(Dd + "MacAddress", "000000000000"),
                         new XElement(Dd3 + "IPVersionConfig",
                             new XElement(Dd3 + "IPVersionSupport", "SupportsIPv4"),
                             new XElement(Dd3 + "IPConfig",

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AppKit;
 using Stubs.Cloud;
 using Stubs.Printer;
@@ -20,6 +21,7 @@ namespace Tests.App
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             var shown = new List<string>();
             var pressed = new List<string>();
+            string ipShown = null;
             // what the user does on each page, in turn: the toolbar's Add or Home, the printer in the picker, a button
             // of the wizard, a choice on the page, another language in the page's pop-up or an alert's button
             var steps = new Queue<(string Page, string Press)>(new[]
@@ -35,7 +37,18 @@ namespace Tests.App
             {
                 var main = WaitForMainView(windowsBefore);
                 NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
-                while (steps.Count > 0 && WaitFor(() => OnMain(() => Press(main, steps.Peek(), shown, printer.Port)), 90) is string done)
+                while (steps.Count > 0 && WaitFor(() => OnMain(() =>
+                {
+                    // the network summary is used once its details are in (its Continue shows; while it waits for them it
+                    // takes no Home), and what its IP address field shows then is kept
+                    if (main.SubviewController is global::Oobe.OobeWizardViewController wizard && wizard.SubviewController is global::Oobe.SmbOnboarding.NetworkSummaryViewController summary)
+                    {
+                        if (wizard.WizardRightButton.Hidden)
+                            return null;
+                        ipShown = ((NSTextField)summary.GetType().GetProperty("IpAddress", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(summary)).StringValue;
+                    }
+                    return Press(main, steps.Peek(), shown, printer.Port);
+                }), 90) is string done)
                 {
                     pressed.Add(done);
                     steps.Dequeue();
@@ -49,6 +62,8 @@ namespace Tests.App
             // until pairing shows its Skip there
             Assert.Equal(new[] { "NetworkSummary: Continue", "ChoiceScreen: Continue", "SetRegionLanguage: Continue", "UpdateSecurity: Enable", "FirmwareUpdate: Continue",
                 "Pairing: Skip, Continue", "Pairing: Skip, Continue", "InstallPrinter: Install, Exit" }, pressed.Where(p => p.Contains(':')));
+            // the network summary shows the printer's network: its IP address
+            Assert.Equal(printer.IpAddress, ipShown);
             // the driver install page's Exit ends the program
             Assert.True(ended);
             // the printer's internet check, the language picked, the firmware check and the update it offered, the pairing code printed, the pairing skipped

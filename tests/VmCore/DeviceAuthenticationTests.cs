@@ -84,13 +84,13 @@ namespace Tests.VmCore
                 auth.ConfirmCommand.Execute(null);
             }
             await Shown(() => auth.ShowLockOutUi);
-            var lockOut = new[] { auth.TitleText, auth.DetailText, auth.LeftButtonText };
+            var lockOut = new[] { auth.TitleText, auth.DetailText };
             auth.CancelCommand.Execute(null);
 
             Assert.Equal(403, (await write).StatusCode);
             Assert.Empty(printer.SettingsReceived);
             // the lock-out says so in the printer settings' texts, with its icon
-            Assert.Equal(new[] { "The printer is locked", "Too many wrong tries. The printer takes no more for a while; try again later.", "OK" }, lockOut);
+            Assert.Equal(new[] { "The printer is locked", "Too many wrong tries. The printer takes no more for a while; try again later." }, lockOut);
             Assert.NotNull(auth.ErrorIcon);
         }
 

@@ -217,7 +217,6 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
                 : promptProperty == nameof(ShowLockOutUi) ? "LockOut" : null;
             TitleText = texts == null ? null : _resourceInstance?.GetString(texts + "Title.Text");
             DetailText = texts == null ? null : _resourceInstance?.GetString(texts + "Detail.Text");
-            LeftButtonText = texts == "LockOut" ? _resourceInstance?.GetString("LockOutButton.Text") : null;
             GetType().GetProperty(promptProperty).SetValue(this, true);
             // Told once the prompt is open and listens, so that it shows a retry's error.
             _retrying = retrying;

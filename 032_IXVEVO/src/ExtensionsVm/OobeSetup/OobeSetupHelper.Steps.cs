@@ -203,7 +203,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
         {
             List<IPSettings> settings = null;
             var succeeded = await DeviceManager.DeviceOperationService.GetIPSettings(device,
-                new List<ConnectivityPortType> { ConnectivityPortType.EmbeddedJetDirectPort, ConnectivityPortType.WiredPort, ConnectivityPortType.Ethernet, ConnectivityPortType.EthernetMultiPort },
+                new List<ConnectivityPortType> { ConnectivityPortType.Ethernet, ConnectivityPortType.EthernetMultiPort },
                 value => settings = value);
             var onEthernet = succeeded && settings != null && settings.Any(s => s.IsConnected && s.IPv4Settings?.IPv4Address?.IPv4Address == device.IpAddress);
             Logger?.LogInfo(LogLevel.Information, () => $"CheckIfPrinterIsOnEthernet {device.IpAddress}: {onEthernet}");

@@ -252,11 +252,11 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
         public static T ParseEnum<T>(string value, T fallback = default(T)) where T : struct, Enum
         {
             string key = (value ?? string.Empty).Replace("_", string.Empty);
-            foreach (T candidate in Enum.GetValues(typeof(T)))
+            foreach (string candidate in Enum.GetNames(typeof(T)))
             {
-                if (string.Equals(candidate.ToString().Replace("_", string.Empty), key, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(candidate.Replace("_", string.Empty), key, StringComparison.OrdinalIgnoreCase))
                 {
-                    return candidate;
+                    return Enum.Parse<T>(candidate);
                 }
             }
             return fallback;

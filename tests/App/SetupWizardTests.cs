@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AppKit;
 using Stubs.Cloud;
 using Stubs.Printer;
@@ -45,7 +44,7 @@ namespace Tests.App
                     {
                         if (wizard.WizardRightButton.Hidden)
                             return null;
-                        ipShown = ((NSTextField)summary.GetType().GetProperty("IpAddress", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(summary)).StringValue;
+                        ipShown = Outlet<NSTextField>(summary, "IpAddress").StringValue;
                     }
                     return Press(main, steps.Peek(), shown, printer.Port);
                 }), 90) is string done)

@@ -169,17 +169,18 @@ namespace Tests.App
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
             IResourceInstance texts = null;
             string title = null, errorText = null;
-            AddPrinterViewController closed = null;
+            AddPrinterViewController closed = null, again = null;
             List<PickerDeviceModel> listed = null;
 
             Assert.True(RunMain(true, out var error, () =>
             {
-                // the user opens the picker and clicks the link under its list
+                // the user opens the picker and, once its discovery has ended, clicks the link under its list
                 var main = WaitForMainView(windowsBefore);
                 Picker(main, p => true, out var devices);
-                var picker = (PickerViewController)main.SubviewController;
+                var picker = WaitFor(() => OnMain(() => main.SubviewController is PickerViewController p && !p.Discovering ? p : null));
                 texts = ResourceModule.GetRegisteredInstance(ResourceModuleId.DevicePicker);
-                NSApplication.SharedApplication.InvokeOnMainThread(() => Outlet<HyperLinkText>(picker, "SetupNewButton").HyperLink_Click(null, EventArgs.Empty));
+                void ClickLink() => NSApplication.SharedApplication.InvokeOnMainThread(() => Outlet<HyperLinkText>(picker, "SetupNewButton").HyperLink_Click(null, EventArgs.Empty));
+                ClickLink();
                 var sheet = WaitFor(() => OnMain(() => picker.PresentedViewControllers.OfType<AddPrinterViewController>().FirstOrDefault()));
                 title = OnMain(() => Outlet<NSTextField>(sheet, "TitleText").StringValue);
                 // an address where no printer answers, then the stand-in printer's
@@ -189,16 +190,20 @@ namespace Tests.App
                     Outlet<BlueButtonWithText>(sheet, "SearchButton").PerformClick(null);
                 });
                 Search("no-such-printer.invalid");
-                errorText = WaitFor(() => OnMain(() => Outlet<NSTextField>(sheet, "StatusText").StringValue is var t && t == texts.GetString("SearchErrorId/Text") ? t : null));
+                errorText = WaitFor(() => OnMain(() => Outlet<NSTextField>(sheet, "StatusText") is var t && !t.Hidden && t.StringValue == texts.GetString("SearchErrorId/Text") ? t.StringValue : null));
                 Search(printer.IpAddress);
                 closed = WaitFor(() => OnMain(() => picker.PresentedViewControllers.Length == 0 ? sheet : null));
                 listed = WaitFor(() => OnMain(() => devices.GetIndexPathsForVisibleItems().ToArray<NSIndexPath>().Select(i => Item(devices, i)).Where(d => d != null).ToList() is var l && l.Any() ? l : null));
+                // once closed, the link opens the sheet again
+                ClickLink();
+                again = WaitFor(() => OnMain(() => picker.PresentedViewControllers.OfType<AddPrinterViewController>().FirstOrDefault()));
             }));
             Assert.Null(error);
             Assert.Equal(texts.GetString("PrinterNotListed.Content"), title);
             Assert.NotNull(errorText);
             Assert.NotNull(closed);
             Assert.Equal(printer.Address, listed.Single().Address);
+            Assert.NotNull(again);
         }
 
         [Fact]

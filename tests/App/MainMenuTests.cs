@@ -79,7 +79,7 @@ namespace Tests.App
             using var cloud = CloudStandIn.Start(8470);
             UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
             int windowsBefore = NSApplication.SharedApplication.Windows.Length;
-            string comment = "Feedback " + Guid.NewGuid().ToString("N"), sent = null;
+            string comment = "Feedback " + Guid.NewGuid().ToString("N"), sent = null, count = null;
             bool thanksHiddenBeforeSend = false;
             NSView thanksShown = null;
 
@@ -100,7 +100,10 @@ namespace Tests.App
                     var ease = FindView<NSComboBox>(view);
                     ease.SelectItem(ease.Count - 1);
                     ease.PerformClick(ease);
-                    view.Subviews.OfType<NSTextField>().Single(f => f.StringValue == string.Empty && !(f is NSComboBox)).StringValue = comment;
+                    var field = view.Subviews.OfType<NSTextField>().Single(f => f.StringValue == string.Empty && !(f is NSComboBox));
+                    field.StringValue = comment;
+                    field.TextDidChange(null);
+                    count = Outlet<NSTextField>(page, "CharacterCountTitle").StringValue;
                     Buttons(view).Single(b => b.Enabled && b.Action?.Name == "OnSendFeedBackClick:").PerformClick(null);
                 });
                 // thanked, the user goes back, and the page's report goes out with the page change
@@ -113,6 +116,8 @@ namespace Tests.App
             Assert.NotNull(thanksShown);
             Assert.Contains("CustomerFeedback", sent);
             Assert.Matches("\"Nps\"\\s*:\\s*\"9\"", sent);
+            // the count shown once the comment is typed: 400 less its length
+            Assert.Equal(string.Format(ResourceModule.GetRegisteredInstance(ResourceModuleId.BasicSettings).GetString("OptionalFeedbackCharacterLimit.Text"), 400 - comment.Length), count);
         }
 
         /// <summary>Chooses the item with the tag from the app's menu, as the user does.</summary>

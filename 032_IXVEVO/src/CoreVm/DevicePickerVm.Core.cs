@@ -367,6 +367,11 @@ namespace IXVEVO.CoreVm
             ShowError = false;
             ManualDevice = null;
             IsManualSearch = true;
+            if (CurrentState == DpState.DpPrinterNotListed)
+            {
+                // The setter notifies only a change, so a later click notifies here and the sheet opens again.
+                OnPropertyChanged(nameof(CurrentState));
+            }
             CurrentState = DpState.DpPrinterNotListed;
         }
 
@@ -404,12 +409,14 @@ namespace IXVEVO.CoreVm
                     UpdateActivesVm();
                     UpdateInactivesVm();
                 });
+                ShowSearchingProgress = false;
             }
             else
             {
+                // Progress is turned off before the error is set: the add-printer sheet shows the one set last.
+                ShowSearchingProgress = false;
                 ShowError = true;
             }
-            ShowSearchingProgress = false;
             IsBusy = false;
             _logger?.LogExit(() => $"found:{found != null}");
         }

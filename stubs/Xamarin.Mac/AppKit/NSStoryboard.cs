@@ -15,7 +15,7 @@
 //         <stackView id="ID"><subviews>…</subviews></stackView>      (its arranged subviews)
 //         <view key="view"><constraints><constraint id="ID"/></constraints></view>   (a constraint, made for its outlet)
 //         <tabViewItem><view key="view"><subviews>…</subviews></view></tabViewItem>   (an item's view and its subviews)
-//         <view|customView|… id="ID"><subviews>…</subviews></view>            (a view and its subviews)
+//         <view|customView|… id="ID" hidden="YES"><subviews>…</subviews></view>   (a view and its subviews; hidden="YES" starts it hidden)
 //         <scrollView id="ID"><clipView key="contentView"><collectionView id="ID"/></clipView></scrollView>
 //         <button id="ID"><connections><segue …/></connections></button>  (a click performs the segue)
 //         <button id="ID" tag="N"><buttonCell key="cell" type="check|radio"/></button>  (a view's tag; a checkbox or radio button)
@@ -223,6 +223,8 @@ namespace AppKit
 				identified.Identifier = identifier.Value;
 			if (obj is NSView tagged && e.Attribute ("tag") is XAttribute tag)
 				tagged.Tag = (int) tag;
+			if (obj is NSView hidden && (string) e.Attribute ("hidden") == "YES")
+				hidden.Hidden = true;
 			if (obj is NSControl withCell && e.Elements ().FirstOrDefault (c => (string) c.Attribute ("key") == "cell") is XElement cell)
 				withCell.Cell = (NSCell) Instantiate (cell, typeof (NSCell), byId);
 			if (obj is NSButton button && (string) e.Element ("buttonCell")?.Attribute ("type") is string buttonType)

@@ -54,7 +54,7 @@ namespace IXVEVO.ExtensionsVm.CustomerFeedback
         /// <summary>
         /// The longest comment that is sent.
         /// </summary>
-        public int MaxCharacterCount => 500;
+        public int MaxCharacterCount => 400;
 
         public int NPSValue { get; set; }
 

@@ -148,8 +148,12 @@ namespace CDMLib.PCL {
                         JsonSerializer serializer = new JsonSerializer();
 
                         JsonValue json = JsonValue.Parse(File.ReadAllText(file));
-                        // Reads "id" before deserializing; a file without it throws and the catch
-                        // below abandons all the remaining files.
+                        // Reads "id" before deserializing; a file without it is logged and
+                        // skipped.
+                        if (!json.Object.ContainsKey("id")) {
+                            Log.Error($"Schema file: {file} has no id");
+                            continue;
+                        }
                         string id = json.Object["id"].String;
                         JsonSchema schema = serializer.Deserialize<JsonSchema>(json);
                         // Only schemas that pass meta-schema validation are added to the map and

@@ -99,7 +99,7 @@ namespace Common
         /// </summary>
         private const string PDF_ENDFILE_4 =
             "xref\r" +
-            "1 {0}\r" +
+            "0 {0}\r" +
             "0000000000 65535 f \r" +
             "{1}" +
             "trailer\r" +
@@ -198,6 +198,11 @@ namespace Common
             }
 
             _doc = file;
+            m_ObjList = null;
+            m_obj = 0;
+            m_pages_obj = 0;
+            m_pageList = null;
+            m_imageNumber = 0;
 
             m_fp = await file.OpenAsync(FileAccess.ReadAndWrite);
             m_writer = new StreamWriter(m_fp);

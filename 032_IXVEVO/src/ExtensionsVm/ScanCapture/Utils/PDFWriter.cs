@@ -28,7 +28,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
         private const string PDF_ENDFILE_1 = "{0} 0 obj\r<<\r/Type /Pages\r/Kids [{1}]\r/Count {2}\r>>\rendobj\r";
         private const string PDF_ENDFILE_2 = "<<\r/Type /Catalog\r/Pages {0} 0 R  \r>>\rendobj\r";
         private const string PDF_ENDFILE_3 = "<< /Creator ()\r/CreationDate ()\r/Author ()\r/Producer ()\r/Title ()\r/Subject ()\r>>\rendobj\r";
-        private const string PDF_ENDFILE_4 = "xref\r1 {0}\r0000000000 65535 f \r{1}trailer\r<<\r/Size {2}\r/Root {3} 0 R\r/Info {4} 0 R\r>>\rstartxref\r{5}\r%%EOF\r";
+        private const string PDF_ENDFILE_4 = "xref\r0 {0}\r0000000000 65535 f \r{1}trailer\r<<\r/Size {2}\r/Root {3} 0 R\r/Info {4} 0 R\r>>\rstartxref\r{5}\r%%EOF\r";
 
         /// <summary>
         /// Byte offset of every object, indexed by object number minus one; it becomes the xref
@@ -92,6 +92,11 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
 
             // create a new one
             _doc = file;
+            m_ObjList = null;
+            m_obj = 0;
+            m_pages_obj = 0;
+            m_pageList = null;
+            m_imageNumber = 0;
 
             var fileStream = await _doc.OpenAsync(JStorageFileAccess.Write);
             _fileStream = fileStream;

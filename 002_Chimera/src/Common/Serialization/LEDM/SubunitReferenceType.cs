@@ -25,6 +25,6 @@ namespace Chimera.Common.Serialization.LEDM {
         public ItemChoiceType3 ItemElementName;
         
         [System.Xml.Serialization.XmlAnyAttributeAttribute()]
-        public System.Xml.Serialization.XmlAnyElementAttribute[] AnyAttr;
+        public System.Xml.XmlAttribute[] AnyAttr;
     }
 }

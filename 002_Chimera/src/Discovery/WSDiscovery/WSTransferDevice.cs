@@ -132,7 +132,7 @@ namespace Chimera.Discovery.WSDiscovery
                     url_ = addresses[0];
                     try
                     {
-                        Address = new Uri(url_).Host;
+                        Address = new Uri(addresses[0]).Host;
                     }
                     catch (Exception)
                     {

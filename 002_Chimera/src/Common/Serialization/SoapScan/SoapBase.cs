@@ -86,7 +86,7 @@ namespace Chimera.Common.Serialization.SoapScan {
             set {
                 _url = value.Replace("[","").Replace("]","");
                 Uri uri;
-                if (Uri.TryCreate(_url, UriKind.Absolute, out uri)) {
+                if (Uri.TryCreate(value, UriKind.Absolute, out uri)) {
                     _address = uri.Host;
                     _port = uri.Port;
                 }

@@ -144,11 +144,16 @@ namespace Chimera.Discovery.DataModel
             if (ddc.Discovery.MdnsIppProperties != null && ddc.Discovery.MdnsIppProperties.Any())
             {
                 // Each entry is "key=value", for example "is=platen,adf", which gives key "is" and
-                // value "platen,adf". Text after a second '=' is dropped, so "a=b=c" stores "b".
-                // An entry without '=' throws IndexOutOfRangeException, and a repeated key throws
-                // ArgumentException.
-                ippProps = ddc.Discovery.MdnsIppProperties.ToDictionary(s => s.Split('=')[0],
-                    s => s.Split('=')[1]);
+                // value "platen,adf". Text after the first '=' is kept whole, so "a=b=c" stores "b=c".
+                // An entry without '=' stores an empty value, and only the first of a repeated key
+                // is kept.
+                ippProps = new Dictionary<string, string>();
+                foreach (var s in ddc.Discovery.MdnsIppProperties)
+                {
+                    var kv = s.Split(new[] {'='}, 2);
+                    if (!ippProps.ContainsKey(kv[0]))
+                        ippProps[kv[0]] = kv.Length > 1 ? kv[1] : "";
+                }
             }
 
             InitMdnsProperties(ippProps, ddc.Discovery.MdnsServiceTypes);

@@ -35,11 +35,11 @@ namespace Chimera.Discovery.WSDiscovery
         public const string wsdiscoDefaultSearchType = "sca:ScanDeviceType";
 
         protected string wsSearchType_ = wsdiscoDefaultSearchType;
+
         /// <summary>
-        /// Only one token is held for all interfaces; each per-interface Start overwrites it, so
-        /// cancelling reaches only the listen loop that set it last.
+        /// One token per interface listen, keyed like serverList and guarded by serverListLock.
         /// </summary>
-        CancellationTokenSource _ct;
+        private Dictionary<int, CancellationTokenSource> listenTokens = new Dictionary<int, CancellationTokenSource>();
 
         protected string wsdiscoPort;
 
@@ -101,10 +101,9 @@ namespace Chimera.Discovery.WSDiscovery
 
                 foreach (var task in tasks)
                 {
-                    // Every task is still awaited after one returns false, because && only skips
-                    // the await once bRet is already false; the result is true only if every
-                    // interface succeeded.
-                    bRet = bRet && await task;
+                    // Every task is still awaited after one returns false, because the await is
+                    // evaluated before &&; the result is true only if every interface succeeded.
+                    bRet = await task && bRet;
                 }
 
                 return bRet;
@@ -153,6 +152,7 @@ namespace Chimera.Discovery.WSDiscovery
                     return false;
                 }
 
+                CancellationTokenSource cts = null;
                 try
                 {
                     var numSentBytes = await SoapMulticast(env, udpClient);
@@ -163,11 +163,19 @@ namespace Chimera.Discovery.WSDiscovery
                     }
                     // Created only after a successful send, so a Stop before this point has no
                     // token to cancel and the listen loop runs for its full time.
-                    _ct = new CancellationTokenSource();
-                    using (Task timeout = Task.Delay(_discoveryTime, _ct.Token))
+                    cts = new CancellationTokenSource();
+                    lock (serverListLock)
+                    {
+                        listenTokens[localNetworkAddress] = cts;
+                    }
+                    using (Task timeout = Task.Delay(_discoveryTime, cts.Token))
                     {
                         while (true)
                         {
+                            if (cts.IsCancellationRequested)
+                            {
+                                break;
+                            }
                             // A new receive is started on each pass. When the timeout wins, the
                             // pending receive is dropped and ends when the client is disposed at
                             // the end of the using block.
@@ -186,9 +194,20 @@ namespace Chimera.Discovery.WSDiscovery
                 }
                 finally
                 {
-                    // Cleared even on the early return after a failed send, because the finally
-                    // block runs on every exit from the try.
-                    _ct = null;
+                    // Cleared on every exit from the try, because the finally block always runs;
+                    // after a failed send there is no token to clear.
+                    if (cts != null)
+                    {
+                        lock (serverListLock)
+                        {
+                            CancellationTokenSource current;
+                            if (listenTokens.TryGetValue(localNetworkAddress, out current) && current == cts)
+                            {
+                                listenTokens.Remove(localNetworkAddress);
+                            }
+                        }
+                        cts.Dispose();
+                    }
                     try
                     {
                         // The client may already have been disposed by Stop on another path, so
@@ -210,13 +229,17 @@ namespace Chimera.Discovery.WSDiscovery
 
         protected void Stop(int localNetworkAddress)
         {
-            // Cancelling ends the Task.Delay, which makes the receive loop in Start break out and
-            // leave.
-            if (_ct != null) _ct.Cancel();
             using (new Logging(this, nameof(Stop)))
             {
                 lock (serverListLock)
                 {
+                    // Cancelling first ends the Task.Delay, so the receive loop in Start leaves on
+                    // its timeout rather than on the error of the client disposed below.
+                    CancellationTokenSource listenToken;
+                    if (listenTokens.TryGetValue(localNetworkAddress, out listenToken))
+                    {
+                        listenToken.Cancel();
+                    }
                     if (serverList.ContainsKey(localNetworkAddress))
                     {
                         // Disposing the client makes a pending ReceiveAsync on it end with an

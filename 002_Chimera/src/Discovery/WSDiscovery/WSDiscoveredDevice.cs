@@ -324,9 +324,9 @@ namespace Chimera.Discovery.WSDiscovery
                             }
                         }
 
-                        // Throws if Name is still null at this point. Any exception escapes to the
-                        // caller, because there is no catch here.
-                        if (Name.ToLower().Contains("laserjet") && !_isWSScanOnly)
+                        // A device with no name is not probed for SOAP scanning. Any exception
+                        // escapes to the caller, because there is no catch here.
+                        if (!string.IsNullOrEmpty(Name) && Name.ToLower().Contains("laserjet") && !_isWSScanOnly)
                         {
                             if (await SupportsSoapScan(Address))
                             {

@@ -469,9 +469,8 @@ namespace Chimera.ImageProcessing
                 }
                 else
                 {
-                    // Reassigning the parameter changes only the local reference, not the caller's
-                    // object.
-                    dstImg = srcImg;
+                    // Copies the whole source into the caller's destination object.
+                    Crop(srcImg, dstImg, new Rect(0, 0, srcImg.Width, srcImg.Height));
                 }
                 return 0;
             }
@@ -817,12 +816,12 @@ namespace Chimera.ImageProcessing
 						double angle;
 						if (dx == 0)
 						{
-							radius = dy;
+							radius = Math.Abs(dy);
 							angle = dy > 0 ? Math.PI / 2.0 : -Math.PI / 2.0;
 						}
 						else if (dy == 0)
 						{
-							radius = dx;
+							radius = Math.Abs(dx);
 							angle = dx > 0 ? 0 : Math.PI;
 						}
 						else

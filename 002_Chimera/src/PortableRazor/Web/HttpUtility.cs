@@ -84,8 +84,8 @@ namespace PortableRazor.Web
                 }
 
                 string name;
-                // A pair with no '=' is stored under a null name; Dictionary.Add throws on a null
-                // key.
+                // A pair with no '=' gets a null name and is not stored, since a Dictionary key
+                // cannot be null.
                 if (valuePos == -1)
                 {
                     name = null;
@@ -107,9 +107,12 @@ namespace PortableRazor.Web
                 }
                 string value = WebUtility.UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos));
 
-                // Add throws on a repeated name, so "a=1&a=2" fails instead of keeping both
-                // values.
-                result.Add(name, value);
+                // A repeated name keeps both values joined with ',', so "a=1&a=2" gives "1,2".
+                if (name != null)
+                {
+                    string existing;
+                    result[name] = result.TryGetValue(name, out existing) ? existing + "," + value : value;
+                }
                 if (namePos == -1)
                     break;
             }

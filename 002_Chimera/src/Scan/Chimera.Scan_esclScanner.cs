@@ -171,7 +171,7 @@ namespace Chimera.Scan
                 var ret = await GetScannerStatus();
                 // Only a loaded feeder maps to MorePagesAvailable. Any state not listed, including
                 // one that is absent, gives InvalidParameter.
-                switch (ret.AdfState)
+                switch (ret?.AdfState)
                 {
                     case "ScannerAdfHatchOpen":
                         return ScanStatus.AdfCoverOpen;
@@ -188,7 +188,7 @@ namespace Chimera.Scan
                     case "ScannerAdfLoaded":
                         return ScanStatus.MorePagesAvailable;
                     default:
-                        Logging.Write("GetAdfState unknown: {0} ", ret.AdfState);
+                        Logging.Write("GetAdfState unknown: {0} ", ret?.AdfState);
                         break;
                 }
 

@@ -142,7 +142,7 @@ namespace Chimera.Scan
 				var s = await GetScannerStatus();
 				// Only the Loaded state counts as paper present; every other feeder state,
 				// including errors, yields false.
-				if (s.AdfState == AdfState.Loaded)
+				if (s != null && s.AdfState == AdfState.Loaded)
 				{
 					ret = true;
 				}
@@ -185,6 +185,11 @@ namespace Chimera.Scan
 			using (log1)
 			{
 				var s = await GetScannerStatus();
+				// A status that could not be read is reported as InvalidParameter.
+				if (s == null)
+				{
+					return ScanStatus.InvalidParameter;
+				}
 				var state = s.AdfState;
 				switch (state)
 				{

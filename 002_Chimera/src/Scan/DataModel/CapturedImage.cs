@@ -57,7 +57,7 @@ namespace Chimera.Scan.DataModel
         public ViewableXforms _thumbXforms = new ViewableXforms();
 
         /// <summary>
-        /// Defaults to 100 and is only changed by the IFile constructor.
+        /// Defaults to 100; set by the IFile constructor and carried over by Copy.
         /// </summary>
         private int _bestGuessQFactor = 100;
         private String _Basename = "";
@@ -215,6 +215,8 @@ namespace Chimera.Scan.DataModel
             _ColorMode = Img._ColorMode;
             _Width = Img._Width;
             _Height = Img._Height;
+            _Resolution = Img._Resolution;
+            _bestGuessQFactor = Img._bestGuessQFactor;
             _OriginalFilename = Img._OriginalFilename;
             _DisplayBaseFilename = Img._DisplayBaseFilename;
             _ThumbBaseFilename = Img._ThumbBaseFilename;

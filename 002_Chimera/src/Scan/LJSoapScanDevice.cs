@@ -845,7 +845,7 @@ namespace Chimera.Scan
                         using (IHttpResponseMessage resp = await this.SoapPost(reqEnvelope, Timeouts.StandardTimeout))
                         {
 
-                            if (resp != null && resp.StatusCode == (int)HttpStatusCode.OK)
+                            if (resp != null && (resp.StatusCode == (int)HttpStatusCode.OK || resp.StatusCode == (int)HttpStatusCode.Accepted))
                             {
                                 return ScanStatus.OK;
                             }

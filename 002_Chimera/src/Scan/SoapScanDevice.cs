@@ -108,7 +108,7 @@ namespace Chimera.Scan
                         ret = await RetrieveImage();
                         // The image is written only when the retrieve succeeded, set a buffer and
                         // no cancel arrived while it ran. A null image with an OK status is logged
-                        // as an error and returns OK without writing anything.
+                        // as an error and reported as a communication failure.
                         if (img != null && ret == ScanStatus.OK && !_cancelflag)
                         {
                             // The file is opened for read and write and the bytes are written from
@@ -143,6 +143,10 @@ namespace Chimera.Scan
                         }
                         else
                         {
+                            if (ret == ScanStatus.OK)
+                            {
+                                ret = ScanStatus.ScanCommunicationFailed;
+                            }
                             Logging.Write("Scanner error: {0}", ret.ToString());
                         }
                     }

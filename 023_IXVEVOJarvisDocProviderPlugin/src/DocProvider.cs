@@ -173,6 +173,10 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 serviceInstance.AddDoc(newDoc);
                 await call.Success(CreateJsObject(newDoc));
             }
+            else
+            {
+                await ReturnError(DocProviderErrorType.DocSetNotFound, "result docSet is not available", call);
+            }
         }
 
         [PluginMethod("promise")]
@@ -212,6 +216,10 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
                     serviceInstance.AddDoc(newDoc);
                 }
+            }
+            else
+            {
+                error = "result docSet is not available";
             }
 
             if (error.IsEmpty())

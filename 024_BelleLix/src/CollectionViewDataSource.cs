@@ -325,9 +325,14 @@ namespace BelleLix
         /// <param name="item"></param>
         public void InsertDataItem(int nSection, TI item)
         {
-            // Inserting at index 0 shifts every later item, but _selections is not shifted, so
-            // selected paths then point one item later.
+            // Inserting at index 0 shifts every later item, so selections in this section are
+            // shifted one item later too.
             _sectionLookup(_sections[nSection]).Insert(0, item);
+            var shifted = _selections.ToArray().Where(p => p.Section == nSection).ToArray();
+            foreach (var p in shifted)
+                _selections.Remove(p);
+            foreach (var p in shifted)
+                _selections.Add(NSIndexPath.Create(new int[] { nSection, (int)p.Item + 1 }));
             _viewModels[item] = CreateItemViewModel(item);
         }
 
@@ -354,14 +359,19 @@ namespace BelleLix
         }
 
         /// <summary>
-        /// Removes the section and nothing else: viewmodels for its items stay in the dictionary
-        /// and selections in later sections keep old section numbers.
+        /// Removes the section: viewmodels for its items stay in the dictionary, its selections
+        /// are dropped and selections in later sections move down one section.
         /// </summary>
         public bool DeleteSection(int nSection)
         {
             if (nSection < _sections.Count)
             {
                 _sections.RemoveAt(nSection);
+                var stale = _selections.ToArray().Where(p => p.Section >= nSection).ToArray();
+                foreach (var p in stale)
+                    _selections.Remove(p);
+                foreach (var later in stale.Where(q => q.Section > nSection))
+                    _selections.Add(NSIndexPath.Create(new int[] { (int)later.Section - 1, (int)later.Item }));
                 return true;
             }
 
@@ -386,22 +396,22 @@ namespace BelleLix
                         int nItem = objects.IndexOf(obj);
 
                         // For example, deleting item 2 with items 3 and 5 selected moves those
-                        // selections to 2 and 4, but only when item 2 itself was selected.
+                        // selections to 2 and 4.
                         var indexPath = NSIndexPath.Create(new int[] { nSection, nItem });
                         if (_selections.Contains(indexPath))
                         {
                             // remove selection
                             _selections.Remove(indexPath);
+                        }
 
-                            // Shift all selected items after by one
-                            for (int i = nItem + 1; i < objects.Count; i++)
+                        // Shift all selected items after by one
+                        for (int i = nItem + 1; i < objects.Count; i++)
+                        {
+                            indexPath = NSIndexPath.Create(new int[] { nSection, i });
+                            if (_selections.Contains(indexPath))
                             {
-                                indexPath = NSIndexPath.Create(new int[] { nSection, i });
-                                if (_selections.Contains(indexPath))
-                                {
-                                    _selections.Remove(indexPath);
-                                    _selections.Add(NSIndexPath.Create(new int[] { nSection, i - 1 }));
-                                }
+                                _selections.Remove(indexPath);
+                                _selections.Add(NSIndexPath.Create(new int[] { nSection, i - 1 }));
                             }
                         }
 

@@ -24,8 +24,8 @@ namespace BelleLix
         NSClickGestureRecognizer clickGesture;
 
         /// <summary>
-        /// Set when a drag begins and never cleared here, so a later external drop still sees the
-        /// last internal drag's paths.
+        /// Set when a drag begins and cleared when that drag session ends, so a later external
+        /// drop sees no paths.
         /// </summary>
         public NSSet indexPathsOfItemsBeingDragged;
 
@@ -124,6 +124,11 @@ namespace BelleLix
         public override void DraggingSessionWillBegin(NSCollectionView collectionView, NSDraggingSession session, CGPoint screenPoint, NSSet indexPaths)
         {
             indexPathsOfItemsBeingDragged = indexPaths;
+        }
+
+        public override void DraggingSessionEnded(NSCollectionView collectionView, NSDraggingSession draggingSession, CGPoint screenPoint, NSDragOperation dragOperation)
+        {
+            indexPathsOfItemsBeingDragged = null;
         }
 
         public override INSPasteboardWriting PasteboardWriterForItem(NSCollectionView collectionView, nuint index)

@@ -168,11 +168,11 @@ namespace BelleLix
                                     _selections.Remove(selectedItemIndexPath);
                                 }
                             
-                                // If the item has no ItemViewModel as its represented object,
-                                // viewModel is null and reading ItemObject throws.
+                                // If the item has no ItemViewModel as its represented object, for
+                                // example when it is out of view, the item object comes from the data source.
                                 var item = collectionView.GetItem(selectedItemIndexPath);
                                 var viewModel = item?.RepresentedObject as ItemViewModel<TI, TC>;
-                                var vm = viewModel.ItemObject;
+                                var vm = viewModel != null ? viewModel.ItemObject : _dataSource.GetDataItem(selectedItemIndexPath);
                                 // An item object met twice in one call cancels out, so it raises
                                 // no selection event.
                                 if (!viewModels.Contains(vm))
@@ -378,8 +378,12 @@ namespace BelleLix
                 foreach (var selectedItemIndexPath in _selections.ToArray())
                 {
                     var item = collectionView.GetItem(selectedItemIndexPath);
-                    // Throws if a selected index path has no visible item, since GetItem then
+                    // A selected index path with no visible item is skipped, since GetItem then
                     // returns null.
+                    if (item == null)
+                    {
+                        continue;
+                    }
                     foreach (var gesture in item.View.GestureRecognizers)
                     {
                         item.View.RemoveGestureRecognizer(gesture);
@@ -396,6 +400,10 @@ namespace BelleLix
                 {
                     var selectedItemIndexPath = NSIndexPath.Create(0, i);
                     var item = collectionView.GetItem(selectedItemIndexPath);
+                    if (item == null)
+                    {
+                        continue;
+                    }
                     foreach (var gesture in item.View.GestureRecognizers)
                     {
                         item.View.RemoveGestureRecognizer(gesture);

@@ -227,6 +227,8 @@ namespace ActivityCenter
                                        DisplayContentForIndex(ndx);
                                        CollectionView.ReloadData();
                                        _forwardStack.Clear();
+                                       _reversedBackStack.Clear();
+                                       _reversedForwardStack.Clear();
 
                                        RaiseSubViewCommandEvent(SubViewCommand.SetNavControl, new NavControlArguments(true, true, false));
 
@@ -369,11 +371,14 @@ namespace ActivityCenter
 
                 }
 
-                // The stacks are rebuilt after every batch of additions, so only entries that
-                // exist again are kept. With saved [A, B] and only B coming back, the back stack
-                // becomes [B].
-                RecreateNavStack(_backStack, _reversedBackStack);
-                RecreateNavStack(_forwardStack, _reversedForwardStack);
+                // While history saved at a reset is still pending, the stacks are rebuilt after
+                // every batch of additions, so only entries that exist again are kept. With saved
+                // [A, B] and only B coming back, the back stack becomes [B].
+                if (_reversedBackStack.Count > 0 || _reversedForwardStack.Count > 0)
+                {
+                    RecreateNavStack(_backStack, _reversedBackStack);
+                    RecreateNavStack(_forwardStack, _reversedForwardStack);
+                }
 
                 RaiseSubViewCommandEvent(SubViewCommand.SetNavControl, new NavControlArguments(true, true, (_forwardStack.Count > 0)));
                 
@@ -382,7 +387,7 @@ namespace ActivityCenter
             {
                 foreach (ActivityViewRec viewRec in e.OldItems)
                 {
-                    DeleteRec(viewRec, true);
+                    DeleteRec(viewRec, viewRec == _selectedActivity);
                     _entriesInActivityCenter.Remove(viewRec.EntryID);
                 }
             }
@@ -493,7 +498,7 @@ namespace ActivityCenter
                 }
                 else
                 {
-                    Subview.RemoveFromSuperview();
+                    Subview?.RemoveFromSuperview();
                 }
             }
             CollectionView.ReloadData();
@@ -580,6 +585,8 @@ namespace ActivityCenter
             }
             if (handled)
             {
+                _reversedBackStack.Clear();
+                _reversedForwardStack.Clear();
                 RaiseSubViewCommandEvent(SubViewCommand.SetNavControl, new NavControlArguments(true, true, (_forwardStack.Count > 0)));
 
                 CollectionView.ReloadData();

@@ -67,6 +67,8 @@ using Gotham_CustomControls;
             Initialize();
         }
 
+        private NSTrackingArea hoverTrackingArea;
+
         private void Initialize()
         {   
         }
@@ -83,8 +85,8 @@ using Gotham_CustomControls;
 
             // The background is cleared first. Only the hover and pressed cases below set a fill,
             // so every other state ends up transparent.
-            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
             this.WantsLayer = true;
+            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
             Bordered = false;
 
 			// This dark grey is used only if the state matches none of the cases. An enabled
@@ -144,10 +146,15 @@ using Gotham_CustomControls;
 
 			SetTitle( textColor ); 
 
-			// A new tracking area is added on every draw pass, and none are removed here.
+			// Each draw pass replaces the tracking area added by the previous pass.
+			if (hoverTrackingArea != null)
+			{
+				this.RemoveTrackingArea(hoverTrackingArea);
+			}
 			NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect; 
 			NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
 			this.AddTrackingArea(trackingArea); 
+			hoverTrackingArea = trackingArea;
         }
 
 		private void SetTitle ( NSColor textColor ) 

@@ -41,6 +41,8 @@ using Gotham_CustomControls;
             Initialize();
         }
 
+        private NSTrackingArea trackingArea;
+
         private void Initialize()
         {   
         }
@@ -55,8 +57,9 @@ using Gotham_CustomControls;
         {
             base.ViewWillDraw();
 
-			this.Layer.BackgroundColor = NSColor.White.CGColor;
+			// WantsLayer is set first so a backing layer exists before Layer is read.
 			this.WantsLayer = true;
+			this.Layer.BackgroundColor = NSColor.White.CGColor;
             Bordered = false;
 
 			NSColor textColor = NSColor.FromRgb( 78, 78, 78 ); 
@@ -83,7 +86,10 @@ using Gotham_CustomControls;
 			SetTitle( textColor ); 
 
 			NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect; 
-			NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
+			// The tracking area added by the previous draw is replaced.
+			if ( trackingArea != null ) 
+				this.RemoveTrackingArea(trackingArea); 
+			trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
 			this.AddTrackingArea(trackingArea); 
         }
 

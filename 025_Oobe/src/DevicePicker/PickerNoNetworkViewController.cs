@@ -101,6 +101,7 @@ namespace DevicePicker
             {
                 // _shellTitleBar is set in OnNavigatedTo, so the subscription only happens if
                 // navigation reached this screen before it appeared.
+                _shellTitleBar.NavigationEvent -= VmNavigationHandler;
                 _shellTitleBar.NavigationEvent += VmNavigationHandler;
             }
         }

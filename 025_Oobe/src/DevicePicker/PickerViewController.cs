@@ -338,7 +338,7 @@ namespace DevicePicker
                 // The position of each section in this list is the index the section constants
                 // refer to; reordering the list moves items into different visual sections without
                 // any other change.
-                _sections = new List<Section>() { beaconingSection, connectedSection, activeSection };
+                _sections = new List<Section>() { beaconingSection, activeSection, connectedSection };
 
                 _cvHelper = new CollectionViewHelper<Section, PickerDeviceModel, PickerCollectionViewItemViewModel>(
                     DevicesCollection,
@@ -386,7 +386,7 @@ namespace DevicePicker
                     // Clearing the map drops the cached models, so the next GetDeviceModel call
                     // builds a new model and subscribes Device_PropertyChanged again for any view
                     // model seen before.
-                    _deviceVmMap.Clear();
+                    lock (_deviceVmMapLock) _deviceVmMap.Clear();
                     Searching = false;
                     ShowNoResultsMessage = false;
                     ShowSearchError = false;
@@ -424,6 +424,7 @@ namespace DevicePicker
                 _pickerVm.PropertyChanged += Picker_PropertyChanged;
                 if (_shellTitleBar != null)
                 {
+                    _shellTitleBar.NavigationEvent -= VmNavigationHandler;
                     _shellTitleBar.NavigationEvent += VmNavigationHandler;
                 }
                 _pickerVm.BeaconingDeviceVmList.CollectionChanged += BeaconingDeviceVmList_CollectionChanged;
@@ -450,6 +451,11 @@ namespace DevicePicker
                 _disappeared = false;
                 _cvHelper.ItemTriggered += OnItemDeleted;
                 _pickerVm.PropertyChanged += Picker_PropertyChanged;
+                if (_shellTitleBar != null)
+                {
+                    _shellTitleBar.NavigationEvent -= VmNavigationHandler;
+                    _shellTitleBar.NavigationEvent += VmNavigationHandler;
+                }
                 _pickerVm.BeaconingDeviceVmList.CollectionChanged += BeaconingDeviceVmList_CollectionChanged;
                 // Restores the discovery indicator from the view model, which kept running while
                 // the page was hidden.
@@ -797,7 +803,7 @@ namespace DevicePicker
                 // Same as on selection: the map is emptied so models are rebuilt for the new
                 // discovery run, and devices added later by the collection-changed handlers are
                 // not skipped as already known.
-                _deviceVmMap.Clear();
+                lock (_deviceVmMapLock) _deviceVmMap.Clear();
                 ShowNoResultsMessage = false;
                 ShowSearchError = false;
                 ShowSearchMessage = false;
@@ -836,10 +842,21 @@ namespace DevicePicker
                     deviceVm.PropertyChanged += Device_PropertyChanged;
                     _deviceVmMap.Add(deviceVm, new PickerDeviceModel(deviceVm));
                 }
+                // Read inside the lock so _deviceVmMap.Clear cannot run at the same moment.
+                return _deviceVmMap[deviceVm];
             }
-            // Read outside the lock; it relies on the entry having just been added and on
-            // _deviceVmMap.Clear not running at the same moment.
-            return _deviceVmMap[deviceVm];
+        }
+
+        /// <summary>
+        /// Read inside the lock, like GetDeviceModel, because the collection-changed handlers ask
+        /// off the main thread while the main thread may clear the map.
+        /// </summary>
+        private bool HasDeviceModel(PickerDeviceVm deviceVm)
+        {
+            lock (_deviceVmMapLock)
+            {
+                return _deviceVmMap.ContainsKey(deviceVm);
+            }
         }
 
         private void BeaconingDeviceVmList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -851,7 +868,7 @@ namespace DevicePicker
                     // The map doubles as a "shown already" set: a device that already has a model
                     // is not added again, which stops duplicates when the same view model is
                     // reported more than once.
-                    if (device != null && !_deviceVmMap.ContainsKey(device))
+                    if (device != null && !HasDeviceModel(device))
                     {
                         var deviceModel = GetDeviceModel(device);
                         Action addItem = () => { _cvHelper.AddItem(BEACONING_SECTION, deviceModel); };
@@ -867,7 +884,7 @@ namespace DevicePicker
             {
                 foreach (PickerDeviceVm device in e.NewItems)
                 {
-                    if (device != null && !_deviceVmMap.ContainsKey(device))
+                    if (device != null && !HasDeviceModel(device))
                     {
                         var deviceModel = GetDeviceModel(device);
                         Action addItem = () => { _cvHelper.AddItem(CONNECTED_SECTION, deviceModel); };
@@ -888,7 +905,7 @@ namespace DevicePicker
             {
                 foreach (PickerDeviceVm device in e.NewItems)
                 {
-                    if (device != null && !_deviceVmMap.ContainsKey(device))
+                    if (device != null && !HasDeviceModel(device))
                     {
                         UpdateDisplayNameToInstalled(device.DeviceModel, true);
                         // The manually searched device is skipped here because the ManualDevice

@@ -293,6 +293,7 @@ namespace Gotham_CustomControls
 			// resize dialog box if title or text was larger than one line
 			if (_delta > 0) {
 				View.Frame = new CoreGraphics.CGRect (View.Frame.X, View.Frame.Y, View.Frame.Width, View.Frame.Height + _delta);
+				_delta = 0;
 			}
 
 			PreferredContentSize = View.Frame.Size;

@@ -75,7 +75,7 @@ namespace Gotham_CustomControls
 			{
 				// The label is three quarters of the badge height, which lifts the text above the
 				// centre.
-				_label = new NSTextField(new CGRect(Frame.X, Frame.Y, Frame.Width, Frame.Height * .75f));
+				_label = new NSTextField(new CGRect(Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height * .75f));
 				_label.Bordered = false;
 				_label.DrawsBackground = false;
 				_label.Selectable = false;

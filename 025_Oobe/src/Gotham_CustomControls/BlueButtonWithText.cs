@@ -21,6 +21,7 @@ namespace Gotham_CustomControls
 		/// </summary>
 		string _identifier = "view";
 		int fontSize= 13;
+		NSTrackingArea trackingArea;
 
 		/// <summary>
 		/// Setter raises key-value change notifications so bindings observing this key update.
@@ -165,10 +166,12 @@ namespace Gotham_CustomControls
 				AttributedTitle = attrTitle;
 			}
 
-			// A new tracking area is added on each draw pass without removing the previous ones.
+			// Each draw pass replaces the previously added tracking area with a new one.
 			NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | 
 											NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;				
-			NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, Self, null);
+			if (trackingArea != null)
+				this.RemoveTrackingArea(trackingArea);
+			trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, Self, null);
 			this.AddTrackingArea(trackingArea);
 		}
 

@@ -17,6 +17,7 @@ namespace Gotham_CustomControls
 		string _identifier = "view";
 		int glyphSize = 20;
 		int fontSize = 13;
+		NSTrackingArea trackingArea;
 
 		[Export("TrackAreaIdentifier")]
 		public string TrackAreaIdentifier
@@ -112,11 +113,13 @@ namespace Gotham_CustomControls
 				AttributedTitle = attrTitle;
 			}
 
-			// A new tracking area is added on each draw pass.
+			// The tracking area is replaced on each draw pass.
 			NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | 
 											NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
 			
-			NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, Self, null);
+			if (trackingArea != null)
+				this.RemoveTrackingArea(trackingArea);
+			trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, Self, null);
 			this.AddTrackingArea(trackingArea);
 		}
 

@@ -69,7 +69,7 @@ namespace Gotham_CustomControls
 			WantsLayer = true;
 
 			// padding from bottom-left corner for border
-			CGRect paddedPaperRect = new CGRect (_rect.X + _strokeWidth, _rect.Y + _strokeWidth, _rect.Width - _strokeWidth - 1, _rect.Height - _strokeWidth - 1);
+			CGRect paddedPaperRect = new CGRect (_strokeWidth, _strokeWidth, _rect.Width - _strokeWidth - 1, _rect.Height - _strokeWidth - 1);
 
 			// used for rounded corners / strokewidth
 			NSBezierPath paperPath = new NSBezierPath();

@@ -76,7 +76,7 @@ namespace Gotham_CustomControls
             if (_initialized) return;
 
             _initialized = true;
-            _rect = rect;
+            _rect = new CGRect(CGPoint.Empty, rect.Size);
             _orientation = orientation;
             _color = color;
             _supplyLevel = level;
@@ -87,7 +87,7 @@ namespace Gotham_CustomControls
             _supplyColor = supplyColor;
             _strokeColor = supplyColor;
 
-            BuildControl(rect);
+            BuildControl(_rect);
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Gotham_CustomControls
             if (_initialized) return;
 
             _initialized = true;
-            _rect = rect;
+            _rect = new CGRect(CGPoint.Empty, rect.Size);
             _orientation = orientation;
             _color = color;
             _supplyLevel = level;
@@ -84,7 +84,7 @@ namespace Gotham_CustomControls
             _supplyColor = supplyColor;
             _strokeColor = supplyColor;
 
-            BuildControl(rect);
+            BuildControl(_rect);
 
         }
 
@@ -356,13 +356,13 @@ namespace Gotham_CustomControls
             if (_orientation == Orientation.Horizontal)
             {
                 arcPath.MoveToPoint(rect.GetMinX(), rect.GetMinY());
-                // The midpoint is MaxY / 2, not the rect's own centre, so the curve is only
-                // symmetric when the rect starts at Y = 0.
-                arcPath.AddQuadCurveToPoint(rect.GetMinX() - _controlPointDistance, rect.GetMaxY() / 2, rect.GetMinX(), rect.GetMaxY());
+                // The midpoint is the rect's own centre, so the curve stays symmetric wherever
+                // the rect starts.
+                arcPath.AddQuadCurveToPoint(rect.GetMinX() - _controlPointDistance, rect.GetMidY(), rect.GetMinX(), rect.GetMaxY());
                 arcPath.AddLineToPoint(rect.GetMaxX(), rect.GetMaxY());
                 if (both)
                 {
-                    arcPath.AddQuadCurveToPoint(rect.GetMaxX() + _controlPointDistance, rect.GetMaxY() / 2, rect.GetMaxX(), rect.GetMinY());
+                    arcPath.AddQuadCurveToPoint(rect.GetMaxX() + _controlPointDistance, rect.GetMidY(), rect.GetMaxX(), rect.GetMinY());
                 }
                 else
                 {
@@ -376,15 +376,15 @@ namespace Gotham_CustomControls
                 arcPath.AddLineToPoint(rect.GetMinX(), rect.GetMaxY());
                 if (both)
                 {
-                    // Same for X here: MaxX / 2 is the middle only when the rect starts at X = 0.
-                    arcPath.AddQuadCurveToPoint(rect.GetMaxX() / 2, rect.GetMaxY() + _controlPointDistance, rect.GetMaxX(), rect.GetMaxY());
+                    // Same for X here: the control point sits at the rect's own horizontal centre.
+                    arcPath.AddQuadCurveToPoint(rect.GetMidX(), rect.GetMaxY() + _controlPointDistance, rect.GetMaxX(), rect.GetMaxY());
                 }
                 else
                 {
                     arcPath.AddLineToPoint(rect.GetMaxX(), rect.GetMaxY());
                 }
                 arcPath.AddLineToPoint(rect.GetMaxX(), rect.GetMinY());
-                arcPath.AddQuadCurveToPoint(rect.GetMaxX() / 2, rect.GetMinY() - _controlPointDistance, rect.GetMinX(), rect.GetMinY());
+                arcPath.AddQuadCurveToPoint(rect.GetMidX(), rect.GetMinY() - _controlPointDistance, rect.GetMinX(), rect.GetMinY());
 
             }
             return arcPath;

@@ -98,7 +98,7 @@ namespace Gotham_CustomControls
 					_controlPointDistance = ((int)frameRect.Width / 2) + (int)_strokeWidth + 1;
 				}
 
-				_rect = frameRect;
+				_rect = new CGRect(0, 0, frameRect.Width, frameRect.Height);
 				_color = color;
 				_supplyLevel = level;
 				_triColorEnabled = tricolorEnabled;

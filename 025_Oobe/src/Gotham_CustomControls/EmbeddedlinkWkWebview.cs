@@ -99,12 +99,9 @@ namespace Gotham_CustomControls
         public override CGRect RectForPage(nint pageNumber)
         {
             CurrentPrintInfo = NSPrintOperation.CurrentOperation.PrintInfo;
-            // The bounds are read before any orientation change below, so the returned rect
-            // reflects the orientation in effect on entry.
-            var CurentBounds = CurrentPrintInfo.ImageablePageBounds;
             if (DoAutoRotation)
             {
-                var PageNumber = NSPrintOperation.CurrentOperation.CurrentPage;
+                var PageNumber = pageNumber;
                 if (PageNumber > 0)
                 {
                     var pdfPage = _pdfDoc.GetPage(PageNumber - 1);
@@ -115,6 +112,9 @@ namespace Gotham_CustomControls
                 if (bestOrientation != NSPrintOperation.CurrentOperation.PrintInfo.Orientation)
                     NSPrintOperation.CurrentOperation.PrintInfo.Orientation = bestOrientation;
             }
+            // The bounds are read after any orientation change above, so the returned rect
+            // reflects the chosen orientation.
+            var CurentBounds = CurrentPrintInfo.ImageablePageBounds;
             // Resizes the view to the paper size after a possible rotation, so width and height
             // swap along with the orientation.
             this.Frame = new CGRect(0, 0, CurrentPrintInfo.PaperSize.Width, CurrentPrintInfo.PaperSize.Height);

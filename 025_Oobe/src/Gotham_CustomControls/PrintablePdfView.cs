@@ -76,11 +76,10 @@ namespace Gotham_CustomControls
         public override CGRect RectForPage(nint pageNumber)
         {
             CurrentPrintInfo = NSPrintOperation.CurrentOperation.PrintInfo;
-            CGRect printBoundsRect = CurrentPrintInfo.ImageablePageBounds;
 
             if (DoAutoRotation)
             {
-                var currentPage = NSPrintOperation.CurrentOperation.CurrentPage;
+                var currentPage = pageNumber;
 
                 if (currentPage > 0)
                 {
@@ -95,6 +94,9 @@ namespace Gotham_CustomControls
                     NSPrintOperation.CurrentOperation.PrintInfo.Orientation = newOrientation;
             }
 
+            // The bounds are read after any orientation change above, so the returned rect
+            // reflects the chosen orientation.
+            CGRect printBoundsRect = CurrentPrintInfo.ImageablePageBounds;
             Frame = new CGRect(0f, 0f, CurrentPrintInfo.PaperSize.Width, CurrentPrintInfo.PaperSize.Height);
             // Each page uses the whole imageable area, and the frame is reset to the current paper
             // size.

@@ -56,6 +56,8 @@ namespace Gotham_CustomControls
 			Initialize();
 		}
 
+		NSTrackingArea tracking;
+
 		void Initialize()
 		{
 		}
@@ -96,8 +98,10 @@ namespace Gotham_CustomControls
 
 			var opt = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved
 								 | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
-			// A new tracking area is added on every draw and none is ever removed.
-			var tracking = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), opt, this.Self, null);
+			// The previous tracking area is replaced by a new one on every draw.
+			if (tracking != null)
+				RemoveTrackingArea(tracking);
+			tracking = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), opt, this.Self, null);
 			AddTrackingArea(tracking);
 		}
 

@@ -496,6 +496,8 @@ namespace Gotham_CustomControls
             this.Initialize();
         }
 
+        NSTrackingArea trackingArea;
+
         void Initialize()
         {
         }
@@ -533,8 +535,10 @@ namespace Gotham_CustomControls
 
             NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
             // With InVisibleRect, AppKit ignores the rectangle passed here and keeps the area
-            // matched to the visible rect.
-            NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), options, this.Self, null);
+            // matched to the visible rect. The area added by the previous draw is replaced.
+            if (trackingArea != null)
+                RemoveTrackingArea(trackingArea);
+            trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), options, this.Self, null);
             AddTrackingArea(trackingArea);
         }
 

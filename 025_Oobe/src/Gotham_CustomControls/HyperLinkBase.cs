@@ -18,6 +18,7 @@ namespace Gotham_CustomControls
 
         bool _mouseDown;
         bool _mouseEntered;
+        NSTrackingArea _trackingArea;
         /// <summary>
         /// Static, so setting it switches the hover colour of every HyperLinkBase in the process at
         /// once.
@@ -99,6 +100,9 @@ namespace Gotham_CustomControls
             NSTrackingAreaOptions trackingAreaOption = NSTrackingAreaOptions.MouseEnteredAndExited |
                 NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
             NSTrackingArea myTrackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), trackingAreaOption, this.Self, null);
+            if (_trackingArea != null)
+                this.RemoveTrackingArea(_trackingArea);
+            _trackingArea = myTrackingArea;
             this.AddTrackingArea(myTrackingArea);
 
         }

@@ -943,6 +943,10 @@ namespace Gotham_CustomControls
         /// </summary>
         private void UpdateZoomFactor()
         {
+            if (Image == null)
+            {
+                return;
+            }
             if (_scaleToFit)
             {
                 var angleRadians = _angle * Math.PI / 180;

@@ -213,6 +213,10 @@ namespace Gotham_CustomControls
 
         void UpdateZoomFactor()
         {
+            if (Image == null)
+            {
+                return;
+            }
             if (_scaleToFit)
             {
                 // From the current angles, work out the required scale.

@@ -422,6 +422,7 @@ namespace Gotham_CustomControls
 
         private bool _mouseDown;
         private bool _mouseEntered;
+        private NSTrackingArea _trackingArea;
 
         /// <summary>
         ///     Initializes a new instance of the <see cref="Gotham_CustomControls.HyperLinkGreyBase" /> class.
@@ -494,6 +495,9 @@ namespace Gotham_CustomControls
             var options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
 
             var area = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), options, Self, null);
+            if (_trackingArea != null)
+                RemoveTrackingArea(_trackingArea);
+            _trackingArea = area;
             AddTrackingArea(area);
         }
 

@@ -18,6 +18,7 @@ namespace Gotham_CustomControls
 
         bool _mouseDown;
         bool _mouseEntered;
+        NSTrackingArea _trackingArea;
         #endregion
 
         #region member events
@@ -86,8 +87,13 @@ namespace Gotham_CustomControls
             }
             NSTrackingAreaOptions trackingAreaOption = NSTrackingAreaOptions.MouseEnteredAndExited |
                 NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
+            if (_trackingArea != null)
+            {
+                this.RemoveTrackingArea(_trackingArea);
+            }
             NSTrackingArea myTrackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), trackingAreaOption, this.Self, null);
             this.AddTrackingArea(myTrackingArea);
+            _trackingArea = myTrackingArea;
 
         }
 

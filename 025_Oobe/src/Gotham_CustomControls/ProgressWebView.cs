@@ -23,13 +23,19 @@ namespace Gotham_CustomControls
 		{
 		}
 
+		private CGSize? loadedSize;
+
 		/// <summary>
-		/// Reloads the page before every draw, sizing the spinner 16 points smaller than the view
-		/// in each direction.
+		/// Reloads the page before a draw when the view's size has changed, sizing the spinner 16
+		/// points smaller than the view in each direction.
 		/// </summary>
 		public override void ViewWillDraw ()
 		{
 			base.ViewWillDraw ();
+
+			if (loadedSize.HasValue && loadedSize.Value == Frame.Size)
+				return;
+			loadedSize = Frame.Size;
 
 			var icon = 16;
 			nfloat iconWidth = Frame.Width - icon;

@@ -18,6 +18,7 @@ namespace Gotham_CustomControls
         /// The default value is MouseNormal, used until the first mouse event arrives.
         /// </summary>
         MouseState mouseState;
+        NSTrackingArea trackingArea;
 
         public SecondaryButton()
         {
@@ -153,14 +154,16 @@ namespace Gotham_CustomControls
                 AttributedTitle = attributedString;
             }
 
-                // A new tracking area is added on every draw pass, and none is ever removed here.
+                // The tracking area is replaced on every draw pass; the previous one is removed first.
                 var options = (NSTrackingAreaOptions)(NSTrackingAreaOptions.MouseEnteredAndExited |
                                                         NSTrackingAreaOptions.MouseMoved |
                                                         NSTrackingAreaOptions.ActiveInKeyWindow |
                                                         NSTrackingAreaOptions.InVisibleRect
                                                         );
                 
-                var trackingArea = new NSTrackingArea(new CGRect(
+                if (trackingArea != null)
+                    this.RemoveTrackingArea(trackingArea);
+                trackingArea = new NSTrackingArea(new CGRect(
                     this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, 
                     this.Layer.Frame.Width, this.Layer.Frame.Height), options,
                                                         this.Self,

@@ -33,6 +33,7 @@ namespace Gotham_CustomControls
         private MouseState mouseState;
         string _identifier = "view";
         int fontSize = 13;
+        NSTrackingArea tracker;
 
         public WhiteButtonWithBlueText() : base()
         {
@@ -170,8 +171,10 @@ namespace Gotham_CustomControls
                 this.AttributedTitle = attris;
             }
             var options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
-            // A new tracking area is added on every draw pass and none is removed here.
-            NSTrackingArea tracker = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), options, this, null);
+            // The previous tracking area is replaced on every draw pass.
+            if (tracker != null)
+                this.RemoveTrackingArea(tracker);
+            tracker = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y, Layer.Frame.Width, Layer.Frame.Height), options, this, null);
             
             this.AddTrackingArea(tracker);
         }

@@ -8,7 +8,7 @@ namespace Gotham_Mac.About
     /// Registered under this name so the nib can instantiate it.
     /// </summary>
     [Register("AboutView")]
-    public class AboutView : NSView
+    public partial class AboutView : NSView
     {
 
 		/// <summary>

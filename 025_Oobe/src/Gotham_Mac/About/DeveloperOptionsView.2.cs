@@ -9,7 +9,7 @@ namespace Gotham_Mac.About
     /// empty method.
     /// </summary>
     [Register("DeveloperOptionsView")]
-    public class DeveloperOptionsView : NSView
+    public partial class DeveloperOptionsView : NSView
     {
 
         public DeveloperOptionsView(IntPtr handle) : base(handle) => Initialize();

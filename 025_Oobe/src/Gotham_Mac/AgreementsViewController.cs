@@ -118,6 +118,8 @@ namespace Gotham_Mac
 			{
 			    var titleBarVM = new MacShellTitleBar();
 			    _vm = new AgreementsPageViewModel(TheContainer.Resolve<ISystemInfo>(), TheContainer?.Resolve<IHttpProvider>(), _appSettings, _deviceManager, _deviceManager?.Logger);
+			    if (_destVc != null)
+			        _destVc.VM = _vm;
 				await _vm.InitializeSettings(_appVersionCurrent, _appSettings, "HPSmartSettings.xml", thePageType, hpMemberType, titleBarVM, _connectionHelper);
 			    _vm.StartTime = _start;
 			}

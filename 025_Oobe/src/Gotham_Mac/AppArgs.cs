@@ -102,7 +102,7 @@ namespace Gotham_Mac
                 // matching entry wins.
                 if (arg.Contains(prefixString))
                 {
-                    string[] equalSplit = arg.Split('=');
+                    string[] equalSplit = arg.Split(new char[] { '=' }, 2);
                     if (equalSplit.Count() > 1)
                     {
                         foundValue = equalSplit[1];

@@ -172,19 +172,19 @@ namespace Gotham_Mac {
         }
 
         /// <summary>
-        /// async void: the system can finish terminating before these awaits complete. Subscribers
-        /// to the event get about 1000 ms first, then queues are removed and Pdsmq gets up to 5000
-        /// ms to shut down.
+        /// Runs to completion before returning, so termination waits for it. Subscribers to the
+        /// event get about 1000 ms first, then queues are removed and Pdsmq gets up to 5000 ms to
+        /// shut down.
         /// </summary>
-        public override async void WillTerminate(NSNotification notification) {
+        public override void WillTerminate(NSNotification notification) {
             AppWillTerminateEvent(this, EventArgs.Empty);
 
-            await Task.Delay(1000);
+            NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(1));
 
             GetMainViewController().DeleteAllPotgQueues();
 
             if (TrackerSingleton.Instance != null)
-                await TrackerSingleton.Instance.PdsmqApi.ShutdownAsync(5000);
+                Task.Run(() => TrackerSingleton.Instance.PdsmqApi.ShutdownAsync(5000)).Wait();
         }
     }
 }

@@ -14,6 +14,8 @@ namespace Foundation
 		static Thread loopThread;
 		static volatile bool stop;
 
+		public static bool IsLoop => loopThread != null && Thread.CurrentThread == loopThread;
+
 		public static bool IsMain => loopThread != null ? Thread.CurrentThread == loopThread : Monitor.IsEntered (gate);
 
 		public static void Invoke (Action action)
@@ -109,6 +111,22 @@ namespace Foundation
 
 			public override void Send (SendOrPostCallback d, object state) => Invoke (() => d (state));
 			public override SynchronizationContext CreateCopy () => this;
+		}
+	}
+
+	/// <summary>The calling thread's run loop: on the running main loop, queued work runs until the
+	/// date; elsewhere the thread waits until then.</summary>
+	public class NSRunLoop : NSObject
+	{
+		public static NSRunLoop Current { get; } = new NSRunLoop ();
+
+		public void RunUntil (NSDate date)
+		{
+			var until = (DateTime) date;
+			if (MainThread.IsLoop)
+				MainThread.RunNested (() => DateTime.UtcNow >= until);
+			else if (until - DateTime.UtcNow is var wait && wait > TimeSpan.Zero)
+				Thread.Sleep (wait);
 		}
 	}
 }

@@ -16,6 +16,7 @@ namespace Gotham_Mac.CustomControls
     public class ButtonWithImageHover : NSButton
     {
         MouseState mouseState = MouseState.MouseNormal;
+        NSTrackingArea trackingArea;
 
         #region Constructors
         public ButtonWithImageHover() { }
@@ -86,11 +87,13 @@ namespace Gotham_Mac.CustomControls
             AttributedTitle = stitle;
 
             Layer.Frame = new CGRect(Layer.Frame.Location, new CGSize(Layer.Frame.Width, Layer.Frame.Height));
-            // Runs on every draw and adds one more tracking area each time. InVisibleRect makes
+            // Runs on every draw and replaces the previous tracking area. InVisibleRect makes
             // the system track the visible area whatever rect is passed.
             var trackingOptions = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved
                     | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
-            var trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y,
+            if (trackingArea != null)
+                RemoveTrackingArea(trackingArea);
+            trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y,
                                 Layer.Frame.Width, Layer.Frame.Height), trackingOptions, Self, null);
             AddTrackingArea(trackingArea);
         }

@@ -25,6 +25,7 @@ namespace Gotham_Mac.CustomControls
         #endregion
 
         NSRange range, range2;
+        NSTrackingArea hoverTrackingArea;
 
         public override void ViewWillDraw()
         {
@@ -98,8 +99,13 @@ namespace Gotham_Mac.CustomControls
             AttributedTitle = stitle;
 
             Layer.Frame = new CGRect(Layer.Frame.Location, new CGSize(Layer.Frame.Width, Layer.Frame.Height));
+            if (hoverTrackingArea != null)
+            {
+                RemoveTrackingArea(hoverTrackingArea);
+            }
             var trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y,
                                 Layer.Frame.Width, Layer.Frame.Height), trackingOptions, Self, null);
+            hoverTrackingArea = trackingArea;
             AddTrackingArea(trackingArea);
         }
 

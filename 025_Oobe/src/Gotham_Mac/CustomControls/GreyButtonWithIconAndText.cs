@@ -48,6 +48,8 @@ namespace Gotham_Mac.CustomControls
         /// </summary>
         public static bool IsbuttonsLoaded = true;
 
+        private NSTrackingArea trackingArea;
+
         public GreyButtonWithIconAndText()
         {
             Initialize();
@@ -86,10 +88,9 @@ namespace Gotham_Mac.CustomControls
         {
             base.ViewWillDraw();
 
-            // The layer is written before WantsLayer is set, so on the first draw it may not exist
-            // yet.
-            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
+            // WantsLayer is set before the layer is written, so the layer exists on the first draw.
             this.WantsLayer = true;
+            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
             Bordered = false;
        
             NSColor titleColor = NSColor.FromRgb(78, 78, 78);
@@ -142,11 +143,15 @@ namespace Gotham_Mac.CustomControls
 
             SetTitle(titleColor);
 
-            // Runs on every draw and adds one more tracking area each time. InVisibleRect makes
-            // the system track the visible area whatever rect is passed.
+            // Runs on every draw and replaces the tracking area added by the previous draw.
+            // InVisibleRect makes the system track the visible area whatever rect is passed.
             var trackingOptions = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved
                     | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
-            var trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y,
+            if (trackingArea != null)
+            {
+                RemoveTrackingArea(trackingArea);
+            }
+            trackingArea = new NSTrackingArea(new CGRect(Layer.Frame.Location.X, Layer.Frame.Location.Y,
                                 Layer.Frame.Width, Layer.Frame.Height), trackingOptions, Self, null);
             AddTrackingArea(trackingArea);
         }

@@ -29,6 +29,7 @@ namespace Gotham_Mac.CustomControls
         /// background and gray text set before the switch.
         /// </summary>
         public static bool Disablehover = false;
+        NSTrackingArea trackingArea;
         public SoftFaxButton()
         {
             Initialize();
@@ -67,10 +68,9 @@ namespace Gotham_Mac.CustomControls
         {
             base.ViewWillDraw();
 
-            // Layer is read before WantsLayer is set here, so on the very first draw a view
-            // without a layer would throw; later draws find the layer already made.
-            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
+            // WantsLayer is set before Layer is read, so the layer exists on the very first draw.
             this.WantsLayer = true;
+            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
             this.Bordered = false;
 
 			// Default gray, kept for the normal state and for a hover while Disablehover is set.
@@ -127,10 +127,12 @@ namespace Gotham_Mac.CustomControls
             // on the button.
             this.SetTitle(textColor);
 
-            // A new tracking area is added on every draw and none are removed, so they accumulate
-            // over the button's lifetime.
+            // The tracking area from the previous draw is replaced, so only one is active.
             NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
             NSTrackingArea area = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null);
+            if (trackingArea != null)
+                this.RemoveTrackingArea(trackingArea);
+            trackingArea = area;
 
             this.AddTrackingArea(area);
         }
@@ -238,6 +240,7 @@ namespace Gotham_Mac.CustomControls
         /// </summary>
         public static MouseState mouseState;
         public static bool Disablehover = false;
+        NSTrackingArea trackingArea;
         public TextExtractButton()
         {
             Initialize();
@@ -274,8 +277,8 @@ namespace Gotham_Mac.CustomControls
         {
             base.ViewWillDraw();
 
-            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
             this.WantsLayer = true;
+            this.Layer.BackgroundColor = NSColor.Clear.CGColor;
             this.Bordered = false;
 
             NSColor textColor = NSColor.FromRgb(78, 78, 78);
@@ -340,6 +343,9 @@ namespace Gotham_Mac.CustomControls
 
             NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
             NSTrackingArea area = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null);
+            if (trackingArea != null)
+                this.RemoveTrackingArea(trackingArea);
+            trackingArea = area;
 
             this.AddTrackingArea(area);
         }
@@ -477,6 +483,7 @@ namespace Gotham_Mac.CustomControls
         /// </summary>
         private MouseState mouseState;
         NSButton deleteButton;
+        NSTrackingArea trackingArea;
         public TextFieldWithDeleteIcon(IntPtr handle) : base(handle)
         {
             Initialize();
@@ -582,6 +589,9 @@ namespace Gotham_Mac.CustomControls
 
             NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect;
             NSTrackingArea area = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null);
+            if (trackingArea != null)
+                this.RemoveTrackingArea(trackingArea);
+            trackingArea = area;
 
             this.AddTrackingArea(area);
         }

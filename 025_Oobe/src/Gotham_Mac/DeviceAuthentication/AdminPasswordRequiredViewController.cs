@@ -61,8 +61,8 @@ namespace Gotham_Mac.DeviceAuthentication
             // null.
             InstructionView.AttributedStringValue = ParseBoldMarkup(_resourceInstance.GetString("AdminPasswordRequiredLine2"), baseFont);
             
-            ExitBtn.StringValue = _resourceInstance.GetString("ExitSoftware") ?? string.Empty;
-            GoBackBtn.StringValue = _resourceInstance.GetString("GobackText") ?? string.Empty;
+            ExitBtn.Title = _resourceInstance.GetString("ExitSoftware") ?? string.Empty;
+            GoBackBtn.Title = _resourceInstance.GetString("GobackText") ?? string.Empty;
         }
 
         /// <summary>

@@ -217,12 +217,12 @@ namespace AppKit
 		sealed class Monitor : NSObject
 		{
 			public NSEventMask Mask;
-			public Func<NSEvent, NSEvent> Handler;
+			public LocalEventHandler Handler;
 		}
 
 		static readonly List<Monitor> monitors = new List<Monitor> ();
 
-		public static NSObject AddLocalMonitorForEventsMatchingMask (NSEventMask mask, Func<NSEvent, NSEvent> handler)
+		public static NSObject AddLocalMonitorForEventsMatchingMask (NSEventMask mask, LocalEventHandler handler)
 		{
 			var m = new Monitor { Mask = mask, Handler = handler };
 			lock (monitors)
@@ -241,6 +241,8 @@ namespace AppKit
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wNum, NSGraphicsContext context, nint eNum, nint cNum, float pressure) =>
 			new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, ClickCount = cNum };
 	}
+
+	public delegate NSEvent LocalEventHandler (NSEvent theEvent);
 
 	public class NSCursor : NSObject
 	{

@@ -24,6 +24,8 @@ namespace Gotham_Mac.DeviceAuthentication
         private bool _shouldPresentCancelVC;
         private NSViewController _presenterVC;
         private bool _isSubmitting = false;
+        private NSObject _clickMonitor;
+        private LocalEventHandler _clickHandler;
 
         public EnterAdminPasswordViewController(IntPtr handle) : base(handle)
         {
@@ -74,6 +76,10 @@ namespace Gotham_Mac.DeviceAuthentication
         public override void ViewDidAppear()
         {
             base.ViewDidAppear();
+            if (_clickMonitor == null && _clickHandler != null)
+            {
+                _clickMonitor = NSEvent.AddLocalMonitorForEventsMatchingMask(NSEventMask.LeftMouseDown, _clickHandler);
+            }
             if (View.Window != null)
             {
                 // The sheet is kept at a fixed size. Focus goes to the field so typing can start
@@ -87,6 +93,11 @@ namespace Gotham_Mac.DeviceAuthentication
         {
             base.ViewWillDisappear();
             _isSubmitting = false;
+            if (_clickMonitor != null)
+            {
+                NSEvent.RemoveMonitor(_clickMonitor);
+                _clickMonitor = null;
+            }
             if (DeviceAuthVm != null)
             {
                 // Retrying is reset before unsubscribing, so this view's handler still sees the
@@ -189,7 +200,7 @@ namespace Gotham_Mac.DeviceAuthentication
             };
 
             // Add window level click handler to deselect password field when clicking outside
-            NSEvent.AddLocalMonitorForEventsMatchingMask(NSEventMask.LeftMouseDown,
+            _clickHandler =
                 (evt) =>
                 {
                     // The monitor receives every left click in the app, so it does nothing when
@@ -215,7 +226,8 @@ namespace Gotham_Mac.DeviceAuthentication
                         return evt;
                     }
                     return evt;
-                });
+                };
+            _clickMonitor = NSEvent.AddLocalMonitorForEventsMatchingMask(NSEventMask.LeftMouseDown, _clickHandler);
         }
 
         /// <summary>

@@ -138,14 +138,21 @@ namespace Gotham_Mac.HelpCenter
         /// </summary>
         private async Task LaunchWebViewAsync()
         {
-            var navigateUri = await _supportViewModel.GenerateHelpCenterLink(new SystemInfo(), virtualAgentVm);
-
-            if (navigateUri != null)
+            try
             {
-                InvokeOnMainThread(() =>
+                var navigateUri = await _supportViewModel.GenerateHelpCenterLink(new SystemInfo(), virtualAgentVm);
+
+                if (navigateUri != null)
                 {
-                    _smartWebView.LoadRequest(new NSUrlRequest(navigateUri));
-                });
+                    InvokeOnMainThread(() =>
+                    {
+                        _smartWebView.LoadRequest(new NSUrlRequest(navigateUri));
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                _logHelper?.LogInfo(LogLevel.Trace, "LaunchWebViewAsync failed = " + ex.Message);
             }
             WaitingForData = false;
         }

@@ -55,8 +55,8 @@ namespace Gotham_Mac
         { }
 
         /// <summary>
-        /// True whenever the current page is anywhere in the history, so after a single navigation
-        /// this is already true.
+        /// True when the current page is in the history with an earlier page below it, so a single
+        /// navigation is not enough.
         /// </summary>
         public bool CanGoBack
         {
@@ -69,7 +69,7 @@ namespace Gotham_Mac
                     List<PageId> lStack = new List<PageId>(_navStack.ToArray());
 
                     int i = lStack.IndexOf(_currPageId);
-                    result = (i >= 0);
+                    result = (i >= 0 && i < lStack.Count - 1);
                 }
                 return result;
             }
@@ -132,7 +132,7 @@ namespace Gotham_Mac
 
         /// <summary>
         /// The first pop removes the current page and the second the page before it; NavigateTo
-        /// pushes that page back on. With only one entry, the page just popped is shown again.
+        /// pushes that page back on. Nothing is popped unless CanGoBack finds an earlier page.
         /// </summary>
         public void GoBack()
         {

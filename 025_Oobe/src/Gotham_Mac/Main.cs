@@ -82,7 +82,7 @@ namespace Gotham_Mac
 
 
         /// <summary>
-        /// completionHandler is never called here.
+        /// completionHandler is called once the dialog is closed.
         /// </summary>
         public override void DidReceiveNotificationResponse(UNUserNotificationCenter center, UNNotificationResponse response, Action completionHandler)
         {
@@ -94,7 +94,7 @@ namespace Gotham_Mac
             };
 
             alert.RunModal();
-
+            completionHandler();
         }
 
 

@@ -637,6 +637,7 @@ namespace Gotham_Mac
             { 
                 if (_previousSegue == "LoginSegue" && _connectionHelper.IsInternetAvailable(""))
                 {
+                    PerformSegue(this._previousSegue, this);
                     return;
                 }
 

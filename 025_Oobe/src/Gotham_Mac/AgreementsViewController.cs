@@ -22,6 +22,7 @@ namespace Gotham_Mac
 		AgreementSubViewController _destVc;
 		public AgreementsPageViewModel _vm;
 		public List<ToolbarItem> AgreementsToolbarItems;
+		private bool _linkHandlersAdded = false;
 
         private static IResourceInstance _resourceInstance = null;
 
@@ -148,7 +149,8 @@ namespace Gotham_Mac
             };
             // Set up Continue Button.
             Continue_Button.Title = _resourceInstance.GetString("Continue.Content");
-            // Set up the Privacy link on this web view
+            // Set up the Privacy link on this web view, on the first appearance only
+            if (!_linkHandlersAdded) {
             AcceptCheckboxView.LinkIdEvent += (sender, e) => {
                 if (e.Id.Equals("hpPrivacyStatementId"))
                 {
@@ -156,6 +158,7 @@ namespace Gotham_Mac
                     Console.WriteLine ("Go to IXVEVO Privacy!");
                 }
             };
+            }
 
             // Set up Personalized Settings Web View
             PersonalizedDataCheck = false;
@@ -169,7 +172,9 @@ namespace Gotham_Mac
                 PersonalizedCheckHeight.Constant = e.ForFrame.FrameView.DocumentView.Frame.Height;
                 PersonalizedAcceptCheckboxView.UpdateConstraints();
             };
-            // Set up the Privacy link on this web view
+            // Set up the Privacy link on this web view, on the first appearance only
+            if (!_linkHandlersAdded) {
+            _linkHandlersAdded = true;
             PersonalizedAcceptCheckboxView.LinkIdEvent += (sender, e) => {
                 if (e.Id.Equals("hpPrivacyStatementId"))
                 {
@@ -177,6 +182,7 @@ namespace Gotham_Mac
                     Console.WriteLine ("Go to IXVEVO Privacy!");
                 }
             };
+            }
 
 			// The bottom accept bar is shown only in the welcome or upgrade flow; this step needs
 			// the view to already have a superview.

@@ -17,6 +17,7 @@ namespace Gotham_Mac
 		/// </summary>
 		private static HPResourceInstance.Abstractions.IResourceInstance _resourceInstance;
 		private bool _isRetargeted = false;
+		private bool _linkHandlersAdded = false;
 		public List<ToolbarItem> PrivacyToolbarItems;
 		/// <summary>
 		/// Each construction path (native handle, decoder or nib name) runs Initialize, so the
@@ -84,6 +85,8 @@ namespace Gotham_Mac
 			// initial state.
 			ManagePersonalizedPromotionsButton.Hidden = false;
 			ManagePersonalizedPromotionsButton.Title = _resourceInstance.GetString ("PrivacySettings_ManagePrivacyLink.Content");
+			if (!_linkHandlersAdded) {
+			_linkHandlersAdded = true;
 			PrivacyButton.HyperLink_Click += (sender, e) =>
             {
                 NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl ("http://www.vendor.example/go/privacy"));
@@ -105,6 +108,7 @@ namespace Gotham_Mac
 				// a browser.
 				HandleNavigationCommand(this, new NavigationCommandArgs(PageId.PersonalInfo, false, null));
 			};
+			}
 		}
 		#endregion
 

@@ -135,13 +135,13 @@ namespace Gotham_Mac
                 }
 
                 Match m = Pattern.Match(content);
-                // Match never returns null, so when there is no match Index is 0 and the substring
-                // is taken from the start of the content.
+                // Match never returns null, so when there is no match the captured group is empty
+                // and an empty string is returned.
                 if (m != null)
                 {
-                    // Takes three characters after the nine-character "<Version>" tag, so
-                    // "<Version>1.2</Version>" gives "1.2" while "1.10" is cut to "1.1".
-                    version = content.Substring(m.Index + 9, 3);
+                    // Takes the whole text between the "<Version>" and "</Version>" tags, so
+                    // "<Version>1.2</Version>" gives "1.2" and "1.10" gives "1.10".
+                    version = m.Groups[1].Value;
                 }
             }
             catch (Exception) { }

@@ -98,6 +98,8 @@ namespace Gotham_Mac
             if (!_viewIsShown)
             {
                 _viewIsShown = true;
+                PrepViews();
+                AnimStep1();
             }
 		}
 

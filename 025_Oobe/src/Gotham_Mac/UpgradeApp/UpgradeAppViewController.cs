@@ -45,6 +45,7 @@ namespace Gotham_Mac.UpgradeApp
 		private static IResourceInstance _resourceInstance;
 		private static bool _checkForUpdatesDialog_Presented;
 		private bool _neverAgainFlag;
+		private bool _downloadCancelled;
 
 		// Outlets
 		[Outlet]
@@ -130,7 +131,7 @@ namespace Gotham_Mac.UpgradeApp
 										}
 
 										// Await forced save here because otherwise the upgrade attempt log won't be saved in time
-										await _logHelper?.ForceSaveLog(false);
+										if (_logHelper != null) await _logHelper.ForceSaveLog(false);
 										// The download page is opened, then the app terminates so
 										// the installer can replace it. The log is flushed first
 										// so this attempt is recorded.
@@ -431,6 +432,7 @@ namespace Gotham_Mac.UpgradeApp
 		[Action ("OnDLCancel_Click:")]
 		void OnDLCancel_Click (NSObject sender)
 		{
+			_downloadCancelled = true;
 			DismissDialog ();
 		}
 
@@ -450,6 +452,7 @@ namespace Gotham_Mac.UpgradeApp
 		[Action ("OnYes_Click:")]
 		void OnYes_Click (NSObject sender)
 		{
+			_downloadCancelled = false;
 			// Display download progress 
 			StartDownloadingDisplay();
 
@@ -460,6 +463,10 @@ namespace Gotham_Mac.UpgradeApp
 			{
 				InvokeOnMainThread(() =>
 					{
+						if (_downloadCancelled)
+						{
+							return;
+						}
 						if (iDLSuccessful)
 						{
 							DownloadCompleteAlert(iDestFileName);

@@ -878,7 +878,10 @@ namespace Gotham_Mac
                                 SetSelectedDevice(new DeviceModel(deviceVm));
                             }
 
-                            _windowController.DisplaySharing(SelectedDevice.ModelName, evt.Arg as NSView);
+                            if (SelectedDevice != null)
+                            {
+                                _windowController.DisplaySharing(SelectedDevice.ModelName, evt.Arg as NSView);
+                            }
                         break;
                     }
                     case SubViewCommand.Back:

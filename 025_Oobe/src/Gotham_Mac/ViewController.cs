@@ -664,9 +664,10 @@ namespace Gotham_Mac {
 				{
 					SetSelectedDevice(null);
 				}
-				// SelectedDevice is read even after it was cleared just above, so sharing expects
-				// a selected item in the device manager.
-				_windowController.DisplaySharing (SelectedDevice.ModelName, args.Arg as NSView);
+				// Sharing is shown only when the device manager has a selected item.
+				if (SelectedDevice != null) {
+					_windowController.DisplaySharing (SelectedDevice.ModelName, args.Arg as NSView);
+				}
 				break;
 
 			case SubViewCommand.Back:

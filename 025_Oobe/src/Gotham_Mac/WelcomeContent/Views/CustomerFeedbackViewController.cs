@@ -50,6 +50,8 @@ namespace Gotham_Mac.WelcomeContent.Views
 
         private string _crash_code = "";
 
+        private bool _handlersAttached;
+
         #endregion
 
         #region Constructors
@@ -187,7 +189,7 @@ namespace Gotham_Mac.WelcomeContent.Views
         }
 
         /// <summary>
-        /// The handlers here are attached on every appearance. The PropertyChanged subscription is
+        /// The control handlers here are attached on the first appearance only. The PropertyChanged subscription is
         /// balanced in ViewDidDisappear.
         /// </summary>
         public override void ViewDidAppear()
@@ -205,34 +207,39 @@ namespace Gotham_Mac.WelcomeContent.Views
                 EaseOfUseComboBox.VisibleItems = 7;
             }
 
-            UserGuideHyperlinkTitle.HyperLink_Click += (sender, e) =>
+            if (!_handlersAttached)
             {
-                NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl("http://www.support.example/go/mac-help"));
-            };
+                _handlersAttached = true;
 
-            VisitHPSupportHyperlinkTitle.HyperLink_Click += (sender, e) =>
-            {
-                NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl("https://community.support.example/t5/Printers-Knowledge-Base/Mac-App/ta-p/1000001"));
-            };
-
-            SendEmailHyperlinkTitle.HyperLink_Click += (sender, e) =>
-            {
-                PerformSegue("SendEmailId", this);
-            };
-
-            commentTextField.Changed += (object sender, EventArgs e) =>
-            {
-
-                // Cuts text that is typed or pasted over the limit, so the remaining count shown
-                // below never goes under zero. For example, with a limit of 400, pasting 450
-                // characters keeps the first 400 and shows 0.
-                if (commentTextField.StringValue.Length > _customerFeedbackVm.MaxCharacterCount)
+                UserGuideHyperlinkTitle.HyperLink_Click += (sender, e) =>
                 {
-                    commentTextField.StringValue = commentTextField.StringValue.Substring(0, _customerFeedbackVm.MaxCharacterCount);
-                }
+                    NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl("http://www.support.example/go/mac-help"));
+                };
 
-                CharacterCountTitle.StringValue = string.Format(_resourceInstance.GetString("OptionalFeedbackCharacterLimit.Text"), _customerFeedbackVm.MaxCharacterCount - commentTextField.StringValue.Length);
-            };
+                VisitHPSupportHyperlinkTitle.HyperLink_Click += (sender, e) =>
+                {
+                    NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl("https://community.support.example/t5/Printers-Knowledge-Base/Mac-App/ta-p/1000001"));
+                };
+
+                SendEmailHyperlinkTitle.HyperLink_Click += (sender, e) =>
+                {
+                    PerformSegue("SendEmailId", this);
+                };
+
+                commentTextField.Changed += (object sender, EventArgs e) =>
+                {
+
+                    // Cuts text that is typed or pasted over the limit, so the remaining count shown
+                    // below never goes under zero. For example, with a limit of 400, pasting 450
+                    // characters keeps the first 400 and shows 0.
+                    if (commentTextField.StringValue.Length > _customerFeedbackVm.MaxCharacterCount)
+                    {
+                        commentTextField.StringValue = commentTextField.StringValue.Substring(0, _customerFeedbackVm.MaxCharacterCount);
+                    }
+
+                    CharacterCountTitle.StringValue = string.Format(_resourceInstance.GetString("OptionalFeedbackCharacterLimit.Text"), _customerFeedbackVm.MaxCharacterCount - commentTextField.StringValue.Length);
+                };
+            }
 
             ThankyouView.WantsLayer = true;
             ThankyouView.Layer.BackgroundColor = NSColor.White.CGColor;

@@ -46,6 +46,8 @@ using Gotham_CustomControls;
 		/// </summary>
 		public static MouseState mouseState; 
 
+		private NSTrackingArea trackingArea;
+
         public LongGreyButtonWithIconAndText()
         {
             Initialize();
@@ -84,10 +86,9 @@ using Gotham_CustomControls;
         {
             base.ViewWillDraw();
 
-            // This reads Layer before WantsLayer is set on the next line, so it assumes a backing
-            // layer already exists on the first draw.
-            this.Layer.BackgroundColor = NSColor.White.CGColor;
+            // WantsLayer is set first so a backing layer exists before Layer is read.
             this.WantsLayer = true;
+            this.Layer.BackgroundColor = NSColor.White.CGColor;
             Bordered = false;
 
 			NSColor textColor = NSColor.FromRgb( 78, 78, 78 ); 
@@ -140,11 +141,13 @@ using Gotham_CustomControls;
 
 			SetTitle( textColor ); 
 
-			// A new tracking area is added on every ViewWillDraw, and none are removed here.
+			// The previous tracking area is replaced by a new one on every ViewWillDraw.
 			NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect; 
 			// The rectangle is copied from the layer's frame. Because InVisibleRect is set, AppKit
 			// tracks the visible rect instead.
-			NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
+			if ( trackingArea != null ) 
+				this.RemoveTrackingArea(trackingArea); 
+			trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
 			this.AddTrackingArea(trackingArea); 
         }
 

@@ -41,6 +41,8 @@ using Gotham_CustomControls;
             Initialize();
         }
 
+        private NSTrackingArea trackingArea;
+
         private void Initialize()
         {   
         }
@@ -56,10 +58,9 @@ using Gotham_CustomControls;
         {
             base.ViewWillDraw();
 
-            // This reads Layer before WantsLayer is set on the next line, so a backing layer must
-            // already exist.
-            this.Layer.BackgroundColor = NSColor.White.CGColor;
+            // WantsLayer is set first so a backing layer exists before Layer is read.
             this.WantsLayer = true;
+            this.Layer.BackgroundColor = NSColor.White.CGColor;
             Bordered = false;
 
 			NSColor textColor = NSColor.FromRgb( 78, 78, 78 ); 
@@ -98,9 +99,11 @@ using Gotham_CustomControls;
 
 			SetTitle( textColor ); 
 
-			// A new tracking area is added on every draw pass, and none are removed here.
+			// A new tracking area is added on every draw pass, replacing the one added before.
 			NSTrackingAreaOptions options = NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow | NSTrackingAreaOptions.InVisibleRect; 
-			NSTrackingArea trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
+			if ( trackingArea != null ) 
+				this.RemoveTrackingArea(trackingArea); 
+			trackingArea = new NSTrackingArea(new CGRect(this.Layer.Frame.Location.X, this.Layer.Frame.Location.Y, this.Layer.Frame.Width, this.Layer.Frame.Height), options, this.Self, null); 
 			this.AddTrackingArea(trackingArea); 
         }
 

@@ -20,6 +20,7 @@ namespace Oobe.ConnectClient
 		static Guid _currentSession;
         static OobePrinterFoundViewModel _vm;
 		bool _appeared;
+		bool _changePrinterHooked;
 
         public PrinterFoundViewController(IntPtr handle) : base(handle)
         {
@@ -91,12 +92,16 @@ namespace Oobe.ConnectClient
 
             // Hidden until the view model raises ShowChangePrinter.
             ChangePrinterHyperlink.Hidden = true;
-            // This handler is added on every appear and never removed, so after repeated visits
-            // one click calls ChangePrinterButtonHandler once per visit.
-            ChangePrinterHyperlink.HyperlinkTextButton_Click += (sender, args) =>
-                                                                {
-                                                                    _vm.ChangePrinterButtonHandler();
-                                                                };
+            // This handler is added only on the first appear, so one click calls
+            // ChangePrinterButtonHandler once.
+            if (!_changePrinterHooked)
+            {
+                _changePrinterHooked = true;
+                ChangePrinterHyperlink.HyperlinkTextButton_Click += (sender, args) =>
+                                                                    {
+                                                                        _vm.ChangePrinterButtonHandler();
+                                                                    };
+            }
         }
 
 		public override void ViewDidAppear()

@@ -19,6 +19,8 @@ namespace Oobe.ConnectClient
         /// </summary>
         static IResourceInstance _resourceInstance;
 
+        bool _printerStatusShifted;
+
         #region Constructors
 
         // Called when created from unmanaged code
@@ -121,8 +123,10 @@ namespace Oobe.ConnectClient
                 if (device.Device.IsBeaconingPrinter)
                 {
                     StatusIcon2.Hidden = true;
-                    // Moves the label 15 points left into the space left by the hidden status dot.
-                    PrinterStatus.Frame = new CGRect(PrinterStatus.Frame.X - 15, PrinterStatus.Frame.Y, PrinterStatus.Frame.Width, PrinterStatus.Frame.Height);
+                    // Moves the label 15 points left, once per tile, into the space left by the hidden status dot.
+                    if (!_printerStatusShifted)
+                        PrinterStatus.Frame = new CGRect(PrinterStatus.Frame.X - 15, PrinterStatus.Frame.Y, PrinterStatus.Frame.Width, PrinterStatus.Frame.Height);
+                    _printerStatusShifted = true;
                     PrinterStatus.StringValue = _resourceInstance.GetString("JustSetUp.Text");
                     PrinterStatus.TextColor = NSColor.FromRgb(0, 150, 214);
                 }

@@ -384,9 +384,9 @@ namespace Oobe.ConnectClient
                 {
                     var ndx = (int)cmbBox.IndexOf(new NSString(prevSsid));
                     selectedNdx = (ndx >= 0) ? ndx : 0;
-                    // The wrong-password message is raised only when the earlier network is still
-                    // in the list, so it points at the network the failed key belonged to.
-                    _vm.DisplaySecurityError = ndx >= 0;
+                    // The wrong-password message stays raised only when the earlier network is
+                    // still in the list, so it points at the network the failed key belonged to.
+                    _vm.DisplaySecurityError = _vm.DisplaySecurityError && ndx >= 0;
                 }
                 _logHelper?.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Verbose, () => $"Going to preSelect selectedNdx: {selectedNdx}");
                 cmbBox.SelectItem(selectedNdx);
@@ -565,9 +565,9 @@ namespace Oobe.ConnectClient
             _logHelper?.LogEnter(() => "prevSsid: " + prevSsid);
             if (cmbBox.SelectedValue != null) // Is there a item selected?
             {
-                // The combo index is used directly as a source index, which assumes no entries
+                // The combo index is mapped back to a source index, accounting for entries that
                 // were skipped while filling the list.
-                _vm.SelectedWifiNetwork = _vm.WirelessNetworksSource[(int)cmbBox.SelectedIndex];
+                _vm.SelectedWifiNetwork = _vm.WirelessNetworksSource[SourceIndexForComboIndex((int)cmbBox.SelectedIndex)];
                 // The typed key is handed to the view model before SelectionChangedHandler runs
                 // and before both password fields are emptied for the new network.
                 _vm.ClientNetworkSecurityKey = pwdText.StringValue;
@@ -589,6 +589,18 @@ namespace Oobe.ConnectClient
             _logHelper?.LogExit();
         }
 
+        int SourceIndexForComboIndex(int comboIndex)
+        {
+            for (int i = 0; i < _vm.WirelessNetworksSource.Count; i++)
+            {
+                if (!string.IsNullOrEmpty(_vm.WirelessNetworksSource[i].SSID) && comboIndex-- == 0)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
         public override void HandleRightButtonClick(object sender, EventArgs args)
         {
             OobeExtCommandEventArgs cmdArgs = Wizard.OobeCommandArgs;
@@ -601,9 +613,8 @@ namespace Oobe.ConnectClient
             {
                 _vm.EnteredClientNetworkSsid = EnteredClientNetworkSsidText.StringValue;
             }
-            // The key is always read from the secure field, so a key edited while shown in plain
-            // text reaches it only through onEyeClick copying it back.
-            _vm.ClientNetworkSecurityKey = pwdText.StringValue;
+            // The key is read from whichever password field is currently shown.
+            _vm.ClientNetworkSecurityKey = ShowPassword ? pwdVisibleText.StringValue : pwdText.StringValue;
             _vm.NextButtonHandler();
         }
 

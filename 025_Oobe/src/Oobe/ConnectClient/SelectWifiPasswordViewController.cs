@@ -395,7 +395,7 @@ namespace Oobe.ConnectClient
                 {
                     nint ndx = cmbBox.IndexOf(new NSString(prevSsid));
                     selectedNdx = ndx >= 0 ? (int)ndx : 0;
-                    _vm.DisplaySecurityError = ndx >= 0;
+                    _vm.DisplaySecurityError = _vm.DisplaySecurityError && ndx >= 0;
                 }
 
                 _logHelper?.LogInfo(LogLevel.Verbose, () => $"Going to preSelect selectedNdx: {selectedNdx}");
@@ -567,6 +567,26 @@ namespace Oobe.ConnectClient
             }
         }
 
+        // Maps a combo position to its source index, skipping entries with an empty SSID as
+        // LoadWirelessInfo does.
+        private int SourceIndexForComboIndex(nint comboIndex)
+        {
+            int j = 0;
+            for (int i = 0; i < _vm.WirelessNetworksSource.Count; i++)
+            {
+                if (string.IsNullOrEmpty(_vm.WirelessNetworksSource[i].SSID))
+                {
+                    continue;
+                }
+                if (j == comboIndex)
+                {
+                    return i;
+                }
+                j++;
+            }
+            return -1;
+        }
+
         private void CmbBox_SelectionChanged(object sender, EventArgs e)
         {
             string prevSsid = !string.IsNullOrEmpty(_vm.EnteredClientNetworkSsid) ? _vm.EnteredClientNetworkSsid : _vm.HelperObject.ConnectedWifiNetworkInfo?.SSID;
@@ -574,8 +594,8 @@ namespace Oobe.ConnectClient
 
             if (cmbBox.SelectedValue != null)
             {
-                // cmbBox.SelectedIndex is used directly as the index into WirelessNetworksSource.
-                _vm.SelectedWifiNetwork = _vm.WirelessNetworksSource[(int)cmbBox.SelectedIndex];
+                // cmbBox.SelectedIndex is mapped to the matching index in WirelessNetworksSource.
+                _vm.SelectedWifiNetwork = _vm.WirelessNetworksSource[SourceIndexForComboIndex(cmbBox.SelectedIndex)];
                 // The password typed so far is stored in the view model before
                 // SelectionChangedHandler runs. The fields are then cleared, so a password typed
                 // for one network is not carried over to another.
@@ -605,13 +625,13 @@ namespace Oobe.ConnectClient
             var extCommandEventArgs = Wizard.OobeCommandArgs;
             _oobeSetupHelper = extCommandEventArgs.OobeSetupHelper;
             // The typed SSID is copied into the view model only in manual entry mode. The password
-            // is always read from the secure field.
+            // is read from whichever password field is currently shown.
             _oobeSetupHelper.IsUserEnteredWifiSsid = _vm.EnterWifiSsid;
             if (_vm.EnterWifiSsid)
             {
                 _vm.EnteredClientNetworkSsid = EnteredClientNetworkSsidText.StringValue;
             }
-            _vm.ClientNetworkSecurityKey = pwdText.StringValue;
+            _vm.ClientNetworkSecurityKey = ShowPassword ? pwdVisibleText.StringValue : pwdText.StringValue;
             _vm.NextButtonHandler();
         }
 

@@ -548,6 +548,7 @@ namespace Oobe.HpcOwsWowPrint
             }
             else if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodHTTPBasic)
             {
+                completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
             }
             else  // if we get some other challenge that we might not be expecting, we'll use default handling
             {
@@ -578,8 +579,7 @@ namespace Oobe.HpcOwsWowPrint
                                                          WebKit.WKNavigation navigation,
                                                          Foundation.NSError error)
         {
-            // A provisional failure never reaches OnLoadCompleted; only navigations that were
-            // committed report completion.
+            // A provisional failure reports completion, except for a secure connection failure.
             if (error.Domain == NSError.NSUrlErrorDomain)
             {
                 if (error.Code == (int)NSUrlError.SecureConnectionFailed)
@@ -587,6 +587,7 @@ namespace Oobe.HpcOwsWowPrint
                     return;
                 }
             }
+            OnLoadCompleted();
         }
 
         public override async void DecidePolicy(WKWebView webView,
@@ -612,6 +613,10 @@ namespace Oobe.HpcOwsWowPrint
                         // called, so WebKit is not kept waiting on the logon service.
                         LoginCompletedEvent(await _vm.OwsContentVm.LogonService.IsUserLoggedIn());
                     }
+                }
+                else
+                {
+                    decisionHandler(WKNavigationActionPolicy.Cancel);
                 }
             }
             else

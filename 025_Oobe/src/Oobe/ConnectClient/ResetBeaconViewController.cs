@@ -265,14 +265,14 @@ namespace Oobe.ConnectClient
 
         public void HandleAuthenticationChallenge(WKWebView webView, NSUrlAuthenticationChallenge challenge, Action<NSUrlSessionAuthChallengeDisposition, NSUrlCredential> completionHandler)
         {
-            // Server trust and any method other than HTTP Basic fall back to the system's default
-            // handling.
+            // Server trust and any other method, HTTP Basic included, fall back to the system's
+            // default handling.
             if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodServerTrust)
             {
                 if (challenge.ProtectionSpace.ServerSecTrust != null)
                     completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
             }
-            else if(challenge.ProtectionSpace.AuthenticationMethod != NSUrlProtectionSpace.AuthenticationMethodHTTPBasic)
+            else
             {
                 completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
             }

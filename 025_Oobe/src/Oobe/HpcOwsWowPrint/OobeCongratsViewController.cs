@@ -562,7 +562,8 @@ namespace Oobe.HpcOwsWowPrint
             }
             else if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodHTTPBasic)
             {
-                // Basic authentication challenges are left unanswered.
+                // Basic authentication challenges get no credential from the app.
+                completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
             }
             else
             {
@@ -588,6 +589,7 @@ namespace Oobe.HpcOwsWowPrint
 
         public override void DidFailProvisionalNavigation(WKWebView webView, WKNavigation navigation, NSError error)
         {
+            OnLoadCompleted();
         }
 
         /// <summary>
@@ -609,6 +611,10 @@ namespace Oobe.HpcOwsWowPrint
                         // the login state reported by the logon service.
                         LoginCompletedEvent(await _vm.OwsContentVm.LogonService.IsUserLoggedIn());
                     }
+                }
+                else
+                {
+                    decisionHandler(WKNavigationActionPolicy.Cancel);
                 }
             }
             else

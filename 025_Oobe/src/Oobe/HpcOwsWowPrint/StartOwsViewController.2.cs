@@ -186,7 +186,10 @@ namespace Oobe.HpcOwsWowPrint
                 _appeared = true;
                 if (BaseViewController.LastNSWinState != Gotham_Common.LAST_NSWIN_STATE.Did_Miniaturize)
                 {
-                    AddSmartWebView();
+                    if (_owsWebView == null)
+                    {
+                        AddSmartWebView();
+                    }
 
                     Utilities.SetWKWebViewMac(_owsWebView);
                     try
@@ -231,7 +234,7 @@ namespace Oobe.HpcOwsWowPrint
                 if (BaseViewController.LastNSWinState != Gotham_Common.LAST_NSWIN_STATE.Will_Miniaturize)
                 {
                     // Save state
-                    if (_oobeSetupHelper != null)
+                    if (_oobeSetupHelper != null && _vm.OwsContentVm != null)
                     {
                         // Save state string.
                         _oobeSetupHelper.CumulativeStateString.Append(_vm.OwsContentVm.CumulativeStateString);
@@ -333,7 +336,7 @@ namespace Oobe.HpcOwsWowPrint
                             if (_owsWebView != null)
                                 _owsWebView.Hidden = true;  // Hide the web view while we wait for data so they don't see partial data
                         }
-                        else
+                        else if (_owsWebView != null)
                             _owsWebView.Hidden = false;
                         msg += _vm.OwsContentVm.WaitingForData;
                         break;
@@ -371,6 +374,10 @@ namespace Oobe.HpcOwsWowPrint
                         if (_vm.OwsContentVm.NavigateUri != null)
                         {
                             Console.WriteLine("Navigating to " + _vm.OwsContentVm.NavigateUri);
+                            if (_owsWebView == null)
+                            {
+                                AddSmartWebView();
+                            }
                             _owsWebView.Hidden = false;   // Show the web view when we navigate to new URL
                             _logHelper.LogInfo(LogLevel.Verbose, () => "OWS Navigation URL = " + _vm.OwsContentVm.NavigateUri);
                             _owsWebView.LoadRequest(new NSUrlRequest(new NSUrl(_vm.OwsContentVm.NavigateUri)));
@@ -530,6 +537,9 @@ namespace Oobe.HpcOwsWowPrint
         private async void AddSmartWebView()
         {
             _owsWebView = new SmartAppWebView(View.Frame, new WKWebViewConfiguration(), _sysUtils, _appSettings, _logHelper);
+            // The view starts hidden. It is shown by the NavigateUri, WaitingForData or value
+            // proposition cases.
+            _owsWebView.Hidden = true;
             var result = await _owsWebView.EvaluateJavaScriptAsync("navigator.userAgent");
             // The view's own user agent is read back first and a suffix is appended, so the
             // browser identity is extended rather than replaced.
@@ -551,9 +561,6 @@ namespace Oobe.HpcOwsWowPrint
             View.AddSubview(_owsWebView);
             _owsWebView.AutoresizingMask = NSViewResizingMask.HeightSizable | NSViewResizingMask.WidthSizable;
             _owsWebView.TranslatesAutoresizingMaskIntoConstraints = true;
-            // The view starts hidden. It is shown by the NavigateUri, WaitingForData or value
-            // proposition cases.
-            _owsWebView.Hidden = true;
         }
 
         #region ISmartWebViewHandler
@@ -569,6 +576,7 @@ namespace Oobe.HpcOwsWowPrint
             else if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodHTTPBasic)
             {
                 // Basic authentication is not handled
+                completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
             }
             else
             {

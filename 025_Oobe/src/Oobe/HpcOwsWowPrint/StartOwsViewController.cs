@@ -186,7 +186,10 @@ namespace Oobe.HpcOwsWowPrint
 
                 if (LastNSWinState != LAST_NSWIN_STATE.Did_Miniaturize)
                 {
-                    AddSmartWebView();
+                    if (_owsWebView == null)
+                    {
+                        AddSmartWebView();
+                    }
                     IXVEVO.CoreVm.Utilities.SetWKWebViewMac(_owsWebView);
 
                     // This method is async void, so an exception escaping the await would be
@@ -227,7 +230,7 @@ namespace Oobe.HpcOwsWowPrint
                 // stay in place and no results are copied to the helper.
                 if (LastNSWinState != LAST_NSWIN_STATE.Will_Miniaturize)
                 {
-                    if (_oobeSetupHelper != null)
+                    if (_oobeSetupHelper != null && _vm.OwsContentVm != null)
                     {
                         _oobeSetupHelper.CumulativeStateString.Append(_vm.OwsContentVm.CumulativeStateString);
                         // ExitOobeSetup is updated unless the flow was cancelled while
@@ -323,7 +326,7 @@ namespace Oobe.HpcOwsWowPrint
                                     _owsWebView.Hidden = true;
                                 }
                             }
-                            else
+                            else if (_owsWebView != null)
                             {
                                 _owsWebView.Hidden = false;
                             }
@@ -358,6 +361,10 @@ namespace Oobe.HpcOwsWowPrint
                             if( _vm.OwsContentVm.NavigateUri != null )
                             {
                                 Console.WriteLine("Navigating to " + _vm.OwsContentVm.NavigateUri);
+                                if (_owsWebView == null)
+                                {
+                                    AddSmartWebView();
+                                }
                                 _owsWebView.Hidden = false;
                                 _logHelper.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Debug, ()=> "OWS Navigation URL = " + _vm.OwsContentVm.NavigateUri);
                                 _owsWebView.LoadRequest(new NSUrlRequest(new NSUrl(_vm.OwsContentVm.NavigateUri)));
@@ -506,6 +513,9 @@ namespace Oobe.HpcOwsWowPrint
         async void AddSmartWebView()
         {
             _owsWebView = new Gotham_Mac.SmartWebView.SmartAppWebView(View.Frame, new WKWebViewConfiguration(), _sysUtils, _appSettings, _logHelper);
+            // The view starts hidden. It is shown when a URL is loaded or WaitingForData turns
+            // false.
+            _owsWebView.Hidden = true;
             // Use Safari user agent to get the account sign-in working correctly
             var userAgent = await _owsWebView.EvaluateJavaScriptAsync("navigator.userAgent");
             // The suffix is appended to the engine's own agent string. If the query returns null,
@@ -524,9 +534,6 @@ namespace Oobe.HpcOwsWowPrint
             View.AddSubview(_owsWebView);
             _owsWebView.AutoresizingMask = (NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable);
             _owsWebView.TranslatesAutoresizingMaskIntoConstraints = true;
-            // The view starts hidden. It is shown when a URL is loaded or WaitingForData turns
-            // false.
-            _owsWebView.Hidden = true;
         }
 
         public void HandleAuthenticationChallenge(WKWebView webView, NSUrlAuthenticationChallenge challenge, Action<NSUrlSessionAuthChallengeDisposition, NSUrlCredential> completionHandler)
@@ -536,7 +543,7 @@ namespace Oobe.HpcOwsWowPrint
                 // Let the system evaluate the server certificate
                 completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
             }
-            else if (challenge.ProtectionSpace.AuthenticationMethod != NSUrlProtectionSpace.AuthenticationMethodHTTPBasic)
+            else
                 completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
 
             _logHelper.LogInfo(IXVEVO.Jarvis.Logger.LogLevel.Debug, $"HandleAuthenticationChallenge : {webView?.Url}");

@@ -394,14 +394,17 @@ namespace Oobe.HpcOwsWowPrint
 			// The user agent is read from the fresh view and extended with a Safari suffix.
 			_owsWebView.CustomUserAgent = userAgent?.ToString() + " Safari Version/8.0.0";
 			_owsWebView.UIDelegate = new SmartWebViewUIDelegate();
-			var cookie = NSHttpCookieStorage.SharedStorage;
+			var cookie = _owsWebView.Configuration.WebsiteDataStore.HttpCookieStore;
 
-			// Clears every cookie in the shared store so each onboarding starts without an earlier
+			// Clears every cookie in the web view's store so each onboarding starts without an earlier
 			// session.
-			foreach (var c in cookie.Cookies)
+			cookie.GetAllCookies(cookies =>
 			{
-				cookie.DeleteCookie(c);
-			}
+				foreach (var c in cookies)
+				{
+					cookie.DeleteCookie(c, null);
+				}
+			});
 			_owsWebView.NavigationDelegate = new SmartNavigationDelegate(this);
 
 			_owsWebView.TranslatesAutoresizingMaskIntoConstraints = true;
@@ -425,7 +428,8 @@ namespace Oobe.HpcOwsWowPrint
 			}
 			else if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodHTTPBasic)
 			{
-				//None here since webkit deal basic user authorization
+				// WebKit's default handling deals with basic user authorization
+				completionHandler?.Invoke(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
 			}
 			else
 			{

@@ -61,9 +61,9 @@ namespace Oobe
 		}
 
 		/// <summary>
-		/// viewName is not used. The base always receives "NSView".
+		/// The base receives viewName, so the page loads the nib it names.
 		/// </summary>
-		public OobeViewController(string viewName, NSBundle bundle) : base("NSView", bundle)
+		public OobeViewController(string viewName, NSBundle bundle) : base(viewName, bundle)
 		{
 			Initialize();
 		}

@@ -50,7 +50,7 @@ namespace Oobe
 			Initialize ();
 		}
 
-		public OobeViewController (string viewName, NSBundle bundle) : base ("NSView", bundle) 
+		public OobeViewController (string viewName, NSBundle bundle) : base (viewName, bundle) 
 		{
 			Initialize ();
 		}

@@ -143,6 +143,8 @@ namespace Oobe
 
         private bool _thViewStarted;
 
+        private bool _hyperlinkClickAttached;
+
         /// <summary>
         /// The right grey shaded box to display
         /// </summary>
@@ -415,12 +417,15 @@ namespace Oobe
 
             _navService.NavigationEvent += ShellTitleBar_NavigationEvent;
             _navService.DisableNavigationEvent += ShellTitleBar_DisableNavigationEvent;
-            // This lambda is attached on every appearance and is never removed in
-            // ViewWillDisappear.
-            HyperlinkMiddleButton.HyperLink_Click += (sender, e) =>
+            // This lambda is attached once, on the first appearance, and kept for later ones.
+            if (!_hyperlinkClickAttached)
             {
-                HyperLinkMiddleButtonClickEvent(this, EventArgs.Empty);
-            };
+                _hyperlinkClickAttached = true;
+                HyperlinkMiddleButton.HyperLink_Click += (sender, e) =>
+                {
+                    HyperLinkMiddleButtonClickEvent(this, EventArgs.Empty);
+                };
+            }
 
             int width = 300;
             RightGreyShadedBox = new NSView();

@@ -118,7 +118,7 @@ namespace Oobe.SmbOnboarding
 
             ChoiceScreenPairingTitle.StringValue = _resourceInstance.GetString("ChoiceScreenTitleCloudAndPairing.Text");
             ChoiceScreenPairingTitle.Font = NSFont.FromFontName("HPSimplified-Regular", ChoiceScreenPairingTitle.Font.PointSize);
-            ChoiceScreenPairingSubTitle.StringValue = _resourceInstance.GetString("ChoiceScreenTitleCloudAndPairing.Text");
+            ChoiceScreenPairingSubTitle.StringValue = _resourceInstance.GetString("ChoiceScreenSubTitleCloudAndPairing.Text");
             ChoiceScreenPairingSubTitle.Font = NSFont.FromFontName("HPSimplified-Light", ChoiceScreenPairingSubTitle.Font.PointSize);
             ChoiceScreenPairingDesc.AttributedStringValue = CreatePointerText(_resourceInstance.GetString("ChoiceScreenDescCloudAndPairing.Text"));
             ChoiceScreenPairingDescOne.AttributedStringValue = CreatePointerText(_resourceInstance.GetString("ChoiceScreenDesc1CloudAndPairing.Text"));

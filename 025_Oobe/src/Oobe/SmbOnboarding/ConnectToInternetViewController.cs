@@ -83,9 +83,12 @@ namespace Oobe.SmbOnboarding {
 			// Static, so the last shown instance's wizard session is visible to every instance.
 			_currentSession = Wizard.OobeSession;
 
-			var cmdArgs = Wizard.OobeCommandArgs;
+			if (!_appeared) {
+				_appeared = true;
+				var cmdArgs = Wizard.OobeCommandArgs;
 
-			_vm.FirstTimeInit (cmdArgs);
+				_vm.FirstTimeInit (cmdArgs);
+			}
 		}
 
 		public override void ViewWillDisappear ()

@@ -90,6 +90,25 @@ namespace Oobe.SmbOnboarding
         public override void ViewDidLoad()
         {
             base.ViewDidLoad();
+
+            // The handler reads the selection after it has changed. Any index other than 0 unlocks
+            // the address fields and shows the manual note.
+            DhcpPopup.Activated += (sender, arg) =>
+            {
+                ChangeNetworkSettingsEditable(DhcpPopup.IndexOfSelectedItem != 0);
+                ManualNote.Hidden = DhcpPopup.IndexOfSelectedItem == 0;
+                _vm.ShowIpError = false;
+            };
+
+            IpAddress.Changed += (sender, args) =>
+            {
+                _vm.ShowIpError = false;
+            };
+
+            EditProxyBtn.HyperLink_Click += (sender, arg) =>
+            {
+                _vm.ProxyButtonHandler();
+            };
         }
 
         public override void ViewWillAppear()
@@ -126,24 +145,15 @@ namespace Oobe.SmbOnboarding
             DhcpLbl.StringValue = _resourceInstance.GetString("NetworkSettingsConfigureIpLabel.Text");
 
             // The order of these items sets the indexes used elsewhere: 0 is Auto (DHCP) and 1 is
-            // Manual.
+            // Manual. Refilled on each appearance, the popup keeps Manual if it was chosen before.
+            var dhcpSelection = DhcpPopup.IndexOfSelectedItem;
+            DhcpPopup.RemoveAllItems();
             DhcpPopup.AddItem(new NSString(_resourceInstance.GetString("NetworkSettingsAuto.Text")));
             DhcpPopup.AddItem(new NSString(_resourceInstance.GetString("NetworkSettingsManual.Text")));
-            // The handler reads the selection after it has changed. Any index other than 0 unlocks
-            // the address fields and shows the manual note.
-            DhcpPopup.Activated += (sender, arg) =>
-            {
-                ChangeNetworkSettingsEditable(DhcpPopup.IndexOfSelectedItem != 0);
-                ManualNote.Hidden = DhcpPopup.IndexOfSelectedItem == 0;
-                _vm.ShowIpError = false;
-            };
+            if (dhcpSelection == 1)
+                DhcpPopup.SelectItem(1);
 
             ManualNote.StringValue = _resourceInstance.GetString("NetworkSettingsError.Text");
-
-            IpAddress.Changed += (sender, args) =>
-            {
-                _vm.ShowIpError = false;
-            };
 
             //IP Address Label
             IpAddressLbl.StringValue = _resourceInstance.GetString("NetworkSettingsIpLabel.Text");
@@ -164,10 +174,6 @@ namespace Oobe.SmbOnboarding
             //Proxy
             ProxySettingLbl.StringValue = _resourceInstance.GetString("NetworkSettingsProxySettingsLabel.Text");
             EditProxyBtn.Title = _resourceInstance.GetString("EditProxyButton.Content");
-            EditProxyBtn.HyperLink_Click += (sender, arg) =>
-            {
-                _vm.ProxyButtonHandler();
-            };
 
             if (!string.IsNullOrEmpty(_currentDevice?.DeviceImageLarge))
             {

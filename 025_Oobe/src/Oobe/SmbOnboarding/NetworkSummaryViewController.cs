@@ -39,6 +39,7 @@ namespace Oobe.SmbOnboarding
 
         static Guid _currentSession;
         private bool _appeared;
+        private bool _controlHandlersAdded;
         private OobeNetworkSummaryViewModel _vm;
         private DeviceDataContract _currentDevice;
         int _regionNdx;
@@ -154,9 +155,16 @@ namespace Oobe.SmbOnboarding
                 NetworkNameLbl.StringValue = OobeViewController._resourceInstance.GetString("NetworkSettingsNameLabel.Text");
                 DhcpLbl.StringValue = OobeViewController._resourceInstance.GetString("NetworkSettingsConfigureIpLabel.Text");
                 // Item 0 is Auto (DHCP) and item 1 is Manual. PopulateData and
-                // HandleRightButtonClick depend on this order.
+                // HandleRightButtonClick depend on this order. Refilled on each appearance, the
+                // popup keeps Manual if it was chosen before.
+                var dhcpSelection = DhcpPopup.IndexOfSelectedItem;
+                DhcpPopup.RemoveAllItems();
                 DhcpPopup.AddItem(new NSString(OobeViewController._resourceInstance.GetString("NetworkSettingsAuto.Text")));
                 DhcpPopup.AddItem(new NSString(OobeViewController._resourceInstance.GetString("NetworkSettingsManual.Text")));
+                if (dhcpSelection == 1)
+                    DhcpPopup.SelectItem(1);
+                if (!_controlHandlersAdded)
+                {
                 DhcpPopup.Activated += (sender, arg) => { 
                     // Choosing Manual makes the IP fields editable and shows the note. Choosing
                     // Auto throws away the user's edits and clears any IP error.
@@ -164,8 +172,12 @@ namespace Oobe.SmbOnboarding
                     ManualNote.Hidden = DhcpPopup.IndexOfSelectedItem == 0;
                     _vm.ShowIpError = false;
                 };
+                }
                 ManualNote.StringValue = OobeViewController._resourceInstance.GetString("NetworkSettingsError.Text");
-                IpAddress.Changed += (object sender, EventArgs args) => { _vm.ShowIpError = false; };
+                if (!_controlHandlersAdded)
+                {
+                    IpAddress.Changed += (object sender, EventArgs args) => { _vm.ShowIpError = false; };
+                }
                 IpAddressLbl.StringValue = OobeViewController._resourceInstance.GetString("NetworkSettingsIpLabel.Text");
                 IpErrorText.StringValue = OobeViewController._resourceInstance.GetString("ProxyInvalidError.Text");
                 IpErrorBox.Hidden = true;
@@ -176,7 +188,11 @@ namespace Oobe.SmbOnboarding
                 MacAddressLbl.StringValue = OobeViewController._resourceInstance.GetString("NetworkSettingsMacAddressLabel.Text");
                 ProxySettingLbl.StringValue = OobeViewController._resourceInstance.GetString("NetworkSettingsProxySettingsLabel.Text");
                 EditProxyBtn.Title = OobeViewController._resourceInstance.GetString("EditProxyButton.Content");
-                EditProxyBtn.HyperLink_Click += (sender, arg) => { _vm.ProxyButtonHandler(); };
+                if (!_controlHandlersAdded)
+                {
+                    EditProxyBtn.HyperLink_Click += (sender, arg) => { _vm.ProxyButtonHandler(); };
+                }
+                _controlHandlersAdded = true;
 
                 BaseViewController._logHelper.LogInfo(() => string.Concat("Printerconnection value----", oobeArgs.OobeSetupHelper.PrinterConnection));
                 // In this connection mode the image comes from the mapped image server. Otherwise
@@ -780,10 +796,10 @@ namespace Oobe.SmbOnboarding
             DescTooltipLabel.StringValue = OobeViewController._resourceInstance.GetString("NetworkScreenFriendlyNameToolTip.Text");
             DescTooltipLabel.Font = NSFont.FromFontName("HPSimplified-Regular", DescTooltipLabel.Font.PointSize);
             // The model name is preferred. The display name is used only when the model name is
-            // empty. This line requires _currentDevice to be non-null.
-            string printerName = !string.IsNullOrEmpty(_currentDevice.ModelName) ? _currentDevice.ModelName : _currentDevice.DisplayName;
+            // empty. Without a current device the name is empty.
+            string printerName = !string.IsNullOrEmpty(_currentDevice?.ModelName) ? _currentDevice.ModelName : (_currentDevice?.DisplayName ?? string.Empty);
 
-            BaseViewController._logHelper?.LogInfo(() => "Printer Name - " + printerName + " ModelName - " + _currentDevice.ModelName + " DisplayName - " + _currentDevice.DisplayName);
+            BaseViewController._logHelper?.LogInfo(() => "Printer Name - " + printerName + " ModelName - " + _currentDevice?.ModelName + " DisplayName - " + _currentDevice?.DisplayName);
 
             DescToolTipCustomView.TranslatesAutoresizingMaskIntoConstraints = false;
 

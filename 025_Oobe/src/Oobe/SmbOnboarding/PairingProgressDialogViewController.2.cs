@@ -15,6 +15,8 @@ namespace Oobe.SmbOnboarding
         /// </summary>
         bool _hidewHelpButton = true;
 
+        bool _helpClickHooked;
+
         /// <summary>
         /// Exported with KVO notifications so bindings on "HideHelpButton" follow changes.
         /// </summary>
@@ -82,11 +84,15 @@ namespace Oobe.SmbOnboarding
             PairingProgressText1.StringValue = ProgressText1;
             HelpButton.Title = HelpButtonText;
             // Both the hyperlink's own click event and the XIB action raise HandleHelpButtonClick.
-            HelpButton.HyperlinkTextButton_Click += (sender, args) =>
+            if (!_helpClickHooked)
             {
-                HandleHelpButtonClick(this, EventArgs.Empty);
-         
-            };
+                _helpClickHooked = true;
+                HelpButton.HyperlinkTextButton_Click += (sender, args) =>
+                {
+                    HandleHelpButtonClick(this, EventArgs.Empty);
+             
+                };
+            }
 
             // The preferred size is taken from the laid-out view, so whatever presents this
             // controller sizes itself to the content.

@@ -245,7 +245,7 @@ namespace Oobe.SmbOnboarding
                         DeviceImage.Image = NSImage.ImageNamed("GenericLarge.png");
                     }
 
-                    DeviceName.StringValue = _currentDevice.DisplayName;
+                    DeviceName.StringValue = _currentDevice?.DisplayName ?? string.Empty;
 
                     _logHelper?.LogInfo(LogLevel.Log2, "About to setup the vm delegates.");
 
@@ -665,10 +665,9 @@ namespace Oobe.SmbOnboarding
                 PasswordVisibleButton.Image = NSImage.ImageNamed("password_invisible");
                 ManualPasswordTextField.Hidden = true;
                 ManualPasswordVisibleTextField.Hidden = false;
-                // Revealing the password does not copy the real text. It shows the masking
-                // placeholder if the secure field holds anything, and an empty string if it does
-                // not.
-                ManualPasswordVisibleTextField.StringValue = string.IsNullOrEmpty(ManualPasswordTextField.StringValue) ? string.Empty : Default;
+                // Revealing the password copies the text currently held by the secure field, or an
+                // empty string if it holds nothing.
+                ManualPasswordVisibleTextField.StringValue = ManualPasswordTextField.StringValue ?? string.Empty;
             }
 
         }

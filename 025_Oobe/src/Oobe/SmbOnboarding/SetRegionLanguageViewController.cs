@@ -399,9 +399,10 @@ namespace Oobe.SmbOnboarding
                     break;
                 case nameof(settings.ShowSystemSettingsNotSupported):
                     msg += settings.ShowSystemSettingsNotSupported.ToString();
-                    // Any change to this property, true or false, raises the unsupported-printer
-                    // dialog and unlocks the popups.
-                    _vm.ShowNonIccFail = true;
+                    // A change to true raises the unsupported-printer dialog; any change unlocks
+                    // the popups.
+                    if (settings.ShowSystemSettingsNotSupported)
+                        _vm.ShowNonIccFail = true;
                     WaitingForPreferences = false;
 
                     break;

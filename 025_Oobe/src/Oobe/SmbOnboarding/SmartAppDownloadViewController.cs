@@ -55,15 +55,22 @@ namespace Oobe.SmbOnboarding
             this.AppDownloadBody1.StringValue = _resourceInstance.GetString("InstallAppBody1.Text") + "\n" + "\n" + _resourceInstance.GetString("InstallAppBody2.Text");
             this.AppDownloadContinueBtn.Title = _resourceInstance.GetString("Continue.Content");
             this.AppDownloadDoNotInstallBtn.Title = _resourceInstance.GetString("DoNotInstallBtn.Content");
-            // Handlers are added in ViewWillAppear, so each appearance adds another; after
-            // returning to this page a click raises the navigation command once per appearance.
-            this.AppDownloadContinueBtn.Activated += (sender, arg) =>
-            {
-                RaiseNavigationCommandEvent(PageId.SmartAppDownloadContinue);
-            };
-            this.AppDownloadDoNotInstallBtn.Activated += (sender, arg) => {
-                RaiseNavigationCommandEvent(PageId.SmartAppDownloadNotInstall);
-            };
+            // Handlers are added in ViewWillAppear; each is removed first so that a click
+            // raises the navigation command once however often the page appears.
+            this.AppDownloadContinueBtn.Activated -= OnContinueActivated;
+            this.AppDownloadContinueBtn.Activated += OnContinueActivated;
+            this.AppDownloadDoNotInstallBtn.Activated -= OnDoNotInstallActivated;
+            this.AppDownloadDoNotInstallBtn.Activated += OnDoNotInstallActivated;
+        }
+
+        private void OnContinueActivated(object sender, EventArgs arg)
+        {
+            RaiseNavigationCommandEvent(PageId.SmartAppDownloadContinue);
+        }
+
+        private void OnDoNotInstallActivated(object sender, EventArgs arg)
+        {
+            RaiseNavigationCommandEvent(PageId.SmartAppDownloadNotInstall);
         }
 
         public override void HandleHomeButtonClick(object sender, EventArgs args)

@@ -82,17 +82,10 @@ namespace Oobe.UsbSetupOfWifi
 			}
 			_vm.PropertyChanged += VM_PropertyChanged;
 			_vm.WirelessNetworksSource.CollectionChanged += WirelessNetworks_CollectionChanged;
-			// This handler and the selection handler below are added on each appearance and never
-			// removed, so repeated appearances of the same controller stack them.
-			RefreshButton.HyperlinkTextButton_Click += async (sender, args) =>
-			{
-				// Both lists are cleared together so table rows and _networkList stay
-				// index-aligned before the refresh refills them.
-				_tableDataSource.Data.Clear();
-				_networkList.Clear();
-				WifiNetworkTable.ReloadData();
-				await _vm.RefreshButtonHandler();
-			};
+			// The refresh handler is removed before it is added, so repeated appearances of the
+			// same controller keep one; the selection handler below goes on a new delegate.
+			RefreshButton.HyperlinkTextButton_Click -= RefreshButton_Click;
+			RefreshButton.HyperlinkTextButton_Click += RefreshButton_Click;
 			// A new data source and delegate are made on every appearance, replacing the table
 			// contents shown before.
 			_tableDataSource = new KeyValueDataTableDataSource();
@@ -108,6 +101,16 @@ namespace Oobe.UsbSetupOfWifi
 				_vm.SelectedWifiNetworkHandler(networkInfo);
 				View.LayoutSubtreeIfNeeded();
 			};
+		}
+		
+		private async void RefreshButton_Click (object sender, EventArgs args)
+		{
+			// Both lists are cleared together so table rows and _networkList stay
+			// index-aligned before the refresh refills them.
+			_tableDataSource.Data.Clear();
+			_networkList.Clear();
+			WifiNetworkTable.ReloadData();
+			await _vm.RefreshButtonHandler();
 		}
 		
 		public override async void ViewDidAppear ()
@@ -129,7 +132,7 @@ namespace Oobe.UsbSetupOfWifi
 			base.ViewWillDisappear();
 			_vm.PropertyChanged -= VM_PropertyChanged;
 			// Only these two subscriptions are removed; the refresh and selection handlers stay
-			// attached.
+			// attached, the refresh one once.
 			_vm.WirelessNetworksSource.CollectionChanged -= WirelessNetworks_CollectionChanged;
 		}
 		

@@ -65,6 +65,7 @@ namespace Oobe.UsbSetupOfWifi
 			if (!Wizard.OobeSession.Equals(_currentSession))
 			{
 				_currentSession = Wizard.OobeSession;
+				_appeared = false;
 				OobeExtCommandEventArgs args = Wizard.OobeCommandArgs;
 				_vm.FirstTimeInit(args);
 			}
@@ -76,13 +77,13 @@ namespace Oobe.UsbSetupOfWifi
 		public override void ViewDidAppear ()
 		{
 			base.ViewDidAppear();
-			// Initialize runs once per controller instance; a window restored from the Dock must
+			// Initialize runs once per controller instance and session; a window restored from the Dock must
 			// not restart the unplug check.
 			if (!_appeared)
 			{
-				_appeared = true;
 				if (BaseViewController.LastNSWinState != LAST_NSWIN_STATE.Did_Miniaturize)
 				{
+					_appeared = true;
 					UsbConnectedImageView.Image = UILayoutUtils.GetLayoutMirrorableImage(@"Unplug_USB_Connection.png");
 					_vm.Initialize();
 				}

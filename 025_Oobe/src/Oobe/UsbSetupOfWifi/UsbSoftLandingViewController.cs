@@ -61,8 +61,8 @@ namespace Oobe.UsbSetupOfWifi
 		public override void ViewWillAppear()
 		{
 			base.ViewWillAppear();
-			// The session Guid is static and shared across instances, so FirstTimeInit runs once
-			// per wizard session even when a new controller is made.
+			// The session Guid is per instance like the view model, so FirstTimeInit runs once
+			// per wizard session for each controller, including a newly made one.
 			if (!Wizard.OobeSession.Equals(_currentSession))
 			{
 				_currentSession = Wizard.OobeSession;
@@ -146,7 +146,7 @@ namespace Oobe.UsbSetupOfWifi
 			}
 		}
 
-		static Guid _currentSession;
+		Guid _currentSession;
 		OobeUsbSoftLandingViewModel _vm;
 		bool _appeared;
 

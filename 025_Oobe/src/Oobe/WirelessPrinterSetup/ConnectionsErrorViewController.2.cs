@@ -139,9 +139,9 @@ namespace Oobe.WirelessPrinterSetup
 		    // the stack when hidden, so the stack reflows instead of leaving a gap.
 		    if (!ShowSecondaryButton)
 		    {
-		        // First throws when no arranged subview has this identifier, so the null check
-		        // below never runs. The nib must keep a view whose Identifier is "SecondaryBtnID".
-		        NSView removeButton = ButtonStack.ArrangedSubviews.First(btn => btn.Identifier.Equals("SecondaryBtnID"));
+		        // FirstOrDefault returns null when no arranged subview has this identifier, such as
+		        // after an earlier removal, and the null check below then skips the removal.
+		        NSView removeButton = ButtonStack.ArrangedSubviews.FirstOrDefault(btn => btn.Identifier == "SecondaryBtnID");
 		        if (removeButton != null)
 		        {
 		            ButtonStack.RemoveArrangedSubview(removeButton);

@@ -155,7 +155,7 @@ namespace Oobe.WirelessPrinterSetup
                     DeviceAuthenticationRegister.Instance.SuppressAdminPasswordPrompt = true;
                 }
                 _logHelper?.LogInfo(LogLevel.Verbose, $"[ConnectionsViewController]Setting value to IsAwcFlow={setupHelper.IsAwcFlow}--" +
-                                                      $" && DeviceAuthenticationRegister.Instance.SuppressAdminPasswordPrompt = {DeviceAuthenticationRegister.Instance.SuppressAdminPasswordPrompt}"
+                                                      $" && DeviceAuthenticationRegister.Instance.SuppressAdminPasswordPrompt = {DeviceAuthenticationRegister.Instance?.SuppressAdminPasswordPrompt}"
                                                       + $" PrinterConnection ={setupHelper.PrinterConnection}");
             }
 

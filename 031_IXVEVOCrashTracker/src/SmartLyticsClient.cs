@@ -20,6 +20,7 @@ namespace IXVEVO.CrashTracker
         private string _sessionId;
         private string baseUrl = "https://crash-service.example";
         private string token = "";
+        private bool tokenFromConfig = false;
 
         public SmartConfig AppConfig { get; set; }
         public bool IsLocal { get; set; } = false;
@@ -67,6 +68,7 @@ namespace IXVEVO.CrashTracker
                     baseUrl = AppConfig.BaseUrl;
                 }
                 token = JwtGenerator.GenerateJwtToken(AppConfig.AppId);
+                tokenFromConfig = true;
             }
             catch (Exception ex)
             {
@@ -104,9 +106,8 @@ namespace IXVEVO.CrashTracker
                 _httpClient.BaseAddress = new Uri(url);
                 _httpClient.DefaultRequestHeaders.Accept.Clear();
                 _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                // The token is made at construction. Once its 30-minute lifetime passes, the
-                // server may reject it.
-                _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+                // The token is signed anew for each request so its lifetime never runs out.
+                _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
                 var stringcontent = JsonConvert.SerializeObject(crash);
                 using var content = new StringContent(stringcontent, Encoding.UTF8, "application/json");
 
@@ -124,6 +125,14 @@ namespace IXVEVO.CrashTracker
             }
         }
 
+        private string FreshToken()
+        {
+            token = tokenFromConfig
+                ? JwtGenerator.GenerateJwtToken(AppConfig.AppId)
+                : JwtGenerator.GenerateJwtToken(appId);
+            return token;
+        }
+
         private async Task<bool> PostSession(Session session)
         {
             try
@@ -133,7 +142,7 @@ namespace IXVEVO.CrashTracker
                 _httpClient.BaseAddress = new Uri(url);
                 _httpClient.DefaultRequestHeaders.Accept.Clear();
                 _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+                _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
                 var stringcontent = JsonConvert.SerializeObject(session);
                 using var content = new StringContent(stringcontent, Encoding.UTF8, "application/json");
 

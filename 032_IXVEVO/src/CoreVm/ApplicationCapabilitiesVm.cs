@@ -434,15 +434,22 @@ namespace IXVEVO.CoreVm
                 else
                 {
                     _isConnectAnywhereOnly = false;
-                    var links = await _deviceManager?.ConnectedService?.GetApV2Links(LogonServiceActive.Instance);
-                    if(links != null)
+                    try
                     {
-                        _logHelper?.LogInfo(LogLevel.Debug, () => "Version:" + links?.version);
-                        var version = new Version(links?.version);
-                        _logHelper?.LogInfo(LogLevel.Debug, "Solutions is null and currentDevice.RemotePrinter is not null so APv2");
-                        // In this path POTG is available only when the link version's major number
-                        // is exactly 2.
-                        _isPOTGAvailable = version.Major == 2;
+                        var links = await _deviceManager?.ConnectedService?.GetApV2Links(LogonServiceActive.Instance);
+                        if(links != null)
+                        {
+                            _logHelper?.LogInfo(LogLevel.Debug, () => "Version:" + links?.version);
+                            var version = new Version(links?.version);
+                            _logHelper?.LogInfo(LogLevel.Debug, "Solutions is null and currentDevice.RemotePrinter is not null so APv2");
+                            // In this path POTG is available only when the link version's major number
+                            // is exactly 2.
+                            _isPOTGAvailable = version.Major == 2;
+                        }
+                    }
+                    catch(Exception e)
+                    {
+                        _logHelper?.LogException("", e);
                     }
                 }
             }
@@ -1096,14 +1103,17 @@ namespace IXVEVO.CoreVm
             Group theGroup = enumerable.FirstOrDefault();
             _logHelper?.LogInfo(LogLevel.Info, () => $"found {enumerable.Count()}");
             SortedTiles sortTilesList = await _appCaps.GetSortedTiles();
-            foreach (var st in sortTilesList.Tiles)
+            if (sortTilesList != null)
             {
-                if (st.SortId == "FunTile" || st.SortId == "Dsp")
+                foreach (var st in sortTilesList.Tiles)
                 {
-                    st.HideInPersonalize = UserOrgs.IsUserOrgSmb;
+                    if (st.SortId == "FunTile" || st.SortId == "Dsp")
+                    {
+                        st.HideInPersonalize = UserOrgs.IsUserOrgSmb;
+                    }
                 }
             }
-            if (theGroup != null)
+            if (theGroup != null && sortTilesList != null)
             {
                 //overlay current sortTiles data onto the appItems list so it can be sent to the view
                 foreach (var appItem in theGroup.GroupedItems)
@@ -1270,8 +1280,8 @@ namespace IXVEVO.CoreVm
             }
             bool okToAdd = false;
             // testNum starts at 1 and gains one per test passed. The entitlement test adds two. An
-            // item that passes everything reaches 45 just before okToAdd is set. Adding, removing
-            // or reordering a test shifts every later value, including the 44 checked in the
+            // item that passes everything reaches 44 just before okToAdd is set. Adding, removing
+            // or reordering a test shifts every later value, including the 43 checked in the
             // fallback below.
             int testNum = 1;
             if (appItem != null)
@@ -1464,7 +1474,7 @@ namespace IXVEVO.CoreVm
                                                                                                                                                                                 {
                                                                                                                                                                                     testNum++;
                                                                                                                                                                                     // This is the last test. Failing it alone leaves
-                                                                                                                                                                                    // testNum at 44, which the carousel fallback below
+                                                                                                                                                                                    // testNum at 43, which the carousel fallback below
                                                                                                                                                                                     // uses.
                                                                                                                                                                                     if (!appItem.IsHideWhenPlusSelected || (appItem.IsHideWhenPlusSelected && deviceVm != null && deviceVm.DeviceModel != null))
                                                                                                                                                                                     {
@@ -1588,10 +1598,10 @@ namespace IXVEVO.CoreVm
                 string logStr = string.Format("IsOkToDisplay({0}) failed testNum = {1}", appItem.Command, testNum);
                 _logHelper?.LogInfo(LogLevel.Info, logStr);
 
-                // 44 means every test passed except the final one, so only a missing device
+                // 43 means every test passed except the final one, so only a missing device
                 // blocked the item. When the carousel holds at most one item, such items are shown
                 // anyway.
-                if (testNum == 44 && _countOfCarouselItems <= 1 && appItem.IsShowWhenOnlyPlusInCarousel)
+                if (testNum == 43 && _countOfCarouselItems <= 1 && appItem.IsShowWhenOnlyPlusInCarousel)
                 {
                     okToAdd = true;
                 }

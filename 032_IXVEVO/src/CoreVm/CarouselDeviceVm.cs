@@ -162,9 +162,9 @@ namespace IXVEVO.CoreVm
             }
             else
             {
-              // ModelName may be null here; the Contains call below would then throw, so an
-              // offline device needs a model name.
-              name = DeviceModel.ModelName;
+              // ModelName may be null here; an empty name is used then, so the Contains call
+              // below always has a string.
+              name = DeviceModel.ModelName ?? string.Empty;
             }
 
             // A generic IPP class driver name is swapped for the device's display name when one

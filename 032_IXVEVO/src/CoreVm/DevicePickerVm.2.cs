@@ -64,11 +64,10 @@ namespace IXVEVO.CoreVm
                         else if (oobeConfigContainer.IsDeviceSetupStatusSupported && oobeConfigContainer.IsSwSetupComplete)
                             owsCompleted = true;
                     }
-                    else if (bothConnections)
+                    else if (bothConnections && oobeConfigContainer != null)
                     {
-                        // This branch runs whenever the call above failed or left the container
-                        // null, so here oobeConfigContainer may be null when these properties are
-                        // read.
+                        // This branch runs when the call above failed but still filled the
+                        // container; a null container skips it and leaves owsCompleted false.
                         if (!oobeConfigContainer.IsOobeConfigSupported && oobeConfigContainer.IsIotActivationSupported)
                             owsCompleted = oobeConfigContainer.IotActivated;
                         else if (oobeConfigContainer.IsDeviceSetupStatusSupported)

@@ -132,7 +132,7 @@ namespace IXVEVO.CoreVm
 				return;
 
 			var device = args.Device;
-		    if (device.IpAddress.Equals("0.0.0.0"))
+		    if ("0.0.0.0".Equals(device.IpAddress))
 		    {
                 _logger?.LogInfo(LogLevel.Info, () => "invalid IpAddress:" + device.IpAddress);
 		        return;
@@ -220,7 +220,7 @@ namespace IXVEVO.CoreVm
 			            // Don't add recent devices to new lists
 			            if ((_includeRecents
 			                 || (!_includeRecents && !IsRecent(vm)))
-			                && !DeviceVmList.Any(dev => !string.IsNullOrEmpty(device.Uuid) && dev.DeviceModel.Uuid.Equals(device.Uuid)))
+			                && !DeviceVmList.Any(dev => !string.IsNullOrEmpty(device.Uuid) && device.Uuid.Equals(dev.DeviceModel.Uuid)))
 			            {
 			                AddSmbFilteredDevice(PickerDeviceVm.GetNewDevice(device, _deviceManager, showWarningIfUnassociated: _showWarningIfUnassociated));
 			                _logger?.LogInfo(LogLevel.Info, () => "shouldAdd true for name:" + device.DisplayName);

@@ -353,6 +353,9 @@ namespace IXVEVO.CoreVm
             set
             {
                 SetProperty(ref _isBusy, value);
+                LoadAppDevicesCommand.RaiseCanExecuteChanged();
+                LoadBeaconingDevicesCommand.RaiseCanExecuteChanged();
+                CancelCommand.RaiseCanExecuteChanged();
                 RefreshDiscoveryCommand.RaiseCanExecuteChanged();
                 StopCommand.RaiseCanExecuteChanged();
                 LoadDevicesCommand.RaiseCanExecuteChanged();

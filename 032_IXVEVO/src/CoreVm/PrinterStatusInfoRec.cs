@@ -627,10 +627,10 @@ namespace IXVEVO.CoreVm
             this.SeverityIcon = SeverityIconStreams.ContainsKey(Severity) ? SeverityIconStreams[Severity] : SeverityIconStreams[AlertSeverity.ePopupOnly];
             this.CartridgeListText = rec.cartridgeListText;
             // If no resource instance was registered, _resourceInstance is still null here, and
-            // resolving any res ID would throw.
-            this.SubtitleText = BuildText(rec.summaryTextResIDs, _resourceInstance, true);
-            this.FullText = BuildText(rec.fullTextResIDs, _resourceInstance);
-            if(!string.IsNullOrEmpty(rec.titleTextResID))
+            // the text stays empty.
+            this.SubtitleText = _resourceInstance == null ? string.Empty : BuildText(rec.summaryTextResIDs, _resourceInstance, true);
+            this.FullText = _resourceInstance == null ? string.Empty : BuildText(rec.fullTextResIDs, _resourceInstance);
+            if(_resourceInstance != null && !string.IsNullOrEmpty(rec.titleTextResID))
             {
                 this.TitleText = _resourceInstance.GetString(rec.titleTextResID);
             }

@@ -96,7 +96,7 @@ namespace IXVEVO.CoreVm
                 {
                     selectedOrg = UserOrgsList.Where(org => org != null && org.IsSelected).FirstOrDefault();
 
-                    currentOrg = _logonService.Tenancies.Where(t => t != null && t.OrgId == selectedOrg?.OrgId).FirstOrDefault();
+                    currentOrg = _logonService?.Tenancies?.Where(t => t != null && t.OrgId == selectedOrg?.OrgId).FirstOrDefault();
                 if (UserOrgsList?.Count == _logonService.Tenancies?.Count)
                     {
                         _logger?.LogInfo(LogLevel.Info, () => $"Selected OrgName  = {selectedOrg?.DisplayName}  id:{selectedOrg?.OrgId}");

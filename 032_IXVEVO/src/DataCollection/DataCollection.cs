@@ -710,10 +710,10 @@ namespace IXVEVO.DataCollection
 					if (_clickEventDataMap.ContainsKey(clickEvent))
 					{
 						string actionAuxParameters = "";
-						// This is the instance held in the map, not a copy when SimpleUiEvent is a
-						// class. Setting ScreenMode, ControlName or ControlDetail then changes the
-						// map entry, and the change carries into later clicks of the same event.
-						DataCollectionService.SimpleUiEvent uiInfo = _clickEventDataMap[clickEvent];
+						// A copy of the map entry is used, so setting ScreenMode, ControlName or
+						// ControlDetail does not carry into later clicks of the same event.
+						DataCollectionService.SimpleUiEvent mapInfo = _clickEventDataMap[clickEvent];
+						DataCollectionService.SimpleUiEvent uiInfo = new DataCollectionService.SimpleUiEvent(mapInfo.Action, mapInfo.ScreenName, mapInfo.Activity, mapInfo.ScreenPath, mapInfo.ScreenMode, mapInfo.ControlName, mapInfo.ControlDetail, null);
 						if (cardType == CardType.Paas)
 						{
 							uiInfo.ScreenMode = cardType.ToString();
@@ -1446,8 +1446,8 @@ namespace IXVEVO.DataCollection
 
 		/// <summary>
 		/// The status subscription is removed and then added again so that only one handler exists
-		/// for this publisher. succeeded is set inside the log delegate and is never reset, so once
-		/// one notification with a filter is found, the later ones are also published.
+		/// for this publisher. Only notifications with at least one filtered event are published;
+		/// succeeded reports whether any was published.
 		/// </summary>
 		public async Task<bool> PublishPrebuiltCdmNotifications(DeviceDataContract device, List<EventNotification> eventNotifications)
 		{
@@ -1462,6 +1462,7 @@ namespace IXVEVO.DataCollection
 			{
 				counter++;
 				EventNotification[] ens = new EventNotification[1] { en };
+				bool hasFilter = en.Events.Any((Event ev) => ev.Filter != null);
 				_logHelper?.LogError(delegate
 				{
 					StringBuilder sb = new StringBuilder();
@@ -1483,8 +1484,9 @@ namespace IXVEVO.DataCollection
 					}
 					return res;
 				});
-				if (succeeded)
+				if (hasFilter)
 				{
+					succeeded = true;
 					// The tracking id is the subscription id plus a 1-based position. For example,
 					// the second notification of subscription S becomes "ev_S_2".
 					string tracking = $"ev_{en.SubscriptionId}_{counter}";
@@ -1526,6 +1528,7 @@ namespace IXVEVO.DataCollection
 			_logHelper?.LogEnter(() => "CDMOverUsb: ip:" + device?.IpAddress + " winusbid:" + device?.WinUsbDeviceInstancePath);
 			int retries = 3;
 			bool ret = false;
+			_postcard = null;
 			// The pre-decrement allows exactly three calls: retries goes 2, 1, 0. There is no
 			// delay after the last call.
 			while (!ret && --retries >= 0)
@@ -1555,8 +1558,8 @@ namespace IXVEVO.DataCollection
 					await Task.Delay(1000);
 				}
 			}
-			// _postcard is a field, so a postcard left over from an earlier device can pass this
-			// check.
+			// _postcard is cleared before the attempts, so only a postcard from this device can
+			// pass this check.
 			if (string.IsNullOrWhiteSpace(_postcard))
 			{
 				_logHelper?.LogExit("CDMOverUsb: failed to get postcard");
@@ -2055,8 +2058,8 @@ namespace IXVEVO.DataCollection
 
 		/// <summary>
 		/// Turns valve results into a key to tree map. Each failed entry is stored under the single
-		/// key "ErrorDataValve", so two failures in one batch produce a duplicate key and
-		/// ToDictionary throws ArgumentException. An entry whose tree value is null is dropped. A
+		/// key "ErrorDataValve"; when a key repeats, the first entry is kept. An entry whose tree
+		/// value is null is dropped. A
 		/// null or empty input returns null, not an empty dictionary.
 		/// </summary>
 		private Dictionary<string, string> ConvertResultToDictionary<T>(ResultType<T>[] result, Func<T, string> keyFunc, Func<T, string> valFunc)
@@ -2096,7 +2099,7 @@ namespace IXVEVO.DataCollection
 					return new KeyValuePair<string, string>("ErrorDataValve", errVal.ToString());
 				})
 				where r.Value != null
-				select r).ToDictionary((KeyValuePair<string, string> kv) => kv.Key, (KeyValuePair<string, string> kv) => kv.Value);
+				select r).GroupBy((KeyValuePair<string, string> kv) => kv.Key).ToDictionary((IGrouping<string, KeyValuePair<string, string>> g) => g.Key, (IGrouping<string, KeyValuePair<string, string>> g) => g.First().Value);
 		}
 
 		private ClickEvent MapAnalyticsLabelToClickEvent(string analyticsLabel)

@@ -249,6 +249,8 @@ namespace IXVEVO.DynamicSupplyTiles
                         // 300 seconds, ten times the 30-second limit used for the tile request.
                         _httpProvider.Timeout = new TimeSpan(0, 0, 300);
                         _httpProvider.ExpectContinueHeader = false;
+                        // The icon host gets no user token; an empty pair replaces the tile request's header.
+                        _httpProvider.AuthorizationHeader = new System.Collections.Generic.KeyValuePair<string, string>();
 
                         var responseMessage = await _httpProvider.GetAsync(requestURI);
                         if (responseMessage != null)

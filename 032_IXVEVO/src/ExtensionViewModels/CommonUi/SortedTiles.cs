@@ -171,9 +171,9 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
             }
             set
             {
-                // The comparison is against the cached value, which is current only after a get.
-                // Setting without a prior get may therefore skip recording the user's choice.
-                if (value != _isToggleEnabled)
+                // The comparison is against the current value, recomputed by the getter.
+                // Setting the same value as the current one records no user choice.
+                if (value != IsToggleEnabled)
                 {
                     IsFeatureEnabledByUser = value;
                     IsFeatureChangedByUser = true;

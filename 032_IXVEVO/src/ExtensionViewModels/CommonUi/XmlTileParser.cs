@@ -80,7 +80,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         public string HideWhenSmartClickPrinter { get; set; }
         /// <summary>
         /// Behavior integers read from the XML. The behavior properties below call Contains on this
-        /// list directly.
+        /// list when it is present.
         /// </summary>
         [XmlArray("Behaviors")]
         [XmlArrayItem("Behavior")]
@@ -695,7 +695,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.GreyTitleIfNotAssociated);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.GreyTitleIfNotAssociated);
             }
         }
 
@@ -703,7 +703,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.LaunchOnlyIfAssociated);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.LaunchOnlyIfAssociated);
             }
         }
 
@@ -711,7 +711,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.LaunchEvenWithNoDevice);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.LaunchEvenWithNoDevice);
             }
         }
 
@@ -719,7 +719,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.LaunchIfUpdOrEprintDriver);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.LaunchIfUpdOrEprintDriver);
             }
         }
 
@@ -727,7 +727,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.GreyTileIfNoDevice);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.GreyTileIfNoDevice);
             }
         }
 
@@ -735,7 +735,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.GreyTileIfNotSupported);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.GreyTileIfNotSupported);
             }
         }
 
@@ -743,7 +743,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.OverrideTileBehavior);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.OverrideTileBehavior);
             }
         }
 
@@ -751,7 +751,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.EnableSeparator);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.EnableSeparator);
             }
         }
 
@@ -759,7 +759,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.GreyTitleIfOfflineDevice);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.GreyTitleIfOfflineDevice);
             }
         }
         /// <summary>
@@ -913,7 +913,7 @@ namespace IXVEVO.ExtensionViewModels.CommonUi
         {
             get
             {
-                return Behaviors.Contains((int)BehaviorEnum.ShowSeparatorLine);
+                return Behaviors != null && Behaviors.Contains((int)BehaviorEnum.ShowSeparatorLine);
             }
         }
 

@@ -229,7 +229,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
         }
 
         /// <summary>
-        /// CategoryID is not copied, so a copied entry keeps the NoStatus default.
+        /// Copies every stored field, including CategoryID, from another entry.
         /// </summary>
         public void Copy(ActionCenterStorageEntry rhs)
         {
@@ -243,6 +243,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             StationID     = rhs.StationID;
             Flags         = rhs.Flags;
             AlertID         = rhs.AlertID;
+            CategoryID    = rhs.CategoryID;
           UserActions = rhs.UserActions;
         }
 

@@ -463,7 +463,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
         /// </summary>
         public async Task<bool> LoadAlertData()
         {
-            Logger.LogEnter();
+            Logger?.LogEnter();
 
             bool bSuccess = false;
 
@@ -523,6 +523,10 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                 // null. The index setter ignores -1, so the previous index value is kept.
                 LastSelectedItem = selectedIndex >= 0 ? ActionCenterList[selectedIndex] : new ActionViewRec();
                 LastSelectedIndex = selectedIndex;
+                if (selectedIndex >= 0)
+                {
+                    ActionCenterList[selectedIndex].DisplayFlags |= ViewFlag_Selected;
+                }
 
                 if (ActionCenterList.Count <= 0)
                 {                    
@@ -533,7 +537,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             }
             catch (Exception ex)
             {
-                Logger.LogException($"Exception occured", ex);
+                Logger?.LogException($"Exception occured", ex);
             }
             return bSuccess;
         }
@@ -623,6 +627,8 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             if (!bProcessingCheck)
             {
                 bProcessingCheck = true;
+                try
+                {
 
                 if (deviceStatus != null && device != null)
                 {
@@ -662,7 +668,11 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                     }
                 }
 
-                bProcessingCheck = false;
+                }
+                finally
+                {
+                    bProcessingCheck = false;
+                }
             }
             return count;
         }
@@ -674,7 +684,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
         /// </summary>
         void SetDeviceStateIcon()
         {
-            Logger.LogEnter();
+            Logger?.LogEnter();
             try
             {
                 if (_deviceVm != null && _deviceVm.PrinterStatus != null)
@@ -771,9 +781,9 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             }
             catch (Exception e)
             {
-                Logger.LogException("Exception in SetDeviceStateIcon", e);
+                Logger?.LogException("Exception in SetDeviceStateIcon", e);
             }
-            Logger.LogExit();
+            Logger?.LogExit();
         }
 
         /// <summary>
@@ -850,7 +860,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
         /// </summary>
         public async Task<bool> ProcessDeviceUpdate()
         {
-            Logger.LogEnter();
+            Logger?.LogEnter();
             bool bChanged = false;
             bool bAlertTableChanged = false;
             try
@@ -901,7 +911,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             {
                 Logger?.LogException(() => { return $"ProcessDeviceUpdate"; }, ex);
             }
-            Logger.LogExit();
+            Logger?.LogExit();
             return bChanged;
         }
 
@@ -1410,7 +1420,7 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             string url = string.Empty;
             uint selectedIORef = (LastSelectedItem != null) ? LastSelectedItem.IORef : 0;
             bool bTestingText = (LastSelectedItem != null) ? !string.IsNullOrEmpty(LastSelectedItem.TestDisplay) : false;
-            ProductAlertTable prodAlertTable = _deviceVm.PrinterStatus.AlertTable;
+            ProductAlertTable prodAlertTable = _deviceVm?.PrinterStatus?.AlertTable;
 
             url = await OnlineHelpHelper.GetBitTriggerURL(CurrentDevice, prodAlertTable, _systemInfo, _appSettings, selectedIORef, bTestingText, Logger);
 
@@ -1660,9 +1670,11 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
 
                     case "idEstInkLevels":
                         SupplyDetailsClickHandler();
-                        // Unlike the other cases this does not check entry for null, and
-                        // UpdateEntryFlags dereferences it.
-                        await UpdateEntryFlags(viewRec, entry, 0, id, EntryFlag_PeptoClickEstInkLevels);
+                        // UpdateEntryFlags dereferences entry, so it is checked for null first.
+                        if (viewRec != null && entry != null)
+                        {
+                            await UpdateEntryFlags(viewRec, entry, 0, id, EntryFlag_PeptoClickEstInkLevels);
+                        }
                         break;
 
                     case "idAlignCartridges":

@@ -195,6 +195,10 @@ namespace IXVEVO.ExtensionsVm.CloudInvokedFlow
             {
                 NoWirelessNetworkFound = true;
             }
+            else
+            {
+                NoWirelessNetworkFound = false;
+            }
 
             WaitingForData = false;
             _logger?.LogExit();

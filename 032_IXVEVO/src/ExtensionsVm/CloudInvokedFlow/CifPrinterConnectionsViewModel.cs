@@ -872,7 +872,7 @@ namespace IXVEVO.ExtensionsVm.CloudInvokedFlow
                                 {
                                     CurrentProgressState = CloudInvokedFlowHelper.ConnectionPageStates.End;
 
-                                    DisplayError = true;
+                                    DisplayError = !_exitFlow;
                                     UpdateStep4(StepState.Fail);
 
                                     if (!_exitFlow)

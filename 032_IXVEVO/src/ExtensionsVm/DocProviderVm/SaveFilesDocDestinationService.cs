@@ -51,8 +51,8 @@ namespace IXVEVO.ExtensionsVm.DocProviderVm
         }
 
         /// <summary>
-        /// async void: exceptions here are not seen by the caller, and the caller resumes before
-        /// the folder is picked.
+        /// async void: the caller resumes before the folder is picked. A failure while picking or
+        /// sending closes the instance with ServiceError.
         /// </summary>
         public override async void Launch(Dictionary<string, object> serviceLaunchOptions, TransitionType? transitionType, object parent, IServicePresentationDelegate servicePresentationDelegate)
         {
@@ -73,30 +73,37 @@ namespace IXVEVO.ExtensionsVm.DocProviderVm
             }
 
 
+            try
+            {
             // The folder picker is UI, so it must run on the UI thread.
             await AsyncUiContext.Default.ExecuteOnUiThread(async () =>
             {
                 var picker = _fileSystem.CreateFilePicker("Sss");
                 var res = await picker.PickFolder(FilePickerLocation.Music);
 
-                // Ids are recorded as sent before the picker result is checked, so they count as
-                // sent even when the user cancels.
-                foreach (var sourceDoc in SourceDocSet.Docs)
-                {
-                    AddSentDocId(sourceDoc.Id);
-                }
-
                 var docsService = new DocProviderFileService();
-                // A null result means no folder was chosen; then nothing is sent, but the service
-                // still closes as Completed.
+                // A null result means no folder was chosen; then nothing is sent or recorded as
+                // sent, but the service still closes as Completed.
                 if (res != null)
                 {
                     await docsService.SendFilesToDestination(res.Token, SourceDocSet.Docs);
+
+                    // Ids are recorded as sent only once the files have been sent.
+                    foreach (var sourceDoc in SourceDocSet.Docs)
+                    {
+                        AddSentDocId(sourceDoc.Id);
+                    }
                 }
             });
 
             Close(ServiceClosedReason.Completed);
             _logHelper?.LogExit("Success", false, "/opt/local/agent/_work/21/s/gotham-ultron/SmartAppVm/platforms/shared/DocProviderVm/SaveFilesDocDestination.cs", "Launch");
+            }
+            catch (Exception ex)
+            {
+                _logHelper?.LogExit("Failed: " + ex.Message, false, "/opt/local/agent/_work/21/s/gotham-ultron/SmartAppVm/platforms/shared/DocProviderVm/SaveFilesDocDestination.cs", "Launch");
+                Close(ServiceClosedReason.ServiceError);
+            }
         }
 
         /// <summary>

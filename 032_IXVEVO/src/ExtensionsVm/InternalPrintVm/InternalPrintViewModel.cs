@@ -769,7 +769,7 @@ namespace IXVEVO.ExtensionsVm.InternalPrintVm
             if (this._deviceManager.SelectedItem != null)
             {
                 _currentState = PrintFlowState.Unknown;
-                _collection = new ObservableCollection<ReportItem>();
+                _collection.Clear();
                 SelectedReportType = InternalPrintPageType.InternalPrintPage;
                 ShowErrorDialog = false;
                 ShowProgressRing = false;

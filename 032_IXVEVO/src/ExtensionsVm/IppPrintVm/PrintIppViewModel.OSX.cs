@@ -423,10 +423,10 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
 
             if (jobType == PrintingJobType.Document)
             {
-                // The document is opened only once and then kept in the field. Later calls reuse
-                // the first file's document even when a different file is passed in, until the
-                // field is replaced.
-                if (_lockedPdfDocument == null)
+                // The document is kept in the field and reused while the same file is passed in.
+                // A different file opens its own document.
+                if (_lockedPdfDocument == null ||
+                    _lockedPdfDocument.DocumentUrl?.Path != NSUrl.FromFilename(file.Path).Path)
                     _lockedPdfDocument = new PdfDocument(NSUrl.FromFilename(file.Path));
 
                 // A locked (password-protected) PDF cannot be rendered or copied here. It is

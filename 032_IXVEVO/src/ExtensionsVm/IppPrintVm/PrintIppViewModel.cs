@@ -83,7 +83,7 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
                         // The printer's own default media size wins over the last saved one; the
                         // saved MediaSizeId is only read when the printer reports no default or an
                         // empty name.
-                        string defaultMediaSize = _claimedPrinterSettings?.print_default_settings?.input_bins?.input_bin_default?.default_media_combination.media_size_name;
+                        string defaultMediaSize = _claimedPrinterSettings?.print_default_settings?.input_bins?.input_bin_default?.default_media_combination?.media_size_name;
                         if (string.IsNullOrEmpty(defaultMediaSize))
                         {
                             defaultMediaSize = LastSavedSettings.LastPrintSettings.MediaSizeId;
@@ -167,7 +167,7 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
                             // no effect on the tray that ends up selected.
                             _ = entry.IppIdentifier == LastSavedSettings.LastPrintSettings.MediaSourceId;
 
-                            var defaultValue = RemotePrintHelper?.RemotePrinter?.claimedPrinterSettings?.print_default_settings?.input_bins.input_bin_default.input_bin_name;
+                            var defaultValue = RemotePrintHelper?.RemotePrinter?.claimedPrinterSettings?.print_default_settings?.input_bins?.input_bin_default?.input_bin_name;
 
                             if (entry.IppIdentifier == defaultValue)
                             {
@@ -306,7 +306,7 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
 
                         // Two-sided is resolved like colour: custom argument, then printer
                         // plex_default, then the saved value.
-                        string defaultDuplex = _claimedPrinterSettings?.print_default_settings?.input_bins.input_bin_default.plex_default;
+                        string defaultDuplex = _claimedPrinterSettings?.print_default_settings?.input_bins?.input_bin_default?.plex_default;
                         if (null != CustomPrintArguments)
                         {
                             defaultDuplex = CustomPrintArguments.Duplex;
@@ -327,11 +327,11 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
                         }
 
                         // When a default name exists but matches no entry and no saved entry
-                        // matched either, DuplexPrinting becomes null rather than the first entry;
-                        // only a null default name falls back to the first entry.
+                        // matched either, DuplexPrinting falls back to the first entry, as it
+                        // does when there is no default name.
                         if (defaultDuplex != null)
                         {
-                            DuplexPrinting = defaultDuplexPrinting;
+                            DuplexPrinting = defaultDuplexPrinting ?? DuplexPrintingCollection.First();
                         }
                         else
                         {

@@ -190,7 +190,7 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
             _logger?.LogEnter();
             var success = false;
             // Settings and detailed status are fetched separately. Either one arriving sets
-            // success, but the method always returns false.
+            // success.
             if (RemotePrinter != null && LogonServiceActive.Instance != null)
             {
                 await _deviceManager.ConnectedService.UpdateDeviceSettings(LogonServiceActive.Instance, RemotePrinter);
@@ -208,7 +208,7 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
                 }
             }
             _logger?.LogExit(() => $"ret {success}");
-            return false;
+            return success;
         }
 
 

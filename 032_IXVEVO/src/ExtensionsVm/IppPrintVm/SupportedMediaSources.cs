@@ -16,6 +16,7 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
 	public class SupportedMediaSources
 	{
 		IResourceInstance _resourceInstance;
+		readonly Dictionary<IIppMediaSource, string> _rollBaseNames = new Dictionary<IIppMediaSource, string>();
 
 		public readonly IppMediaSource Main;
 		public readonly IppMediaSource Photo;
@@ -74,10 +75,14 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
 												// in)".
 												double pLength = Math.Round(((mediaCollection.Media.xDim / 2.54) / 1000), 2);
 												rollLength = $" ({pLength} in)";
-												// This changes the shared source object, so calling
-												// again on the same instance appends the length a
-												// second time.
-												source.LocalizedName = source.LocalizedName + rollLength;
+												// This changes the shared source object; the length is
+												// appended to the name first seen for the source.
+												if (!_rollBaseNames.TryGetValue(source, out string baseName))
+												{
+													baseName = source.LocalizedName;
+													_rollBaseNames[source] = baseName;
+												}
+												source.LocalizedName = baseName + rollLength;
 												// Rolls reporting zero length are skipped, though
 												// their name has already been changed.
 												if (pLength <= 0) continue;

@@ -70,7 +70,7 @@ namespace IXVEVO.ExtensionsVm.JWebVms
         /// <summary>
         /// Invalidates the HTTP cache of the device resolved from the payload's SessionId. Errors
         /// are returned through call.Success as an error object. When a device is found,
-        /// call.Success is never invoked.
+        /// call.Success is invoked with an empty object.
         /// </summary>
         [PluginMethod("promise")]
         public async Task invalidateCache(PluginCall call)
@@ -100,7 +100,9 @@ namespace IXVEVO.ExtensionsVm.JWebVms
                 if (httpProvider != null)
                 {
                     await httpProvider.InvalidateCache();
+                    success = true;
                 }
+                await call.Success(new JSObject(new JObject()));
             }
             else
             {
@@ -821,7 +823,7 @@ namespace IXVEVO.ExtensionsVm.JWebVms
             {
                 return resp.ContentTypeHeader;
             }
-            else if (resp?.Headers.ContainsKey("Content-Type") == true)
+            else if (resp?.Headers?.ContainsKey("Content-Type") == true)
             {
                 return resp.Headers["Content-Type"];
             }

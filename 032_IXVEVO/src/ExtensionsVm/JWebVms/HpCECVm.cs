@@ -279,6 +279,7 @@ namespace IXVEVO.ExtensionsVm.JWebVms
                 var deviceUuid = await GetAlpacaAppDeployedUuid();
                 if(string.IsNullOrWhiteSpace(deviceUuid) || Guid.Empty.ToString() == deviceUuid)
                 {
+                    this.WaitingForData = false;
                     this.CECStartupComplete = false;
                     this.Logger?.LogExit("no AlpacaAppDeployedUuid");
 					return bSuccess;

@@ -120,24 +120,17 @@ namespace IXVEVO.ExtensionsVm.JWebVms
             WaitingForData = true;
 
             string tessyFallbackAppInstanceId = IXVEVO.DataCollection.DataCollector.Instance.AlpacaId;
-            if (!string.IsNullOrEmpty(tessyFallbackAppInstanceId))
+            if (string.IsNullOrEmpty(tessyFallbackAppInstanceId) || Guid.Empty.ToString() == tessyFallbackAppInstanceId)
             {
 
-                // The deployed ID is fetched only when a non-empty, non-zero-GUID ID already
-                // exists. An empty ID stays empty.
-                if (Guid.Empty.ToString() != tessyFallbackAppInstanceId)
-                {
-                    tessyFallbackAppInstanceId = await GetAlpacaAppDeployedUuid();
-                }
+                // The deployed ID is fetched only when the existing ID is empty or the zero
+                // GUID. A valid ID is kept.
+                tessyFallbackAppInstanceId = await GetAlpacaAppDeployedUuid();
             }
-            if (!string.IsNullOrEmpty(tessyFallbackAppInstanceId))
+            // An ID that is still empty or the zero GUID after the fetch is logged as an error.
+            if (string.IsNullOrEmpty(tessyFallbackAppInstanceId) || Guid.Empty.ToString() == tessyFallbackAppInstanceId)
             {
-
-                if (Guid.Empty.ToString() != tessyFallbackAppInstanceId)
-                {
-                    Logger?.LogError("appInstanceId is still null");
-
-                }
+                Logger?.LogError("appInstanceId is still null");
             }
             string sIdToken;
 

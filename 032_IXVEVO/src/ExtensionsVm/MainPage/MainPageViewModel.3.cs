@@ -219,11 +219,15 @@ namespace IXVEVO.ExtensionsVm.MainPage
             if (LogonServiceActive.Instance != null)
             {
                 var isPersonal = false;
-                // The tenancy id is looked up only once and then cached. isPersonal is filled only
-                // during that lookup; on later calls it stays false even for a personal org.
+                // The tenancy id is looked up only once and then cached. isPersonal is filled on
+                // every call, including those that reuse the cached id.
                 if (string.IsNullOrEmpty(_tenancyId))
                 {
                     _tenancyId = GetTenancyId(false, value => { isPersonal = value; });
+                }
+                else
+                {
+                    GetTenancyId(false, value => { isPersonal = value; });
                 }
                 _logHelper?.LogInfo(LogLevel.Debug, () => { return $"|Thr:{Environment.CurrentManagedThreadId}| calling LoadApplicationDevices with tenancyId:{_tenancyId} isPersonal:{isPersonal}"; });
                 await _deviceManager.LoadApplicationDevicesAsync(true, _bAll, _tenancyId, isPersonal);

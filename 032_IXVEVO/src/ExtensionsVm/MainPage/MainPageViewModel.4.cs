@@ -80,6 +80,8 @@ namespace IXVEVO.ExtensionsVm.MainPage
                 IHttpClient httpClient = roamJobsClient.Client;
                 httpClient.UserAgentHeader = await Utilities.GetUserAgent(_hpSystemUtilities?.SystemInfo, _logHelper);
 
+                try
+                {
                 // get the user id first
                 var userRet = await roamJobsClient.GetUserSelfAsync();
 
@@ -115,6 +117,11 @@ namespace IXVEVO.ExtensionsVm.MainPage
                 else
                 {
                     _logHelper?.LogInfo(LogLevel.Debug, "couldn't get user id");
+                }
+                }
+                catch (Exception e)
+                {
+                    _logHelper?.LogException("Exception", e);
                 }
 
                  

@@ -109,11 +109,10 @@ namespace IXVEVO.ExtensionsVm.MainPage
                     {
                         _logHelper?.LogEnter("Remote Printer not NULL");
                         DeviceViewModel.DeviceModel.IsRemotePrinter = true;
-                        // This passes the local remotePrinter from the claimed-printer lookup, not
-                        // DeviceViewModel.RemotePrinter, so it can be null when that lookup was
-                        // skipped or found nothing.
-                        _deviceManager.UpdateDdcFromRemotePrinter(DeviceViewModel?.DeviceModel, remotePrinter);
-                        if (remotePrinter?.Ownership?.Ink_capable == true)
+                        // This passes the stored DeviceViewModel.RemotePrinter, which the
+                        // claimed-printer lookup above may have just replaced.
+                        _deviceManager.UpdateDdcFromRemotePrinter(DeviceViewModel?.DeviceModel, DeviceViewModel.RemotePrinter);
+                        if (DeviceViewModel.RemotePrinter?.Ownership?.Ink_capable == true)
                         {
                             DeviceViewModel.IsInstantInkEligible = true;
                         }

@@ -722,7 +722,7 @@ namespace IXVEVO.ExtensionsVm.MainPage
 			rgb = rgb.Replace(" ", "");
 			string hex = defaultColor;
 			// Create a regular expression for parsing the rgb string
-			string pattern = @"rgba\(([\d]*[\d]*[\d]+),([\d]*[\d]*[\d]+),([\d]*[\d]*[\d]+),([\d]*[\d]*[\d]+)\)";
+			string pattern = @"rgba\(([\d]*[\d]*[\d]+),([\d]*[\d]*[\d]+),([\d]*[\d]*[\d]+),([\d]*\.?[\d]+)\)";
 			Regex regEx = new Regex(pattern);
 			Match match = regEx.Match(rgb);
 			if (match.Success)

@@ -94,6 +94,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             JsonResponseResult resp = null;
             ClientCoordination coordination = default(ClientCoordination);
 
+            try
+            {
             SmartAppDeviceDataContract currDevice = _oobeSetupHelper.CurrentDevice;
             bool? isHpPlus = await _oobeSetupHelper.IsHpPlusPrinter();
             // A null result is treated the same as false, so the device status is queried.
@@ -140,7 +142,15 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 _logger?.LogInfo(LogLevel.Info, () => string.Format("allowsInternetDuringOobe: {0}, ", allowsInternetDuringOobe) +
                     string.Format("IsCdmFirmwareUpdateServiceSupported: {0} ", currDevice.IsCdmFirmwareUpdateServiceSupported));
             }            
-            WaitingForData = false;
+            }
+            catch (Exception e)
+            {
+                _logger?.LogException("Initialize", e);
+            }
+            finally
+            {
+                WaitingForData = false;
+            }
         }
 
         /// <summary>
@@ -156,9 +166,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 {
                     await SetInternetConnectionOptin(true);
                 }
-                // This navigates even after SetInternetConnectionOptin has already navigated or
-                // raised the lost-connection overlay. WaitingForData is left set on both branches.
-                _oobeSetupHelper.GoToPage(_oobeSetupHelper.NextSeahawkPage(ThisPageId, PageSubId.None), _oobeArgs);
+                // SetInternetConnectionOptin navigates or raises the lost-connection overlay itself,
+                // so this navigates only when no write was needed. WaitingForData is left set here.
+                else
+                {
+                    _oobeSetupHelper.GoToPage(_oobeSetupHelper.NextSeahawkPage(ThisPageId, PageSubId.None), _oobeArgs);
+                }
             }
             else
             {

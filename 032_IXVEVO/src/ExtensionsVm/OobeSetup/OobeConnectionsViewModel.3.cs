@@ -155,7 +155,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             {
                                 // bleProvider is only known to be non-null when a BLE provider is
                                 // registered.
-                                var resetcnxn = bleProvider.GetBleDevice(_oobeSetupHelper.PrinterInfo.Discovery);
+                                var resetcnxn = bleProvider?.GetBleDevice(_oobeSetupHelper.PrinterInfo.Discovery);
                                 if (resetcnxn != null)
                                 {
                                     _oobeSetupHelper.PrinterInfo.Discovery.Bluetooth.DeviceId = resetcnxn.Id;

@@ -116,6 +116,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 						// logged. The method does not throw to its caller, and result keeps
 						// whatever value it last had.
 						_logger?.LogException("", e);
+						if (ReferenceEquals(_oobeSetupHelper.PreviousDevice, awcDevice))
+						{
+							_oobeSetupHelper.PreviousDevice = null;
+						}
 					}
 				}
 			}

@@ -128,6 +128,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 					return;
 				}
 				else {
+					bool bleResetFailed = _oobeSetupHelper.CurrentState == OobeProgressStates.BleResetFail;
 					// A reconnect launched from SptReconnect keeps its current progress state.
 					if (_oobeArgs.LaunchFrom != OobeLaunchFrom.SptReconnect.ToString()) {
 						_oobeSetupHelper.CurrentState = OobeProgressStates.AwcConn;
@@ -144,7 +145,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 						else if (this._oobeSetupHelper.PrinterInfo != null && this._oobeSetupHelper.PrinterInfo.Discovery.Bluetooth.DeviceId != Guid.Empty) {
 							// After a failed BLE reset, the retry restarts at the reset step
 							// instead of configuring Wi-Fi directly.
-							if (_oobeSetupHelper.CurrentState == OobeProgressStates.BleResetFail) {
+							if (bleResetFailed) {
 								CurrentProgressState = OobeSetupHelper.ConnectionPageStates.BleResetWifi;
 							}
 							else {

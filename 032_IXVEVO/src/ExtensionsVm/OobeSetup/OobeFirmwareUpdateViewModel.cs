@@ -583,11 +583,19 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                         _logger?.LogError("Firmware Check FWUpdate_NotAvailable");
                                         break;
                                 }
-                                // Any successful read leaves the loop, including CheckInProgress,
-                                // which only logs; only failed reads are retried.
-                                break; // leave the do-while loop on success throughout
+                                // A successful read leaves the loop unless the check is still in
+                                // progress; failed reads and CheckInProgress are retried.
+                                if (_fwUpdStatus != FWUpdateStatus.CheckInProgress)
+                                {
+                                    break; // leave the do-while loop once the check has finished
+                                }
                             }
                         } while (--retries > 0);
+                        // retries reaches 0 only when no read ended the check.
+                        if (retries <= 0)
+                        {
+                            Result = FirmwareUpdateResult.TimedOut;
+                        }
                         if (Result == FirmwareUpdateResult.TimedOut)
                         {
                             CheckforFirmwareFailure(FirmwareUpdateResult.TimedOut,
@@ -1027,8 +1035,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 int count = 0;
                 do
                 {
-                    // done is set only inside this branch. While port 80 on the printer does not
-                    // answer, the loop keeps probing and the token is not consulted.
+                    // While port 80 on the printer does not answer, the loop keeps probing every
+                    // 3 s until the token fires.
                     bool fwuStatus = await _oobeSetupHelper.ConnectionHelper.VerifyRemoteConnection(device.IpAddress, false, 80);
                     if (fwuStatus)
                     {
@@ -1137,6 +1145,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                         }
                                         else
                                         {
+                                            done = true;
                                             // finish with the error...
                                             _logger?.LogInfo(LogLevel.Normal, () => "FW Versions: From " + fwUpdateStatus.FromVersion +" and To: "+fwUpdateStatus.ToVersion+" are same");
                                             CheckforFirmwareFailure(FirmwareUpdateResult.FWUpdate_NonSuccessFinalState,
@@ -1201,6 +1210,18 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     else
                     {
                         _logger?.LogInfo(LogLevel.Debug, "VerifyRemoteConnection failed");
+                        if (cts.IsCancellationRequested)
+                        {
+                            done = true;
+                            success = false;
+                            CheckforFirmwareFailure(FirmwareUpdateResult.FWUpdate_NonSuccessFinalState,
+                                _resourceInstance.GetString("UnableToUpdateFWTitle.Text"),
+                                _resourceInstance.GetString("UnableToUpdateFWText1.Text"));
+                        }
+                        else
+                        {
+                            await Task.Delay(3000);
+                        }
                     }
                 } while (!done);
                 _logger?.LogInfo(LogLevel.Debug, () => $"kick AFU done ret {fwUpdateStatus.State}");
@@ -1283,9 +1304,12 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             if (!checkState)
                             {
                                 _logger?.LogError(() => $"GetCdmFirmwareUpdateCheck() failed with checkState: {checkState} Check:{_fwUpdateCheck.LastResult}");
-                                CheckforFirmwareFailure(FirmwareUpdateResult.FWUpdate_NonSuccessUpdateAvailability,
-                                    _resourceInstance.GetString("UnableToCheckFirmwareUpdateTitle.Text"),
-                                    _resourceInstance.GetString("UnableToCheckFirmwareUpdateText.Text"));
+                                if (retries <= 1)
+                                {
+                                    CheckforFirmwareFailure(FirmwareUpdateResult.FWUpdate_NonSuccessUpdateAvailability,
+                                        _resourceInstance.GetString("UnableToCheckFirmwareUpdateTitle.Text"),
+                                        _resourceInstance.GetString("UnableToCheckFirmwareUpdateText.Text"));
+                                }
                             }
                             else
                             {
@@ -1549,7 +1573,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
                     // if it's no different, return an error
                     if (currentDevice.FirmwareDate != _currFwDate ||
-                        currentDevice.FirmwareVersion != _currFwVersion)
+                        fwVersion2 != _currFwVersion)
                     {
                         // A different date or a different version alone is enough to count as
                         // updated.

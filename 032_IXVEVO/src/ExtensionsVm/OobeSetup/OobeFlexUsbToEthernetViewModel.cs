@@ -399,6 +399,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             // This screen offers only Ethernet and USB, so choosing one continues right away with
             // no separate Continue press.
             EthernetSelected = true;
+            UsbSelected = false;
             this.RadioButtonHandler();
             if (EnableContinueButton)
             {
@@ -412,6 +413,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
         public void UsbSelectedHandler()
         {
             UsbSelected = true;
+            EthernetSelected = false;
             this.RadioButtonHandler();
             if (EnableContinueButton)
             {

@@ -152,8 +152,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 				// it.
 				var success = await CheckNetworks();
 				// WifiSelected is tested here, but the navigation below tests IsWifiSelection,
-				// which only RadioButtonHandler sets. For a Wi-Fi-only printer where the radio
-				// handler never ran, okToContinue can be true and still no page is chosen.
+				// which only RadioButtonHandler sets. For a Wi-Fi-only printer the radio handler
+				// never runs, so the navigation also tests IsPrinterWifiOnly.
 				if (WifiSelected) {
                     if (success)
                     {
@@ -178,7 +178,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup {
 					}
 				} 
 				if (okToContinue) {
-					if (IsWifiSelection) {
+					if (IsWifiSelection || IsPrinterWifiOnly) {
                         // The Wi-Fi path keeps a temporary USB connection type while the printer
                         // joins Wi-Fi.
                         _oobeSetupHelper.ConnectionTypeSelected = Abstractions.ConnectionType.TempUsb;

@@ -291,9 +291,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
                 // Jarvis Recommendation - Fall back to LEDM GetAppsInfo call
                 printerHostModelName = string.Empty;
-                // CurrentDevice is dereferenced without a null check here, even though the block
-                // above allows for it being null.
-                var printerHostName = _oobeSetupHelper.CurrentDevice.Discovery.Network.DnsServiceName;
+                // CurrentDevice may be null here, as the block above allows for, and then no host
+                // name is read from it.
+                var printerHostName = _oobeSetupHelper.CurrentDevice?.Discovery.Network.DnsServiceName;
                 if (!string.IsNullOrEmpty(printerHostName))
                 {
                     printerHostModelName = printerHostName;

@@ -1316,8 +1316,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     res => { result = res; });
 
                 // The wait has no retry limit, so it ends only when a read succeeds and the state
-                // is NotPaired, or the result is null. For an IXVEVO+ printer, any successful
-                // read ends it. Repeated read failures keep it looping.
+                // is NotPaired, the result is null, or a read fails with the printer connection
+                // gone. For an IXVEVO+ printer, any successful read ends it. Read failures keep
+                // it looping while the printer connection is still available.
                 while (!succeeded || (succeeded && result != null && result.State != CloudPairingState.NotPaired && !IsHpPlus))
                 {
                     var resStr = result != null ? $"State: {result.State}, FailureReason: {result.FailureReason}" : "result was NULL";
@@ -1329,6 +1330,11 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     succeeded = await _deviceManager.DeviceOperationService.GetIotPairing(device,
                         resp => { _logger?.LogInfo(() => $"{resp?.Request} {resp?.StatusCode}"); },
                         res => { result = res; });
+
+                    if (!succeeded)
+                    {
+                        if (!await _oobeSetupHelper.IsPrinterConnectionAvailable()) break;
+                    }
                 }
             }
             else

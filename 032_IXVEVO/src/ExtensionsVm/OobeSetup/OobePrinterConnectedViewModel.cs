@@ -545,14 +545,14 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     {
                         _oobeSetupHelper.CurrentDevice.ModelName = "IXVEVO " + _oobeSetupHelper.CurrentDevice.ModelName;
                     }
-                    if (!_oobeSetupHelper.CurrentDevice.ModelSeriesName.StartsWith("IXVEVO ", StringComparison.Ordinal) && !_oobeSetupHelper.CurrentDevice.ModelSeriesName.StartsWith("UNSUPPORTED"))
+                    if (!string.IsNullOrEmpty(_oobeSetupHelper.CurrentDevice.ModelSeriesName) && !_oobeSetupHelper.CurrentDevice.ModelSeriesName.StartsWith("IXVEVO ", StringComparison.Ordinal) && !_oobeSetupHelper.CurrentDevice.ModelSeriesName.StartsWith("UNSUPPORTED"))
                     {
                         _oobeSetupHelper.CurrentDevice.ModelSeriesName = "IXVEVO " + _oobeSetupHelper.CurrentDevice.ModelSeriesName;
                     }
 
                     supported = await _deviceManager.CharacteristicsService.IsModelSupported(_oobeSetupHelper.CurrentDevice?.ModelSeriesName);
 
-                    if (PrinterModelName != setProductInfoContainer.ModelName)
+                    if (!supported && PrinterModelName != setProductInfoContainer.ModelName)
                     {
                         _logger?.LogInfo(() => $"CheckSupportedModel new ModelName={_oobeSetupHelper.CurrentDevice.ModelName}");
                         supported = await _deviceManager.CharacteristicsService.IsModelSupported(_oobeSetupHelper.CurrentDevice.ModelName);

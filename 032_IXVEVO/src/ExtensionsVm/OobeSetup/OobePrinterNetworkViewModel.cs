@@ -585,9 +585,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             {
                 DisplayUserConsentDialog = false;
                 DisplayAccessingDialog = true;
-                // Diagnostics is used without a null check here; the consent dialog is shown only
-                // after Initialize sets it up, where Diagnostics is checked.
-                var result = await _oobeSetupHelper.Diagnostics.GetWirelessPassPhrase();
+                // The consent dialog can be shown even when Diagnostics is missing, so a missing
+                // Diagnostics is treated like a failed read.
+                var result = _oobeSetupHelper.Diagnostics != null ? await _oobeSetupHelper.Diagnostics.GetWirelessPassPhrase() : null;
                 if (result != null && result.result == Diagnostics.Abstractions.HPPsdrResult.Success)
                 {
                     DisplayAccessingDialog = false;

@@ -475,10 +475,20 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             bool proxyResult = false;
             // With the proxy off, the values are sent without regard to the validation flags. With
-            // it on, address, port and password must pass.
-            if (!proxyOn || (proxyOn && !IsAddressInvalid && !IsPortInvalid && !IsPasswordInvalid))
+            // it on, address, port, user name and password must pass.
+            if (!proxyOn || (proxyOn && !IsAddressInvalid && !IsPortInvalid && !IsUserNameInvalid && !IsPasswordInvalid))
             {
-                var result = await _deviceManager.DeviceOperationService.SetProxyInfo(_currentDevice, proxyOn, proxyServer, port, proxyUsername, proxyPassword);
+                bool result;
+                try
+                {
+                    result = await _deviceManager.DeviceOperationService.SetProxyInfo(_currentDevice, proxyOn, proxyServer, port, proxyUsername, proxyPassword);
+                }
+                catch (Exception ex)
+                {
+                    // A thrown error is treated like a failed apply.
+                    _logger?.LogException($"{nameof(OobeProxySetupViewModel)}.{nameof(SetProxyButtonHandler)}()", ex);
+                    result = false;
+                }
                 proxyResult = result;
 
                 // A failed apply shows the same reachable-or-lost prompt as a failed read.
@@ -499,7 +509,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     NextButtonHandler();
                 }
             }
-            else if (IsAddressInvalid == true || IsPortInvalid == true || IsPasswordInvalid == true)
+            else if (IsAddressInvalid == true || IsPortInvalid == true || IsUserNameInvalid == true || IsPasswordInvalid == true)
             {
                 //Triggers error modal to appear
                 ShowErrorModal = true;

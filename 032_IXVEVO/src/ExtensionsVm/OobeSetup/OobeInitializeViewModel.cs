@@ -979,9 +979,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             else if (newList.Count == 1)
             {
                 // Takes everything after the first 12 characters of the beacon SSID as the display
-                // name. Substring throws if the SSID has 12 characters or fewer, and it also
-                // throws on a null Discovery, WiFi or Ssid.
-                string beaconName = newList[0].Discovery.WiFi.Ssid.Substring(12);
+                // name. When there is no Wi-Fi SSID of at least 12 characters, as for a printer
+                // found only over Bluetooth, the printer's display name is used.
+                var beaconSsid = newList[0].Discovery?.WiFi?.Ssid;
+                string beaconName = (beaconSsid != null && beaconSsid.Length >= 12) ? beaconSsid.Substring(12) : (newList[0].DisplayName ?? beaconSsid ?? string.Empty);
                 _oobeSetupHelper.NetworkPrinterDisplayName = beaconName;
                 // Adds the "IXVEVO " prefix only when the name starts with neither of the two
                 // given prefixes. For example, a name "XYZ 123" becomes "IXVEVO XYZ 123", while

@@ -315,10 +315,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             }
             else if (samePrinter != null)
             {
-                // The display name is the Wi-Fi SSID minus its first 12 characters. This assumes
-                // the chosen printer has Wi-Fi discovery data and an SSID of at least 12
-                // characters. A printer found only over Bluetooth could fail here.
-                var name = samePrinter.Discovery.WiFi.Ssid.Substring(12);
+                // The display name is the Wi-Fi SSID minus its first 12 characters. When there is
+                // no Wi-Fi SSID of at least 12 characters, the printer's display name is used.
+                var ssid = samePrinter.Discovery?.WiFi?.Ssid;
+                var name = (ssid != null && ssid.Length >= 12) ? ssid.Substring(12) : (samePrinter.DisplayName ?? ssid ?? string.Empty);
                 _oobeSetupHelper.NetworkPrinterDisplayName = name;
 
                 // The brand prefix is added only when the name does not already start with one of

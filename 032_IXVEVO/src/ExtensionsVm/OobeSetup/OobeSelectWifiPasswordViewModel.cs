@@ -931,16 +931,16 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             {
                                 _logger?.LogInfo(LogLevel.Info, "check5G is false");
                             }
-                            // Only networks with a non-empty SSID whose checker reports the Wpa3
-                            // mode are added to the list here. Every other network from the
-                            // computer's scan is left out.
+                            // Only networks with a non-empty SSID whose checker does not report
+                            // the Wpa3 mode are added to the list here. Other networks from the
+                            // computer's scan are left out.
                             foreach (var net in availableNetworks)
                             {
                                 if (!string.IsNullOrEmpty(net.SSID))
                                 {
                                     DeviceSsidChecker chkSsid = new DeviceSsidChecker(net.SSID);
                                     _logger?.LogInfo(LogLevel.Info, () => $"chkSsid({net.SSID})={chkSsid} ");
-                                    if (chkSsid.Mode == DeviceSsidChecker.WirelessMode.Wpa3)
+                                    if (chkSsid.Mode != DeviceSsidChecker.WirelessMode.Wpa3)
                                     {
                                         WirelessNetworksSource?.Add(net);
                                     }

@@ -316,8 +316,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
         public async Task<bool> CheckIfCdmOnlyPrinter(SmartAppDeviceDataContract device, IDeviceManager deviceManager)
         {
             Logger?.LogEnter();
-            // With a missing argument the flag is reset to false. Otherwise it is only ever set to
-            // true here, never cleared, so an earlier true stays after a later failed probe.
+            // With a missing argument the flag is reset to false. Otherwise it is set from the
+            // result of the identity probe, so a failed probe clears it.
             if (device == null || deviceManager == null)
             {
                 IsCdmOnlyPrinter = false;
@@ -331,10 +331,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             });
 
             //printer support cdm only,if cdm request get failed,we think it is not CDM-Only printer.
-            if (succeeded && systemIdentityResult != null)
-            {
-                IsCdmOnlyPrinter = true;
-            }
+            IsCdmOnlyPrinter = succeeded && systemIdentityResult != null;
             Logger?.LogExit(()=> $"return {succeeded}, IsCdmOnlyPrinter:{IsCdmOnlyPrinter}");
             return IsCdmOnlyPrinter;
         }

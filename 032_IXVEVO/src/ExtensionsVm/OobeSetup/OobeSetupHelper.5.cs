@@ -321,7 +321,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 							{
 								// The first entry is replaced only when its display name equals
 								// the new device's; otherwise the list order is left unchanged.
-								if(DeviceManager?.AppUserDevices[0].DisplayName.Equals(newDevice.DisplayName) == true)
+								if(DeviceManager?.AppUserDevices[0].DisplayName?.Equals(newDevice.DisplayName) == true)
 								{
 									DeviceManager?.AppUserDevices.RemoveAt(0);
 									DeviceManager?.AppUserDevices.Insert(0, newDevice);

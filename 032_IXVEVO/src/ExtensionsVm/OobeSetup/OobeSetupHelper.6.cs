@@ -31,7 +31,8 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
 		/// <summary>
 		/// Asks the printer to hand setup to its control panel, then polls until it reports
-		/// ControlPanelWaiting. Returns false if the initial set call fails.
+		/// ControlPanelWaiting. Returns false if the initial set call fails or the printer does
+		/// not reach ControlPanelWaiting before the polls run out.
 		/// </summary>
 		public async Task< bool > SetupSignalingService()
 		{
@@ -105,6 +106,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 				else
 				{
 					Logger?.LogError( "Timed-out waiting for the clientCoordination to transition to ControlPanelWaiting." );
+					succeeded = false;
 				}
 			}
 			else

@@ -267,7 +267,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // removedDevice comes from an "as" cast, so this line is reached before the null
             // checks inside the catch block below.
-            Logger?.LogInfo(LogLevel.Information, $"Watcher - Removed {removedDevice.Name}");
+            Logger?.LogInfo(LogLevel.Information, $"Watcher - Removed {removedDevice?.Name}");
 
             SmartAppDeviceDataContract currDev;
             // The snapshot is copied into a local list so that the search below works on a fixed
@@ -308,7 +308,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             // printers the app never tracked.
             if (currDev == null)
             {
-                currDev = new SmartAppDeviceDataContract { DisplayName = removedDevice.Name };
+                currDev = new SmartAppDeviceDataContract { DisplayName = removedDevice?.Name };
             }
             if (currDev != null)
             {

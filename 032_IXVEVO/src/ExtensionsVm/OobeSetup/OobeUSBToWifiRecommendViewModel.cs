@@ -389,14 +389,14 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
         public void RadioButtonHandler()
         {
-            // Wi-Fi wins over Ethernet; when the Ethernet option is visible, Ethernet counts as
-            // selected even if its radio value is false.
+            // Wi-Fi wins over Ethernet; when the Ethernet option is visible and USB is not chosen,
+            // Ethernet counts as selected even if its radio value is false.
             if(WifiSelected)
             {
                 IsWifiSelection = true;
                 IsEthernetSelection = false;
             }
-            else if(EthernetSelected || ShowEthernet)
+            else if(EthernetSelected || (ShowEthernet && !UsbSelected))
             {
                 IsWifiSelection = false;
                 IsEthernetSelection = true;

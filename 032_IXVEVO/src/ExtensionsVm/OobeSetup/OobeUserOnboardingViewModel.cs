@@ -240,9 +240,9 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 return;
             }
 
-            // The first check reads this page's own CurrentState property, not the session result,
-            // so a session error is mapped only if that property was set elsewhere.
-            if (CurrentState == OobeOwsState.Error)
+            // The first check reads this page's own CurrentState property and the session result,
+            // so a session error is mapped from either source.
+            if (CurrentState == OobeOwsState.Error || state == OobeOwsState.Error)
             {
                 _oobeSetupHelper.CurrentState = OobeProgressStates.OwsUserFailSession;
             }

@@ -453,6 +453,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                     WaitingForData = false;
                                     ShowEthernetError = true;
                                 });
+                                return;
                             }
                         }
                         else
@@ -524,6 +525,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                         }
                                     }
                                 });
+                                return;
                             }
                         }
                     }
@@ -617,6 +619,11 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 // Discover printers
                 _deviceList = await _oobeSetupHelper.SetupUtils.DiscoverPrinters(null, _oobeArgs.IsAppSmb);
                 _logger.LogInfo(LogLevel.Verbose2, () => $"AFTER         _deviceList.Count={_deviceList?.Count} DiscoveredPrinters.Count={_oobeSetupHelper.DiscoveredPrinters?.Count}");
+                if (_oobeSetupHelper.ExitOobeSetup || ExitOobeEventTriggered)
+                {
+                    _logger?.LogExit(() => $"ExitOobeSetup:{_oobeSetupHelper.ExitOobeSetup} ExitOobeEventTriggered:{ExitOobeEventTriggered}");
+                    return;
+                }
                 var likelyPrinters = new List<SmartAppDeviceDataContract>();
                 if (_deviceList?.Count > 0)
                 {
@@ -672,9 +679,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                         if (usbPrinters.Count > 0)
                         {
                             // In manual-install-then-exit mode a found USB printer is recorded as
-                            // success and the flow returns home; done stays false here.
+                            // success, the search ends and the flow returns home.
                             if (_oobeSetupHelper.ManualInstallThenExit)
                             {
+                                done = true;
                                 await Jarvis.SysUtils.AsyncUiContext.Default.ExecuteOnUiThread(() =>
                                 {
                                     // update the UI in the uithread
@@ -707,7 +715,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                         List<SmartAppDeviceDataContract> networkedPrinters = new List<SmartAppDeviceDataContract>();
                         foreach (var p in likelyPrinters)
                         {
-                            if (p.IsNetworkConnected)
+                            if (p != null && p.IsNetworkConnected)
                             {
                                 networkedPrinters.Add(p);
                             }
@@ -730,6 +738,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                 {
                                     _oobeSetupHelper.CurrentState = OobeProgressStates.CancelButManInstFail;
                                 }
+                                done = true;
 
                                 await Jarvis.SysUtils.AsyncUiContext.Default.ExecuteOnUiThread(() =>
                                 {
@@ -829,6 +838,11 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                 // Discover printers
                 _deviceList = await _oobeSetupHelper.SetupUtils.DiscoverPrinters(null, _oobeArgs.IsAppSmb);
                 _logger.LogInfo(LogLevel.Verbose2, () => $"AFTER         _deviceList.Count={_deviceList?.Count} DiscoveredPrinters.Count={_oobeSetupHelper.DiscoveredPrinters?.Count}");
+                if (_oobeSetupHelper.ExitOobeSetup || ExitOobeEventTriggered)
+                {
+                    _logger?.LogExit(() => $"ExitOobeSetup:{_oobeSetupHelper.ExitOobeSetup} ExitOobeEventTriggered:{ExitOobeEventTriggered}");
+                    return;
+                }
                 var likelyPrinters = new List<SmartAppDeviceDataContract>();
                 if (_deviceList?.Count > 0)
                 {
@@ -863,7 +877,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     {
                         // Printers that are not network connected are skipped, and nothing is
                         // matched while there is no current device to compare against.
-                        if (p.IsNetworkConnected && _oobeSetupHelper.CurrentDevice != null)
+                        if (p != null && p.IsNetworkConnected && _oobeSetupHelper.CurrentDevice != null)
                         {
                             if (_oobeSetupHelper.IsUsbToEthernet)
                             {
@@ -913,6 +927,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             {
                                 _oobeSetupHelper.CurrentState = OobeProgressStates.CancelButManInstFail;
                             }
+                            done = true;
                             await Jarvis.SysUtils.AsyncUiContext.Default.ExecuteOnUiThread(() =>
                             {
                                 // update the UI in the uithread

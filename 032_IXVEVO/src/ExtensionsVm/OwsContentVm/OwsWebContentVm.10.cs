@@ -177,7 +177,10 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                         
 
                         _logger?.LogInfo(LogLevel.Information, () => "--- Starts PerformForceSignInHp");
-                        var isValid = await _logonService.ShowLoginScreen
+                        bool isValid;
+                        try
+                        {
+                            isValid = await _logonService.ShowLoginScreen
                             ((credential) =>
                                 { },
                             // createAccount == true indicates show create account button to user, false indicates user needs to know the PIN (which is not common to guest users)
@@ -186,9 +189,12 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                                     setStatusCode = value;
                                 },
                                 strhideCreate, authUrlQueryParams, null);
-
-                        // enable the device manager notification
-                        _deviceManager.EnableLoginChangedHandling();
+                        }
+                        finally
+                        {
+                            // enable the device manager notification
+                            _deviceManager.EnableLoginChangedHandling();
+                        }
 
                         SetSignInHpDiagnostics(fromUserSession, setStatusCode);
 
@@ -364,7 +370,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                             // The tenantless check is repeated here because a successful login may
                             // still carry a token with no tenant_id claim, and the earlier flag
                             // only covers users who were signed in before.
-                            if (string.IsNullOrWhiteSpace(_logonService.AccessCode) && String.IsNullOrWhiteSpace(LogonServiceActive.Instance.GetAccessTokenClaim("tenant_id")))
+                            if (!string.IsNullOrWhiteSpace(_logonService.AccessCode) && String.IsNullOrWhiteSpace(LogonServiceActive.Instance.GetAccessTokenClaim("tenant_id")))
                             {
                                 isTenantLessToken = true;
                                 _logger?.LogError("3 user has a tenantless token");

@@ -577,29 +577,34 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                         }
 
                         // Login change handling is paused while the token is fetched or the login
-                        // screen shows, and resumed afterwards; an exception before line 533 skips
-                        // the resume.
+                        // screen shows, and resumed afterwards, also when the user cancels.
                         _deviceManager.DisableLoginChangedHandling();
-                        var tokenRequirements = new List<TokenLifetimeRequirement>
+                        bool isValid;
+                        try
                         {
-                            new TokenLifetimeRequirement(default(TokenLifetimeRequirementType), 0)
-                        };
-                        var isValid = await _logonService.FetchToken(tokenRequirements, false, _logonService.CurrentTenancy?.OrgId);
-                        if (!isValid)
-                        {
-                            // Forces the consent prompt when a silent token fetch fails, unless
-                            // the setup page already supplied a prompt.
-                            if (!authUrlQueryParams.ContainsKey("prompt"))
+                            var tokenRequirements = new List<TokenLifetimeRequirement>
                             {
-                                authUrlQueryParams.Add("prompt", "consent");
+                                new TokenLifetimeRequirement(default(TokenLifetimeRequirementType), 0)
+                            };
+                            isValid = await _logonService.FetchToken(tokenRequirements, false, _logonService.CurrentTenancy?.OrgId);
+                            if (!isValid)
+                            {
+                                // Forces the consent prompt when a silent token fetch fails, unless
+                                // the setup page already supplied a prompt.
+                                if (!authUrlQueryParams.ContainsKey("prompt"))
+                                {
+                                    authUrlQueryParams.Add("prompt", "consent");
+                                }
+                                // The status code from the login screen is captured for diagnostics
+                                // and result validation.
+                                isValid = await _logonService.ShowLoginScreen(_ => {  }, createAccount, value => setStatusCode = value, authQueryParameters:authUrlQueryParams);
+
                             }
-                            // The status code from the login screen is captured for diagnostics
-                            // and result validation.
-                            isValid = await _logonService.ShowLoginScreen(_ => {  }, createAccount, value => setStatusCode = value, authQueryParameters:authUrlQueryParams);
-
                         }
-
-                        _deviceManager.EnableLoginChangedHandling();
+                        finally
+                        {
+                            _deviceManager.EnableLoginChangedHandling();
+                        }
 
                         SetSignInHpDiagnostics(fromUserSession, setStatusCode);
 

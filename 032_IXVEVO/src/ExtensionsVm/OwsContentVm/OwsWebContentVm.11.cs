@@ -588,7 +588,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                             tasks.Add(ct);
                             var at = AsyncUiContext.Default.ExecuteOnNonUiThread(async () =>
                             {
-                                retries = -1;
+                                retries = 3;
                                 while (retries-- > 0)
                                 {
                                     _logger?.LogInfo(LogLevel.Normal, () => "---Wait for AFU update count=" + retries);

@@ -33,8 +33,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
     {
         /// <summary>
         /// Starts a firmware update on the device, then polls its status every 3 seconds until it
-        /// reaches ReadyToReboot (success), a cancelled or unknown state (failure), or three status
-        /// queries fail (treated as success). The last status seen is always handed to
+        /// reaches ReadyToReboot (success), a cancelled or unknown state (failure), three status
+        /// queries fail (treated as success), or the token is cancelled (failure). The last status seen is always handed to
         /// setFwUdateStatus, even when the start request is refused.
         /// </summary>
         private async Task<bool> TriggerAndCheckFwStatus(DeviceDataContract device,
@@ -54,9 +54,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
             var fWUpdateType = Jarvis.DeviceSvcs.Definitions.FWUpdateType.OD;
 
-            // Cancellation is checked only here and around each status query, never inside the
-            // polling loop itself. A token cancelled after this point makes each query return
-            // early, but the loop keeps running until a status result ends it.
+            // Cancellation is checked here, around each status query and before each poll. A token
+            // cancelled after this point ends the loop at its next round.
             if (await _deviceManager.DeviceOperationService.InitiateStartFWUpdate(device) && !cts.IsCancellationRequested)
             {
                 _logger?.LogInfo("kick AFU started");
@@ -70,7 +69,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 // so a printer that keeps answering with an in-progress status is polled with no
                 // limit.
                 int count = 0;
-                while (!done)
+                while (!done && !cts.IsCancellationRequested)
                 {
                     // The callbacks write into fwUpdateStatus and fWUpdateType, so these locals
                     // hold whatever the most recent query reported, even from a query whose own

@@ -337,13 +337,14 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             var tcs = new TaskCompletionSource<bool>();
             using (cancellationToken.Register(s => ((TaskCompletionSource<bool>)s).TrySetResult(true), tcs))
             {
-                // Unlike the generic overload, this one never awaits the finished task, so an
-                // exception from task is not rethrown here.
+                // Like the generic overload, the finished task is awaited below, so an
+                // exception from task is rethrown to the caller.
                 if (task != await Task.WhenAny(task, tcs.Task))
                 {
                     throw new OperationCanceledException(cancellationToken);
                 }
             }
+            await task;
         }
 
         // This function executes the OWS ProductConfigDyn command, but with 

@@ -160,6 +160,10 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                         result = CompletionCodeEnum.TimedOut;
                     }
                 }
+                else
+                {
+                    done = true;
+                }
             }
             _logger?.LogExit(() => $"---PerformDiscoverPrinterWithTimeout returns {result}");
             return result;

@@ -208,10 +208,9 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                     EventsInSessionCreation =  await StaticDiscoveryServices.StartListeningAsync();
                     counterRetry--;
 
-                    // Outside post-OOBE, the first pass refreshes the events once and then
-                    // finishes with DeviceInitialTokenRetrievalError and returns. Only post-OOBE
-                    // can use the whole counter.
-                    if (!OobeArgs.IsPostOobe)
+                    // Once the counter runs out, the flow finishes with
+                    // DeviceInitialTokenRetrievalError and returns.
+                    if (counterRetry == 0)
                     {
                         if (!IsValveMode(OobeArgs))
                         {

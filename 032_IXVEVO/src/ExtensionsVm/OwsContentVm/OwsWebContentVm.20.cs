@@ -38,7 +38,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             {
                 bool okToContinue = false;
                 bool done = false;
-                // done1 means the CDM registration is already unregistered or registering, so
+                // done1 means the CDM registration is already registering, so
                 // initiating registration again is skipped. done2 means the printer already
                 // reports registered, and the later checks then map that to Success.
                 bool done1 = false;
@@ -55,7 +55,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                     okToContinue = false;
                 }
 
-                if (cloudServices != null)
+                else if (cloudServices != null)
                 {
                     _logger?.LogInfo($"---UCDEPrinter ");
                     var cloudServicesEnabled = cloudServices.CloudServicesEnabled;
@@ -74,7 +74,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                                 cloudServices?.Registration?.RegistrationState == RegistrationState.Registering)
                                 {
                                     okToContinue = true;
-                                    done1 = true;
+                                    done1 = cloudServices?.Registration?.RegistrationState == RegistrationState.Registering;
                                 }
                                 else if (cloudServices?.Registration?.RegistrationState == RegistrationState.Registered)
                                 {
@@ -277,9 +277,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                                         suggestedTries = 20;
                                     }
                                 }
-                                // Nothing inside this loop sets done. It ends only when the tries
-                                // run out or after 5 consecutive status-0 responses, so a CDM wait
-                                // always falls through to the timeout classification below.
+                                // The loop ends when the refreshed state is Registered, when the
+                                // tries run out, or after 5 consecutive status-0 responses.
                                 while (!done && (suggestedTries-- > 0))
                                 {
                                     if (await _deviceManager.DeviceOperationService.CheckCdmCloudServiceState(CurrentDevice,
@@ -289,6 +288,13 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                                        ))
                                     {
                                         lastIterRet = true;
+                                        _sessionData.device.cdmAvatarRegistration = Newtonsoft.Json.Linq.JObject.Parse(jcdmCloudServices);
+                                        if (ConvertToCloudServices(_sessionData.device.cdmAvatarRegistration)?.Registration?.RegistrationState == RegistrationState.Registered)
+                                        {
+                                            done = true;
+                                            retVal = true;
+                                            result = CompletionCodeEnum.Success;
+                                        }
                                     }
                                     else
                                     {
@@ -572,15 +578,14 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
                     _logger?.LogInfo(() => $"---PerformEnableWebServicesForGen2UCDEPrinter _timerCount = {_timerCount}");
                     // Releases this call's share of the get-actions timer. The last holder
-                    // disposes it, but _getActionsTimer is not set to null here. A later call
-                    // would then only increment the count on the disposed timer and not create a
-                    // new one.
+                    // disposes it and clears _getActionsTimer, so a later call creates a new one.
                     if (_sessionUrl != null)
                     {
                         if (_getActionsTimer != null && _timerCount <= 1)
                         {
                             _timerCount = 0;
                             _getActionsTimer.Dispose();
+                            _getActionsTimer = null;
                             _logger?.LogInfo(() => $"---PerformEnableWebServicesForGen2UCDEPrinter _getActionsTimer disposed _timerCount = {_timerCount}");
                         }
                         else

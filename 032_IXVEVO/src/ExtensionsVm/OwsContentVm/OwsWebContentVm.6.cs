@@ -568,6 +568,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 {
                     _timerCount = 0;
                     _getActionsTimer.Dispose();
+                    _getActionsTimer = null;
                     _logger?.LogInfo(()=>$"---PerformGetOobeStatus _getActionsTimer disposed _timerCount = {_timerCount}");
                 }
                 else

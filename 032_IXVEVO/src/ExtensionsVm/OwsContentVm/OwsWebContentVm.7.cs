@@ -362,6 +362,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 {
                     _timerCount = 0;
                     _getActionsTimer.Dispose();
+                    _getActionsTimer = null;
                     _logger?.LogInfo(LogLevel.Info, () => $"---PerformGetProductStatus _getActionsTimer disposed _timerCount = {_timerCount}", false);
                 }
                 else

@@ -179,12 +179,13 @@ namespace  IXVEVO.ExtensionsVm.OwsContentVm
         EndEnableWebservicesForGen1Printers:
             if (_sessionUrl != null)
             {
-                // Only the last user disposes the timer. The others decrement the count. The field
-                // itself is not cleared here.
+                // Only the last user disposes the timer and clears the field, so a later call
+                // creates a new one. The others decrement the count.
                 if (_getActionsTimer != null && _timerCount <= 1)
                 {
                     _timerCount = 0;
                     _getActionsTimer.Dispose();
+                    _getActionsTimer = null;
                     _logger?.LogInfo(LogLevel.Info, ()=>$"---PerformEnableWebServicesForGen1Printer _getActionsTimer disposed _timerCount = {_timerCount}");
                 }
                 else

@@ -324,11 +324,11 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             OwsSetupHostOsTypeEnum osEnum = OwsSetupHostOsTypeEnum.Android;
             try
             {
-                // The Android platform is reported as WindowsMobile here. Android is used only for
+                // The Android platform is reported as Android here. Android is also used for
                 // platforms not listed.
                 if (_platform == HP_Platform.PM_ANDROID)
                 {
-                    osEnum = OwsSetupHostOsTypeEnum.WindowsMobile;
+                    osEnum = OwsSetupHostOsTypeEnum.Android;
                 }
                 else if (_platform == HP_Platform.PM_WINDOWS)
                 {

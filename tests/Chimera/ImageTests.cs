@@ -64,6 +64,39 @@ namespace Tests.Chimera
         }
 
         [Fact]
+        public async Task PDFWriter_WritesASecondPdfThatOpensWithItsOwnPage()
+        {
+            var folder = await FileSystem.Current.GetFolderFromPathAsync(_folder);
+            var writer = new PDFWriter();
+            foreach (var (name, page) in new[] { ("first.pdf", Jpeg("a.jpg", 1275, 1650)), ("second.pdf", Jpeg("b.jpg", 1275, 1650)) })
+            {
+                await writer.StartFile(await folder.CreateFileAsync(name, CreationCollisionOption.ReplaceExisting));
+                Assert.True(await writer.InsertImage(await FileSystem.Current.GetFileFromPathAsync(page),
+                    new ImageParams { width = 1275, height = 1650, dpi = 150 }));
+                await writer.EndFile();
+            }
+
+            string path = Path.Combine(_folder, "second.pdf");
+            using (var document = PdfDocument.Open(path))
+            {
+                Assert.Equal(1, document.NumberOfPages);
+                Assert.Single(document.GetPage(1).GetImages());
+            }
+
+            // Each in-use xref entry gives the byte offset of its own object.
+            string text = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(path));
+            var lines = text.Substring(text.LastIndexOf("\rxref\r", StringComparison.Ordinal) + 1).Split('\r');
+            int number = int.Parse(lines[1].Split(' ')[0]);
+            for (int i = 2; lines[i] != "trailer"; i++, number++)
+            {
+                if (lines[i].EndsWith(" n "))
+                {
+                    Assert.StartsWith(number + " 0 obj", text.Substring(int.Parse(lines[i].Substring(0, 10))));
+                }
+            }
+        }
+
+        [Fact]
         public async Task PatchJpegHeader_TakesTheHeightFromTheDnlMarker()
         {
             // A scanner that streams its page writes 0 as the frame height and puts the real height

@@ -33,5 +33,20 @@ namespace Tests.XamarinMac
             Assert.Equal("c", dataSource.GetDataItem(NSIndexPath.Create(0, 1)));
             Assert.False(dataSource.DeleteSelected());
         }
+
+        [Fact]
+        public void DeleteSelected_AfterAnEarlierItemWasDeleted_RemovesTheSelectedItem()
+        {
+            var section = new Section { Items = { "a", "b", "c", "d" } };
+            var selections = new NSMutableSet<NSIndexPath>();
+            selections.Add(NSIndexPath.Create(0, 2));
+            var dataSource = new CollectionViewDataSource<Section, string, ItemVm>(
+                new List<Section> { section }, selections, "Item", s => s.Items, null);
+
+            dataSource.DeleteDataItem("a");
+            Assert.True(dataSource.DeleteSelected());
+
+            Assert.Equal(new[] { "b", "d" }, section.Items);
+        }
     }
 }

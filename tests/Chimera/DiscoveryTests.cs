@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Chimera.Discovery;
 using Chimera.Discovery.DataModel;
 using Chimera.Discovery.WSDiscovery;
@@ -48,6 +49,29 @@ namespace Tests.Chimera
 
             var wsScanOnly = new WSDiscoveredDevice(ProbeMatches("wsdp:Device sca:ScanDeviceType"), true);
             Assert.Empty(wsScanOnly.DeviceTypes);
+        }
+
+        private static IXVEVO.Jarvis.Discovery.DiscoveredDevice Found(params string[] ippProperties)
+        {
+            var found = new IXVEVO.Jarvis.Discovery.DiscoveredDevice { DisplayName = "OfficeJet 8000", Uuid = "u1" };
+            found.Network.IpAddress = found.Network.Address = "192.0.2.7";
+            found.MdnsServiceTypes.Add("_uscan._tcp.local");
+            found.MdnsIppProperties.AddRange(ippProperties);
+            return found;
+        }
+
+        [Fact]
+        public async Task MergedBonjourRecords_StillMakeADevice()
+        {
+            // The printer answered twice, once before its feeder was loaded.
+            var found = Found("is=platen", "duplex=T");
+            found.InitializeFrom(Found("is=platen,adf", "duplex=T"));
+
+            var device = await DiscoveredDevice.CreateDevice(new IXVEVO.Jarvis.DeviceSvcs.DeviceDataContract(found));
+
+            Assert.NotNull(device);
+            Assert.Equal(new[] { DiscoveredDevice.DeviceType.eSCL }, device.DeviceTypes);
+            Assert.True(device.HasFlatbed && device.HasDuplex);
         }
 
         private static DnsDevice Bonjour(string serviceType, int port, string model)

@@ -120,6 +120,24 @@ namespace Tests.App
             Assert.Equal(string.Format(ResourceModule.GetRegisteredInstance(ResourceModuleId.BasicSettings).GetString("OptionalFeedbackCharacterLimit.Text"), 400 - comment.Length), count);
         }
 
+        [Fact]
+        public void QuittingTheProgram_UsageTrackingShutsDown_ItsShutdownEventReachesTheCloud()
+        {
+            // the cloud stand-in serves the services and, on the port CdmConfig.xml names, the events
+            using var cloud = CloudStandIn.Start(8470);
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+
+            Assert.True(RunMain(false, out var error, () =>
+            {
+                // past the welcome page with analytics given, usage tracking runs; then the user quits (the app menu's Quit)
+                HomeAfterConsent(windowsBefore);
+                NSApplication.SharedApplication.InvokeOnMainThread(() => NSApplication.SharedApplication.Terminate(NSApplication.SharedApplication));
+            }));
+            Assert.Null(error);
+            Assert.Contains(cloud.CdmEvents.ToArray(), e => Regex.IsMatch(e.Payload, "\"event\"\\s*:\\s*\"shutdown\""));
+        }
+
         /// <summary>Chooses the item with the tag from the app's menu, as the user does.</summary>
         private static void ChooseFromAppMenu(int tag) => NSApplication.SharedApplication.InvokeOnMainThread(() =>
         {

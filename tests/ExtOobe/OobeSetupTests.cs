@@ -270,6 +270,30 @@ namespace Tests.ExtOobe
             Assert.Contains("NavigateTo " + PageId.OobeSetRegionLanguage, _shell);
         }
 
+        [Fact]
+        public void NetworkPickedOnTheWifiPage_AfterOneWithNoName_IsTheNetworkSelected()
+        {
+            var (_, helper) = Page();
+            var vm = new OobeSelectWifiPasswordViewModel(helper.DeviceManager, _logger) { HelperObject = helper };
+            foreach (var ssid in new[] { Home, string.Empty, "Office" })
+            {
+                vm.WirelessNetworksSource.Add(new DeviceWifiNetworkInfo { SSID = ssid });
+            }
+            var page = (Oobe.ConnectClient.SelectWifiPasswordViewController)AppKit.NSStoryboard.FromName("ConnectClient", null).InstantiateControllerWithIdentifier("SelectWifiID");
+            var type = page.GetType();
+            const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+            type.GetField("_vm", Private).SetValue(page, vm);
+            var list = (AppKit.NSComboBox)type.GetProperty("cmbBox", Private).GetValue(page);
+
+            // The page lists the networks that have a name; the user picks the second one in the list.
+            type.GetMethod("LoadWirelessInfo", Private).Invoke(page, null);
+            list.SelectItem(1);
+            type.GetMethod("CmbBox_SelectionChanged", Private).Invoke(page, new object[] { list, EventArgs.Empty });
+
+            Assert.Equal("Office", list.SelectedValue.ToString());
+            Assert.Equal("Office", vm.SelectedWifiNetwork.SSID);
+        }
+
         /// <summary>
         /// The computer's Wi-Fi adapter: joining and leaving a network always works, and is recorded.
         /// </summary>

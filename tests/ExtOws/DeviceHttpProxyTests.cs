@@ -74,5 +74,21 @@ namespace Tests.ExtOws
             Assert.Equal("InvalidArgument", (string)data["errorType"]);
             Assert.Equal("NoDevice", (string)data["reason"]);
         }
+
+        [Fact]
+        public async Task ACacheInvalidationForTheSelectedPrinterIsAnswered()
+        {
+            await _webView.HandleMessage(new JObject
+            {
+                ["pluginId"] = "DeviceHttpProxy",
+                ["methodName"] = "invalidateCache",
+                ["callbackId"] = "8",
+                ["options"] = new JObject { ["sessionId"] = _device.DeviceGuid.ToString() },
+            }.ToString());
+
+            var answer = Assert.Single(_toPage);
+            Assert.Equal("8", (string)answer["callbackId"]);
+            Assert.True((bool)answer["success"]);
+        }
     }
 }

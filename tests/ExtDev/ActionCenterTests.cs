@@ -87,5 +87,53 @@ namespace Tests.ExtDev
                 }
             }
         }
+
+        [Fact]
+        public async Task ActionCenter_BadgeIsCountedAgainAfterACheckThatFailed()
+        {
+            using (var printer = PrinterStandIn.Start())
+            {
+                var path = "/DevMgmt/ProductStatusDyn.xml";
+                var doc = XDocument.Parse(printer.Resources[path]);
+                var table = doc.Descendants().First(e => e.Name.LocalName == "AlertTable");
+                var dd = table.Elements().First().Name.Namespace;
+                table.Add(new XElement(table.Name.Namespace + "Alert",
+                    new XElement(table.Name.Namespace + "ProductStatusAlertID", "mediaEmpty"),
+                    new XElement(dd + "StringId", "65583"),
+                    new XElement(dd + "Severity", "Error"),
+                    new XElement(dd + "AlertPriority", "1"),
+                    new XElement(dd + "SequenceNum", "7")));
+                printer.Resources[path] = doc.ToString();
+
+                var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider());
+                var operation = new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
+                var device = new SmartAppDeviceDataContract(new DiscoveredDevice
+                {
+                    Uuid = "uuid:" + printer.Address,
+                    DisplayName = "Printer " + printer.Address,
+                    Network = new DiscoveredNetwork { Address = printer.Address, IpAddress = "127.0.0.1", IsOnline = true, DnsHostName = PrinterStandIn.HostName },
+                });
+                var devSettings = new DeveloperSettings();
+                await devSettings.Initialize("ActionCenterTests-" + Guid.NewGuid().ToString("N"));
+                var deviceStatus = new DeviceStatus(operation);
+                try
+                {
+                    Assert.True(await deviceStatus.GetDeviceStatus(device, ProtocolType.Ledm));
+
+                    // A check whose storage cannot be saved fails; the next one still counts.
+                    await Assert.ThrowsAnyAsync<Exception>(() => ActionCenterViewModel.CheckActionCenterNotification(device, deviceStatus, null));
+                    var count = await ActionCenterViewModel.CheckActionCenterNotification(device, deviceStatus, new HPFileSystem(devSettings, null));
+
+                    Assert.Equal(1, count);
+                }
+                finally
+                {
+                    if (Directory.Exists(devSettings.GetLocalStorageFolder()))
+                    {
+                        Directory.Delete(devSettings.GetLocalStorageFolder(), true);
+                    }
+                }
+            }
+        }
     }
 }

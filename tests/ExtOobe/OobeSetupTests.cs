@@ -294,6 +294,26 @@ namespace Tests.ExtOobe
             Assert.Equal("Office", vm.SelectedWifiNetwork.SSID);
         }
 
+        [Fact]
+        public async Task ChoosingInternetWhenThePrinterDoesNotAllowItYet_OpensTheNextPageOnce()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources[DeviceResourcePaths.CdmSetupStatus] = p.Resources[DeviceResourcePaths.CdmSetupStatus].Replace("\"allowsInternetDuringOobe\":true", "\"allowsInternetDuringOobe\":false");
+            var (_, helper) = Page();
+            helper.CurrentDevice = Printer(p);
+            var page = new OobeConnectToInternetViewModel(helper.DeviceManager, _logger);
+            page.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper });
+
+            page.Initialize();
+            for (int i = 0; i < 100 && page.WaitingForData; i++)
+            {
+                await Task.Delay(50);
+            }
+            await page.RightButtonHandler(true);
+
+            Assert.Single(_shell, c => c == "NavigateTo " + PageId.OobeSetRegionLanguage);
+        }
+
         /// <summary>
         /// The computer's Wi-Fi adapter: joining and leaving a network always works, and is recorded.
         /// </summary>

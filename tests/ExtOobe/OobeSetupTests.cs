@@ -314,6 +314,23 @@ namespace Tests.ExtOobe
             Assert.Single(_shell, c => c == "NavigateTo " + PageId.OobeSetRegionLanguage);
         }
 
+        [Fact]
+        public async Task TryingAgainWithAPrinterThatNamesNoModelFamily_ShowsItConnected()
+        {
+            using var p = PrinterStandIn.Start();
+            p.Resources["/DevMgmt/ProductConfigDyn.xml"] = System.Text.RegularExpressions.Regex.Replace(p.Resources["/DevMgmt/ProductConfigDyn.xml"], @"<(\w+:)?MakeAndModelFamily\b[^>]*>[^<]*</(\w+:)?MakeAndModelFamily>", string.Empty);
+            var (_, helper) = Page();
+            helper.CurrentDevice = Printer(p);
+            var connected = new OobePrinterConnectedViewModel(helper.DeviceManager, new IXVEVO.Jarvis.Storage.AppSettings(null), _logger, new IXVEVO.Jarvis.DevSettings.DeveloperSettings());
+            connected.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty });
+
+            await connected.TryAgainButtonHandler();
+
+            Assert.False(connected.ShowDeviceConnectionError);
+            Assert.False(connected.ShowUnsupportedMessage);
+            Assert.False(connected.WaitingForData);
+        }
+
         /// <summary>
         /// The computer's Wi-Fi adapter: joining and leaving a network always works, and is recorded.
         /// </summary>

@@ -1,17 +1,25 @@
 using System;
 using System.Threading.Tasks;
+using DryIoc;
 using IXVEVO.CoreVm;
+using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.ExtensionsVm.MainPage;
+using IXVEVO.Jarvis.Auth;
+using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
 using IXVEVO.Jarvis.DeviceSvcs.Definitions;
+using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
+using IXVEVO.Jarvis.SwaggerSvcs.Portal;
+using IXVEVO.Jarvis.SysUtils;
 using Stubs.Printer;
+using Tests.Jarvis.Web;
 using Xunit;
 
 namespace Tests.ExtDev
@@ -118,6 +126,35 @@ namespace Tests.ExtDev
             Assert.Equal(4, page.DeviceViewModel.SuppliesData.Count);
             Assert.Equal(StatusType.PrinterOffline, page.DeviceViewModel.CompositeStatusVm.PrinterStatus);
             Assert.False(page.ShowSetupButton);
+        }
+
+        [Fact]
+        public async Task MainPage_PrintServiceFailingTheJobCount_CountsNoJobsWaiting()
+        {
+            using (var cloud = new CloudResponder())
+            {
+                cloud.Answer("/roam/optimized/users/self", body => (500, "{\"error\":\"unavailable\"}"));
+                var settings = new DeveloperSettings();
+                await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
+                CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
+                LogonServiceActive.Register(new LogonServiceHpid(null, new MemoryCredentials("token-1")));
+                try
+                {
+                    var container = new Container();
+                    container.RegisterInstance(typeof(IHttpProvider), new HPHttpProvider());
+                    var page = new MainPageViewModel(Manager(), null, null, null, null, null, null, "HPSmartSettings.xml", false, null, null, null, null,
+                        new LogHelper(null), "1.0", container, DateTime.Now.Ticks);
+                    await page.Initialize(null, null, new HPSystemUtilities());
+                    var printer = new ConnectedRemotePrinter(new AuthorizedPrinter { Printer_info = new ClaimedPrinterInfo { Printer_uuid = "uuid:r" } });
+
+                    Assert.Equal(0, await page.GetPrivateJobCount(printer));
+                    Assert.Equal("Bearer token-1", Assert.Single(cloud.Authorizations));
+                }
+                finally
+                {
+                    LogonServiceActive.Register(null);
+                }
+            }
         }
     }
 }

@@ -305,9 +305,8 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
                 uriStr.Append(System.Uri.EscapeDataString("secondaryButton") + "=").Append(System.Uri.EscapeDataString("hpsmart://back"));
                 Uri = uriStr.ToString();
             }
-            // _logger is used here without a null check, unlike elsewhere; building this URI
-            // throws when no logger was supplied.
-            _logger.LogExit(() => "return URI: " + Uri);
+            // The exit log is skipped when no logger was supplied.
+            _logger?.LogExit(() => "return URI: " + Uri);
             return Uri;
         }
 
@@ -676,8 +675,8 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
         {
             OwsSetupOnboardingType onboardingType = OwsSetupOnboardingType.unknown;
             bool onboardingNeeded = await _helper.IsOnboardingNeeded((v) => { onboardingType = v; });
-            // The onboarding type is handed back only when onboarding is not needed.
-            if (!onboardingNeeded)
+            // The onboarding type is handed back only when onboarding is needed.
+            if (onboardingNeeded)
             {
                 returnOnboardingType.Invoke(onboardingType);
                 _logger?.LogError("we cannot navigate to Home");
@@ -982,7 +981,7 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm
                 uriStr.Append(System.Uri.EscapeDataString("secondaryButton") + "=").Append(System.Uri.EscapeDataString("hpsmart://back"));
                 Uri = uriStr.ToString();
             }
-            _logger.LogExit(() => "return URI: " + Uri);
+            _logger?.LogExit(() => "return URI: " + Uri);
             return Uri;
         }
 

@@ -33,9 +33,10 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
     /// </summary>
     private readonly SemaphoreSlim _saveAllSemahore = new SemaphoreSlim(1);
     /// <summary>
-    /// Starts as an empty string so that the first app-usage save always goes through. It changes
-    /// only after a successful write, so a failed save is tried again on the next call even with
-    /// the same value. Only the app-usage opt-in save checks it.
+    /// Starts as an empty string so that the first app-usage save always goes through. It is set
+    /// only after a successful write, and cleared when another path writes the app-usage setting,
+    /// so a failed or overwritten save is tried again on the next call even with the same value.
+    /// Only the app-usage opt-in save checks it.
     /// </summary>
     private string _lastSavedAppDataOptinSetting = "";
 
@@ -79,8 +80,8 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
 
             if (result == true)
             {
-              // The cache is updated only on success, so it always matches the last value written
-              // by this instance.
+              // The cache is updated only on success, so it never holds a value that was not
+              // written.
               _lastSavedAppDataOptinSetting = newSetting;
             }
             else
@@ -982,6 +983,7 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
         await _optIntSemaphore.WaitAsync();
         try
         {
+          if (analytics != null) _lastSavedAppDataOptinSetting = "";
           // This is a read-modify-write of the whole list under the gate, so no single-setting
           // save can run in between. If the list comes back null, the Add calls below throw, and
           // the exception is caught with nothing saved.
@@ -1992,6 +1994,7 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
         await _optIntSemaphore.WaitAsync(); // MUST async release
         try
         {
+          if (name == "AppUsageDataOptin") _lastSavedAppDataOptinSetting = "";
           result = await _appSettings.SaveAppSetting(AppSettingsXml, _versionString, name, newSetting);
           if (result == false)
           {
@@ -2099,6 +2102,7 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
         await _optIntSemaphore.WaitAsync(); // MUST async release
         try
         {
+          if (name == "AppUsageDataOptin") _lastSavedAppDataOptinSetting = "";
           result = await _appSettings.SaveAppSetting(AppSettingsXml, _versionString, name, setting);
           if (result == false)
           {

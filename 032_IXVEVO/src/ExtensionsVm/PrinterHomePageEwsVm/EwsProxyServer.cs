@@ -84,7 +84,7 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
             _device = device;
             _logger = logger;
             _httpProvider = httpProvider;
-            _listener = listener ?? TcpListenerFacade.Create(new TcpListener(IPAddress.Any, PROXYPORT));
+            _listener = listener ?? TcpListenerFacade.Create(new TcpListener(IPAddress.Loopback, PROXYPORT));
             _socketMock = socket;
             _fileSystem = hpFileSystem;
             CreateListener();
@@ -372,12 +372,16 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
                             InitializeHttpProvider(headerMap);
                             string reqContent = request.Substring(headerEndPos + 4);
 
-                            if (headerMap.ContainsKey("Content-Length")
+                            while (headerMap.ContainsKey("Content-Length")
                             && Convert.ToUInt32(headerMap["Content-Length"]) is var contentLen
-                            && reqContent.Length < contentLen)
+                            && Encoding.UTF8.GetByteCount(reqContent) < contentLen)
                             {
                                 var moreResult = await RequestFunc(socket);
                                 var more = moreResult;
+                                if (string.IsNullOrEmpty(more))
+                                {
+                                    break;
+                                }
 
                                 _logger.LogInfo(LogLevel.Verbose, () => more);
 
@@ -421,20 +425,6 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
                                         bool isGzip = false;
 
                                         ResponseString = new string(respByte.Select(Convert.ToChar).ToArray());
-                                        if (resource.EndsWith(".js", StringComparison.CurrentCultureIgnoreCase))
-                                        {
-                                            if (_device.IsNetworkConnected && !string.IsNullOrEmpty(_device.IpAddress))
-                                            {
-                                                respByte = ReplaceBytes(respByte, "WindowOpen('", "WindowOpen('http://" + _device.IpAddress + "/");
-                                            }
-                                            else
-                                            {
-                                                if (!string.IsNullOrEmpty(_device.Discovery.Usb.Address))
-                                                {
-                                                    respByte = ReplaceBytes(respByte, "WindowOpen('", "WindowOpen('http://" + _device.Discovery.Usb.Address + "/");
-                                                }
-                                            }
-                                        }
 
                                         foreach (var kvp in resp.Content.Headers)
                                         {
@@ -491,6 +481,20 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
                                         if (isGzip)
                                         {
                                             respByte = GzipDecompress(respByte);
+                                        }
+                                        if (resource.EndsWith(".js", StringComparison.CurrentCultureIgnoreCase))
+                                        {
+                                            if (_device.IsNetworkConnected && !string.IsNullOrEmpty(_device.IpAddress))
+                                            {
+                                                respByte = ReplaceBytes(respByte, "WindowOpen('", "WindowOpen('http://" + _device.IpAddress + "/");
+                                            }
+                                            else
+                                            {
+                                                if (!string.IsNullOrEmpty(_device.Discovery.Usb.Address))
+                                                {
+                                                    respByte = ReplaceBytes(respByte, "WindowOpen('", "WindowOpen('http://" + _device.Discovery.Usb.Address + "/");
+                                                }
+                                            }
                                         }
                                         if ((respByte != null) && (respByte.Length != 0))
                                         {

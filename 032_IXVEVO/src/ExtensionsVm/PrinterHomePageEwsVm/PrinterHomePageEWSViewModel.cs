@@ -208,7 +208,7 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
                         else 
                         {
                             // verify get request does not result in error; if it does an exception will be thrown
-                            using (await httpProvider.GetAsync(devUri, CancellationToken.None, default(TimeSpan)))
+                            using (await httpProvider.GetAsync(navUri.Uri, CancellationToken.None, default(TimeSpan)))
                             {
                                 await AsyncUiContext.Default.ExecuteOnUiThread(() => { EwsProxyServerUri = navUri.Uri; }).ConfigureAwait(false);
                             }

@@ -521,13 +521,13 @@ namespace IXVEVO.ExtensionsVm.PrinterInformation
         }
 
         /// <summary>
-        /// This is true only when a row is found by display name and both its ISO code and its
-        /// device country are null or empty. An unknown display name gives false.
+        /// This is true only when a row is found by display name, its ISO code is "??" and its
+        /// device country is null or empty. An unknown display name gives false.
         /// </summary>
         public static bool IsRegion(string displayString)
         {
             CountryRegionEntry entry = GetEntryFromDisplayString(displayString);
-            return (entry != null) && string.IsNullOrEmpty(entry.IsoCountryCode) && string.IsNullOrEmpty(entry.DeviceCountry);
+            return (entry != null) && entry.IsoCountryCode == "??" && string.IsNullOrEmpty(entry.DeviceCountry);
         }
     }
 }

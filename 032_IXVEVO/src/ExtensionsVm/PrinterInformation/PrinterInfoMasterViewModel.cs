@@ -244,6 +244,10 @@ namespace IXVEVO.ExtensionsVm.PrinterInformation
                     // empty while the awaited calls below run.
                     MasterGroupsList.Clear();
                     _logger?.LogInfo(LogLevel.Info, "CurrentDevice has changed, update list");
+                    if (_currentDevice == null || !_currentDevice.Equals(_deviceManager.SelectedItem))
+                    {
+                        _deviceVm = null;
+                    }
 
                     // Ether from IDeviceVm,or if it comes from Scan/Fax from NavigationArgs
                     if (optionalObject != null && optionalObject is IDeviceVm)
@@ -268,7 +272,7 @@ namespace IXVEVO.ExtensionsVm.PrinterInformation
                     }
 
 
-                    // Reached only on a first build with no device vm supplied; one is built from
+                    // Reached on a first build or a printer change with no device vm supplied; one is built from
                     // the selected printer so the group list can still be produced.
                     if (_deviceVm == null)
                     {

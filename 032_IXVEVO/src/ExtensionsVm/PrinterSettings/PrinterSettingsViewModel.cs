@@ -690,6 +690,10 @@ namespace IXVEVO.ExtensionsVm.PrinterSettings
                 _shellTitleBar = shellTitleBar;
             }
             CurrentDevice = _deviceManager.SelectedItem;
+            if (CurrentDevice == null)
+            {
+                return;
+            }
             NoErrorShown = true;
             // The online state is probed before it is read, because CheckPrinterConnection writes
             // the result into the device discovery data.
@@ -742,6 +746,7 @@ namespace IXVEVO.ExtensionsVm.PrinterSettings
                 ShowScanGroup = false;
                 ShowFaxWizard = false;
                 ShowUsbToWireless = false;
+                ShowSystemSettings = false;
 
                 _scanToEmailSupported = false;
                 _scanToFolderSupported = false;

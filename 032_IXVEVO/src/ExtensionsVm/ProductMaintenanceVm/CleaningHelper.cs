@@ -380,7 +380,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                         await _pmVm.HideInformationDialog(false);
 
                         bool idle = false;
-                        if (await IsDeviceIdle(value => { idle = value; }) && idle)
+                        if (await IsDeviceIdle(value => { idle = value; }) && !idle)
                         {
                             await _pmVm.DisplayErrorDialog(ResourceInstance.GetString("PrinterBusyTitle"), ResourceInstance.GetString("PrinterBusyBody"),
                             ButtonType.Exit, CurrentJobUri);

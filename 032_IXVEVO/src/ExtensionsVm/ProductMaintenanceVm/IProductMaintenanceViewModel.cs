@@ -129,11 +129,11 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
         Unknown,
         Close,
         Cancel,
-        Back,
-        Retry,
-        Next,
-        Exit,
-        PrintAlignmentPage,
-        ScanAlignmentPage
+        Back = 4,
+        Retry = 8,
+        Next = 16,
+        Exit = 32,
+        PrintAlignmentPage = 64,
+        ScanAlignmentPage = 128
     }
 }

@@ -214,7 +214,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                         {
                             CurrentState = MaintenanceState.Exit;
                         }
-                        else if (CurrentStatus != StatusType.PrintTestPageRunning)
+                        else if (CurrentStatus == StatusType.PrintTestPageRunning)
                         {
                             CurrentState = MaintenanceState.WaitingOnJobDone;
                         }

@@ -683,8 +683,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                     case MaintenanceState.Done:
                         await _pmVm.HideInformationDialog(true);
                         await _pmVm.HideErrorDialog(true);
-                        // Only this state sets success. Exit leaves succeeded at its last value
-                        // from a start step.
+                        // Only this state sets success. Exit clears it.
                         succeeded = true;
                         running = false;
                         break;
@@ -695,6 +694,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                         await _pmVm.HideScanErrorDialog();
                         await _pmVm.HideInformationDialog(true);
                         await _pmVm.HideErrorDialog(true);
+                        succeeded = false;
                         running = false;
                         break;
                 }

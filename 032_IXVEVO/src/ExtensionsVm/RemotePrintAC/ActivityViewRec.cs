@@ -43,6 +43,7 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
 				{
 					RemoteJob.StatusID = value;
 					// Text is rebuilt before RefreshUI so bindings read the new title and body.
+					FormatDateTimeStrings();
 					FormatTextStrings();
 
 					// An unknown status keeps the old Buttons mask.

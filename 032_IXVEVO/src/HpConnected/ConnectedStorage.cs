@@ -267,7 +267,9 @@ namespace IXVEVO.HpConnected
 			{
 				// Reset runs first so a missing or unreadable file leaves an empty store, yet the
 				// method still returns true.
+				String storageFileName = this.StorageFileName;
 				this.Reset();
+				this.StorageFileName = storageFileName;
 				rc = true;
 
 				try

@@ -326,7 +326,9 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
             }
             // Reset first, so a missing or unreadable file leaves an empty store with IDs starting
             // again at 1.
+            string storageFileName = StorageFileName;
             Reset();
+            StorageFileName = storageFileName;
             try
             {
                 if (string.IsNullOrEmpty(StorageFileName))

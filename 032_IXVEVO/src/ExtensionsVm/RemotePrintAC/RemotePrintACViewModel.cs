@@ -591,20 +591,20 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
                         // state is in the table.
                         if (success)
                         {
-                            if (JobStateToStatusID.ContainsKey(ippJob.jobState))
+                            if (ippJob != null && JobStateToStatusID.ContainsKey(ippJob.jobState))
                             {
                                 rec.StatusID = JobStateToStatusID[ippJob.jobState];
                             }
                         }
-                        Logger?.LogInfo(LogLevel.Info, () => $"success: {success}, jobstate: {ippJob.jobState}, statusID: {rec.StatusID}");
+                        Logger?.LogInfo(LogLevel.Info, () => $"success: {success}, jobstate: {ippJob?.jobState}, statusID: {rec.StatusID}");
                     }
                 }
             }
             finally
             {
                 _listLockAccess.Release();
+                CancelingRemoteJob = false;
             }
-            CancelingRemoteJob = false;
             Logger?.LogExit();
             return (bOK);
         }
@@ -650,17 +650,18 @@ namespace IXVEVO.ExtensionsVm.RemotePrintAC
         }
 
         /// <summary>
-        /// The index is looked up before the lock is taken. This method is async void, so callers
+        /// The index is looked up after the lock is taken. This method is async void, so callers
         /// cannot await it.
         /// </summary>
         public async void SetShowClearGlyph(uint entryID, bool state)
         {
-            int index = FindIndex(entryID);
+            int index;
             Logger?.LogEnter();
             try
             {
                 await _listLockAccess.WaitAsync();
                 Logger?.LogInfo(LogLevel.Info, "List Lock Access granted");
+                index = FindIndex(entryID);
                 if (index >= 0)
                 {
                     // The mouse-over flag is set only when hovering over a row that has a clear

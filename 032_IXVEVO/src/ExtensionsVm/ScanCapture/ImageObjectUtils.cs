@@ -161,7 +161,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
 
                             // Without EXIF focal-plane X resolution the value falls back to a
                             // width-based guess: a 2400 pixel wide image gives 2400 / 8 = 300.
-                            var resolution = imgProps.ObjectForKey(CGImageProperties.ExifFocalPlaneXResolution) is NSObject xRes ? Convert.ToInt32(xRes.ToString()) : (pixelWidth / 8);
+                            var resolution = (imgProps.ObjectForKey(CGImageProperties.ExifDictionary) as NSDictionary)?.ObjectForKey(CGImageProperties.ExifFocalPlaneXResolution) is NSNumber xRes ? xRes.Int32Value : (pixelWidth / 8);
                             setWidth?.Invoke(pixelWidth);
                             setHeight?.Invoke(pixelHeight);
                             setResolution?.Invoke(resolution);
@@ -201,7 +201,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
 
                             // The same EXIF-or-width/8 rule as GetImageProperties, so both methods
                             // report the same resolution for one image.
-                            var resolution = imgProps.ObjectForKey(CGImageProperties.ExifFocalPlaneXResolution) is NSObject xRes ? Convert.ToInt32(xRes.ToString()) : (pixelWidth / 8);
+                            var resolution = (imgProps.ObjectForKey(CGImageProperties.ExifDictionary) as NSDictionary)?.ObjectForKey(CGImageProperties.ExifFocalPlaneXResolution) is NSNumber xRes ? xRes.Int32Value : (pixelWidth / 8);
                             return resolution;
                         }
                     }

@@ -337,13 +337,15 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
         }
 
         /// <summary>
-        /// ResolutionEnum values with no mapping, such as 100 dpi, fall back to 75.
+        /// ResolutionEnum values with no mapping fall back to 75.
         /// </summary>
         int GetResolutionFromEnum(ResolutionEnum enumValue)
         {
             int numberRes = 75;
             if (enumValue == ResolutionEnum.Dpi75)
                 numberRes = 75;
+            else if ((int)enumValue == (int)ScanResolutions.Dpi100)
+                numberRes = 100;
             else if (enumValue == ResolutionEnum.Dpi150)
                 numberRes = 150;
             else if (enumValue == ResolutionEnum.Dpi200)
@@ -1809,6 +1811,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
                     catch (Exception exe)
                     {
                         _logger?.LogException("scannerDelegate.ScanCompleteEvent", exe);
+                        Scanning = false;
                     }
             };
             scannerDelegate.OverviewScanCompleteEvent += (Delegate, arg) =>

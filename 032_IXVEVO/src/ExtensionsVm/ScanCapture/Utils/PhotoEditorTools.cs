@@ -76,14 +76,17 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
             string regionCode = systemInfo.GetCurrentRegion().ToUpper();
             string chineseLangCode = string.Empty;
 
-            // English regions force "en"; for Chinese the region picks Traditional (TW, HK, MO) or
+            // English in these regions uses "en"; for Chinese the region picks Traditional (TW, HK, MO) or
             // Simplified (CN, SG) script.
             switch (regionCode)
             {
                 case "GB":
                 case "US":
                 case "BR":
-                    chineseLangCode = "en";
+                    if (langCode?.StartsWith("en") == true)
+                    {
+                        chineseLangCode = "en";
+                    }
                     break;
                 case "TW":
                 case "HK":

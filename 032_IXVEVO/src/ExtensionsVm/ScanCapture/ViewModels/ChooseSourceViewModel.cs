@@ -374,6 +374,18 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
             RaisePropertyChanged(() => DeviceFound);
             RaisePropertyChanged(() => CameraAvailable);
             RaisePropertyChanged(() => CameraFound);
+            RaiseErrorMessageProperties();
+        }
+
+        private void RaiseErrorMessageProperties()
+        {
+            RaisePropertyChanged(() => ErrorMsgHeader);
+            RaisePropertyChanged(() => ErrorMsgHeaderBody);
+            RaisePropertyChanged(() => ErrorMsgFooterBody);
+            RaisePropertyChanged(() => ErrorMsgButtonHomeOk);
+            RaisePropertyChanged(() => ErrorMsgButtonGetMoreHelp);
+            RaisePropertyChanged(() => ShowReturnHomeBtn);
+            RaisePropertyChanged(() => IsGetMoreHelpButtonNotReq);
         }
 
         /// <summary>
@@ -444,6 +456,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
                 _logger?.LogInfo(LogLevel.Trace,"LaunchScan() DeviceFound was false.");
                 ShowNotConnected = true;
                 SetSacnNotAvailableErrorMessage();
+                RaiseErrorMessageProperties();
             }
         }
 
@@ -461,8 +474,9 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
         private async Task LaunchScanAsync()
         {
             // On the first visit only the tip is shown and the flag is saved; the scan page opens
-            // later through OkCommand. This method does not set _currentFlow, so the tip's OK
-            // opens the last flow chosen.
+            // later through OkCommand. This method sets _currentFlow to scan first, so the tip's OK
+            // opens the scan flow.
+            _currentFlow = CurrentFlowEnum.Scan;
             if (!await GetFirstScanLaunchComplete())
             {
                 // Uses the camera tip text and CameraFirstLaunchText for the scan tip as well.
@@ -472,7 +486,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
             }
             else
             {
-                LaunchUI();
+                LaunchScan();
             }
         }
 

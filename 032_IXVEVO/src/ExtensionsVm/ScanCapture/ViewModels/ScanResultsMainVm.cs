@@ -160,14 +160,17 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
                 // A short wait so the overlay flags set above can appear before processing starts.
                 await Task.Delay(100);
                 await this.ProcessAndLaunchDocProviderWebApp(null);
-                // These flags are cleared only when processing returns normally; if it throws, the
-                // catch only logs, so they stay set.
+                // These flags are cleared here when processing returns normally; if it throws, the
+                // catch logs the error and clears them.
                 this.ShowProcessingPages = false;
                 this.ShowBusyGridWithoutSpinner = false;
             }
             catch (Exception innerException)
             {
                 this._logger?.LogException("SelectLangContinueTappedAsync - Failed to get OCRd file", innerException, false, null, "SelectLangContinueTappedAsync");
+                this.ShowExtractingText = false;
+                this.ShowProcessingPages = false;
+                this.ShowBusyGridWithoutSpinner = false;
             }
         }
         /// <summary>

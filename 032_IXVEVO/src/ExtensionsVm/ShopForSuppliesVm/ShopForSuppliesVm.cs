@@ -96,7 +96,7 @@ namespace IXVEVO.ExtensionsVm.ShopForSuppliesVm
                 // empty or null; only the escaped value is appended after Product_Name.
                 if (modelName.Contains(","))
                 {
-                    resultUriString += Uri.EscapeUriString(modelSeriesName);
+                    resultUriString += Uri.EscapeUriString(modelSeriesName ?? string.Empty);
                 }
                 else
                 {

@@ -458,7 +458,7 @@ namespace IXVEVO.ExtensionsVm.SmartTasksAC
 				}
 				this._httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-				using (Stream respStream = await (await this._httpClient.GetAsync(url, this._cts.Token)).Content.ReadAsStreamAsync())
+				using (Stream respStream = await (await this._httpClient.GetAsync(url, this._cts.Token)).EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
 				{
 					MemoryStream imgStream = new MemoryStream();
 

@@ -288,9 +288,12 @@ namespace IXVEVO.ExtensionsVm.SocialMedia
                         // The struct is copied out, changed and assigned back so that the list
                         // keeps the client and raises a replace notification.
                         var index = dataList.FindIndex((obj) => { return (obj.Media == media); });
-                        SocialMediaData mediaData = SocialMediaList[index];
-                        mediaData.CloudApi = cloudApi;
-                        SocialMediaList[index] = mediaData;
+                        if (index >= 0)
+                        {
+                            SocialMediaData mediaData = SocialMediaList[index];
+                            mediaData.CloudApi = cloudApi;
+                            SocialMediaList[index] = mediaData;
+                        }
                     }
 
                     WaitingForData = false;

@@ -160,8 +160,8 @@ namespace IXVEVO.ExtensionsVm.SupportVm
         async Task<bool> GetJsonFromGpsString()
         {
             bool bAgain = false;
-            _httpProvider.InitializeProtocolCapability(new Uri("http://gps.example"), true);
-            _httpProvider.Port = 80;
+            _httpProvider.InitializeProtocolCapability(new Uri("https://gps.example"), true);
+            _httpProvider.Port = 443;
             _httpProvider.Timeout = new TimeSpan(0, 0, 30);
             try
             {

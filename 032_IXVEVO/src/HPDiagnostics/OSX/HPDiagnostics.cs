@@ -10,8 +10,7 @@ namespace HPDiagnostics.OSX
 {
     /// <summary>
     /// Placeholder implementation. Every member returns a fixed value or null and does no work.
-    /// Several Task-returning methods return a null Task, so awaiting them throws
-    /// NullReferenceException.
+    /// Task-returning methods return a completed Task, which may carry a null result.
     /// </summary>
     public class HPDiagnostics : IHPDiagnostics
     {
@@ -65,17 +64,17 @@ namespace HPDiagnostics.OSX
 
         public Task<IList<DiagnoseResponse>> RunAllTests(string printQueueName, Action<int> Progress)
         {
-            return null;
+            return Task.FromResult<IList<DiagnoseResponse>>(null);
         }
 
         public Task<IList<DiagnoseResponse>> RunAllTests(string printQueueName, Action<int> Progress, CancellationToken cancellationToken)
         {
-            return null;
+            return Task.FromResult<IList<DiagnoseResponse>>(null);
         }
 
         public Task<IList<DiagnoseResponse>> RunJustInstalledTests(string printQueueName)
         {
-            return null;
+            return Task.FromResult<IList<DiagnoseResponse>>(null);
         }
 
         public async Task<DiagnoseResponse> RunSingleTest(string printQueueName, TestIdentifer id, Action<int> Progress)

@@ -149,8 +149,8 @@ namespace IXVEVO.HpConnected
                         if (responseMessage != null)
                         {
                             // A non-success status throws here; the catch logs it and the method
-                            // still returns the job, so a failed download cannot be told apart
-                            // from a successful one by the return value.
+                            // returns null, so a failed download can be told apart from a
+                            // successful one by the return value.
                             responseMessage.EnsureSuccessStatusCode();
                             Logger?.LogInfo(LogLevel.Debug, " success ");
 
@@ -179,6 +179,7 @@ namespace IXVEVO.HpConnected
                 catch (Exception ex)
                 {
                     Logger?.LogException("DownloadRenderedJob", ex);
+                    remoteJob = null;
                 }
             }
             else

@@ -630,11 +630,12 @@ namespace IXVEVO.HpConnected
                                 {
                                     if (!retry)
                                     {
-                                        // When the fetch fails, the loop repeats with the
-                                        // unchanged authorization and retry still false.
+                                        // When the fetch fails, the refusal leaves as a
+                                        // LoginException.
                                         if (!await logonService.FetchToken(getNew, false, logonService.CurrentTenancy?.OrgId))
                                         {
-                                            continue;
+                                            throw new LoginException(nameof(GetGen2AuthorizedPrintersAsync), responseStatus,
+                                                                     response.ToString(), response.Headers);
                                         }
                                         var key = authorization.Key;
                                         authorization = new KeyValuePair<string, string>(key, logonService.AccessCode);

@@ -368,6 +368,7 @@ namespace IXVEVO.HpConnected {
                             }
                             else {
                                 Logger?.LogError($"response is null");
+                                done = true;
                             }
                         }
                     } catch (Exception e) {

@@ -21,9 +21,8 @@ namespace IXVEVO.HpConnected
   {
     /// <summary>
     /// Two-step upload: a POST to storageUrl asks for upload and download links, then the file
-    /// bytes are sent with a PUT to the upload link. Returns null for a missing file or URL.
-    /// Otherwise it returns the job whenever the first response parsed, even if the PUT failed, so
-    /// callers cannot use a non-null result as proof the upload succeeded.
+    /// bytes are sent with a PUT to the upload link. Returns null for a missing file or URL, and
+    /// null when the upload did not succeed.
     /// </summary>
     private async Task<IConnectedRemoteJob> UploadToStorageAsync(KeyValuePair<string, string> authorization, IHPFile localFile, string storageUrl, string cloudId, CancellationToken cancellationToken)
     {
@@ -153,7 +152,7 @@ namespace IXVEVO.HpConnected
       }
 
       Logger?.LogExit($"returns {succeeded}");
-      return remoteJob;
+      return succeeded ? remoteJob : null;
     }
 
     private async Task<IConnectedRemoteJob> CreateJobAsync(KeyValuePair<string, string> authorization, IConnectedRemoteJob remoteJob, ConnectedRemotePrinter remotePrinter, Uri cloudStorageFile, bool isPreview, CancellationToken cancellationToken)
@@ -366,11 +365,11 @@ namespace IXVEVO.HpConnected
         var width = match.Groups[2].ToString();
         var height = match.Groups[4].ToString();
         var inch = match.Groups[5].ToString();
-        // Both numbers are multiplied by 2.54 whatever the unit suffix says, and group 5 is never
-        // read. For example, "custom_8.5x11in" gives 21.59 x 27.94, and a millimetre size would be
-        // scaled the same way.
-        var mediaheight = (float)Math.Round(Convert.ToDouble(width, CultureInfo.InvariantCulture) * 2.54, 2);
-        var mediawidth = (float)Math.Round(Convert.ToDouble(height, CultureInfo.InvariantCulture) * 2.54, 2);
+        // Millimetre sizes are divided by 10, and other sizes are multiplied by 2.54. For example,
+        // "custom_8.5x11in" gives 21.59 x 27.94.
+        var factor = string.Equals(inch, "mm", StringComparison.OrdinalIgnoreCase) ? 0.1 : 2.54;
+        var mediaheight = (float)Math.Round(Convert.ToDouble(width, CultureInfo.InvariantCulture) * factor, 2);
+        var mediawidth = (float)Math.Round(Convert.ToDouble(height, CultureInfo.InvariantCulture) * factor, 2);
         mediaSize[0] = mediaheight;
         mediaSize[1] = mediawidth;
 

@@ -165,8 +165,7 @@ namespace IXVEVO.HpConnected
             if (isValid)
             {
               string userId = logonService.UserId;
-              // An empty UserId changes neither done nor retries, so while FetchToken keeps
-              // succeeding and UserId stays empty the loop never ends.
+              // An empty UserId costs one retry and forces a fresh token on the next pass.
               if (!string.IsNullOrEmpty(userId))
               {
                 UserId = userId;
@@ -187,6 +186,11 @@ namespace IXVEVO.HpConnected
                     isValid = false;
                   }
                 }
+              }
+              else
+              {
+                retries--;
+                isValid = false;
               }
             }
             else
@@ -340,6 +344,11 @@ namespace IXVEVO.HpConnected
                     isValid = false;
                   }
                 }
+              }
+              else
+              {
+                retries--;
+                isValid = false;
               }
             }
             else
@@ -587,6 +596,11 @@ namespace IXVEVO.HpConnected
                     isValid = false;
                   }
                 }
+              }
+              else
+              {
+                retries--;
+                isValid = false;
               }
             }
             else

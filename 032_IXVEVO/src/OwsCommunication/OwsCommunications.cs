@@ -338,10 +338,10 @@ namespace IXVEVO.OwsCommunication
                     // The Location header is remembered only after a successful create.
                     // GetSessionUrl uses it as the session URL when the lookup request fails.
                     _sessionUrlLocationHeader = sessionUrl;
-                    // "first_print_url" and "user_url" are read by indexer as well. If either key
-                    // is missing, the exception fires after done is already true, so the loop ends
-                    // with id set but the later fields not stored.
-                    var obj2 = jsonObject["first_print_url"];
+                    // "first_print_url" and "user_url" may be absent. A missing key leaves the
+                    // related field unset.
+                    string obj2;
+                    jsonObject.TryGetValue("first_print_url", out obj2);
                     if (obj2 != null)
                     {
                       firstPrintUrl = obj2;
@@ -350,7 +350,8 @@ namespace IXVEVO.OwsCommunication
                         FirstPrintUrl = firstPrintUrl;
                       }
                     }
-                    var obj3 = jsonObject["user_url"];
+                    string obj3;
+                    jsonObject.TryGetValue("user_url", out obj3);
                     if (obj3 != null)
                     {
                       userUrl = obj3;
@@ -1631,7 +1632,8 @@ namespace IXVEVO.OwsCommunication
                   {
                     id = obj1;
                     done = true;
-                    var obj2 = jsonObject["first_print_url"];
+                    string obj2;
+                    jsonObject.TryGetValue("first_print_url", out obj2);
                     if (obj2 != null)
                     {
                       firstPrintUrl = obj2;
@@ -1640,7 +1642,8 @@ namespace IXVEVO.OwsCommunication
                         FirstPrintUrl = firstPrintUrl;
                       }
                     }
-                    var obj3 = jsonObject["user_url"];
+                    string obj3;
+                    jsonObject.TryGetValue("user_url", out obj3);
                     if (obj3 != null)
                     {
                       userUrl = obj3;

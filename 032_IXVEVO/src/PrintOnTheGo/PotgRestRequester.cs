@@ -115,11 +115,16 @@ namespace PrintOnTheGo
                     if(data != null)
                     {
                         NSError serialisationError = null;
-                        // A body that is not a JSON object yields null here and the lookups throw.
-                        NSObject dict = (NSDictionary)NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out serialisationError);
-                        User.id = dict.ValueForKey(new NSString("accountId")).ToString();
-                        User.emailAddress = dict.ValueForKey(new NSString("emailAddress")).ToString();
-                        User.termsAcceptedOn = dict.ValueForKey(new NSString("termsAcceptedOn")).ToString();
+                        NSObject dict = NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out serialisationError) as NSDictionary;
+                        if (dict == null)
+                        {
+                            _logHelper?.LogError(string.Format("POTG - {0} : {1}", RESTConstants.userself, serialisationError?.LocalizedDescription));
+                            POTGResponse(false, _queueName);
+                            return;
+                        }
+                        User.id = dict.ValueForKey(new NSString("accountId"))?.ToString();
+                        User.emailAddress = dict.ValueForKey(new NSString("emailAddress"))?.ToString();
+                        User.termsAcceptedOn = dict.ValueForKey(new NSString("termsAcceptedOn"))?.ToString();
                         // A null body after a success status ends the chain with no event raised.
                         CreateAirPrintProfileID();
                     }
@@ -161,7 +166,13 @@ namespace PrintOnTheGo
                 if (ResponseHandler.StatusCodeHandler(response))
                 {
                     NSError serialisationError = null;
-                    var dict = (NSDictionary)NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out serialisationError);
+                    var dict = data == null ? null : NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out serialisationError) as NSDictionary;
+                    if (dict?.ValueForKey(new NSString("profileId")) == null)
+                    {
+                        _logHelper?.LogError(string.Format("POTG - {0} : {1}", RESTConstants.airPrintProfile, serialisationError?.LocalizedDescription));
+                        POTGResponse(false, _queueName);
+                        return;
+                    }
 
                     var airPrintID = dict.ValueForKey(new NSString("profileId")).ToString();
                     // An empty profile id also ends the chain with no event raised.

@@ -25,7 +25,7 @@ namespace PrintOnTheGo
             // From xml spec valid chars:
             // #x9 | #xA | #xD | [#x20-#xD7FF] | [#xE000-#xFFFD] | [#x10000-#x10FFFF]
             // any Unicode character, excluding the surrogate blocks, FFFE, and FFFF.
-            string re = @"[^\x09\x0A\x0D\x20-\xD7FF\xE000-\xFFFD\x10000-x10FFFF]";
+            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
             // Characters outside the allowed XML set are dropped so LoadXml does not reject the
             // text.
             return Regex.Replace(text, re, "");

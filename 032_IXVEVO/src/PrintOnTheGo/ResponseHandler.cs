@@ -40,8 +40,8 @@ namespace PrintOnTheGo
 				if (data != null && data.Length > 0)
 				{
                     NSError serialisationError = null;
-                    NSObject dict = (NSDictionary)NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out serialisationError);
-                    string message = dict.ValueForKey(new NSString("message")).ToString();
+                    NSObject dict = NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out serialisationError) as NSDictionary;
+                    string message = dict?.ValueForKey(new NSString("message"))?.ToString();
                     if (!string.IsNullOrEmpty(message))
                     {
                         return message;

@@ -250,12 +250,13 @@ namespace PrintOnTheGo
             };
 
             script.Launch();
-            script.WaitUntilExit();
 
-            // Both pipes are read only after exit. Output larger than the pipe buffer could block
-            // the child before it exits.
-            var errormsg = errorPipe.ReadHandle.ReadDataToEndOfFile().ToString();
+            // Both pipes are drained while the child runs, stderr on another thread, so neither
+            // pipe fills and blocks the child before it exits.
+            var errorRead = System.Threading.Tasks.Task.Run(() => errorPipe.ReadHandle.ReadDataToEndOfFile().ToString());
             var output = outputPipe.ReadHandle.ReadDataToEndOfFile().ToString();
+            var errormsg = errorRead.Result;
+            script.WaitUntilExit();
             return error ? errormsg : output;
         }
     }

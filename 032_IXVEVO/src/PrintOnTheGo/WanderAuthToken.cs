@@ -50,10 +50,11 @@ namespace PrintOnTheGo
 
         /// <summary>
         /// Pads to a multiple of 4 for base64. For example, a length of 10 gets 2 '=' added.
-        /// Base64url characters ('-', '_') are not translated.
+        /// Base64url characters ('-', '_') are translated to '+' and '/'.
         /// </summary>
         NSData TryForData(string encoded)
         {
+            encoded = encoded.Replace('-', '+').Replace('_', '/');
             int remainder = encoded.Length % 4;
             if (remainder == 0)
             {

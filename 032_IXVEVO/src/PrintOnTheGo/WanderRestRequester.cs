@@ -88,12 +88,16 @@ namespace PrintOnTheGo
 
                 if (isSuccess)
                 {
-                    // Throws if the auth or region cookie is absent.
+                    // Returns null if the auth or region cookie is absent.
                     var responseToken = ripCookies(date);
                     if (!string.IsNullOrEmpty(responseToken))
                     {
                         // Needs WanderAuthToken.userUUID, which ripCookies has just set.
                         GetUserDetails();
+                    }
+                    else
+                    {
+                        POTGResponse(false);
                     }
                 }
 
@@ -136,11 +140,17 @@ namespace PrintOnTheGo
                     {
                         var nsjson = new NSError();
                         var jsondata = NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out nsjson);
-                        var dic = (NSDictionary)jsondata;
+                        var dic = jsondata as NSDictionary;
+                        if (dic == null)
+                        {
+                            Console.WriteLine(nsjson?.LocalizedDescription);
+                            POTGResponse(false);
+                            return;
+                        }
 
-                        User.id = (dic.ValueForKey(new NSString("accountId"))).ToString();
-                        User.emailAddress = (dic.ValueForKey(new NSString("emailAddress"))).ToString();
-                        User.termsAcceptedOn = (dic.ValueForKey(new NSString("termsAcceptedOn"))).ToString();
+                        User.id = (dic.ValueForKey(new NSString("accountId")))?.ToString();
+                        User.emailAddress = (dic.ValueForKey(new NSString("emailAddress")))?.ToString();
+                        User.termsAcceptedOn = (dic.ValueForKey(new NSString("termsAcceptedOn")))?.ToString();
                         
                         CreateAirPrintProfileID();
                     }
@@ -184,9 +194,16 @@ namespace PrintOnTheGo
                     {
                         var nsjson = new NSError();
                         var jsondata = NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, out nsjson);
-                        var dic = (NSDictionary)jsondata;
+                        var dic = jsondata as NSDictionary;
+                        var profileId = dic?.ValueForKey(new NSString("profileId"));
+                        if (profileId == null)
+                        {
+                            Console.WriteLine(nsjson?.LocalizedDescription);
+                            POTGResponse(false);
+                            return;
+                        }
 
-                        airPrintID = (dic.ValueForKey(new NSString("profileId"))).ToString();
+                        airPrintID = profileId.ToString();
 
                         // An empty id also ends the chain silently.
                         if (!string.IsNullOrEmpty(airPrintID))
@@ -228,7 +245,7 @@ namespace PrintOnTheGo
                     var filePath = url.AbsoluteString;
                     filePath = filePath.Replace("file://", "");
 
-                    // A missing file raises a failure, but the install still carries on below.
+                    // A missing file raises a failure and ends the chain.
                     if (File.Exists(filePath))
                     {
                         // Must run before CreatePPDFile, which builds its URI from
@@ -239,6 +256,7 @@ namespace PrintOnTheGo
                     {
                         Console.WriteLine("Profile File not Exist");
                         POTGResponse(false);
+                        return;
                     }
 
                     var resultPPDFile = _roamInstaller.CreatePPDFile();
@@ -390,6 +408,11 @@ namespace PrintOnTheGo
 
             //clear cookies from since date - so no other api calls are affected, with these auth & region tokens.
             jar.RemoveCookiesSinceDate(date);
+
+            if (wanderAuthCookie == null || regionCookie == null)
+            {
+                return null;
+            }
 
             string authinfo = wanderAuthCookie.Value;
 

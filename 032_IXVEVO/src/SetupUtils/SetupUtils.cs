@@ -34,7 +34,7 @@ namespace IXVEVO.SetupUtils
 
         /// <summary>
         /// Set in the constructor from sysUtils.WifiAdapter. The public WifiAdapter property is a
-        /// separate member and is not assigned in this class.
+        /// separate member and is set to the same adapter.
         /// </summary>
         IWifiAdapter _wifiAdapter;
 
@@ -64,6 +64,7 @@ namespace IXVEVO.SetupUtils
             _connectionHelper = connectionHelper;
             _sysUtils = sysUtils;
             _wifiAdapter = sysUtils.WifiAdapter;
+            WifiAdapter = sysUtils.WifiAdapter;
             SystemUtilities = sysUtils;
         }
 
@@ -241,8 +242,7 @@ namespace IXVEVO.SetupUtils
             string localSsid = ssid;
             if (!string.IsNullOrEmpty(ssid))
             {
-                // Lower-cased for the exact comparison below, so a device SSID with upper-case
-                // letters never matches.
+                // Lower-cased; the comparison below ignores case.
                 localSsid = ssid.ToLower();
                 checkCurrentWifi = true;
                 _logger?.LogInfo(() => "FindBeaconingPrinters : local wifi is " + localSsid);
@@ -337,7 +337,7 @@ namespace IXVEVO.SetupUtils
                         // This relies on the SearchStopped pass having run. If the loop timed out
                         // instead, the model names stay unprefixed, but this SSID marking still
                         // happens.
-                        wifiDevice.Discovery.WiFi.Info.IsCurrentWifiNetwork = (wifiDevice.Discovery.WiFi.Ssid == localSsid);
+                        wifiDevice.Discovery.WiFi.Info.IsCurrentWifiNetwork = string.Equals(wifiDevice.Discovery.WiFi.Ssid, localSsid, StringComparison.OrdinalIgnoreCase);
                     }
                 }
             }
@@ -421,19 +421,19 @@ namespace IXVEVO.SetupUtils
                     {
                         _logger?.LogInfo(() => $"BLE beacon else {args.Device.ToString()} ssid:{ args?.Device?.WiFi?.Ssid}  awc:{args.Device.WiFi.AwcType} ble:{ args.Device.Bluetooth.DeviceId}");
                         // With includeNonWifiSetup, any unmatched beacon is added unless an entry
-                        // with the same SSID already exists. foundAny is overwritten, not OR-ed,
-                        // so a later filtered-out add can reset it to false.
+                        // with the same SSID already exists. foundAny is OR-ed, so a later
+                        // filtered-out add does not reset it.
                         if (includeNonWifiSetup)
                         {
                             if (!beaconingPrintersList.Any(device => ((device!=null)&& (device.Discovery?.WiFi?.Ssid?.Equals(args.Device.WiFi.Ssid))==true))) {
-                                foundAny = AddBeaconingToCollection(beaconingPrintersList, args.Device, smbOnly);
+                                foundAny |= AddBeaconingToCollection(beaconingPrintersList, args.Device, smbOnly);
                             } else {
                                 _logger?.LogInfo(LogLevel.Verbose, ()=> $"not adding match found bleCount:{beaconingPrintersList.Count} {args.Device.ToString()}");
                             }
                         }else if (args.Device.WiFi.AwcType!=DeviceSsidChecker.AwcVersion.unknown)
                         {
                             if (!beaconingPrintersList.Any(device => ((device?.Discovery?.WiFi!=null) && device?.Discovery?.WiFi?.Ssid?.Equals(args.Device.WiFi.Ssid)==true ))) {
-                                foundAny = AddBeaconingToCollection(beaconingPrintersList, args.Device, smbOnly);
+                                foundAny |= AddBeaconingToCollection(beaconingPrintersList, args.Device, smbOnly);
                             } else {
                                 _logger?.LogInfo(LogLevel.Verbose, ()=> $"not adding match found bleCount:{beaconingPrintersList.Count} awc {args.Device.ToString()}");
                             }
@@ -449,7 +449,7 @@ namespace IXVEVO.SetupUtils
                                 {
                                     if (!beaconingPrintersList.Any(device => ((device!=null) && ((device.Discovery?.Bluetooth.DeviceId!=null) && hpBleDevice.Address!=null)  && device.Discovery.Bluetooth.DeviceId.Equals(hpBleDevice.Address))))
                                     {
-                                            foundAny = AddBeaconingToCollection(beaconingPrintersList, hpBleDevice.Ddc, smbOnly);
+                                            foundAny |= AddBeaconingToCollection(beaconingPrintersList, hpBleDevice.Ddc, smbOnly);
                                     }
                                     else
                                     {
@@ -689,7 +689,7 @@ namespace IXVEVO.SetupUtils
                                 // Only the first IPv6 address is checked. Link-local fe80::
                                 // addresses are skipped because they are not usable as the printer
                                 // address.
-                                if (!string.IsNullOrEmpty(setting.IPv6Settings.IPv6Addresses?[0]?.IPv6Address))
+                                if (!string.IsNullOrEmpty(setting.IPv6Settings.IPv6Addresses?.FirstOrDefault()?.IPv6Address))
                                 {
                                     if (!setting.IPv6Settings.IPv6Addresses[0].IPv6Address.ToLower().StartsWith("fe80::"))
                                     {

@@ -61,9 +61,10 @@ namespace IXVEVO.SmartAppVm.PaaS
             {
                 try
                 {
-                    // The first token is baked into the cached client, so a later call with a
-                    // different token still sends the first one.
+                    // The client is cached; the token of this call is applied to it each time so a
+                    // refreshed or different token is the one sent.
                     _paaSSwaggerClient = _paaSSwaggerClient ?? CreatePaasSwaggerClient(authorization, _logHelper);
+                    _paaSSwaggerClient.Client.AuthorizationHeader = new System.Collections.Generic.KeyValuePair<string, string>("Bearer", authorization);
                     // Set on every call because the cached client may have been changed elsewhere.
                     _paaSSwaggerClient.ReadResponseAsString = true;
                     SwaggerResponse<System.Collections.Generic.ICollection<PaaSObject>> responseData = await _paaSSwaggerClient.GetPaaSAsync();

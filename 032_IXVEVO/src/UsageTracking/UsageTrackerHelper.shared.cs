@@ -51,11 +51,11 @@ namespace IXVEVO.UsageTracking
             }
         }
 
-        protected async virtual void Dispose(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
-                await _pdsmqApi.FlushAsync(10000);
+                Task.Run(() => _pdsmqApi.FlushAsync(10000)).GetAwaiter().GetResult();
             }
         }
 
@@ -142,6 +142,7 @@ namespace IXVEVO.UsageTracking
 
             // The upload time is only recorded once the send has completed without throwing.
             await UpdateLastUploadTime(deviceId);
+            await _appSettings.SaveAppSetting(USAGE_SETTINGS_FILE, _versionString, deviceId + LAST_UPLOAD_PAGE_COUNT, devicePageCount);
         }
 
         public async Task<bool> UpdateLastUploadTime(string deviceId)

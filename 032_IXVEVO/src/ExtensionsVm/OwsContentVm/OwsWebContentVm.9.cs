@@ -556,9 +556,9 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             // which skips sign-in and reports nothing.
             if ((authUrlQueryParams.Count > 0 || (authUrlQueryParams.Count == 0 && showSignInOrSignUp != null)) && oobeShowPage != null)
             {
-                // authUrlQueryParams is never null here, so createAccount stays false on this
-                // path.
-                if (authUrlQueryParams == null && string.Equals(showSignInOrSignUp, "signup", StringComparison.OrdinalIgnoreCase))
+                // createAccount is set only when no auth URL query parameters were given and the
+                // landing page is signup.
+                if (authUrlQueryParams.Count == 0 && string.Equals(showSignInOrSignUp, "signup", StringComparison.OrdinalIgnoreCase))
                 {
                     createAccount = true;
 

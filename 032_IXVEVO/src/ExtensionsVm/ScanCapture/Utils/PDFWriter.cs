@@ -150,10 +150,11 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
                 // On any failure the partial PDF is closed and deleted.
                 try
                 {
+                    var doc = _doc;
                     // Save pdf file if failed
                     await Save();
                     // delete pdf file
-                    if (_doc != null) await _doc.DeleteAsync();
+                    if (doc != null) await doc.DeleteAsync();
                 }
                 catch (Exception ex)
                 {
@@ -278,10 +279,11 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.Utils
             {
                 try
                 {
+                    var doc = _doc;
                     // Save pdf file if failed
                     await Save();
                     // delete pdf file
-                    if (_doc != null) await _doc.DeleteAsync();
+                    if (doc != null) await doc.DeleteAsync();
                 }
                 catch (Exception ex)
                 {

@@ -58,6 +58,17 @@ namespace Tests.ExtPrint
         }
 
         [Fact]
+        public async Task APageThatCannotBeAddedLeavesNoPartialPdf()
+        {
+            var logger = new LogHelper(null);
+            var pdf = new HPFile(Path.Combine(_folder, "failed.pdf"), logger);
+            var writer = new PDFWriter(logger);
+            await writer.StartFile(pdf);
+            Assert.False(await writer.InsertImageStream(new MemoryStream()));
+            Assert.False(File.Exists(pdf.Path));
+        }
+
+        [Fact]
         public async Task SharedDocumentsAreSavedIntoThePickedFolder()
         {
             var logger = new LogHelper(null);

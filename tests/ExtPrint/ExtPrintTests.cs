@@ -127,4 +127,16 @@ namespace Tests.ExtPrint
             Assert.Equal(11000, sizes.GetMediaSize(null).Height);
         }
     }
+
+    public class PrintOnTheGoTests
+    {
+        [Fact]
+        public void InstallerToolWithLongOutputFinishes()
+        {
+            // More output than a pipe holds, as ipp2ppd gives for a PPD file.
+            var run = Task.Run(() => new PrintOnTheGo.RoamInstaller().ExecuteCommand("/bin/sh", new[] { "-c", "head -c 200000 /dev/zero | tr '\\0' x" }));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the installer hangs");
+            Assert.Equal(200000, run.Result.Length);
+        }
+    }
 }

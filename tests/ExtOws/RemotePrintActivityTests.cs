@@ -101,5 +101,17 @@ namespace Tests.ExtOws
             Assert.Equal("Job canceled", row.TitleText);
             Assert.Equal((uint)2, row.Buttons);
         }
+
+        [Fact]
+        public void JobThatFinishesAfterProcessingShowsItsDateAgain()
+        {
+            var job = new ConnectedRemoteJob { DocumentName = "Photo.jpg", StatusID = (uint)ActivityViewRec.XmlTokenValue.eXK_ACTIVITY_CENTER_STATUS_PROCESSING };
+            var row = new ActivityViewRec(job, null, Strings);
+            Assert.Equal(string.Empty, row.DateTimeText);
+
+            row.StatusID = (uint)ActivityViewRec.XmlTokenValue.eXK_ACTIVITY_CENTER_STATUS_COMPLETED;
+            Assert.Equal("Job printed", row.TitleText);
+            Assert.StartsWith(job.StartTime.ToString("D"), row.DateTimeText);
+        }
     }
 }

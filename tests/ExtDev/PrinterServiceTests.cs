@@ -151,5 +151,25 @@ namespace Tests.ExtDev
                 ResourceModule.UnregisterAll();
             }
         }
+
+        [Fact]
+        public async Task SuppliesShopOpensForAModelNameWithACommaAndNoSeriesName()
+        {
+            ResourceModule.Register<ShopForSuppliesResources.OSX.ShopForSuppliesResourceModule, Instance>(new object());
+            try
+            {
+                using var printer = PrinterStandIn.Start();
+                var vm = new ShopForSuppliesVm(PrinterServiceTests.ManagerOf(printer), new SystemInfo(), new LogHelper(null));
+
+                var uri = await vm.GetShopForSuppliesUri(new SmartAppDeviceDataContract { ModelName = "ENVY 6000, All-in-One" }, "mac");
+
+                Assert.Contains("&Product_Name=&loc=", uri.AbsoluteUri);
+                Assert.False(vm.WaitingForData);
+            }
+            finally
+            {
+                ResourceModule.UnregisterAll();
+            }
+        }
     }
 }

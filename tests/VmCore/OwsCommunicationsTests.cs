@@ -50,5 +50,24 @@ namespace Tests.VmCore
                 Assert.Equal(cloud.BaseUrl + "/account", ows.OwsDefaultSettings.accountService);
             }
         }
+
+        [Fact]
+        public async Task CreateSession_WithoutAFirstPrintPage_KeepsTheUserUrl()
+        {
+            using (var cloud = new CloudResponder())
+            {
+                var settings = new DeveloperSettings();
+                await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
+                CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
+                cloud.Answer("/ows/v9/config", _ => (200, "{}"));
+                cloud.Answer("/ows/v9/installs", _ => (201, "{\"id\":\"s1\",\"user_url\":\"" + cloud.BaseUrl + "/ows/v9/users/u1\"}"));
+                var fileSystem = new HPFileSystem(settings, null);
+                var ows = new OwsCommunications(new HPHttpProvider(), new ILogonService[0], new ConnectionHelper(new TcpStreamClient(), null),
+                    new HPSystemUtilities(), new AppSettings(new AppStorage(fileSystem, null)), fileSystem, new LogHelper(null), settings);
+
+                Assert.Equal("s1", await ows.CreateOwsSession("{}"));
+                Assert.Equal(cloud.BaseUrl + "/ows/v9/users/u1", ows.UserUrlForPatch);
+            }
+        }
     }
 }

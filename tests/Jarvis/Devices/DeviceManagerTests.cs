@@ -7,7 +7,9 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.Auth;
+using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.HpConnected;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
@@ -15,6 +17,8 @@ using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SwaggerSvcs.Portal;
+using IXVEVO.Jarvis.SysUtils;
+using Tests.Jarvis.Web;
 using Stubs.Printer;
 using Xunit;
 
@@ -154,6 +158,39 @@ namespace Tests.Jarvis.Devices
                     await Task.Delay(100);
                 }
                 Assert.False(claimed.IsClaimedPrinter);
+            }
+            finally
+            {
+                LogonServiceActive.Register(null);
+            }
+        }
+
+        [Fact]
+        public async Task CloudRefusingThePrinterList_WithATokenThatCannotBeRenewed_LeavesTheDevicesUnclaimed()
+        {
+            using var cloud = new CloudResponder();
+            cloud.Answer("/hpc3/api/api/3/helper/print-anywhere/authorized-printers", body => (401, "{}"));
+            var settings = new DeveloperSettings();
+            await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
+            CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
+            // signed in with a token valid for an hour and no refresh token
+            var credentials = new MemoryCredentials(Token("user-1", "org-1"));
+            credentials.StoreCredential(new UserCredential(CredentialType.UserAccount, "AccessTokenExpiresAt", DateTime.UtcNow.AddHours(1).Ticks.ToString()));
+            var manager = new DeviceManager<Printer>(null, new FileStorage(), null, null, null, null, null)
+            {
+                ConnectedService = new IXVEVO.HpConnected.ConnectedService(new IXVEVO.Jarvis.Http.HPHttpProvider(), new HPFileSystem(settings, null), settings, null),
+            };
+            var device = Device("uuid:a", "10.0.0.1");
+            manager.AppUserDevices.Add(device);
+            LogonServiceActive.Register(new LogonServiceHpid(null, credentials));
+            try
+            {
+                var update = manager.UpdateOnTokenChange(true);
+
+                Assert.Same(update, await Task.WhenAny(update, Task.Delay(10000)));
+                Assert.False(await update);
+                Assert.False(device.IsClaimedPrinter);
+                Assert.Single(cloud.Requests);
             }
             finally
             {

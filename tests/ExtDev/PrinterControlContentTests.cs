@@ -51,6 +51,17 @@ namespace Tests.ExtDev
             Assert.Equal(OwsSetupOnboardingType.appUpgrade, needed);
         }
 
+        [Fact]
+        public async Task AppUsageOptOutIsSavedAfterTheOptInWasChangedAnotherWay()
+        {
+            var helper = new ContentCommonHelper(_settings.AppSettings, "6.2") { AppSettingsXml = SettingsFile };
+            Assert.True(await helper.SaveAppUsageDataOptinSetting(false));
+            Assert.True(await helper.SaveSetting("AppUsageDataOptin", true));
+
+            Assert.True(await helper.SaveAppUsageDataOptinSetting(false));
+            Assert.Equal(bool.FalseString, (await helper.GetAppUsageDataOptinSetting()).SettingValue);
+        }
+
         [Theory]
         [InlineData("6.2.1", "6.1.9", false)]
         [InlineData("6.2.1", "6.2.1", true)]

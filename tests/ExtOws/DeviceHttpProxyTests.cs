@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
+using IXVEVO.ExtensionsVm.PrinterHomePageEwsVm;
 using IXVEVO.Jarvis.DeviceSvcs;
+using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.WebViewCore;
 using Newtonsoft.Json.Linq;
 using Stubs.Printer;
@@ -89,6 +93,31 @@ namespace Tests.ExtOws
             var answer = Assert.Single(_toPage);
             Assert.Equal("8", (string)answer["callbackId"]);
             Assert.True((bool)answer["success"]);
+        }
+
+        [Fact]
+        public async Task ASettingPostedOnThePrinterPageInThreeReadsReachesThePrinterWhole()
+        {
+            var body = "<ProductConfigDyn><ProductSettings><DeviceLocation>Büro, zweiter Stock</DeviceLocation></ProductSettings></ProductConfigDyn>";
+            var head = "POST /DevMgmt/ProductConfigDyn.xml HTTP/1.1\r\nContent-Type: text/xml\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\n\r\n";
+            var reads = new Queue<string>(new[] { head + body.Substring(0, 40), body.Substring(40, 40), body.Substring(80) });
+            var socket = new PageSocket();
+            var proxy = new EwsProxyServer(_device, new LogHelper(null), null, new RedirectingHttpProvider("http://" + _printer.Address), socket);
+            proxy.RequestFunc = _ => Task.FromResult(reads.Count > 0 ? reads.Dequeue() : "");
+
+            Assert.True(await proxy.ProcessRequest(socket));
+            Assert.Equal(body, Assert.Single(_printer.SettingsReceived).Body);
+        }
+
+        /// <summary>The page's connection to the printer page proxy; it listens on no port.</summary>
+        sealed class PageSocket : EwsProxyServer.ITcpListener, EwsProxyServer.ITcpClient
+        {
+            readonly MemoryStream _stream = new MemoryStream();
+            public void Start() => throw new NotSupportedException();
+            public void Stop() { }
+            public Task<EwsProxyServer.ITcpClient> AcceptSocketAsync() => Task.FromResult<EwsProxyServer.ITcpClient>(null);
+            public Stream GetStream() => _stream;
+            public void Dispose() { }
         }
     }
 }

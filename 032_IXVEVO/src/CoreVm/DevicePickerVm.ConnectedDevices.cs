@@ -20,10 +20,10 @@ namespace IXVEVO.CoreVm
     {
         private async Task LoadConnectedDevicesAsync()
         {
-            List<ConnectedRemotePrinter> rearticles = null;
+            List<ConnectedRemotePrinter> remotePrinters = null;
             try
             {
-                rearticles = await this._deviceManager.ConnectedService.GetAuthorizedClaimedPrinters(LogonServiceActive.Instance);
+                remotePrinters = await this._deviceManager.ConnectedService.GetAuthorizedClaimedPrinters(LogonServiceActive.Instance);
             }
             catch (NotSupportedException ex)
             {
@@ -39,10 +39,10 @@ namespace IXVEVO.CoreVm
 
             // A null or empty result still falls through to the final UI update, which shows the
             // no-printers message when nothing is selected.
-            if (rearticles != null && rearticles.Count > 0)
+            if (remotePrinters != null && remotePrinters.Count > 0)
             {
                 int i = 0;
-                foreach (var remotePrinter in rearticles)
+                foreach (var remotePrinter in remotePrinters)
                 {
                     // safety in case a null made it into the list of remote printers
                     if (remotePrinter == null)

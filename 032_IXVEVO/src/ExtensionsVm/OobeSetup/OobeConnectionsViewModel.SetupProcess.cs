@@ -155,10 +155,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             {
                                 // bleProvider is only known to be non-null when a BLE provider is
                                 // registered.
-                                var resetcnxn = bleProvider?.GetBleDevice(_oobeSetupHelper.PrinterInfo.Discovery);
-                                if (resetcnxn != null)
+                                var bleDevice = bleProvider?.GetBleDevice(_oobeSetupHelper.PrinterInfo.Discovery);
+                                if (bleDevice != null)
                                 {
-                                    _oobeSetupHelper.PrinterInfo.Discovery.Bluetooth.DeviceId = resetcnxn.Id;
+                                    _oobeSetupHelper.PrinterInfo.Discovery.Bluetooth.DeviceId = bleDevice.Id;
                                 }
                             }
 

@@ -213,7 +213,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     if (RegIotPairing)
                     {
                         CloudPairingResult pairingObject = null;
-                        var iotreturn = await DeviceManager.DeviceOperationService.GetIotPairing(CurrentDevice, (Action<JsonResponseResult>)(resp => Logger?.LogInfo(LogLevel.Info,()=> $"{resp?.Request} {resp?.StatusCode}"))
+                        var iotreturn = await DeviceManager.DeviceOperationService.GetIotPairing(CurrentDevice, resp => Logger?.LogInfo(LogLevel.Info,()=> $"{resp?.Request} {resp?.StatusCode}")
                             ,pairingObjValue =>
                         {
                             pairingObject = pairingObjValue;
@@ -560,10 +560,10 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
 
             // Only the last 512 characters of the cumulative state are sent. For example, 600
             // characters keep positions 88 to 599.
-            const int nxtractionCreationLocalContextLimit = 512;
-            var cumulativeState = CumulativeStateString.Length <= nxtractionCreationLocalContextLimit ? CumulativeStateString.ToString() :
-                CumulativeStateString.ToString(CumulativeStateString.Length - nxtractionCreationLocalContextLimit,
-                    nxtractionCreationLocalContextLimit);
+            const int cumulativeStateLimit = 512;
+            var cumulativeState = CumulativeStateString.Length <= cumulativeStateLimit ? CumulativeStateString.ToString() :
+                CumulativeStateString.ToString(CumulativeStateString.Length - cumulativeStateLimit,
+                    cumulativeStateLimit);
 
             string onBoardingType = null;
             string sortId = null;

@@ -212,8 +212,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 string error = _logonService.LastError.Message;
                 try
                 {
-                    var vm = (LoginException)_logonService.LastError;
-                    if (vm != null)
+                    var loginError = (LoginException)_logonService.LastError;
+                    if (loginError != null)
                     {
                         error = underlyingError.ToString();
                     }

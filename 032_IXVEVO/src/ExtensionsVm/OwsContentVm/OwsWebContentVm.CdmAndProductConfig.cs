@@ -606,8 +606,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 // result. A discovery that finishes later can still overwrite result and retValue,
                 // because both closures share them.
                 var t = AsyncUiContext.Default.ExecuteOnNonUiThread(async () => {
-                    var tResult = await PerformDiscoverPrinterWithTimeout(_deviceManager.DeviceDiscoveryService, suggestedTimeout, cts.Token);
-                    result = tResult;
+                    result = await PerformDiscoverPrinterWithTimeout(_deviceManager.DeviceDiscoveryService, suggestedTimeout, cts.Token);
                     retValue = true;
                 });
                 taskList.Add(t);

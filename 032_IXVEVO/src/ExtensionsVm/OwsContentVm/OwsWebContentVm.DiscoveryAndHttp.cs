@@ -40,7 +40,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             // retries, and 360 gives 35.
             if (suggestedTimeout > 300)
             {
-                retries = (int)((suggestedTimeout / 12) + 5);
+                retries = (suggestedTimeout / 12) + 5;
                 if (retries <= 30)
                 {
                     retries = 30;
@@ -261,19 +261,19 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
         /// </summary>
         private async Task FinishSigninHp(UserOrg userOrg, bool fromUserSession)
         {
-            string ten;
+            string tokenTenantId;
             int statusCode = -1;
             bool userRemovedFromOrg = false;
             bool result = false;
             if (userOrg != null)
             {
                 {
-                    ten = LogonServiceActive.Instance.GetAccessTokenClaim("tenant_id");
-                    _logger?.LogInfo(LogLevel.Debug, () => $"ten:{ten}");
+                    tokenTenantId = LogonServiceActive.Instance.GetAccessTokenClaim("tenant_id");
+                    _logger?.LogInfo(LogLevel.Debug, () => $"ten:{tokenTenantId}");
                     // The organization is switched only when the token's tenant_id claim differs
                     // from the chosen OrgId. Otherwise the sign-in is treated as an HTTP 200
                     // success without a network call.
-                    if (ten != userOrg.OrgId)
+                    if (tokenTenantId != userOrg.OrgId)
                     {
                         // UserOrgs is set up on first use so that SwitchOrgs has the logon service
                         // available.

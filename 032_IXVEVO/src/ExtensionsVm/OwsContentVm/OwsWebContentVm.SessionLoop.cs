@@ -53,7 +53,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
             // The JSON is built while nonData is null, and nonData is put back right after, so the
             // rest of this method and later steps still see it.
-            var _json = _owsLib.GetJsonString(_sessionData);
+            var sessionJson = _owsLib.GetJsonString(_sessionData);
             // nonData must be restored before the log line below, which reads its fields without a
             // null check.
             _sessionData.nonData = nonDataSaved;
@@ -63,7 +63,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
             // An empty serialization clears _id and skips both retry loops, so later steps see no
             // session id.
-            if (string.IsNullOrEmpty(_json))
+            if (string.IsNullOrEmpty(sessionJson))
             {
                 _logger?.LogInfo($"CreateOwsSession  json is null or empty");
                 _id = null;
@@ -77,7 +77,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 try
                 {
                     CurrentState = OobeOwsState.StartSession;
-                    _id = await _owsLib.CreateOwsSession(_json);
+                    _id = await _owsLib.CreateOwsSession(sessionJson);
                     _logger?.LogInfo($"StartOwsSession  CreateOwsSession completed. _id is {_id}");
                     if (!string.IsNullOrWhiteSpace(_id))
                     {
@@ -557,13 +557,13 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             {
                 // Only the first action is checked, and only when the server also reports no
                 // remaining actions.
-                List<OwsAction> cc = commands.actions;
-                if (cc != null && cc.Count() > 0)
+                List<OwsAction> actions = commands.actions;
+                if (actions != null && actions.Count() > 0)
                 {
-                    OwsAction oo = commands.actions[0];
-                    if (oo?.command == OwsSupportedActionsEnum.StopWebFrame)
+                    OwsAction firstAction = commands.actions[0];
+                    if (firstAction?.command == OwsSupportedActionsEnum.StopWebFrame)
                     {
-                        if (oo?.resultUrl == "ServerIssue")
+                        if (firstAction?.resultUrl == "ServerIssue")
                         {
                             // A ServerIssue stop switches to the exit actions and withdraws
                             // privacy-notice acceptance, overriding the true value that was set

@@ -506,8 +506,7 @@ namespace IXVEVO.HpConnected
                                 Logger?.LogInfo(LogLevel.Debug, $" success ");
                                 if (responseMessage.Content != null)
                                 {
-                                    var results = await responseMessage.Content.ReadAsStringAsync();
-                                    returnStringValue = results;
+                                    returnStringValue = await responseMessage.Content.ReadAsStringAsync();
                                 }
                                 done = true;
                             }

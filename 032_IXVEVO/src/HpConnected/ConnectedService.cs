@@ -172,8 +172,7 @@ namespace IXVEVO.HpConnected
                 KeyValuePair<string, string> headerInfo = logonService.GetCurrentAuthorization();
                 try
                 {
-                  string ret = await GetGen1ClaimedPrintersAsync(logonService, headerInfo, userId, CancellationToken.None);
-                  xmlstring = ret;
+                  xmlstring = await GetGen1ClaimedPrintersAsync(logonService, headerInfo, userId, CancellationToken.None);
                   done = true;
                 }
                 catch (Jarvis.Auth.LoginException e)

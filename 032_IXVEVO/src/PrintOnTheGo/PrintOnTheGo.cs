@@ -249,8 +249,7 @@ namespace IXVEVO.PrintOnTheGo
 			// With no printer or no logon instance, the result is null, which the caller reports
 			// as an upload failure.
 			if (RemotePrinter != null && LogonServiceActive.Instance != null) {
-                var _remoteJob = await _deviceManager.ConnectedService.UploadToStorage(LogonServiceActive.Instance, RemotePrinter.Printer_info?.Printer_id, localFilePath);
-                remoteJob = _remoteJob;
+                remoteJob = await _deviceManager.ConnectedService.UploadToStorage(LogonServiceActive.Instance, RemotePrinter.Printer_info?.Printer_id, localFilePath);
 
             }
 

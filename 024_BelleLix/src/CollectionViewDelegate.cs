@@ -90,10 +90,10 @@ namespace BelleLix
                     changedIndexPath = NSIndexPath.Create(0, indexPath.Item);
                 }
 
-                var changedIndexPath2 = NSIndexPath.Create(0, item.Item);
+                var sourceIndexPath = NSIndexPath.Create(0, item.Item);
                 // The ordered set is always source then target, which OnItemDropped handlers rely
                 // on.
-                ChangedIndexes = new NSOrderedSet(changedIndexPath2, changedIndexPath);
+                ChangedIndexes = new NSOrderedSet(sourceIndexPath, changedIndexPath);
 
                 OnItemDropped?.Invoke(this, ChangedIndexes);
             }

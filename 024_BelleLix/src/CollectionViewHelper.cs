@@ -149,7 +149,7 @@ namespace BelleLix
                 var selectedItemIndexPaths = indexPaths.ToArray<NSIndexPath>();
                 if (selectedItemIndexPaths.Length > 0)
                 {
-                    var viewModels = new List<TI>();
+                    var selectedItems = new List<TI>();
                     foreach (var selectedItemIndexPath in selectedItemIndexPaths)
                     {
                         if (_multipleSelection)
@@ -172,16 +172,16 @@ namespace BelleLix
                                 // example when it is out of view, the item object comes from the data source.
                                 var item = collectionView.GetItem(selectedItemIndexPath);
                                 var viewModel = item?.RepresentedObject as ItemViewModel<TI, TC>;
-                                var vm = viewModel != null ? viewModel.ItemObject : _dataSource.GetDataItem(selectedItemIndexPath);
+                                var dataItem = viewModel != null ? viewModel.ItemObject : _dataSource.GetDataItem(selectedItemIndexPath);
                                 // An item object met twice in one call cancels out, so it raises
                                 // no selection event.
-                                if (!viewModels.Contains(vm))
+                                if (!selectedItems.Contains(dataItem))
                                 {
-                                    viewModels.Add(vm);
+                                    selectedItems.Add(dataItem);
                                 }
                                 else
                                 {
-                                    viewModels.Remove(vm);
+                                    selectedItems.Remove(dataItem);
                                 }
                             }
                         }
@@ -198,14 +198,14 @@ namespace BelleLix
                             // Items equal to the default of TI are not reported.
                             if (!object.Equals(item, default(TI)))
                             {
-                                viewModels.Add(item);
+                                selectedItems.Add(item);
                             }
 
                         }
                     }
-                    foreach (var vm in viewModels)
+                    foreach (var dataItem in selectedItems)
                     {
-                        OnItemSelected?.Invoke(this, vm);
+                        OnItemSelected?.Invoke(this, dataItem);
                     }
                     // Raised once per call after all item events, with the count after toggling.
                     RaiseSelectionsChanged();
@@ -310,16 +310,16 @@ namespace BelleLix
 
         public void UpdateSelectedCollectionViewItemViewModel(Action<CollectionViewItemViewModel<TC>> callback)
         {
-            NSCollectionView colletionView;
-            if(this._weakCollectionView.TryGetTarget(out colletionView))
+            NSCollectionView collectionView;
+            if(this._weakCollectionView.TryGetTarget(out collectionView))
             {
                 if (_selections.Count > 0)
                 {
                     // Iterates a copy, so the set may change while each item is updated and
                     // reloaded.
-                    foreach (var selections in _selections.ToArray())
+                    foreach (var indexPath in _selections.ToArray())
                     {
-                        UpdateCollectionViewItemViewModel(callback, selections);
+                        UpdateCollectionViewItemViewModel(callback, indexPath);
                     }
                 }
             }
@@ -335,7 +335,7 @@ namespace BelleLix
             NSCollectionView collectionView;
             if (this._weakCollectionView.TryGetTarget(out collectionView))
             {
-                var viewModels = new List<TI>();
+                var selectedItems = new List<TI>();
                 // Previous selections are added to the current set, not substituted for it.
                 foreach (var selectedItemIndexPath in _prevSelections.ToArray())
                 {
@@ -350,21 +350,21 @@ namespace BelleLix
                         viewmodel.IsSelected = true;
                         item.RepresentedObject = viewmodel;
                     }
-                    var vm = _dataSource.GetDataItem(selectedItemIndexPath);
+                    var dataItem = _dataSource.GetDataItem(selectedItemIndexPath);
                     // As in selection handling, a duplicate item object removes the earlier entry
                     // instead of adding it again.
-                    if (!viewModels.Contains(vm))
+                    if (!selectedItems.Contains(dataItem))
                     {
-                        viewModels.Add(vm);
+                        selectedItems.Add(dataItem);
                     }
                     else
                     {
-                        viewModels.Remove(vm);
+                        selectedItems.Remove(dataItem);
                     }
                 }
-                foreach (var vm in viewModels)
+                foreach (var dataItem in selectedItems)
                 {
-                    OnItemSelected?.Invoke(this, vm);
+                    OnItemSelected?.Invoke(this, dataItem);
                 }
                 RaiseSelectionsChanged();
             }

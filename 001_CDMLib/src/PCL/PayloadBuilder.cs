@@ -97,7 +97,7 @@ namespace CDMLib.PCL
                     string appSessionUuid = Guid.NewGuid().ToString().ToLower();
 
                     _constantOriginatorDetail.Add("version", "1.0.12");
-                    _constantOriginatorDetail.Add("id", "https://schemaregistry.analysis.ext.hp.com/cdm/id/sw/originatorDetail.schema.json");
+                    _constantOriginatorDetail.Add("id", OriginatorDetailSchemaId);
                     _constantOriginatorDetail.Add("sysUuid", OsSpecificGlobal.Instance.GetPcUuid());
                     _constantOriginatorDetail.Add("modelNumber", OsSpecificGlobal.Instance.GetPcModelName());
                     _constantOriginatorDetail.Add("appId", appId + "/" + deviceVersion);

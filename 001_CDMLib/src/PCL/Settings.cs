@@ -205,8 +205,7 @@ namespace CDMLib.PCL {
 		/// </summary>
 		public static void SaveLocalSettings() {
 			lock (typeof(Settings)) {
-				string file = "CdmLocalSettings.xml";
-				using (Stream st = LocalSettingsFolder.CreateFileAsync(file, CreationCollisionOption.ReplaceExisting).Result.OpenAsync(StandardStorage.FileAccess.ReadAndWrite).Result) {
+				using (Stream st = LocalSettingsFolder.CreateFileAsync("CdmLocalSettings.xml", CreationCollisionOption.ReplaceExisting).Result.OpenAsync(StandardStorage.FileAccess.ReadAndWrite).Result) {
 					LocalRoot.Document.Save(st);
 				}
 				Modified = false;

@@ -20,7 +20,7 @@ namespace CDMLib.PCL {
         /// Kept in a static field so the same delegate is handed to JsonSchemaOptions.Download on
         /// every load attempt.
         /// </summary>
-        private static readonly Func<string, string> _dowloadDelegate = DownloadSchema;
+        private static readonly Func<string, string> _downloadDelegate = DownloadSchema;
         /// <summary>
         /// A failed load is swallowed here; FindSchema calls InitSchemaFiles again on each lookup,
         /// so schemas can still load later.
@@ -137,7 +137,7 @@ namespace CDMLib.PCL {
                 // Basic output format gives a flat list of nested results, which is what the
                 // detail loop in Validate walks.
                 JsonSchemaOptions.OutputFormat = SchemaValidationOutputFormat.Basic;
-                JsonSchemaOptions.Download = _dowloadDelegate;
+                JsonSchemaOptions.Download = _downloadDelegate;
 
                 try {
                     // Searches subfolders too; files are read in the order returned, and a later

@@ -480,17 +480,17 @@ namespace Chimera.Scan.DataModel
             var displayFolder = await FileSystem.Current.LocalStorage.CreateFolderAsync(displayPath, CreationCollisionOption.OpenIfExists);
             // E.g. "scan1.jpg" gives "scan1_Thumb.jpg", "scan1_ThumbBase.jpg", "scan1_Display.jpg"
             // and "scan1_DisplayBase.jpg".
-            var _baseThunkFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_Thumb" + System.IO.Path.GetExtension(_Basename);
-            var thumbFilePath = System.IO.Path.Combine(displayFolder.Path, _baseThunkFileName);
+            var thumbFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_Thumb" + System.IO.Path.GetExtension(_Basename);
+            var thumbFilePath = System.IO.Path.Combine(displayFolder.Path, thumbFileName);
             _thumbFile.Filename = thumbFilePath;
-            var _baseThunkBaseFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_ThumbBase" + System.IO.Path.GetExtension(_Basename);
-            var thumbBasePath = System.IO.Path.Combine(displayFolder.Path, _baseThunkBaseFileName);
+            var thumbBaseFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_ThumbBase" + System.IO.Path.GetExtension(_Basename);
+            var thumbBasePath = System.IO.Path.Combine(displayFolder.Path, thumbBaseFileName);
             _ThumbBaseFilename = thumbBasePath;
-            var _baseDisplayFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_Display" + System.IO.Path.GetExtension(_Basename);
-            var displayFilePath = System.IO.Path.Combine(displayFolder.Path, _baseDisplayFileName);
+            var displayFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_Display" + System.IO.Path.GetExtension(_Basename);
+            var displayFilePath = System.IO.Path.Combine(displayFolder.Path, displayFileName);
             _displayFile.Filename = displayFilePath;
-            var _baseDisplayBaseFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_DisplayBase" + System.IO.Path.GetExtension(_Basename);
-            var displayBasePath = System.IO.Path.Combine(displayFolder.Path, _baseDisplayBaseFileName);
+            var displayBaseFileName = System.IO.Path.GetFileNameWithoutExtension(_Basename) + "_DisplayBase" + System.IO.Path.GetExtension(_Basename);
+            var displayBasePath = System.IO.Path.Combine(displayFolder.Path, displayBaseFileName);
             _DisplayBaseFilename = displayBasePath;
             // One test file path per job folder, handed to the shared processing model.
             _TestFilename = System.IO.Path.Combine(displayFolder.Path, "TestFile.jpg");

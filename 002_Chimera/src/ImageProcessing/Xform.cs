@@ -805,8 +805,8 @@ namespace Chimera.ImageProcessing
 						_cosAng = Math.Cos(-theta);
 						_sinAng = Math.Sin(-theta);
 
-						double srcAxisXd = (double)srcImg.Width / 2.0;
-						double srcAxisYd = (double)srcImg.Height / 2.0;
+						double srcAxisXd = srcImg.Width / 2.0;
+						double srcAxisYd = srcImg.Height / 2.0;
 
 						// make sure the center of the cropped rect stays that that
 						double dx = (CropRect.Left + CropRect.Width / 2) - srcAxisXd;
@@ -910,10 +910,10 @@ namespace Chimera.ImageProcessing
                     dstImg.SetSize(destWidth, destHeight);
                     dstImg.Resolution = srcImg.Resolution;
 
-					_dstCenterX = (double)dstImg.Width / 2.0;
-					_dstCenterY = (double)dstImg.Height / 2.0;
-					_srcCenterX = (double)srcImg.Width / 2.0;
-					_srcCenterY = (double)srcImg.Height / 2.0;
+					_dstCenterX = dstImg.Width / 2.0;
+					_dstCenterY = dstImg.Height / 2.0;
+					_srcCenterX = srcImg.Width / 2.0;
+					_srcCenterY = srcImg.Height / 2.0;
 
 					_dstCenterX10000 = (int)(_dstCenterX * (1 << factor) + 0.5);
 					_dstCenterY10000 = (int)(_dstCenterY * (1 << factor) + 0.5);
@@ -1008,10 +1008,10 @@ namespace Chimera.ImageProcessing
                     dstImg.SetSize(destWidth, destHeight);
                     dstImg.Resolution = srcImg.Resolution;
 
-					_dstCenterX = (double)dstImg.Width / 2.0;
-					_dstCenterY = (double)dstImg.Height / 2.0;
-					_srcCenterX = (double)srcImg.Width / 2.0;
-					_srcCenterY = (double)srcImg.Height / 2.0;
+					_dstCenterX = dstImg.Width / 2.0;
+					_dstCenterY = dstImg.Height / 2.0;
+					_srcCenterX = srcImg.Width / 2.0;
+					_srcCenterY = srcImg.Height / 2.0;
 
 					_dstCenterX10000 = (int)(_dstCenterX * (1 << factor) + 0.5);
 					_dstCenterY10000 = (int)(_dstCenterY * (1 << factor) + 0.5);
@@ -1106,10 +1106,10 @@ namespace Chimera.ImageProcessing
         /// <param name="ImgSrc"></param>
         private void MapPixel10000(byte[] data, int offset, int X, int Y, WorkingImage ImgSrc)
         {
-			int x = (int)(X >> factor);
+			int x = X >> factor;
 			// An arithmetic shift floors negative coordinates, so points left of or above the
 			// image fail the bounds test below.
-			int y = (int)(Y >> factor);
+			int y = Y >> factor;
 
 			if (x < 0 || x >= (ImgSrc.Width - 1) || y < 0 || y >= (ImgSrc.Height - 1))
 			{
@@ -1138,9 +1138,9 @@ namespace Chimera.ImageProcessing
                 bl = ImgSrc.Data[offsetBuf + ImgSrc.Stride + i];		
                 br = ImgSrc.Data[offsetBuf + ImgSrc.Stride + xStep + i];		
 
-				prfsx = tl + (int)((dx * (tr - tl)) >> factor);
-				prfsy = bl + (int)((dx * (br - bl)) >> factor);
-				fin = prfsx + (int)((dy * (prfsy - prfsx)) >> factor);
+				prfsx = tl + ((dx * (tr - tl)) >> factor);
+				prfsy = bl + ((dx * (br - bl)) >> factor);
+				fin = prfsx + ((dy * (prfsy - prfsx)) >> factor);
 
 				// Clamped to 0..255 before the byte cast so the value cannot wrap.
 				if (fin > 255)

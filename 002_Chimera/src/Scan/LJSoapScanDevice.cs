@@ -675,10 +675,10 @@ namespace Chimera.Scan
                 }
 
                 // hack
-                int xOff = ((int)settings.XStart * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
-                int yOff = ((int)settings.YStart * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
-                int width = ((int)settings.Width * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
-                int height = ((int)settings.Height * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
+                int xOff = (settings.XStart * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
+                int yOff = (settings.YStart * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
+                int width = (settings.Width * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
+                int height = (settings.Height * 1000) / SECONDS_UNTIL_RETRIEVE_IMAGE_TIMES_OUT;
 
                 // grr have some devices reporting (0, 0) for the adf size
                 if (deviceCaps.ADF != null)

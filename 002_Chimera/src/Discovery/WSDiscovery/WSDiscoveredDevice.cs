@@ -193,7 +193,7 @@ namespace Chimera.Discovery.WSDiscovery
                         Common.Serialization.WsDiscovery.VendorExtension vendorExtension = null;
                         // The vendor extension is read only from the first extension element,
                         // re-serialised as UTF-8 XML.
-                        using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(((System.Xml.XmlNode)any[0]).OuterXml)))
+                        using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(any[0].OuterXml)))
                         {
                             ms.Seek(0, SeekOrigin.Begin);
                             XmlSerializer xmlSerializer = new XmlSerializer(typeof(Common.Serialization.WsDiscovery.VendorExtension));

@@ -67,9 +67,7 @@ namespace Chimera.Scan
 
 		protected override async Task<ScanStatus> InitAsync(System.Threading.CancellationTokenSource cts)
 		{
-			var log1 = new Logging(this, nameof(this.InitAsync));
-
-			using (log1)
+			using (new Logging(this, nameof(this.InitAsync)))
 			{
 				try
 				{
@@ -115,9 +113,7 @@ namespace Chimera.Scan
 		// created through it
 		protected RESTScanner(string ipAddr) : base(ipAddr)
 		{
-			var log0 = new Logging(this, ".ctor");
-
-			using (log0)
+			using (new Logging(this, ".ctor"))
 			{
 				_settings = new ScannerParameters();
 				// Data type to send to scanner to perform scan
@@ -135,8 +131,7 @@ namespace Chimera.Scan
 		/// <returns>true: Adf has paper loaded, false: Adf has no paper load</returns>
 		public override async Task<bool> IsAdfLoaded()
 		{
-			var log1 = new Logging(this, nameof(this.IsAdfLoaded));
-			using (log1)
+			using (new Logging(this, nameof(this.IsAdfLoaded)))
 			{
 				var ret = false;
 				var s = await GetScannerStatus();
@@ -180,9 +175,7 @@ namespace Chimera.Scan
 		/// <returns>Value indicating the state of the ADF</returns>
 		public override async Task<ScanStatus> GetAdfState()
 		{
-			var log1 = new Logging(this, nameof(this.GetAdfState));
-
-			using (log1)
+			using (new Logging(this, nameof(this.GetAdfState)))
 			{
 				var s = await GetScannerStatus();
 				// A status that could not be read is reported as InvalidParameter.
@@ -227,9 +220,7 @@ namespace Chimera.Scan
 		/// an appropriate description of why the cancel ware not successful otherwise</returns>
 		public override async Task<ScanStatus> CancelScan()
 		{
-			var log1 = new Logging(this, nameof(this.CancelScan));
-
-			using (log1)
+			using (new Logging(this, nameof(this.CancelScan)))
 			{
 				// The cancel request gets its own new token source, so it is not aborted by a
 				// token that the scan being cancelled may already have tripped.
@@ -261,8 +252,7 @@ namespace Chimera.Scan
             // A timeout of 0 means "use the standard timeout", so callers cannot ask for a zero
             // timeout.
             var t = timeout != 0 ? timeout : Chimera.Common.Timeouts.StandardTimeout;
-            var lg = new Logging(this, nameof(this.GetScannerStatus));
-            using(lg)
+            using (new Logging(this, nameof(this.GetScannerStatus)))
             {
                 var r = 
                     (Chimera.Common.Serialization.LEDM.ScanStatus) await
@@ -279,8 +269,7 @@ namespace Chimera.Scan
 		/// <returns>Status code indicating the status of the operation</returns>
 		public override async Task<ScanStatus> SetScannerParameters(ScannerParameters settings)
 		{
-			var log1 = new Logging(this, nameof(this.SetScannerParameters));
-			using (log1)
+			using (new Logging(this, nameof(this.SetScannerParameters)))
 			{
                 // Invalid settings are rejected before any request is sent, so the device and
                 // _finalRESTSettings stay unchanged.
@@ -379,9 +368,7 @@ namespace Chimera.Scan
 
 		protected override async Task<ScanStatus> ScanToFileAsync(IFile outputFile, int pageCount)
 		{
-			var log1 = new Logging(this, nameof(this.ScanToFileAsync));
-
-			using (log1)
+			using (new Logging(this, nameof(this.ScanToFileAsync)))
 			{
 				// This variable will tell the page loop that we are done
 				bool endOfJob = false;
@@ -702,9 +689,7 @@ namespace Chimera.Scan
 		/// <returns>SOAP scan parameter settings that can be passed to a generic SOAP service</returns>
 		private Chimera.Common.Serialization.LEDM.ScanSettings ConvertScanSettingsToREST(ScannerParameters settings)
 		{
-			var log1 = new Logging(this, nameof(this.ConvertScanSettingsToREST));
-
-			using (log1)
+			using (new Logging(this, nameof(this.ConvertScanSettingsToREST)))
 			{
 				// Data type to send to scanner to perform scan
 				Chimera.Common.Serialization.LEDM.ScanSettings ScanParam = new Chimera.Common.Serialization.LEDM.ScanSettings();
@@ -788,9 +773,7 @@ namespace Chimera.Scan
 		/// </summary>
 		protected override void MapLEDMCapabilities()
 		{
-			var log1 = new Logging(this, nameof(this.MapLEDMCapabilities));
-
-			using (log1)
+			using (new Logging(this, nameof(this.MapLEDMCapabilities)))
 			{
 				// Color and gray are always offered, whatever the capability document lists.
 				_scanCaps.dataTypes = new List<DataType> { DataType.Color, DataType.Gray };
@@ -947,8 +930,7 @@ namespace Chimera.Scan
 		/// <returns>Status code indicating the status of the device</returns>
 		public override async Task<ScanStatus> GetScanStatus()
 		{
-			var log1 = new Logging(this, nameof(this.GetScanStatus));
-			using (log1)
+			using (new Logging(this, nameof(this.GetScanStatus)))
 			{
 				try
 				{

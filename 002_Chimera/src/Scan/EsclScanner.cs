@@ -242,8 +242,7 @@ namespace Chimera.Scan
 
                 // The device body and _settings are replaced together, so later calls never see
                 // one without the other.
-                var esclSettings = ConvertScanSettingsToEscl(settings);
-                _finalEsclSettings = esclSettings;
+                _finalEsclSettings = ConvertScanSettingsToEscl(settings);
                 _settings = settings;
 
                 return Task.FromResult(ScanStatus.OK);
@@ -948,8 +947,7 @@ namespace Chimera.Scan
                 {
                     //This function returns the overall status of the scanner, which is based on device status and ADF/ADF Media sensor status
                     //We do a few translations after processing the scanner settings, media sensors, and scan destination
-                    int longTimeout = Timeouts.LongTimeout;
-                    var s = await GetScannerStatus(longTimeout);
+                    var s = await GetScannerStatus(Timeouts.LongTimeout);
                     var ret = ScanStatus.OK;
                     if(s != null)
                     {

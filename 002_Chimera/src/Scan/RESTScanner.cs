@@ -934,8 +934,7 @@ namespace Chimera.Scan
 			{
 				try
 				{
-					int lngTimeout = Chimera.Common.Timeouts.LongTimeout;
-                    var status = await GetScannerStatus(lngTimeout);
+                    var status = await GetScannerStatus(Chimera.Common.Timeouts.LongTimeout);
 
                     // The dictionary indexer throws for any state without an entry, and that
                     // exception is caught below and reported as ScanUnreachable.

@@ -566,7 +566,7 @@ namespace Chimera.Scan
 									// A job that turned Canceled after the image stream opened
 									// returns Canceled before anything is written to the output
 									// file.
-									int lngTimeout = 10000;
+									int lngTimeout = Chimera.Common.Timeouts.ShortTimeout;
 									job =
                                         (Job) (await
                                             PerformLEDM("GET", typeof (Chimera.Common.Serialization.LEDM.Job), null,

@@ -29,7 +29,7 @@ namespace Chimera.Scan
         /// <summary>
         /// This is the dpi at or above which the image download gets ExtraLongTimeout.
         /// </summary>
-        private const int _tempRes = 600;
+        private const int _extraLongTimeoutResolution = 600;
 
         /// <summary>
         /// The scanner is returned only with an OK status. A requested cancellation overrides
@@ -295,7 +295,7 @@ namespace Chimera.Scan
                         int timeout = Timeouts.LongTimeout;
 
                         //For devices at 600 dpi or more, give it more time to process 
-                        if (_settings?.Resolution.x >= _tempRes || _settings?.Resolution.y >= _tempRes)
+                        if (_settings?.Resolution.x >= _extraLongTimeoutResolution || _settings?.Resolution.y >= _extraLongTimeoutResolution)
                         {
                             timeout = Timeouts.ExtraLongTimeout;
                         }

@@ -15,7 +15,7 @@ namespace Chimera.Common
         /// Get the IPv4 interface indices of all active, non-loopback interfaces.
         /// </summary>
         /// <returns>a list of IPv4 interface indices</returns>
-        public static IEnumerable<int> GetHostNames()
+        public static IEnumerable<int> GetIPv4InterfaceIndices()
         {
             // The query is lazy, so interface errors raised while it is being enumerated escape
             // this try block.

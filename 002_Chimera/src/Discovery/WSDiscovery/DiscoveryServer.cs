@@ -84,7 +84,7 @@ namespace Chimera.Discovery.WSDiscovery
                 // is reported again through Received.
                 deviceList_.ItemList.Clear();
 
-                var locals = Common.Hostnames.GetHostNames().ToList();
+                var locals = Common.Hostnames.GetIPv4InterfaceIndices().ToList();
                 var tasks = new Task<bool>[locals.Count];
                 int ii = 0;
                 foreach( var local in locals )
@@ -116,7 +116,7 @@ namespace Chimera.Discovery.WSDiscovery
             {
                 deviceList_.ItemList.Clear();
 
-                var locals = Common.Hostnames.GetHostNames().ToList();
+                var locals = Common.Hostnames.GetIPv4InterfaceIndices().ToList();
                 foreach( var local in locals )
                 {
                     Stop(local);
@@ -528,7 +528,7 @@ namespace Chimera.Discovery.WSDiscovery
                 // this request.
                 deviceList_.ItemList.Clear();
 
-                var locals = Common.Hostnames.GetHostNames().ToList();
+                var locals = Common.Hostnames.GetIPv4InterfaceIndices().ToList();
                 foreach( var local in locals )
                 {
                     var env = CreateResolve(struuid);

@@ -135,7 +135,7 @@ namespace Gotham_Mac
                 // give "0A1B". It is computed but not passed on here.
                 var convertedString = BitConverter.ToString(deviceToken.ToArray()).Replace("-", "");
                 // Request permission to use local notifications
-                current.RequestAuthorization((UNAuthorizationOptions)(UNAuthorizationOptions.Sound | UNAuthorizationOptions.Alert | UNAuthorizationOptions.Badge), (granted, err) =>
+                current.RequestAuthorization(UNAuthorizationOptions.Sound | UNAuthorizationOptions.Alert | UNAuthorizationOptions.Badge, (granted, err) =>
                 {
                     if (err != null)
                     {

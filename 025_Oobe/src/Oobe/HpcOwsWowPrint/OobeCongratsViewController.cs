@@ -162,7 +162,7 @@ namespace Oobe.HpcOwsWowPrint
                 _currentSession = Wizard.OobeSession;
                 var oobeArgs = Wizard?.OobeCommandArgs;
                 _vm.FirstTimeInit(oobeArgs);
-                _deviceManager.SelectedItem = (DeviceDataContract) oobeArgs.OobeSetupHelper.CurrentDevice;
+                _deviceManager.SelectedItem = oobeArgs.OobeSetupHelper.CurrentDevice;
             }
             // Subscribed on appear and removed on disappear. The view model is static and outlives
             // this controller, so the two must stay paired or the handler would run more than once
@@ -393,7 +393,7 @@ namespace Oobe.HpcOwsWowPrint
                 {
                     Wizard.OobeCommandArgs.OobeSetupHelper.CurrentDevice.Discovery.Network.IsOnline = true;
                 }
-                _deviceManager.SelectedItem = (DeviceDataContract)Wizard?.OobeCommandArgs.OobeSetupHelper.CurrentDevice;
+                _deviceManager.SelectedItem = Wizard?.OobeCommandArgs.OobeSetupHelper.CurrentDevice;
             }
         }
 

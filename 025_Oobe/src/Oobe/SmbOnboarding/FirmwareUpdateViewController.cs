@@ -677,7 +677,7 @@ namespace Oobe.SmbOnboarding
         /// </summary>
         public override void HandleHomeButtonClick(object sender, EventArgs args)
         {
-            (_vm as CancelPageViewModel).CancelButtonHandler();
+            _vm.CancelButtonHandler();
         }
 
         public override void HandleRightButtonClick(object sender, EventArgs args)
@@ -692,15 +692,15 @@ namespace Oobe.SmbOnboarding
         {
             if (args.Value == ConfirmCancelResponse.Ok)
             {
-                (_vm as CancelPageViewModel).CancelConfirmedHandler();
+                _vm.CancelConfirmedHandler();
             }
             else if (args.Value == ConfirmCancelResponse.Install)
             {
-                (_vm as CancelPageViewModel).ManualInstallHandler();
+                _vm.ManualInstallHandler();
             }
             else if (args.Value == ConfirmCancelResponse.Cancel)
             {
-                (_vm as CancelPageViewModel).HideCancelDialog();
+                _vm.HideCancelDialog();
             }
         }
 

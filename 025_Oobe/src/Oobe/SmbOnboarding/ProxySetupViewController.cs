@@ -291,11 +291,10 @@ namespace Oobe.SmbOnboarding
                     // borders and messages from the previous mode do not carry over.
                     ProxyPopup.Activated += (sender, e) =>
                     {
-                        var vm = (OobeProxySetupViewModel)_vm;
-                        vm.IsAddressInvalid = false;
-                        vm.IsPortInvalid = false;
-                        vm.IsPasswordErrorMsg = false;
-                        vm.IsUsernameErrorMsg = false;
+                        _vm.IsAddressInvalid = false;
+                        _vm.IsPortInvalid = false;
+                        _vm.IsPasswordErrorMsg = false;
+                        _vm.IsUsernameErrorMsg = false;
                         HandleProxySelection(ProxyPopup.IndexOfSelectedItem);
                     };
 
@@ -349,8 +348,8 @@ namespace Oobe.SmbOnboarding
                     };
                 }
 
-                ((BindableBase)_vm).PropertyChanged += VM_PropertyChanged;
-                ((BindableBase)_vm.DeviceAuthentication).PropertyChanged += DeviceAuth_PropertyChanged;
+                _vm.PropertyChanged += VM_PropertyChanged;
+                _vm.DeviceAuthentication.PropertyChanged += DeviceAuth_PropertyChanged;
             }
             catch (Exception ex)
             {
@@ -384,7 +383,7 @@ namespace Oobe.SmbOnboarding
                 // directly so the manual fields are shown before they are filled.
                 if (_setProxyInfo.ProxySupportOn)
                 {
-                    ProxyPopup.SelectItem((nint)1); // sets popup to ON position
+                    ProxyPopup.SelectItem(1); // sets popup to ON position
                     HandleProxySelection(ProxyPopup.IndexOfSelectedItem);
 
                     ProxyAddressTextField.StringValue = _setProxyInfo.ProxyServer ?? string.Empty;
@@ -439,8 +438,8 @@ namespace Oobe.SmbOnboarding
         public override void ViewWillDisappear()
         {
             base.ViewWillDisappear();
-            ((BindableBase)_vm).PropertyChanged -= VM_PropertyChanged;
-            ((BindableBase)_vm.DeviceAuthentication).PropertyChanged -= DeviceAuth_PropertyChanged;
+            _vm.PropertyChanged -= VM_PropertyChanged;
+            _vm.DeviceAuthentication.PropertyChanged -= DeviceAuth_PropertyChanged;
         }
 
         /// <summary>
@@ -743,24 +742,21 @@ namespace Oobe.SmbOnboarding
 
         public override void HandleHomeButtonClick(object sender, EventArgs args)
         {
-            var vm = (OobeProxySetupViewModel)_vm;
-            vm.CancelButtonHandler();
+            _vm.CancelButtonHandler();
         }
 
         public override void HandleRightButtonClick(object sender, EventArgs args)
         {
-            var vm = (OobeProxySetupViewModel)_vm;
-            vm.SetProxyButtonHandler( CreateProxyHandler() );
+            _vm.SetProxyButtonHandler( CreateProxyHandler() );
         }
 
         public override void HandleLeftButtonClick(object sender, EventArgs args)
         {
             try
             {
-                var vm = (OobeProxySetupViewModel)_vm;
                 // The view model handles going back before the base class moves the wizard. A
                 // failure here is logged, and navigation still continues.
-                vm.NextButtonHandler(true);
+                _vm.NextButtonHandler(true);
             }
             catch (Exception ex)
             {
@@ -778,18 +774,15 @@ namespace Oobe.SmbOnboarding
         {
             if (args.Value == ConfirmCancelResponse.Ok)
             {
-                var vm = (OobeProxySetupViewModel)_vm;
-                vm.CancelConfirmedHandler();
+                _vm.CancelConfirmedHandler();
             }
             else if (args.Value == ConfirmCancelResponse.Install)
             {
-                var vm = (OobeProxySetupViewModel)_vm;
-                vm.ManualInstallHandler();
+                _vm.ManualInstallHandler();
             }
             else if (args.Value == ConfirmCancelResponse.Cancel)
             {
-                var vm = (OobeProxySetupViewModel)_vm;
-                vm.HideCancelDialog();
+                _vm.HideCancelDialog();
             }
         }
     }

@@ -59,8 +59,8 @@ namespace MainPage
             base.ViewWillAppear();
             // Title and font are reapplied on every appearance, and the button keeps the point
             // size it already has.
-            var _resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.Gotham_Main);
-            RestartBtn.Title = _resourceInstance.GetString("RestartBtn.Content");
+            var resourceInstance = HPResourceInstance.Abstractions.ResourceModule.GetRegisteredInstance(HPResourceInstance.Abstractions.ResourceModuleId.Gotham_Main);
+            RestartBtn.Title = resourceInstance.GetString("RestartBtn.Content");
             RestartBtn.Font = NSFont.FromFontName("HPSimplified-Regular", RestartBtn.Font.PointSize);
         }
 

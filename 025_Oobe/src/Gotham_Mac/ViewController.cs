@@ -160,8 +160,8 @@ namespace Gotham_Mac {
 
 				// A "notify" default of "true" is consumed once and sends the user straight to
 				// printer reselection, skipping the consent and upgrade checks below.
-				string test = NSUserDefaults.StandardUserDefaults.StringForKey ("notify");
-				if (test == "true") {
+				string notify = NSUserDefaults.StandardUserDefaults.StringForKey ("notify");
+				if (notify == "true") {
 					NSUserDefaults.StandardUserDefaults.RemoveObject ("notify");
 					HandleNavigationCommand (this, new NavigationCommandArgs (PageId.RetrySelectPrinter));
 				} else {

@@ -487,8 +487,7 @@ namespace Gotham_Mac {
 			case PageId.OOBEWizard:
 				global::Oobe.OobeWizardViewController oobe = (global::Oobe.OobeWizardViewController)NSStoryboard.FromName ("OobeWizard", NSBundle.MainBundle).InstantiateControllerWithIdentifier ("OobeWizardID");
 				oobe.SelectedDevice = SelectedDevice;
-				var lph = new MacShellTitleBar();
-				oobe.CreateOobeCommandEventArgs(lph);
+				oobe.CreateOobeCommandEventArgs(new MacShellTitleBar());
 
 				// args is dereferenced here without a null check, so this page must always be
 				// reached with NavigationCommandArgs.

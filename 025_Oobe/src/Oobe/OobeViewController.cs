@@ -350,17 +350,14 @@ namespace Oobe
 		protected void DisplaySharing(string modelName, NSView buttonView, string invitationTitle, string invitationSteps, string invitationSubject)
 		{
 
-			string title = invitationTitle;
 			// Title and subject are format strings with modelName as {0}. A stray brace in either
 			// resource throws FormatException. The steps text is used verbatim. The two line
 			// breaks separate the title from the steps in the shared message.
-			var one = new NSString (string.Format (title, modelName) + Environment.NewLine + Environment.NewLine);
+			var one = new NSString (string.Format (invitationTitle, modelName) + Environment.NewLine + Environment.NewLine);
 
-			string step = invitationSteps; 
-			var two = new NSString(step);
+			var two = new NSString(invitationSteps);
 
-			string subject = invitationSubject;
-			subject = string.Format (subject, modelName);
+			string subject = string.Format (invitationSubject, modelName);
 			// The delegate carries the subject, for services such as mail that use one.
 			var del = new SharingServicePickerDelegate (subject);
 

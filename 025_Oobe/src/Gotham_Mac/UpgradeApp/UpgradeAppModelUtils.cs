@@ -41,8 +41,7 @@ namespace Gotham_Mac.UpgradeApp
 	    /// </summary>
 	    public static void UpgradeIsAvailableAsync(BaseViewController parentViewController, Action<bool> completionAction, bool forceReload = false)
 	    {
-	        var b = UpgradeAppModelUtils.UpgradeIsAvailable(parentViewController, forceReload);
-            completionAction(b);
+            completionAction(UpgradeAppModelUtils.UpgradeIsAvailable(parentViewController, forceReload));
 	    }
 
 	    // returns false if nothing found
@@ -88,8 +87,7 @@ namespace Gotham_Mac.UpgradeApp
         {
             // Runs the async read on the thread pool and blocks on Result. A failure surfaces as
             // an AggregateException. A missing setting reads as false.
-            Task<bool> task = Task.Run(async () => { return await ReadBoolValueFromAppSettingsAsync(appSettings, "UANoticesSilenced"); });
-            return task.Result;
+            return Task.Run(async () => { return await ReadBoolValueFromAppSettingsAsync(appSettings, "UANoticesSilenced"); }).Result;
         }
 
         public static void WriteNeverAgainValueToAppPrefs(IAppSettings appSettings, bool NeverAgainFlagValue)
@@ -140,8 +138,7 @@ namespace Gotham_Mac.UpgradeApp
         public static string ReadLastSavedAppVersionStringFromAppPrefs(IAppSettings appSettings)
         {
             // Blocks until the read completes. A missing setting yields "".
-            Task<string> task = Task.Run(() => { return ReadStringValueFromAppSettingsAsync(appSettings, "LastLaunchAppVersion"); });
-            return task.Result;
+            return Task.Run(() => { return ReadStringValueFromAppSettingsAsync(appSettings, "LastLaunchAppVersion"); }).Result;
         }
 
         public static void WriteLastSavedAppVersionStringToAppPrefs(IAppSettings appSettings, string currVersionString)
@@ -330,15 +327,13 @@ namespace Gotham_Mac.UpgradeApp
         static string GetAppMarketingVersion()
         {
             var appBundle = Foundation.NSBundle.MainBundle.InfoDictionary;
-            string appVersion = appBundle["CFBundleShortVersionString"].ToString();
-            return appVersion;
+            return appBundle["CFBundleShortVersionString"].ToString();
         }
 
         static string GetAppBuildNumber()
         {
             var appBundle = Foundation.NSBundle.MainBundle.InfoDictionary;
-            string appVersion = appBundle["CFBundleVersion"].ToString();
-            return appVersion;
+            return appBundle["CFBundleVersion"].ToString();
         }
 
         static string GetMacOSVersionString()
@@ -396,8 +391,7 @@ namespace Gotham_Mac.UpgradeApp
             {
                 using (var streamReader = new StreamReader(swlsDummyFile))
                 {
-                    var s = streamReader.ReadToEnd();
-                    return s;
+                    return streamReader.ReadToEnd();
                 }
             }
             else
@@ -499,8 +493,7 @@ namespace Gotham_Mac.UpgradeApp
                         if (key.Equals(jsonKeyToFind))
                         {
 	                        // split logic is to handle missing quote
-	                        var tmpSub = s.Substring(pStartSearchPos + 1);
-                            string[] keyParts2 = tmpSub.Split('"');
+                            string[] keyParts2 = s.Substring(pStartSearchPos + 1).Split('"');
                             if (keyParts2 != null)
                             {
                                 if (keyParts2.Length == 1)

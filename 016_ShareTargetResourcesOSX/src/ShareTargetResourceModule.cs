@@ -7,7 +7,7 @@ namespace ShareTargetResources.OSX
     /// </summary>
     public class ShareTargetResourceModule : ResourceModule
     {
-        public ShareTargetResourceModule() : base((ResourceModuleId)27)
+        public ShareTargetResourceModule() : base(ResourceModuleId.ShareTarget)
         {
             // Resources are found under this path relative to the module.
             this.RelativePath = ".Localization.Resources";

@@ -5,7 +5,7 @@ namespace DeviceStatusResources.OSX {
         /// <summary>
         /// Module id 35 is a fixed identifier passed to ResourceModule.
         /// </summary>
-        public DeviceStatusResourceModule () : base ((ResourceModuleId)35)
+        public DeviceStatusResourceModule () : base (ResourceModuleId.DeviceStatus)
         {
             // Path is relative and begins with a dot, resolved by ResourceModule.
             this.RelativePath = ".Localization.Resources";

@@ -130,7 +130,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
         [PluginMethod("promise")]
         public async Task AddDocToResultDocSet(PluginCall call)
         {
-            var newDocData = ((JToken)call.Data).ToObject<NewDocData>();
+            var newDocData = call.Data.ToObject<NewDocData>();
             if (newDocData == null)
             {
                 await ReturnError(DocProviderErrorType.DocSetNotFound, "docSetId is null", call);
@@ -182,7 +182,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
         [PluginMethod("promise")]
         public async Task AddDocsToResultDocSet(PluginCall call)
         {
-            var newDocPaths = ((JToken)call.Data).ToObject<NewDocPathList>();
+            var newDocPaths = call.Data.ToObject<NewDocPathList>();
             if (newDocPaths == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docSetId is null", call);
@@ -255,7 +255,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task<string> ValidateAndGetDocSetId(PluginCall call)
         {
-            var options = ((JToken)call.Data).ToObject<DocSetOptions>();
+            var options = call.Data.ToObject<DocSetOptions>();
             if (options == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docSetId is null", call);
@@ -279,7 +279,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task<string> ValidateDocId(PluginCall call, DocSet docSet)
         {
-            var options = ((JToken)call.Data).ToObject<DocInDocSetOptions>();
+            var options = call.Data.ToObject<DocInDocSetOptions>();
             if (options == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docId is null", call);
@@ -303,7 +303,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task<IReadOnlyList<string>> ValidateDocIds(PluginCall call, DocSet docSet)
         {
-            var options = ((JToken)call.Data).ToObject<DocsOptions>();
+            var options = call.Data.ToObject<DocsOptions>();
             if (options == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docIds is null", call);

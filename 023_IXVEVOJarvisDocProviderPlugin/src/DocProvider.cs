@@ -43,8 +43,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 return;
 
             var docSet = _docSetManager.GetDocSet(docSetId);
-            var returnObj = CreateJsObject(docSet);
-            await call.Success(returnObj);
+            await call.Success(CreateJsObject(docSet));
         }
 
         [PluginMethod("promise")]
@@ -55,8 +54,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 var docSet = serviceInstance.ResultDocSet;
                 if (docSet != null)
                 {
-                    var returnObj = CreateJsObject(docSet);
-                    await call.Success(returnObj);
+                    await call.Success(CreateJsObject(docSet));
                 }
             }
 
@@ -90,8 +88,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
                 return;
             }
 
-            var returnObj = CreateJsObject(returnDoc);
-            await call.Success(returnObj);
+            await call.Success(CreateJsObject(returnDoc));
         }
 
         /// <summary>
@@ -330,8 +327,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task ReturnError(DocProviderErrorType type, string reason, PluginCall call)
         {
-            var jObject = new JSObject();
-            await call.Success(jObject.Put("errorType", type.GetDescription())
+            await call.Success(new JSObject().Put("errorType", type.GetDescription())
                 .Put("reason", reason));
         }
 

@@ -64,9 +64,7 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
 
 		public async Task<Stream> GetStream()
 		{
-			var stream = await _fileInfo.OpenAsync();
-
-			return stream;
+			return await _fileInfo.OpenAsync();
 		}
 	}
 }

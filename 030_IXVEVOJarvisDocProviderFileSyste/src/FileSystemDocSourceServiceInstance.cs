@@ -52,8 +52,7 @@ namespace IXVEVO.Jarvis.DocProvider.FileSystem
 
 		public void AddDoc(HPFile file = null)
 		{
-			var fs = FileSystemDoc.Create(file);
-			AddDoc(fs);
+			AddDoc(FileSystemDoc.Create(file));
 		}
 
 		#endregion

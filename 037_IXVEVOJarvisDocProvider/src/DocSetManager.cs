@@ -31,8 +31,7 @@ namespace IXVEVO.Jarvis.DocProvider
 
         DocSet IDocSetManager.CreateDocSet()
         {
-            var docSet = new DocSet();
-            return AddDocSet(docSet);
+            return AddDocSet(new DocSet());
         }
                 
         public DocSet GetDocSet(string id)
@@ -52,8 +51,7 @@ namespace IXVEVO.Jarvis.DocProvider
                 throw new DocSetNotFoundException(docSetId);
             }
 
-            var clone = docSet.Clone();
-            return AddDocSet(clone);
+            return AddDocSet(docSet.Clone());
         }
 
         void IDocSetManager.RemoveDocSet(string id)

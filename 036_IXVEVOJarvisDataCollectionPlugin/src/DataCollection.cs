@@ -13,8 +13,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
     
 		[PluginMethod("promise")]
 		public async Task invalidateCache(PluginCall call) {
-			PluginCallAdapter adapter = new PluginCallAdapter(call);
-			await this.invalidateCache(adapter);
+			await this.invalidateCache(new PluginCallAdapter(call));
 		}
 
 		public async Task invalidateCache(PluginCallAdapter call) {
@@ -24,8 +23,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 
 		[PluginMethod("promise")]
 		public async Task isDataAllowed(PluginCall call) {
-			PluginCallAdapter adapter = new PluginCallAdapter(call);
-			await this.isDataAllowed(adapter);
+			await this.isDataAllowed(new PluginCallAdapter(call));
 		}
 
 		public async Task isDataAllowed(PluginCallAdapter call) {
@@ -70,8 +68,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 
 		[PluginMethod("promise")]
 		public async Task filterCDMTrees(PluginCall call) {
-			PluginCallAdapter adapter = new PluginCallAdapter(call);
-			await this.filterCDMTrees(adapter);
+			await this.filterCDMTrees(new PluginCallAdapter(call));
 		}
 
 		public async Task filterCDMTrees(PluginCallAdapter call) {
@@ -97,8 +94,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 
 		[PluginMethod("promise")]
 		public async Task filterLEDMTrees(PluginCall call) {
-			PluginCallAdapter adapter = new PluginCallAdapter(call);
-			await this.filterLEDMTrees(adapter);
+			await this.filterLEDMTrees(new PluginCallAdapter(call));
 		}
 
 		public async Task filterLEDMTrees(PluginCallAdapter call) {
@@ -121,8 +117,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 
 		private async Task HandleFilterResults<T>(ResultType<T>[] filterResults, PluginCallAdapter call) {
 			JSArray results = await this.GetSerializedResults(filterResults);
-			JSObject obj = this.CreateFilterTreeResult(results);
-			await call.Success(obj);
+			await call.Success(this.CreateFilterTreeResult(results));
 		}
 
 		/// <summary>
@@ -159,8 +154,7 @@ namespace IXVEVO.Jarvis.DataCollection.Plugin {
 		}
 
 		private JSObject CreateFilterTreeResult(JSArray resultObjects) {
-			JSObject result = new JSObject().Put("results", resultObjects);
-			return result;
+			return new JSObject().Put("results", resultObjects);
 		}
 
 

@@ -101,17 +101,17 @@ namespace IXVEVO.CrashTracker
                 crash.SessionId = _sessionId;
 
                 // A new HttpClient is made per call. It is disposed at the end of the method.
-                using var _httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var url = $"{BaseUrl}/api/crashes";
-                _httpClient.BaseAddress = new Uri(url);
-                _httpClient.DefaultRequestHeaders.Accept.Clear();
-                _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                httpClient.BaseAddress = new Uri(url);
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 // The token is signed anew for each request so its lifetime never runs out.
-                _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
+                httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
                 var stringcontent = JsonConvert.SerializeObject(crash);
                 using var content = new StringContent(stringcontent, Encoding.UTF8, "application/json");
 
-                var result = await _httpClient.PostAsync(url, content);
+                var result = await httpClient.PostAsync(url, content);
                 if (result.IsSuccessStatusCode)
                 {
                     return true;
@@ -137,16 +137,16 @@ namespace IXVEVO.CrashTracker
         {
             try
             {
-                using var _httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var url = $"{BaseUrl}/api/sessions";
-                _httpClient.BaseAddress = new Uri(url);
-                _httpClient.DefaultRequestHeaders.Accept.Clear();
-                _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
+                httpClient.BaseAddress = new Uri(url);
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
                 var stringcontent = JsonConvert.SerializeObject(session);
                 using var content = new StringContent(stringcontent, Encoding.UTF8, "application/json");
 
-                var result = await _httpClient.PostAsync(url, content);
+                var result = await httpClient.PostAsync(url, content);
                 if (result.IsSuccessStatusCode)
                 {
                     return true;

@@ -108,8 +108,7 @@ namespace IXVEVO.CrashTracker
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 // The token is signed anew for each request so its lifetime never runs out.
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
-                var stringcontent = JsonConvert.SerializeObject(crash);
-                using var content = new StringContent(stringcontent, Encoding.UTF8, "application/json");
+                using var content = new StringContent(JsonConvert.SerializeObject(crash), Encoding.UTF8, "application/json");
 
                 var result = await httpClient.PostAsync(url, content);
                 if (result.IsSuccessStatusCode)
@@ -143,8 +142,7 @@ namespace IXVEVO.CrashTracker
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + FreshToken());
-                var stringcontent = JsonConvert.SerializeObject(session);
-                using var content = new StringContent(stringcontent, Encoding.UTF8, "application/json");
+                using var content = new StringContent(JsonConvert.SerializeObject(session), Encoding.UTF8, "application/json");
 
                 var result = await httpClient.PostAsync(url, content);
                 if (result.IsSuccessStatusCode)

@@ -431,23 +431,23 @@ namespace IXVEVO.CoreVm
           // to it.
           if (obj?.GetType() == typeof(CarouselDeviceVm))
           {
-            CarouselDeviceVm manifold = obj as CarouselDeviceVm;
-            if (manifold != null)
+            CarouselDeviceVm other = obj as CarouselDeviceVm;
+            if (other != null)
             {
-              if (IsBigPlus || manifold.IsBigPlus)
+              if (IsBigPlus || other.IsBigPlus)
               {
-                r = manifold.IsBigPlus == IsBigPlus;
+                r = other.IsBigPlus == IsBigPlus;
               }
-              else if (IsPAASCard || manifold.IsPAASCard)
+              else if (IsPAASCard || other.IsPAASCard)
               {
                 // A null PaaS device on either side gives false, so two PaaS cards without a PaaS
                 // device are not equal.
-                r = manifold.PaaSDevice?.Equals(PaaSDevice) ?? false;
+                r = other.PaaSDevice?.Equals(PaaSDevice) ?? false;
               }
               else
               {
                 // Two cards that both have a null device model are not equal.
-                r = manifold.DeviceModel?.Equals(DeviceModel) ?? false;
+                r = other.DeviceModel?.Equals(DeviceModel) ?? false;
               }
               return r;
             }

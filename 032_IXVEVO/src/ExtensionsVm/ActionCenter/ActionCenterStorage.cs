@@ -722,8 +722,8 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                 }
                 if (StorageFileName.Length > 0)
                 {
-                    var refrigtoreFolder = await _fileSystem.GetLocalStorageFolderAsync();
-                    var file = await refrigtoreFolder.GetFileAsync(StorageFileName);
+                    var localFolder = await _fileSystem.GetLocalStorageFolderAsync();
+                    var file = await localFolder.GetFileAsync(StorageFileName);
 
                     if (file != null)
                     {
@@ -803,11 +803,11 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
                 }
 
                 ActionCenterStorage dataStore = null;
-                IHPFolder refrigtoreFolder = await _fileSystem.GetLocalStorageFolderAsync();
+                IHPFolder localFolder = await _fileSystem.GetLocalStorageFolderAsync();
                 List<ActionCenterStorage> dsList = null;
                 try
                 {
-                    dsList = await refrigtoreFolder.Restore<ActionCenterStorage>(StorageFileName);
+                    dsList = await localFolder.Restore<ActionCenterStorage>(StorageFileName);
                 }
                 catch (Exception e)
                 {
@@ -872,8 +872,8 @@ namespace IXVEVO.ExtensionsVm.ActionCenter
             {
                 try
                 {
-                    var refrigtoreFolder = await _fileSystem.GetLocalStorageFolderAsync();
-                    await refrigtoreFolder.SaveObject<ActionCenterStorage>( StorageFileName, this );
+                    var localFolder = await _fileSystem.GetLocalStorageFolderAsync();
+                    await localFolder.SaveObject<ActionCenterStorage>( StorageFileName, this );
                     // Errors are logged and swallowed, and the method always returns 0.
                     LastWriteTime = await GetLastWriteTime();
                 }

@@ -501,8 +501,8 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
                         // ReplaceExisting overwrites any earlier render of the same file.
                         string fileName = "Rendered_" + Path.GetFileName(remoteJob.LocalFilePath);
                         fileName = Path.ChangeExtension(fileName, ".pdf");
-                        var tasknew = await _fileSystem.GetLocalStorageFolderAsync();
-                        var folder = await tasknew.CreateFolderAsync("RenderedFiles", JStorageCreationCollisionOption.OpenIfExists);
+                        var localFolder = await _fileSystem.GetLocalStorageFolderAsync();
+                        var folder = await localFolder.CreateFolderAsync("RenderedFiles", JStorageCreationCollisionOption.OpenIfExists);
                         var downloadedFile = await folder.CreateFileAsync(fileName, JStorageCreationCollisionOption.ReplaceExisting);
                         remoteJob = await _deviceManager.ConnectedService.DownloadRenderedJob(remoteJob, downloadedFile);
                         RenderedHpFile = downloadedFile;

@@ -196,8 +196,8 @@ namespace PrintOnTheGo
             {
                 var dataPath = Foundation.NSBundle.MainBundle.PathForResource(testPrintName, testPrintType);
                 string[] args = { "-c", "-E", "-d", systemName, "-t", testPrintJobName, dataPath };
-                var ouput = ExecuteCommand(path: "/usr/bin/lp", args: args, error: true);
-                return ouput;
+                var output = ExecuteCommand(path: "/usr/bin/lp", args: args, error: true);
+                return output;
             }
             catch (Exception e)
             {
@@ -216,10 +216,10 @@ namespace PrintOnTheGo
             try
             {
                 string[] args = { "-x", deviceName };
-                var ouput = ExecuteCommand(path: "/usr/sbin/lpadmin", args: args);
-                if (!string.IsNullOrEmpty(ouput))
+                var output = ExecuteCommand(path: "/usr/sbin/lpadmin", args: args);
+                if (!string.IsNullOrEmpty(output))
                 {
-                    return ouput;
+                    return output;
                 }
 
                 return string.Empty;

@@ -126,19 +126,19 @@ namespace IXVEVO.ExtensionsVm.IppPrintVm
 			Match match = new Regex(pattern, RegexOptions.IgnorePatternWhitespace | RegexOptions.IgnoreCase | RegexOptions.Singleline).Match(mediasizeName);
 			if (match.Success)
 			{
-				string s1 = match.Groups[2].ToString();
-				string s2 = match.Groups[4].ToString();
-				string s3 = match.Groups[5].ToString();
+				string widthText = match.Groups[2].ToString();
+				string heightText = match.Groups[4].ToString();
+				string unit = match.Groups[5].ToString();
 				int dims1 = 0; int dims2 = 0;
-				switch (s3)
+				switch (unit)
 				{
 					case "in":
-						dims1 = Convert.ToInt32(Convert.ToDouble(s1, CultureInfo.InvariantCulture) * 1000);
-						dims2 = Convert.ToInt32(Convert.ToDouble(s2, CultureInfo.InvariantCulture) * 1000);
+						dims1 = Convert.ToInt32(Convert.ToDouble(widthText, CultureInfo.InvariantCulture) * 1000);
+						dims2 = Convert.ToInt32(Convert.ToDouble(heightText, CultureInfo.InvariantCulture) * 1000);
 						break;
 					case "mm":
-						dims1 = Convert.ToInt32((Convert.ToDouble(s1, CultureInfo.InvariantCulture) * 1000) / 25.4);
-						dims2 = Convert.ToInt32((Convert.ToDouble(s2, CultureInfo.InvariantCulture) * 1000) / 25.4);
+						dims1 = Convert.ToInt32((Convert.ToDouble(widthText, CultureInfo.InvariantCulture) * 1000) / 25.4);
+						dims2 = Convert.ToInt32((Convert.ToDouble(heightText, CultureInfo.InvariantCulture) * 1000) / 25.4);
 						break;
 				}
 				return new RectSizeF(dims1, dims2);

@@ -330,10 +330,10 @@ namespace IXVEVO.OwsCommunication
                 {
                   // The dictionary indexer throws KeyNotFoundException when "id" is absent. The
                   // catch below logs it and the loop moves on to the next attempt.
-                  var obj1 = jsonObject["id"];
-                  if (obj1 != null)
+                  var returnedId = jsonObject["id"];
+                  if (returnedId != null)
                   {
-                    id = obj1;
+                    id = returnedId;
                     done = true;
                     // The Location header is remembered only after a successful create.
                     // GetSessionUrl uses it as the session URL when the lookup request fails.
@@ -432,10 +432,10 @@ namespace IXVEVO.OwsCommunication
                   // The response is looked up by the install id itself, not by a fixed field name.
                   // If the id key is absent the indexer throws, and the method returns null or the
                   // fallback URL.
-                  var obj = jsonObject[id];
-                  if (obj != null)
+                  var returnedUrl = jsonObject[id];
+                  if (returnedUrl != null)
                   {
-                    sessionUrl = obj;
+                    sessionUrl = returnedUrl;
                     _getCommandsLock = new SemaphoreSlim(1, 1);
                   }
                 }
@@ -1627,10 +1627,10 @@ namespace IXVEVO.OwsCommunication
                 var jsonObject = JsonConvert.DeserializeObject<Dictionary<string, string>>(responseJson);
                 if (jsonObject != null)
                 {
-                  var obj1 = jsonObject["id"];
-                  if (obj1 != null)
+                  var returnedId = jsonObject["id"];
+                  if (returnedId != null)
                   {
-                    id = obj1;
+                    id = returnedId;
                     done = true;
                     string obj2;
                     jsonObject.TryGetValue("first_print_url", out obj2);

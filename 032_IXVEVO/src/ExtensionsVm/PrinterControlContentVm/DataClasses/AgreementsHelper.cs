@@ -46,25 +46,25 @@ namespace IXVEVO.ExtensionsVm.PrinterControlContentVm.DataClasses
                 // so later segments are ignored: "1.9" vs "1.10" compares 9 < 10 and gives false.
                 for (int i = 0; !isGreater && i < length; i++)
                 {
-                    UInt16 num = 0;
+                    UInt16 segment1 = 0;
                     {
                         // Throws FormatException or OverflowException for a non-numeric segment or
                         // one above 65535, and Version1 being null or empty also reaches this
                         // parse.
-                        num = UInt16.Parse(parts1[i]);
+                        segment1 = UInt16.Parse(parts1[i]);
                     }
 
-                    UInt16 num2 = 0;
+                    UInt16 segment2 = 0;
                     if (i < length2)
                     {
-                        num2 = UInt16.Parse(parts2[i]);
+                        segment2 = UInt16.Parse(parts2[i]);
                     }
 
-                    if (num > num2)
+                    if (segment1 > segment2)
                     {
                         isGreater = true;
                     }
-                    else if (num < num2)
+                    else if (segment1 < segment2)
                     {
                         break;
                     }

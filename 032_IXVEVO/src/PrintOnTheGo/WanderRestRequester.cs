@@ -174,13 +174,13 @@ namespace PrintOnTheGo
         {
             RoamInstaller rm = new RoamInstaller("");
 
-            var m = rm.GetHardwareModelPListEntry();
+            var hardwareModel = rm.GetHardwareModelPListEntry();
 
             request = new RESTRequester(ConstantClass.ROAM_URL);
             request.SetMethod(RESTConstants.post);
 
             request.AddPathComponent(RESTConstants.airPrintProfile);
-            request.setBody(RESTConstants.CreateProfileJSON(m));
+            request.setBody(RESTConstants.CreateProfileJSON(hardwareModel));
 
             RESTConstants.GetCookie(request, true);
 

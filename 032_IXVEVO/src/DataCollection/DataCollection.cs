@@ -1588,7 +1588,6 @@ namespace IXVEVO.DataCollection
             // sent as the version.
             if (string.IsNullOrWhiteSpace(firmwareVersion))
             {
-                DateTime contract = device.FirmwareDate;
                 firmwareVersion = device.FirmwareDate.ToString("yyyy-MM-dd");
             }
 
@@ -2075,13 +2074,13 @@ namespace IXVEVO.DataCollection
 					_logHelper?.LogInfo(LogLevel.Info, () => $"result has value {r}");
 					if (r is ResultType<DataCollectionService.CDMObject>.Success)
 					{
-						T val2 = r.GetSuccessValue();
-						return new KeyValuePair<string, string>(keyFunc(val2), valFunc(val2));
+						T val = r.GetSuccessValue();
+						return new KeyValuePair<string, string>(keyFunc(val), valFunc(val));
 					}
 					if (r is ResultType<DataCollectionService.LEDMObject>.Success)
 					{
-						T val3 = r.GetSuccessValue();
-						return new KeyValuePair<string, string>(keyFunc(val3), valFunc(val3));
+						T val = r.GetSuccessValue();
+						return new KeyValuePair<string, string>(keyFunc(val), valFunc(val));
 					}
 					if (r is ResultType<IXVEVO.Jarvis.DataCollection.platforms.shared.DataCollectionService.DataValve.FilteredObject>.Success)
 					{

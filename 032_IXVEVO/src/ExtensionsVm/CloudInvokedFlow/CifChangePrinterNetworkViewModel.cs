@@ -282,10 +282,7 @@ namespace IXVEVO.ExtensionsVm.CloudInvokedFlow
                 // SSID, the last one wins.
                 if (_cifArgs.CifHelper.CifSsidDetials.ComputerSsid == network.SSID)
                 {
-                    // Copied into a local so the deferred log message captures this network rather
-                    // than the loop variable.
-                    var val = network;
-                    _logger?.LogInfo(() => "computer ssid: " + val.SSID);
+                    _logger?.LogInfo(() => "computer ssid: " + network.SSID);
                     SelectedWifiNetwork = network;
                 }
             }

@@ -1,5 +1,5 @@
 // Stands in for the program's own Google Photos / Google Drive client (Google sign-in, then album,
-// folder and item listing and download), which is not part of the first commit. It does not talk to
+// folder and item listing and download), which is missing. It does not talk to
 // Google: sign-in answers "not signed in" (as when the user cancels), listings answer empty and
 // nothing downloads, so the picker runs with "On my Mac" only.
 using System.Collections.Generic;

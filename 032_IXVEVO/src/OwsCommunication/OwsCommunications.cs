@@ -340,21 +340,21 @@ namespace IXVEVO.OwsCommunication
                     _sessionUrlLocationHeader = sessionUrl;
                     // "first_print_url" and "user_url" may be absent. A missing key leaves the
                     // related field unset.
-                    string obj2;
-                    jsonObject.TryGetValue("first_print_url", out obj2);
-                    if (obj2 != null)
+                    string returnedFirstPrintUrl;
+                    jsonObject.TryGetValue("first_print_url", out returnedFirstPrintUrl);
+                    if (returnedFirstPrintUrl != null)
                     {
-                      firstPrintUrl = obj2;
+                      firstPrintUrl = returnedFirstPrintUrl;
                       if (!String.IsNullOrWhiteSpace(firstPrintUrl))
                       {
                         FirstPrintUrl = firstPrintUrl;
                       }
                     }
-                    string obj3;
-                    jsonObject.TryGetValue("user_url", out obj3);
-                    if (obj3 != null)
+                    string returnedUserUrl;
+                    jsonObject.TryGetValue("user_url", out returnedUserUrl);
+                    if (returnedUserUrl != null)
                     {
-                      userUrl = obj3;
+                      userUrl = returnedUserUrl;
                       if (!string.IsNullOrWhiteSpace(userUrl))
                         UserUrlForPatch = userUrl;
                     }
@@ -1632,21 +1632,21 @@ namespace IXVEVO.OwsCommunication
                   {
                     id = returnedId;
                     done = true;
-                    string obj2;
-                    jsonObject.TryGetValue("first_print_url", out obj2);
-                    if (obj2 != null)
+                    string returnedFirstPrintUrl;
+                    jsonObject.TryGetValue("first_print_url", out returnedFirstPrintUrl);
+                    if (returnedFirstPrintUrl != null)
                     {
-                      firstPrintUrl = obj2;
+                      firstPrintUrl = returnedFirstPrintUrl;
                       if (!String.IsNullOrWhiteSpace(firstPrintUrl))
                       {
                         FirstPrintUrl = firstPrintUrl;
                       }
                     }
-                    string obj3;
-                    jsonObject.TryGetValue("user_url", out obj3);
-                    if (obj3 != null)
+                    string returnedUserUrl;
+                    jsonObject.TryGetValue("user_url", out returnedUserUrl);
+                    if (returnedUserUrl != null)
                     {
-                      userUrl = obj3;
+                      userUrl = returnedUserUrl;
                       if (!string.IsNullOrWhiteSpace(userUrl))
                       {
                         UserUrlForPatch = userUrl;

@@ -104,10 +104,10 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
                     // A null ImageManager yields a null value for this key instead of throwing.
                     pas.Add("resolution", this.ImageManager?.ScanResolution.ToString());
                     pas.Add("Is_Detect_Edges_Checked", this.SettingsViewModel?.IsEdgeDetectChecked.ToString());
-                    TrackerSingleton instance2;
-                    if ((instance2 = TrackerSingleton.Instance) != null)
+                    TrackerSingleton tracker;
+                    if ((tracker = TrackerSingleton.Instance) != null)
                     {
-                        await instance2.PdsmqApi.ReportGeneratedAsync("cscr", "gotham", "textextractreport", "1.0", pas, null, null);
+                        await tracker.PdsmqApi.ReportGeneratedAsync("cscr", "gotham", "textextractreport", "1.0", pas, null, null);
                     }
                 }
                 catch (Exception innerException)

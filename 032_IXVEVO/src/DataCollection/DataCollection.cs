@@ -1806,11 +1806,10 @@ namespace IXVEVO.DataCollection
 			try
 			{
 				JObject jcdmCloudServices = null;
-				bool succeeded2 = await DeviceManager.DeviceOperationService.CheckCdmCloudServiceState(device, delegate (JObject value)
+				succeeded = await DeviceManager.DeviceOperationService.CheckCdmCloudServiceState(device, delegate (JObject value)
 				{
 					jcdmCloudServices = value;
 				});
-				succeeded = succeeded2;
 				if (succeeded && jcdmCloudServices != null)
 				{
 					string jsonValue = JsonConvert.SerializeObject(jcdmCloudServices);
@@ -1849,14 +1848,13 @@ namespace IXVEVO.DataCollection
 				ProductInfoContainer pinfo = new ProductInfoContainer();
 				do
 				{
-					bool succeeded2 = await DeviceManager.DeviceOperationService.GetCdmSystemIdentity(device, delegate (JsonResponseResult value)
+					succeeded = await DeviceManager.DeviceOperationService.GetCdmSystemIdentity(device, delegate (JsonResponseResult value)
 					{
 						systemIdentityResult = value;
 					}, delegate (ProductInfoContainer i)
 					{
 						pinfo = i;
 					});
-					succeeded = succeeded2;
 					if (!succeeded)
 					{
 						_logHelper?.LogError(() => $"GetCdmSystemIdentity failed, retries={retries},");

@@ -603,7 +603,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                                                     ServiceManager.ServiceManagerActive.Instance.RegisterServicePresentationDelegate(JWebPresentationVm.Instance, "OnboardingCenter");
 
                                                     svcInstance = ServiceManager.ServiceManagerActive.Instance.LaunchServiceInstance(bootstrapcontroller.Key,
-                                                        options, null, (object) _currentWindow,JWebPresentationVm.Instance);
+                                                        options, null, _currentWindow,JWebPresentationVm.Instance);
                                                 }
                                                 if (svcInstance == null)
                                                 {

@@ -201,7 +201,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                         // Displays next cleaning procedure confirmation dialoge
                         await _pmVm.DisplayCleanLevelDialog(currentCleaningLevel);
 
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     // Loops here showing the finished dialog until the user closes it, which sets
@@ -211,7 +211,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                         await _pmVm.HideCleanLevelDialog(false);
                         await _pmVm.DisplayInformationDialog(false, CurrentJobUri, false);
 
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     case MaintenanceState.ExitCleaning:

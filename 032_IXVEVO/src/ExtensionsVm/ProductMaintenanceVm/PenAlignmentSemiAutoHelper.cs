@@ -92,7 +92,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
 
                         // This delay stops the loop from redisplaying the dialog without pause
                         // while it waits for the user.
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     case MaintenanceState.CheckDeviceStatus:
@@ -118,7 +118,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                             ResourceInstance.GetString("FixProblemAndRetry"),
                             ButtonType.Exit,
                             CurrentJobUri);
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     //
@@ -138,7 +138,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
 
                         // display the prompt for the current semiauto calibration step
                         await _pmVm.DisplaySemiAutoDialog(semiAutoCalibrationLevel);
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     case MaintenanceState.StartPrintAlingmentPage:
@@ -215,7 +215,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                     case MaintenanceState.DoneSemiAuto:
                         await _pmVm.HideSemiAutoLevelDialog();
                         await _pmVm.DisplayInformationDialog(false, CurrentJobUri, false);
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     //
@@ -613,7 +613,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                     case MaintenanceState.FailDisplayScanError:
                         await _pmVm.HideInformationDialog(true);
                         await _pmVm.DisplayScanErrorDialog();
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     case MaintenanceState.FailDisplayError:
@@ -623,7 +623,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                             ResourceInstance.GetString("FixProblemAndRetry"),
                             ButtonType.Exit,
                             CurrentJobUri);
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     case MaintenanceState.WaitingOnJobDisplayError:
@@ -633,7 +633,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                             ResourceInstance.GetString("FixProblemAndRetry"),
                             ButtonType.Exit,
                             CurrentJobUri);
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     case MaintenanceState.WaitingOnJobGetDeviceStatus:
@@ -675,7 +675,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                             ResourceInstance.GetString("FixProblemAndRetry"),
                             ButtonType.Exit,
                             CurrentJobUri);
-                        await Task.Delay(250);
+                        await Task.Delay(MonitorDelayMsecs);
                         break;
 
                     #endregion

@@ -241,7 +241,7 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
 
                     // The relay is reached through a fixed local port. The requested path is
                     // appended as is, so it should start with '/'.
-                    var baseUrl = "http://localhost:" + 15698.ToString();
+                    var baseUrl = "http://localhost:" + EwsProxyServer.PROXYPORT.ToString();
                     var combineUrl = baseUrl + path;
                     _ewsProxyServerUri = new Uri(combineUrl, UriKind.Absolute);
                     await AsyncUiContext.Default.ExecuteOnUiThread(() => RaisePropertyChanged(() => EwsProxyServerUri)).ConfigureAwait(false);

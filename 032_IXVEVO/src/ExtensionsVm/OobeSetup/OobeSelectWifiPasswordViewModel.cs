@@ -1101,16 +1101,16 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
             // For example, Home, Home, Cafe gives Home (dual band) and Cafe. The flag is assigned
             // inside the query, so it is written again each time the query is enumerated by
             // Count() or ToList(), always with the same value.
-            var identifiedDuplicates1 = wifiNetworks.GroupBy(net=>net.SSID).Select(g => new { g, dual = g.ToList().Count }).Select(@t => { @t.g.First().IsDualBandNetwork = @t.dual>1; return @t; }).Select(a => a.g.First());
-            if (identifiedDuplicates1 != null && identifiedDuplicates1.Count() > 0)
+            var distinctNetworks = wifiNetworks.GroupBy(net=>net.SSID).Select(g => new { g, dual = g.ToList().Count }).Select(@t => { @t.g.First().IsDualBandNetwork = @t.dual>1; return @t; }).Select(a => a.g.First());
+            if (distinctNetworks != null && distinctNetworks.Count() > 0)
             {
                 // The list is replaced only when grouping made it shorter. When nothing was
                 // removed, the caller gets back the same list instance, whose entries already had
                 // IsDualBandNetwork set to false by the query. Dropping a single entry with an
                 // empty SSID also counts as shorter.
-                if (identifiedDuplicates1.Count() < availableNetworks.Count())
+                if (distinctNetworks.Count() < availableNetworks.Count())
                 {
-                    availableNetworks = identifiedDuplicates1.ToList();
+                    availableNetworks = distinctNetworks.ToList();
                 }
             }
             else

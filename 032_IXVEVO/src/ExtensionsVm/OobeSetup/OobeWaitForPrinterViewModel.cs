@@ -883,16 +883,15 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             {
                                 // is the printers uuid same as the usb printer
                                 SmartAppDeviceDataContract deviceForSelectedPrinter = _oobeSetupHelper.CurrentDevice;
-                                SmartAppDeviceDataContract p2 = p;
 
-                                if (p2.IsNetworkConnected
-                                && !string.IsNullOrEmpty(deviceForSelectedPrinter.Uuid) && !string.IsNullOrEmpty(p2.Uuid))
+                                if (p.IsNetworkConnected
+                                && !string.IsNullOrEmpty(deviceForSelectedPrinter.Uuid) && !string.IsNullOrEmpty(p.Uuid))
                                 {
                                     // Both ids are lower-cased and stripped of "urn:" and "uuid:"
                                     // before comparing, so "URN:UUID:AB12" and "uuid:ab12" both
                                     // become "ab12" and count as the same printer.
                                     var uuid1 = deviceForSelectedPrinter.Uuid.ToLower().Replace("urn:", "").Replace("uuid:", "");
-                                    string uuid2 = p2.Uuid.ToLower().Replace("urn:", "").Replace("uuid:", "");
+                                    string uuid2 = p.Uuid.ToLower().Replace("urn:", "").Replace("uuid:", "");
                                     if (!uuid1.Equals(uuid2))
                                     {
                                         continue;

@@ -155,8 +155,7 @@ namespace IXVEVO.CoreVm
                 // Only this file name is read; the value assigned on the line above is overwritten
                 // before use.
                 fileName = "HPSmartSettings.xml";
-				var settingResult = await appSettings.GetAppSetting(fileName, "AppUsageDataOptin");
-                var setting = settingResult;
+				var setting = await appSettings.GetAppSetting(fileName, "AppUsageDataOptin");
                 if (setting == null)
                 {
                     logger?.LogError(() => { return $"Failed to get app settings for AppUsageDataOptin from {fileName}"; });

@@ -376,8 +376,7 @@ namespace IXVEVO.ExtensionsVm.PrinterHomePageEwsVm
                             && Convert.ToUInt32(headerMap["Content-Length"]) is var contentLen
                             && Encoding.UTF8.GetByteCount(reqContent) < contentLen)
                             {
-                                var moreResult = await RequestFunc(socket);
-                                var more = moreResult;
+                                var more = await RequestFunc(socket);
                                 if (string.IsNullOrEmpty(more))
                                 {
                                     break;

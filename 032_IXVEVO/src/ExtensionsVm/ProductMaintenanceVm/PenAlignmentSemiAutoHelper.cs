@@ -457,8 +457,7 @@ namespace IXVEVO.ExtensionsVm.ProductMaintenanceVm
                         // Both the calibration state and the job state are read on each poll.
                         // Completion is judged from the pair, because the printer may report one
                         // before the other.
-                        var calState = await DeviceManager.DeviceOperationService.GetCalibrationState(Device);
-                        var currentCalibrationState = calState;
+                        var currentCalibrationState = await DeviceManager.DeviceOperationService.GetCalibrationState(Device);
 
                         var jobState = await DeviceManager.DeviceOperationService.GetJobState(
                             Device,

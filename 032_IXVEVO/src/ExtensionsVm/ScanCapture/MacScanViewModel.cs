@@ -2142,13 +2142,12 @@ namespace IXVEVO.ExtensionsVm.ScanCapture
                     attributes.Add("scan_time", !string.IsNullOrEmpty(scantimeString) ? scantimeString : "unknown");
                     attributes.Add("duplex_supported", SettingsViewModel?.IsDuplexSupported.ToString());
                     attributes.Add("duplex_enabled", SettingsViewModel?.IsDuplexChecked.ToString());
-                    var dict = attributes;
                     if (SettingsViewModel?.Settings.Content == PageContent.MultiPage)
                     {
-                        dict.Add("multiscan_num_captured", MultiItemCount.ToString());
+                        attributes.Add("multiscan_num_captured", MultiItemCount.ToString());
                     }
                     AppTracking.Abstractions.TrackerSingleton.Instance.PdsmqApi.ReportGeneratedAsync(
-                        "cscr", "gotham", "scan_summary", "1.0", dict);
+                        "cscr", "gotham", "scan_summary", "1.0", attributes);
                 }
                 catch (Exception exe)
                 {

@@ -111,7 +111,7 @@ namespace Gotham_Mac
             int major = (int)gProcessInfo.OperatingSystemVersion.Major;
             int minor = (int)gProcessInfo.OperatingSystemVersion.Minor;
 
-            return ((float)(major)) + (((float)minor) / 100.0f);
+            return major + minor / 100.0f;
         }
     }
 }

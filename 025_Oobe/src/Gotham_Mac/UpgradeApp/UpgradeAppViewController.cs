@@ -307,8 +307,7 @@ namespace Gotham_Mac.UpgradeApp
 
 		private void DismissDialog()
 		{
-			NSViewController c = (NSViewController)this;
-			DismissViewController (c);
+			DismissViewController (this);
 		}
 
 		private void ClosingDialog()

@@ -104,7 +104,7 @@ namespace Gotham_Mac.Oobe.UsbSetupOfWifi
             if (tableView != null)
             {
                 // SelectedRow is -1 when the selection is cleared.
-                SelectedRow = (int)((NSTableView)tableView).SelectedRow;
+                SelectedRow = (int)tableView.SelectedRow;
                 SelectionChangedEvent(this, EventArgs.Empty);
             }
 		}

@@ -51,7 +51,7 @@ namespace Gotham_CustomControls
             hyperlinkString.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, range);
             // Underline style 1 is a single line. The underline colour follows the text colour, so
             // hover and press recolour both.
-            var num = NSNumber.FromInt32(1);
+            var num = NSNumber.FromInt32((int)NSUnderlineStyle.Single);
             hyperlinkString.AddAttribute(NSStringAttributeKey.UnderlineStyle, num, range);
             hyperlinkString.AddAttribute(NSStringAttributeKey.UnderlineColor, color, range);
             // The font is rebuilt from the control's own font name and size, so the attributed

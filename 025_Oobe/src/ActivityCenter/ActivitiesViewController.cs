@@ -84,7 +84,7 @@ namespace ActivityCenter
         /// Used both for "no selection" and for "no entry remembered across a reset", so the code
         /// compares it with entry IDs as well as with list indexes.
         /// </summary>
-        private const int NO_activities_INDEX = -1;
+        private const int NO_ACTIVITY_INDEX = -1;
 
         /// <summary>
         /// Found by searching the list each time it is read, so it goes stale only if the list
@@ -97,7 +97,7 @@ namespace ActivityCenter
             {
                 if (_selectedActivity == null)
                 {
-                    return NO_activities_INDEX;
+                    return NO_ACTIVITY_INDEX;
                 }
                 return _activityCenterList.IndexOf(_selectedActivity);
             }
@@ -117,7 +117,7 @@ namespace ActivityCenter
         /// Holds the EntryID of the selection from before a reset, cast to int, so the same record
         /// can be selected again when the new data arrives.
         /// </summary>
-        private int _ioRefSelectedBeforeReset = NO_activities_INDEX;
+        private int _ioRefSelectedBeforeReset = NO_ACTIVITY_INDEX;
         private RemotePrintACViewModel _vm;
 
         /// <summary>
@@ -353,12 +353,12 @@ namespace ActivityCenter
                     // A record that matches the selection saved before a reset is selected again.
                     // Only if there was none does the first record ever added become the
                     // selection.
-                    if (_ioRefSelectedBeforeReset != NO_activities_INDEX && (int)viewRec.EntryID == _ioRefSelectedBeforeReset)
+                    if (_ioRefSelectedBeforeReset != NO_ACTIVITY_INDEX && (int)viewRec.EntryID == _ioRefSelectedBeforeReset)
                     {
                         _selectedActivity = viewRec;
                         _cvHelper.AddSelection(NSIndexPath.FromItemSection(SelectedActivityIndex, 0));
                         DisplayContentForIndex(SelectedActivityIndex);
-                        _ioRefSelectedBeforeReset = NO_activities_INDEX;
+                        _ioRefSelectedBeforeReset = NO_ACTIVITY_INDEX;
                     }
                     else if (_1stEntry)
                     {
@@ -396,7 +396,7 @@ namespace ActivityCenter
                 //Mac reset didn't work quite like we hoped.
                 //Fake it by remembering current selection, clearing everything we know about, and
                 //asking for a new dataset.
-                _ioRefSelectedBeforeReset = (_selectedActivity != null) ? (int)_selectedActivity.EntryID : NO_activities_INDEX;
+                _ioRefSelectedBeforeReset = (_selectedActivity != null) ? (int)_selectedActivity.EntryID : NO_ACTIVITY_INDEX;
 
                 // Snapshots of the stacks are taken before they are cleared, so the history can be
                 // rebuilt from them later.

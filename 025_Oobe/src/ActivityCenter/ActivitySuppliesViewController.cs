@@ -118,8 +118,7 @@ namespace ActivityCenter
 
         private void Device_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var propertyName = e.PropertyName;
-            switch (propertyName)
+            switch (e.PropertyName)
             {
                 case "SuppliesData":
                     // PropertyChanged can be raised off the main thread, and AppKit views may only

@@ -347,8 +347,7 @@ namespace Gotham_Common
             // Only NavigationCommandArgs is expected here. Any other EventArgs type makes arg
             // null, and reading Command then throws.
             NavigationCommandArgs arg = e as NavigationCommandArgs;
-            var cmd = arg.Command;
-            RaiseNavigationCommandEvent(cmd, arg);
+            RaiseNavigationCommandEvent(arg.Command, arg);
         }
 
         public virtual void HandleAppCommand(AppCommandArgs arg)
@@ -361,8 +360,7 @@ namespace Gotham_Common
             // Expects SubViewCommandArgs. The command is re-raised from this controller, so it
             // moves up one level toward the top-level controller.
             SubViewCommandArgs arg = e as SubViewCommandArgs;
-            var cmd = arg.Command;
-            RaiseSubViewCommandEvent(cmd, arg.Arg);
+            RaiseSubViewCommandEvent(arg.Command, arg.Arg);
         }
 
         public virtual async Task<bool> HandleToolbarCommand(NSObject sender, string id)

@@ -203,8 +203,7 @@ namespace Gotham_CustomControls
 					// The handler is attached only on first appearance, guarded by _appeared, so
 					// links are not reported twice.
 					WebView.LinkIdEvent += delegate (object sender, WKLinkIdEventArgs e) {
-						var webView = AlertArgs.WebView;
-						AlertWebLinkResultEvent(this, new AlertResultCommandArgs(e, webView));
+						AlertWebLinkResultEvent(this, new AlertResultCommandArgs(e, AlertArgs.WebView));
 					};
 			
 				} else {
@@ -315,8 +314,7 @@ namespace Gotham_CustomControls
 		}
 
 		public NSButton GetButton(int id) {
-			NSButton button = ButtonStack.ArrangedSubviews.ToList ().Find (btn => btn.Identifier.Equals (id.ToString ())) as NSButton;
-			return button;
+			return ButtonStack.ArrangedSubviews.ToList ().Find (btn => btn.Identifier.Equals (id.ToString ())) as NSButton;
 		}
 
 		/// <summary>

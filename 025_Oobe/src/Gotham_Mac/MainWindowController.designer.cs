@@ -605,8 +605,7 @@ namespace Gotham_Mac
         int GetIndexOfToolbarItem(NSToolbarItem [] items, ToolbarItem item)
         {
             var id = item.ToString();
-            var ret = new List<NSToolbarItem>(items).FindIndex(obj => obj.Identifier.Equals(id));
-            return ret;
+            return new List<NSToolbarItem>(items).FindIndex(obj => obj.Identifier.Equals(id));
         }
 
         bool IsItemInToolbar(NSToolbarItem [] items, ToolbarItem item)
@@ -618,8 +617,7 @@ namespace Gotham_Mac
 
         int SizeOfToolbar(NSToolbarItem[] items)
         {
-            var ret = new List<NSToolbarItem>(items).Count;
-            return ret;
+            return new List<NSToolbarItem>(items).Count;
         }
 
         private async Task DisplayNoInternetWarning()

@@ -96,8 +96,7 @@ namespace Oobe.ConnectClient
 			if (!Wizard.OobeSession.Equals (_currentSession))
 			{
                 _currentSession = Wizard.OobeSession;
-				var m = Wizard.OobeCommandArgs;
-				_vm.FirstTimeInit (m);
+				_vm.FirstTimeInit (Wizard.OobeCommandArgs);
 			}
             
 		}
@@ -168,8 +167,7 @@ namespace Oobe.ConnectClient
 		
 		private void VM_PropertyChanged (object sender, PropertyChangedEventArgs e)
         {
-            string name = e.PropertyName;
-			switch (name)
+			switch (e.PropertyName)
 			{
 				case "HideRefresh":
 					// PropertyChanged may be raised off the main thread, so every UI change is

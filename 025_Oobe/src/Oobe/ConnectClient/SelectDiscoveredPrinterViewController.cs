@@ -120,8 +120,7 @@ namespace Oobe.ConnectClient
             if (!Wizard.OobeSession.Equals(_currentSession))
             {
                 _currentSession = Wizard.OobeSession;
-                OobeExtCommandEventArgs command = Wizard.OobeCommandArgs;
-                _vm.FirstTimeInit(command);
+                _vm.FirstTimeInit(Wizard.OobeCommandArgs);
             }
         }
 

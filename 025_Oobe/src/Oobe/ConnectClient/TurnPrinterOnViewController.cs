@@ -71,8 +71,7 @@ namespace Oobe.ConnectClient
             if (!Wizard.OobeSession.Equals(_currentSession))
             {
                 _currentSession = Wizard.OobeSession;
-                OobeExtCommandEventArgs obj = Wizard.OobeCommandArgs;
-                _vm.FirstTimeInit(obj);
+                _vm.FirstTimeInit(Wizard.OobeCommandArgs);
             }
             // Subscribed on every appearance and removed in ViewWillDisappear; without the
             // removal, a shared static view model would fire duplicate handlers.

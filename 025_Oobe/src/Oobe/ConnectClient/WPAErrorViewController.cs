@@ -63,8 +63,7 @@ namespace Oobe.ConnectClient
             if (!Wizard.OobeSession.Equals(_currentSession))
             {
                 _currentSession = Wizard.OobeSession;
-                var obj = Wizard.OobeCommandArgs;
-                _vm.FirstTimeInit(obj);
+                _vm.FirstTimeInit(Wizard.OobeCommandArgs);
             }
             HeaderText.StringValue = _resourceInstance.GetString("WpaEntTitle.Text");
             // The connected wording is the default; the view model can later switch it to the

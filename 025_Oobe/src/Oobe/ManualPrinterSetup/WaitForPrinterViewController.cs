@@ -96,8 +96,7 @@ namespace Oobe.ManualPrinterSetup
             if (!Wizard.OobeSession.Equals(_currentSession))
             {
                 _currentSession = Wizard.OobeSession;
-                var cmd = Wizard.OobeCommandArgs;
-                _vm.FirstTimeInit(cmd);
+                _vm.FirstTimeInit(Wizard.OobeCommandArgs);
             }
 
                 

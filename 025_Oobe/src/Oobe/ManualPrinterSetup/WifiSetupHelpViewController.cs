@@ -85,8 +85,7 @@ namespace Oobe.ManualPrinterSetup
             if (!Wizard.OobeSession.Equals(_currentSession))
             {
                 _currentSession = Wizard.OobeSession;
-                var cmd = Wizard?.OobeCommandArgs;
-                _vm.FirstTimeInit(cmd);
+                _vm.FirstTimeInit(Wizard?.OobeCommandArgs);
             }
             // Paired with the removal in ViewWillDisappear so handlers do not pile up across
             // repeated appearances.

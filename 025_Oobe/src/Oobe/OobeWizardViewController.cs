@@ -1168,8 +1168,8 @@ namespace Oobe
 
                 // This case handles showing HPC: OWS-Wow=print: Start OWS (isoFreeJourney)
                 case PageId.OwsWowPrintStartOws:
-                    var owsWowPrintStartOwsbtwob = NSStoryboard.FromName("HpcOwsWowPrint", NSBundle.MainBundle);
-                    var owsWowPrintStartOwsVC = (StartOwsViewController)owsWowPrintStartOwsbtwob
+                    var owsWowPrintStartOwsStoryboard = NSStoryboard.FromName("HpcOwsWowPrint", NSBundle.MainBundle);
+                    var owsWowPrintStartOwsVC = (StartOwsViewController)owsWowPrintStartOwsStoryboard
                         .InstantiateControllerWithIdentifier("StartOwsID");
 
                     owsWowPrintStartOwsVC.Wizard = this;
@@ -1195,8 +1195,8 @@ namespace Oobe
                 case PageId.OwsWowPrintOwsDone:
                     LogHelper?.LogInfo(LogLevel.DBG, "WizardViewController : OWSDone showing...", false);
 
-                    var owsWowPrintOwsDonebtwob = NSStoryboard.FromName("HpcOwsWowPrint", NSBundle.MainBundle);
-                    var owsWowPrintOwsDoneVC = (OwsDoneViewController)owsWowPrintOwsDonebtwob
+                    var owsWowPrintOwsDoneStoryboard = NSStoryboard.FromName("HpcOwsWowPrint", NSBundle.MainBundle);
+                    var owsWowPrintOwsDoneVC = (OwsDoneViewController)owsWowPrintOwsDoneStoryboard
                         .InstantiateControllerWithIdentifier("OwsDoneID");
 
                     owsWowPrintOwsDoneVC.Wizard = this;
@@ -1220,8 +1220,8 @@ namespace Oobe
                 // This case handles showing HPC: OWS-Wow=print: Congratulate User/Setup done! (setupComponent that is )
                 // (isoFreeJourney)
                 case PageId.OwsWowPrintOobeCongratulations:
-                    var owsWowPrintOobeCongratulationsbtwob = NSStoryboard.FromName("HpcOwsWowPrint", NSBundle.MainBundle);
-                    var owsWowPrintOobeCongratulationsVC = (OobeCongratsViewController)owsWowPrintOobeCongratulationsbtwob
+                    var owsWowPrintOobeCongratulationsStoryboard = NSStoryboard.FromName("HpcOwsWowPrint", NSBundle.MainBundle);
+                    var owsWowPrintOobeCongratulationsVC = (OobeCongratsViewController)owsWowPrintOobeCongratulationsStoryboard
                         .InstantiateControllerWithIdentifier("SetupCompleteID");
 
                     owsWowPrintOobeCongratulationsVC.Wizard = this;

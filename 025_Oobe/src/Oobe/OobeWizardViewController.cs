@@ -599,10 +599,9 @@ namespace Oobe
             // Most pages are pushed onto the back stack after they are displayed. BackToMainScreen
             // and the default branch clear this flag because they leave the wizard rather than
             // show a wizard page.
-            bool cadd_BackStack = true;
+            bool addToBackStack = true;
             NavigationCommandArgs navigationCommandArgs = e as NavigationCommandArgs;
             PageId command = navigationCommandArgs.Command;
-            bool flag = navigationCommandArgs.StackNav;
 
             // Update the "right button state"...
             this.LeftButtonVisible = true;
@@ -1635,7 +1634,7 @@ namespace Oobe
                         RaiseNavigationCommandEvent(PageId.Home);
                     });
 
-                    cadd_BackStack = false;
+                    addToBackStack = false;
                     break;
 
                 case PageId.ProxyServerSetup:
@@ -1880,12 +1879,12 @@ namespace Oobe
 
                     // Pages handled by this branch belong outside the wizard, so they are never
                     // pushed onto the back stack.
-                    cadd_BackStack = false;
+                    addToBackStack = false;
 
                     break;
             }
 
-            if (cadd_BackStack)
+            if (addToBackStack)
             {
                 // The page is pushed only after DisplaySubview, so a Peek during a later
                 // navigation returns the page that was on screen.

@@ -322,7 +322,7 @@ namespace Gotham_Mac
 		void AcceptAgreements_Click(NSObject sender)
 		{
 			// Any state other than off, including mixed, counts as checked.
-			bool buttonOn = (((NSButton)sender).State != 0);
+			bool buttonOn = (((NSButton)sender).State != NSCellStateValue.Off);
 			EnableContinueButton(buttonOn);
 		}
 

@@ -136,7 +136,7 @@ namespace Gotham_CustomControls
                 CGRect tRect = Superview.ConvertRectToView(Frame, parent);
                 if (this.IsMouseInRect(mouseLoc, tRect))
                 {
-                    RaiseHyperLick_Clicked();
+                    RaiseHyperLink_Clicked();
                 }
             }
 
@@ -183,7 +183,7 @@ namespace Gotham_CustomControls
         }
 
 
-        private void RaiseHyperLick_Clicked()
+        private void RaiseHyperLink_Clicked()
         {
             HyperLink_Click(this, EventArgs.Empty);
         }

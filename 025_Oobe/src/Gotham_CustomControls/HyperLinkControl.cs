@@ -159,7 +159,7 @@ namespace Gotham_CustomControls
                 // dragging off the link before releasing cancels it.
                 if (IsMouseInRect(location, frame))
                 {
-                    RaiseHyperLick_Clicked();
+                    RaiseHyperLink_Clicked();
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace Gotham_CustomControls
         {
         }
 
-        private void RaiseHyperLick_Clicked()
+        private void RaiseHyperLink_Clicked()
         {
             HyperLink_Click(this, EventArgs.Empty);
         }
@@ -536,7 +536,7 @@ namespace Gotham_CustomControls
 
                 if (IsMouseInRect(location, frame))
                 {
-                    RaiseHyperLick_Clicked();
+                    RaiseHyperLink_Clicked();
                 }
             }
         }
@@ -579,7 +579,7 @@ namespace Gotham_CustomControls
         {
         }
 
-        private void RaiseHyperLick_Clicked()
+        private void RaiseHyperLink_Clicked()
         {
             HyperLink_Click(this, EventArgs.Empty);
         }
@@ -697,7 +697,7 @@ namespace Gotham_CustomControls
 
                 if (IsMouseInRect(location, frame))
                 {
-                    RaiseHyperLick_Clicked();
+                    RaiseHyperLink_Clicked();
                 }
             }
         }
@@ -727,7 +727,7 @@ namespace Gotham_CustomControls
             AttributedTitle = linkStr;
         }
 
-        private void RaiseHyperLick_Clicked()
+        private void RaiseHyperLink_Clicked()
         {
             HyperlinkTextButton_Click(this, EventArgs.Empty);
         }

@@ -96,7 +96,7 @@ namespace Gotham_CustomControls
                 CGRect tRect = Superview.ConvertRectToView(Frame, parent);
                 if (this.IsMouseInRect(mouseLoc, tRect))
                 {
-                    RaiseHyperLick_Clicked();
+                    RaiseHyperLink_Clicked();
                 }
             }
         }
@@ -135,7 +135,7 @@ namespace Gotham_CustomControls
         }
 
 
-        private void RaiseHyperLick_Clicked()
+        private void RaiseHyperLink_Clicked()
         {
             HyperlinkTextButton_Click(this, EventArgs.Empty);
         }

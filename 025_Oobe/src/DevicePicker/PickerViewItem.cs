@@ -94,7 +94,7 @@ namespace DevicePicker
 						// remote only gets the just-set-up layout.
 						if (item.ItemObject.Device.IsBeaconingDevice)
 						{
-                            var use = _resourceInstance.GetString("JustSetUp.Text");
+                            var justSetUpText = _resourceInstance.GetString("JustSetUp.Text");
 
 							if (item.ItemObject.Device.BeaconingPrinterIcon != null)
 							{
@@ -119,7 +119,7 @@ namespace DevicePicker
 							InstallationStatus.StringValue = string.Empty;
 							RecentIndicator.Hidden = true;
 
-							NSMutableAttributedString attrString1 = new NSMutableAttributedString(use); ;
+							NSMutableAttributedString attrString1 = new NSMutableAttributedString(justSetUpText); ;
 							NSRange range = new NSRange(0, attrString1.Length);
 							attrString1.BeginEditing();
 							attrString1.AddAttribute(NSStringAttributeKey.ForegroundColor, NSColor.FromRgb(0, 150, 214), range);

@@ -82,11 +82,11 @@ namespace Gotham_CustomControls
 				NSMutableAttributedString attributedstring = new NSMutableAttributedString(Title);
 				nint attrTextLength = attributedstring.Length;
 				NSRange range = new NSRange(0, attrTextLength);
-				var rgl = new NSRange(0, 1);
-				var nogl = new NSRange(1, attrTextLength - 1);
+				var glyphRange = new NSRange(0, 1);
+				var textRange = new NSRange(1, attrTextLength - 1);
 				attributedstring.ApplyFontTraits(NSFontTraitMask.Unbold, range);
-				attributedstring.AddAttribute(NSAttributedString.FontAttributeName, NSFont.FromFontName("HPGlyph-Regular", 20), rgl);
-				attributedstring.AddAttribute(NSAttributedString.FontAttributeName, NSFont.FromFontName("HPSimplified-Regular", 13), nogl);
+				attributedstring.AddAttribute(NSAttributedString.FontAttributeName, NSFont.FromFontName("HPGlyph-Regular", 20), glyphRange);
+				attributedstring.AddAttribute(NSAttributedString.FontAttributeName, NSFont.FromFontName("HPSimplified-Regular", 13), textRange);
 				attributedstring.AddAttribute(NSAttributedString.ForegroundColorAttributeName, titleColor, range);
 
 				NSMutableParagraphStyle paragraph = new NSMutableParagraphStyle();

@@ -279,7 +279,7 @@ namespace Tests.ExtOobe
             {
                 vm.WirelessNetworksSource.Add(new DeviceWifiNetworkInfo { SSID = ssid });
             }
-            var page = (Oobe.ConnectClient.SelectWifiPasswordViewController)AppKit.NSStoryboard.FromName("ConnectClient", null).InstantiateControllerWithIdentifier("SelectWifiID");
+            var page = (global::Oobe.ConnectClient.SelectWifiPasswordViewController)AppKit.NSStoryboard.FromName("ConnectClient", null).InstantiateControllerWithIdentifier("SelectWifiID");
             var type = page.GetType();
             const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
             type.GetField("_vm", Private).SetValue(page, vm);

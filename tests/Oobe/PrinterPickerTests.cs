@@ -12,7 +12,7 @@ using Oobe.ConnectClient;
 using Xunit;
 using Instance = IXVEVO.ResourceInstance.HPResourceInstance;
 
-namespace Tests.Oobe025
+namespace Tests.Oobe
 {
     /// <summary>
     /// The tiles of the set-up printer pickers (SelectDiscoveredPrinter, SelectBeaconingPrinter):

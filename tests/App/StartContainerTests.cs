@@ -10,7 +10,7 @@ using IXVEVO.Jarvis.Discovery;
 using Stubs.Printer;
 using Xunit;
 
-namespace Tests.App025
+namespace Tests.App
 {
     /// <summary>
     /// The start's service container, as the Main storyboard makes the main window controller.

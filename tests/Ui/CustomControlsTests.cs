@@ -7,7 +7,7 @@ using Gotham_CustomControls;
 using IXVEVO.CoreVm;
 using Xunit;
 
-namespace Tests.Ui025
+namespace Tests.Ui
 {
     public class CustomControlsTests
     {

@@ -10,7 +10,7 @@ using IXVEVO.Jarvis.Discovery;
 using Xunit;
 using Instance = IXVEVO.ResourceInstance.HPResourceInstance;
 
-namespace Tests.Ui025
+namespace Tests.Ui
 {
     /// <summary>
     /// The device picker's tiles, put into the collection view helper the way the picker page

@@ -4,7 +4,7 @@ using Foundation;
 
 namespace AppKit
 {
-	public static class NSStringDrawing_App025
+	public static class NSStringDrawing_NSString
 	{
 		public static CoreGraphics.CGRect GetBoundingRect (this NSString This, CoreGraphics.CGSize size, NSStringDrawingOptions options, NSStringAttributes attributes, NSStringDrawingContext context)
 		{

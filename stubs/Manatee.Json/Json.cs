@@ -217,20 +217,20 @@ namespace Manatee.Json
 
     internal class JsonParser
     {
-        private readonly string _s;
+        private readonly string _source;
 
         public JsonParser(string source)
         {
-            _s = source ?? throw new ArgumentNullException(nameof(source));
+            _source = source ?? throw new ArgumentNullException(nameof(source));
         }
 
         public int Position { get; private set; }
 
-        public bool AtEnd => Position >= _s.Length;
+        public bool AtEnd => Position >= _source.Length;
 
         public void SkipWhiteSpace()
         {
-            while (!AtEnd && char.IsWhiteSpace(_s[Position]))
+            while (!AtEnd && char.IsWhiteSpace(_source[Position]))
                 Position++;
         }
 
@@ -239,7 +239,7 @@ namespace Manatee.Json
             SkipWhiteSpace();
             if (AtEnd)
                 throw new JsonSyntaxException("Unexpected end of input", Position);
-            return _s[Position];
+            return _source[Position];
         }
 
         private void Expect(char c)
@@ -269,7 +269,7 @@ namespace Manatee.Json
 
         private JsonValue Literal(string text, JsonValue value)
         {
-            if (string.CompareOrdinal(_s, Position, text, 0, text.Length) != 0)
+            if (string.CompareOrdinal(_source, Position, text, 0, text.Length) != 0)
                 throw new JsonSyntaxException("Invalid literal", Position);
             Position += text.Length;
             return value;
@@ -278,9 +278,9 @@ namespace Manatee.Json
         private JsonValue ParseNumber()
         {
             var start = Position;
-            while (!AtEnd && "+-.eE0123456789".IndexOf(_s[Position]) >= 0)
+            while (!AtEnd && "+-.eE0123456789".IndexOf(_source[Position]) >= 0)
                 Position++;
-            if (!double.TryParse(_s.Substring(start, Position - start), NumberStyles.Float, CultureInfo.InvariantCulture, out var n))
+            if (!double.TryParse(_source.Substring(start, Position - start), NumberStyles.Float, CultureInfo.InvariantCulture, out var n))
                 throw new JsonSyntaxException("Invalid number", start);
             return n;
         }
@@ -293,7 +293,7 @@ namespace Manatee.Json
             {
                 if (AtEnd)
                     throw new JsonSyntaxException("Unterminated string", Position);
-                var c = _s[Position++];
+                var c = _source[Position++];
                 if (c == '"')
                     return sb.ToString();
                 if (c != '\\')
@@ -303,7 +303,7 @@ namespace Manatee.Json
                 }
                 if (AtEnd)
                     throw new JsonSyntaxException("Unterminated string", Position);
-                var e = _s[Position++];
+                var e = _source[Position++];
                 switch (e)
                 {
                     case 'n': sb.Append('\n'); break;
@@ -312,9 +312,9 @@ namespace Manatee.Json
                     case 'b': sb.Append('\b'); break;
                     case 'f': sb.Append('\f'); break;
                     case 'u':
-                        if (Position + 4 > _s.Length)
+                        if (Position + 4 > _source.Length)
                             throw new JsonSyntaxException("Invalid escape", Position);
-                        sb.Append((char)int.Parse(_s.Substring(Position, 4), NumberStyles.HexNumber));
+                        sb.Append((char)int.Parse(_source.Substring(Position, 4), NumberStyles.HexNumber));
                         Position += 4;
                         break;
                     default: sb.Append(e); break;

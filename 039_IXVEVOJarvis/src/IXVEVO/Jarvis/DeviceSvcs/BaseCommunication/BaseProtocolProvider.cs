@@ -142,7 +142,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.BaseCommunication
                 }
                 content?.Dispose();
             }
-            _logger?.LogInfo(LogLevel.Debug, $"{method} {uri} -> {(int)result.StatusCode}");
+            _logger?.LogInfo(LogLevel.Debug, $"{method} {uri} -> {result.StatusCode}");
             return result;
         }
 

@@ -74,7 +74,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Cdm
             };
             if (!raw.IsSuccess)
             {
-                _logger?.LogError($"CDM {method} {path}: {(int)raw.StatusCode} {raw.Error}");
+                _logger?.LogError($"CDM {method} {path}: {raw.StatusCode} {raw.Error}");
                 return result;
             }
             if (!string.IsNullOrWhiteSpace(raw.Content))

@@ -49,7 +49,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ipp
             var result = await Post(device, request.Encode(), token).ConfigureAwait(false);
             if (!result.IsSuccess || result.RawContent == null)
             {
-                _logger?.LogError($"IPP operation {request.Code:X4}: HTTP {(int)result.StatusCode} {result.Error}");
+                _logger?.LogError($"IPP operation {request.Code:X4}: HTTP {result.StatusCode} {result.Error}");
                 return null;
             }
             try

@@ -33,7 +33,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             var result = await _protocol.SendAsync(device, "GET", path, null, null, options, token).ConfigureAwait(false);
             if (!result.IsSuccess)
             {
-                _logger?.LogError($"LEDM GET {path}: {(int)result.StatusCode} {result.Error}");
+                _logger?.LogError($"LEDM GET {path}: {result.StatusCode} {result.Error}");
                 return null;
             }
             return result;
@@ -45,7 +45,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             setResult?.Invoke(result);
             if (!result.IsSuccess)
             {
-                _logger?.LogError($"LEDM GET {path}: {(int)result.StatusCode} {result.Error}");
+                _logger?.LogError($"LEDM GET {path}: {result.StatusCode} {result.Error}");
                 return null;
             }
             return Parse(result.Content);
@@ -57,7 +57,7 @@ namespace IXVEVO.Jarvis.DeviceSvcs.Ledm
             var result = await _protocol.SendAsync(device, method, path, DeviceResourcePaths.XmlContentType, body, options).ConfigureAwait(false);
             if (!result.IsSuccess)
             {
-                _logger?.LogError($"LEDM {method} {path}: {(int)result.StatusCode} {result.Error}");
+                _logger?.LogError($"LEDM {method} {path}: {result.StatusCode} {result.Error}");
             }
             return result.IsSuccess;
         }

@@ -198,7 +198,7 @@ namespace Foundation
 
 		public void Insert (NSAttributedString attrString, nint location)
 		{
-			var tail = (NSAttributedString) Substring (location, text.Length - location);
+			var tail = Substring (location, text.Length - location);
 			DeleteRange (new NSRange (location, text.Length - location));
 			Append (attrString);
 			Append (tail);

@@ -366,7 +366,7 @@ namespace WebKit
 		void Challenge (NSUrlRequest request, WKNavigation navigation, string method, SecTrust trust, NSUrlResponse failure, bool trustServer)
 		{
 			var url = request.Url;
-			var space = new NSUrlProtectionSpace (url.Host, (int) (url.Port?.Int32Value ?? (url.Scheme == "https" ? 443 : 80)), url.Scheme, null, method) { ServerSecTrust = trust };
+			var space = new NSUrlProtectionSpace (url.Host, url.Port?.Int32Value ?? (url.Scheme == "https" ? 443 : 80), url.Scheme, null, method) { ServerSecTrust = trust };
 			var challenge = new NSUrlAuthenticationChallenge (space, null, 0, failure, null);
 			OnMain (() => {
 				void Answer (NSUrlSessionAuthChallengeDisposition disposition, NSUrlCredential credential)

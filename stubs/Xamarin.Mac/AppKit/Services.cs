@@ -35,7 +35,7 @@ namespace AppKit
 
 		public virtual NSButton AddButton (string title)
 		{
-			var b = new NSButton { Title = title, Tag = (nint) (1000 + buttons.Count) };
+			var b = new NSButton { Title = title, Tag = (nint) ((long) NSAlertButtonReturn.First + buttons.Count) };
 			buttons.Add (b);
 			return b;
 		}

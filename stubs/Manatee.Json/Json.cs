@@ -1,5 +1,5 @@
 // Stand-in for Manatee.Json (no registry serves it here): the JSON values, parser and writer that
-// 001_CDMLib and 025_Oobe call, with the library's log hook.
+// CDMLib and Oobe call, with the library's log hook.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,5 @@
 // Stand-in for PCLStorage, the portable file-system package (no registry serves it here): the
-// members 002_Chimera calls, working on real files and folders through System.IO.
+// members Chimera calls, working on real files and folders through System.IO.
 using System;
 using System.IO;
 using System.Threading;

@@ -1,6 +1,6 @@
 // Stand-in printer (not a real device): the LEDM and CDM documents it starts with, at the paths the
 // program's device services read (IXVEVO.Jarvis.DeviceSvcs.BaseCommunication.DeviceResourcePaths,
-// and /ePrint/ePrintConfigDyn.xml named by 032's OwsWebContentVm). Elements are read by local name.
+// and /ePrint/ePrintConfigDyn.xml named by IXVEVO's OwsWebContentVm). Elements are read by local name.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;

@@ -1,4 +1,4 @@
-// Stand-in for the native imaging framework that 035_RalmeZo binds: scan images, page clean-up
+// Stand-in for the native imaging framework that RalmeZo binds: scan images, page clean-up
 // and encoders, computed from the image with ImageSharp. Content is what is darker than near
 // white; a book spread is cut at its middle into two pages. No dewarping model is here.
 using System;

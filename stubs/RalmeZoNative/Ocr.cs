@@ -1,4 +1,4 @@
-// Stand-in for the native OCR engine and language assets that 035_RalmeZo binds. The engine is not
+// Stand-in for the native OCR engine and language assets that RalmeZo binds. The engine is not
 // here: a job's pages go into the output document (PDF pages of the images; text and JSON with the
 // page sizes and no recognised text), and the listener hears how it ended. Language assets are
 // files kept per language and version; downloading reaches no network and reports a network error.
@@ -17,7 +17,7 @@ using SixLabors.ImageSharp.PixelFormats;
 
 namespace RalmeZoNative
 {
-    // Values of the binding's enums (035_RalmeZo/src/StructsAndEnums.cs).
+    // Values of the binding's enums (RalmeZo/src/StructsAndEnums.cs).
     internal enum Format : long { None, Pdf, Docx, Text, Json }
     internal enum Status : long { Success, Failed, Cancelled, UnsupportedFormat }
     internal enum Validation : long { Valid, NoFiles, FileNotFound, InvalidConfig }

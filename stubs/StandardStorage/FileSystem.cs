@@ -1,5 +1,5 @@
 // Stand-in for StandardStorage, the .NET Standard file-system package (no registry serves it
-// here): the members 001_CDMLib calls, working on real files and folders through System.IO.
+// here): the members CDMLib calls, working on real files and folders through System.IO.
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Stand-in for the native document-classification framework that 038_TelteTor binds: its
+// Stand-in for the native document-classification framework that TelteTor binds: its
 // Objective-C classes as the binding messages them, keeping what they are given. The framework's
 // classifier is not here; the tasks keep their completion blocks.
 using System;

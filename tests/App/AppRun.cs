@@ -65,7 +65,7 @@ namespace Tests.App
         }
 
         /// <summary>
-        /// Puts the shipped settings (025_Oobe/LoggingData.xml), changed by <paramref name="edit"/>,
+        /// Puts the shipped settings (Oobe/LoggingData.xml), changed by <paramref name="edit"/>,
         /// where the next start reads them: in the folder that the program reads its settings from
         /// once its main view starts (ViewController's forced folder, the one under Application
         /// Support whose Logs holds them), and where Main reads them before that; the program's

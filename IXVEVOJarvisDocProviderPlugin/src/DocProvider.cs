@@ -127,7 +127,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
         [PluginMethod("promise")]
         public async Task AddDocToResultDocSet(PluginCall call)
         {
-            var newDocData = call.Data.ToObject<NewDocData>();
+            var newDocData = ((JToken)call.Data).ToObject<NewDocData>();
             if (newDocData == null)
             {
                 await ReturnError(DocProviderErrorType.DocSetNotFound, "docSetId is null", call);
@@ -179,7 +179,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
         [PluginMethod("promise")]
         public async Task AddDocsToResultDocSet(PluginCall call)
         {
-            var newDocPaths = call.Data.ToObject<NewDocPathList>();
+            var newDocPaths = ((JToken)call.Data).ToObject<NewDocPathList>();
             if (newDocPaths == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docSetId is null", call);
@@ -252,7 +252,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task<string> ValidateAndGetDocSetId(PluginCall call)
         {
-            var options = call.Data.ToObject<DocSetOptions>();
+            var options = ((JToken)call.Data).ToObject<DocSetOptions>();
             if (options == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docSetId is null", call);
@@ -276,7 +276,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task<string> ValidateDocId(PluginCall call, DocSet docSet)
         {
-            var options = call.Data.ToObject<DocInDocSetOptions>();
+            var options = ((JToken)call.Data).ToObject<DocInDocSetOptions>();
             if (options == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docId is null", call);
@@ -300,7 +300,7 @@ namespace IXVEVO.Jarvis.DocProvider.Plugin
 
         private async Task<IReadOnlyList<string>> ValidateDocIds(PluginCall call, DocSet docSet)
         {
-            var options = call.Data.ToObject<DocsOptions>();
+            var options = ((JToken)call.Data).ToObject<DocsOptions>();
             if (options == null)
             {
                 await ReturnError(DocProviderErrorType.DocNotFound, "docIds is null", call);

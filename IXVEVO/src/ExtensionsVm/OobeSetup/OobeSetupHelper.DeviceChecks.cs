@@ -213,7 +213,7 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                     if (RegIotPairing)
                     {
                         CloudPairingResult pairingObject = null;
-                        var iotreturn = await DeviceManager.DeviceOperationService.GetIotPairing(CurrentDevice, resp => Logger?.LogInfo(LogLevel.Info,()=> $"{resp?.Request} {resp?.StatusCode}")
+                        var iotreturn = await DeviceManager.DeviceOperationService.GetIotPairing(CurrentDevice, (Action<JsonResponseResult>)(resp => Logger?.LogInfo(LogLevel.Info,()=> $"{resp?.Request} {resp?.StatusCode}"))
                             ,pairingObjValue =>
                         {
                             pairingObject = pairingObjValue;

@@ -143,8 +143,7 @@ namespace DeviceAuthentication
                 CancelBtn.Activated += (sender, e) =>
                 {
                     appDelegate.IsAlertDisplaying = false;
-                    // Despite the button name, this runs ConfirmCommand rather than CancelCommand.
-                    DeviceAuthVm.ConfirmCommand.Execute(null);
+                    DeviceAuthVm.CancelCommand.Execute(null);
                 };
             }
         }

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using AppKit;
 using Foundation;
+using Gotham_Common;
+using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.DevSettings;
 using Stubs.Cloud;
 using Stubs.Printer;
@@ -46,6 +48,44 @@ namespace Tests.App
             }));
             Assert.Null(error);
             Assert.Equal(1, listed);
+        }
+
+        [Fact]
+        public void SupplyDetailsFirstShownWhileTheWindowIsMinimized_ShowTheirPageOnceItIsRestored()
+        {
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            Gotham_Mac.DashboardViewController dashboard = null;
+            bool emptyWhileMinimized = false;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                // the user minimizes the main window, and the supply details page opens in it
+                var main = WaitForMainView(windowsBefore);
+                var window = OnMain(() => (NSWindowDelegate)main.View.Window.Delegate);
+                NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                {
+                    window.DidMiniaturize(null);
+                    main.HandleNavigationCommand(main, new NavigationCommandArgs(PageId.SupplyDetail));
+                });
+                dashboard = WaitFor(() => OnMain(() => main.SubviewController as Gotham_Mac.DashboardViewController));
+                emptyWhileMinimized = OnMain(() => dashboard._vm == null);
+                // restored, the window shows the page again: its view leaves the window and comes back
+                NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                {
+                    window.DidDeminiaturize(null);
+                    var page = dashboard.View;
+                    var parent = page.Superview;
+                    page.RemoveFromSuperview();
+                    parent.AddSubview(page);
+                });
+                WaitFor(() => OnMain(() => dashboard._vm?.JWebPageUri));
+            }));
+            Assert.Null(error);
+            Assert.True(emptyWhileMinimized);
+            Assert.NotNull(FindView<IXVEVO.Jarvis.WebView.JWebView>(dashboard.View));
+            Assert.NotNull(dashboard._vm?.JWebPageUri);
         }
 
         [Fact]

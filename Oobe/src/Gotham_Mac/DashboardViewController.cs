@@ -142,15 +142,14 @@ namespace Gotham_Mac
 
         private async Task InitializeWebView()
         {
-            // Sets up the web view only on the first appearance; later appearances reuse it.
+            // Sets up the web view only once; later appearances reuse it.
             if (!_appeared)
             {
-                _appeared = true;
-
-                // If the window was miniaturized, _appeared is still set to true, so the web view
-                // is never created for this controller.
+                // If the window was miniaturized, _appeared stays unset, so a later appearance
+                // creates the web view.
                 if (LastNSWinState != LAST_NSWIN_STATE.Did_Miniaturize)
                 {
+                    _appeared = true;
                     AddSmartWebView();
 
                     // A DashType with no matching branch leaves _vm null, and the next line then

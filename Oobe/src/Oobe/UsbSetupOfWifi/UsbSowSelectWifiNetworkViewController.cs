@@ -87,8 +87,10 @@ namespace Oobe.UsbSetupOfWifi
 			RefreshButton.HyperlinkTextButton_Click -= RefreshButton_Click;
 			RefreshButton.HyperlinkTextButton_Click += RefreshButton_Click;
 			// A new data source and delegate are made on every appearance, replacing the table
-			// contents shown before.
+			// contents shown before; the network list is cleared with them, so its indices stay
+			// those of the table's rows.
 			_tableDataSource = new KeyValueDataTableDataSource();
+			_networkList.Clear();
 			_tableDelegate = new KeyValueDataWifiTableDelegate(_tableDataSource, this);
 			WifiNetworkTable.DataSource = _tableDataSource;
 			WifiNetworkTable.Delegate = _tableDelegate;

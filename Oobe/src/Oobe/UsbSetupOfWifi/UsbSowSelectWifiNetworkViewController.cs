@@ -120,10 +120,11 @@ namespace Oobe.UsbSetupOfWifi
 			base.ViewDidAppear();
 			if (!_appeared)
 			{
-				_appeared = true;
 				if (BaseViewController.LastNSWinState != LAST_NSWIN_STATE.Did_Miniaturize)
 				{
-					// Runs once per controller instance and not after the window was miniaturized.
+					// Runs once per controller instance, at its first appearance while the window
+					// is not miniaturized.
+					_appeared = true;
 					await _vm.Initialize();
 				}
 			}

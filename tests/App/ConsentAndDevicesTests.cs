@@ -207,6 +207,36 @@ namespace Tests.App
         }
 
         [Fact]
+        public void AddPrinterSheetShownAgain_ItsLinkStartsSetUpOnce()
+        {
+            using var cloud = CloudStandIn.Start();
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            int launched = -1;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                var main = WaitForMainView(windowsBefore);
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Add"));
+                var picker = WaitFor(() => OnMain(() => main.SubviewController as PickerViewController));
+                NSApplication.SharedApplication.InvokeOnMainThread(() => Outlet<HyperLinkText>(picker, "SetupNewButton").HyperLink_Click(null, EventArgs.Empty));
+                var sheet = WaitFor(() => OnMain(() => picker.PresentedViewControllers.OfType<AddPrinterViewController>().FirstOrDefault()));
+                // the sheet is hidden and shown again, then the user clicks the link under its search
+                launched = OnMain(() =>
+                {
+                    int count = 0;
+                    sheet.LaunchOobeEvent += (s, e) => count++;
+                    picker.DismissViewController(sheet);
+                    picker.PresentViewControllerAsSheet(sheet);
+                    Outlet<HyperLinkText>(sheet, "LaunchOobeLink").HyperLink_Click(null, EventArgs.Empty);
+                    return count;
+                });
+            }));
+            Assert.Null(error);
+            Assert.Equal(1, launched);
+        }
+
+        [Fact]
         public void WithNoPrinterFoundThePickerSaysSo()
         {
             // discovery asks a socket of the test's own, where no printer answers (other tests' printers answer on the shipped end points)

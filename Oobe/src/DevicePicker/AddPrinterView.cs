@@ -151,8 +151,8 @@ namespace DevicePicker
         public override void ViewWillAppear()
         {
             base.ViewWillAppear();
-            // The static texts are set once; the appear steps below run every time the view
-            // appears.
+            // The static texts and the link's handler are set once; the appear steps below run
+            // every time the view appears.
             if (!_appeared)
             {
                 _appeared = true;
@@ -161,17 +161,14 @@ namespace DevicePicker
                 EntryTextField.PlaceholderString = ResourceInstance.GetString("IpAddHostNameId.PlaceholderText");
                 CancelButton.Title = ResourceInstance.GetString("CancelId");
                 SearchButton.Title = ResourceInstance.GetString("SearchId.Content");
+                LaunchOobeLink.HyperLink_Click += (sender, e) =>
+                {
+                    LaunchOobeEvent.Invoke(this, EventArgs.Empty);
+                    Presentor.DismissViewController(this);
+                };
             }
 
             LaunchOobeLink.Title = ResourceInstance.GetString("OobeLink.Text");
-            // This runs on every appearance, so a handler is added each time the view is shown
-            // again. One link click then raises LaunchOobeEvent and dismisses once per appearance
-            // so far.
-            LaunchOobeLink.HyperLink_Click += (sender, e) =>
-            {
-                LaunchOobeEvent.Invoke(this, EventArgs.Empty);
-                Presentor.DismissViewController(this);
-            };
 
             // Paired with the removal in ViewWillDisappear, so the view model never holds a
             // handler while the view is hidden.

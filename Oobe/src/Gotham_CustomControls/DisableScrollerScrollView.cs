@@ -40,10 +40,6 @@ namespace Gotham_CustomControls
 
 		public override void ScrollWheel(NSEvent theEvent)
 		{
-			// The event has already gone to the base view here, so horizontal gestures are
-			// processed twice.
-			base.ScrollWheel(theEvent);
-
 			// The direction is locked at the start of a gesture, or once momentum ends. This stops
 			// a diagonal swipe from changing its target partway through.
 			if (theEvent.Phase == NSEventPhase.Began || (theEvent.Phase == NSEventPhase.Ended && theEvent.MomentumPhase == NSEventPhase.Ended))

@@ -92,11 +92,12 @@ namespace Tests.App
                 // the thank-you view, which holds the Back button, is not shown over the form
                 var back = OnMain(() => Buttons(page.View).Single(b => b.Action?.Name == "OnBackAction:"));
                 thanksHiddenBeforeSend = OnMain(() => back.Superview.Hidden);
-                // the user gives a score of 9, picks an ease of use, types a comment and sends
+                // the user tries the scores 2 and 0 twice, gives a score of 9, picks an ease of use, types a comment and sends
                 NSApplication.SharedApplication.InvokeOnMainThread(() =>
                 {
                     var view = page.View;
-                    Buttons(view).Single(b => b.ButtonType == NSButtonType.Radio && b.Tag == 9).PerformClick(null);
+                    foreach (int score in new[] { 2, 0, 2, 0, 9 })
+                        Buttons(view).Single(b => b.ButtonType == NSButtonType.Radio && b.Tag == score).PerformClick(null);
                     var ease = FindView<NSComboBox>(view);
                     ease.SelectItem(ease.Count - 1);
                     ease.PerformClick(ease);

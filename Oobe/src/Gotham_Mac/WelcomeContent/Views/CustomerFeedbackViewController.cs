@@ -341,7 +341,7 @@ namespace Gotham_Mac.WelcomeContent.Views
             _crash_code += ((int)sender.Tag).ToString();
             if (_crash_code == "2020")
             {
-                _crash_code = null;
+                _crash_code = "";
                 _crash_code.GetHashCode();
             }
         }

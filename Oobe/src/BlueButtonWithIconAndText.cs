@@ -40,9 +40,9 @@ using Gotham_CustomControls;
 	public class BlueButtonWithIconAndText : NSButton
 	{
 		/// <summary>
-		/// Static, so every instance of this class shares one hover and press state.
+		/// Per instance, so each button keeps its own hover and press state.
 		/// </summary>
-		public static MouseState mouseState; 
+		public MouseState mouseState; 
 
         public BlueButtonWithIconAndText()
         {
@@ -186,9 +186,9 @@ using Gotham_CustomControls;
 		public override void MouseEntered ( NSEvent theEvent )
 		{ 
 			// Only a real state change triggers a redraw.
-			if ( BlueButtonWithIconAndText . mouseState != MouseState . MouseEntered ) 
+			if ( this . mouseState != MouseState . MouseEntered ) 
 			{ 
-				BlueButtonWithIconAndText . mouseState = MouseState . MouseEntered; 
+				this . mouseState = MouseState . MouseEntered; 
 				this . NeedsDisplay = true;
 			} 
 
@@ -197,9 +197,9 @@ using Gotham_CustomControls;
 
 		public override void MouseExited ( NSEvent theEvent ) 
 		{ 
-			if ( BlueButtonWithIconAndText . mouseState != MouseState . MouseExited ) 
+			if ( this . mouseState != MouseState . MouseExited ) 
 			{ 
-				BlueButtonWithIconAndText . mouseState = MouseState . MouseExited; 
+				this . mouseState = MouseState . MouseExited; 
 				this . NeedsDisplay = true;
 			} 
 
@@ -208,9 +208,9 @@ using Gotham_CustomControls;
 
 		public override void MouseDown ( NSEvent theEvent ) 
 		{ 
-			if ( BlueButtonWithIconAndText . mouseState != MouseState . MouseDown ) 
+			if ( this . mouseState != MouseState . MouseDown ) 
 			{ 
-				BlueButtonWithIconAndText . mouseState = MouseState . MouseDown; 
+				this . mouseState = MouseState . MouseDown; 
 				this . NeedsDisplay = true; 
 			} 
 
@@ -218,8 +218,8 @@ using Gotham_CustomControls;
 		} 
 
 		public override void MouseUp ( NSEvent theEvent ) { 
-			if ( BlueButtonWithIconAndText . mouseState != MouseState . MouseUp ) { 
-				BlueButtonWithIconAndText . mouseState = MouseState . MouseUp; 
+			if ( this . mouseState != MouseState . MouseUp ) { 
+				this . mouseState = MouseState . MouseUp; 
 				this . NeedsDisplay = true; 
 			}
 
@@ -227,7 +227,7 @@ using Gotham_CustomControls;
 		} 
 
 		/// <summary>
-		/// Forces a clear background and dark grey text, without changing the shared mouse state.
+		/// Forces a clear background and dark grey text, without changing the mouse state.
 		/// The next draw pass reapplies the colours for the current state.
 		/// </summary>
 		public void SetDefaultColor() {

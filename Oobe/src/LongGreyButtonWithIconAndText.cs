@@ -41,10 +41,9 @@ using Gotham_CustomControls;
 	public class LongGreyButtonWithIconAndText : NSButton
 	{
 		/// <summary>
-		/// Static, so every instance of this class reads and writes one shared hover and press
-		/// state.
+		/// Per instance, so each button keeps its own hover and press state.
 		/// </summary>
-		public static MouseState mouseState; 
+		public MouseState mouseState; 
 
 		private NSTrackingArea trackingArea;
 
@@ -78,7 +77,7 @@ using Gotham_CustomControls;
         public override void ViewDidMoveToSuperview()
         {
             base.ViewDidMoveToSuperview();
-			// Each time any instance is placed in a view, the shared state returns to normal.
+			// Each time the button is placed in a view, its state returns to normal.
 			mouseState = MouseState . MouseNormal; 
         }
 
@@ -181,9 +180,9 @@ using Gotham_CustomControls;
 		{ 
 			// The redraw is requested only when the state actually changes, so repeated events of
 			// the same kind cost nothing.
-			if ( LongGreyButtonWithIconAndText . mouseState != MouseState . MouseEntered ) 
+			if ( this . mouseState != MouseState . MouseEntered ) 
 			{ 
-				LongGreyButtonWithIconAndText . mouseState = MouseState . MouseEntered; 
+				this . mouseState = MouseState . MouseEntered; 
 				this . NeedsDisplay = true;
 			} 
 
@@ -192,9 +191,9 @@ using Gotham_CustomControls;
 
 		public override void MouseExited ( NSEvent theEvent ) 
 		{ 
-			if ( LongGreyButtonWithIconAndText . mouseState != MouseState . MouseExited ) 
+			if ( this . mouseState != MouseState . MouseExited ) 
 			{ 
-				LongGreyButtonWithIconAndText . mouseState = MouseState . MouseExited; 
+				this . mouseState = MouseState . MouseExited; 
 				this . NeedsDisplay = true;
 			} 
 
@@ -203,9 +202,9 @@ using Gotham_CustomControls;
 
 		public override void MouseDown ( NSEvent theEvent ) 
 		{ 
-			if ( LongGreyButtonWithIconAndText . mouseState != MouseState . MouseDown ) 
+			if ( this . mouseState != MouseState . MouseDown ) 
 			{ 
-				LongGreyButtonWithIconAndText . mouseState = MouseState . MouseDown; 
+				this . mouseState = MouseState . MouseDown; 
 				this . NeedsDisplay = true; 
 			} 
 
@@ -213,8 +212,8 @@ using Gotham_CustomControls;
 		} 
 
 		public override void MouseUp ( NSEvent theEvent ) { 
-			if ( LongGreyButtonWithIconAndText . mouseState != MouseState . MouseUp ) { 
-				LongGreyButtonWithIconAndText . mouseState = MouseState . MouseUp; 
+			if ( this . mouseState != MouseState . MouseUp ) { 
+				this . mouseState = MouseState . MouseUp; 
 				this . NeedsDisplay = true; 
 			}
 

@@ -13,10 +13,9 @@ using Gotham_CustomControls;
 	public class LongGreyButtonWithIconAndTextWithoutBorder : NSButton
 	{
 		/// <summary>
-		/// Static, so every instance of this class shares one hover and press state, separate from
-		/// the other button classes.
+		/// Per instance, so each button keeps its own hover and press state.
 		/// </summary>
-		public static MouseState mouseState; 
+		public MouseState mouseState; 
 
         public LongGreyButtonWithIconAndTextWithoutBorder()
         {
@@ -50,7 +49,7 @@ using Gotham_CustomControls;
         public override void ViewDidMoveToSuperview()
         {
             base.ViewDidMoveToSuperview();
-			// Attaching any instance to a view resets the shared state for all instances.
+			// Attaching the button to a view resets its state.
 			mouseState = MouseState . MouseNormal; 
         }
 
@@ -136,9 +135,9 @@ using Gotham_CustomControls;
 		public override void MouseEntered ( NSEvent theEvent )
 		{ 
 			// Only a real state change triggers a redraw.
-			if ( LongGreyButtonWithIconAndTextWithoutBorder . mouseState != MouseState . MouseEntered ) 
+			if ( this . mouseState != MouseState . MouseEntered ) 
 			{ 
-				LongGreyButtonWithIconAndTextWithoutBorder . mouseState = MouseState . MouseEntered; 
+				this . mouseState = MouseState . MouseEntered; 
 				this . NeedsDisplay = true;
 			} 
 
@@ -147,9 +146,9 @@ using Gotham_CustomControls;
 
 		public override void MouseExited ( NSEvent theEvent ) 
 		{ 
-			if ( LongGreyButtonWithIconAndTextWithoutBorder . mouseState != MouseState . MouseExited ) 
+			if ( this . mouseState != MouseState . MouseExited ) 
 			{ 
-				LongGreyButtonWithIconAndTextWithoutBorder . mouseState = MouseState . MouseExited; 
+				this . mouseState = MouseState . MouseExited; 
 				this . NeedsDisplay = true;
 			} 
 
@@ -158,9 +157,9 @@ using Gotham_CustomControls;
 
 		public override void MouseDown ( NSEvent theEvent ) 
 		{ 
-			if ( LongGreyButtonWithIconAndTextWithoutBorder . mouseState != MouseState . MouseDown ) 
+			if ( this . mouseState != MouseState . MouseDown ) 
 			{ 
-				LongGreyButtonWithIconAndTextWithoutBorder . mouseState = MouseState . MouseDown; 
+				this . mouseState = MouseState . MouseDown; 
 				this . NeedsDisplay = true; 
 			} 
 
@@ -169,9 +168,9 @@ using Gotham_CustomControls;
 
 		public override void MouseUp ( NSEvent theEvent ) 
 		{ 
-			if ( LongGreyButtonWithIconAndTextWithoutBorder . mouseState != MouseState . MouseUp ) 
+			if ( this . mouseState != MouseState . MouseUp ) 
 			{ 
-				LongGreyButtonWithIconAndTextWithoutBorder . mouseState = MouseState . MouseUp; 
+				this . mouseState = MouseState . MouseUp; 
 				this . NeedsDisplay = true; 
 			} 
 			base.MouseUp( theEvent ); 

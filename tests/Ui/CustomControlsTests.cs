@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using AppKit;
 using CoreAnimation;
@@ -50,6 +51,21 @@ namespace Tests.Ui
             var expected = color == "red" ? NSColor.Red : color == "orange" ? NSColor.Orange : NSColor.Clear;
             Assert.Equal(expected.CGColor.Components, outline.StrokeColor.Components);
             Assert.Equal(dashed, outline.LineDashPattern != null);
+        }
+
+        [Theory]
+        [InlineData(typeof(BlueButtonWithIconAndText))]
+        [InlineData(typeof(Gotham_Mac.CustomControls.GreyButtonWithIconAndText))]
+        [InlineData(typeof(Gotham_Mac.CustomControls.SoftFaxButton))]
+        public void IconButton_HoverOnOneButton_LeavesTheOtherUnfilled(Type kind)
+        {
+            var hovered = (NSButton)Activator.CreateInstance(kind);
+            var other = (NSButton)Activator.CreateInstance(kind);
+
+            hovered.MouseEntered(new NSEvent());
+            other.ViewWillDraw();
+
+            Assert.Equal(NSColor.Clear.CGColor.Components, other.Layer.BackgroundColor.Components);
         }
     }
 }

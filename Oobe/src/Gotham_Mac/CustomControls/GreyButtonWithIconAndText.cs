@@ -38,10 +38,9 @@ namespace Gotham_Mac.CustomControls
     public class GreyButtonWithIconAndText : NSButton
      {
         /// <summary>
-        /// Static, so one mouse state is shared by every instance. Hovering one button changes how
-        /// all of them draw on their next redraw.
+        /// Per instance, so hovering one button changes how only that one draws.
         /// </summary>
-        public static MouseState mouseState = MouseState.MouseNormal;
+        public MouseState mouseState = MouseState.MouseNormal;
         /// <summary>
         /// Static switch shared by all instances. While it is false, MouseEntered does not enter
         /// the hover state.
@@ -79,8 +78,7 @@ namespace Gotham_Mac.CustomControls
         public override void ViewDidMoveToSuperview()
         {
             base.ViewDidMoveToSuperview();
-            // Resets the shared state whenever any instance is added to or removed from a
-            // superview.
+            // Resets the button's state whenever it is added to or removed from a superview.
             mouseState = MouseState.MouseNormal;
         }
 

@@ -20,10 +20,9 @@ namespace Gotham_Mac.CustomControls
     public class SoftFaxButton : NSButton
     {
         /// <summary>
-        /// Static, so every SoftFaxButton shares one state: hovering or pressing one repaints all
-        /// of them the same way on their next draw.
+        /// Per instance, so hovering or pressing one button repaints only that one.
         /// </summary>
-        public static MouseState mouseState;
+        public MouseState mouseState;
         /// <summary>
         /// Static switch for all SoftFaxButtons; when true, the entered state keeps the clear
         /// background and gray text set before the switch.
@@ -60,8 +59,7 @@ namespace Gotham_Mac.CustomControls
         {
             base.ViewDidMoveToSuperview();
 
-            // Each time any instance is added to a superview, the shared state goes back to normal
-            // for all of them.
+            // Each time the button is added to a superview, its state goes back to normal.
             mouseState = MouseState.MouseNormal;
         }
         public override void ViewWillDraw()
@@ -211,7 +209,7 @@ namespace Gotham_Mac.CustomControls
         }
 
         /// <summary>
-        /// Resets look without touching the shared mouse state, so the next draw reapplies whatever
+        /// Resets look without touching the mouse state, so the next draw reapplies whatever
         /// that state says.
         /// </summary>
         public void SetDefaultColor()
@@ -228,17 +226,16 @@ namespace Gotham_Mac.CustomControls
 
 
     /// <summary>
-    /// Same shared-state hover button as SoftFaxButton but with a black or white image beside a
+    /// Same hover button as SoftFaxButton but with a black or white image beside a
     /// plain 14pt title.
     /// </summary>
     [Register("TextExtractButton")]
     public class TextExtractButton : NSButton
     {
         /// <summary>
-        /// Static and separate from SoftFaxButton's, so the two button kinds track hover
-        /// independently.
+        /// Per instance, so each button tracks its own hover.
         /// </summary>
-        public static MouseState mouseState;
+        public MouseState mouseState;
         public static bool Disablehover = false;
         NSTrackingArea trackingArea;
         public TextExtractButton()

@@ -19,7 +19,7 @@ namespace Tests.Chimera
                 "<soap:Header><wsa:Action>http://schemas.xmlsoap.org/ws/2005/04/discovery/ProbeMatches</wsa:Action></soap:Header>" +
                 "<soap:Body><wsd:ProbeMatches><wsd:ProbeMatch>" +
                 "<wsa:EndpointReference><wsa:Address>urn:uuid:1e2d3c4b-0000-1111-2222-333344445555</wsa:Address></wsa:EndpointReference>" +
-                "<wsd:Types>" + types + "</wsd:Types>" +
+                (types != null ? "<wsd:Types>" + types + "</wsd:Types>" : "") +
                 "<wsd:XAddrs>http://192.0.2.7:3911/1e2d3c4b</wsd:XAddrs>" +
                 "<wsd:MetadataVersion>1</wsd:MetadataVersion>" +
                 "<hpd:VendorExtension><hpd:IPv4Address>192.0.2.7</hpd:IPv4Address><hpd:Hostname>npi7</hpd:Hostname>" +
@@ -49,6 +49,16 @@ namespace Tests.Chimera
 
             var wsScanOnly = new WSDiscoveredDevice(ProbeMatches("wsdp:Device sca:ScanDeviceType"), true);
             Assert.Empty(wsScanOnly.DeviceTypes);
+        }
+
+        [Fact]
+        public void ProbeMatch_WithoutTypes_StillReadsTheVendorExtension()
+        {
+            var device = new WSDiscoveredDevice(ProbeMatches(null));
+
+            Assert.Equal("192.0.2.7", device.Address);
+            Assert.Equal("OfficeJet 8000 (npi7)", device.Name);
+            Assert.Equal(new[] { DiscoveredDevice.DeviceType.RESTScan, DiscoveredDevice.DeviceType.eSCL }, device.DeviceTypes);
         }
 
         private static IXVEVO.Jarvis.Discovery.DiscoveredDevice Found(params string[] ippProperties)

@@ -176,7 +176,7 @@ namespace Chimera.Discovery.WSDiscovery
         /// </summary>
         protected void ParseDeviceTypes(string types)
         {
-            if (types.Contains(":Computer"))
+            if (types != null && types.Contains(":Computer"))
             {
                 DeviceTypes.Add(DeviceType.Invalid);
             }

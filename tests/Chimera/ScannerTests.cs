@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Chimera.Scan;
 using PCLStorage;
@@ -95,6 +97,66 @@ namespace Tests.Chimera
             var created = await RESTScanner.FromIPAddress(_fixture.Printer.Address);
             Assert.Equal(ScanStatus.OK, created.Item2);
             await ScansOneLetterPage(created.Item1, "ledm.jpg");
+        }
+
+        /// <summary>
+        /// An older scanner in front of the stand-in: it refuses scan settings that name a gray
+        /// rendering and passes every other request on.
+        /// </summary>
+        private static HttpListener OlderScanner(string target, out string address)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            address = PrinterStandIn.Host + ":" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://" + address + "/");
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                using var client = new HttpClient();
+                while (true)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch (Exception) { return; }
+                    string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    if (body.Contains("GrayRendering"))
+                    {
+                        ctx.Response.StatusCode = 409;
+                        ctx.Response.Close();
+                        continue;
+                    }
+                    var forward = new HttpRequestMessage(new HttpMethod(ctx.Request.HttpMethod), "http://" + target + ctx.Request.RawUrl);
+                    if (body.Length > 0)
+                    {
+                        forward.Content = new StringContent(body, Encoding.UTF8, "text/xml");
+                    }
+                    using var answer = await client.SendAsync(forward);
+                    ctx.Response.StatusCode = (int)answer.StatusCode;
+                    ctx.Response.ContentType = answer.Content.Headers.ContentType?.ToString();
+                    ctx.Response.Close(await answer.Content.ReadAsByteArrayAsync(), false);
+                }
+            });
+            return listener;
+        }
+
+        [Fact]
+        public async Task RESTScanner_GrayScanOnAScannerThatRefusesGrayRendering_IsSetWithoutIt()
+        {
+            var older = OlderScanner(_fixture.Printer.Address, out var address);
+            try
+            {
+                var created = await RESTScanner.FromIPAddress(address);
+                Assert.Equal(ScanStatus.OK, created.Item2);
+                var gray = LetterAt150(InputSource.Flatbed);
+                gray.ColorGray = DataType.Gray;
+
+                Assert.Equal(ScanStatus.OK, await created.Item1.SetScannerParameters(gray));
+            }
+            finally
+            {
+                older.Close();
+            }
         }
 
         [Fact]

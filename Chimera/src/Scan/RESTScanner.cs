@@ -296,7 +296,7 @@ namespace Chimera.Scan
 				// if that option is present, retry the request without that parameter if this occurs.
 				if (scanBuffer == null && scanParam.GrayRenderingSpecified)
 				{
-					scanParam.GrayRendering = GrayRendering.NTSC;
+					scanParam.GrayRenderingSpecified = false;
 					scanBuffer =
                         (BufferInfo) await
                             PerformLEDM("PUT", typeof (Chimera.Common.Serialization.LEDM.BufferInfo), scanParam,

@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.HpConnected;
+using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DevSettings;
 using IXVEVO.Jarvis.Http;
+using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SysUtils;
 using Tests.Jarvis.Web;
@@ -43,6 +48,24 @@ namespace Tests.VmCore
                 Assert.Equal(root + "onboarding/v2/", CommonConventionsPerServer.Singleton.OWS_ROOT);
                 Assert.Equal(root + "setup.pkg", CommonConventionsPerServer.EASYSTARTPRO_DOWNLOAD_URL);
                 Assert.Equal(root + "instantink/", CommonConventionsPerServer.Singleton.INSTANT_INK_BASE_URL);
+            }
+        }
+
+        [Fact]
+        public async Task Gen2ClaimedPrinters_AreTheUsersAuthorizedPrinters()
+        {
+            using (var cloud = await CloudAt())
+            {
+                cloud.Answer("/hpc3/api/api/3/helper/print-anywhere/authorized-printers", _ => (200, "{\"version\":\"1.0\",\"printers\":[]}"));
+                string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+                var token = Part("{\"alg\":\"none\"}") + "." + Part("{\"sub\":\"user-1\"}") + ".sig";
+                var credentials = new MemoryCredentials(token);
+                credentials.StoreCredential(new UserCredential(CredentialType.UserAccount, "AccessTokenExpiresAt", DateTime.UtcNow.AddHours(1).Ticks.ToString()));
+                var settings = new DeveloperSettings();
+                var service = new ConnectedService(new HPHttpProvider(), new HPFileSystem(settings, null), settings, null);
+
+                Assert.Empty(await service.GetGen2ClaimedPrinters(new LogonServiceHpid(null, credentials)));
+                Assert.Equal("Bearer " + token, cloud.Authorizations.Single());
             }
         }
 

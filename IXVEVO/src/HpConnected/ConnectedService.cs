@@ -122,10 +122,7 @@ namespace IXVEVO.HpConnected
     internal StorageLinks Gen2StorageLinks { get; set; } = null;
     public async Task<List<ConnectedRemotePrinter>> GetGen2ClaimedPrinters(ILogonService logonService)
     {
-	    // Calls itself with the same argument and no exit condition, so every call recurses until
-	    // the stack overflows; any delegation to a different overload must use a distinct
-	    // signature.
-	    return await GetGen2ClaimedPrinters(logonService);
+	    return await GetAuthorizedClaimedPrinters(logonService);
     }
 
     public async Task<string> GetCloudPrinters(ILogonService logonService)

@@ -23,14 +23,9 @@ namespace IXVEVO.PageLiftProxy
 				_ownsPointer = ownsPointer;
 			}
 
-			/// <summary>
-			/// Arguments go to CreateQuadrilateral by position, so the first corner pair lands in
-			/// its upper-left slot, the next in lower-left, and so on, whatever the parameter names
-			/// here say.
-			/// </summary>
-			public static Quad Create(int width, int height, int blX, int blY, int brX, int brY, int tlX, int tlY, int trX, int trY)
+			public static Quad Create(int width, int height, int ulX, int ulY, int llX, int llY, int lrX, int lrY, int urX, int urY)
 			{
-				return new Quad(PageLift.CreateQuadrilateral(width, height, blX, blY, brX, brY, tlX, tlY, trX, trY));
+				return new Quad(PageLift.CreateQuadrilateral(width, height, ulX, ulY, llX, llY, lrX, lrY, urX, urY));
 			}
 
 			~Quad()

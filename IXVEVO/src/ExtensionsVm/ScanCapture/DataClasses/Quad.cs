@@ -73,8 +73,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.DataClasses
                 PageLiftQuadrilateral.Dispose();
             }
 
-            // Argument order is upper-left, lower-left, lower-right, upper-right, which differs
-            // from the order taken by Quad.Create.
+            // Argument order is upper-left, lower-left, lower-right, upper-right.
             PageLiftQuadrilateral = IXVEVO.PageLiftProxy.PageLift.Quad.Create(
                 Width, Height,
                 UpperLeftCorner.x, UpperLeftCorner.y,

@@ -1,8 +1,10 @@
+using System;
 using System.Threading.Tasks;
 using IXVEVO.CoreVm;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
+using IXVEVO.Jarvis.DeviceSvcs.Definitions;
 using IXVEVO.Jarvis.DeviceSvcs.Ipp;
 using IXVEVO.Jarvis.DeviceSvcs.Ledm;
 using IXVEVO.Jarvis.Discovery;
@@ -74,6 +76,20 @@ namespace Tests.VmCore
                 Assert.Null(address);
                 Assert.True(await utils.PrinterSupportsWifi(device));
                 Assert.False(await utils.PrinterHasEthernetPorts(device));
+            }
+        }
+
+        [Fact]
+        public async Task InternetDiagnostics_ArePolledUntilThePrinterHasTheResult()
+        {
+            using (var printer = PrinterStandIn.Start())
+            {
+                printer.StepTime = TimeSpan.FromSeconds(3);
+                var (utils, device) = Create(printer);
+                var status = NetworkDiagnosticsStatus.Unknown;
+
+                Assert.True(await utils.PerformInternetDiagnostics(device, s => status = s, _ => { }, _ => { }));
+                Assert.Equal(NetworkDiagnosticsStatus.Pass, status);
             }
         }
     }

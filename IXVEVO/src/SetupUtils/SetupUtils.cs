@@ -823,8 +823,8 @@ namespace IXVEVO.SetupUtils
                         status = 0;
                         bool done = false;
                         // Pre-decrement gives up to 49 polls at 2 seconds each, about 98 seconds.
-                        // Polling stops on the first non-Success status or on a failed call, so it
-                        // keeps going while the printer reports Success.
+                        // Polling stops once the diagnostics are no longer in progress, or on a
+                        // failed call.
                         for (int count = 50; (!done && --count > 0);)
                         {
                             await Task.Delay(2000);
@@ -836,7 +836,7 @@ namespace IXVEVO.SetupUtils
                             string resp = (response2 != null) ? $"retries:{count} statusCode: {response2.StatusCode} status:{status}" : "response2: null";
                             if (success)
                             {
-                                if (status != NetworkDiagnosticsStatus.Success)
+                                if (status != NetworkDiagnosticsStatus.Initialize && status != NetworkDiagnosticsStatus.Pending)
                                 {
                                     done = true;
                                 }

@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
 using IXVEVO.ActionCenterVm.DataStructures;
 using IXVEVO.CoreVm;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.ExtensionsVm.ExtensionBase;
 using IXVEVO.ExtensionViewModels.CommonUi;
+using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
@@ -181,6 +184,62 @@ namespace Tests.VmCore
             finally
             {
                 File.Delete(Path.Combine(new HPFileSystem(new DeveloperSettings(), null).GetLocalStorageFolderPath(), tilesFile));
+            }
+        }
+
+        /// <summary>
+        /// A user signed in to a personal and an office org, whose tenancy list can fail to be read.
+        /// </summary>
+        public class TwoOrgsLogon : DispatchProxy
+        {
+            public List<TenancyInfo> Tenancies = new List<TenancyInfo>
+            {
+                new TenancyInfo { OrgId = "org-1", OrgName = "Home", OrgType = "personal" },
+                new TenancyInfo { OrgId = "org-2", OrgName = "Office", OrgType = "smb" },
+            };
+            public bool ReadFails;
+            public bool LoggedOut;
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                switch (method.Name)
+                {
+                    case "get_Tenancies": return Tenancies;
+                    case "get_CurrentTenancy": return Tenancies?[0];
+                    case nameof(ILogonService.UpdateTenancy): return ReadFails ? Task.FromException<bool>(new HttpRequestException("service unavailable")) : Task.FromResult(true);
+                    case nameof(ILogonService.FetchToken): (args[3] as Action<int>)?.Invoke(200); return Task.FromResult(true);
+                    case nameof(ILogonService.Logout): LoggedOut = true; return Task.CompletedTask;
+                }
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
+        }
+
+        [Fact]
+        public async Task SwitchOrgs_WhileTheOrgListCannotBeRead_SwitchesWithTheListLastRead()
+        {
+            var logon = DispatchProxy.Create<ILogonService, TwoOrgsLogon>();
+            var fake = (TwoOrgsLogon)(object)logon;
+            var previous = UserOrgs.Instance;
+            UserOrgs.Initialize(logon, null, null);
+            LogonServiceActive.Register(logon);
+            try
+            {
+                Assert.Equal(2, await UserOrgs.Instance.GetOrgsForUser("Personal", _ => { }));
+                // The tenancies are dropped and reading them again fails for a while.
+                fake.Tenancies = null;
+                fake.ReadFails = true;
+                int statusCode = 0;
+                bool? removed = null;
+
+                Assert.True(await UserOrgs.Instance.SwitchOrgs(new UserOrg(new TenancyInfo { OrgId = "org-2", OrgType = "smb" }), sc => statusCode = sc, r => removed = r));
+                Assert.Equal(200, statusCode);
+                Assert.False(removed);
+                Assert.False(fake.LoggedOut);
+            }
+            finally
+            {
+                typeof(UserOrgs).GetProperty(nameof(UserOrgs.Instance)).SetValue(null, previous);
+                LogonServiceActive.Register(null);
             }
         }
 

@@ -66,9 +66,9 @@ namespace IXVEVO.CoreVm
 
         
         /// <summary>
-        /// Returns the number of orgs handed to getOrgs, or -1 when the tenancy refresh reported an
-        /// error or an exception was caught. A null or empty personalAccName keeps the name stored
-        /// by an earlier call, so a refresh can pass null.
+        /// Returns the number of orgs handed to getOrgs, -1 when the tenancy refresh reported an
+        /// error, and 0 when an exception was caught. A null or empty personalAccName keeps the
+        /// name stored by an earlier call, so a refresh can pass null.
         /// </summary>
         public async Task<int> GetOrgsForUser(string personalAccName, Action<List<UserOrg>> getOrgs)
         {
@@ -253,8 +253,7 @@ namespace IXVEVO.CoreVm
             catch (Exception e)
             {
                 _logger?.LogException("Something went wrong in GetOrgsForUser ", e);
-                // The caller gets the list as last built, and -1 for the failure.
-                count = -1;
+                // The caller gets the list as last built.
                 getOrgs?.Invoke(UserOrgsList ?? new List<UserOrg>());
             }
             finally

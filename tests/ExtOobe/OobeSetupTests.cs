@@ -22,6 +22,7 @@ using IXVEVO.Jarvis.Discovery.Sockets;
 using IXVEVO.Jarvis.Http;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.SysUtils;
+using IXVEVO.SetupUtils.Abstractions;
 using Stubs.Printer;
 using Xunit;
 
@@ -331,6 +332,25 @@ namespace Tests.ExtOobe
             Assert.False(connected.WaitingForData);
         }
 
+        [Fact]
+        public async Task NetworkSettingsThatCannotBeRead_ShowTheInternetCheckOnlyWhenItFindsAFault()
+        {
+            ResourceModule.Register<NetworkInformationResources.OSX.NetworkInformationResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+            foreach (var (status, internetFault) in new[] { (NetworkDiagnosticsStatus.ResultNoErrors, false), (NetworkDiagnosticsStatus.DeviceNoInternetConnection, true) })
+            {
+                var (_, helper) = Page();
+                helper.CurrentDevice = new SmartAppDeviceDataContract(new DiscoveredDevice { Network = new DiscoveredNetwork { Address = "127.0.0.1:1", IpAddress = "127.0.0.1" } });
+                helper.SetupUtils = InternetCheck.Create(status);
+                var page = new OobeNetworkSummaryViewModel(helper.DeviceManager, _logger);
+                page.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty });
+
+                await page.Initialize();
+
+                Assert.Equal(internetFault, page.ShowIccFail);
+                Assert.Equal(!internetFault, page.ShowNonIccFail);
+            }
+        }
+
         /// <summary>
         /// The computer's Wi-Fi adapter: joining and leaving a network always works, and is recorded.
         /// </summary>
@@ -359,6 +379,28 @@ namespace Tests.ExtOobe
             }
 
             public string GetWifiConnectedSSID(Action<WifiEncryptionType> encryptionType) => Home;
+        }
+
+        /// <summary>
+        /// The set-up utilities' internet check: it runs and reports the status given.
+        /// </summary>
+        public class InternetCheck : DispatchProxy
+        {
+            NetworkDiagnosticsStatus _status;
+
+            public static ISetupUtils Create(NetworkDiagnosticsStatus status)
+            {
+                var utils = DispatchProxy.Create<ISetupUtils, InternetCheck>();
+                ((InternetCheck)(object)utils)._status = status;
+                return utils;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Assert.Equal(nameof(ISetupUtils.PerformInternetDiagnostics), targetMethod.Name);
+                ((Action<NetworkDiagnosticsStatus>)args[1])(_status);
+                return Task.FromResult(true);
+            }
         }
 
         /// <summary>

@@ -296,11 +296,11 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                         IccContent = iccStatus.ToString();
                         if (iccStatus == NetworkDiagnosticsStatus.ResultNoErrors || iccStatus == NetworkDiagnosticsStatus.ResponseMultipleDnsFailure)
                         {
-                            ShowIccFail = true;
+                            ShowNonIccFail = true;
                         }
                         else
                         {
-                            ShowNonIccFail = true;
+                            ShowIccFail = true;
                         }
                     }
                     else

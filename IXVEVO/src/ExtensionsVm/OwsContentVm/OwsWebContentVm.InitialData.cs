@@ -256,21 +256,24 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             // Either can be null if errorData is missing.
             string refID = string.IsNullOrEmpty(initialSessionData?.errorData?.service_reference_id) ? initialSessionData?.errorData?.reference_id : initialSessionData?.errorData?.service_reference_id;
 
-            // Valve mode ends the flow through FinishSetupActivity; every other mode uses
-            // FinishOobeActivity. Both send the same final status and reference.
-            if (IsValveMode(OobeArgs))
+            // Only an FS error ends the flow here. Valve mode ends it through FinishSetupActivity;
+            // every other mode uses FinishOobeActivity. Both send the same final status and reference.
+            if (!string.IsNullOrWhiteSpace(initialSessionData?.errorMessageFS))
             {
-                await FinishSetupActivity(OwsFinalStatus.DeviceInitialTokenRetrievalError,
-                    errorReference: refID);
-            }
-            else
-            {
-                await FinishOobeActivity(OwsFinalStatus.DeviceInitialTokenRetrievalError,
-                    errorReference: refID);
+                if (IsValveMode(OobeArgs))
+                {
+                    await FinishSetupActivity(OwsFinalStatus.DeviceInitialTokenRetrievalError,
+                        errorReference: refID);
+                }
+                else
+                {
+                    await FinishOobeActivity(OwsFinalStatus.DeviceInitialTokenRetrievalError,
+                        errorReference: refID);
+                }
             }
 
             // The cloud passcode is sent only at Primary control level or higher. It is sent after
-            // the final status has been reported.
+            // any final status above has been reported.
             if (OobeArgs.ControlLevel >= SetupControlLevel.Primary)
             {
                 await SetAlpacaCloudPasscode(_sessionData.SerialNumber);

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using HPResourceInstance.Abstractions;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.ExtensionsVm.OobeSetup;
 using IXVEVO.ExtensionsVm.OobeSetup.Abstractions;
+using IXVEVO.ExtensionsVm.OwsContentVm;
 using IXVEVO.ExtensionViewModels.CommonUi;
 using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
@@ -18,6 +20,7 @@ using IXVEVO.Jarvis.Storage;
 using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SysUtils;
 using IXVEVO.OwsCommunication;
+using IXVEVO.OwsCommunication.Abstractions;
 using Newtonsoft.Json.Linq;
 using Stubs.Cloud;
 using Stubs.Printer;
@@ -125,6 +128,75 @@ namespace Tests.ExtOws
             Assert.Equal(OobeProgressStates.OwsCmplt, helper.CurrentState);
             Assert.Equal("od-1", helper.AppSessionIdFromOD);
             Assert.Equal(cloud.BaseAddress + "/ows/v9/installs/" + session.Id + "/firstprint", helper.FirstPrintUrl);
+        }
+
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+
+        /// <summary>
+        /// The online set-up page's view model for the printer, as the set-up page makes it, with
+        /// a session; each action completion it reports is recorded as command and result.
+        /// </summary>
+        (OwsWebContentVm Vm, OwsSessionData Session, List<string> Completions) WebContent(SettingsFixture settings, PrinterStandIn printer)
+        {
+            ResourceModule.UnregisterAll();
+            ResourceModule.Register<OwsWebContentResources.OSX.OwsWebContentResourceModule, Instance>(this);
+            ResourceModule.Register<PrinterSettingsResources.OSX.PrinterSettingsResourceModule, Instance>(this);
+            var deviceManager = PrinterServiceTests.ManagerOf(printer);
+            DeviceAuthenticationRegister.Register(new DeviceAuthenticationVm());
+            var completions = new List<string>();
+            var vm = new OwsWebContentVm(deviceManager, new HPLauncher(), settings.AppSettings, new HPSystemUtilities(), OwsCompletions.Create(completions), new LogHelper(null), _devSettings)
+            {
+                CurrentDevice = (IXVEVO.CoreVm.SmartAppDeviceDataContract)deviceManager.SelectedItem
+            };
+            var session = new OwsSessionData();
+            typeof(OwsWebContentVm).GetField("_sessionData", Private).SetValue(vm, session);
+            return (vm, session, completions);
+        }
+
+        [Fact]
+        public async Task SupportedLocalesAskedForBeforeAnyAreKnown_AreReadFromThePrinter()
+        {
+            using var settings = new SettingsFixture();
+            using var printer = PrinterStandIn.Start();
+            var (vm, session, completions) = WebContent(settings, printer);
+            var action = new OwsAction
+            {
+                command = OwsSupportedActionsEnum.GetSupportedLocales,
+                Params = new Dictionary<string, object> { ["includeCountries"] = "true", ["includeLanguages"] = "true" }
+            };
+
+            await (Task)typeof(OwsWebContentVm).GetMethod("PerformGetSupportedLocales", Private).Invoke(vm, new object[] { action });
+
+            Assert.Equal(new[] { "GetSupportedLocales Success" }, completions);
+            Assert.Contains("unitedKingdom", session.device.supportedCountries);
+            Assert.Contains("de", session.nonData.supportedLanguages);
+            Assert.Equal(session.device.supportedCountries, vm.SupportedCountries);
+        }
+
+        /// <summary>
+        /// The online set-up client: every action completion is taken and recorded.
+        /// </summary>
+        public class OwsCompletions : DispatchProxy
+        {
+            List<string> _completions;
+
+            public static IOwsCommunication Create(List<string> completions)
+            {
+                var owsLib = DispatchProxy.Create<IOwsCommunication, OwsCompletions>();
+                ((OwsCompletions)(object)owsLib)._completions = completions;
+                return owsLib;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == nameof(IOwsCommunication.SetActionCompletion))
+                {
+                    _completions.Add(((OwsAction)args[0]).command + " " + args[1]);
+                    return Task.FromResult(true);
+                }
+                var type = targetMethod.ReturnType;
+                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
         }
     }
 }

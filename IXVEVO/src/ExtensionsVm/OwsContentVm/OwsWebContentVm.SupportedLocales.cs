@@ -18,8 +18,9 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
     {
         /// <summary>
         /// Answers a supported-locales request: for each of countries and languages whose parameter
-        /// is "true", reports the device's list, retrying the query up to 5 times, and completes
-        /// the action with Success or LostCommunication.
+        /// is "true", reports the cached list, or the device's list when one of them has no cache,
+        /// retrying the query up to 5 times, and completes the action with Success or
+        /// LostCommunication.
         /// </summary>
         private async Task PerformGetSupportedLocales(OwsAction owsAction)
         {
@@ -27,7 +28,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             bool success = false;
             bool doIncCountries = false;
             bool doIncLanguages = false;
-            bool skipDeviceValidation = false;
+            bool skipDeviceValidation = true;
             string oobeIncludeCountries = string.Empty;
             string oobeIncludeLanguages = string.Empty;
             _logger?.LogEnter("---PerformGetSupportedLocales");
@@ -53,9 +54,8 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 }
                 else
                 {
-                    // No cached countries, so the device query below is skipped and the request
-                    // still reports Success with whatever the session already holds.
-                    skipDeviceValidation = true;
+                    // No cached countries, so the device is queried below.
+                    skipDeviceValidation = false;
                 }
             }
             if (!string.IsNullOrWhiteSpace(oobeIncludeLanguages) && oobeIncludeLanguages.ToLower() == "true")
@@ -67,9 +67,9 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
                 }
                 else
                 {
-                    // Same rule as for countries: an empty or null cached list skips the device
-                    // query rather than forcing it.
-                    skipDeviceValidation = true;
+                    // Same rule as for countries: an empty or null cached list forces the device
+                    // query.
+                    skipDeviceValidation = false;
                 }
             }
             if( !skipDeviceValidation)

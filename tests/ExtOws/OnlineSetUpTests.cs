@@ -173,6 +173,21 @@ namespace Tests.ExtOws
             Assert.Equal(session.device.supportedCountries, vm.SupportedCountries);
         }
 
+        [Fact]
+        public async Task ResultOfAnActionShownOnThePage_IsAParameterOfItsFragmentOrQuery()
+        {
+            using var settings = new SettingsFixture();
+            using var printer = PrinterStandIn.Start();
+            var (vm, _, _) = WebContent(settings, printer);
+            var updateWebview = typeof(OwsWebContentVm).GetMethod("UpdateWebview", Private);
+
+            await (Task)updateWebview.Invoke(vm, new object[] { "http://127.0.0.1/setup#step=2", CompletionCodeEnum.Success });
+            Assert.Equal("#step=2&completionCode=1", new Uri(vm.NavigateUri).Fragment);
+
+            await (Task)updateWebview.Invoke(vm, new object[] { "http://127.0.0.1/setup?step=2", CompletionCodeEnum.Success });
+            Assert.Equal("?step=2&completionCode=1", new Uri(vm.NavigateUri).Query);
+        }
+
         /// <summary>
         /// The online set-up client: every action completion is taken and recorded.
         /// </summary>

@@ -472,9 +472,9 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
         /// <summary>
         /// Appends completionCode=&lt;int value of result&gt; to the page and navigates there on
-        /// the UI thread. A fragment longer than "#" gets the code appended directly, with no
-        /// separator. Otherwise a non-empty query gets "&amp;..." added. Otherwise the code becomes
-        /// the whole query. Nothing happens for an empty page or an Unknown result.
+        /// the UI thread. A fragment longer than "#" gets "&amp;..." added. Otherwise a non-empty
+        /// query gets "&amp;..." added. Otherwise the code becomes the whole query. Nothing happens
+        /// for an empty page or an Unknown result.
         /// </summary>
         private async Task UpdateWebview(string oobeShowPage, CompletionCodeEnum result)
         {
@@ -488,7 +488,7 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
 
                 if (uriBuilder.Fragment != null && uriBuilder.Fragment.Length > 1)
                 {
-                    uriBuilder.Fragment += resultQuery;
+                    uriBuilder.Fragment += "&" + resultQuery;
                 }
                 else if (uriBuilder.Query != null && uriBuilder.Query.Length > 1)
                 {

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using IXVEVO.ExtensionsVm.Conventions;
 using IXVEVO.Jarvis.Auth;
@@ -67,6 +68,24 @@ namespace Tests.VmCore
 
                 Assert.Equal("s1", await ows.CreateOwsSession("{}"));
                 Assert.Equal(cloud.BaseUrl + "/ows/v9/users/u1", ows.UserUrlForPatch);
+            }
+        }
+
+        [Fact]
+        public async Task BrowserSignIn_ThatFinishes_IsReportedAsSuccess()
+        {
+            using (var cloud = new CloudResponder())
+            {
+                var settings = new DeveloperSettings();
+                cloud.Answer("/authz/landing", _ => (200, "{}"));
+                var fileSystem = new HPFileSystem(settings, null);
+                var logonService = new LogonServiceHpid(new OAuthHpcApi(new OAuthHpcAuthenticatorWrapper(), settings), new MemoryCredentials());
+                var ows = new OwsCommunications(new HPHttpProvider(), new ILogonService[] { logonService }, new ConnectionHelper(new TcpStreamClient(), null),
+                    new HPSystemUtilities(), new AppSettings(new AppStorage(fileSystem, null)), fileSystem, new LogHelper(null), settings);
+                typeof(OwsCommunications).GetField("_logonService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ows, logonService);
+
+                Assert.Equal(CompletionCodeEnum.Success, await ows.LaunchAuthBrowser(cloud.BaseUrl + "/authz/landing"));
+                Assert.Contains(cloud.Requests, r => r.Request.StartsWith("GET /authz/landing"));
             }
         }
     }

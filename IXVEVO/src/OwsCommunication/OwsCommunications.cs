@@ -1527,7 +1527,7 @@ namespace IXVEVO.OwsCommunication
       // reaches the caller. Only cancellation is mapped to a result code.
       var uriBuilder = new UriBuilder(oobeLoadUrl);
       String appRedirectUrl = String.Empty;
-      // InvalidParameter is the default result and is kept even when the browser flow finishes.
+      // InvalidParameter is the default result. Success means the browser flow finished,
       // LostCommunication means no logon service was available, and UserCancelled means the flow
       // was cancelled.
       CompletionCodeEnum result = CompletionCodeEnum.InvalidParameter;
@@ -1551,6 +1551,7 @@ namespace IXVEVO.OwsCommunication
         {
           String lastUri = await _logonService.AuthService.CustomAuthRedirect(requestUri);
           authStatus = true;
+          result = CompletionCodeEnum.Success;
           this._logger?.LogInfo(LogLevel.Info, () => "lastUri:" + lastUri);
         }
         if (!authStatus)

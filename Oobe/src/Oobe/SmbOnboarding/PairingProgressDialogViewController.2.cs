@@ -63,7 +63,7 @@ namespace Oobe.SmbOnboarding
         }
 
         // Call to load from the XIB/NIB file
-        public PairingProgressDialogViewController(): base("NSView", NSBundle.MainBundle)
+        public PairingProgressDialogViewController(): base("PairingProgressDialogViewController", NSBundle.MainBundle)
         {
             Initialize();
         }

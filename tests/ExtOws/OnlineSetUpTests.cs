@@ -174,6 +174,20 @@ namespace Tests.ExtOws
         }
 
         [Fact]
+        public async Task FirmwareUpdateThatThePrinterCompletes_IsReportedAsDone()
+        {
+            using var settings = new SettingsFixture();
+            using var printer = PrinterStandIn.Start();
+            printer.StepTime = TimeSpan.FromMilliseconds(200);
+            var (vm, _, _) = WebContent(settings, printer);
+            var trigger = typeof(OwsWebContentVm).GetMethod("TriggerAndCheckFwStatus", Private, new[] { typeof(IXVEVO.CoreVm.SmartAppDeviceDataContract),
+                typeof(IXVEVO.Jarvis.DeviceSvcs.Definitions.FWUpdateStatus), typeof(Action<IXVEVO.Jarvis.DeviceSvcs.Definitions.FWUpdateStatus>), typeof(System.Threading.CancellationToken), typeof(Action<string>) });
+
+            Assert.True(await (Task<bool>)trigger.Invoke(vm, new object[] { vm.CurrentDevice, IXVEVO.Jarvis.DeviceSvcs.Definitions.FWUpdateStatus.Idle, null, System.Threading.CancellationToken.None, null }));
+            Assert.Contains(printer.SettingsReceived, r => r.Path == "/FirmwareUpdate/WebFWUpdate/State" && r.Body.Contains(">pending<"));
+        }
+
+        [Fact]
         public async Task ResultOfAnActionShownOnThePage_IsAParameterOfItsFragmentOrQuery()
         {
             using var settings = new SettingsFixture();

@@ -172,15 +172,15 @@ namespace IXVEVO.ExtensionsVm.OwsContentVm
             if (statusSuccess)
             {
                 bool done = false;
-                // The continuation runs whatever the trigger's outcome, so this method returns
-                // false whenever the trigger is reached; true is never returned.
+                // The continuation runs whatever the trigger's outcome and takes its result; a
+                // faulted or cancelled trigger counts as false.
                 await _deviceManager.DeviceOperationService.TriggerAndCheckFwStatus(currentDevice, fwUpdStatus,
                     onUpdStatus,
                     oCancelWait,
                     raiseXFerData)
                 .ContinueWith((t) =>
                 {
-                    success = false;
+                    success = t.Status == TaskStatus.RanToCompletion && t.Result;
 
                     done = true;
                     _logger?.LogInfo(LogLevel.Warning, () => $"kick AFU timeout opcanceled {fwUpdateStatus}");

@@ -9,16 +9,23 @@ using IXVEVO.ExtensionsVm.DocProviderVm;
 using IXVEVO.ExtensionsVm.IppPrintVm;
 using IXVEVO.ExtensionsVm.IppPrintVm.Abstractions;
 using IXVEVO.ExtensionsVm.ScanCapture.Utils;
+using IXVEVO.ExtensionsVm.ScanCapture.ViewModels;
+using IXVEVO.Jarvis.DeviceSvcs;
+using IXVEVO.Jarvis.Discovery;
+using IXVEVO.Jarvis.Discovery.Sockets;
 using IXVEVO.Jarvis.DocProvider;
 using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
+using IXVEVO.Jarvis.SysUtils;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
+using Stubs.Printer;
 using UglyToad.PdfPig;
 using Xunit;
 
 namespace Tests.ExtPrint
 {
+    [Collection("ResourceModuleRegistry")]
     public sealed class ScanAndDocTests : IDisposable
     {
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "extprint-" + Guid.NewGuid())).FullName;
@@ -86,12 +93,32 @@ namespace Tests.ExtPrint
             // A document without a file name is saved under its id.
             Assert.Equal("recognized text", File.ReadAllText(Path.Combine(target, docs[1].Id)));
         }
+
+        [Fact]
+        public async Task ARemotePrinterThatCannotScan_ShowsThatScanIsNotAvailable()
+        {
+            using var standIn = PrinterStandIn.Start();
+            ResourceModule.UnregisterAll();
+            ResourceModule.Register(ResourceModuleId.ScanCapture, new IppPrintOptionTests.Labels());
+            var printer = new DeviceDataContract { IsRemotePrinter = true };
+            printer.Discovery.Network.IpAddress = standIn.IpAddress;
+            printer.Discovery.Network.Address = standIn.Address;
+            printer.Discovery.Network.IsOnline = true;
+            var chooseSource = new ChooseSourceViewModel("1.0", null, new HPSystemUtilities());
+
+            await chooseSource.InitDevice(printer, new ConnectionHelper(new TcpStreamClient(), new LogHelper(null)));
+
+            Assert.False(chooseSource.ScanAvailable);
+            Assert.True(chooseSource.ShowNotConnected);
+            Assert.Equal("NoScanMessageDesc/Text", chooseSource.ErrorMsgHeaderBody);
+            ResourceModule.Unregister(ResourceModuleId.ScanCapture);
+        }
     }
 
     public class IppPrintOptionTests
     {
         /// <summary>Answers each id as its label.</summary>
-        private sealed class Labels : IResourceInstance
+        internal sealed class Labels : IResourceInstance
         {
             public string AssetsFolder { get; set; }
             public void Initialize(string module, Assembly moduleAssembly, string language = null) { }

@@ -295,7 +295,7 @@ namespace IXVEVO.ExtensionsVm.ScanCapture.ViewModels
                 _scanAvailable = true;
                 
             }
-            else if(device != null && ScanAvailable && !device.IsOnline || device.IsRemotePrinter )
+            else if(device != null && ScanAvailable && (!device.IsOnline || device.IsRemotePrinter) )
             {
                 _logger?.LogInfo(LogLevel.Trace, () => $"ScanAvailable={ScanAvailable}, device.IsOnline={device.IsOnline}");
                 // Set before SetDeviceOfflineMessage runs, because that method picks its text from

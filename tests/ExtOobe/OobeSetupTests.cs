@@ -351,12 +351,33 @@ namespace Tests.ExtOobe
             }
         }
 
+        [Fact]
+        public async Task WrongKeyForTheComputersNetworkInTheCloudInvokedFlow_StopsWaitingAndEnablesContinue()
+        {
+            var helper = new IXVEVO.CloudInvokedFlow.CloudInvokedFlowHelper(null, null, null, _logger)
+            {
+                WifiAdapter = new ComputerWifi { JoinResult = WifiConnectResult.Failed_InvalidCredential },
+                ComputerConnectWifiInfo = new DeviceWifiNetworkInfo { SSID = Home },
+                SsidTelemetryData = new IXVEVO.CloudInvokedFlow.Abstractions.SsidAnalaticsData()
+            };
+            helper.WifiPasswordList[Home] = "wrong123";
+            var page = new IXVEVO.ExtensionsVm.CloudInvokedFlow.CifPrinterConnectionsViewModel();
+            page.FirstTimeInit(new IXVEVO.CloudInvokedFlow.Abstractions.CIFExtCommandEventArgs { CifHelper = helper }, new Labels(), new Labels(), null, null, null, _logger);
+
+            await page.Initialize();
+
+            Assert.False(page.WaitingForData);
+            Assert.True(page.EnableContinueButton);
+        }
+
         /// <summary>
-        /// The computer's Wi-Fi adapter: joining and leaving a network always works, and is recorded.
+        /// The computer's Wi-Fi adapter: joining gives the result set (success unless set otherwise),
+        /// leaving a network always works, and each is recorded.
         /// </summary>
         sealed class ComputerWifi : IWifiAdapter
         {
             public List<string> Calls { get; } = new List<string>();
+            public WifiConnectResult JoinResult { get; set; } = WifiConnectResult.Success;
             public ILogHelper Logger { get; set; }
 
             public Task<List<INetworkInfo>> GetConnectedProfiles() =>
@@ -367,7 +388,7 @@ namespace Tests.ExtOobe
             public Task<WifiConnectResult> ConnectAsync(string ssid, string securityKey)
             {
                 Calls.Add("join " + ssid);
-                return Task.FromResult(WifiConnectResult.Success);
+                return Task.FromResult(JoinResult);
             }
 
             public Task<WifiConnectResult> ConnectAsync(IWifiNetworkInfo network, bool useSecurityKey = false, string securityKey = null) => ConnectAsync(network?.SSID, securityKey);
@@ -379,6 +400,18 @@ namespace Tests.ExtOobe
             }
 
             public string GetWifiConnectedSSID(Action<WifiEncryptionType> encryptionType) => Home;
+        }
+
+        /// <summary>
+        /// Resource strings: each id is answered as its text.
+        /// </summary>
+        sealed class Labels : IResourceInstance
+        {
+            public string AssetsFolder { get; set; }
+            public void Initialize(string module, Assembly moduleAssembly, string language = null) { }
+            public void Initialize(Assembly assembly, string relativePath, object caller) { }
+            public string GetString(string id) => id;
+            public Uri GetImageUri(string imageName) => null;
         }
 
         /// <summary>

@@ -903,14 +903,13 @@ namespace IXVEVO.ExtensionsVm.CloudInvokedFlow
                     case CloudInvokedFlowHelper.ConnectionPageStates.ErrorConnectingToPrinter:
                         await UpdateUI();
 
-                        // With invalid credentials the method returns at once. It skips the
-                        // telemetry block below and the EnableContinueButton and WaitingForData
-                        // updates after the loop, so those keep their previous values.
+                        // Invalid credentials end the flow here without an error panel, as in
+                        // the other steps; waiting stops and Continue is enabled after the loop.
                         if (connectResult == WifiConfigResult.WifiInvalidCredential)
                         {
                             _prevState = CurrentProgressState;
                             CurrentProgressState = CloudInvokedFlowHelper.ConnectionPageStates.End;
-                            return;
+                            break;
                         }
                         _prevState = CurrentProgressState;
                         CurrentProgressState = CloudInvokedFlowHelper.ConnectionPageStates.End;
@@ -1022,8 +1021,7 @@ namespace IXVEVO.ExtensionsVm.CloudInvokedFlow
                 }
             }
 
-            // This also runs after a normal End. It is skipped only by the early return for
-            // invalid credentials while connecting.
+            // This also runs after a normal End.
             EnableContinueButton = true;
             WaitingForData = false;
 

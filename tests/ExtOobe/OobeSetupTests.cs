@@ -370,6 +370,24 @@ namespace Tests.ExtOobe
             Assert.True(page.EnableContinueButton);
         }
 
+        [Fact]
+        public async Task UsbPrinterWithoutSmartClickNotFoundOnTheNetwork_StopsWaitingAndOpensTheFoundPrinterPage()
+        {
+            var (_, helper) = Page(new ComputerWifi());
+            helper.ConnectionTypeSelected = ConnectionType.Wifi;
+            helper.CurrentState = OobeProgressStates.CheckAssoc1;
+            helper.CurrentDevice = new SmartAppDeviceDataContract(new DiscoveredDevice { Network = new DiscoveredNetwork { Address = "127.0.0.1:1", IpAddress = "127.0.0.1" } }) { IsSmartClickEnabled = false };
+            // Another printer is on the network; the one set up never shows up there.
+            helper.SetupUtils = PrinterSearch.Create(new SmartAppDeviceDataContract(new DiscoveredDevice { Network = new DiscoveredNetwork { Address = "127.0.0.2:1", IpAddress = "127.0.0.2" } }));
+            var wait = new OobeWaitForPrinterViewModel(_logger);
+            wait.FirstTimeInit(new OobeExtCommandEventArgs { OobeSetupHelper = helper, LaunchFrom = string.Empty });
+
+            await wait.Initialize();
+
+            Assert.False(wait.WaitingForData);
+            Assert.Equal("NavigateTo " + PageId.OobeDiscoveredPrinterFound, _shell.Last(c => c.StartsWith("NavigateTo")));
+        }
+
         /// <summary>
         /// The computer's Wi-Fi adapter: joining gives the result set (success unless set otherwise),
         /// leaving a network always works, and each is recorded.
@@ -433,6 +451,32 @@ namespace Tests.ExtOobe
                 Assert.Equal(nameof(ISetupUtils.PerformInternetDiagnostics), targetMethod.Name);
                 ((Action<NetworkDiagnosticsStatus>)args[1])(_status);
                 return Task.FromResult(true);
+            }
+        }
+
+        /// <summary>
+        /// The set-up utilities' printer search on this computer: each search finds the printers
+        /// given.
+        /// </summary>
+        public class PrinterSearch : DispatchProxy
+        {
+            List<SmartAppDeviceDataContract> _printers;
+
+            public static ISetupUtils Create(params SmartAppDeviceDataContract[] printers)
+            {
+                var utils = DispatchProxy.Create<ISetupUtils, PrinterSearch>();
+                ((PrinterSearch)(object)utils)._printers = printers.ToList();
+                return utils;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "get_" + nameof(ISetupUtils.SystemUtilities))
+                {
+                    return new HPSystemUtilities();
+                }
+                Assert.Equal(nameof(ISetupUtils.DiscoverPrinters), targetMethod.Name);
+                return Task.FromResult(_printers.ToList());
             }
         }
 

@@ -1057,6 +1057,14 @@ namespace IXVEVO.ExtensionsVm.OobeSetup
                             HelperObject = _oobeSetupHelper; // we dont do go to page so this has to be set either..
                             _oobeSetupHelper.GoToPage(PageId.OobeManualInstall, _oobeArgs);
                         }
+                        else
+                        {
+                            WaitingForData = false;
+                            _oobeSetupHelper.DiscoveredPrinters.Clear();
+                            _oobeArgs.OobeSetupHelper = _oobeSetupHelper;
+                            HelperObject = _oobeSetupHelper; // we dont do go to page so this has to be set either..
+                            _oobeSetupHelper.GoToPage(PageId.OobeDiscoveredPrinterFound, _oobeArgs);
+                        }
                     }
                     else
                     {

@@ -1,9 +1,13 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using HPResourceInstance.Abstractions;
 using IXVEVO.CoreVm;
+using IXVEVO.ExtensionsVm.Conventions;
+using IXVEVO.HpConnected;
+using IXVEVO.Jarvis.Auth;
 using IXVEVO.Jarvis.DeviceSvcs;
 using IXVEVO.Jarvis.DeviceSvcs.BaseCommunication;
 using IXVEVO.Jarvis.DeviceSvcs.Cdm;
@@ -14,9 +18,12 @@ using IXVEVO.Jarvis.Discovery;
 using IXVEVO.Jarvis.Discovery.Sockets;
 using IXVEVO.Jarvis.Discovery.Wsd;
 using IXVEVO.Jarvis.Http;
+using IXVEVO.Jarvis.Logger;
 using IXVEVO.Jarvis.Storage;
+using IXVEVO.Jarvis.Storage.Credentials;
 using IXVEVO.Jarvis.SysUtils;
 using Tests.Jarvis.Discovery;
+using Tests.Jarvis.Web;
 using Xunit;
 
 namespace Tests.VmCore
@@ -80,6 +87,74 @@ namespace Tests.VmCore
                 ResourceModule.Unregister(ResourceModuleId.DevicePicker);
                 ResourceModule.Unregister(ResourceModuleId.PrinterInformation);
             }
+        }
+
+        /// <summary>
+        /// The picker signed in to the cloud, whose authorized printers the responder on 127.0.0.1
+        /// answers with <paramref name="printers"/> (the JSON array of the portal's records); once the
+        /// search is refreshed, <paramref name="check"/> runs on the picker.
+        /// </summary>
+        private async Task WithCloudPrinters(string printers, Func<DevicePickerVm, Task> check)
+        {
+            ResourceModule.Register<DevicePickerResources.OSX.DevicePickerResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+            ResourceModule.Register<PrinterInformationResources.OSX.PrinterInformationResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+            var settings = new DeveloperSettings();
+            try
+            {
+                using (var cloud = new CloudResponder())
+                {
+                    await settings.Initialize("DevicePickerTests-" + Guid.NewGuid().ToString("N"));
+                    await settings.UpdateCustomString(DeveloperSettings.CloudServiceBaseUrlKey, cloud.BaseUrl);
+                    CommonConventionsPerServer.Init(settings, new SystemInfo(), false);
+                    CommonConventionsPerServer.Singleton.SetHttpProvider(new HPHttpProvider());
+                    cloud.Answer("/hpc3/api/api/3/helper/print-anywhere/authorized-printers", _ => (200, "{\"version\":\"1.0\",\"printers\":" + printers + "}"));
+                    string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+                    var credentials = new MemoryCredentials(Part("{\"alg\":\"none\"}") + "." + Part("{\"sub\":\"user-1\"}") + ".sig");
+                    credentials.StoreCredential(new UserCredential(CredentialType.UserAccount, "AccessTokenExpiresAt", DateTime.UtcNow.AddHours(1).Ticks.ToString()));
+                    var logonService = new LogonServiceHpid(null, credentials);
+                    // The user signed in before opening the picker.
+                    Assert.True(await logonService.FetchToken(new System.Collections.Generic.List<TokenLifetimeRequirement>(), false, null));
+                    LogonServiceActive.Register(logonService);
+                    var manager = new DeviceManager<SmartAppDeviceDataContract>(null, new AppStorage(new HPFileSystem(settings, null), null), null, null,
+                        new DeviceDiscoveryService(new IDeviceProvider[0], null, null), null, null)
+                    {
+                        ConnectedService = new ConnectedService(new HPHttpProvider(), new HPFileSystem(settings, null), settings, new LogHelper(settings))
+                    };
+                    DeviceManagerActive.Register(manager);
+                    var picker = new DevicePickerVm(manager, new ConnectionHelper(new TcpStreamClient(), null), null, null, null, null, null,
+                        includeRecents: true, trickleDevices: false, platform: HP_Platform.MacOS);
+
+                    picker.RefreshDiscoveryCommand.Execute(null);
+                    await check(picker);
+                }
+            }
+            finally
+            {
+                DeviceManagerActive.Register(null);
+                LogonServiceActive.Register(null);
+                ResourceModule.Unregister(ResourceModuleId.DevicePicker);
+                ResourceModule.Unregister(ResourceModuleId.PrinterInformation);
+                if (System.IO.Directory.Exists(settings.GetLocalStorageFolder()))
+                {
+                    System.IO.Directory.Delete(settings.GetLocalStorageFolder(), true);
+                }
+            }
+        }
+
+        /// <summary>The links of a cloud printer's record that lead to its print settings, status and IPP end point.</summary>
+        private const string Links = "[{\"rel\":\"print_info\",\"href\":\"http://127.0.0.1/info\"},{\"rel\":\"device_status\",\"href\":\"http://127.0.0.1/status\"},{\"rel\":\"ipp_endpoint\",\"href\":\"ipp://127.0.0.1/ipp\"}]";
+
+        [Fact]
+        public async Task CloudPrinterWithoutMakeAndModel_IsListedUnderItsOwnershipName()
+        {
+            await WithCloudPrinters("[{\"roles\":[\"manages\"],\"ownership\":{\"id\":\"o-1\",\"name\":\"Office printer\"},\"printer_info\":{\"printer_id\":\"p-1\",\"serial_number\":\"SN-1\",\"links\":" + Links + "}}]", async picker =>
+            {
+                await Until(() => picker.ConnectedDeviceVmList.Any());
+
+                var listed = Assert.Single(picker.ConnectedDeviceVmList);
+                Assert.Equal("Office printer", listed.DisplayName);
+                Assert.Equal("p-1", listed.RemotePrinter.Printer_info.Printer_id);
+            });
         }
     }
 }

@@ -70,10 +70,10 @@ namespace IXVEVO.CoreVm
                         // large is element 0.
                         var ddcFromRemote = new SmartAppDeviceDataContract()
                         {
-                            DisplayName = remotePrinter.Printer_info?.Make_and_model.Trim(),
+                            DisplayName = remotePrinter.Printer_info?.Make_and_model?.Trim(),
                             DeviceImageSmall = remotePrinter.Printer_info?.Images?.Image?.Count > 1 ? remotePrinter.Printer_info.Images.Image.ElementAt(1) : null,
                             DeviceImageLarge = remotePrinter.Printer_info?.Images?.Image?.Count > 0 ? remotePrinter.Printer_info.Images.Image.ElementAt(remotePrinter.Printer_info.Images.Image.Count - 1) : null,
-                            ModelName = remotePrinter.Printer_info?.Make_and_model.Trim(),
+                            ModelName = remotePrinter.Printer_info?.Make_and_model?.Trim(),
                             ModelSeriesName = remotePrinter.Printer_info?.Make_and_model_family
                         };
 
@@ -88,15 +88,17 @@ namespace IXVEVO.CoreVm
                         }
 
                         var dispName = ddcFromRemote.DisplayName;
-                        // Names that start with "IXVEVO " or "Velvito" are left as they are; e.g.
-                        // "Foo 123" becomes "IXVEVO Foo 123".
-                        if (!dispName.StartsWith("IXVEVO ", StringComparison.Ordinal)
+                        // Names that are missing or start with "IXVEVO " or "Velvito" are left as
+                        // they are; e.g. "Foo 123" becomes "IXVEVO Foo 123".
+                        if (!string.IsNullOrWhiteSpace(dispName)
+                            && !dispName.StartsWith("IXVEVO ", StringComparison.Ordinal)
                             && !dispName.StartsWith("Velvito", StringComparison.Ordinal))
                         {
                             ddcFromRemote.DisplayName = "IXVEVO " + dispName;
                         }
 
-                        if (!ddcFromRemote.ModelName.StartsWith("IXVEVO ", StringComparison.Ordinal)
+                        if (!string.IsNullOrWhiteSpace(ddcFromRemote.ModelName)
+                            && !ddcFromRemote.ModelName.StartsWith("IXVEVO ", StringComparison.Ordinal)
                             && !ddcFromRemote.ModelName.StartsWith("Velvito", StringComparison.Ordinal))
                         {
                             ddcFromRemote.ModelName = "IXVEVO " + ddcFromRemote.ModelName;

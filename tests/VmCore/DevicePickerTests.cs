@@ -156,5 +156,18 @@ namespace Tests.VmCore
                 Assert.Equal("p-1", listed.RemotePrinter.Printer_info.Printer_id);
             });
         }
+
+        [Fact]
+        public async Task CloudPrinterAfterOneWithoutPrinterId_IsListedToo()
+        {
+            // The first printer offers no remote printing, so its record has no printer id and no links.
+            await WithCloudPrinters("[{\"roles\":[\"manages\"],\"ownership\":{\"id\":\"o-1\",\"name\":\"Home printer\"},\"printer_info\":{\"serial_number\":\"SN-1\",\"make_and_model\":\"DeskJet 1\",\"solutions\":[]}},"
+                + "{\"roles\":[\"manages\"],\"ownership\":{\"id\":\"o-2\",\"name\":\"Office printer\"},\"printer_info\":{\"printer_id\":\"p-2\",\"serial_number\":\"SN-2\",\"make_and_model\":\"OfficeJet 2\",\"links\":" + Links + "}}]", async picker =>
+            {
+                await Until(() => picker.ConnectedDeviceVmList.Count == 2);
+
+                Assert.Equal(new[] { "SN-1", "SN-2" }, picker.ConnectedDeviceVmList.Select(d => d.RemotePrinter.Printer_info.Serial_number));
+            });
+        }
     }
 }

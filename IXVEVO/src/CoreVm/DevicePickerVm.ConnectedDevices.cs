@@ -152,8 +152,8 @@ namespace IXVEVO.CoreVm
                             {
                                 // The duplicate check runs under _connDeviceVmListLock inside the
                                 // UI-thread callback, so two concurrent passes cannot both add the
-                                // same Printer_id.
-                                if (!this.ConnectedDeviceVmList.Any((device) => device.RemotePrinter.Printer_info.Printer_id.Equals(pickerDeviceVm.RemotePrinter.Printer_info?.Printer_id)))
+                                // same Printer_id; an entry without one matches nothing.
+                                if (!this.ConnectedDeviceVmList.Any((device) => device.RemotePrinter?.Printer_info?.Printer_id?.Equals(pickerDeviceVm.RemotePrinter.Printer_info?.Printer_id) == true))
                                 {
                                     this.ConnectedDeviceVmList.Add(pickerDeviceVm);
                                 }

@@ -89,6 +89,49 @@ namespace Tests.VmCore
             }
         }
 
+        [Fact]
+        public async Task WithDebugLogging_TheSearchThatStops_StillShowsThePrinterAsFound()
+        {
+            ResourceModule.Register<DevicePickerResources.OSX.DevicePickerResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+            ResourceModule.Register<PrinterInformationResources.OSX.PrinterInformationResourceModule, IXVEVO.ResourceInstance.HPResourceInstance>(this);
+            var settings = new DeveloperSettings();
+            try
+            {
+                using (var printer = Responder.Wsd("1111-3333", "http://127.0.0.1:8631/1111-3333", "MFG:IXVEVO;MDL:OfficeJet 9010;"))
+                {
+                    var wsd = new WsdDiscoveryServer(new UdpMulticastClient(), new UdpUnicastClient(), null, null) { MulticastEndPoint = printer.EndPoint };
+                    var discovery = new DeviceDiscoveryService(new IDeviceProvider[] { new WsdDeviceProvider(wsd, null) }, null, null);
+                    var protocol = new BaseProtocolProvider(null, () => new HPHttpProvider());
+                    var operation = new DeviceOperation(new DeviceServiceProvider(protocol, new HPLedmHandler(protocol, null), new CdmHandler(protocol, null), new IppProtocol(protocol, null)), null);
+                    await settings.Initialize("DevicePickerTests-" + Guid.NewGuid().ToString("N"));
+                    // Logging takes method entries and exits too.
+                    await settings.UpdateMaxLogLevelValue((int)LogLevel.MethodEntryExit);
+                    var manager = new DeviceManager<SmartAppDeviceDataContract>(null, new AppStorage(new HPFileSystem(settings, null), null), operation, null, discovery, null, null);
+                    DeviceManagerActive.Register(manager);
+                    var picker = new DevicePickerVm(manager, new ConnectionHelper(new TcpStreamClient(), null), null, null, null, null, new LogHelper(settings),
+                        includeRecents: true, trickleDevices: false, platform: HP_Platform.MacOS);
+
+                    await picker.LoadDevicesAsync();
+                    await Until(() => picker.DeviceVmList.Any());
+                    picker.StopCommand.Execute(null);
+                    await Until(() => picker.CurrentState == DevicePickerVm.DpState.DpFoundPrinters);
+
+                    Assert.Equal(DevicePickerVm.DpState.DpFoundPrinters, picker.CurrentState);
+                    Assert.Contains(picker.DeviceVmList.Single(), picker.GroupDevices);
+                }
+            }
+            finally
+            {
+                DeviceManagerActive.Register(null);
+                ResourceModule.Unregister(ResourceModuleId.DevicePicker);
+                ResourceModule.Unregister(ResourceModuleId.PrinterInformation);
+                if (System.IO.Directory.Exists(settings.GetLocalStorageFolder()))
+                {
+                    System.IO.Directory.Delete(settings.GetLocalStorageFolder(), true);
+                }
+            }
+        }
+
         /// <summary>
         /// The picker signed in to the cloud, whose authorized printers the responder on 127.0.0.1
         /// answers with <paramref name="printers"/> (the JSON array of the portal's records); once the

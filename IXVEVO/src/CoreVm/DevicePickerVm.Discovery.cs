@@ -215,9 +215,9 @@ namespace IXVEVO.CoreVm
         /// </summary>
         private async void OnDeviceFound(object sender, DeviceDiscoveryServicesEventArgs args)
         {
-            // args.Device is dereferenced in this log message, so a null device throws here when
-            // logging is on.
-            _logger?.LogEnter(() => $"args.Device:{args.Device}  args.Device.IsNull:{args.Device==null}, DeviceName:{args.Device.DisplayName}  Kind:{args.Kind}");
+            // args.Device is null for DiscoveryServiceCompleted, so the log message reads its name
+            // only through a null check.
+            _logger?.LogEnter(() => $"args.Device:{args.Device}  args.Device.IsNull:{args.Device==null}, DeviceName:{args.Device?.DisplayName}  Kind:{args.Kind}");
             var dd = args.Device;
 
             // Events from a disabled provider are dropped before any work; later code reads

@@ -79,6 +79,38 @@ namespace Tests.App
         }
 
         [Fact]
+        public void TheUserOnboardingShownAgainInOneSetUp_AsksOnHomeWhetherToLeave()
+        {
+            using var cloud = CloudStandIn.Start();
+            cloud.OwsActions["users"] = new List<string> { "StartWebFrame:valueprop" };
+            UseShippedSettings(s => s.Replace("http://127.0.0.1:5000", cloud.BaseAddress));
+            int windowsBefore = NSApplication.SharedApplication.Windows.Length;
+            string asked = null;
+
+            Assert.True(RunMain(true, out var error, () =>
+            {
+                // the user accepts the consent; set-up starts with the user's onboarding
+                var main = WaitForMainView(windowsBefore);
+                var page = WaitFor(() => OnMain(() => FindView<SmartAppWebView>(main.SubviewController?.View) is WKWebView web && web.Content?.Contains("<form") == true ? web : null));
+                var fields = Regex.Matches(page.Content, "name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value)));
+                var submit = new NSUrl("submit?" + string.Join("&", fields) + "&required=on", page.Url);
+                NSApplication.SharedApplication.InvokeOnMainThread(() => page.LoadRequest(new NSUrlRequest(submit)));
+                var wizard = WaitFor(() => OnMain(() => main.SubviewController is OobeWizardViewController w && w.SubviewController is UserOnboardingViewController ? w : null));
+                var first = OnMain(() => wizard.SubviewController);
+                // set-up leaves the onboarding for its first step and, the onboarding not done, comes back to it
+                NSApplication.SharedApplication.InvokeOnMainThread(() => wizard.OobeCommandArgs.OobeSetupHelper.GoToPage(IXVEVO.ExtensionViewModels.CommonUi.PageId.OobeInitialize, wizard.OobeCommandArgs));
+                WaitFor(() => OnMain(() => wizard.SubviewController is UserOnboardingViewController again && again != first ? again : null));
+                // there the user presses Home
+                NSApplication.SharedApplication.InvokeOnMainThread(() => _ = main.HandleToolbarCommand(null, "Home"));
+                // the page asks whether to leave
+                asked = WaitFor(() => OnMain(() => main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault()?.AlertArgs.Title), 10);
+                NSApplication.SharedApplication.InvokeOnMainThread(() => main.PresentedViewControllers.OfType<CustomAlertViewController>().FirstOrDefault()?.GetButton(3).PerformClick(null));
+            }));
+            Assert.Null(error);
+            Assert.Equal(ResourceModule.GetRegisteredInstance(ResourceModuleId.OobeSetup).GetString("CancelNotCompleteTitle.Text"), asked);
+        }
+
+        [Fact]
         public void PickedPrintersAreSavedAsTheProgramsPrinters()
         {
             using var cloud = CloudStandIn.Start();

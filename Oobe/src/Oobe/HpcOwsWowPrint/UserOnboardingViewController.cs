@@ -204,8 +204,9 @@ namespace Oobe.HpcOwsWowPrint
 						_vm.OwsContentVm.PropertyChanged -= VM_PropertyChanged;
 					}
 					// Cleared so the next appearance starts from the content model created by
-					// FirstTimeInit.
+					// FirstTimeInit; the session is forgotten so that FirstTimeInit runs then.
 					_vm.OwsContentVm = null;
+					_currentSession = Guid.Empty;
 				}
 				}
 			catch (Exception ex)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using AppKit;
 using CoreAnimation;
@@ -51,6 +52,36 @@ namespace Tests.Ui
             var expected = color == "red" ? NSColor.Red : color == "orange" ? NSColor.Orange : NSColor.Clear;
             Assert.Equal(expected.CGColor.Components, outline.StrokeColor.Components);
             Assert.Equal(dashed, outline.LineDashPattern != null);
+        }
+
+        [Fact]
+        public void PrintableImage_AutoRotated_APortraitImageOnAPortraitPageKeepsItsShape()
+        {
+            // the photo to print: a 40 x 50 bitmap, taller than wide
+            string path = Path.Combine(Path.GetTempPath(), "portrait-" + Guid.NewGuid().ToString("N") + ".bmp");
+            using (var bmp = new BinaryWriter(File.Create(path)))
+            {
+                bmp.Write((byte)'B'); bmp.Write((byte)'M'); bmp.Write(54 + 120 * 50); bmp.Write(0); bmp.Write(54);
+                bmp.Write(40); bmp.Write(40); bmp.Write(50); bmp.Write((short)1); bmp.Write((short)24); bmp.Write(0); bmp.Write(120 * 50); bmp.Write(2835); bmp.Write(2835); bmp.Write(0); bmp.Write(0);
+                bmp.Write(new byte[120 * 50]);
+            }
+            var view = new PrintableImageView { DoAutoRotation = true, SourceUrls = new[] { NSUrl.FromFilename(path) } };
+            // a portrait letter page with the 18-point margins that images print with (576 x 756 to print on)
+            var printInfo = new NSPrintInfo { TopMargin = 18, BottomMargin = 18, LeftMargin = 18, RightMargin = 18 };
+            NSPrintOperation.CurrentOperation = NSPrintOperation.FromView(view, printInfo);
+            try
+            {
+                var rect = view.RectForPage(1);
+
+                // the page stays portrait and the image keeps its size, centred on the page
+                Assert.Equal(NSPrintingOrientation.Portrait, printInfo.Orientation);
+                Assert.Equal(new CGRect(268, 353, 40, 50), rect);
+            }
+            finally
+            {
+                NSPrintOperation.CurrentOperation = null;
+                File.Delete(path);
+            }
         }
 
         [Theory]

@@ -105,12 +105,12 @@ namespace Gotham_CustomControls
                 if (desiredOrientation != NSPrintOperation.CurrentOperation.PrintInfo.Orientation)
                 {
                     NSPrintOperation.CurrentOperation.PrintInfo.Orientation = desiredOrientation;
+                    // The page bounds were read in the previous orientation, so the width and
+                    // height are swapped only when the orientation changes.
+                    fittedImageSize.Height = image.Size.Width;
+                    fittedImageSize.Width = image.Size.Height;
+                    image.Size = fittedImageSize;
                 }
-                // With auto-rotation the width and height are swapped unconditionally, whichever
-                // orientation was picked.
-                fittedImageSize.Height = image.Size.Width;
-                fittedImageSize.Width = image.Size.Height;
-                image.Size = fittedImageSize;
             }
 
             nfloat widthScale = fittedImageSize.Width / pageRect.Width;

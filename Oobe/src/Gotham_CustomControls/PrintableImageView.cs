@@ -92,13 +92,15 @@ namespace Gotham_CustomControls
             {
                 var newOrientation = NativePrintHelper.BestOrientationForSize(imageSize);
                 if (newOrientation != NSPrintOperation.CurrentOperation.PrintInfo.Orientation)
+                {
                     NSPrintOperation.CurrentOperation.PrintInfo.Orientation = newOrientation;
 
-                // With auto-rotate the width and height are swapped before fitting, whatever
-                // orientation was chosen.
-                imageSize.Height = img.Size.Width;
-                imageSize.Width = img.Size.Height;
-                img.Size = imageSize;
+                    // The page bounds were read in the previous orientation, so the width and
+                    // height are swapped before fitting only when the orientation changes.
+                    imageSize.Height = img.Size.Width;
+                    imageSize.Width = img.Size.Height;
+                    img.Size = imageSize;
+                }
             }
 
             var widthScaleFactor = imageSize.Width / printBoundsRect.Width;
